@@ -1,0 +1,24 @@
+using System.Runtime.Serialization;
+
+namespace Net.Tortevik.DorneDex.Log.Trace
+{
+    [DataContract]
+    public enum SubscriptionFeatureBehavior : byte
+    {
+        /// <summary>
+        /// Zero is the default and means no behavior was set.
+        /// </summary>
+        [EnumMember]
+        None = 0,
+        [EnumMember]
+        Allow = 1,
+        [EnumMember]
+        Warning = 2,
+        [EnumMember]
+        ForbiddenContinue = 3,
+        [EnumMember]
+        ForbiddenNoDisplay = 4,
+        [EnumMember]
+        ForbiddenStop = 5
+    }
+}

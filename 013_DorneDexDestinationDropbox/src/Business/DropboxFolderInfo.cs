@@ -1,0 +1,14 @@
+using System;
+
+namespace DorneDex.Destination.Dropbox.Business {
+    /// <summary>
+    /// Carries no size fields, only path, modification time and folder flag.
+    /// </summary>
+    public class DropboxFolderInfo : IDropboxFileItem {
+        public DateTime Modified { get; set; }
+
+        public string Path { get; set; }
+
+        public bool IsDir { get; set; }
+    }
+}

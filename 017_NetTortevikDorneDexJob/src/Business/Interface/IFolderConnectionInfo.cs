@@ -1,0 +1,7 @@
+namespace Net.Tortevik.DorneDex.Job.Business.Interface
+{
+    public interface IFolderConnectionInfo
+    {
+        string Path { get; set; }
+    }
+}

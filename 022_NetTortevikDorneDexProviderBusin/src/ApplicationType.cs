@@ -1,0 +1,12 @@
+namespace Net.Tortevik.DorneDex.Provider.Business
+{
+	/// <summary>
+	/// Stored as one byte; Unknown is the default value of zero.
+	/// </summary>
+	public enum ApplicationType : byte
+	{
+		Unknown,
+		DorneDex,
+		Prinora
+	}
+}

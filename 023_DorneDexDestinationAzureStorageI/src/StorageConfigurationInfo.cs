@@ -1,0 +1,14 @@
+using Net.Tortevik.DorneDex.Destination.Core;
+
+namespace DorneDex.Destination.AzureStorage.Impl
+{
+	/// <summary>
+	/// Exposes the settings of a StorageConfiguration through the shared base class.
+	/// </summary>
+	public class StorageConfigurationInfo : ConfigurationInfoBase<StorageConfiguration>
+	{
+		public StorageConfigurationInfo(StorageConfiguration configuration)
+			: base(configuration)
+		{ }
+	}
+}

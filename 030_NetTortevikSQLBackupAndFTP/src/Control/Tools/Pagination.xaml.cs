@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace Net.Tortevik.SQLBackupAndFTP.Control.Tools
+{
+    public partial class Pagination
+    {
+        public Pagination()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace DorneDex.App.Context.Model.App
+{
+  /// <summary>
+  /// Status for close application.
+  /// </summary>
+  public enum AppCloseStatus
+  {
+    /// <summary>
+    /// General.
+    /// </summary>
+    General = 0,
+
+    /// <summary>
+    /// Update was requested.
+    /// </summary>
+    UpdateRequesting,
+
+    /// <summary>
+    /// Reopen is requested.
+    /// </summary>
+    UpdateRequested
+  }
+}

@@ -1,0 +1,33 @@
+namespace DorneDex.App.Context.Model.Common
+{
+  /// <summary>
+  /// Command status.
+  /// </summary>
+  public enum CommandStatus : byte
+  {
+    /// <summary>
+    /// Created.
+    /// </summary>
+    Created = 0,
+
+    /// <summary>
+    /// Running.
+    /// </summary>
+    Running,
+
+    /// <summary>
+    /// Success.
+    /// </summary>
+    Success,
+
+    /// <summary>
+    /// Failed.
+    /// </summary>
+    Failed,
+
+    /// <summary>
+    /// Cancelled.
+    /// </summary>
+    Cancelled
+  }
+}

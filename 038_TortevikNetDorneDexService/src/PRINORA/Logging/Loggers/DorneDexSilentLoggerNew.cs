@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using Tortevik.Net.DorneDex.Service.Context;
+using Tortevik.Net.DorneDex.Service.PRINORA.Logging.Def;
+using Tortevik.Net.DorneDex.Service.Properties;
+
+namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.Loggers
+{
+    /// <summary>
+    /// class logger
+    /// </summary>
+    public class DorneDexSilentLoggerNew : CombinedNLogBase
+    {
+        /// <summary>
+        /// full file name configuration file
+        /// </summary>
+        private string _configurationFullFileName;
+
+        /// <summary>
+        /// class constructor
+        /// </summary>
+        /// <param name="serviceContext"></param>
+        public DorneDexSilentLoggerNew(ServiceContext serviceContext)
+            :base(serviceContext)
+        {
+            
+        }
+
+        #region logger initialization
+
+        /// <summary>
+        /// full file name configuration file
+        /// </summary>
+        public override string ConfigurationFullFileName
+        {
+            get
+            {
+                return _configurationFullFileName ??
+                       (_configurationFullFileName = LogDefs.DorneDexSilentLogConfigurationFullFileName);
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// The name must match a target in the DorneDex silent configuration template.
+        /// </summary>
+        protected override IEnumerable<string> TargetNames
+        {
+            get
+            {
+                yield return "DorneDexSilentLogFileWrapper";
+            }
+        }
+        /// <summary>
+        /// The template is returned as is, with no placeholders to fill.
+        /// </summary>
+        public override string GetDefaultConfiguration()
+        {
+            var result = Resources.DorneDexSilentLoggerConfiguration;
+
+            return result;
+        }
+    }
+}
