@@ -4,6 +4,8 @@ using System.IO;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
+// Mono has no service manager: the stand-in answers for the service as this machine runs it (stubs/).
+using ServiceController = Stubs.ServiceProcess.ServiceController;
 
 namespace DorneDex.WatchDogService
 {
