@@ -1,5 +1,5 @@
-// Stand-in for System.ServiceProcess.ServiceController, the Windows service manager, which Mono does not
-// implement (every call throws NotImplementedException). On Windows each call goes to the real one. Under
+// Stand-in for System.ServiceProcess.ServiceController (the Windows service manager): Mono does not
+// implement it (every call throws NotImplementedException). On Windows each call goes to the real one. Under
 // Mono a service counts as installed when a setting names its program: the environment variable
 // DORNEDEX_SERVICE_EXE, else the appSetting "ServiceExe" of the calling program's config file (a relative
 // path is taken from the calling program's folder). It runs when a process of this machine runs that

@@ -7,114 +7,152 @@ using System.ServiceProcess;
 using System.Threading;
 using DorneDex.WatchDogService;
 using Xunit;
+using ServiceControllerStandIn = Stubs.ServiceProcess.ServiceController;
 
 namespace Tests.WatchDog
 {
 	public class WatchDogTests
 	{
+		// Stands for the watchdog's folder, where it looks for wyUpdate.exe and its config.
+		private static readonly string AppFolder = Path.Combine(Path.GetTempPath(), "DorneDex.WatchDog.Tests");
+
 		static WatchDogTests()
 		{
-			// The program's folder comes from its entry assembly, which the test host lacks: give it the one
-			// the watchdog's exe has.
-			typeof(DorneDex.WatchDogService.Tools).GetField("_appFolderPath", BindingFlags.NonPublic | BindingFlags.Static)
-				.SetValue(null, Path.GetDirectoryName(typeof(WatchDogHandler).Assembly.Location));
+			// The program's folder comes from its entry assembly, which the test host lacks.
+			Directory.CreateDirectory(AppFolder);
+			typeof(DorneDex.WatchDogService.Tools).GetField("_appFolderPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AppFolder);
 		}
 
-		// The five-minute check of RunGuarding's loop.
-		private static void Check() =>
-			typeof(WatchDogHandler).GetMethod("Check", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
+		// What RunGuarding's loop runs every five minutes (Check) and every hour (CheckUpdate).
+		private static void Run(string method) =>
+			typeof(WatchDogHandler).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static)
+				.Invoke(null, method == "Check" ? new object[] { null } : new object[0]);
 
-		private static string[] WaitForStarts(string pidFile, int count)
+		/// <summary>A program that writes its pid and arguments as a line to <paramref name="log"/>, then runs until killed (or ends).</summary>
+		private static string Program(string path, string log, bool keepRunning)
 		{
-			for (int i = 0; i < 100 && (!File.Exists(pidFile) || File.ReadAllLines(pidFile).Length < count); i++)
-				Thread.Sleep(100);
-			return File.Exists(pidFile) ? File.ReadAllLines(pidFile) : new string[0];
+			File.WriteAllText(path, $"#!/bin/sh\necho $$ \"$@\" >> '{log}'\n" + (keepRunning ? "while :; do sleep 1; done\n" : ""));
+			Process.Start("chmod", $"+x \"{path}\"").WaitForExit();
+			return path;
 		}
 
-		[Fact]
-		public void Check_StartsTheStoppedServiceAndLeavesTheRunningOne()
+		private static string[] WaitForLines(string file, int count)
+		{
+			for (int i = 0; i < 100 && count > 0 && (!File.Exists(file) || File.ReadAllLines(file).Length < count); i++)
+				Thread.Sleep(100);
+			return File.Exists(file) ? File.ReadAllLines(file) : new string[0];
+		}
+
+		/// <summary>Runs <paramref name="body"/> with a fake service installed (not running) and the service's client folder made.</summary>
+		private static void WithService(Action<string, string, string> body)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "wd-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
-			string exe = Path.Combine(dir, "fake-service"), pidFile = Path.Combine(dir, "pids");
-			// Stands for the service's program: notes each start, then runs until killed.
-			File.WriteAllText(exe, $"#!/bin/sh\necho $$ >> '{pidFile}'\nwhile :; do sleep 1; done\n");
-			Process.Start("chmod", $"+x \"{exe}\"").WaitForExit();
-			Environment.SetEnvironmentVariable(Stubs.ServiceProcess.ServiceController.EnvironmentVariable, exe);
+			string starts = Path.Combine(dir, "starts");
+			Environment.SetEnvironmentVariable(ServiceControllerStandIn.EnvironmentVariable, Program(Path.Combine(dir, "fake-service"), starts, true));
+			// Where the watchdog keeps its update time and the service its client key.
+			string client = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+				TargetServiceProvider.CompanyName, TargetServiceProvider.AppName, "Client");
+			string made = new[] { client, Path.GetDirectoryName(client), Path.GetDirectoryName(Path.GetDirectoryName(client)) }.LastOrDefault(d => !Directory.Exists(d));
+			Directory.CreateDirectory(client);
 			try
 			{
-				Assert.True(WatchDogHelper.ExistService());
-				Assert.Equal(ServiceControllerStatus.Stopped, WatchDogHelper.GetStatusService());
-				Check();
-				Assert.Single(WaitForStarts(pidFile, 1));
-				Assert.Equal(ServiceControllerStatus.Running, WatchDogHelper.GetStatusService());
-				Check();
-				Thread.Sleep(500);
-				string first = Assert.Single(File.ReadAllLines(pidFile));
-
-				Process.GetProcessById(int.Parse(first)).Kill();
-				Thread.Sleep(300);
-				Assert.Equal(ServiceControllerStatus.Stopped, WatchDogHelper.GetStatusService());
-				Check();
-				Assert.Equal(2, WaitForStarts(pidFile, 2).Length);
-				Assert.Equal(ServiceControllerStatus.Running, WatchDogHelper.GetStatusService());
+				body(dir, starts, client);
 			}
 			finally
 			{
-				Environment.SetEnvironmentVariable(Stubs.ServiceProcess.ServiceController.EnvironmentVariable, null);
-				foreach (string pid in File.Exists(pidFile) ? File.ReadAllLines(pidFile) : new string[0])
-					try { Process.GetProcessById(int.Parse(pid)).Kill(); } catch (ArgumentException) { }
+				Environment.SetEnvironmentVariable(ServiceControllerStandIn.EnvironmentVariable, null);
+				foreach (string line in File.Exists(starts) ? File.ReadAllLines(starts) : new string[0])
+					try { Process.GetProcessById(int.Parse(line.Split(' ')[0])).Kill(); } catch (ArgumentException) { }
 				Directory.Delete(dir, true);
+				File.Delete(Path.Combine(client, "LastWatchDogUpdateTime"));
+				File.Delete(Path.Combine(client, "ClientKey"));
+				if (made != null)
+					Directory.Delete(made, true);
 			}
 		}
+
+		[Fact]
+		public void Check_StartsTheStoppedServiceAndLeavesTheRunningOne() => WithService((dir, starts, client) =>
+		{
+			Assert.True(WatchDogHelper.ExistService());
+			Assert.Equal(ServiceControllerStatus.Stopped, WatchDogHelper.GetStatusService());
+			Run("Check");
+			Assert.EndsWith(" -console", Assert.Single(WaitForLines(starts, 1)));
+			Assert.Equal(ServiceControllerStatus.Running, WatchDogHelper.GetStatusService());
+			Run("Check");
+			Thread.Sleep(500);
+			string first = Assert.Single(File.ReadAllLines(starts));
+
+			Process.GetProcessById(int.Parse(first.Split(' ')[0])).Kill();
+			Thread.Sleep(300);
+			Assert.Equal(ServiceControllerStatus.Stopped, WatchDogHelper.GetStatusService());
+			Run("Check");
+			Assert.Equal(2, WaitForLines(starts, 2).Length);
+			Assert.Equal(ServiceControllerStatus.Running, WatchDogHelper.GetStatusService());
+		});
 
 		[Fact]
 		public void Check_WithTheServiceNotInstalled_TriesToCreateItAndGoesOn()
 		{
-			Environment.SetEnvironmentVariable(Stubs.ServiceProcess.ServiceController.EnvironmentVariable, "/nonexistent/DorneDex.Service.exe");
+			Environment.SetEnvironmentVariable(ServiceControllerStandIn.EnvironmentVariable, "/nonexistent/DorneDex.Service.exe");
 			try
 			{
 				Assert.False(WatchDogHelper.ExistService());
-				Check();
+				Run("Check");
 				Assert.Equal(ServiceControllerStatus.Stopped, WatchDogHelper.GetStatusService());
 			}
 			finally
 			{
-				Environment.SetEnvironmentVariable(Stubs.ServiceProcess.ServiceController.EnvironmentVariable, null);
+				Environment.SetEnvironmentVariable(ServiceControllerStandIn.EnvironmentVariable, null);
 			}
 		}
+
+		[Theory]
+		[InlineData(null, false, "/quickcheck /noerr -urlargs unknowAppKey")]
+		[InlineData("key-1", false, "/quickcheck /noerr -urlargs a2V5LTF8")]
+		[InlineData("key-1", true, null)]
+		public void CheckUpdate_RunsWyUpdateWithTheClientKeyOnlyWhileTheServiceIsStopped(string clientKey, bool running, string expectedArgs) => WithService((dir, starts, client) =>
+		{
+			// The app is not named SQLBackupAndFTP here, so the key goes as base64 of UTF-8 "key|FolderUpdate": "key-1|".
+			if (clientKey != null)
+				File.WriteAllText(Path.Combine(client, "ClientKey"), clientKey);
+			if (running)
+				WatchDogHelper.StartService();
+			string updates = Path.Combine(dir, "updates"), wyUpdate = Program(Path.Combine(AppFolder, "wyUpdate.exe"), updates, false);
+			try
+			{
+				Assert.Equal(running ? 1 : 0, WaitForLines(starts, running ? 1 : 0).Length);
+				Run("CheckUpdate");
+				string[] runs = WaitForLines(updates, expectedArgs == null ? 0 : 1);
+				if (expectedArgs == null)
+				{
+					Thread.Sleep(500);
+					Assert.False(File.Exists(updates));
+				}
+				else
+					Assert.Equal(expectedArgs, Assert.Single(runs).Split(new[] { ' ' }, 2)[1]);
+			}
+			finally
+			{
+				File.Delete(wyUpdate);
+			}
+		});
 
 		[Theory]
 		[InlineData(null, 0L)]
 		[InlineData("garbage", 0L)]
 		[InlineData(-40, 40 * 60 * 1000L)]
 		[InlineData(0, 0L)]
-		public void CorrectionUpdateInterval_IsTheTimeSinceTheLastSavedUpdate(object minutesAgo, long expected)
+		public void CorrectionUpdateInterval_IsTheTimeSinceTheLastSavedUpdate(object minutesAgo, long expected) => WithService((dir, starts, client) =>
 		{
-			// Where SaveUpdateTime keeps the time: the service's client folder, made here when missing.
-			string client = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-				TargetServiceProvider.CompanyName, TargetServiceProvider.AppName, "Client");
-			string made = new[] { client, Path.GetDirectoryName(client), Path.GetDirectoryName(Path.GetDirectoryName(client)) }
-				.LastOrDefault(d => !Directory.Exists(d));
-			string file = Path.Combine(client, "LastWatchDogUpdateTime");
-			Directory.CreateDirectory(client);
-			try
-			{
-				if (minutesAgo is int minutes)
-					File.WriteAllText(file, DateTime.UtcNow.AddMinutes(minutes).ToString());
-				else if (minutesAgo is string text)
-					File.WriteAllText(file, text);
-				if (minutesAgo is 0)
-					WatchDogHelper.SaveUpdateTime();
-
-				Assert.InRange(WatchDogHelper.GetCorrectionUpdateInverval(), expected, expected + 5000);
-			}
-			finally
-			{
-				File.Delete(file);
-				if (made != null)
-					Directory.Delete(made, true);
-			}
-		}
+			if (minutesAgo is int minutes)
+				File.WriteAllText(Path.Combine(client, "LastWatchDogUpdateTime"), DateTime.UtcNow.AddMinutes(minutes).ToString());
+			else if (minutesAgo is string text)
+				File.WriteAllText(Path.Combine(client, "LastWatchDogUpdateTime"), text);
+			if (minutesAgo is 0)
+				WatchDogHelper.SaveUpdateTime();
+			Assert.InRange(WatchDogHelper.GetCorrectionUpdateInverval(), expected, expected + 5000);
+		});
 	}
 }
