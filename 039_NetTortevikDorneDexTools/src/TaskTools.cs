@@ -27,7 +27,7 @@ namespace Net.Tortevik.DorneDex.Tools
         public static void RunTaskAndWait(Action action, TimeSpan? timeout = null)
         {
             Exception exception = null;
-            var task = new Task(action);
+            var task = new System.Threading.Tasks.Task(action);
             // OnlyOnFaulted means this continuation never runs after success or cancellation, so
             // the error event is raised only for real faults, once per faulted task.
             task.ContinueWith(t =>
@@ -64,7 +64,7 @@ namespace Net.Tortevik.DorneDex.Tools
         public static void RunTaskAndWait<T>(Action<T> action, T arg, TimeSpan? timeout = null)
         {
             Exception exception = null;
-            var task = new Task(() => action(arg));
+            var task = new System.Threading.Tasks.Task(() => action(arg));
             task.ContinueWith(t =>
             {
                 if (t.Exception != null)
@@ -117,7 +117,7 @@ namespace Net.Tortevik.DorneDex.Tools
         /// Tries to execute action with current identity. If the exception matches one of the given types, then tries to execute
         /// under parent identity saved in <see cref="Security.ApplicationContext.RootIdentity"/>
         /// </summary>
-        public static void TryWithParentImpersonalization(Action action, TimeSpan? timeout = null, params Type[] exceptionTypes)
+        public static void TryWithParentImpersonalization(Action action, TimeSpan? timeout = null, params System.Type[] exceptionTypes)
         {
             try
             {
@@ -155,7 +155,7 @@ namespace Net.Tortevik.DorneDex.Tools
         /// Tries to execute func with current identity. If the exception matches one of the given types, then tries to execute
         /// under parent identity saved in <see cref="Security.ApplicationContext.RootIdentity"/>
         /// </summary>
-        public static T TryWithParentImpersonalization<T>(Func<T> func, TimeSpan? timeout = null, params Type[] exceptionTypes)
+        public static T TryWithParentImpersonalization<T>(Func<T> func, TimeSpan? timeout = null, params System.Type[] exceptionTypes)
         {
             try
             {
@@ -251,7 +251,7 @@ namespace Net.Tortevik.DorneDex.Tools
         /// under parent identity saved in <see cref="Security.ApplicationContext.RootIdentity"/>. Needs other action for impersonalized
         /// exceptions.
         /// </summary>
-        public static void TryWithParentImpersonalization(Action action, Action<WindowsIdentity> doneImp, TimeSpan? timeout = null, params Type[] exceptionTypes)
+        public static void TryWithParentImpersonalization(Action action, Action<WindowsIdentity> doneImp, TimeSpan? timeout = null, params System.Type[] exceptionTypes)
         {
             try
             {
@@ -300,7 +300,7 @@ namespace Net.Tortevik.DorneDex.Tools
         /// Tries to execute action with current identity. If the exception matches one of the given types, then tries to execute
         /// under parent identity saved in <see cref="Security.ApplicationContext.RootIdentity"/>
         /// </summary>
-        public static void TryWithParentImpersonalization<T>(Action<T> action, T arg, TimeSpan? timeout = null, params Type[] exceptionTypes)
+        public static void TryWithParentImpersonalization<T>(Action<T> action, T arg, TimeSpan? timeout = null, params System.Type[] exceptionTypes)
         {
             try
             {
@@ -346,7 +346,7 @@ namespace Net.Tortevik.DorneDex.Tools
         /// under parent identity saved in <see cref="Security.ApplicationContext.RootIdentity"/>. Needs other action for impersonalized
         /// exceptions.
         /// </summary>
-        public static T TryWithParentImpersonalization<T>(Func<T> func, Action<WindowsIdentity, T> doneImp, TimeSpan? timeout = null, params Type[] exceptionTypes)
+        public static T TryWithParentImpersonalization<T>(Func<T> func, Action<WindowsIdentity, T> doneImp, TimeSpan? timeout = null, params System.Type[] exceptionTypes)
         {
             T res;
             try

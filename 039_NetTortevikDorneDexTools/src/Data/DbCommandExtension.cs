@@ -7,6 +7,8 @@ using System.Reflection;
 
 namespace Net.Tortevik.DorneDex.Tools.Data
 {
+    using Type = System.Type;
+
     public static class DbCommandExtension
     {
         /// <summary>

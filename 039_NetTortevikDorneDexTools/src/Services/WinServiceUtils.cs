@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Management;
 using System.Reflection;
 using System.ServiceProcess;
-using DorneDex.Job.PostgreSql.Impl.Local;
 using NLog;
 
 namespace Net.Tortevik.DorneDex.Tools.Services

@@ -9,6 +9,7 @@ using Net.Tortevik.DorneDex.Tools.Security;
 
 namespace Net.Tortevik.DorneDex.Tools.Task
 {
+	using Type = System.Type;
 	using Task = System.Threading.Tasks.Task;
 
 	public static class TaskTools

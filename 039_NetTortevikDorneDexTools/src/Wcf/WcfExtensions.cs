@@ -9,6 +9,9 @@ using NLog;
 
 namespace Net.Tortevik.DorneDex.Tools.Wcf
 {
+	using Task = System.Threading.Tasks.Task;
+	using Type = System.Type;
+
 	public static class WcfExtensions
 	{
 		#region Constants
