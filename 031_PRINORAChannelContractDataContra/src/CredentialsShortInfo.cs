@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 using PRINORA.Channel.Contract.DataContract.JobInfo;
 using Tortevik.SqlServerMeta;
 
-namespace PRINORA.Channel.Contract.DataContract
+namespace PRINORA.Channel.Contract.DataContract.Credentials
 {
 
     /// <summary>
@@ -20,7 +20,7 @@ namespace PRINORA.Channel.Contract.DataContract
     {
 
         [DataMember]
-        public long? Id { get; set; }
+        public CredentialsId Id { get; set; }
 
         [DataMember]
         public string Name { get; set; }

@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using PRINORA.Channel.Contract.DataContract.Credentials;
 
 namespace PRINORA.Channel.Contract.DataContract
 {

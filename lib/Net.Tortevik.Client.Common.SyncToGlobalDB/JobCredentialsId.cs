@@ -6,18 +6,18 @@ namespace Net.Tortevik.Client.Common.SyncToGlobalDB
 	/// Local and global id of the credentials (connection) of a job (table [JobCredentials]).
 	/// </summary>
 	[DataContract]
-	public class JobCredentialsId : DoubleId<int>
+	public class JobCredentialsId : DoubleId<long>
 	{
 		#region Constructors
 		public JobCredentialsId()
 		{
 		}
 
-		public JobCredentialsId(int localId) : base(localId)
+		public JobCredentialsId(long localId) : base(localId)
 		{
 		}
 
-		public JobCredentialsId(int localId, int globalId) : base(localId, globalId)
+		public JobCredentialsId(long localId, long globalId) : base(localId, globalId)
 		{
 		}
 		#endregion

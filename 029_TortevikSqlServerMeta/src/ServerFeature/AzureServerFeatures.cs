@@ -5,7 +5,7 @@ namespace Tortevik.SqlServerMeta.ServerFeature
 	/// <summary>
 	/// Server features for the cloud host: full backups only, with no default login user.
 	/// </summary>
-	public class AzureServerFeatures : ISqlServerFeatures
+	public class AzureServerFeatures : CloudSqlServerFeatures, ISqlServerFeatures
 	{
 		public const string BackupAzureFileExtension = ".bacpac";
 

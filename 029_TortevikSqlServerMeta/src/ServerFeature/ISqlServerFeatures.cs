@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Tortevik.SqlServerMeta.BackupFile;
 
 namespace Tortevik.SqlServerMeta.ServerFeature
 {

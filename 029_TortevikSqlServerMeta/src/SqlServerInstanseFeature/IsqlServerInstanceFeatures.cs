@@ -1,4 +1,3 @@
-using Tortevik.SqlServerMeta.BackupFile;
 using Tortevik.SqlServerMeta.ServerFeature;
 
 namespace Tortevik.SqlServerMeta.SqlServerInstanseFeature

@@ -1,6 +1,5 @@
 using System;
 using Tortevik.SqlServerMeta.ServerFeature;
-using Tortevik.SqlServerMeta.ServerFeature.Mysql;
 using Tortevik.SqlServerMeta.ServerFeature.Postgresql;
 
 namespace Tortevik.SqlServerMeta.ServerFeature.Ext

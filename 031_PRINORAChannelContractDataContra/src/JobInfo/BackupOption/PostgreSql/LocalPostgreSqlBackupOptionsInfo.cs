@@ -4,7 +4,7 @@ using Tortevik.SqlServerMeta;
 namespace PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql
 {
     [DataContract]
-    public class LocalPostgreSqlBackupOptionsInfo : BaseBackupOptionsInfo
+    public class LocalPostgreSqlBackupOptionsInfo : BaseBackupOptionInfo
     {
         /// <summary>
         /// Extra arguments for the PostgreSQL backup tool, given as a single string.

@@ -2,7 +2,7 @@ namespace PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql
 {
     using System.Runtime.Serialization;
 
-    using DorneDex.Tools.BackupOptions;
+    using Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting;
 
     /// <summary>
     /// Data contract carried over WCF; members are matched by name, so renaming a property (even
