@@ -20,7 +20,7 @@ namespace Net.Tortevik.DorneDex.Messages.Client.Core
 
         public NetActionCompletedEventArgs(NetException exception)
         {
-            ActionResult = NetActionResult.Failure;
+            ActionResult = NetActionResult.Failed;
             Error = exception;
         }
 

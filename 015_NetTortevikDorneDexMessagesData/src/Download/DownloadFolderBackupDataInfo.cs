@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
+using Net.Tortevik.DorneDex.Messages.Data.Defs;
 using Net.Tortevik.DorneDex.Messages.Data.Credentials;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
 using Net.Tortevik.DorneDex.Messages.Data.Serialization;
@@ -26,7 +27,7 @@ namespace Net.Tortevik.DorneDex.Messages.Data.Download
 
 		private static void InitializeInstance(DownloadFolderBackupDataInfo value)
 		{
-			value.MessageType = MessageTypes.FolderDownload;
+			value.MessageType = MessageTypes.DownloadBackupFolder;
 		}
 
 		[DataMember]

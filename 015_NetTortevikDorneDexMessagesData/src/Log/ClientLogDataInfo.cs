@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
+using Net.Tortevik.DorneDex.Messages.Data.Defs;
 using Net.Tortevik.DorneDex.Messages.Data.Serialization;
 
 namespace Net.Tortevik.DorneDex.Messages.Data.Log
@@ -16,7 +17,7 @@ namespace Net.Tortevik.DorneDex.Messages.Data.Log
 
 		private static void InitializeInstance(ClientLogDataInfo info)
 		{
-			info.MessageType = MessageTypes.ClientLog;
+			info.MessageType = MessageTypes.LogUpdate;
 		}
 
 		/// <summary>

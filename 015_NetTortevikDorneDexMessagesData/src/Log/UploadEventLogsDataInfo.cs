@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
+using Net.Tortevik.DorneDex.Messages.Data.Defs;
 using Net.Tortevik.DorneDex.Messages.Data.Serialization;
 
 namespace Net.Tortevik.DorneDex.Messages.Data.Log
@@ -22,7 +23,7 @@ namespace Net.Tortevik.DorneDex.Messages.Data.Log
 		private static void InitializeInstance(UploadEventLogsDataInfo info)
 		{
 			// MessageType is SaveEventLogs, not a name matching this class.
-			info.MessageType = MessageTypes.SaveEventLogs;
+			info.MessageType = MessageTypes.UploadEventLogs;
 			info.LogName = LogName_default;
 			info.Count = Count_default;
 		}

@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
+using Net.Tortevik.DorneDex.Messages.Data.Defs;
 using Net.Tortevik.DorneDex.Messages.Data.Serialization;
 
 namespace Net.Tortevik.DorneDex.Messages.Data.Logging

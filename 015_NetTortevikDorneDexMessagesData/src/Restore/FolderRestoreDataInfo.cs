@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
+using Net.Tortevik.DorneDex.Messages.Data.Defs;
 using Net.Tortevik.DorneDex.Messages.Data.Credentials;
 using Net.Tortevik.DorneDex.Messages.Data.Destination.Transit;
 using Net.Tortevik.DorneDex.Messages.Data.Serialization;
@@ -27,7 +28,7 @@ namespace Net.Tortevik.DorneDex.Messages.Data.Restore
 
 		private static void InitializeInstance(FolderRestoreDataInfo value)
 		{
-			value.MessageType = MessageTypes.FolderRestore;
+			value.MessageType = MessageTypes.RestoreFolder;
 		}
 
 		public override short MessageType { get; set; }

@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
+using Net.Tortevik.DorneDex.Messages.Data.Defs;
 using Net.Tortevik.DorneDex.Messages.Data.Serialization;
 
 namespace Net.Tortevik.DorneDex.Messages.Data.Restore
@@ -24,7 +25,7 @@ namespace Net.Tortevik.DorneDex.Messages.Data.Restore
 
 		private static void InitializeInstance(RestoreCancelDataInfo value)
 		{
-			value.MessageType = MessageTypes.RestoreCancel;
+			value.MessageType = MessageTypes.CancelRestoreObject;
 		}
 
 		[DataMember]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
+using Net.Tortevik.DorneDex.Messages.Data.Defs;
 using Net.Tortevik.DorneDex.Messages.Data.Credentials;
 using Net.Tortevik.DorneDex.Messages.Data.Destination.Transit;
 using Net.Tortevik.DorneDex.Messages.Data.Serialization;
@@ -33,7 +34,7 @@ namespace Net.Tortevik.DorneDex.Messages.Data.Restore
 
 		private static void InitializeInstance(RestoreDataInfo value)
 		{
-			value.MessageType = MessageTypes.Restore;
+			value.MessageType = MessageTypes.RestoreDatabase;
 		}
 
 		public override short MessageType { get; set; }

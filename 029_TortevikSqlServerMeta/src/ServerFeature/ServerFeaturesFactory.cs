@@ -43,7 +43,7 @@ namespace Tortevik.SqlServerMeta.ServerFeature
         public static IEnumerable<ISqlServerFeatures> GetAllServerFeatureses()
         {
             // EmptyServer is skipped because GetServerFeatures would throw for it.
-            var values = Enum.GetValues(typeof(ServerType)).Cast<ServerType>().Where(p => p != ServerType.EmptyServer);
+            var values = Enum.GetValues(typeof(ServerType)).Cast<ServerType>().Where(p => p != ServerType.Undefined);
             foreach (var serverType in values)
             {
                 yield return GetServerFeatures(serverType);
