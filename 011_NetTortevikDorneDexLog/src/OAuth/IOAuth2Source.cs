@@ -1,6 +1,4 @@
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
-using Net.Tortevik.Messages.Client.Core;
-using PRINORA.Defs.Provider;
 using System.ServiceModel;
 
 namespace Net.Tortevik.DorneDex.Log.OAuth

@@ -5,17 +5,13 @@ using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Routines;
-using Net.Tortevik.DorneDex.Log.Routines.EvaluateBackupType;
 using Net.Tortevik.DorneDex.Log.Prinora;
 using Net.Tortevik.DorneDex.Log.Prinora.License;
 using Net.Tortevik.DorneDex.Log.Prinora.SubscriptionFeature;
-using Net.Tortevik.DorneDex.Log.Trace.SendJobRunsTooLongAlert;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
 using Net.Tortevik.DorneDex.Messages.Data.Job;
 using Net.Tortevik.PRINORA.Defs.Def;
 using Net.Tortevik.DorneDex.Log.RestoreJob;
-using Net.Tortevik.DorneDex.Messages.Data.WebLog;
-using Net.Tortevik.DorneDex.Messages.Data.ImportJob;
 
 namespace Net.Tortevik.DorneDex.Log.Trace
 {
