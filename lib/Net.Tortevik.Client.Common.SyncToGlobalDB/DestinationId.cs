@@ -2,30 +2,41 @@ using System.Runtime.Serialization;
 
 namespace Net.Tortevik.Client.Common.SyncToGlobalDB
 {
-    /// <summary>
-    /// Local and global id of a row of the [Destination] table of the settings database.
-    /// </summary>
-    [DataContract]
-    public class DestinationId : DoubleId<int>
-    {
-        public DestinationId()
-        {
-        }
+	/// <summary>
+	/// Local and global id of a destination (table [Destination]).
+	/// </summary>
+	[DataContract]
+	public class DestinationId : DoubleId<int>
+	{
+		#region Constructors
+		public DestinationId()
+		{
+		}
 
-        public DestinationId(int localId) : base(localId)
-        {
-        }
+		public DestinationId(int localId) : base(localId)
+		{
+		}
 
-        public DestinationId(int localId, int globalId) : base(localId, globalId)
-        {
-        }
+		public DestinationId(int localId, int globalId) : base(localId, globalId)
+		{
+		}
+		#endregion
 
-        public override string SqlTableName => "Destination";
+		#region Properties
+		public override string SqlTableName
+		{
+			get { return "Destination"; }
+		}
 
-        public override string SqlLocalIdField => "DestinationId";
+		public override string SqlLocalIdField
+		{
+			get { return "DestinationId"; }
+		}
 
-        public override string SqlGlobalIdField => "DestinationGlobalId";
-
-        public override string SqlVersionField => "Version";
-    }
+		public override string SqlGlobalIdField
+		{
+			get { return "DestinationGlobalId"; }
+		}
+		#endregion
+	}
 }

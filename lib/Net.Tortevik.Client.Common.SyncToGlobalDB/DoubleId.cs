@@ -1,105 +1,128 @@
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.Runtime.Serialization;
 
 namespace Net.Tortevik.Client.Common.SyncToGlobalDB
 {
-    /// <summary>
-    /// The id of a record known by two numbers: its id in the local settings database and its id
-    /// in the global (web) database. A default value (0) of either means "not known yet";
-    /// SyncToLocalDb fills in the missing one from the table named by the Sql* members.
-    /// </summary>
-    [DataContract]
-    public abstract class DoubleId<T> : IEquatable<DoubleId<T>>
-        where T : IComparable, IConvertible
-    {
-        protected DoubleId()
-        {
-        }
+	/// <summary>
+	/// An identifier that a record has twice: its id in the agent's own database (LocalId) and its
+	/// id in the global database of the web service (GlobalId). A default(T) value means "not set".
+	/// Each kind of id names the table and columns where the two are kept side by side, so that
+	/// DoubleIdExt.SyncToLocalDb can fill in the missing one.
+	/// </summary>
+	[DataContract]
+	public abstract class DoubleId<T>
+		where T : IComparable, IConvertible
+	{
+		#region Fields
+		private T globalId;
+		#endregion
 
-        protected DoubleId(T localId)
-        {
-            LocalId = localId;
-        }
+		#region Constructors
+		protected DoubleId()
+		{
+		}
 
-        protected DoubleId(T localId, T globalId)
-        {
-            LocalId = localId;
-            GlobalId = globalId;
-        }
+		protected DoubleId(T localId)
+		{
+			LocalId = localId;
+		}
 
-        [DataMember]
-        public T LocalId { get; set; }
+		protected DoubleId(T localId, T globalId)
+		{
+			LocalId = localId;
+			this.globalId = globalId;
+		}
+		#endregion
 
-        [DataMember]
-        public T GlobalId { get; set; }
+		#region Properties
+		[DataMember]
+		public T LocalId { get; set; }
 
-        public bool HasLocalId => !IsEmptyValue(LocalId);
+		[DataMember]
+		public T GlobalId
+		{
+			get { return globalId; }
+			set { globalId = value; }
+		}
 
-        public bool HasGlobalId => !IsEmptyValue(GlobalId);
+		/// <summary>Table that holds both ids.</summary>
+		public abstract string SqlTableName { get; }
 
-        /// <summary>True when neither id is known.</summary>
-        public bool IsEmpty => !HasLocalId && !HasGlobalId;
+		/// <summary>Column of the local id.</summary>
+		public abstract string SqlLocalIdField { get; }
 
-        /// <summary>The global id as it is stored, 0 when it is not known yet.</summary>
-        public T GetRawGlobalId() => GlobalId;
+		/// <summary>Column of the global id.</summary>
+		public abstract string SqlGlobalIdField { get; }
 
-        /// <summary>Table of the local settings database that holds both ids.</summary>
-        public abstract string SqlTableName { get; }
+		/// <summary>Column of the record's version; null or empty when the table has none.</summary>
+		public virtual string SqlVersionField
+		{
+			get { return null; }
+		}
 
-        public abstract string SqlLocalIdField { get; }
+		/// <summary>True when neither id is set.</summary>
+		public bool IsEmpty
+		{
+			get { return IsDefault(LocalId) && IsDefault(globalId); }
+		}
+		#endregion
 
-        public abstract string SqlGlobalIdField { get; }
+		#region Methods
+		/// <summary>
+		/// The global id as it is stored, default(T) when it was never set.
+		/// </summary>
+		public T GetRawGlobalId()
+		{
+			return globalId;
+		}
 
-        /// <summary>
-        /// A version column: when set, a lookup takes the newest row of several with the same id.
-        /// </summary>
-        public virtual string SqlVersionField => null;
+		/// <summary>
+		/// Turns a value read from the database into T; DBNull and null give default(T).
+		/// </summary>
+		public static T Convert(object value)
+		{
+			if (value == null || value is DBNull)
+				return default(T);
+			if (value is T t)
+				return t;
+			return (T)System.Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+		}
 
-        /// <summary>Converts a value read from the database (long, int, string...) to T.</summary>
-        public static T Convert(object value)
-        {
-            if (value == null || value is DBNull)
-                return default(T);
-            return (T)System.Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
-        }
+		protected static bool IsDefault(T value)
+		{
+			return value == null || value.CompareTo(default(T)) == 0;
+		}
 
-        protected static bool IsEmptyValue(T value) => value == null || value.CompareTo(default(T)) == 0;
+		/// <summary>
+		/// Two ids of the same kind name the same record when their local ids are both set and
+		/// equal, or else when their global ids are both set and equal.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			if (ReferenceEquals(this, obj))
+				return true;
+			var other = obj as DoubleId<T>;
+			if (other == null || other.GetType() != GetType())
+				return false;
+			if (!IsDefault(LocalId) && !IsDefault(other.LocalId))
+				return LocalId.CompareTo(other.LocalId) == 0;
+			if (!IsDefault(globalId) && !IsDefault(other.globalId))
+				return globalId.CompareTo(other.globalId) == 0;
+			return IsEmpty && other.IsEmpty;
+		}
 
-        /// <summary>
-        /// Two ids are the same record when their local ids are both known and equal, or, when a
-        /// local id is missing, their global ids are both known and equal.
-        /// </summary>
-        public bool Equals(DoubleId<T> other)
-        {
-            if (ReferenceEquals(other, null))
-                return false;
-            if (ReferenceEquals(this, other))
-                return true;
-            if (other.GetType() != GetType())
-                return false;
-            if (HasLocalId && other.HasLocalId)
-                return LocalId.CompareTo(other.LocalId) == 0;
-            if (HasGlobalId && other.HasGlobalId)
-                return GlobalId.CompareTo(other.GlobalId) == 0;
-            return IsEmpty && other.IsEmpty;
-        }
+		/// <summary>
+		/// Equal ids may match through either id, so the hash can only come from the kind.
+		/// </summary>
+		public override int GetHashCode()
+		{
+			return GetType().GetHashCode();
+		}
 
-        public override bool Equals(object obj) => Equals(obj as DoubleId<T>);
-
-        /// <summary>
-        /// Only the type takes part: two equal ids may know different halves of the pair, so no
-        /// half can make the hash.
-        /// </summary>
-        public override int GetHashCode() => GetType().GetHashCode();
-
-        public static bool operator ==(DoubleId<T> left, DoubleId<T> right)
-            => ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals(right);
-
-        public static bool operator !=(DoubleId<T> left, DoubleId<T> right) => !(left == right);
-
-        public override string ToString()
-            => string.Format(CultureInfo.InvariantCulture, "{0}/{1}", LocalId, GlobalId);
-    }
+		public override string ToString()
+		{
+			return string.Format("{0}/{1}", LocalId, globalId);
+		}
+		#endregion
+	}
 }
