@@ -1,0 +1,23 @@
+namespace Net.Tortevik.DorneDex.Web.Client.AccountContent
+{
+	/// <summary>
+	/// Data contract of the web service (AccountContent): AgentShortInfo.
+	/// </summary>
+	[System.Runtime.Serialization.DataContract(Name = "AgentShortInfo", Namespace = "http://schemas.datacontract.org/2004/07/Net.Tortevik.DorneDex.Messages.Client.Sql.Content")]
+	public partial class AgentShortInfo : System.Runtime.Serialization.IExtensibleDataObject
+	{
+		public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int AgentId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string AgentName { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool IsActive { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool IsDeleted { get; set; }
+	}
+}

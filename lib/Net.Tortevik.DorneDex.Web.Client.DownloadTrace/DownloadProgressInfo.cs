@@ -1,0 +1,26 @@
+namespace Net.Tortevik.DorneDex.Web.Client.DownloadTrace
+{
+	/// <summary>
+	/// Data contract of the web service (DownloadTrace): DownloadProgressInfo.
+	/// </summary>
+	[System.Runtime.Serialization.DataContract(Name = "DownloadProgressInfo", Namespace = "http://schemas.datacontract.org/2004/07/Net.Tortevik.DorneDex.Messages.Client.Sql.Download")]
+	public partial class DownloadProgressInfo : System.Runtime.Serialization.IExtensibleDataObject
+	{
+		public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public long DownloadId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public long BackupObjectId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public long? TotalSize { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public long ProgressSize { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public DownloadFileProgressInfo[] Files { get; set; }
+	}
+}

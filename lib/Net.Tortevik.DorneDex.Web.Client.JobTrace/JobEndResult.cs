@@ -1,0 +1,17 @@
+namespace Net.Tortevik.DorneDex.Web.Client.JobTrace
+{
+	/// <summary>
+	/// Data contract of the web service (JobTrace): JobEndResult.
+	/// </summary>
+	[System.Runtime.Serialization.DataContract(Name = "JobEndResult", Namespace = "http://schemas.datacontract.org/2004/07/Net.Tortevik.DorneDex.Messages.Client.Sql.Backup")]
+	public partial class JobEndResult : System.Runtime.Serialization.IExtensibleDataObject
+	{
+		public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public JobEndStatusResult StatusResult { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string ExceptionMessage { get; set; }
+	}
+}

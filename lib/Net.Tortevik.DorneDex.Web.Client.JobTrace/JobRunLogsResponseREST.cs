@@ -1,0 +1,10 @@
+namespace Net.Tortevik.DorneDex.Web.Client.JobTrace
+{
+	/// <summary>
+	/// Data contract of the web service (JobTrace): JobRunLogsResponseREST.
+	/// </summary>
+	[System.Runtime.Serialization.DataContract(Name = "JobRunLogsResponseREST", Namespace = "http://schemas.datacontract.org/2004/07/Net.Tortevik.DorneDex.Web.Messages.Client.Contract")]
+	public partial class JobRunLogsResponseREST : RestResponseOfJobBackupLogsResponsebOqN8xRA
+	{
+	}
+}

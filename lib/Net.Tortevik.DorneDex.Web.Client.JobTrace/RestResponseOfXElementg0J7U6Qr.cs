@@ -1,0 +1,20 @@
+namespace Net.Tortevik.DorneDex.Web.Client.JobTrace
+{
+	/// <summary>
+	/// Answer of a web service call: success flag, error message and the System.Xml.Linq.XElement it returned.
+	/// </summary>
+	[System.Runtime.Serialization.DataContract(Name = "RestResponseOfXElementg0J7U6Qr", Namespace = "http://schemas.datacontract.org/2004/07/Net.Tortevik.DorneDex.Web.Messages.Client.Contract")]
+	public partial class RestResponseOfXElementg0J7U6Qr : System.Runtime.Serialization.IExtensibleDataObject
+	{
+		public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool IsSuccess { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string ErrorMessage { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Xml.Linq.XElement Data { get; set; }
+	}
+}

@@ -1,0 +1,26 @@
+namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
+{
+	/// <summary>
+	/// Data contract of the web service (PrinoraAppError): JobErrorDto.
+	/// </summary>
+	[System.Runtime.Serialization.DataContract(Name = "JobErrorDto", Namespace = "http://schemas.datacontract.org/2004/07/Net.Tortevik.DorneDex.Messages.Client.Sql.Content")]
+	public partial class JobErrorDto : System.Runtime.Serialization.IExtensibleDataObject
+	{
+		public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Guid InstallationId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int JobId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string Message { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string Hash { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.DateTime CreatedAt { get; set; }
+	}
+}

@@ -1,0 +1,14 @@
+namespace Net.Tortevik.DorneDex.Web.Client.RestoreTrace
+{
+	/// <summary>
+	/// Data contract of the web service (RestoreTrace): RestoreItemRequest.
+	/// </summary>
+	[System.Runtime.Serialization.DataContract(Name = "RestoreItemRequest", Namespace = "http://schemas.datacontract.org/2004/07/Net.Tortevik.DorneDex.Messages.Client.Sql.Restore")]
+	public partial class RestoreItemRequest : System.Runtime.Serialization.IExtensibleDataObject
+	{
+		public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public long RestoreId { get; set; }
+	}
+}
