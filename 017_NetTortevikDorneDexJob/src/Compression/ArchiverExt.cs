@@ -1,8 +1,5 @@
 using System.IO;
-using Net.Tortevik.DorneDex.Compression;
-using PRINORA.Defs.Execution;
 using Xceed.Compression;
-using Xceed.FileSystem;
 
 namespace Net.Tortevik.DorneDex.Job.Compression
 {
@@ -21,7 +18,7 @@ namespace Net.Tortevik.DorneDex.Job.Compression
 
 
             // compression is switched off or disabled
-            if (compressionLevel == CompressionLevel.NoCompression ||
+            if (compressionLevel == CompressionLevel.None ||
                 (enabled.HasValue && !enabled.Value))
             {
                 // check for file size

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Net.Tortevik.DorneDex.Job.Business.Common.Job.Sql;
-using Net.Tortevik.DorneDex.Tools.String;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.Selectors
 {
