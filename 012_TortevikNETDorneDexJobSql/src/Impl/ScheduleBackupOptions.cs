@@ -15,7 +15,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
         /// <summary>
         /// Default scedule type is Daily.
         /// </summary>        
-        public const ScheduleType DefaultScheduleType = ScheduleType.Daily;
+        public const ScheduleType DefaultScheduleType = ScheduleType.Direct;
         private int _interval;
         private string _cron;
 

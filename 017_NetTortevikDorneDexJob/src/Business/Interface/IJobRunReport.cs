@@ -33,6 +33,6 @@ namespace Net.Tortevik.DorneDex.Job.Business.Interface
         /// Key is the destination index, as in UploadedDestinationMetaFiles.
         /// </summary>
         Dictionary<int, List<DestinationMetaFileInfo>> DestinationsMetaFiles { get; }
-        List<(int destinationIndex, string remoteFilePath)> UploadedDestinationMetaFiles { get; }
+        List<(int destinationId, string fileName)> UploadedDestinationMetaFiles { get; }
     }
 }

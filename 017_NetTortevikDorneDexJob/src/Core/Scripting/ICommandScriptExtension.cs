@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Xml.Serialization;
- using Net.Tortevik.DorneDex.Job.Business.Backup;
 
 namespace Net.Tortevik.DorneDex.Job.Core.Scripting
 {

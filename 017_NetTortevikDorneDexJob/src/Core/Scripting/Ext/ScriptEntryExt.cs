@@ -1,7 +1,4 @@
 using Net.Tortevik.DorneDex.Client.Resources.Data;
-using Net.Tortevik.DorneDex.Job.Business.Entity.Data;
-using Net.Tortevik.DorneDex.Scripting;
-using DorneDex.Sql.Data.Schema;
 using Strings = Net.Tortevik.DorneDex.Client.Resources.Data.Strings;
 
 namespace Net.Tortevik.DorneDex.Job.Core.Scripting.Ext
