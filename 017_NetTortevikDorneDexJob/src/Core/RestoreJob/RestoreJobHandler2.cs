@@ -88,7 +88,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
             }
 
             // Only Normal jobs can keep files. Log shipping always works in temporary folders.
-            _keepLocalFile = _jobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.Normal
+            _keepLocalFile = _jobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.Restore
                              && _jobInfo.RestoreJobOptions.RestoreJobScheduleOptions.KeepFilesLocal;
 
             var tempFolder = WorkingFolders.GetCommonBackupFolder(null, null);
@@ -208,7 +208,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
         /// </summary>
         private void CheckKeepedFiles()
         {
-            if (_jobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.Normal)
+            if (_jobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.Restore)
             {
                 IEnumerable<string> restoreObjects;
                 switch (_jobInfo.RestoreOperationType)

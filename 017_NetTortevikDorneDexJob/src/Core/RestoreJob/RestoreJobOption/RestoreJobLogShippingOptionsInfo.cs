@@ -19,11 +19,11 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.RestoreJobOption
         private TimeSpan _notifyMeInterval;
 
         [XmlAttribute("LogShippingType")]
-        [XmlDefaultValue(LogShippingType.Standby)]
+        [XmlDefaultValue(LogShippingType.StandByReadOnly)]
         public LogShippingType LogShippingType
         {
             // An unset mode reads as Standby.
-            get { return _logShippingType ?? LogShippingType.Standby; }
+            get { return _logShippingType ?? LogShippingType.StandByReadOnly; }
             set
             {
                 if (_logShippingType != value)

@@ -19,7 +19,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.RestoreJobOption
         private volatile RestoreJobLogShippingOptionsInfo _restoreJobLogShippingOptions;
 
         [XmlAttribute("RestoreJobType")]
-        [XmlDefaultValue(RestoreJobType.SingleRestoreJob)]
+        [XmlDefaultValue(RestoreJobType.Restore)]
         public RestoreJobType RestoreJobType
         {
             // An unset restore type reads as the enum's zero value.
