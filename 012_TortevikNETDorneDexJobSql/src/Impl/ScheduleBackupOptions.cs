@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using Net.Tortevik.DorneDex.Job.Annotations;
 using Net.Tortevik.DorneDex.Job.Core;
+using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 {

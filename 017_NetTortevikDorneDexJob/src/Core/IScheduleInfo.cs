@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Net.Tortevik.DorneDex.Job.Business.Common.Job;
-using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
 
 namespace Net.Tortevik.DorneDex.Job.Core
 {

@@ -1,3 +1,4 @@
+using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Destination.Core;
 
 namespace Net.Tortevik.DorneDex.Job.Core

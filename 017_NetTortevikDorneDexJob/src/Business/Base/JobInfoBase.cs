@@ -24,17 +24,6 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using Net.Tortevik.DorneDex.Log.ClientContent;
 using ICollection = System.Collections.ICollection;
-using JobType = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
-using IFolderBackupInfo = Net.Tortevik.DorneDex.Job.Business.Interface.IFolderBackupInfo;
-using LocalStorageMethod = Net.Tortevik.DorneDex.Job.Business.Common.Job.LocalStorageMethod;
-using OutputFileFormat = Net.Tortevik.DorneDex.Job.Business.Common.Job.OutputFileFormat;
-using ICompressionInfo = Net.Tortevik.DorneDex.Job.Business.Interface.ICompressionInfo;
-using JobDestinationData = Net.Tortevik.DorneDex.Job.Business.Common.Destination.JobDestinationData;
-using IJobInfo = Net.Tortevik.DorneDex.Job.Business.Interface.IJobInfo;
-using IScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Interface.IScheduleInfo;
-using ISchedulePointInfo = Net.Tortevik.DorneDex.Job.Business.Interface.ISchedulePointInfo;
-using IEmailInfo = Net.Tortevik.DorneDex.Job.Business.Interface.IEmailInfo;
-using IDatabaseBackupInfo = Net.Tortevik.DorneDex.Job.Business.Interface.IDatabaseBackupInfo;
 
 
 namespace Net.Tortevik.DorneDex.Job.Business.Base

@@ -6,9 +6,6 @@ using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Job.Core.Base;
 using Net.Tortevik.DorneDex.Job.Core.Scripting;
 using Net.Tortevik.DorneDex.Job.Core.Triggers;
-using LocalStorageMethod = Net.Tortevik.DorneDex.Job.Business.Common.Job.LocalStorageMethod;
-using OutputFileFormat = Net.Tortevik.DorneDex.Job.Business.Common.Job.OutputFileFormat;
-using JobDestinationData = Net.Tortevik.DorneDex.Job.Business.Common.Destination.JobDestinationData;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Interface
 {

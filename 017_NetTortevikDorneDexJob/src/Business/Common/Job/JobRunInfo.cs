@@ -4,8 +4,6 @@ using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Log.Core;
 using System.Threading;
 using Net.Tortevik.DorneDex.Job.Core;
-using IJobRunInfo = Net.Tortevik.DorneDex.Job.Business.Interface.IJobRunInfo;
-using IDbBackupType = Net.Tortevik.DorneDex.Job.Business.Interface.IDbBackupType;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Common.Job
 {
