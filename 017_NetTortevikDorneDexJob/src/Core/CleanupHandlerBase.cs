@@ -8,6 +8,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
   using Net.Tortevik.Client.Common;
   using Net.Tortevik.DorneDex.Defs.Messages;
   using Net.Tortevik.DorneDex.Destination.Core;
+  using Net.Tortevik.DorneDex.Job.Business.Interface;
   using Net.Tortevik.DorneDex.Log.Core;
   using Net.Tortevik.DorneDex.Log.Utils;
 
@@ -31,7 +32,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
 
     #region ICleanuHandler Members
 
-    public IEnumerable<string> BackupExtensions { get { return this.DoGetBackupExtensions(); } }
+    public IEnumerable<string> BackupExtensionPatterns { get { return this.DoGetBackupExtensions(); } }
     public Func<ICleanupHandler> CreateAlternateHandler { get { return null; } }
 
     #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Net.Tortevik.DorneDex.Job.Business.Interface;
 
 namespace Net.Tortevik.DorneDex.Job.Core
 {
