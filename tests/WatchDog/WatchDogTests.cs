@@ -63,7 +63,7 @@ namespace Tests.WatchDog
 			{
 				Environment.SetEnvironmentVariable(ServiceControllerStandIn.EnvironmentVariable, null);
 				foreach (string line in File.Exists(starts) ? File.ReadAllLines(starts) : new string[0])
-					try { Process.GetProcessById(int.Parse(line.Split(' ')[0])).Kill(); } catch (ArgumentException) { }
+					try { Process.GetProcessById(int.Parse(line.Split(' ')[0])).Kill(); } catch { /* ended already */ }
 				Directory.Delete(dir, true);
 				File.Delete(Path.Combine(client, "LastWatchDogUpdateTime"));
 				File.Delete(Path.Combine(client, "ClientKey"));
