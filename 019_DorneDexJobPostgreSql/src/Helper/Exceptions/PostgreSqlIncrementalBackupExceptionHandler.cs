@@ -31,9 +31,9 @@ public static class PostgreSqlIncrementalBackupExceptionHandler
         {
             return new DorneDexException(
                 new ExceptionInfo(
-                    modName: "DBMS-POSTGRESQL",
-                    errorId: 11006,
-                    moreInfo: 11016),
+                    source: "DBMS-POSTGRESQL",
+                    id: 11006,
+                    category: 11016),
                 Strings.PostgreSql_WalSummarizationDisabledError,
                 ex);
         }
