@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using Net.Tortevik.DorneDex.Job.Annotations;
 using Net.Tortevik.DorneDex.Job.Core;
+using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 {
@@ -15,7 +16,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
         /// <summary>
         /// Default scedule type is Daily.
         /// </summary>        
-        public const ScheduleType DefaultScheduleType = ScheduleType.Daily;
+        public const ScheduleType DefaultScheduleType = ScheduleType.Direct;
         private int _interval;
         private string _cron;
 
