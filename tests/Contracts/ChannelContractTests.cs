@@ -76,6 +76,19 @@ namespace Tests.Contracts
 		}
 
 		[Fact]
+		public void Failures_TravelInsideTheResponse()
+		{
+			var failed = RoundTrip(new ResponseInfo<CredentialsShortInfo>(new InvalidOperationException("no server")));
+			var empty = RoundTrip(new ResponseInfo<CredentialsShortInfo>());
+
+			Assert.False(failed.IsSuccess);
+			Assert.Equal("no server", failed.Message);
+			Assert.Equal(typeof(InvalidOperationException).FullName, failed.ErrorType);
+			Assert.True(empty.IsSuccess);
+			Assert.Null(empty.Value);
+		}
+
+		[Fact]
 		public void JobCredentialsId_KeepsBothIds()
 		{
 			var received = RoundTrip(new JobCredentialsId(3, 503));
