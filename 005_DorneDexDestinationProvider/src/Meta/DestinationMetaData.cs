@@ -50,6 +50,10 @@ namespace DorneDex.Destination.Provider.Meta
 
             try
             {
+                // In this build every destination is compiled into the library itself.
+                var joined = JoinedType(ConfigurationClassName);
+                if (joined != null)
+                    return (IConfiguration)Activator.CreateInstance(joined);
                 // Loads the assembly from the resolved file path and creates the class by its full
                 // type name. Any failure, including a missing file, is rethrown wrapped in
                 // InvalidOperationException.
@@ -73,6 +77,9 @@ namespace DorneDex.Destination.Provider.Meta
 
             try
             {
+                var joined = JoinedType(JobDestinationInfoClassName);
+                if (joined != null)
+                    return (IJobDestinationInfo)Activator.CreateInstance(joined);
                 return (IJobDestinationInfo)Activator.CreateInstanceFrom(
                         TryFind(AssemblyFileName, RootPath, Path.Combine(RootPath, "bin")),
                         JobDestinationInfoClassName)
@@ -105,6 +112,10 @@ namespace DorneDex.Destination.Provider.Meta
                 return null;
             }
 
+            var joined = JoinedType(typeName);
+            if (joined != null)
+                return joined;
+
             try
             {
                 // This looks only in RootPath and never in "bin", unlike the Create methods, so a
@@ -117,6 +128,15 @@ namespace DorneDex.Destination.Provider.Meta
             {
                 throw new InvalidOperationException("Failed to load type", ex);
             }
+        }
+
+        /// <summary>
+        /// The class when it is compiled into the same assembly as this one (the parts joined into
+        /// one library), else null and the destination's own assembly file is used.
+        /// </summary>
+        private static Type JoinedType(string typeName)
+        {
+            return string.IsNullOrEmpty(typeName) ? null : typeof(DestinationMetaData).Assembly.GetType(typeName, false);
         }
 
         /// <summary>
