@@ -11,11 +11,11 @@ namespace Net.Tortevik.DorneDex.Log.ClientContent.Ext
         public static global::Tortevik.SqlServerMeta.ServerType EvaluateServerType(string server)
         {
             if (string.IsNullOrEmpty(server))
-                return global::Tortevik.SqlServerMeta.ServerType.Local;
+                return global::Tortevik.SqlServerMeta.ServerType.LocalSqlServer;
 
             return server.IndexOf("database.windows.net", StringComparison.InvariantCultureIgnoreCase) >= 0
-                ? global::Tortevik.SqlServerMeta.ServerType.Azure
-                : global::Tortevik.SqlServerMeta.ServerType.Local;
+                ? global::Tortevik.SqlServerMeta.ServerType.AzureSqlServer
+                : global::Tortevik.SqlServerMeta.ServerType.LocalSqlServer;
         }
     }
 }

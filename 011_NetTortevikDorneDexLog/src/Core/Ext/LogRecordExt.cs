@@ -42,9 +42,9 @@ namespace Net.Tortevik.DorneDex.Log.Core.Ext
                 case EventLogEntryType.Information:
                     return WinEventLogEntryType.Information;
                 case EventLogEntryType.FailureAudit:
-                    return WinEventLogEntryType.Failure;
+                    return WinEventLogEntryType.FailureAudit;
                 case EventLogEntryType.SuccessAudit:
-                    return WinEventLogEntryType.Success;
+                    return WinEventLogEntryType.SuccessAudit;
                 default:
                     return WinEventLogEntryType.Unknown;
             }

@@ -262,7 +262,7 @@ namespace Net.Tortevik.DorneDex.Log.Trace.Ext
                              {
                               LocalBackupId      = record.LocalBackupId,
                               BackupId    = record.BackupId,
-                              JobId       = new Client.Common.SyncToGlobalDB.JobId( record.LocalId, record.GlobalId ),
+                              JobId       = new global::Net.Tortevik.Client.Common.SyncToGlobalDB.JobId( record.LocalId, record.GlobalId ),
                               IsSuccess   = record.IsSuccess,
                               Status      = (BackupStatus) (record.BackupStatus ?? 0),
                               Size        = record.Size,
