@@ -52,7 +52,7 @@ namespace Xceed.Zip
 				zip.SaveProgress += (sender, e) => { if (token.IsCancellationRequested) e.Cancel = true; };
 				zip.Save();
 				token.ThrowIfCancellationRequested();
-				segments = zip.NumberOfSegmentsForMostRecentSave;
+				segments = zip.MaxOutputSegmentSize > 0 ? zip.NumberOfSegmentsForMostRecentSave : 1;
 			}
 			return VolumeNames(zipFileName, segments);
 		}
@@ -104,7 +104,11 @@ namespace Xceed.Zip
 		{
 			var names = new List<string>();
 			for (var i = 1; i < segments; i++)
-				names.Add(Path.ChangeExtension(zipFileName, ".z" + i.ToString("00")));
+			{
+				var volume = Path.ChangeExtension(zipFileName, ".z" + i.ToString("00"));
+				if (File.Exists(volume))
+					names.Add(volume);
+			}
 			names.Add(zipFileName);
 			return names.ToArray();
 		}
