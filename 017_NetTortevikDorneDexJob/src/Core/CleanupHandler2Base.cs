@@ -521,7 +521,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
             }
         }
 
-        public IEnumerable<string> BackupExtensions => DoGetBackupExtensions();
+        public IEnumerable<string> BackupExtensionPatterns => DoGetBackupExtensions();
         public Func<ICleanupHandler> CreateAlternateHandler { get; }
 
         /// <summary>

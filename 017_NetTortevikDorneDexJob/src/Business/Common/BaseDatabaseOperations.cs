@@ -246,7 +246,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common
         public abstract void RestoreDatabase(string dbName, Dictionary<FileInfo, ObjectType> restorePoint, IRestoreOptions restoreOptions, CancellationToken cancellationToken);
         public abstract void RestoreDatabase(string targetDatabaseName, IEnumerable<IRestorePointInfo> backups, IRestoreOptions restoreOptions, CancellationToken cancellationToken);
         public abstract void VerifyBackupFile(string pathToBackup, out string[] warningList, out string[] errorList, IDatabaseBackupOptions databaseBackupOptions, CancellationToken cancellationToken);
-        public abstract (string toolsVersion, string driverVersion) GetBackupToolsInfo();
+        public abstract (string, string) GetBackupToolsInfo();
 
         public abstract void RenameDb(string oldName, string newName);
 
@@ -320,7 +320,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common
         /// or DBNull, throws InvalidCastException. A null cast to a non-nullable value type throws
         /// NullReferenceException.
         /// </summary>
-        public IEnumerable<(T s0, T1 s1, T2 s2)> ExecuteQuery<T, T1, T2>(string script, Dictionary<string, object> preDefinedVariables)
+        public IEnumerable<(T, T1, T2)> ExecuteQuery<T, T1, T2>(string script, Dictionary<string, object> preDefinedVariables)
         {         
             return ExecuteParametersQuery(script, preDefinedVariables, new Type[] { typeof(T), typeof(T1), typeof(T2) }).Select(objects => ((T)objects[0], (T1)objects[1], (T2)objects[2]));
         }
