@@ -16,7 +16,6 @@ using Net.Tortevik.DorneDex.Log.Communication;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Messages.Data.Backup;
-using Net.Tortevik.DorneDex.Net.Messages.Client.Server.Message;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
