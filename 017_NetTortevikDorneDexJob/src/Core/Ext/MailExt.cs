@@ -2,6 +2,8 @@ using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Provider.Context;
+using BackupMailLogInfo = Net.Tortevik.DorneDex.Log.Core.BackupMailLogInfo;
+using SmtpInfo = Net.Tortevik.DorneDex.Log.Core.SmtpInfo;
 
 namespace Net.Tortevik.DorneDex.Job.Core.Ext
 {

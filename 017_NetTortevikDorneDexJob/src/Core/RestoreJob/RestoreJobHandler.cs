@@ -29,6 +29,7 @@ using Net.Tortevik.DorneDex.Tools.Files;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Tortevik.SqlServerMeta.ServerFeature;
 using DorneDex.Destination.Provider.Data;
+using BackupObjectShortInfo = Net.Tortevik.DorneDex.Log.Trace.BackupObjectShortInfo;
 
 namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
 {
