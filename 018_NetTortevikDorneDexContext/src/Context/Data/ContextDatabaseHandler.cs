@@ -4,13 +4,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Data.Common;
 using System.Data.SQLite;
-using Net.Tortevik.DorneDex.Context.Context.DefaultProfiles;
 using Net.Tortevik.DorneDex.Context.Properties;
-using Net.Tortevik.DorneDex.Job.IJobContext;
 using Net.Tortevik.DorneDex.Log.Core;
-using Net.Tortevik.DorneDex.Log.Data;
 using Net.Tortevik.DorneDex.Tools.Files;
-using Net.Tortevik.DorneDex.Tools.Settings;
 using NLog;
 using NLog.Fluent;
 

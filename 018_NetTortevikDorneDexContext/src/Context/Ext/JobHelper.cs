@@ -12,7 +12,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Ext
     using Log.ClientContent;
     using LogOnType = Job.Business.Common.Job.LogOnType;
 
-    public static class JobHelper
+    public static partial class JobHelper
     {
         /// <summary>
         /// Runs the action under the Windows account tied to the job. Returns false with a null
