@@ -12,6 +12,9 @@ namespace Net.Tortevik.DorneDex.Defs.Model
 		Debug = 0,
 
 		[EnumMember]
-		Trace = 1
+		Trace = 1,
+
+		[EnumMember]
+		Off = 2
 	}
 }

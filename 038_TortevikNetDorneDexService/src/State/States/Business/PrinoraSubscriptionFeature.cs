@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using PrinoraSubscriptionFeatureState = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.PrinoraSubscriptionFeatureState;
 
 namespace Tortevik.Net.DorneDex.Service.State.States.Business
 {
