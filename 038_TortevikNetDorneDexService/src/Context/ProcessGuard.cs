@@ -123,7 +123,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
               processId);
 
             var isKilled = await TryTerminateProcessAsync(processId, exePath, gracefulWaitTimeout, cancellationToken);
-            result = isKilled ? KillAfterStableResult.ProcessKilled : KillAfterStableResult.KillNotRequiredOrFailed;
+            result = isKilled ? KillAfterStableResult.Killed : KillAfterStableResult.FailedToKill;
           }
         }
       }

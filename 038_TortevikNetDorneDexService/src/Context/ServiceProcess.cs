@@ -215,7 +215,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 													var attachedProcess = x.Value;
 													var processType = attachedProcess.ProcessType;
 													// Config processes never count as a running backup.
-													if(processType == ProcessType.Config)
+													if(processType == ProcessType.ConfigProcess)
 													{
 														Log.Debug(
 																  "{0}. Skip config process. ProcessId: \"{1}\".",
@@ -238,7 +238,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 													// Matches only a backup action with an equal local
 													// backup id; a null id never matches, and a channel
 													// that throws counts as no match.
-													backupProcessExists = processAction == ProcessAction.Backup && localBackupIdeId.HasValue && localBackupIdeId.Value == localBackupId;
+													backupProcessExists = processAction == ProcessAction.RunJob && localBackupIdeId.HasValue && localBackupIdeId.Value == localBackupId;
 												}
 												catch(Exception e)
 												{
@@ -363,7 +363,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 			var result = false;
 			foreach(var process in Processes.Values)
 			{
-				if(process.ProcessType == ProcessType.Config)
+				if(process.ProcessType == ProcessType.ConfigProcess)
 					continue;
 				try
 				{
@@ -507,7 +507,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 								log.Debug( e, "{0}. Failed to ping the process.", nameof(CollectorWorkerOnDoWork) );
 								// Other failures remove only config processes; entries of other
 								// types stay until they are closed or unsubscribed.
-								if(process.Value.ProcessType == ProcessType.Config)
+								if(process.Value.ProcessType == ProcessType.ConfigProcess)
 									removeIds.Add( process.Key );
 							}
 
