@@ -1,0 +1,175 @@
+using System;
+using System.Reflection;
+using System.ServiceModel;
+using Net.Tortevik.BackupCore.XSerialization;
+using Net.Tortevik.Client.Common.SyncToGlobalDB;
+using Net.Tortevik.DorneDex.Context.Context.Data;
+using Net.Tortevik.DorneDex.Defs.AccountContent;
+using Net.Tortevik.DorneDex.Defs.Communication;
+using Net.Tortevik.DorneDex.Defs.Model;
+using Net.Tortevik.DorneDex.Defs.Service;
+using Net.Tortevik.DorneDex.Defs.Storage;
+using NLog;
+using Tortevik.Net.DorneDex.Service.Context;
+
+namespace Tortevik.Net.DorneDex.Service.Data
+{
+    /// <summary>
+    /// The configuration service the service hosts on its local channel (one instance for every
+    /// caller): the agent's identity, profile and version from the settings database, and the
+    /// network settings of the "Client" settings node.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    public class ConfigService : IConfigService
+    {
+        private static volatile ConfigService _current;
+        private readonly object _syncRoot = new object();
+        private volatile ConnectionSettings _connectionSettings;
+
+        public ConfigService(ServiceContext serviceContext)
+        {
+            ServiceContext = serviceContext ?? throw new ArgumentNullException(nameof(serviceContext));
+            _current = this;
+        }
+
+        public ServiceContext ServiceContext { get; }
+
+        /// <summary>
+        /// Whether the web service counts this agent as active (network mode).
+        /// </summary>
+        public bool IsActive { get; set; }
+
+        /// <summary>
+        /// The version of the service's program.
+        /// </summary>
+        public static ProductVersion GetStaticProductVersion()
+        {
+            var version = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
+            return new ProductVersion(version.Major, version.Minor, Math.Max(version.Build, 0), Math.Max(version.Revision, 0));
+        }
+
+        /// <summary>
+        /// Asks the web service for this agent: isLoaded when it knows the agent and counts it
+        /// active, isDeleted when the agent was removed there.
+        /// </summary>
+        public static void GetAgentStatus(out bool isLoaded, out bool isDeleted)
+        {
+            var service = _current ?? throw new InvalidOperationException("The configuration service is not started.");
+            var ident = service.ServiceContext.AgentIdentificator;
+            if (ident == null || ident.IsUnregistered)
+            {
+                isLoaded = false;
+                isDeleted = false;
+                return;
+            }
+            var info = service.ServiceContext.AccountContentService.GetShort(ident.AgentKey, ident.AgentId);
+            isDeleted = info != null && info.IsDeleted;
+            isLoaded = info != null && info.IsActive;
+        }
+
+        public ProductVersion GetProductVersion() => GetStaticProductVersion();
+
+        public AgentIdentificator GetAgentIdentificator() => ServiceContext.AgentIdentificator;
+
+        public void WriteAgentIdentificator(AgentIdentificator agentIdentificator, bool toOriginalDb = true, bool notify = true, bool removeEncryptionPassword = false)
+        {
+            if (agentIdentificator == null) throw new ArgumentNullException(nameof(agentIdentificator));
+            Log.Debug("{0}. Begin. {1}; ToOriginalDb: \"{2}\"; Notify: \"{3}\".", nameof(WriteAgentIdentificator), agentIdentificator, toOriginalDb, notify);
+            agentIdentificator.Save();
+            ServiceContext.SetAgentIdentificator(agentIdentificator, updateSiteInfo: notify);
+            Log.Debug("{0}. Return.", nameof(WriteAgentIdentificator));
+        }
+
+        public AgentProfile GetAgentProfile()
+        {
+            using (var dh = new ContextDatabaseHandler(ServiceContext.Handler))
+            {
+                return dh.Profile.LoadAgentProfile();
+            }
+        }
+
+        public void WriteAgentProfile(AgentProfile agentProfile, bool notify)
+        {
+            if (agentProfile == null) throw new ArgumentNullException(nameof(agentProfile));
+            using (var dh = new ContextDatabaseHandler(ServiceContext.Handler))
+            {
+                dh.Profile.SaveAgentProfile(agentProfile, notify);
+            }
+        }
+
+        public AgentConnectionShortInfo GetAgentConnectionShortInfo(long connectionId)
+        {
+            using (var dh = new ContextDatabaseHandler(ServiceContext.Handler))
+            {
+                return dh.ClientContent.GetAgentConnectionShortInfo(connectionId);
+            }
+        }
+
+        public JobId FindJobByName(string jobName)
+        {
+            using (var dh = new ContextDatabaseHandler(ServiceContext.Handler))
+            {
+                return dh.Jobs.FindJobByName(jobName);
+            }
+        }
+
+        public short? GetAlgorithmId(short defaultAlgorithmId)
+        {
+            using (var dh = new ContextDatabaseHandler(ServiceContext.Handler))
+            {
+                var value = dh.Profile.LoadAlgorithmId(defaultAlgorithmId);
+                return value.HasValue ? (short?)value.Value : defaultAlgorithmId;
+            }
+        }
+
+        /// <summary>
+        /// Command and SQL scripts are allowed only when the web service says the agent's jobs use
+        /// them; a local agent starts with neither.
+        /// </summary>
+        public AgentScriptsInfo GetAgentScriptsInfo()
+        {
+            return new AgentScriptsInfo();
+        }
+
+        /// <summary>
+        /// The network settings of the "Client" node ("ConnectionSettings"), or the defaults.
+        /// </summary>
+        public ConnectionSettings ConnectionSettings
+        {
+            get
+            {
+                if (_connectionSettings == null)
+                {
+                    lock (_syncRoot)
+                    {
+                        if (_connectionSettings == null)
+                            _connectionSettings = LoadConnectionSettings();
+                    }
+                }
+                return _connectionSettings;
+            }
+        }
+
+        public void ReloadConnectionSettings()
+        {
+            _connectionSettings = LoadConnectionSettings();
+        }
+
+        private static ConnectionSettings LoadConnectionSettings()
+        {
+            try
+            {
+                var content = new SettingsStorage().CreateNode("Client").GetString("ConnectionSettings");
+                if (!string.IsNullOrEmpty(content))
+                    return global::DorneDex.Destination.Provider.Data.XDataSerializer.LoadInstance<ConnectionSettings>(content, true) ?? ConnectionSettings.GetDefault();
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "{0}. Failed to read the connection settings.", nameof(LoadConnectionSettings));
+            }
+            return ConnectionSettings.GetDefault();
+        }
+
+        private static Logger Log => LogManager.GetCurrentClassLogger();
+    }
+}
