@@ -1,0 +1,52 @@
+using System.ServiceModel;
+using Net.Tortevik.Client.Common.SyncToGlobalDB;
+using Net.Tortevik.DorneDex.Defs.AccountContent;
+using Net.Tortevik.DorneDex.Defs.Model;
+
+namespace Net.Tortevik.DorneDex.Defs.Service
+{
+	/// <summary>
+	/// The configuration service of the back end, which the jobs, the command line and the desktop
+	/// apps reach over the local channel (LocalChannels.CreateConfigurationServiceFactory): the
+	/// agent's identity, profile and version, and look-ups in the settings database.
+	/// </summary>
+	[ServiceContract]
+	public interface IConfigService
+	{
+		[OperationContract]
+		ProductVersion GetProductVersion();
+
+		[OperationContract]
+		AgentIdentificator GetAgentIdentificator();
+
+		/// <summary>
+		/// Stores the agent's identity; <paramref name="notify"/> tells the services that watch it.
+		/// </summary>
+		[OperationContract]
+		void WriteAgentIdentificator(AgentIdentificator agentIdentificator, bool toOriginalDb = true, bool notify = true, bool removeEncryptionPassword = false);
+
+		[OperationContract]
+		AgentProfile GetAgentProfile();
+
+		[OperationContract]
+		void WriteAgentProfile(AgentProfile agentProfile, bool notify);
+
+		/// <summary>
+		/// The connection (job credentials) <paramref name="connectionId"/> and its agent, or null.
+		/// </summary>
+		[OperationContract]
+		AgentConnectionShortInfo GetAgentConnectionShortInfo(long connectionId);
+
+		/// <summary>
+		/// The id of the job named <paramref name="jobName"/>, or null.
+		/// </summary>
+		[OperationContract]
+		JobId FindJobByName(string jobName);
+
+		/// <summary>
+		/// The cleanup algorithm configured for the agent, given the one to use when none is.
+		/// </summary>
+		[OperationContract]
+		short? GetAlgorithmId(short defaultAlgorithmId);
+	}
+}
