@@ -6,12 +6,11 @@ namespace Net.Tortevik.DorneDex.Defs.Storage
 {
 	/// <summary>
 	/// Keeps settings as a folder tree under a root folder: a settings folder is a folder, a value
-	/// is a UTF-8 file named after it with the ".value" extension.
+	/// is a UTF-8 text file named after it (e.g. "Client/Language"), as the watchdog reads
+	/// "Client/LastWatchDogUpdateTime".
 	/// </summary>
 	public class FolderStorageHandler : IStorageHandler
 	{
-		private const string ValueExtension = ".value";
-
 		public FolderStorageHandler(string rootPath)
 		{
 			if (string.IsNullOrEmpty(rootPath))
@@ -82,6 +81,6 @@ namespace Net.Tortevik.DorneDex.Defs.Storage
 			return full;
 		}
 
-		private string ValueFile(string path) => GetFullPath(path) + ValueExtension;
+		private string ValueFile(string path) => GetFullPath(path);
 	}
 }
