@@ -16,6 +16,14 @@ namespace Net.Tortevik.DorneDex.Destination.Core
             Position = position;
         }
 
+        public FileUploadProgressEventArgs(IDestinationFolderInfo remoteFolder, LocalFileInfo localFile, long position, Upload.UploadStage uploadStage)
+            : this(remoteFolder, localFile?.FileInfo, position)
+        {
+            UploadStage = uploadStage;
+        }
+
+        public Upload.UploadStage UploadStage { get; }
+
         public IDestinationFolderInfo RemoteFolder { get; }
         public FileInfo LocalFile { get; }
         /// <summary>

@@ -1,7 +1,7 @@
 using System.IO;
-using Net.Tortevik.DorneDex.Destination.Core;
+using Net.Tortevik.DorneDex.Destination.Folder;
 
-namespace Net.Tortevik.DorneDex.Destination.Folder
+namespace Net.Tortevik.DorneDex.Destination.Core
 {
     public class LocalFileInfo: IDestinationFileInfo
     {

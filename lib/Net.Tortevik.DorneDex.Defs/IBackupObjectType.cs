@@ -1,0 +1,11 @@
+namespace Net.Tortevik.DorneDex.Defs
+{
+	/// <summary>
+	/// A kind of backup (full, differential, transaction log, folder, incremental; see
+	/// ObjectBackupType) that a job destination receives.
+	/// </summary>
+	public interface IBackupObjectType
+	{
+		byte BackupType { get; set; }
+	}
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Runtime.Serialization;
+using Net.Tortevik.DorneDex.Defs.Messages;
+
+namespace Net.Tortevik.DorneDex.Destination.Core
+{
+    /// <summary>
+    /// A failed destination operation, with the message code that identifies it (Info) and
+    /// whether trying the operation again may succeed (DestinationExt retries only then).
+    /// </summary>
+    [Serializable]
+    public class DestinationException : DorneDexException
+    {
+        public DestinationException(ExceptionInfo exceptionInfo, string message)
+            : this(exceptionInfo, message, null, false)
+        {
+        }
+
+        public DestinationException(ExceptionInfo exceptionInfo, string message, bool canRetry)
+            : this(exceptionInfo, message, null, canRetry)
+        {
+        }
+
+        public DestinationException(ExceptionInfo exceptionInfo, string message, Exception innerException)
+            : this(exceptionInfo, message, innerException, false)
+        {
+        }
+
+        public DestinationException(ExceptionInfo exceptionInfo, string message, Exception innerException, bool canRetry)
+            : base(exceptionInfo, message, innerException)
+        {
+            CanRetry = canRetry;
+        }
+
+        protected DestinationException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            CanRetry = info.GetBoolean(nameof(CanRetry));
+        }
+
+        public bool CanRetry { get; }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(CanRetry), CanRetry);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Net.Tortevik.DorneDex.Destination.Core
+{
+    public interface IDestinationFileAttributes
+    {
+        DateTime CreatedDateTime { get; }
+
+        DateTime UpdatedDateTime { get; }
+    }
+}
