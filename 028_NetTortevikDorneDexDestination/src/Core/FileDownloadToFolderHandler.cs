@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Net.Tortevik.DorneDex.Defs;
-using Net.Tortevik.DorneDex.Tools.IO;
 using NLog;
 
 namespace Net.Tortevik.DorneDex.Destination.Core

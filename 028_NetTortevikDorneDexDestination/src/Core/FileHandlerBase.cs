@@ -230,7 +230,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
 
             logger.Debug(@"{0}. Begin. Path: ""{1}"".", nameof(GetFolderByPath), path);
 
-            Destination.Logger.LogDebug(nameof(Strings.Dst_GetFolderByPath1), Parameters.Folder, path);
+            Destination.Logger.LogDebug(nameof(LogStrings.Dst_GetFolderByPath1), Parameters.Folder, path);
 
             // All remote operations go through Destination.InvokeFunction or InvokeAction, which
             // may retry by Connection.IsWithAttempts. Each error callback keeps a
@@ -257,7 +257,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
 
             logger.Debug(@"{0}. Begin. Path: ""{1}"".", nameof(CreateFolderByPath), path);
 
-            Destination.Logger.LogDebug(nameof(Strings.Dst_CreateFolderByPath1), Parameters.Folder, path);
+            Destination.Logger.LogDebug(nameof(LogStrings.Dst_CreateFolderByPath1), Parameters.Folder, path);
 
             var folder = Destination.InvokeFunction(DoCreateFolderByPath, path,
                 x =>
@@ -280,7 +280,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
             
             logger.Debug(@"{0}. Begin. Name: ""{1}"".", nameof(GetFolder), name);
 
-            Destination.Logger.LogDebug(nameof(Strings.Dst_GetFolder1), Parameters.Folder, name);
+            Destination.Logger.LogDebug(nameof(LogStrings.Dst_GetFolder1), Parameters.Folder, name);
 
             var folder = Destination.InvokeFunction(DoGetFolder, name,
                 x =>
@@ -344,7 +344,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
                         ? folder.Name
                         : folder.Path;
 
-                    Destination.Logger.LogInfo(nameof(Strings.Dst_SetCurrentFolder1), Parameters.Folder, folderName ?? string.Empty);
+                    Destination.Logger.LogInfo(nameof(LogStrings.Dst_SetCurrentFolder1), Parameters.Folder, folderName ?? string.Empty);
                 }
 
                 _currentFolder = folder;
@@ -373,7 +373,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
 
             logger.Debug(@"{0}. Begin. FileId: ""{1}"".", nameof(GetFileById), outId);
 
-            Destination.Logger.LogDebug(nameof(Strings.Dst_GetFile2), Parameters.RemoteFolder, string.Empty,
+            Destination.Logger.LogDebug(nameof(LogStrings.Dst_GetFile2), Parameters.RemoteFolder, string.Empty,
                                         Parameters.RemoteFile, outId);
 
             var file = Destination.InvokeFunction(DoGetFileById, outId,
@@ -401,7 +401,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
 
             logger.Debug(@"{0}. Begin. Folder: ""{1}""; FileName: ""{2}"".", nameof(GetFile), folder.Path, fileName);
 
-            Destination.Logger.LogDebug(nameof(Strings.Dst_GetFile2), Parameters.RemoteFolder, folder.Path,
+            Destination.Logger.LogDebug(nameof(LogStrings.Dst_GetFile2), Parameters.RemoteFolder, folder.Path,
                                         Parameters.RemoteFile, fileName);
 
             var file = Destination.InvokeFunction(DoGetFile, folder, fileName,
@@ -497,7 +497,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
                 throw new ArgumentException(string.Format(Strings.StringArgumentNullOrEmptyError1, nameof(remoteFileName)), nameof(remoteFileName));
             }
 
-            Destination.Logger.LogInfo(nameof(Strings.Dst_UploadFile3), Parameters.File, file.Name,
+            Destination.Logger.LogInfo(nameof(LogStrings.Dst_UploadFile3), Parameters.File, file.Name,
                                        Parameters.RemoteFile, remoteFileName,
                                        Parameters.RemoteFolder, folder.Path);
 
@@ -596,7 +596,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
                 @"{0}. Begin. LocalFolder: ""{1}""; RemoteFile: ""{2}"".",
                 nameof(DownloadFile), fileDouwnloadHandler.LocalDestinationName, fileDouwnloadHandler.FileInfo.Name);
 
-            Destination.Logger.LogDebug(nameof(Strings.Dst_DownloadFile2), Parameters.LocalFolder,
+            Destination.Logger.LogDebug(nameof(LogStrings.Dst_DownloadFile2), Parameters.LocalFolder,
                                         fileDouwnloadHandler.LocalDestinationName,
                                         Parameters.File, fileDouwnloadHandler.FileInfo.Name);
             
@@ -639,7 +639,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
 
             logger.Debug(@"{0}. Begin. RemoteFile: ""{1}"".", nameof(DeleteFile), file.Name);
 
-            Destination.Logger.LogDebug(nameof(Strings.Dst_DeleteFile1), Parameters.File, file.Name);
+            Destination.Logger.LogDebug(nameof(LogStrings.Dst_DeleteFile1), Parameters.File, file.Name);
 
             Destination.InvokeAction(
                 DoDeleteFile, file,
@@ -668,7 +668,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
 
             logger.Debug(@"{0}. Begin. Folder: ""{1}""; Mask: ""{2}""; ItemType: ""{3}"".", nameof(Search), folder, fileMask, itemType);
 
-            Destination.Logger.LogDebug(nameof(Strings.Dst_FileSearch2), Parameters.Folder, folder.Name, Parameters.SearchMask, fileMask);
+            Destination.Logger.LogDebug(nameof(LogStrings.Dst_FileSearch2), Parameters.Folder, folder.Name, Parameters.SearchMask, fileMask);
 
             var files = Destination.InvokeFunction(DoSearch, folder, fileMask, itemType,
                 x =>
@@ -691,7 +691,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
 
             logger.Debug(@"{0}. Begin. Mask: ""{1}""; ItemType: ""{2}"".", nameof(Search), fileMask, itemType);
 
-            Destination.Logger.LogDebug(nameof(Strings.Dst_FileSearch1), Parameters.SearchMask, fileMask);
+            Destination.Logger.LogDebug(nameof(LogStrings.Dst_FileSearch1), Parameters.SearchMask, fileMask);
 
             var files = Destination.InvokeFunction(DoSearch, fileMask, itemType,
                 x =>
@@ -715,7 +715,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
 
             logger.Debug(@"{0}. Begin. LocalFile: ""{1}""; RemoteFile: ""{2}"".", nameof(VerifyFile), localFile.FileInfo.FullName, file.Name);
             
-            Destination.Logger.LogInfo(nameof(Strings.Dst_VerifyFile2), Parameters.File, file.Name,
+            Destination.Logger.LogInfo(nameof(LogStrings.Dst_VerifyFile2), Parameters.File, file.Name,
                                        Parameters.LocalFile, localFile.FileInfo.Name);
 
             // MD5 verification is used only when the subclass overrides IsSupportedMd5CheckSum;

@@ -11,8 +11,6 @@ using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Destination.Folder.Network;
 using Net.Tortevik.DorneDex.Defs.Communication;
-using Net.Tortevik.DorneDex.Defs.Runtime;
-using Net.Tortevik.DorneDex.Tools.System;
 using Net.Tortevik.DorneDex.Defs.Messages;
 
 namespace Net.Tortevik.DorneDex.Destination.Folder

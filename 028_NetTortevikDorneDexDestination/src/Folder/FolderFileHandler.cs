@@ -10,6 +10,7 @@ using System.Threading;
 
 namespace Net.Tortevik.DorneDex.Destination.Folder
 {
+    using Defs = Net.Tortevik.DorneDex.Defs;
     /// <summary>
     /// Destination handler for a local folder or UNC share; every path is handled as a Windows path
     /// with a backslash separator.

@@ -10,6 +10,7 @@ using System.Threading;
 
 namespace  Net.Tortevik.DorneDex.Destination.Folder.Network
 {
+  using Defs = Net.Tortevik.DorneDex.Defs;
   /// <summary>
   /// Maps a share to a local drive through the mpr.dll connection API. Properties are set before
   /// MapDrive is called.
