@@ -5,6 +5,12 @@ namespace Net.Tortevik.DorneDex.Destination.Core
     /// </summary>
     public interface IDestinationFileInfo : IDestinationItemInfo
     {
+        /// <summary>
+        /// Identity of the file on destinations that address files by id (GetFileById); empty
+        /// elsewhere.
+        /// </summary>
+        string Id { get; }
+
         long Length { get; }
 
         IDestinationFileAttributes FileAttributes { get; }

@@ -8,10 +8,5 @@ namespace Net.Tortevik.DorneDex.Destination.Core
         DestinationItemType ItemType { get; }
 
         string Name { get; }
-
-        /// <summary>
-        /// Identity of the item on destinations that address items by id; empty elsewhere.
-        /// </summary>
-        string Id { get; }
     }
 }

@@ -12,6 +12,11 @@ namespace Net.Tortevik.DorneDex.Destination.Core
         string TempFolder { get; }
 
         /// <summary>
+        /// The product the job runs in.
+        /// </summary>
+        ProductInfo ProductInfo { get; }
+
+        /// <summary>
         /// Credentials of the job; used where a destination has none of its own (network folders).
         /// </summary>
         UserCredentials UserCredentials { get; }

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Net.Tortevik.DorneDex.Defs;
 using PRINORA.Channel.Contract.DataContract.Destination;
 
 namespace Net.Tortevik.DorneDex.Destination.Core

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using Net.Tortevik.DorneDex.Defs;
 using PRINORA.Channel.Contract.DataContract.Destination;
 
 namespace Net.Tortevik.DorneDex.Destination.Core

@@ -1,4 +1,4 @@
-namespace Net.Tortevik.DorneDex.Defs
+namespace Net.Tortevik.DorneDex.Destination.Core
 {
 	/// <summary>
 	/// A kind of backup (full, differential, transaction log, folder, incremental; see
