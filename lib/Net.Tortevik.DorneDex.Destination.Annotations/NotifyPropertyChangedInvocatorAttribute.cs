@@ -3,9 +3,10 @@ using System;
 namespace Net.Tortevik.DorneDex.Destination.Annotations
 {
     /// <summary>
-    /// Marks the method that raises PropertyChanged, whose argument names the changed property.
+    /// Marks the method that raises PropertyChanged; the optional parameter names the property's
+    /// parameter. Read by code analysis only.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = true)]
+    [AttributeUsage(AttributeTargets.Method)]
     public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
     {
         public NotifyPropertyChangedInvocatorAttribute()
@@ -17,6 +18,6 @@ namespace Net.Tortevik.DorneDex.Destination.Annotations
             ParameterName = parameterName;
         }
 
-        public string ParameterName { get; private set; }
+        public string ParameterName { get; }
     }
 }

@@ -1,12 +1,12 @@
 using System;
 using System.IO;
-using System.Security.Cryptography;
+using System.Linq;
+using Net.Tortevik.DorneDex.Tools.Security;
 
 namespace Net.Tortevik.DorneDex.Tools.CheckSumm
 {
 	/// <summary>
-	/// A local file with its MD5 checksum, computed once on first use, for comparing the file with
-	/// its uploaded copy.
+	/// A local file and its MD5 (lowercase hex), computed once, on first read.
 	/// </summary>
 	public class FileInfoHash
 	{
@@ -15,28 +15,30 @@ namespace Net.Tortevik.DorneDex.Tools.CheckSumm
 		public FileInfoHash(FileInfo fileInfo)
 		{
 			FileInfo = fileInfo ?? throw new ArgumentNullException(nameof(fileInfo));
-			_md5 = new Lazy<string>(ComputeMd5);
+			_md5 = new Lazy<string>(() => ComputeMd5(FileInfo.FullName));
 		}
 
 		public FileInfo FileInfo { get; }
 
-		/// <summary>
-		/// Lowercase hex MD5 of the file content.
-		/// </summary>
+		public string Name => FileInfo.Name;
+
+		public string FullName => FileInfo.FullName;
+
+		public long Length => FileInfo.Length;
+
+		public bool Exists => File.Exists(FileInfo.FullName);
+
 		public string Md5 => _md5.Value;
 
-		private string ComputeMd5()
+		public void Delete() => FileInfo.Delete();
+
+		public static string ComputeMd5(string path)
 		{
-			using (var md5 = MD5.Create())
-			using (var stream = File.Open(FileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.Read))
-			{
-				return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty).ToLowerInvariant();
-			}
+			using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 81920))
+			using (var md5 = CustomMD5.Create())
+				return string.Concat(md5.ComputeHash(stream).Select(b => b.ToString("x2")));
 		}
 
-		public override string ToString()
-		{
-			return FileInfo.FullName;
-		}
+		public override string ToString() => FileInfo.FullName;
 	}
 }

@@ -3,14 +3,11 @@ using System.Security.Cryptography;
 namespace Net.Tortevik.DorneDex.Tools.Security
 {
 	/// <summary>
-	/// The MD5 the product uses for checksums of backup files (compared with the checksums the
-	/// storage services report), never for security.
+	/// The MD5 that checksums of files are made with (the destinations compare them with the MD5
+	/// their service reports).
 	/// </summary>
 	public static class CustomMD5
 	{
-		public static MD5 Create()
-		{
-			return MD5.Create();
-		}
+		public static HashAlgorithm Create() => MD5.Create();
 	}
 }
