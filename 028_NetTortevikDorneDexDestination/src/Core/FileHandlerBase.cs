@@ -898,6 +898,6 @@ namespace Net.Tortevik.DorneDex.Destination.Core
         /// <summary>
         /// Resolved on each use; methods keep it in a local so one method call uses one lookup.
         /// </summary>
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
     }
 }
