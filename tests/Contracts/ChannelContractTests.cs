@@ -8,6 +8,7 @@ using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql;
 using Tortevik.SqlServerMeta;
+using Net.Tortevik.DorneDex.Job.Cli.Ext;
 using Xunit;
 
 namespace Tests.Contracts
@@ -104,6 +105,19 @@ namespace Tests.Contracts
 
 			Assert.Equal(new[] { ServerType.LocalPostgreSql, ServerType.PostgreSql }, received);
 			Assert.Throws<SerializationException>(() => RoundTrip((ServerType)8));
+		}
+	
+		[Theory]
+		[InlineData(0L, DbmsType.None, null, null)]
+		[InlineData(5L, DbmsType.PostgreSql, 5L, ServerType.PostgreSql)]
+		[InlineData(0L, DbmsType.LocalPostgreSql, null, ServerType.LocalPostgreSql)]
+		public void CredentialsRequests_MapOntoTheServiceRequest(long id, DbmsType dbmsType, long? expectedId, ServerType? expectedServerType)
+		{
+			var request = new GetCredentialsRequest { Id = id, DbmsType = dbmsType, DbmsName = "db01" }.ToServiceData();
+
+			Assert.Equal(expectedId, request.JobCredentialsId?.LocalId);
+			Assert.Equal(expectedServerType, request.ServerType);
+			Assert.Equal("db01", request.Name);
 		}
 	}
 }
