@@ -10,7 +10,7 @@ using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Encryption;
 using Net.Tortevik.DorneDex.Tools.Security;
 using Net.Tortevik.DorneDex.Tools.Wcf;
-using ProductProvider = Net.Tortevik.DorneDex.Provider.Context.ProductInfo.ProductProvider;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
 namespace Net.Tortevik.DorneDex.Job.Cli
 {

@@ -7,6 +7,9 @@ namespace Net.Tortevik.DorneDex.Provider.Business
 	{
 		Unknown,
 		DorneDex,
-		Prinora
+		Prinora,
+		DorneDexAgent,
+		DorneDexJobAgent,
+		PrinoraJobAgent
 	}
 }

@@ -1,6 +1,5 @@
 using System;
-using Net.Tortevik.DorneDex.Provider.Administration;
-using Net.Tortevik.DorneDex.Provider.Business.Products;
+using System.Collections.Generic;
 
 namespace Net.Tortevik.DorneDex.Provider.Business
 {
@@ -15,7 +14,7 @@ namespace Net.Tortevik.DorneDex.Provider.Business
         /// <summary>
         /// Intentionally empty: installing this product runs no steps for any version or mode.
         /// </summary>
-        public void OnInstall(Version version, SetupMode mode)
+        public void OnInstall(Version version, SetupMode mode, params KeyValuePair<string, string>[] args)
         {
         }
 
@@ -25,9 +24,17 @@ namespace Net.Tortevik.DorneDex.Provider.Business
         /// </summary>
         public bool IsOnInstallDefined { get { return false; } }
 
-        public void OnUninstall(Version version, SetupMode mode)
+        public void OnUninstall(Version version, SetupMode mode, params KeyValuePair<string, string>[] args)
         {
         }
+
+        public bool IsOnUninstallDefined { get { return false; } }
+
+        public void OnLicensed(Version version, SetupMode mode, params KeyValuePair<string, string>[] args)
+        {
+        }
+
+        public bool IsOnLicensedDefined { get { return false; } }
 
         public IProductProvider ProductProvider { get; }
     }

@@ -9,7 +9,7 @@ using Net.Tortevik.DorneDex.Destination.OneDrive.Business;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
 using Net.Tortevik.DorneDex.Tools.VersionUtils;
 using NLog;
-using ProductProvider = Net.Tortevik.DorneDex.Provider.Context.ProductInfo.ProductProvider;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
 namespace Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph
 {

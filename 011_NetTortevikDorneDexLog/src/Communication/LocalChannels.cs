@@ -4,7 +4,7 @@ using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Download;
 using Net.Tortevik.DorneDex.Log.Restore;
 using Net.Tortevik.DorneDex.Log.Trace;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
 namespace Net.Tortevik.DorneDex.Log.Communication
 {

@@ -10,7 +10,7 @@ using Net.Tortevik.DorneDex.Log.Communication;
 using Net.Tortevik.DorneDex.Log.Core.Ext;
 using Net.Tortevik.DorneDex.Log.Defs;
 using Net.Tortevik.DorneDex.Log.Trace;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Task;
 using Net.Tortevik.DorneDex.Tools.Wcf;

@@ -28,7 +28,7 @@ using System.Reactive.Subjects;
 using System.Runtime.CompilerServices;
 using System.IO;
 using ApplicationType = Net.Tortevik.PRINORA.Defs.Def.ApplicationType;
-using ProductProvider = Net.Tortevik.DorneDex.Provider.Context.ProductInfo.ProductProvider;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using CleanupTemporaryLocalFilesHelper = Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalFile.CleanupTemporaryLocalFilesHelper;
 
 namespace Net.Tortevik.DorneDex.Job.Core

@@ -1,7 +1,7 @@
 using System.ServiceModel;
 using Net.Tortevik.DorneDex.Context.Context.Process;
 using Net.Tortevik.DorneDex.Defs.Communication;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 namespace Net.Tortevik.DorneDex.Context.Communication
 {
 	public static class LocalChannels

@@ -8,7 +8,7 @@ using System.Windows;
 using Net.Tortevik.PRINORA.Context.Model.AppOptions;
 using Net.Tortevik.PRINORA.Context.Model.AppOptions.Language;
 using Net.Tortevik.PRINORA.Context.Resources;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Form {
     public partial class AppOptionsWindow : Window {

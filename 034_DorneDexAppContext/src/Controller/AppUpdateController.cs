@@ -1,6 +1,6 @@
 using Net.Tortevik.DorneDex.Provider;
 using Net.Tortevik.DorneDex.Provider.Business;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -1,6 +1,6 @@
 using Net.Tortevik.DorneDex.Provider;
 using Net.Tortevik.DorneDex.Provider.Business;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using DorneDex.App.Context.Model.Connection;
 using DorneDex.App.Context.Model.Job;
 using DorneDex.App.Context.Model.Machine;

@@ -38,7 +38,7 @@ using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Log.Utils;
 using Net.Tortevik.DorneDex.Network.SSH;
 using Net.Tortevik.DorneDex.Provider.Business;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Update;
 using Net.Tortevik.DorneDex.Tools.Wcf;

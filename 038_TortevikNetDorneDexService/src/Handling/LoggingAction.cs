@@ -11,7 +11,7 @@ using Net.Tortevik.DorneDex.Messages.Data.Common;
 using Net.Tortevik.DorneDex.Messages.Data.Log;
 using Net.Tortevik.DorneDex.Messages.Data.Logging;
 using Net.Tortevik.DorneDex.Tools;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
 namespace Tortevik.Net.DorneDex.Service.Handling
 {

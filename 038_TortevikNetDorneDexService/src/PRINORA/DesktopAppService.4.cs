@@ -7,7 +7,7 @@ using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
 using Net.Tortevik.DorneDex.Defs.AccountContent;
 using Net.Tortevik.DorneDex.Job.Business.Base;
 using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Tortevik.Net.DorneDex.Service.PRINORA.Destination;
 using Tortevik.Net.DorneDex.Service.PRINORA.ext;
 using Tortevik.Net.DorneDex.Service.State.States;

@@ -13,7 +13,7 @@ using Net.Tortevik.DorneDex.Messages.Data.Backup;
 using Net.Tortevik.DorneDex.Messages.Data.Job;
 using Net.Tortevik.DorneDex.Messages.Data.Job.Transit;
 using Net.Tortevik.DorneDex.Provider.Business;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Data;
 using Tortevik.Net.DorneDex.Service.Handling;

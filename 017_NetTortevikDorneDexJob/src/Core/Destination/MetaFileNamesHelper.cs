@@ -1,6 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using NLog;
 
 namespace Net.Tortevik.DorneDex.Job.Core.Destination {

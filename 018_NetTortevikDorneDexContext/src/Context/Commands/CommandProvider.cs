@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.IO;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 namespace Net.Tortevik.DorneDex.Context.Context.Commands
 {
 	public static class CommandProvider

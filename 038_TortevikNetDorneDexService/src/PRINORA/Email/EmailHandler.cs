@@ -16,7 +16,7 @@ using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Net.Tortevik.DorneDex.Log.Prinora;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Messages.Data.Job;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Net.Tortevik.DorneDex.Tools;
 using NLog;
 

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Directory = Net.Tortevik.DorneDex.Tools.IO.Directory;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.InOut

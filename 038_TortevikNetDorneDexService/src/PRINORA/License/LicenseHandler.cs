@@ -6,7 +6,7 @@ using Net.Tortevik.PRINORA.Defs.Def;
 using Net.Tortevik.PRINORA.Defs.Lic;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Defs.Model;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.PRINORA.AgentIdentificator;
 using Tortevik.Net.DorneDex.Service.PRINORA.ext;

@@ -54,7 +54,7 @@ using Net.Tortevik.DorneDex.Tools.Parser;
 using Net.Tortevik.DorneDex.Web.Client;
 using Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
 using System.ServiceModel;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Net.Tortevik.DorneDex.Job.Cli.Business;
 using Net.Tortevik.DorneDex.Web.Client.Model.Ext;
 

@@ -27,7 +27,7 @@ using Net.Tortevik.DorneDex.Job.Core.Scripting;
 using Net.Tortevik.DorneDex.Log.ClientContent;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
 using Net.Tortevik.DorneDex.Messages.Data.Job;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Tortevik.Net.DorneDex.Service.PRINORA.ext;
 using Net.Tortevik.DorneDex.Tools;
 using Tortevik.Net.DorneDex.Service.Context;

@@ -10,7 +10,7 @@ using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export.Attributes;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping;
-using ProductProvider = Net.Tortevik.DorneDex.Provider.Context.ProductInfo.ProductProvider;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
 namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
 {

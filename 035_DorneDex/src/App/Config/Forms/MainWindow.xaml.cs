@@ -1,4 +1,4 @@
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using NLog;
 using DorneDex.App.Config.Properties;
 using DorneDex.App.Config.Tools;

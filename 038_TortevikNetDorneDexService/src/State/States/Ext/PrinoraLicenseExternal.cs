@@ -1,5 +1,5 @@
 using System;
-using Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
 namespace Tortevik.Net.DorneDex.Service.State.States.Ext
 {

@@ -1,0 +1,56 @@
+// Stand-in for the named-pipe transport under Mono: a client channel factory that keeps the
+// net.pipe address as the message's destination and connects to its loopback net.tcp stand-in.
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+
+namespace DorneDex.Stubs.NetPipe
+{
+	internal class NetPipeTcpChannelFactory<TChannel> : ChannelFactoryBase<TChannel>
+	{
+		private readonly IChannelFactory<TChannel> _inner;
+
+		public NetPipeTcpChannelFactory(IChannelFactory<TChannel> inner, IDefaultCommunicationTimeouts timeouts)
+			: base(timeouts)
+		{
+			_inner = inner;
+		}
+
+		public override T GetProperty<T>()
+		{
+			return _inner.GetProperty<T>() ?? base.GetProperty<T>();
+		}
+
+		protected override TChannel OnCreateChannel(EndpointAddress address, Uri via)
+		{
+			return _inner.CreateChannel(address, NetPipeAddressMap.ToTcp(via ?? address.Uri));
+		}
+
+		protected override void OnOpen(TimeSpan timeout)
+		{
+			_inner.Open(timeout);
+		}
+
+		protected override IAsyncResult OnBeginOpen(TimeSpan timeout, AsyncCallback callback, object state)
+		{
+			return _inner.BeginOpen(timeout, callback, state);
+		}
+
+		protected override void OnEndOpen(IAsyncResult result)
+		{
+			_inner.EndOpen(result);
+		}
+
+		protected override void OnClose(TimeSpan timeout)
+		{
+			base.OnClose(timeout);
+			_inner.Close(timeout);
+		}
+
+		protected override void OnAbort()
+		{
+			base.OnAbort();
+			_inner.Abort();
+		}
+	}
+}
