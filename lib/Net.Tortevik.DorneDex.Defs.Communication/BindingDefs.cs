@@ -60,7 +60,8 @@ namespace Net.Tortevik.DorneDex.Defs.Communication
 				binding.OpenTimeout = TimeSpan.FromSeconds(DefaultOpenTimeout);
 				binding.SendTimeout = TimeSpan.FromSeconds(DefaultSendTimeout);
 				binding.CloseTimeout = TimeSpan.FromSeconds(DefaultCloseTimeout);
-				binding.ReceiveTimeout = TimeSpan.MaxValue;
+				// Mono sets the socket's timeout from it in whole milliseconds, an int.
+				binding.ReceiveTimeout = IsNamedPipeEmulated ? TimeSpan.FromMilliseconds(int.MaxValue) : TimeSpan.MaxValue;
 				return binding;
 			}
 		}
