@@ -105,6 +105,17 @@ namespace Tests.Provider
 		}
 
 		[Fact]
+		public void SettingsPath_IsAWritableFolderNamedAfterProducerAndProduct()
+		{
+			IProductProvider provider = Net.Tortevik.DorneDex.Provider.Context.ProductInfo.ProductProvider;
+			string path = provider.EnvironmentInfo.GetSettingsPath();
+			Assert.EndsWith(Path.Combine(provider.ProductInfo.ProducerName, provider.ProductInfo.ProductName), path);
+			string probe = Path.Combine(path, Guid.NewGuid().ToString("N"));
+			File.WriteAllText(probe, "x");
+			File.Delete(probe);
+		}
+
+		[Fact]
 		public void EveryLocalAddress_HasAPortOfItsOwn()
 		{
 			ICommunicationInfo info = new ProductProvider(new ProviderSettings(null)).CommunicationInfo;
