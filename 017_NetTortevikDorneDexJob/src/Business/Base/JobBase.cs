@@ -57,6 +57,7 @@ using Net.Tortevik.DorneDex.Tools.Wcf;
 using JobRunParameters = Net.Tortevik.DorneDex.Log.Trace.JobRunParameters;
 using LocalChannels = Net.Tortevik.DorneDex.Log.Communication.LocalChannels;
 using ProductInfo = Net.Tortevik.DorneDex.Destination.Core.ProductInfo;
+using ApplicationType = Net.Tortevik.PRINORA.Defs.Def.ApplicationType;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Base
 {

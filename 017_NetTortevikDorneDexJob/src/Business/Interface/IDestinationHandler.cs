@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Net.Tortevik.PRINORA.Defs;
+using Def = Net.Tortevik.PRINORA.Defs.Def;
 using Net.Tortevik.DorneDex.Destination.Core;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Interface
