@@ -365,6 +365,14 @@ namespace Net.Tortevik.DorneDex.Tools.Wcf
 		}
 
 		/// <summary>
+		/// Calls the WCF method, waiting <paramref name="attemptPause"/> milliseconds between attempts.
+		/// </summary>
+		public static void UsingA<T>(this ChannelFactory<T> channelFactory, Action<T> action, bool withAttempts, int attemptsCount, int attemptPause) where T : class
+		{
+			UsingInternal(channelFactory, action, CancellationToken.None, withAttempts, attemptsCount, (attemptNo, exception) => attemptPause, true);
+		}
+
+		/// <summary>
 		/// Calls the WCF method.
 		/// </summary>
 		/// <typeparam name="T"></typeparam>
@@ -465,6 +473,14 @@ namespace Net.Tortevik.DorneDex.Tools.Wcf
 		public static TResult UsingF<T, TResult>(this ChannelFactory<T> channelFactory, Func<T, TResult> func, bool withAttempts = true, int attemptsCount = AttemptsCount_default) where T : class
 		{
 			return UsingInternal(channelFactory, func, CancellationToken.None, withAttempts, attemptsCount, null, true);
+		}
+
+		/// <summary>
+		/// Calls the WCF method, waiting <paramref name="attemptPause"/> milliseconds between attempts.
+		/// </summary>
+		public static TResult UsingF<T, TResult>(this ChannelFactory<T> channelFactory, Func<T, TResult> func, bool withAttempts, int attemptsCount, int attemptPause) where T : class
+		{
+			return UsingInternal(channelFactory, func, CancellationToken.None, withAttempts, attemptsCount, (attemptNo, exception) => attemptPause, true);
 		}
 
 		/// <summary>
