@@ -66,7 +66,7 @@ namespace Tests.Provider
 			try
 			{
 				var commandProcess = new CommandProcessProbe();
-				DuplexChannelFactory<IServiceProcess> factory = LocalChannels.CreateServiceProcessFactory(commandProcess);
+				DuplexChannelFactory<IServiceProcess> factory = Net.Tortevik.DorneDex.Context.Communication.LocalChannels.CreateServiceProcessFactory(commandProcess);
 				IServiceProcess channel = factory.CreateChannel();
 				channel.Subscribe(commandProcess.ProcessId);
 
