@@ -4,7 +4,6 @@ using System;
 using System.Threading.Tasks;
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Log.Utils;
-using Net.Tortevik.DorneDex.Net.Messages;
 using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 using System.Reflection;
