@@ -35,6 +35,7 @@ using Net.Tortevik.DorneDex.Tools.Task;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
 using Net.Tortevik.DorneDex.WS.Client;
 using NLog;
+using Logger = NLog.Logger;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Data;
 using Tortevik.Net.DorneDex.Service.PRINORA.Logging;

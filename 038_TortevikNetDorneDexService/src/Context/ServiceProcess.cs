@@ -10,6 +10,7 @@ using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Process;
 using Net.Tortevik.DorneDex.Log.Core;
 using NLog;
+using Logger = NLog.Logger;
 
 namespace Tortevik.Net.DorneDex.Service.Context
 {

@@ -21,6 +21,7 @@ using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
 using Net.Tortevik.DorneDex.Providers;
 using NLog;
+using Logger = NLog.Logger;
 using Tortevik.Net.DorneDex.Service.Handling.Ext;
 using Tortevik.Net.DorneDex.Service.Shell;
 using Other = Net.Tortevik.DorneDex.Messages.Data.Core;

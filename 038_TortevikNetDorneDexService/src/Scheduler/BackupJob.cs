@@ -6,6 +6,7 @@ using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Shell;
 using Quartz;
+using IJob = Quartz.IJob;
 using Quartz.Impl;
 using Quartz.Impl.Triggers;
 using Quartz.Util;
