@@ -33,7 +33,6 @@ using Net.Tortevik.DorneDex.Tools.Encryption;
 using Net.Tortevik.DorneDex.Tools.Security;
 using Net.Tortevik.DorneDex.Tools.Task;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
-using Net.Tortevik.DorneDex.WS.Client;
 using NLog;
 using Logger = NLog.Logger;
 using Tortevik.Net.DorneDex.Service.Context;

@@ -14,7 +14,6 @@ using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Defs.Model;
 using Net.Tortevik.DorneDex.Defs.Service;
-using Net.Tortevik.DorneDex.Defs.Native;
 using Net.Tortevik.DorneDex.Job.Business;
 using Net.Tortevik.DorneDex.Job.Business.Ext;
 using Net.Tortevik.DorneDex.Job.Business.Interface;

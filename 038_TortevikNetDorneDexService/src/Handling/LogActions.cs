@@ -4,7 +4,6 @@ using Tortevik.Net.DorneDex.Service.Context;
 using Net.Tortevik.DorneDex.Messages.Core;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
 using Net.Tortevik.DorneDex.Messages.Data.Log;
-using Net.Tortevik.DorneDex.Messages.Serialization;
 using Net.Tortevik.DorneDex.Log.Utils;
 using Net.Tortevik.DorneDex.Tools.DynamicLog;
 using Net.Tortevik.DorneDex.Log;

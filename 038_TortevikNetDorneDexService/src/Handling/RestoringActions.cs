@@ -2,13 +2,11 @@ using System;
 using System.Data.Common;
 using System.Linq;
 using System.ServiceModel;
-using Net.Tortevik.DorneDex.Context.Context.Contracts;
 using Tortevik.Net.DorneDex.Service.Context;
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Job.Cli;
 using Net.Tortevik.DorneDex.Log.Core;
-using Net.Tortevik.DorneDex.Log.Core.Source.Interface;
 using Net.Tortevik.DorneDex.Log.Utils;
 using Net.Tortevik.DorneDex.Messages.Core;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
@@ -16,15 +14,12 @@ using Net.Tortevik.DorneDex.Messages.Data.Credentials;
 using Net.Tortevik.DorneDex.Messages.Data.Restore;
 using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
-using Net.Tortevik.DorneDex.Interface.Core;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
-using Net.Tortevik.DorneDex.Providers;
 using NLog;
 using Logger = NLog.Logger;
 using Tortevik.Net.DorneDex.Service.Handling.Ext;
 using Tortevik.Net.DorneDex.Service.Shell;
-using Other = Net.Tortevik.DorneDex.Messages.Data.Core;
 
 
 namespace Tortevik.Net.DorneDex.Service.Handling

@@ -3,12 +3,10 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
 using Net.Tortevik.DorneDex.Log.Utils;
-using Net.Tortevik.DorneDex.Messages.Client.Context;
 using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 using Quartz;
 using Quartz.Impl;
-using ScheduleTime = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleTime;
 using Strings = Net.Tortevik.DorneDex.Client.Resources.Data.Strings;
 
 namespace Tortevik.Net.DorneDex.Service.Scheduler
