@@ -12,7 +12,6 @@ using Net.Tortevik.DorneDex.Log.Defs;
 using Net.Tortevik.DorneDex.Log.Trace;
 using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Net.Tortevik.DorneDex.Tools;
-using Net.Tortevik.DorneDex.Tools.Task;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 
 namespace Net.Tortevik.DorneDex.Log.Core
@@ -269,7 +268,7 @@ namespace Net.Tortevik.DorneDex.Log.Core
         /// Resolved anew on every access; the call must stay inside this class so that the logger
         /// is named after SystemEventLog.
         /// </summary>
-        private static Logger Logger => LogManager.GetCurrentClassLogger();
+        private static global::NLog.Logger Logger => LogManager.GetCurrentClassLogger();
         #endregion
     }
 }
