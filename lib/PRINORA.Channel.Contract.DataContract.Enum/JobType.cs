@@ -3,8 +3,8 @@ using System.Runtime.Serialization;
 namespace PRINORA.Channel.Contract.DataContract.Enum
 {
 	/// <summary>
-	/// Kind of a job as the desktop apps get it; the numbers are the job type byte the service
-	/// stores, so the service casts that byte to this enum.
+	/// The kind of a job as the desktop apps show it; numbered as the service's JobType, which is
+	/// cast to it.
 	/// </summary>
 	[DataContract]
 	public enum JobType : byte

@@ -5,9 +5,8 @@ using PRINORA.Channel.Contract.DataContract.Enum;
 namespace PRINORA.Channel.Contract.DataContract
 {
 	/// <summary>
-	/// One job of the list the desktop apps show (IClientContent.ListJobs): its local id and name,
-	/// its state, its kind, the next scheduled start in local time (null when none) and the state
-	/// of its element.
+	/// A job in the desktop apps' job list: its local id and name, its kind, the state of its last
+	/// run, when it runs next (local time, null when not scheduled) and whether it can run as it is.
 	/// </summary>
 	[DataContract]
 	public class JobShortInfo
@@ -19,10 +18,10 @@ namespace PRINORA.Channel.Contract.DataContract
 		public string JobName { get; set; }
 
 		[DataMember]
-		public JobStatus JobStatus { get; set; }
+		public JobType JobType { get; set; }
 
 		[DataMember]
-		public JobType JobType { get; set; }
+		public JobStatus JobStatus { get; set; }
 
 		[DataMember]
 		public DateTime? NextStartTime { get; set; }

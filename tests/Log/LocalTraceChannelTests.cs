@@ -11,6 +11,7 @@ using Net.Tortevik.DorneDex.Messages.Client.Core;
 using Xunit;
 using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using JobShortInfo = Net.Tortevik.DorneDex.Log.Job.JobShortInfo;
+using LocalChannels = Net.Tortevik.DorneDex.Log.Communication.LocalChannels;
 
 namespace Tests.Log
 {
