@@ -933,7 +933,7 @@ namespace Tortevik.Net.DorneDex.Service
         /// Resolved on every access, which lets the static handlers log without holding an
         /// instance.
         /// </summary>
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
         #region Component Designer generated code
 

@@ -132,7 +132,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
 		/// <summary>
 		/// Fetched from LogManager on every access instead of being cached in a field.
 		/// </summary>
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
 		#endregion
 	}

@@ -26,7 +26,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
 {
     internal static class JobCommands
     {
-        private static Logger Logger { get { return LogManager.GetCurrentClassLogger(); } }
+        private static NLog.Logger Logger { get { return LogManager.GetCurrentClassLogger(); } }
 
         public static void RunJob(CommandProcess commandProcess, JobStartArgs jobStartArgs,
             RunMode runMode, SqlBackupType backupType, string[] specifiedDatabases, bool specifiedDatabasesOnly,

@@ -957,7 +957,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
         /// Deletes only downloaded files that still exist; single failures are logged and skipped,
         /// and the service is then told to forget the restore's local files.
         /// </summary>
-        private static void CleanupBackupFiles(RestoreRunParameters runParameters, IEnumerable<BackupFileInfo> backupFiles, Logger log)
+        private static void CleanupBackupFiles(RestoreRunParameters runParameters, IEnumerable<BackupFileInfo> backupFiles, NLog.Logger log)
         {
             foreach (var fileToDelete in backupFiles
                                             .Where(x => x.IsDownloaded && x.DownloadedFiles != null)
@@ -1041,7 +1041,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
             }).ToArray();
         }
 
-        private static Logger Logger => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Logger => LogManager.GetCurrentClassLogger();
         #endregion
     }
 }

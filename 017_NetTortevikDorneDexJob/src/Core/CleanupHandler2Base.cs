@@ -24,7 +24,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
     /// </summary>
     public abstract class CleanupHandler2Base : ICleanupHandler
     {
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
         protected abstract IBackupFileInfo DoGetBackupFileInfo(BackupObjectInfo objectInfo, IDestinationFileInfo fileInfo);
         protected abstract BackupObjectType DoGetBackupObjectType(byte objectType);

@@ -41,7 +41,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
     {
     }
 
-    private static Logger Log
+    private static NLog.Logger Log
     {
       get
       {

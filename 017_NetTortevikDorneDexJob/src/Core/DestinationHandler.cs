@@ -589,6 +589,6 @@ namespace Net.Tortevik.DorneDex.Job.Core
         }
 
 
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
     }
 }

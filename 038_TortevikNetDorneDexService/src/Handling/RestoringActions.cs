@@ -33,7 +33,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
     /// </summary>
     internal static class RestoringActions
     {
-        private static Logger Log
+        private static NLog.Logger Log
         {
             get { return LogManager.GetCurrentClassLogger();}
         }

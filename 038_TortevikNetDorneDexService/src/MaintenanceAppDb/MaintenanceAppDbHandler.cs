@@ -18,7 +18,7 @@ namespace Tortevik.Net.DorneDex.Service.MaintenanceAppDb
 	/// </summary>
 	internal static class MaintenanceAppDbHandler
 	{
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
 		/// <summary>
 		/// Fallback duration estimate, used only when no earlier maintenance duration has been

@@ -194,7 +194,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace {
 
 		#region Properties
 
-		private static Logger Log {
+		private static NLog.Logger Log {
 			get { return LogManager.GetCurrentClassLogger(); }
 		}
 

@@ -1512,6 +1512,6 @@ namespace Tortevik.Net.DorneDex.Service.Trace
         /// <summary>
         /// Получает экземпляр текущего класса <see cref="Logger"/>.
         /// </summary>
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
     }
 }

@@ -945,6 +945,6 @@ namespace Tortevik.Net.DorneDex.Service.Trace
         /// This property looks the logger up on every access, so each method copies it into a local
         /// once.
         /// </summary>
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
     }
 }

@@ -205,6 +205,6 @@ namespace Net.Tortevik.DorneDex.Job.Business.Internal
 			}
 		}
 
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 	}
 }

@@ -629,7 +629,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Scripting
 			// The "as" cast yields null if the service returns settings of another type.
 			return LocalChannels.CreateConfigurationServiceFactory().UsingF((IConfigService x) => x.GetAppSettings(AppSettingsGroup.Security) as AppSecuritySettingsInfo, true, 3, 1000);
 		}
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
 		#endregion
 

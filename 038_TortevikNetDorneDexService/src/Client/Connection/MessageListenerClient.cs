@@ -590,7 +590,7 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
         /// <summary>
         /// A logger is looked up on each access rather than cached.
         /// </summary>
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 #endregion
     }
 }

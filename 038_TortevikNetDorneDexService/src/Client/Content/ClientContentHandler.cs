@@ -386,6 +386,6 @@ namespace Tortevik.Net.DorneDex.Service.Client.Content
         /// <summary>
         /// The logger is fetched again on every use.
         /// </summary>
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
     }
 }

@@ -210,6 +210,6 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupKeepedFiles
             log.Trace("{0}. Return.", "CleanupFolder");
         }
 
-        static Logger Log { get { return LogManager.GetCurrentClassLogger(); } }
+        static NLog.Logger Log { get { return LogManager.GetCurrentClassLogger(); } }
     }
 }

@@ -125,7 +125,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
         /// <summary>
         /// Resolved on every access rather than cached in a static field.
         /// </summary>
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
         /// <summary>
         /// Failures come back inside the response rather than as a fault, so the caller reads the

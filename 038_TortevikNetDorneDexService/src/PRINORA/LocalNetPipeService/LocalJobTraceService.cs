@@ -1271,7 +1271,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
         /// The logger is looked up on every access, so methods keep a local copy for the length of
         /// the call.
         /// </summary>
-        private static Logger Log
+        private static NLog.Logger Log
         {
             get { return LogManager.GetCurrentClassLogger(); }
         }

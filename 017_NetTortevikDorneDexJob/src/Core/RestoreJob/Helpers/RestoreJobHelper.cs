@@ -274,7 +274,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
         /// <summary>
         /// Logger.
         /// </summary>
-        private static Logger Log
+        private static NLog.Logger Log
         {
             get { return LogManager.GetCurrentClassLogger(); }
         }

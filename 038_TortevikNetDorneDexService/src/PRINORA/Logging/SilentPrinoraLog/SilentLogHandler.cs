@@ -546,7 +546,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.SilentPrinoraLog
     /// <summary>
     /// Gets the static logger.
     /// </summary>
-    private static Logger Log => LogManager.GetCurrentClassLogger();
+    private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
     #endregion
   }

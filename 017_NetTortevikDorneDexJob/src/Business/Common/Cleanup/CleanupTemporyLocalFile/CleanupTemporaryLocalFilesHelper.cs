@@ -235,6 +235,6 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
 			log.Debug("{0}. Return", nameof(CleanAllTemporaryFiles));
 		}
 
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 	}
 }
