@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel.Channels;
 using Net.Tortevik.DorneDex.Log.Core;
-using Net.Tortevik.DorneDex.Log.Core.Source.Interface;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Messages.Core;

@@ -1,6 +1,5 @@
 using System;
 using Net.Tortevik.DorneDex.Log.Core;
-using Net.Tortevik.DorneDex.Log.Core.Source.Interface;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Messages.Core;

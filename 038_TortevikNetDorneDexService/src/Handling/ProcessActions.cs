@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Log.Core;
-using Net.Tortevik.DorneDex.Log.Core.Source.Interface;
 using Net.Tortevik.DorneDex.Log.Utils;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
 using Net.Tortevik.DorneDex.Client.Resources.Data;

@@ -8,7 +8,6 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Job.Cli;
 using Net.Tortevik.DorneDex.Log.Core;
-using Net.Tortevik.DorneDex.Log.Core.Source.Interface;
 using Net.Tortevik.DorneDex.Log.Utils;
 using Net.Tortevik.DorneDex.Messages.Core;
 using Net.Tortevik.DorneDex.Messages.Data.Common;

@@ -12,8 +12,6 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Tortevik.Net.DorneDex.Service.Restore.Ext;
 using NClientExt = Net.Tortevik.DorneDex.Context.Context.Ext;
-using Net.Tortevik.DorneDex.Log.Sql;
-using Net.Tortevik.DorneDex.Log.Sql.Ext;
 using Tortevik.Net.DorneDex.Service.Context;
 using Net.Tortevik.DorneDex.Log.Routines;
 

@@ -3,7 +3,6 @@ using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Job.Core.Ext;
-using Net.Tortevik.DorneDex.Log.Cert;
 using DorneDex.Destination.Provider.Data;
 using Tortevik.SqlServerMeta;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;

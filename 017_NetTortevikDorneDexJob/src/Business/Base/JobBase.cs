@@ -41,7 +41,6 @@ using Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalFile;
 using Net.Tortevik.DorneDex.Job.Compression.Exceptions;
 using Net.Tortevik.DorneDex.Log.Communication;
 using Net.Tortevik.DorneDex.Log.Core;
-using Net.Tortevik.DorneDex.Log.MailLog;
 using Net.Tortevik.DorneDex.Log.Prinora;
 using Net.Tortevik.DorneDex.Log.Prinora.License;
 using Net.Tortevik.DorneDex.Log.Prinora.SubscriptionFeature;

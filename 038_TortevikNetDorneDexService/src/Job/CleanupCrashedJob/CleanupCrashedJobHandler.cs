@@ -4,7 +4,6 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Job.Ext;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.Client.Common;
-using Net.Tortevik.DorneDex.Log.Trace.DataContract;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Log.Prinora;
