@@ -3,7 +3,9 @@ namespace Net.Tortevik.PRINORA.Defs.Def
 	/// <summary>
 	/// Which application runs the jobs, as the job trace service tells the job (IJobTrace
 	/// GetApplicationType): the Windows service, the agent of the web service (whose jobs are known
-	/// by their global ids) or SQLBackupAndFTP. Sent as one byte; do not renumber.
+	/// by their global ids), SQLBackupAndFTP, or this product's agent (the local net pipe service);
+	/// ServiceApp and Prinora name the service application and the web service when their release
+	/// stage is asked for. Sent as one byte; do not renumber.
 	/// </summary>
 	public enum ApplicationType : byte
 	{
@@ -11,6 +13,12 @@ namespace Net.Tortevik.PRINORA.Defs.Def
 
 		Agent = 1,
 
-		SqlBackupAndFtp = 2
+		SqlBackupAndFtp = 2,
+
+		DorneDexAgent = 3,
+
+		ServiceApp = 4,
+
+		Prinora = 5
 	}
 }
