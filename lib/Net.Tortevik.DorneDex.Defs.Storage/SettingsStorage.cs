@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Net.Tortevik.DorneDex.Provider.Context;
 
 namespace Net.Tortevik.DorneDex.Defs.Storage
 {
@@ -9,13 +10,18 @@ namespace Net.Tortevik.DorneDex.Defs.Storage
 	/// </summary>
 	public class SettingsStorage
 	{
+		private static string _defaultRootPath;
+
 		/// <summary>
-		/// Root folder of the settings that <see cref="SettingsStorage()"/> uses: the
-		/// "Settings" folder under the machine's common application data, in a "DorneDex" folder.
-		/// A program may point it elsewhere before its first use.
+		/// Root folder of the settings that <see cref="SettingsStorage()"/> uses: the product's
+		/// settings folder (IEnvironmentInfo.GetSettingsPath, the common application data folder
+		/// of the producer and product), unless a program sets another; null puts it back.
 		/// </summary>
-		public static string DefaultRootPath { get; set; } =
-			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DorneDex", "Settings");
+		public static string DefaultRootPath
+		{
+			get => _defaultRootPath ?? ProductInfo.ProductProvider.EnvironmentInfo.GetSettingsPath();
+			set => _defaultRootPath = value;
+		}
 
 		public SettingsStorage()
 			: this(new FolderStorageHandler(DefaultRootPath))

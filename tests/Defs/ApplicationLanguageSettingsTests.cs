@@ -12,7 +12,6 @@ namespace Tests.Defs
 	public class ApplicationLanguageSettingsTests : IDisposable
 	{
 		private readonly string _root = Path.Combine(Path.GetTempPath(), "fd-settings-" + Guid.NewGuid().ToString("N"));
-		private readonly string _savedRoot = SettingsStorage.DefaultRootPath;
 		private readonly CultureInfo _savedCulture = Thread.CurrentThread.CurrentUICulture;
 
 		public ApplicationLanguageSettingsTests()
@@ -22,7 +21,7 @@ namespace Tests.Defs
 
 		public void Dispose()
 		{
-			SettingsStorage.DefaultRootPath = _savedRoot;
+			SettingsStorage.DefaultRootPath = null;
 			Thread.CurrentThread.CurrentUICulture = _savedCulture;
 			CultureInfo.DefaultThreadCurrentUICulture = null;
 			if (Directory.Exists(_root))
