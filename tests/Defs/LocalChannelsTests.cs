@@ -1,0 +1,54 @@
+using System;
+using System.ServiceModel;
+using Net.Tortevik.Client.Common.SyncToGlobalDB;
+using Net.Tortevik.DorneDex.Defs.AccountContent;
+using Net.Tortevik.DorneDex.Defs.Communication;
+using Net.Tortevik.DorneDex.Defs.Model;
+using Net.Tortevik.DorneDex.Defs.Service;
+using Xunit;
+using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+
+namespace Tests.Defs
+{
+	public class LocalChannelsTests
+	{
+		[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+		private class ConfigServiceProbe : IConfigService
+		{
+			public ProductVersion GetProductVersion() => new ProductVersion(3, 2, 1, 0);
+			public AgentIdentificator GetAgentIdentificator() => null;
+			public void WriteAgentIdentificator(AgentIdentificator agentIdentificator, bool toOriginalDb, bool notify, bool removeEncryptionPassword) { }
+			public AgentProfile GetAgentProfile() => new AgentProfile { WorkingDir = "/tmp/work" };
+			public void WriteAgentProfile(AgentProfile agentProfile, bool notify) { }
+			public AgentConnectionShortInfo GetAgentConnectionShortInfo(long connectionId) => null;
+			public JobId FindJobByName(string jobName) => null;
+			public short? GetAlgorithmId(short defaultAlgorithmId) => defaultAlgorithmId;
+		}
+
+		[Fact]
+		public void ConfigurationServiceChannel_ReachesTheServiceAtTheProductsAddress()
+		{
+			var communicationInfo = ProductProvider.CommunicationInfo;
+			// Opened as DorneDexService.StartConfigService opens it.
+			var host = new ServiceHost(new ConfigServiceProbe(), new Uri(communicationInfo.ConfigurationServiceLocation));
+			host.AddServiceEndpoint(typeof(IConfigService), BindingDefs.DefaultNamedPipeBinding, communicationInfo.ConfigurationServiceEndpoint);
+			host.Open();
+			try
+			{
+				var factory = LocalChannels.CreateConfigurationServiceFactory();
+				var channel = factory.CreateChannel();
+
+				Assert.Equal("3.2.1", channel.GetProductVersion().ToString());
+				Assert.Equal("/tmp/work", channel.GetAgentProfile().WorkingDir);
+				Assert.Equal((short)1, channel.GetAlgorithmId(1));
+
+				((IClientChannel)channel).Abort();
+				factory.Abort();
+			}
+			finally
+			{
+				host.Close();
+			}
+		}
+	}
+}
