@@ -468,9 +468,27 @@ namespace Net.Tortevik.BackupCore.XSerialization
 			return depth;
 		}
 
+		/// <summary>
+		/// The first attribute of the kind on the property, or on the property it overrides (an
+		/// attribute on an abstract or virtual property holds for its overrides).
+		/// </summary>
 		private static TAttribute Find<TAttribute>(PropertyInfo property) where TAttribute : Attribute
 		{
-			return (TAttribute)Attribute.GetCustomAttribute(property, typeof(TAttribute), true);
+			const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+			for (var type = property.DeclaringType; type != null; type = type.BaseType)
+			{
+				var declared = type.GetProperty(property.Name, flags);
+				if (declared == null)
+					continue;
+				var attribute = declared.GetCustomAttributes(typeof(TAttribute), false).OfType<TAttribute>().FirstOrDefault();
+				if (attribute != null)
+					return attribute;
+				var accessor = declared.GetGetMethod(true) ?? declared.GetSetMethod(true);
+				if (accessor == null || !accessor.IsVirtual || accessor.GetBaseDefinition() == accessor)
+					break;
+			}
+
+			return null;
 		}
 
 		private static Member CreateMember(PropertyInfo property)
@@ -535,7 +553,7 @@ namespace Net.Tortevik.BackupCore.XSerialization
 		private static bool IsSimple(Type type)
 		{
 			type = Nullable.GetUnderlyingType(type) ?? type;
-			return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+			return type.IsPrimitive || type.IsEnum || type == typeof(char) || type == typeof(string) || type == typeof(decimal)
 				|| type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan)
 				|| type == typeof(Guid) || type == typeof(byte[]) || type == typeof(Uri) || type == typeof(Version);
 		}
@@ -561,6 +579,7 @@ namespace Net.Tortevik.BackupCore.XSerialization
 			{
 				case string s: return s;
 				case bool b: return XmlConvert.ToString(b);
+				case char c: return ((int)c).ToString(CultureInfo.InvariantCulture);
 				case DateTime d: return XmlConvert.ToString(d, XmlDateTimeSerializationMode.RoundtripKind);
 				case DateTimeOffset o: return XmlConvert.ToString(o);
 				case TimeSpan t: return XmlConvert.ToString(t);
@@ -586,6 +605,8 @@ namespace Net.Tortevik.BackupCore.XSerialization
 				return text;
 			if (type.IsEnum)
 				return Enum.Parse(type, text, true);
+			if (type == typeof(char))
+				return (char)int.Parse(text, CultureInfo.InvariantCulture);
 			if (type == typeof(bool))
 				return bool.TryParse(text, out var b) ? b : XmlConvert.ToBoolean(text);
 			if (type == typeof(DateTime))

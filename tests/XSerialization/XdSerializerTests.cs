@@ -67,6 +67,20 @@ namespace Tests.XSerialization
 			public string NotKept { get; set; }
 		}
 
+		public abstract class Named
+		{
+			[XmlAttribute("Name")]
+			public abstract string Name { get; set; }
+		}
+
+		public class Run : Named
+		{
+			public override string Name { get; set; }
+
+			[XmlAttribute("Kind")]
+			public char Kind { get; set; }
+		}
+
 		private sealed class ReversingProtector : IPropertyProtector
 		{
 			public string Protect(string value) => new string(value.Reverse().ToArray());
@@ -170,6 +184,19 @@ namespace Tests.XSerialization
 				"<Drawing xmlns:t=\"http://www.tortevik.net/2012/XMLSchema\"><Shapes><Shape t:Type=\"dst:Circle\" Radius=\"2\" /></Shapes></Drawing>");
 
 			Assert.Equal(2.0, Assert.IsType<Circle>(read.Shapes.Single()).Radius);
+		}
+
+		[Theory]
+		[InlineData('F')]
+		[InlineData('\0')]
+		public void OverridesKeepTheBasesMarks_AndCharsRoundTrip(char kind)
+		{
+			var serializer = CreateSerializer(true);
+
+			var read = Read<Run>(serializer, Write(serializer, new Run { Name = "r", Kind = kind }));
+
+			Assert.Equal("r", read.Name);
+			Assert.Equal(kind, read.Kind);
 		}
 
 		[Fact]
