@@ -2,6 +2,9 @@ using System;
 using DorneDex.Destination.Provider.Data;
 using DorneDex.Destination.Provider.Meta;
 using Net.Tortevik.DorneDex.Defs.Communication;
+using Net.Tortevik.DorneDex.Destination.Core;
+using Net.Tortevik.DorneDex.Destination.Folder;
+using JobDestinationType = PRINORA.Channel.Contract.DataContract.Destination.JobDestinationType;
 using Xunit;
 
 namespace Tests.DestinationProvider
@@ -27,6 +30,31 @@ namespace Tests.DestinationProvider
 			var xml = XDataSerializer.SerializeInstance(new UserCredentials("corp", "backup", "s3cret"), null, false);
 
 			Assert.Contains("Password=\"s3cret\"", xml);
+		}
+
+		[Fact]
+		public void JobDestinationSettings_AreReadIntoTheClassOfTheirDestinationType()
+		{
+			var stored = new FolderJobDestinationInfo
+			{
+				JobDestinationType = JobDestinationType.Emergency,
+				Ord = 2,
+				KeepInfo = new KeepInfo(3, 10),
+				IsUploadSpeedLimitEnabled = true,
+				MaxUploadSpeedKilobytesPerSecond = 512
+			};
+			var xml = XDataSerializer.SerializeInstance(stored);
+
+			using (var serializer = new XDataSerializer(true))
+			{
+				var read = Assert.IsType<FolderJobDestinationInfo>(serializer.LoadDestinationDataInfo(1, xml));
+
+				Assert.Equal(JobDestinationType.Emergency, read.JobDestinationType);
+				Assert.Equal(2, read.Ord);
+				Assert.Equal(3, read.KeepInfo.KeepMonths);
+				Assert.Equal(10, read.KeepInfo.KeepDays);
+				Assert.Equal(512, read.MaxUploadSpeedKilobytesPerSecond);
+			}
 		}
 
 		[Theory]
