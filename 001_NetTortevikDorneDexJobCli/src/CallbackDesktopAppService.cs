@@ -1,5 +1,6 @@
 using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.ConnectionResponse;
+using PRINORA.Channel.Contract.DataContract.DbmsBinPathResolver.MySql;
 using PRINORA.Channel.Contract.DataContract.Enum;
 using PRINORA.Channel.Contract.DataContract.JobInfo.Email;
 using PRINORA.Channel.Contract.DataContract.License;
@@ -161,6 +162,21 @@ namespace Net.Tortevik.DorneDex.Job.Cli
         }
 
         public void OnLazyUpdateJob(ConnectionResponseInfo connectionResponseInfo)
+        {
+        }
+
+        /// <summary>
+        /// The download of the MySQL tools is shown by the desktop apps only.
+        /// </summary>
+        public void MySqlBinFilesDownloadStarted(string downloadUrl)
+        {
+        }
+
+        public void MySqlBinFilesDownloadProgress(string downloadUrl, double percent, MySqlBinFilesDownloadStage stage)
+        {
+        }
+
+        public void MySqlBinFilesDownloadEnded(string downloadUrl, ActionResult result, string errorMessage, string binPath)
         {
         }
 

@@ -1,7 +1,7 @@
 using System.Runtime.Serialization;
 using PRINORA.Channel.Contract.DataContract.Enum;
 
-namespace PRINORA.Channel.Contract.DataContract
+namespace PRINORA.Channel.Contract.DataContract.License
 {
     /// <summary>
     /// Represents license information

@@ -8,7 +8,10 @@ using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql;
 using Tortevik.SqlServerMeta;
+using System.Linq;
+using System.ServiceModel.Description;
 using Net.Tortevik.DorneDex.Job.Cli.Ext;
+using PRINORA.Channel.Contract.OperationContract;
 using Xunit;
 
 namespace Tests.Contracts
@@ -118,6 +121,15 @@ namespace Tests.Contracts
 			Assert.Equal(expectedId, request.JobCredentialsId?.LocalId);
 			Assert.Equal(expectedServerType, request.ServerType);
 			Assert.Equal("db01", request.Name);
+		}
+	
+		[Fact]
+		public void CallbackContract_IsAValidWcfContract_WithTheAnsweringCallsTwoWay()
+		{
+			var contract = ContractDescription.GetContract(typeof(ICallbackDesktopAppService));
+
+			var twoWay = contract.Operations.Where(o => !o.IsOneWay).Select(o => o.Name).OrderBy(n => n);
+			Assert.Equal(new[] { "ExistOpenedClient", "GetIdentificator", "Kill", "Ping" }, twoWay);
 		}
 	}
 }
