@@ -10,6 +10,22 @@ namespace Net.Tortevik.DorneDex.Defs.Model
 	[DataContract]
 	public class AgentIdentificator
 	{
+		public AgentIdentificator()
+		{
+		}
+
+		/// <summary>
+		/// A registered agent as the web service describes it; a null guid leaves it empty.
+		/// </summary>
+		public AgentIdentificator(int agentId, string agentKey, Guid? agentGuid, string agentName, bool isActive)
+		{
+			AgentId = agentId;
+			AgentKey = agentKey;
+			AgentGuid = agentGuid ?? Guid.Empty;
+			AgentName = agentName;
+			IsActive = isActive;
+		}
+
 		[DataMember]
 		public Guid AgentGuid { get; set; }
 
@@ -30,6 +46,18 @@ namespace Net.Tortevik.DorneDex.Defs.Model
 
 		[DataMember]
 		public bool IsActive { get; set; }
+
+		/// <summary>
+		/// The web service account the agent belongs to.
+		/// </summary>
+		[DataMember]
+		public AccountInfo AccountInfo { get; set; }
+
+		/// <summary>
+		/// Token of the agent's connection to the web service.
+		/// </summary>
+		[DataMember]
+		public string AccessToken { get; set; }
 
 		public bool IsUnregistered => string.IsNullOrEmpty(AgentKey);
 

@@ -2,6 +2,7 @@ using System.ServiceModel;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Defs.AccountContent;
 using Net.Tortevik.DorneDex.Defs.Model;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
 
 namespace Net.Tortevik.DorneDex.Defs.Service
 {

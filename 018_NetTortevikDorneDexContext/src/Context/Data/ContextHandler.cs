@@ -362,6 +362,6 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
         #endregion
 
         public Func<long?> GetLicenseId { get; }
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
     }
 }

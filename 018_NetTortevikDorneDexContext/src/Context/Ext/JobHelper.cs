@@ -8,7 +8,6 @@ namespace Net.Tortevik.DorneDex.Context.Context.Ext
     using Job.Core.Ext;
     using NLog;
     using Data;
-    using Json;
     using Log.ClientContent;
     using LogOnType = Job.Business.Common.Job.LogOnType;
 

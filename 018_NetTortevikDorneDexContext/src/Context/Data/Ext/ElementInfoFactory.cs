@@ -1,6 +1,5 @@
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
-using Net.Tortevik.DorneDex.Job.Data;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
 using System;
 using System.Data.Common;

@@ -1,0 +1,81 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+using System.Security.Principal;
+using Net.Tortevik.DorneDex.Defs.Communication;
+
+namespace Net.Tortevik.DorneDex.Defs.Native
+{
+	/// <summary>
+	/// Runs the code inside a using block under another Windows account: the account is logged on
+	/// with its password and impersonated until Dispose. Impersonation needs Windows; elsewhere
+	/// the constructor throws PlatformNotSupportedException.
+	/// </summary>
+	public sealed class WindowsImpersonationContextFacade : IDisposable
+	{
+		private const int Logon32LogonInteractive = 2;
+		private const int Logon32LogonNewCredentials = 9;
+		private const int Logon32ProviderDefault = 0;
+		private const int Logon32ProviderWinnt50 = 3;
+
+		private IntPtr _token;
+		private WindowsImpersonationContext _context;
+
+		public WindowsImpersonationContextFacade(string domain, string userName, string password)
+		{
+			if (string.IsNullOrEmpty(userName)) throw new ArgumentNullException(nameof(userName));
+
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+			{
+				throw new PlatformNotSupportedException("Impersonating a Windows account needs Windows.");
+			}
+
+			var domainName = string.IsNullOrEmpty(domain) ? "." : domain;
+			if (!LogonUser(userName, domainName, password, Logon32LogonInteractive, Logon32ProviderDefault, out _token)
+				&& !LogonUser(userName, domainName, password, Logon32LogonNewCredentials, Logon32ProviderWinnt50, out _token))
+			{
+				throw new Win32Exception(Marshal.GetLastWin32Error());
+			}
+
+			try
+			{
+				_context = WindowsIdentity.Impersonate(_token);
+			}
+			catch
+			{
+				CloseHandle(_token);
+				_token = IntPtr.Zero;
+				throw;
+			}
+		}
+
+		/// <summary>
+		/// Impersonates the account of the credentials.
+		/// </summary>
+		public static WindowsImpersonationContextFacade LogIn(UserCredentials credentials)
+		{
+			if (credentials == null) throw new ArgumentNullException(nameof(credentials));
+
+			return new WindowsImpersonationContextFacade(credentials.Domain, credentials.UserName, credentials.Password);
+		}
+
+		public void Dispose()
+		{
+			_context?.Undo();
+			_context?.Dispose();
+			_context = null;
+
+			if (_token != IntPtr.Zero)
+			{
+				CloseHandle(_token);
+				_token = IntPtr.Zero;
+			}
+		}
+
+		[DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+		private static extern bool LogonUser(string userName, string domain, string password, int logonType, int logonProvider, out IntPtr token);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		private static extern bool CloseHandle(IntPtr handle);
+	}
+}
