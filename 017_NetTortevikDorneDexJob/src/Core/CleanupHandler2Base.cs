@@ -14,7 +14,8 @@ using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Log.Utils;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
-using PRINORA.Defs;
+using BackupObjectType = Net.Tortevik.DorneDex.Log.Backup.BackupObjectType;
+using Logger = NLog.Logger;
 
 namespace Net.Tortevik.DorneDex.Job.Core
 {

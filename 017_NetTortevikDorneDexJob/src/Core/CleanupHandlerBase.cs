@@ -5,6 +5,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
   using System.Globalization;
   using System.Linq;
   using NLog;
+  using Logger = NLog.Logger;
   using Net.Tortevik.Client.Common;
   using Net.Tortevik.DorneDex.Defs.Messages;
   using Net.Tortevik.DorneDex.Destination.Core;

@@ -19,6 +19,7 @@ using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.CheckSumm;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
 using NLog;
+using Logger = NLog.Logger;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,6 +9,7 @@ using Net.Tortevik.DorneDex.Job.Core.Destination;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Trace;
 using NLog;
+using Logger = NLog.Logger;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Internal
 {

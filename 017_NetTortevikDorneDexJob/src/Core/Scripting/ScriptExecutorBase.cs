@@ -12,6 +12,7 @@ using Net.Tortevik.DorneDex.Defs.Model;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Core.Scripting.Ext;
 using NLog;
+using Logger = NLog.Logger;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Provider.Business;
 using Net.Tortevik.DorneDex.Client.Resources.Data;

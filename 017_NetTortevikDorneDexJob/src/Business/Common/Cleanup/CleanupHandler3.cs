@@ -19,6 +19,7 @@ using Net.Tortevik.DorneDex.Messages.Data.Backup;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
+using BackupObjectType = Net.Tortevik.DorneDex.Log.Backup.BackupObjectType;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
 {

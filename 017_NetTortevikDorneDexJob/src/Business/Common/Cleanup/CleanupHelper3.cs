@@ -1,14 +1,10 @@
 using System;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
-using Net.Tortevik.DorneDex.Job.Interface.Tmp.Business.Destination;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Communication;
 using Net.Tortevik.DorneDex.Log.Trace;
-using Net.Tortevik.DorneDex.Provider.Destination;
 using NLog;
-using Net.Tortevik.DorneDex.Tools.Xml;
 using Net.Tortevik.DorneDex.Destination.Core;
-using Net.Tortevik.DorneDex.Tools.String;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup

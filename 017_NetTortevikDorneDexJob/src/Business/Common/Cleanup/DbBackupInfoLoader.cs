@@ -2,7 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 using Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.Selectors;
 using Net.Tortevik.DorneDex.Job.Business.Common.Job;
-using Net.Tortevik.DorneDex.Tools.String;
 using Net.Tortevik.DorneDex.Destination.Core;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup

@@ -14,6 +14,7 @@ using Tortevik.SqlServerMeta;
 using Tortevik.SqlServerMeta.ServerFeature;
 using DorneDex.Destination.Provider.Data;
 using NLog;
+using Logger = NLog.Logger;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Core.Ext;
 using Net.Tortevik.DorneDex.Client.Resources.Data;

@@ -9,6 +9,7 @@ using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Tools.Task;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
+using Logger = NLog.Logger;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalFile
 {
