@@ -5,6 +5,7 @@ using Net.Tortevik.DorneDex.Defs.AccountContent;
 using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Defs.Model;
 using Net.Tortevik.DorneDex.Defs.Service;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
 using Xunit;
 using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
