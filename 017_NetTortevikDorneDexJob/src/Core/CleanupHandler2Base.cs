@@ -14,7 +14,8 @@ using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Log.Utils;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
-using PRINORA.Defs;
+using BackupObjectType = Net.Tortevik.DorneDex.Log.Backup.BackupObjectType;
+using Logger = NLog.Logger;
 
 namespace Net.Tortevik.DorneDex.Job.Core
 {
@@ -24,7 +25,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
     /// </summary>
     public abstract class CleanupHandler2Base : ICleanupHandler
     {
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
         protected abstract IBackupFileInfo DoGetBackupFileInfo(BackupObjectInfo objectInfo, IDestinationFileInfo fileInfo);
         protected abstract BackupObjectType DoGetBackupObjectType(byte objectType);

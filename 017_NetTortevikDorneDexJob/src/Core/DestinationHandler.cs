@@ -19,6 +19,7 @@ using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.CheckSumm;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
 using NLog;
+using Logger = NLog.Logger;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -589,6 +590,6 @@ namespace Net.Tortevik.DorneDex.Job.Core
         }
 
 
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
     }
 }

@@ -9,6 +9,7 @@ using Net.Tortevik.DorneDex.Job.Core.Destination;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Trace;
 using NLog;
+using Logger = NLog.Logger;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Internal
 {
@@ -205,6 +206,6 @@ namespace Net.Tortevik.DorneDex.Job.Business.Internal
 			}
 		}
 
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 	}
 }

@@ -12,6 +12,7 @@ using Net.Tortevik.DorneDex.Defs.Model;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Core.Scripting.Ext;
 using NLog;
+using Logger = NLog.Logger;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Provider.Business;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
@@ -629,7 +630,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Scripting
 			// The "as" cast yields null if the service returns settings of another type.
 			return LocalChannels.CreateConfigurationServiceFactory().UsingF((IConfigService x) => x.GetAppSettings(AppSettingsGroup.Security) as AppSecuritySettingsInfo, true, 3, 1000);
 		}
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
 		#endregion
 

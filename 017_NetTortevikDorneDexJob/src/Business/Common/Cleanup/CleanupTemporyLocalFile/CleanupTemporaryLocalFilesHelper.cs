@@ -9,6 +9,7 @@ using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Tools.Task;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
+using Logger = NLog.Logger;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalFile
 {
@@ -235,6 +236,6 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
 			log.Debug("{0}. Return", nameof(CleanAllTemporaryFiles));
 		}
 
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 	}
 }
