@@ -65,7 +65,6 @@ using Tortevik.Net.DorneDex.Service.Trace;
 using Quartz.Impl.Matchers;
 using PRINORA.Channel.Contract.OperationContract;
 using wyDay.Controls;
-using AgentInfo = Net.Tortevik.DorneDex.Defs.Model.AgentInfo;
 using TaskScheduler = Tortevik.Net.DorneDex.Service.Scheduler.TaskScheduler;
 
 namespace Tortevik.Net.DorneDex.Service.Context
