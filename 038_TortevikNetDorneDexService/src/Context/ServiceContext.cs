@@ -410,7 +410,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
                                 }, TaskContinuationOptions.OnlyOnFaulted);
 
                             Task.Delay(TimeSpan.FromSeconds(30))
-                                .ContinueWith(_ => BackupJobCollector.Collect(context: Handler, isStartup: true))
+                                .ContinueWith(_ => BackupJobCollector.Collect(handler: Handler, endJobs: true))
                                 .ContinueWith(t =>
                                 {
                                     Log.Error(t.Exception, "{0}. Job collector error.", nameof(Start));
