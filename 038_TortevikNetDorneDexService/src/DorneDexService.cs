@@ -39,6 +39,8 @@ using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Data;
 using Tortevik.Net.DorneDex.Service.PRINORA.Logging;
 using InoutHelper = Tortevik.Net.DorneDex.Service.PRINORA.InOut.InoutHelper;
+using ApplicationType = Net.Tortevik.DorneDex.Provider.Business.ApplicationType;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
 
 namespace Tortevik.Net.DorneDex.Service
 {
@@ -260,7 +262,7 @@ namespace Tortevik.Net.DorneDex.Service
 
                 ApplicationLanguageSettings.ApplyConfiguredLanguage(log, nameof(DoOnStart));
 
-                Rebex.Licensing.Key = @"Code:byR12u6Kp8deiniC685ApIKa6OGQt9ix5NX4RU4H40w3jvkWzqvlrAkD4i+D08J0DoyNhsyXLVCbRrdm9fBa+yuKnthAk+ZwYtUQPMxEtB0=".DecryptString(encode: true);
+                Rebex.Licensing.Key = @"Code:byR12u6Kp8deiniC685ApIKa6OGQt9ix5NX4RU4H40w3jvkWzqvlrAkD4i+D08J0DoyNhsyXLVCbRrdm9fBa+yuKnthAk+ZwYtUQPMxEtB0=".DecryptString(true);
                 Rebex.Security.Cryptography.AsymmetricKeyAlgorithm.Register(Rebex.Security.Cryptography.Ed25519.Create);
 
                 // Load configuration from file.
@@ -290,11 +292,11 @@ namespace Tortevik.Net.DorneDex.Service
                     // type activates none.
                     switch (ProductInfo.ProductProvider.EnvironmentInfo.ApplicationType)
                     {
-                        case ApplicationType.SqlBackupAndFtp:
+                        case ApplicationType.DorneDexJobAgent:
                             ActivateLogger(ServiceContext.Loggers.DorneDexSilentLogger);
                             ActivateLogger(ServiceContext.Loggers.DorneDexAdvancedLogger);
                             break;
-                        case ApplicationType.SqlBackup:
+                        case ApplicationType.PrinoraJobAgent:
                             ActivateLogger(ServiceContext.Loggers.PrinoraSilentLogger);
                             ActivateLogger(ServiceContext.Loggers.PrinoraAdvancedLogger);
                             break;
@@ -591,7 +593,7 @@ namespace Tortevik.Net.DorneDex.Service
                                                                                           var proxyString = string.Format(Strings.Ws_ProxyConnectionMessage, url, domain, login, password);
                                                                                           log.Debug($@"{nameof(StartService)}. Initializing Proxy: " + proxyString);
 
-                                                                                          log2.WriteInformation(11, proxyString, null);
+                                                                                          log2.WriteInformation(11, proxyString);
                                                                                       }
                                                                                   }
                                                                               }

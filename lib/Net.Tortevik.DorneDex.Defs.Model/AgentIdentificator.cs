@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Net.Tortevik.DorneDex.Defs.Storage;
 
 namespace Net.Tortevik.DorneDex.Defs.Model
 {
@@ -67,6 +68,44 @@ namespace Net.Tortevik.DorneDex.Defs.Model
 		public static AgentIdentificator CreateUnregistered()
 		{
 			return new AgentIdentificator { AgentGuid = Guid.NewGuid() };
+		}
+
+		/// <summary>Settings node ("Agent" in the settings folder) that keeps the identity.</summary>
+		public const string SettingsNodeName = "Agent";
+
+		/// <summary>
+		/// The stored identity; throws when none is stored (the service then starts unregistered).
+		/// </summary>
+		public static AgentIdentificator Load()
+		{
+			var node = new SettingsStorage().CreateNode(SettingsNodeName);
+			var guid = node.GetString(nameof(AgentGuid));
+			if (string.IsNullOrEmpty(guid))
+				throw new InvalidOperationException("No agent identificator is stored.");
+			var isSystemName = node.GetString(nameof(IsSystemName));
+			return new AgentIdentificator
+			{
+				AgentGuid = Guid.Parse(guid),
+				AgentId = node.GetInt32(nameof(AgentId)),
+				AgentKey = node.GetString(nameof(AgentKey)),
+				AgentName = node.GetString(nameof(AgentName)),
+				IsSystemName = string.IsNullOrEmpty(isSystemName) ? (bool?)null : bool.Parse(isSystemName),
+				IsActive = node.GetBool(nameof(IsActive)),
+			};
+		}
+
+		/// <summary>
+		/// Stores this identity in the settings node, for Load.
+		/// </summary>
+		public void Save()
+		{
+			var node = new SettingsStorage().CreateNode(SettingsNodeName);
+			node.SetString(nameof(AgentGuid), AgentGuid.ToString());
+			node.SetInt32(nameof(AgentId), AgentId);
+			node.SetString(nameof(AgentKey), AgentKey ?? string.Empty);
+			node.SetString(nameof(AgentName), AgentName ?? string.Empty);
+			node.SetString(nameof(IsSystemName), IsSystemName?.ToString() ?? string.Empty);
+			node.SetBool(nameof(IsActive), IsActive);
 		}
 
 		public override string ToString()

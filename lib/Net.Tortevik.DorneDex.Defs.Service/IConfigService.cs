@@ -1,6 +1,7 @@
 using System.ServiceModel;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Defs.AccountContent;
+using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Defs.Model;
 using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
 
@@ -49,5 +50,29 @@ namespace Net.Tortevik.DorneDex.Defs.Service
 		/// </summary>
 		[OperationContract]
 		short? GetAlgorithmId(short defaultAlgorithmId);
+
+		/// <summary>
+		/// Whether the web service counts the agent active (set by the service; not a channel
+		/// operation).
+		/// </summary>
+		bool IsActive { get; set; }
+
+		/// <summary>
+		/// The back end's network settings (web proxy, service point, Expect: 100-continue), read
+		/// in the service (not a channel operation).
+		/// </summary>
+		ConnectionSettings ConnectionSettings { get; }
+
+		/// <summary>
+		/// Reads the network settings again after a desktop app changed them.
+		/// </summary>
+		[OperationContract]
+		void ReloadConnectionSettings();
+
+		/// <summary>
+		/// Whether the agent's jobs use command or SQL scripts.
+		/// </summary>
+		[OperationContract]
+		AgentScriptsInfo GetAgentScriptsInfo();
 	}
 }

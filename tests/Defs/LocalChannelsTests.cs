@@ -24,6 +24,10 @@ namespace Tests.Defs
 			public AgentConnectionShortInfo GetAgentConnectionShortInfo(long connectionId) => null;
 			public JobId FindJobByName(string jobName) => null;
 			public short? GetAlgorithmId(short defaultAlgorithmId) => defaultAlgorithmId;
+			public bool IsActive { get; set; }
+			public ConnectionSettings ConnectionSettings => ConnectionSettings.GetDefault();
+			public void ReloadConnectionSettings() { }
+			public AgentScriptsInfo GetAgentScriptsInfo() => new AgentScriptsInfo();
 		}
 
 		[Fact]

@@ -66,6 +66,9 @@ using Quartz.Impl.Matchers;
 using PRINORA.Channel.Contract.OperationContract;
 using wyDay.Controls;
 using TaskScheduler = Tortevik.Net.DorneDex.Service.Scheduler.TaskScheduler;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
+using ApplicationType = Net.Tortevik.DorneDex.Provider.Business.ApplicationType;
+using LocalChannels = Net.Tortevik.DorneDex.Log.Communication.LocalChannels;
 
 namespace Tortevik.Net.DorneDex.Service.Context
 {
@@ -115,7 +118,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 
         private bool? _isLocal;
 
-        private volatile UpdateSettings _updateSettings;
+        private volatile Update.UpdateSettings _updateSettings;
         private volatile AutomaticUpdaterBackend _automaticUpdater;
         private bool _isCheckingForInstall;
 
@@ -868,7 +871,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
                 if (serviceHost != null)
                 {
                     var serviceProcess = serviceHost.SingletonInstance as ServiceProcess;
-                    serviceProcess.CloseAllProcesses(ProcessCloseCode.CloseByContext, ProcessType.JobProcess);
+                    serviceProcess.CloseAllProcesses(ProcessCloseCode.ServiceStop, ProcessType.CliProcess);
                     serviceProcess.StopProcessListener();
 
                     CloseServiceHostSilent(serviceHost);
@@ -1328,7 +1331,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 
             try
             {
-                UpdateSettings = new UpdateSettings(waitForSilentMode, waitForConfigurationClient, waitForJobs, mode);
+                UpdateSettings = new Update.UpdateSettings(waitForSilentMode, waitForConfigurationClient, waitForJobs, mode);
 
                 var updater = AutomaticUpdater;
 
@@ -1620,7 +1623,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
                 if (updateFolder.Exists)
                 {
                     // Get service version.
-                    var serviceVersion = ConfigService.GetStaticProductVersion().ToVersion(zeroBuild: false);
+                    var serviceVersion = ConfigService.GetStaticProductVersion().ToVersion();
                     logger.Debug("{0}. Cleanup update files for the service version: \"{1}\".", nameof(CleanupAppUpdateFolder), serviceVersion);
 
                     var update_files = updateFolder.EnumerateFiles("*.exe", SearchOption.TopDirectoryOnly).ToArray();
@@ -1710,10 +1713,10 @@ namespace Tortevik.Net.DorneDex.Service.Context
 
                 // Гарантированное ожидание + убийство только "стабильных" процессов.
                 var result = await ProcessGuard.WaitAndKillIfUnchangedAsync(
-                    filePath: filePath,
-                    timeout: TimeSpan.FromMinutes(15),
-                    graceTimeout: TimeSpan.FromSeconds(10),
-                    stabilityWindow: TimeSpan.FromSeconds(30),
+                    exePath: filePath,
+                    watchDuration: TimeSpan.FromMinutes(15),
+                    pollInterval: TimeSpan.FromSeconds(30),
+                    gracefulWaitTimeout: TimeSpan.FromSeconds(10),
                     cancellationToken
                 );
 
@@ -1814,7 +1817,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
             return Path.Combine(environmentInfo.GetSettingsPath(), "Updates");
         }
 
-        public UpdateSettings UpdateSettings
+        public Update.UpdateSettings UpdateSettings
         {
             get
             {
@@ -1824,7 +1827,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
                     {
                         if (_updateSettings == null)
                         {
-                            _updateSettings = new UpdateSettings(true, true, true, UpdateMode.Stable);
+                            _updateSettings = new Update.UpdateSettings(true, true, true, UpdateMode.Stable);
                             OnSetUpdateSettings();
                         }
                     }
@@ -1950,7 +1953,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 
             try
             {
-                var serviceVersion = ConfigService.GetStaticProductVersion().ToVersion(zeroBuild: false);
+                var serviceVersion = ConfigService.GetStaticProductVersion().ToVersion();
                 using (var context = new RoutinesDatabaseHandler(Handler))
                 {
                     context.SaveTempString(1, serviceVersion.ToString());
@@ -2131,12 +2134,12 @@ namespace Tortevik.Net.DorneDex.Service.Context
 
                                         if (!settings.WaitForJobs && checkResult2.IsAnyJobRunning)
                                         {
-                                            PostCloseToProcesses(ProcessType.JobProcess, ProcessCloseCode.CloseFormJob);
+                                            PostCloseToProcesses(ProcessType.CliProcess, ProcessCloseCode.SoftwareUpdate);
                                         }
 
                                         if (!settings.WaitForConfigurationClient && checkResult2.IsAgentUiConfigRunning)
                                         {
-                                            PostCloseToProcesses(ProcessType.ClientConfig, settings.WaitForConfigurationClient ? ProcessCloseCode.CloseFormJob : ProcessCloseCode.CloseForUpdate);
+                                            PostCloseToProcesses(ProcessType.ConfigProcess, settings.WaitForConfigurationClient ? ProcessCloseCode.SoftwareUpdate : ProcessCloseCode.SoftwareUpdate);
                                         }
 
                                         if (!settings.WaitForSilentMode && !checkResult2.IsAnyJobRunning && !checkResult2.IsAgentUiConfigRunning)
@@ -2356,8 +2359,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
             try
             {
                 result.IsInIntensiveMode = MessagesHandler.MessageClient.ListenerClient.IsIntensiveMode;
-                result.IsAgentUiConfigRunning = UpdateHelper.IsAnyProcessRunning(this, ProcessType.ClientConfig);
-                result.IsAnyJobRunning = UpdateHelper.IsAnyProcessRunning(this, ProcessType.JobProcess);
+                result.IsAgentUiConfigRunning = UpdateHelper.IsAnyProcessRunning(this, ProcessType.ConfigProcess);
+                result.IsAnyJobRunning = UpdateHelper.IsAnyProcessRunning(this, ProcessType.CliProcess);
 
                 var scheduler = Scheduler.Scheduler;
                 if (scheduler == null)

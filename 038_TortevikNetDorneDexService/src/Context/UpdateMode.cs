@@ -8,5 +8,6 @@ namespace Tortevik.Net.DorneDex.Service.Context
     {
         Auto = 0,
         Manually = 1,
+        Stable = 2,
     }
 }

@@ -9,6 +9,7 @@ using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Defs.Model;
 using Net.Tortevik.DorneDex.Defs.Service;
 using Net.Tortevik.DorneDex.Defs.Storage;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
 using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 
