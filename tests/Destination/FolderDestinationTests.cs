@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DorneDex.Destination.Provider.Data;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Destination.Core.Upload;
@@ -29,10 +30,20 @@ namespace Tests.Destination
 			_root.Delete(true);
 		}
 
+		/// <summary>
+		/// As the service does: the stored settings and access info are read back into the
+		/// configuration of destination type 1, which builds the destination.
+		/// </summary>
 		private IDestination CreateDestination(string path)
 		{
-			IConfiguration configuration = new FolderConfiguration { Name = "Backups", Path = path };
-			return configuration.CreateDestination();
+			using (var serializer = new XDataSerializer(true))
+			{
+				string settings = serializer.Serialize(new FolderConfiguration { Path = path });
+				string accessInfo = serializer.Serialize(new FolderAccessInfo { UserName = string.Empty, Password = string.Empty });
+				IConfiguration configuration = serializer.ReadDestination(1, null, "Backups", 1, settings, accessInfo);
+				Assert.Equal(path, ((FolderConfiguration)configuration).Path);
+				return configuration.CreateDestination();
+			}
 		}
 
 		private LocalFileInfo CreateLocalFile(string name, string content)
