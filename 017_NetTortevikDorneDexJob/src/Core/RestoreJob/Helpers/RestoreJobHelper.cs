@@ -14,6 +14,7 @@ using Tortevik.SqlServerMeta;
 using Tortevik.SqlServerMeta.ServerFeature;
 using DorneDex.Destination.Provider.Data;
 using NLog;
+using Logger = NLog.Logger;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Core.Ext;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
@@ -274,7 +275,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
         /// <summary>
         /// Logger.
         /// </summary>
-        private static Logger Log
+        private static NLog.Logger Log
         {
             get { return LogManager.GetCurrentClassLogger(); }
         }
