@@ -48,5 +48,19 @@ namespace Net.Tortevik.DorneDex.Defs.Service
 		/// </summary>
 		[OperationContract]
 		short? GetAlgorithmId(short defaultAlgorithmId);
+
+		/// <summary>
+		/// One group of the application's settings: an <see cref="AppGeneralSettingsInfo"/>,
+		/// <see cref="AppSecuritySettingsInfo"/>, <see cref="AppProtectionSettingsInfo"/> or
+		/// <see cref="AppLogSettingsInfo"/>.
+		/// </summary>
+		[OperationContract]
+		AppSettingsGroupInfo GetAppSettings(AppSettingsGroup group);
+
+		[OperationContract]
+		AppSettingsInfo LoadAppSettings();
+
+		[OperationContract]
+		void SaveAppSettings(AppSettingsInfo appSettings);
 	}
 }

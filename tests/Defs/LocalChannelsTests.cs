@@ -23,6 +23,9 @@ namespace Tests.Defs
 			public AgentConnectionShortInfo GetAgentConnectionShortInfo(long connectionId) => null;
 			public JobId FindJobByName(string jobName) => null;
 			public short? GetAlgorithmId(short defaultAlgorithmId) => defaultAlgorithmId;
+			public AppSettingsGroupInfo GetAppSettings(AppSettingsGroup group) => new AppSecuritySettingsInfo { AllowRunningDBMSScripts = true };
+			public AppSettingsInfo LoadAppSettings() => null;
+			public void SaveAppSettings(AppSettingsInfo appSettings) { }
 		}
 
 		[Fact]
@@ -41,6 +44,7 @@ namespace Tests.Defs
 				Assert.Equal("3.2.1", channel.GetProductVersion().ToString());
 				Assert.Equal("/tmp/work", channel.GetAgentProfile().WorkingDir);
 				Assert.Equal((short)1, channel.GetAlgorithmId(1));
+				Assert.True(((AppSecuritySettingsInfo)channel.GetAppSettings(AppSettingsGroup.Security)).AllowRunningDBMSScripts);
 
 				((IClientChannel)channel).Abort();
 				factory.Abort();
