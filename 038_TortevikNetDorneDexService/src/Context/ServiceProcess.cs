@@ -46,7 +46,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 		/// <summary>
 		/// Resolved on each access, so methods copy it into a local once.
 		/// </summary>
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
 		#endregion
 		
