@@ -1,6 +1,5 @@
 using System.ServiceModel;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
-using Net.Tortevik.DorneDex.Defs.AccountContent;
 using Net.Tortevik.DorneDex.Defs.Model;
 using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
 
