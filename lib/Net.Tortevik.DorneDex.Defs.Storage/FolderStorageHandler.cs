@@ -76,7 +76,8 @@ namespace Net.Tortevik.DorneDex.Defs.Storage
 		{
 			var root = Path.GetFullPath(RootPath);
 			var full = Path.GetFullPath(Path.Combine(root, (path ?? string.Empty).Replace('\\', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar)));
-			if (!full.StartsWith(root, StringComparison.Ordinal))
+			var rootWithSeparator = root.EndsWith(Path.DirectorySeparatorChar.ToString()) ? root : root + Path.DirectorySeparatorChar;
+			if (full != root && !full.StartsWith(rootWithSeparator, StringComparison.Ordinal))
 				throw new ArgumentException($"The settings path \"{path}\" leaves the settings folder.", nameof(path));
 			return full;
 		}
