@@ -33,7 +33,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Commands
 			string externalCommandPath = GetExternalCommandPath();
 			if (File.Exists(externalCommandPath))
 			{
-				using (Process.Start(externalCommandPath))
+				using (System.Diagnostics.Process.Start(externalCommandPath))
 				{
 				}
 			}

@@ -37,7 +37,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
         /// </summary>
         private static string GetServerTypeCondition(ServerType serverType, string fieldName)
         {
-            var result = serverType == ServerType.MicrosoftSqlServer
+            var result = serverType == ServerType.LocalSqlServer
                 ? $@"and [{fieldName}] in ({(byte)ServerType.Undefined}, {(byte)serverType})"
                 : $@"and [{fieldName}] = {(byte)serverType}";
             return result;

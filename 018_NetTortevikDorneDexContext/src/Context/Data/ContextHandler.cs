@@ -18,6 +18,7 @@ using Net.Tortevik.DorneDex.Tools.Files;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
 using PRINORA.Channel.Contract.DataContract;
+using JobType = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
 
 namespace Net.Tortevik.DorneDex.Context.Context.Data
 {
@@ -116,7 +117,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
         {
             // Only restore jobs have a kept-files folder; any failure while asking the service
             // yields null so deletion of that folder is skipped.
-            if (info.JobType == JobType.Restore) {
+            if (info.JobType == (byte)JobType.Restore) {
                 try {
                     ResponseInfo<string> r =
                         LocalChannels.CreateClientContentChannelFactory()
@@ -139,7 +140,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
         {
             try {
                 return LocalChannels.CreateJobTraceChannelFactory()
-                    .UsingF(s => s.LoadLocalBackupFiles(jobId), true);
+                    .UsingF(s => s.LoadLocalBackupFiles(jobId, null), true);
             }
             catch (Exception e) {
                 Log.Error(e, nameof(GetLocalBackupFileInfos));

@@ -7,6 +7,7 @@ using System.Xml;
 using System.Xml.Linq;
 using NLog;
 using Net.Tortevik.PRINORA.Defs.Lic;
+using Net.Tortevik.PRINORA.Defs.Lic.Ext;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Data.Requests;

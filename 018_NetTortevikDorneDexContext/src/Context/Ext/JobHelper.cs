@@ -95,7 +95,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Ext
                         Log.Trace("{0}. SystemCredentials: \"{1}\".", nameof(ImpersonateAsJob), systemCredentials);
 
                         if (systemCredentials != null &&
-                            systemCredentials.LogOnType == LogOnType.FromCredential)
+                            systemCredentials.LogOnType == LogOnType.Custom)
                         {
                             userDomain = systemCredentials.Domain;
                             userName = systemCredentials.UserName;

@@ -101,25 +101,25 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data.Ext
 				log.Debug("{0}. ServerType: \"{1}\".", "Create", serverType);
 				switch (serverType)
 				{
-				case ServerType.Local:
+				case ServerType.LocalSqlServer:
 					jobCredentialsShortInfo = CreateLocalSqlJobCredentialsInfo(serverType);
 					break;
-				case ServerType.Azure:
+				case ServerType.AzureSqlServer:
 					jobCredentialsShortInfo = CreateAzureSqlJobCredentialsInfo(serverType);
 					break;
-				case ServerType.AmazonRds:
+				case ServerType.AmazonRdsSqlServer:
 					jobCredentialsShortInfo = CreateAmazonRdsSqlJobCredentialsInfo(serverType);
 					break;
-				case ServerType.Remote:
+				case ServerType.RemoteSqlServer:
 					jobCredentialsShortInfo = CreateRemoteSqlJobCredentialsInfo(serverType);
 					break;
-				case ServerType.LocalMysql:
+				case ServerType.MySqlServer:
 					jobCredentialsShortInfo = CreateLocalMySqlJobCredentialsInfo(serverType);
 					break;
-				case ServerType.LocalPhpMyAdmin:
+				case ServerType.PhpMyAdminServer:
 					jobCredentialsShortInfo = CreateLocalPhpMyAdminJobCredentialsInfo(serverType);
 					break;
-				case ServerType.Postgresql:
+				case ServerType.PostgreSql:
 					jobCredentialsShortInfo = CreatePostgresqlJobCredentialsInfo(serverType);
 					break;
 				default:
@@ -344,13 +344,13 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data.Ext
 		{
 			if (string.IsNullOrEmpty(name))
 			{
-				return ServerType.Local;
+				return ServerType.LocalSqlServer;
 			}
 			if (name.IndexOf("database.windows.net", StringComparison.InvariantCultureIgnoreCase) >= 0)
 			{
-				return ServerType.Azure;
+				return ServerType.AzureSqlServer;
 			}
-			return ServerType.Local;
+			return ServerType.LocalSqlServer;
 		}
 	}
 }

@@ -74,7 +74,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data.Validation
             // token type and must be re-authorized.
             var expiresAt = doc.SelectSingleNode("/DropboxAccessInfo/TokenInfo/@ExpiresAt")?.Value;
             value.ElementInfo = !string.IsNullOrEmpty(expiresAt)
-                ? new ElementInfo {Status = ElementStatus.Success}
+                ? new ElementInfo {Status = ElementStatus.Ok}
                 : new ElementInfo
                 {
                     Status = ElementStatus.Error,
@@ -105,7 +105,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data.Validation
             // re-authorize message.
             var version = doc.SelectSingleNode("/DriveAccessInfo/TokenInfo/@Version")?.Value;
             value.ElementInfo = !NeedToReauthorize(version)
-                ? new ElementInfo {Status = ElementStatus.Success}
+                ? new ElementInfo {Status = ElementStatus.Ok}
                 : new ElementInfo
                 {
                     Status = ElementStatus.Error,
@@ -133,7 +133,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data.Validation
             // TokenInfo/@AccessToken passes.
             var hasAccessToken = !string.IsNullOrEmpty(doc.SelectSingleNode("/*/TokenInfo/@AccessToken")?.Value);
             value.ElementInfo = hasAccessToken
-                ? new ElementInfo {Status = ElementStatus.Success}
+                ? new ElementInfo {Status = ElementStatus.Ok}
                 : new ElementInfo
                 {
                     Status = ElementStatus.Error,
@@ -164,7 +164,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data.Validation
             // case-insensitively, so "graph2" and "GRAPH2" both pass.
             var apiType = doc.SelectSingleNode("/*/@ApiType")?.Value;
             value.ElementInfo = "Graph2".Equals(apiType, StringComparison.InvariantCultureIgnoreCase)
-                ? new ElementInfo {Status = ElementStatus.Success}
+                ? new ElementInfo {Status = ElementStatus.Ok}
                 : new ElementInfo
                 {
                     Status = ElementStatus.Error,

@@ -1,7 +1,7 @@
-namespace Net.Tortevik.DorneDex.Context.Context.Data
+namespace Net.Tortevik.PRINORA.Defs.Lic
 {
 	/// <summary>
-	/// Kinds of destination as the DestinationType column of the context database stores them
+	/// Kinds of destination, by the ids the settings database stores in its DestinationType column
 	/// (the ids of the destination metadata, see DestinationFactory).
 	/// </summary>
 	public enum DestinationType : short
@@ -30,6 +30,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		SftpServer = S3Compatible,
 
 		Azure = AzureStorage,
-		OneDriveForBusiness = OneDrive4Business
+		OneDriveForBusiness = OneDrive4Business,
+		S3CompatibleDestination = S3Compatible
 	}
 }

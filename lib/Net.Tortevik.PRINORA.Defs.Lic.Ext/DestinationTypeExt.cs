@@ -1,9 +1,29 @@
 using Net.Tortevik.DorneDex.Client.Resources.Data;
+using Net.Tortevik.PRINORA.Defs.Lic;
 
-namespace Net.Tortevik.DorneDex.Context.Context.Data
+namespace Net.Tortevik.PRINORA.Defs.Lic.Ext
 {
 	public static class DestinationTypeExt
 	{
+		/// <summary>
+		/// Whether the destination signs in with OAuth tokens kept in its access info.
+		/// </summary>
+		public static bool IsOauth(this DestinationType destinationType)
+		{
+			switch (destinationType)
+			{
+				case DestinationType.Dropbox:
+				case DestinationType.GoogleDrive:
+				case DestinationType.OneDrive:
+				case DestinationType.OneDrive4Business:
+				case DestinationType.Box:
+				case DestinationType.YandexDisk:
+					return true;
+				default:
+					return false;
+			}
+		}
+
 		/// <summary>
 		/// The display name of the kind of destination; an unknown kind gives its enum name.
 		/// </summary>
