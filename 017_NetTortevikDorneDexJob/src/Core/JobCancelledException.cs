@@ -32,11 +32,11 @@ namespace Net.Tortevik.DorneDex.Job.Core
             {
                 switch (ProcessCloseCode)
                 {
-                    case ProcessCloseCode.ManuallyCancelled:
+                    case ProcessCloseCode.ProcessCancel:
                         return Client.Resources.Data.Strings.Job_ProcessCancelledManually;
                     case ProcessCloseCode.SoftwareUpdate:
                         return Client.Resources.Data.Strings.Job_ProcessCancelledToSoftwareUpdate;
-                    case ProcessCloseCode.ServiceStopped:
+                    case ProcessCloseCode.ServiceStop:
                         return Client.Resources.Data.Strings.Job_ProcessCancelledDueServiceStopped;
                     default:
                         return string.Empty;

@@ -20,6 +20,8 @@ using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
 using BackupObjectType = Net.Tortevik.DorneDex.Log.Backup.BackupObjectType;
+using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
+using JobCancelledException = Net.Tortevik.DorneDex.Job.Core.JobCancelledException;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
 {
@@ -256,7 +258,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
 
         public void Cleanup(IJob job, IJobRunInfo runInfo, IJobRunReport runReport)
         {
-            Log.Debug("{0}. Begin.", Route.Of(Cleanup));
+            Log.Debug("{0}. Begin.", nameof(Cleanup));
 
             var cleanupContext = new CleanupContext(job, runInfo, runReport, BackupExtensionPatterns);
             cleanupContext.RunInfo.Logger.LogInfo("Cln_CleanupJob1", "JobName", cleanupContext.Job.JobInfo.Name);
@@ -276,7 +278,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
 
                     // Only destinations that received at least one successful backup in this run
                     // are cleaned.
-                    if (cleanupContext.RunReport.BackupResult.BackupResults.Where(p => p.Result == Interface.BackupResult.Success).Where(p => p.DestinationId == jobDestination.Configuration.Id).Any())
+                    if (cleanupContext.RunReport.BackupResult.BackupResults.Where(p => p.Result == BackupResult.Success).Where(p => p.DestinationId == jobDestination.Configuration.Id).Any())
                     {                        
                         using (var destination = jobDestination.Configuration.CreateDestination())
                         {
@@ -287,7 +289,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                             }
                             catch (Exception error)
                             {
-                                Log.Error(error, "{0}. Failed to clenup the destination. Destination: \"{1}\".", Route.Of(Cleanup), destination);
+                                Log.Error(error, "{0}. Failed to clenup the destination. Destination: \"{1}\".", nameof(Cleanup), destination);
 
                                 // Cancellation and timeout leave the destination loop. Any other
                                 // error is logged, and the next destination is still processed.
@@ -309,16 +311,16 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
             }
             catch (Exception error)
             {
-                Log.Error(error, Route.Of(Cleanup));
+                Log.Error(error, nameof(Cleanup));
                 cleanupContext.WriteErrorToJobLog(error);
             }
 
-            Log.Debug("{0}. Return.", Route.Of(Cleanup));
+            Log.Debug("{0}. Return.", nameof(Cleanup));
         }
 
         public void CleanupDestination(IJob job, IJobRunInfo runInfo, IDestination destination, IKeepInfo keepInfo, IKeepInfo incKeepInfo, IJobRunReport runReport)
         {
-            Log.Debug("{0}. Begin.", Route.Of(CleanupDestination));
+            Log.Debug("{0}. Begin.", nameof(CleanupDestination));
 
             var cleanupContext = new CleanupContext(job, runInfo, runReport, BackupExtensionPatterns);
             try
@@ -334,11 +336,11 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
             }
             catch (Exception error)
             {
-                Log.Error(error, Route.Of(CleanupDestination));
+                Log.Error(error, nameof(CleanupDestination));
                 cleanupContext.WriteErrorToJobLog(error);
             }
 
-            Log.Debug("{0}. Return.", Route.Of(CleanupDestination));
+            Log.Debug("{0}. Return.", nameof(CleanupDestination));
         }
 
         private static void CleanupDestination
@@ -349,7 +351,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                 IKeepInfo incKeepInfo
             )
         {
-            Log.Debug("{0}. Begin. Destination: \"{1}\"; KeepInfo: \"{2}\"; IncKeepInfo: \"{3}\".", Route.Of(CleanupDestination), destination.Configuration.Name, keepInfo, incKeepInfo);
+            Log.Debug("{0}. Begin. Destination: \"{1}\"; KeepInfo: \"{2}\"; IncKeepInfo: \"{3}\".", nameof(CleanupDestination), destination.Configuration.Name, keepInfo, incKeepInfo);
 
             EventHandler<LogRecordEventArgs> onDestinationLog = (o, args) =>
                 {
@@ -374,15 +376,15 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                     bool needCleanup;
                     if (BackupDataDefs.IsFullBackup(cleanupContext.RunInfo.BackupType.ToChar()))
                     {
-                        Log.Debug("{0}. Set 'if need to cleanup' value for Full backup type.", Route.Of(CleanupDestination));
+                        Log.Debug("{0}. Set 'if need to cleanup' value for Full backup type.", nameof(CleanupDestination));
                         needCleanup = true; // Note: Cleaning up after each full backup for efficiency.
                     }
                     else
                     {
-                        Log.Debug("{0}. Evaluate 'if need to cleanup' value for Incremental backup type.", Route.Of(CleanupDestination));
+                        Log.Debug("{0}. Evaluate 'if need to cleanup' value for Incremental backup type.", nameof(CleanupDestination));
                         var jobDestinationData = LocalChannels.CreateBackupLogChannelFactory().UsingF(x => x.GetJobDestinationData(jobInfo.Id.LocalId, destination.Configuration.Id.LocalId), true);
 
-                        Log.Debug("{0}. Evaluate 'if need to cleanup' value for JobDestinationData: \"{1}\".", Route.Of(CleanupDestination), jobDestinationData);
+                        Log.Debug("{0}. Evaluate 'if need to cleanup' value for JobDestinationData: \"{1}\".", nameof(CleanupDestination), jobDestinationData);
                         
                         if (jobDestinationData?.LastCleanupAt == null)
                         {
@@ -394,13 +396,13 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                             // change, count as elapsed. Incremental runs therefore clean a
                             // destination at most about once per hour.
                             var hours = Math.Abs((cleanupContext.StartedAtUtc - jobDestinationData.LastCleanupAt.Value).TotalHours);
-                            Log.Debug("{0}. Evaluate 'if need to cleanup' value for JobDestinationData: \"{1}\"; UtcNow: \"{2}\"; Hours: \"{3}\".", Route.Of(CleanupDestination), jobDestinationData, cleanupContext.StartedAtUtc, hours);
+                            Log.Debug("{0}. Evaluate 'if need to cleanup' value for JobDestinationData: \"{1}\"; UtcNow: \"{2}\"; Hours: \"{3}\".", nameof(CleanupDestination), jobDestinationData, cleanupContext.StartedAtUtc, hours);
                             needCleanup = hours >= 1;
                             
                         }
                     }
 
-                    Log.Debug("{0}. NeedCleanup: \"{1}\".", Route.Of(CleanupDestination), needCleanup);
+                    Log.Debug("{0}. NeedCleanup: \"{1}\".", nameof(CleanupDestination), needCleanup);
 
                     if (needCleanup) // Note: No reason to continue - it isn't time yet to cleanup.
                     {
@@ -419,18 +421,18 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                                 {
                                     // Note: Don't delete backup if it was created in this run.
                                     var currentRunBackup = cleanupContext.RunReport.BackupResult.BackupResults
-                                        .Where(br => br.Result == Interface.BackupResult.Success)
+                                        .Where(br => br.Result == BackupResult.Success)
                                         .Where(br => ToBackupObjectType(br.ObjectType) == jobBackup.ItemType)
                                         .Where(br => br.OriginalObjectName == jobBackup.Name)
                                         .Where(br => br.DestinationId == destination.Configuration.Id)
                                         .FirstOrDefault();
                                     if (currentRunBackup != null)
                                     {
-                                        Log.Debug("{0}. Skeep cleanup backups. ItemType: \"{1}\"; ItemName: \"{2}\"; NeedCleanup: \"{3}\".", Route.Of(CleanupDestination), jobBackup.ItemType, jobBackup.Name, needCleanup);
+                                        Log.Debug("{0}. Skeep cleanup backups. ItemType: \"{1}\"; ItemName: \"{2}\"; NeedCleanup: \"{3}\".", nameof(CleanupDestination), jobBackup.ItemType, jobBackup.Name, needCleanup);
                                         continue;
                                     }
 
-                                    Log.Debug("{0}. Cleanup backups. ItemType: \"{1}\"; ItemName: \"{2}\".", Route.Of(CleanupDestination), jobBackup.ItemType, jobBackup.Name);
+                                    Log.Debug("{0}. Cleanup backups. ItemType: \"{1}\"; ItemName: \"{2}\".", nameof(CleanupDestination), jobBackup.ItemType, jobBackup.Name);
 
                                     // The connection is opened in delete mode for every object.
                                     // The finally block closes it only if it was closed when this
@@ -473,14 +475,14 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                                             try
                                             {
                                                 folder = fileHandler.GetFolder(subFolder);
-                                                Log.Debug("{0}. Cleanup backups in object subfolder. ItemType: \"{1}\"; ItemName: \"{2}\"; FolderName: \"{3}\".", Route.Of(CleanupDestination), jobBackup.ItemType, jobBackup.Name, folder);
+                                                Log.Debug("{0}. Cleanup backups in object subfolder. ItemType: \"{1}\"; ItemName: \"{2}\"; FolderName: \"{3}\".", nameof(CleanupDestination), jobBackup.ItemType, jobBackup.Name, folder);
                                                 if (folder != null)
                                                 {
                                                     bool objectSubFolderIsCleanedUpByBinlog;
                                                     CleanupBySearchOnDestination(cleanupContext, destination, jobBackup, null, keepInfo, incKeepInfo, folder, out objectSubFolderIsCleanedUpByBinlog);
                                                 }
                                                 else
-                                                    Log.Debug("{0}. The object subfolder is null.", Route.Of(CleanupDestination));
+                                                    Log.Debug("{0}. The object subfolder is null.", nameof(CleanupDestination));
 
                                                 // The shared bin log subfolder is likewise searched
                                                 // only once per destination. This relies on the out
@@ -488,16 +490,16 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                                                 if (binLogObjectName != null && !subFolderIsCleanedUpByBinlog)
                                                 {
                                                     folder = fileHandler.GetFolder(binLogObjectName);
-                                                    Log.Debug("{0}. Cleanup backups in bin log subfolder. ItemType: \"{1}\"; ItemName: \"{2}\"; FolderName: \"{3}\".", Route.Of(CleanupDestination), jobBackup.ItemType, jobBackup.Name, folder);
+                                                    Log.Debug("{0}. Cleanup backups in bin log subfolder. ItemType: \"{1}\"; ItemName: \"{2}\"; FolderName: \"{3}\".", nameof(CleanupDestination), jobBackup.ItemType, jobBackup.Name, folder);
                                                     if (folder != null)
                                                         CleanupBySearchOnDestination(cleanupContext, destination, jobBackup, binLogObjectName, keepInfo, incKeepInfo, folder, out subFolderIsCleanedUpByBinlog);
                                                     else
-                                                        Log.Debug("{0}. The bin log subfolder is null.", Route.Of(CleanupDestination));
+                                                        Log.Debug("{0}. The bin log subfolder is null.", nameof(CleanupDestination));
                                                 }
                                             }
                                             catch (Exception error)
                                             {
-                                                Log.Error(error, "{0}. Faled to cleanup the subfolder. SubFolder: \"{1}\".", Route.Of(CleanupDestination), subFolder);
+                                                Log.Error(error, "{0}. Faled to cleanup the subfolder. SubFolder: \"{1}\".", nameof(CleanupDestination), subFolder);
                                                 // Rethrowing ends the loop over the remaining
                                                 // objects of this destination. The finally block
                                                 // still closes a connection this method opened.
@@ -530,17 +532,17 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                 destination.Logger.OnLog -= onDestinationLog;
             }
 
-            Log.Debug("{0}. Return.", Route.Of(CleanupDestination));
+            Log.Debug("{0}. Return.", nameof(CleanupDestination));
         }
 
         private static void CleanupBySearchOnDestination(CleanupContext cleanupContext, IDestination destination, ObjectItem jobBackup, string binLogObjectName, IKeepInfo keepInfo, IKeepInfo incKeepInfo, IDestinationFolderInfo folder, out bool isBinLogCleanedUp)
         {
-            Log.Debug("{0}. Begin. Destination.Name: \"{1}\"; Destination.Configuration.Id: \"{2}\".", Route.Of(CleanupBySearchOnDestination), destination.Name, destination.Configuration.Id);
+            Log.Debug("{0}. Begin. Destination.Name: \"{1}\"; Destination.Configuration.Id: \"{2}\".", nameof(CleanupBySearchOnDestination), destination.Name, destination.Configuration.Id);
             IFileHandler fileHandler = destination.FileHandler;
             
             string validFileName = cleanupContext.Job.DatabaseHandler.GetValidFileName(jobBackup.Name, false);
             string searchMask = validFileName + "*.*";
-            Log.Debug("{0}. Searching backups on the destination. Mask: \"{1}\".", Route.Of(CleanupBySearchOnDestination), searchMask);
+            Log.Debug("{0}. Searching backups on the destination. Mask: \"{1}\".", nameof(CleanupBySearchOnDestination), searchMask);
             // SearchObjectBackups returns a deferred query. Each enumeration, including Any, the
             // selector queries and the delete loop, runs the search on the destination again.
             var backups = SearchObjectBackups(cleanupContext, destination, jobBackup, folder, validFileName, searchMask);
@@ -550,14 +552,14 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
             string binLogMask = String.IsNullOrEmpty(binLogObjectName) ? null : binLogObjectName + "*.*";
             if (binLogMask != null)
             {
-                Log.Debug("{0}. Searching bin log backups on the destination. Mask: \"{1}\".", Route.Of(CleanupBySearchOnDestination), binLogMask);
+                Log.Debug("{0}. Searching bin log backups on the destination. Mask: \"{1}\".", nameof(CleanupBySearchOnDestination), binLogMask);
                 var binLogBackups = SearchObjectBackups(cleanupContext, destination, jobBackup, folder, binLogObjectName, binLogMask);
                 backups = backups.Union(binLogBackups);
                 isBinLogCleanedUp = true;
             }
             else
             {
-                Log.Debug("{0}. The DBMS connection does not support bin log backups. Do not cleanup bin log files.", Route.Of(CleanupBySearchOnDestination));
+                Log.Debug("{0}. The DBMS connection does not support bin log backups. Do not cleanup bin log files.", nameof(CleanupBySearchOnDestination));
                 isBinLogCleanedUp = false; // Note: Bin log backups for different kinds of DBMSs have different extensions and should be processed separately.
             }
 
@@ -573,7 +575,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                 {
                     case BackupObjectType.Database:
                         if (leftExpire != null)
-                            objectBackupsForCleanup = backupSelector.GetBackupForCleanup(leftExpire.Value);
+                            objectBackupsForCleanup = backupSelector.GetBackupForCleanup(leftExpire.Value, false);
                         else
                             objectBackupsForCleanup = Enumerable.Empty<ObjectBackupInfo>();
                         // The incremental expiry adds a second pass, called with the extra flag
@@ -612,7 +614,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                             }
                             catch (DestinationException error) when (IsNotFoundException(error))
                             {
-                                Log.Error(error, "{0}. File not found.", Route.Of(CleanupBySearchOnDestination));
+                                Log.Error(error, "{0}. File not found.", nameof(CleanupBySearchOnDestination));
                                 cleanupContext.RunInfo.Logger.LogInfo("Cln_FileNotFound", "Files", destinationFile.Name);
                             }
                             catch (Exception error)
@@ -624,7 +626,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                 }
             }           
 
-            Log.Debug("{0}. Return.", Route.Of(CleanupBySearchOnDestination));
+            Log.Debug("{0}. Return.", nameof(CleanupBySearchOnDestination));
         }
 
         private static IEnumerable<ObjectBackupInfo> SearchObjectBackups(CleanupContext cleanupContext, IDestination destination, ObjectItem jobBackup, IDestinationFolderInfo folder, string objectName, string searchMask)
@@ -644,7 +646,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
 
         private static void CleanupByDataFromDB(CleanupContext cleanupContext, IDestination destination, ObjectItem jobBackup, TimeSpan? keepFullBackup, TimeSpan? keepIncBackup)
         {
-            Log.Debug("{0}. Begin.", Route.Of(CleanupByDataFromDB));
+            Log.Debug("{0}. Begin.", nameof(CleanupByDataFromDB));
 
             var cleanupInfo = new CleanupInfo
             {
@@ -678,7 +680,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
             }
             catch (CleanupFileException error)
             {
-                Log.Error(error, "{0}. CleanupFileException.", Route.Of(CleanupByDataFromDB));
+                Log.Error(error, "{0}. CleanupFileException.", nameof(CleanupByDataFromDB));
                 // Only the inner message is carried over. The caller logs it as an ordinary error
                 // and goes on with the next destination.
                 throw new InvalidOperationException(error.InnerException?.GetFullMessage());
@@ -692,13 +694,13 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                 cleanupContext.SetMaximumDuration(TimeSpan.Zero);
             }
 
-            Log.Debug("{0}. Return.", Route.Of(CleanupByDataFromDB));
+            Log.Debug("{0}. Return.", nameof(CleanupByDataFromDB));
         }
 
         private static List<BackupObjectInfo> CleanObjectsNew(CleanupContext cleanupContext, IDestination destination, IEnumerable<BackupObjectInfo> backupObjects)
         {   
             // Count enumerates backupObjects, which the grouping below enumerates again.
-            Log.Debug("{0}. Begin. DestinationId: \"{1}\"; ObjectsCount: \"{2}\".", Route.Of(CleanObjectsNew), destination.Configuration.Id, backupObjects.Count());
+            Log.Debug("{0}. Begin. DestinationId: \"{1}\"; ObjectsCount: \"{2}\".", nameof(CleanObjectsNew), destination.Configuration.Id, backupObjects.Count());
 
             var backupObjectsResult = new List<BackupObjectInfo>();
             try
@@ -750,7 +752,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
 
                         if (dstFolderInfo == null)
                         {
-                            Log.Debug("{0}. The destination folder is null.", Route.Of(CleanObjectsNew));
+                            Log.Debug("{0}. The destination folder is null.", nameof(CleanObjectsNew));
                             // When the folder cannot be resolved, its objects are still added to
                             // the result. They are therefore reported to the log as deleted,
                             // although no file was touched.
@@ -764,7 +766,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                         foreach (var backupObject in itemsByFolder)
                         {
                             cleanupContext.CheckCancel();
-                            Log.Debug("{0}. DestinationFolder: \"{1}\"; FileCount: \"{2}\".", Route.Of(CleanObjectsNew), destinationFolder, backupObject.ObjectFileInfos.Length);
+                            Log.Debug("{0}. DestinationFolder: \"{1}\"; FileCount: \"{2}\".", nameof(CleanObjectsNew), destinationFolder, backupObject.ObjectFileInfos.Length);
 
                             cleanupContext.RunInfo.Logger.LogInfo("Cln_DeleteFile4", "ObjectName", backupObject.OriginalObjectName, "BackupType", new DbSqlBackupType(backupObject.ObjectType, false).ToString(), "BackupAt", backupObject.BackupAt?.ToLocalTime().ToString(CultureInfo.InvariantCulture) ?? String.Empty, "Files", String.Join(", ", backupObject.ObjectFileInfos.Where(x => x != null).Select(x => '\"' + x.FileName + '\"')));
 
@@ -815,13 +817,13 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                     TraceDeletedBackupObjects(cleanupContext, destination, backupObjectsResult);
             }
 
-            Log.Debug("{0}. Return: \"{1}\".", Route.Of(CleanObjectsNew), backupObjectsResult);
+            Log.Debug("{0}. Return: \"{1}\".", nameof(CleanObjectsNew), backupObjectsResult);
             return backupObjectsResult;
         }
 
         private static void TraceDeletedBackupObjects(CleanupContext cleanupContext, IDestination destination, List<BackupObjectInfo> backupObjects)
         {
-            Log.Debug("{0}. Begin.", Route.Of(TraceDeletedBackupObjects));
+            Log.Debug("{0}. Begin.", nameof(TraceDeletedBackupObjects));
 
             int i = 0;
             while (i < backupObjects.Count)
@@ -836,19 +838,19 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                 }
                 catch (Exception error)
                 {
-                    Log.Error(error, "{0}. Failed to send information of deleted files.", Route.Of(TraceDeletedBackupObjects));
+                    Log.Error(error, "{0}. Failed to send information of deleted files.", nameof(TraceDeletedBackupObjects));
                     cleanupContext.RunInfo.Logger.LogWarning("Cln_DestinationCleanupConfirmWarning3", "Destination", destination.Name, "Configuration", destination.Configuration.Name, "Error", error.GetFullMessage());
                     break;
                 }
                 i += batch.Length;
             }
 
-            Log.Debug("{0}. Return.", Route.Of(TraceDeletedBackupObjects));
+            Log.Debug("{0}. Return.", nameof(TraceDeletedBackupObjects));
         }
 
         private static void DeleteBackupObjectFiles(CleanupContext cleanupContext, BackupObjectInfo backupObjectInfo, IFileHandler fileHandler, IDestinationFolderInfo dstFolder)
         {
-            Log.Debug("{0}. Begin.", Route.Of(DeleteBackupObjectFiles));
+            Log.Debug("{0}. Begin.", nameof(DeleteBackupObjectFiles));
 
             foreach (var info in backupObjectInfo.ObjectFileInfos.Where(info => info != null))
             {
@@ -856,7 +858,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                 // are not swallowed as a missing file.
                 cleanupContext.CheckCancel();
 
-                Log.Debug("{0}. Getting the file info. FileName: \"{1}\".", Route.Of(DeleteBackupObjectFiles), info.FileName);
+                Log.Debug("{0}. Getting the file info. FileName: \"{1}\".", nameof(DeleteBackupObjectFiles), info.FileName);
 
                 // I pass dstFolder in separate parameter hoping that this effects in better search of files' metadata.
 
@@ -867,23 +869,23 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                     // reported as not found.
                     if (destinationFileInfo != null && (!String.IsNullOrEmpty(destinationFileInfo.Name) || !String.IsNullOrEmpty(destinationFileInfo.Id)))
                     {
-                        Log.Debug("{0}. Deleting the old file. FileName: \"{1}\".", Route.Of(DeleteBackupObjectFiles), destinationFileInfo.Name);
+                        Log.Debug("{0}. Deleting the old file. FileName: \"{1}\".", nameof(DeleteBackupObjectFiles), destinationFileInfo.Name);
                         fileHandler.DeleteFile(destinationFileInfo);
                     }
                     else
                     {
-                        Log.Debug("{0}. Received null file info.", Route.Of(DeleteBackupObjectFiles));
+                        Log.Debug("{0}. Received null file info.", nameof(DeleteBackupObjectFiles));
                         cleanupContext.RunInfo.Logger.LogInfo("Cln_FileNotFound", "Files", info.FileName);
                     }
                 }
                 catch (Exception error)
                 {
-                    Log.Error(error, "{0}. Can't delete the file.", Route.Of(DeleteBackupObjectFiles));
+                    Log.Error(error, "{0}. Can't delete the file.", nameof(DeleteBackupObjectFiles));
                     cleanupContext.RunInfo.Logger.LogInfo("Cln_FileNotFound", "Files", info.FileName);
                 }
             }
 
-            Log.Debug("{0}. Return.", Route.Of(DeleteBackupObjectFiles));
+            Log.Debug("{0}. Return.", nameof(DeleteBackupObjectFiles));
         }
 
         private static IDestinationFolderInfo GetDstFolderNew(CleanupContext cleanupContext, string folder, IFileHandler fileHandler, bool rootFolderForEmptyPath)
@@ -896,7 +898,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
             }
             catch (Exception error)
             {
-                CleanupHandler3.Log.Error(error, Route.Of(GetDstFolderNew));
+                CleanupHandler3.Log.Error(error, nameof(GetDstFolderNew));
                 cleanupContext.RunInfo.Logger.LogWarning("Cln_JobCleanupError2", "JobName", cleanupContext.Job.JobInfo.Name, "Error", error.GetFullMessage());
                 return null;
             }

@@ -25,12 +25,12 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Job
         {
             BackupType = backupType switch
             {
-                JobBackupType.MsSql_Full => SqlBackupType.Full,
-                JobBackupType.MsSql_FullCopyOnly => SqlBackupType.FullCopy,
-                JobBackupType.MsSql_Differential => SqlBackupType.Diff,
-                JobBackupType.MsSql_TransactionLog => SqlBackupType.LogTran,
-                JobBackupType.MsSql_TransactionLogCopyOnly => SqlBackupType.LogTranCopy,
-                JobBackupType.MsSql_Incremental => SqlBackupType.Incremental,
+                JobBackupType.Full => SqlBackupType.Full,
+                JobBackupType.FullCopy => SqlBackupType.FullCopy,
+                JobBackupType.Diff => SqlBackupType.Diff,
+                JobBackupType.LogTran => SqlBackupType.LogTran,
+                JobBackupType.LogTranCopy => SqlBackupType.LogTranCopy,
+                JobBackupType.Inc => SqlBackupType.Incremental,
                 _ => SqlBackupType.None,
             };
         }
@@ -172,8 +172,8 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Job
             return BackupType switch
             {
                 SqlBackupType.Full or SqlBackupType.FullCopy => true,
-                SqlBackupType.Incremental => serverType == ServerType.MySql,
-                _ => serverType == ServerType.MsSql,
+                SqlBackupType.Incremental => serverType == ServerType.MySqlServer,
+                _ => serverType is ServerType.LocalSqlServer or ServerType.AzureSqlServer or ServerType.RemoteSqlServer or ServerType.AmazonRdsSqlServer,
             };
         }
 
