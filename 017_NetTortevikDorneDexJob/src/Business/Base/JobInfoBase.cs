@@ -124,7 +124,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
         {
             // An unset job type reads as DataBase, but the field itself stays null until something
             // is assigned.
-            get { return _jobType ?? JobType.DataBase; }
+            get { return _jobType ?? JobType.Backup; }
             set
             {
                 // Because the field is nullable, the first assignment always raises JobType, even

@@ -14,21 +14,21 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Job.Ext
     {
       switch (backupType) {
       case SqlBackupType.Full:
-        return ObjectType.DatabaseFull;
+        return ObjectType.DatabaseFullBackup;
       case SqlBackupType.Diff:
-        return ObjectType.DatabaseDifferential;
+        return ObjectType.DatabaseDifferentialBackup;
       case SqlBackupType.LogTran:
-        return ObjectType.DatabaseTransactionLog;
+        return ObjectType.DatabaseTransactionLogBackup;
       case SqlBackupType.Folder:
-        return ObjectType.Folder;
+        return ObjectType.FolderFullBackup;
       case SqlBackupType.FullCopy:
-        return ObjectType.DatabaseCopyOnly;
+        return ObjectType.DatabaseFullCopyOnlyBackup;
       case SqlBackupType.LogTranCopy:
-        return ObjectType.DatabaseTransactionLogCopyOnly;
+        return ObjectType.DatabaseTransactionLogCopyOnlyBackup;
       case SqlBackupType.Incremental:
-        return ObjectType.DatabaseIncremental;
+        return ObjectType.DatabaseIncBackup;
       case SqlBackupType.None:
-        return ObjectType.None;
+        return ObjectType.Unknown;
       default:
         throw new ArgumentOutOfRangeException(nameof(backupType), backupType,
                                               "Can't convert to object type. " +
