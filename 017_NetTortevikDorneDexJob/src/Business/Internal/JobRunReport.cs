@@ -10,6 +10,7 @@ using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Trace;
 using NLog;
 using Logger = NLog.Logger;
+using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Internal
 {

@@ -13,7 +13,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Ext
 					return BackupMode.Manually;
 
 				case RunMode.Schedule:
-					return BackupMode.Scheduled;
+					return BackupMode.Schedule;
 
 				case RunMode.Cli:
 					return BackupMode.Cli;

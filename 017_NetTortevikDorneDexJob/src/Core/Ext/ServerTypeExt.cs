@@ -4,6 +4,8 @@ using Tortevik.SqlServerMeta;
 
 namespace Net.Tortevik.DorneDex.Job.Core.Ext
 {
+	using ServerType = global::Tortevik.SqlServerMeta.ServerType;
+
 	public static class ServerTypeExt
 	{
 		/// <summary>
@@ -85,7 +87,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Ext
 		{
 			// Only Default is worked out from the server string; any explicit type is kept as
 			// given.
-			return value == ServerType.Default ? EvaluateServerType( server ) : value;
+			return value == ServerType.Undefined ? EvaluateServerType( server ) : value;
 		}
 	}
 }

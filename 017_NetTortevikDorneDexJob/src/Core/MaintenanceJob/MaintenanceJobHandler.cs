@@ -21,7 +21,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.MaintenanceJob
             if (scriptsExecutor != null && jobInfo.JobScripts.ScriptsBefore.Count > 0)
             {
                 log.Debug("{0}. Running BEFORE scripts...", nameof(MaintenanceJob));
-                scriptsExecutor.RunScripts(ScriptsLaunchInfo.CreateBeforeInfo(job, runInfo, syncBefore: false));
+                scriptsExecutor.RunScripts(ScriptsLaunchInfo.CreateBeforeInfo(job, runInfo, isBackupSuccess: false));
             }
 
             if (scriptsExecutor != null && jobInfo.JobScripts.ScriptsAfter.Count > 0)
