@@ -1,3 +1,4 @@
+// ReSharper disable LocalizableElement
 using System;
 using System.Collections.Concurrent;
 using System.ServiceModel;
@@ -39,8 +40,390 @@ using PRINORA.Channel.Contract.DataContract.Restore;
 using DorneDex.Destination.Provider.Data;
 using JobType=Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
 using ObjectType=PRINORA.Channel.Contract.DataContract.Enum.ObjectType;
+using Tortevik.Desktop.Foundations.AgentMonitoring;
+using Tortevik.NET.DorneDex.Job.Sql.Business;
+using Tortevik.SqlServerMeta;
+using PRINORA.Channel.Contract.DataContract.Credentials;
+using PRINORA.Channel.Contract.DataContract.JobInfo;
+using PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials;
+using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
+using PRINORA.Channel.Contract.DataContract.ScheduleInfo.Attributes;
+using PRINORA.Channel.Contract.DataContract.ServiceState;
+using Net.Tortevik.DorneDex.Defs.Common;
+using Net.Tortevik.DorneDex.Job.Business.Base;
+using Net.Tortevik.DorneDex.Job.Business.Maintenance;
+using Net.Tortevik.DorneDex.Log.Trace;
+using Net.Tortevik.DorneDex.Messages.Data.Job;
+using Net.Tortevik.Client.Common.DatabaseIndexing;
+using Net.Tortevik.Client.Common.DestinationProvider;
+using Tortevik.Net.DorneDex.Service.Client.Content;
+using Tortevik.Net.DorneDex.Service.Client.Job;
+using Tortevik.Net.DorneDex.Service.State;
+using Tortevik.Net.DorneDex.Service.State.States;
+using Net.Tortevik.DorneDex.Defs.Native;
+using Net.Tortevik.DorneDex.Job.Core.Ext;
+using Net.Tortevik.DorneDex.Job.Sql.Business;
+using Net.Tortevik.DorneDex.Log.Backup;
+using Net.Tortevik.DorneDex.Log.ClientContent.Credentials;
+using Net.Tortevik.DorneDex.Tools;
+using System.Data;
+using Net.Tortevik.DorneDex.Context.Context;
+using PRINORA.Channel.Contract.DataContract.JobLog;
+using Net.Tortevik.DorneDex.Context.Context.Process;
+using Net.Tortevik.DorneDex.Messages.Data.Destination;
+using Net.Tortevik.DorneDex.Messages.Data.Job.Email;
+using Tortevik.Net.DorneDex.Service.PRINORA.Destination;
+using Tortevik.Net.DorneDex.Service.PRINORA.Email.Rest.Gmail.oauth;
+using Tortevik.Net.DorneDex.Service.PRINORA.Email.Rest.oauth;
+using Tortevik.Net.DorneDex.Service.PRINORA.Notification;
+using PRINORA.Channel.Contract.DataContract.Destination;
+using PRINORA.Channel.Contract.DataContract.Notification;
+using ServiceEmailType = Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType;
+using System.IO;
+using Net.Tortevik.Client.Common;
+using Net.Tortevik.DorneDex.Defs.AccountContent;
+using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
+using Net.Tortevik.DorneDex.Job.Local.Data.Provider.Serialized;
+using Net.Tortevik.DorneDex.Provider.Context;
+using Tortevik.Net.DorneDex.Service.Data;
+using Tortevik.Net.DorneDex.Service.Properties;
+using Tortevik.Net.DorneDex.Service.PRINORA.Ads;
+using Tortevik.Net.DorneDex.Service.PRINORA.License;
+using Tortevik.Net.DorneDex.Service.PRINORA.Logging.SilentPrinoraLog;
+using Net.Tortevik.DorneDex.Tools.Encryption;
+using Net.Tortevik.DorneDex.Tools.Update;
+using Net.Tortevik.DorneDex.Web.Client.Model.AccountContent;
+using Net.Tortevik.DorneDex.Web.Client.Model.Ext;
+using PRINORA.Channel.Contract.DataContract.Ads;
+using PRINORA.Channel.Contract.DataContract.AppOptions;
+using PRINORA.Channel.Contract.DataContract.Destination.Box;
+using PRINORA.Channel.Contract.DataContract.Destination.GoogleDrive;
+using PRINORA.Channel.Contract.DataContract.Destination.OneDrive;
+using PRINORA.Channel.Contract.DataContract.Destination.OneDrive4Business;
+using PRINORA.Channel.Contract.DataContract.Destination.YandexDisk;
+using PRINORA.Channel.Contract.DataContract.License;
+using AgentInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentInfo;
+using System.Net;
+using System.Threading;
+using Net.Tortevik.DorneDex.Client.Resources.Data;
+using Net.Tortevik.DorneDex.Defs.Communication.Ext;
+using Net.Tortevik.DorneDex.Defs.Storage;
+using Tortevik.Net.DorneDex.Service.PRINORA.InOut;
+using PRINORA.Channel.Contract.DataContract.AdvancedLog;
+using PRINORA.Channel.Contract.DataContract.Proxy;
+using Tortevik.Net.DorneDex.Service.PRINORA.Logging;
+using Tortevik.Net.DorneDex.Service.PRINORA.Logging.Loggers;
+using Tortevik.Net.DorneDex.Service.PRINORA.WebLog;
+using Net.Tortevik.DorneDex.Defs.ApplicationLanguage;
+using Net.Tortevik.DorneDex.Tools.OS;
+using Tortevik.Net.DorneDex.Service.Context.Update;
+using Tortevik.SqlServerMeta.ServerFeature;
+using Tortevik.NET.DorneDex.Job.MySql.impl;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
+using Tortevik.NET.DorneDex.Job.Sql.Impl;
+using Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting;
+using DorneDex.Job.PostgreSql.Impl;
+using PRINORA.Channel.Contract.DataContract.DownAlert;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption;
+using PRINORA.Channel.Contract.DataContract.Maintenance;
+using Tortevik.Net.DorneDex.Service.PRINORA.DownAlerts;
+using Tortevik.Net.DorneDex.Service.PRINORA.RestoreJob;
+using Net.Tortevik.BackupCore.XSerialization;
+using Net.Tortevik.DorneDex.Destination.Ftp.Impl;
+using Net.Tortevik.DorneDex.Job.Business.Common.Cleanup;
+using Net.Tortevik.DorneDex.Tools.Task;
+using Net.Tortevik.DorneDex.Web.Client.Jobs;
+using PRINORA.Channel.Contract.DataContract.DbmsBinPathResolver.MySql;
+using Tortevik.Net.DorneDex.Service.Worker.Operation;
+using PRINORA.Channel.Contract.DataContract.Log;
+using Tortevik.Net.DorneDex.Service.Job.Sql.Source;
+using PRINORA.Channel.Contract.DataContract.Permission;
+using PRINORA.Channel.Contract.DataContract.Schedule;
+using PRINORA.Channel.Contract.DataContract.System;
+using Net.Tortevik.DorneDex.Defs.Date;
+using Net.Tortevik.DorneDex.Job.Business;
+using Net.Tortevik.DorneDex.Job.Business.Abstractions;
+using Net.Tortevik.DorneDex.Job.Business.Data;
+using Net.Tortevik.DorneDex.Job.Business.Destination.RetentionApply;
+using Net.Tortevik.DorneDex.Job.Business.Ext;
+using Net.Tortevik.DorneDex.Job.Business.Impl.Business;
+using Net.Tortevik.DorneDex.Log.RestoreJob;
+using Net.Tortevik.DorneDex.Messages.Data.Retention.Info;
+using Net.Tortevik.DorneDex.Messages.Data.Send;
+using PRINORA.Channel.Contract;
+using PRINORA.Channel.Contract.DataContract.ConnectionResponse;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql;
+using PRINORA.Channel.Contract.DataContract.JobInfo.Destinations;
+using PRINORA.Channel.Contract.DataContract.JobInfo.NotificationTransport;
+using DorneDex.Job.PostgreSql.Impl.Operations;
+using Xds.Core.BinarySerializer;
+using Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql;
+using Net.Tortevik.DorneDex.Common.Notification;
+using Net.Tortevik.DorneDex.Job.Business.Destination.Interface.Client;
+using Net.Tortevik.DorneDex.Job.Business.Destination.Provider.Data;
+using Net.Tortevik.DorneDex.Job.Business.Destination.Provider.Impl.DestinationManager;
+using Net.Tortevik.DorneDex.Job.Business.Destination.Provider.Impl.DestinationsManager;
+using Net.Tortevik.DorneDex.Job.GlobalDb.Data;
+using Net.Tortevik.DorneDex.Job.GlobalDb.GlobalDb;
+using Net.Tortevik.DorneDex.Job.Mysql;
+using Net.Tortevik.DorneDex.Job.Sql.Impl.Operations;
+using Net.Tortevik.DorneDex.Main.Ext;
+using Net.Tortevik.DorneDex.Messages.Data.Agent.Info;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.BackupOption.Sql;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.Credentials;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.ScheduleInfo;
+using Net.Tortevik.DorneDex.Messages.Data.Notifcation;
+using Net.Tortevik.DorneDex.Messages.Data.Notifcation.Base;
+using Net.Tortevik.DorneDex.Messages.Data.Plan;
+using Net.Tortevik.DorneDex.Messages.ForClient.Data.JobInfo;
+using Net.Tortevik.DorneDex.Net.Client.Messages;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.JobDestination;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.Notifcation;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.SystemInfo;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Enum;
+using Net.Tortevik.DorneDex.Web.Client;
+using Net.Tortevik.DorneDex.Web.Client.Agents;
+using Tortevik.NET.DorneDex.Job.Sql.Impl.Operations;
+using Tortevik.Net.DorneDex.Job.Sql.LastBackupFolder;
+using Tortevik.Net.DorneDex.Job.Sql.Manager;
+using Tortevik.Net.DorneDex.Service.Communication.Messages;
+using Tortevik.Net.DorneDex.Service.Database;
+using Tortevik.Net.DorneDex.Service.Job;
+using Tortevik.Net.DorneDex.Service.Schedule;
+using Tortevik.Net.DorneDex.Service.SewBackup;
+using Tortevik.Net.DorneDex.Service.SewBackup.Data;
+using Tortevik.Net.DorneDex.Service.SewBackup.PublicDestination;
+using Tortevik.Net.DorneDex.Service.Stateless;
+using Tortevik.Net.DorneDex.Service.Svc;
+using Tortevik.Net.DorneDex.Service.Worker;
+using Tortevik.Net.DorneDex.Service.Worker.Operation.Modules;
+using Tortevik.Net.DorneDex.Service.Worker.Operation.Modules.Logging;
+using Tortevik.Net.DorneDex.Service.Worker.Operation.SendEmail;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.ProxyUpdater;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.Restore;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.Restore.Local.Sql.Source;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.Restore.Operation;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.Restore.Processor.Impl.MethodProcessor;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.Restore.Processor.Impl.MethodProcessor.ext;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.Restore.Restoration;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.WorkerHost;
+using NLog.Fluent;
+using PRINORA.Channel.Contract.DataContract.DbmsBinPathResolver.Bin;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql.StringCodec;
+using PRINORA.Channel.Contract.DataContract.Log.SystemEventLog.Record;
+using Net.Tortevik.DorneDex.Common.Serializer;
+using Net.Tortevik.DorneDex.Context;
+using Net.Tortevik.DorneDex.Defs.Info.FileInfo;
+using Net.Tortevik.DorneDex.Job.Business.Backup.Emergency;
+using Net.Tortevik.DorneDex.Job.Business.Data.Ftp.Logging;
+using Net.Tortevik.DorneDex.Job.Business.Destination.Interface;
+using Net.Tortevik.DorneDex.Job.Business.Destination.Interface.App;
+using Net.Tortevik.DorneDex.Job.Business.Destination.Provider.Data.Abstraction;
+using Net.Tortevik.DorneDex.Job.GlobalDb.GlobalDb.ext;
+using Net.Tortevik.DorneDex.Job.Sql;
+using Net.Tortevik.DorneDex.Job.Sql.Impl;
+using Net.Tortevik.DorneDex.Job.Sql.Impl.Backup.Logger;
+using Net.Tortevik.DorneDex.Job.Sql.Impl.Impl;
+using Net.Tortevik.DorneDex.Job.Sql.Trace;
+using Net.Tortevik.DorneDex.Job.Sql.Trace.Data;
+using Net.Tortevik.DorneDex.Messages.Data.Destination.Info.Ftp;
+using Net.Tortevik.DorneDex.Messages.Data.Destination.Info.GoogleDrive;
+using Net.Tortevik.DorneDex.Messages.Data.Destination.Info.OAuth;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.Common;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.Common.Enum;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.Credentials.DatabaseDiscovererInfo;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.MailError;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.NotificationTransport;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.Options;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.ShallowBackup;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.TimeoutPolicy;
+using Net.Tortevik.DorneDex.Messages.Data.Notifcation.ext;
+using Net.Tortevik.DorneDex.Messages.Data.Plan.Options;
+using Net.Tortevik.DorneDex.Messages.Data.Repository;
+using Net.Tortevik.DorneDex.Messages.Data.Retention;
+using Net.Tortevik.DorneDex.Messages.Data.Statistics;
+using Net.Tortevik.DorneDex.Messages.Data.Statistics.Data;
+using Net.Tortevik.DorneDex.Messages.Data.WorkerAgent;
+using Net.Tortevik.DorneDex.Messages.ForClient.Data.DBMS;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.EmailError;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.JobInfo;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.SqlSource;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Updater;
+using Net.Tortevik.DorneDex.Public;
+using Net.Tortevik.DorneDex.Service.PRINORA.DbmsBinPathResolver;
+using Net.Tortevik.DorneDex.Service.PRINORA.MySql;
+using Net.Tortevik.DorneDex.Service.Worker.Operation.LimitHelper;
+using Net.Tortevik.DorneDex.Service.Worker.Operation.NotificationHandler;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Loging;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.Operation._Job;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.Processor.Impl.MethodProcessor.Source;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.Restoration.Impl.RestoreExe;
+using Net.Tortevik.DorneDex.Service.WorkerHost.version;
+using Net.Tortevik.DorneDex.Web.Client.Repository;
+using PRINORA.Channel.Contract.DataContract.JobActiveBackupAlgorithm;
+using PRINORA.Channel.Contract.DataContract.Licence;
+using PRINORA.Channel.Contract.DataContract.Log.SystemEventLog;
+using PRINORA.Channel.Contract.DataContract.TimeoutPolicy;
+using Microsoft.Win32;
+using NLog.Common;
+using Tortevik.Net.DorneDex.Service.Communication.Local;
+using Tortevik.Net.DorneDex.Service.State.States.Impl;
+using Tortevik.NET.DorneDex.Service.PRINORA.ext;
+using Tortevik.Net.DorneDex.Service.PRINORA.PipeToService;
+using Tortevik.Net.DorneDex.Service.Worker.Operation.SqlServer;
+using Tortevik.Net.DorneDex.Service.WorkerAgent;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.Restore.RestoreTableLayout;
+using PRINORA.Channel.Contract.DataContract.Update;
+using Net.Tortevik.DorneDex.Job.Business.Sql.Source;
+using Net.Tortevik.DorneDex.Job.Interface;
+using Net.Tortevik.DorneDex.Job.Interface.GlobalSettings;
+using Net.Tortevik.DorneDex.Job.Sql.Discoverer;
+using Net.Tortevik.DorneDex.Job.Trace.SqlServer;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.Agents;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.Common;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.Imap;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.JobInfo.BackupOption.Sql;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Data.Notifcation.Notification;
+using Net.Tortevik.DorneDex.Net.Client.Messages.Repository;
+using Net.Tortevik.DorneDex.Service.Worker.Operation.NotificationHandler.NotificationSender;
+using Net.Tortevik.DorneDex.Service.Worker.Operation.SendEmail.Handler;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.Processor.Impl.MethodProcessor.Source.Handler;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.Restoration.Impl.Source;
+using PRINORA.Channel.Contract.DataContract.AdvancedLog.CreateAdvancedLog;
+using PRINORA.Channel.Contract.DataContract.AppUpdate;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql.LastBackupFromDesktop;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql.Validation;
+using PRINORA.Channel.Contract.DataContract.JobLog.JobObject;
+using PRINORA.Channel.Contract.DataContract.Log.SystemEventLog.DatabaseRecord;
+using PRINORA.Channel.Contract.DataContract.Log.SystemEventLog.FileRecord;
+using PRINORA.Channel.Contract.DataContract.Structure;
+using PRINORA.Channel.OperationContract.Encryption;
+using PRINORA.Channel.Contract.DataContract.Destination.PcloudDestination;
+using XDSerialization;
+using Tortevik.Net.DorneDex.Service.Worker.Operation.ext;
+using Net.Tortevik.DorneDex.Network.Common.PortConnectionInfo;
+using Net.Tortevik.DorneDex.Network.Common.PortConnectionInfo.Operation;
+using Net.Tortevik.DorneDex.Network.Encryption;
+using Tortevik.Net.DorneDex.Service.WorkerAgent.Restore.Processor.Impl.MethodProcessor.MethodHandlerProvider;
+using PRINORA.Channel.Contract.DataContract.Destination.KonatalixDestination;
+using PRINORA.Channel.Contract.DataContract.Log.SystemEventLog.Param;
+using Net.Tortevik.DorneDex.Job.Business.Result.Data;
+using Net.Tortevik.DorneDex.Job.Sql.Data;
+using Net.Tortevik.DorneDex.Job.Sql.Impl.Source;
+using Net.Tortevik.DorneDex.Job.Sql.Source;
+using Net.Tortevik.DorneDex.Job.Sql.Source.Operation.Servise1C;
+using Net.Tortevik.DorneDex.Log.Job;
+using Net.Tortevik.DorneDex.Service.Worker.Operation.SourceOperation;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.ext;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.Restoration.Data;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.Restoration.Impl.RestorationOperation;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.Restoration.Restore;
+using Tortevik.NET.DorneDex.Job.Sql;
+using Net.Tortevik.DorneDex.Service.Job.Sql.Source.Handler;
+using Net.Tortevik.DorneDex.Service.PRINORA.Upnp.Router;
+using PRINORA.Channel.Contract.DataContract.Ftp;
+using Net.Tortevik.DorneDex.Service.Worker.Operation.Modules.Upnp;
+using Net.Tortevik.DorneDex.Service.Worker.Operation.Modules.Cleanup;
+using Net.Tortevik.DorneDex.Service.WorkerAgent.Restore.Impl.MethodApply;
+using Net.Tortevik.DorneDex.Service.PRINORA.Upnp.Data;
+using Net.Tortevik.DorneDex.Service.Communication.Local.AppNotification;
+using Net.Tortevik.DorneDex.Job.Sql.Notification;
+using Net.Tortevik.DorneDex.Job.Sql.Valid;
+using Net.Tortevik.DorneDex.Job.Trace;
+using Net.Tortevik.DorneDex.Job.Trace.Server;
+using Net.Tortevik.DorneDex.Job.Trace.Source;
+using Tortevik.Net.DorneDex.Service.Worker.Operation.PublicUpload;
+using DorneDex.Job.Cli;
+using Net.Tortevik.DorneDex.Service.Worker.Operation.Modules.Destinations;
+using Net.Tortevik.DorneDex.Messages.Data.Destination.Info.File;
+using Net.Tortevik.DorneDex.Messages.Data.JobInfo.Options.key;
+using Tortevik.Net.DorneDex.Job.Sql.Caller;
+using Net.Tortevik.DorneDex.Service.Worker.Operation.LimitHelper.Model;
+using DorneDex.Job.PhpMySql;
+using PRINORA.Channel.Contract.DataContract.DbmsBinPathResolver.ServerFeature;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql.Validation.TimeoutPolicy;
+using PRINORA;
+using PRINORA.Defs.Param.command;
+using global::PRINORA.Channel.Contract.DataContract;
+using global::PRINORA.Channel.Contract.DataContract.Enum;
+using global::PRINORA.Channel.Contract.OperationContract;
+using global::PRINORA.Channel.Contract.DataContract.Destination;
+using global::PRINORA.Channel.Contract.DataContract.Setting;
+using global::Net.Tortevik.DorneDex.Job.Business.Common.Job;
+using global::Net.Tortevik.DorneDex.Context.Context.Data;
+using global::Net.Tortevik.DorneDex.Context.Context.Data.Routine;
+using global::Net.Tortevik.DorneDex.Context.Context.Process;
+using global::Net.Tortevik.DorneDex.Log.Core;
+using global::Net.Tortevik.Client.Common.SyncToGlobalDB;
+using global::Net.Tortevik.DorneDex.Net.Messages.Client;
+using global::Net.Tortevik.DorneDex.Defs.Native;
+using global::Net.Tortevik.DorneDex.Net.Messages.Data;
+using global::Net.Tortevik.DorneDex.Messages.Data.Destination;
+using global::Net.Tortevik.DorneDex.Net.Messages.Client.Content;
+using global::Net.Tortevik.DorneDex.Net.Messages.Job.Enum;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Net.Tortevik.DorneDex.Context.Context.Project;
+using Net.Tortevik.DorneDex.Context.Context.Upload.Model;
+using Net.Tortevik.DorneDex.Defs.Context.Process;
+using Net.Tortevik.DorneDex.Defs.Context.Project;
+using Net.Tortevik.DorneDex.Defs.License;
+using Net.Tortevik.DorneDex.Destination;
+using Net.Tortevik.DorneDex.Destination.Context;
+using Net.Tortevik.DorneDex.Destination.Context.FTP;
+using Net.Tortevik.DorneDex.Messages.Data.Client;
+using Net.Tortevik.DorneDex.Net.Messages.Data;
+using Net.Tortevik.DorneDex.Tools.DataHashing;
+using Tortevik.Net.DorneDex.Service.PRINORA.Upload;
+using Tortevik.Net.DorneDex.Tools;
+using Tortevik.Net.DorneDex.Tools.JsonUtility;
+using DorneDex.Job.Sql;
+using DorneDex.Messages.Data.Client;
+using Net.Tortevik.DorneDex.Tools.TempUtility;
+using Net.Tortevik.DorneDex.Service.Upload;
+using Tortevik.Net.DorneDex.Defs.Service;
+using Net.Tortevik.DorneDex.PRINORA.Upload;
+using Net.Tortevik.DorneDex.PRINORA.Upload.Result;
+using Net.Tortevik.DorneDex.PRINORA.Upload.Data.Models;
+using Net.Tortevik.DorneDex.Job.Result;
+using DorneDex.Job;
+using Net.Tortevik.DorneDex.Context.Context.Job;
+using Net.Tortevik.DorneDex.Context.Context.Database.Entity;
+using Net.Tortevik.DorneDex.Context.Context.License.Model;
+using Net.Tortevik.DorneDex.Defs.Log;
+using Net.Tortevik.DorneDex.Destination.Work.GoogleDrive;
+using Net.Tortevik.DorneDex.Destination.Work.Dropbox;
+using Net.Tortevik.DorneDex.Destination.Work;
+using Net.Tortevik.DorneDex.Destination.Work.YandexDisk;
+using Net.Tortevik.DorneDex.Destination.Work.Ftp;
+using Net.Tortevik.DorneDex.Destination.Work.OneDrive;
+using Net.Tortevik.DorneDex.Destination.Work.Box;
+using Net.Tortevik.DorneDex.Destination.Work.Webdav;
+using Net.Tortevik.DorneDex.Defs.Destination;
+using Net.Tortevik.DorneDex.Destination.Work.Cloud;
+using Tortevik.Net.DorneDex.Service.Providers;
+using Net.Tortevik.DorneDex.Job;
+using Net.Tortevik.DorneDex.Job.Dump;
+using Net.Tortevik.DorneDex.Job.Dump.Routines;
+using Net.Tortevik.DorneDex.Defs.Context.Job.JobState;
+using Tortevik.Net.DorneDex.Service.PRINORA.DestinationTest;
+using Net.Tortevik.DorneDex.Tools.Cloud;
+using Net.Tortevik.DorneDex.Tools.JsonUtility.JsonData.State;
+using Net.Tortevik.DorneDex.Tools.Validation;
+using Net.Tortevik.DorneDex.Defs.Context;
+using PRINORA.Channel.Contract.DataContract.RestorePoints;
+using Net.Tortevik.DorneDex.PRINORA.Download.Provider;
+using Net.Tortevik.DorneDex.PRINORA.Download;
+using PRINORA.Channel.Contract.DataContract.Tasks;
+using Net.Tortevik.DorneDex.Context.Context.Task.Model;
+using PRINORA.Channel.Contract.DataContract.LocalBackup;
+using Quartz;
+using Net.Tortevik.DorneDex.Context.Context.Destination.Model;
+using PRINORA.Channel.Contract.DataContract.ActionJob;
+using Net.Tortevik.DorneDex.PRINORA.Upload.ActionJob;
+using PRINORA.Channel.Contract.DataContract.CliJob;
+using Net.Tortevik.DorneDex.PRINORA.Upload.CliJob;
 
-// ReSharper disable LocalizableElement
 namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 {
     [ServiceBehavior(
@@ -659,6 +1042,3551 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             return result;
         }
         private readonly Object _checkEmailListLock;
+        #region Job
+
+        public ResponseInfo<int> SaveBackupJobInfo(int? jobId, BackupJobInfo jobInfo)
+        {
+            ServerType serverType = jobInfo.JobCredentialsInfo?.ServerType ?? ServerType.Unknown;
+
+            Log.Debug("{0}. Begin. JobId: \"{1}\"; ServerType: \"{2}\".", nameof(this.SaveBackupJobInfo), jobId, serverType);
+
+            try
+            {
+                if (serverType == ServerType.Unknown)
+                {
+                    if (jobId.HasValue)
+                    {
+                        ServerType? jobServerType;
+
+                        using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+                        {
+                            var jobShortInfo = handler.Jobs.LoadJobShortInfo(new JobId(jobId.Value));
+
+                            jobServerType = jobShortInfo?.ServerType;
+                        }
+
+                        if (jobServerType.HasValue)
+                        {
+                            serverType = jobServerType.Value;
+                        }
+                    }
+
+                    if (serverType == ServerType.Unknown)
+                    {
+                        using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+                        {
+                            var lastJobInfoResult = handler.Jobs.LoadLastJobInfo();
+
+                            var jobShortInfo2 = handler.Jobs.LoadJobShortInfo(new JobId(lastJobInfoResult.jobId));
+
+                            ServerType? lastServerType = jobShortInfo2?.ServerType;
+
+                            if (lastServerType.HasValue)
+                            {
+                                serverType = lastServerType.Value;
+                            }
+                        }
+
+                        if (serverType == ServerType.Unknown)
+                        {
+                            serverType = ServerType.MSSQL;
+                        }
+                    }
+                }
+
+                var jobInfoAbs = jobInfo.ToServiceData(serverType);
+
+                string serializedJob;
+
+                using (var ser = new XDataSerializer(true))
+                {
+                    serializedJob = ser.Serialize(jobInfoAbs);
+                }
+
+                int newJobId;
+
+                using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+                {
+                    JobId newJobIdObj = jobId switch {null => null, _ => new JobId(jobId.Value)};
+
+                    newJobId = handler.Jobs.SaveJobInfo(newJobIdObj, serializedJob, JobType.Backup);
+
+                    if (newJobIdObj != null)
+                    {
+                        try
+                        {
+                            var jobDatabases = jobInfoAbs.DatabaseBackupInfo?.GetDatabasesForBackup();
+
+                            Log.Debug("{0}. Cleanup job databases. DbsCount: \"{1}\".", nameof(SaveBackupJobInfo), jobDatabases?.Length);
+
+                            if (jobDatabases?.Length > 0)
+                            {
+                                handler.ObjectBackup.CleanupJobDatabases(newJobIdObj, jobInfoAbs.DatabaseBackupInfo.GetDatabasesForBackup());
+                            }
+                        }
+                        catch (Exception cleanupEx)
+                        {
+                            Log.Error(cleanupEx, "{0}. Failed to cleanup the job databases. JobId: \"{1}\".", nameof(this.SaveBackupJobInfo), newJobIdObj);
+                        }
+                    }
+                }
+
+                if (jobInfo.EmailInfo?.EmailAdvancedSettingsInfo?.EmailOauth != null)
+                {
+                    ApplyEmailTokenInfo(newJobId, jobInfo.EmailInfo?.EmailAdvancedSettingsInfo?.EmailType, jobInfo.EmailInfo?.EmailAdvancedSettingsInfo?.EmailOauth);
+                }
+
+                var result = new ResponseInfo<int>(newJobId);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.SaveBackupJobInfo), result);
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.SaveBackupJobInfo));
+
+                var result = new ResponseInfo<int>(ex);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.SaveBackupJobInfo), result);
+
+                return result;
+            }
+        }
+
+        public ResponseInfo<bool> DeleteJob(int jobId)
+        {
+            Log.Debug("{0}. Begin. JobId: \"{1}\".", nameof(this.DeleteJob), jobId);
+
+            try
+            {
+                using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+                {
+                    handler.Jobs.DeleteJob(new JobId(jobId));
+                }
+
+                var result = new ResponseInfo<bool>(true);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.DeleteJob), result);
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.DeleteJob));
+
+                var result = new ResponseInfo<bool>(ex);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.DeleteJob), result);
+
+                return result;
+            }
+        }
+
+        public ResponseInfo<bool> SaveScheduleInfo(int jobId, ScheduleInfo scheduleInfo)
+        {
+            Log.Debug("{0}. Begin. ScheduleInfo: \"{1}\".", nameof(this.SaveScheduleInfo), scheduleInfo);
+
+            try
+            {
+                using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+                    {
+                        global::Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo schedule = scheduleInfo.ToServiceData();
+
+                        string serializedData;
+
+                        using (var ser = new XDataSerializer(true))
+                        {
+                            serializedData = ser.Serialize(schedule);
+                        }
+
+                        handler.Jobs.SaveScheduleInfo(new JobId(jobId), serializedData, scheduleInfo.Enabled);
+                    }
+                
+
+                var result = new ResponseInfo<bool>(true);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.SaveScheduleInfo), result);
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.SaveScheduleInfo));
+
+                var result = new ResponseInfo<bool>(ex);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.SaveScheduleInfo), result);
+
+                return result;
+            }
+        }
+
+    #region Job common settings
+
+    public ResponseInfo<bool> SaveJobCommonInfo(JobCommonSettingsInfo jobCommonInfo)
+    {
+        Log.Debug("{0}. Begin. JobCommonInfo: \"{1}\".", nameof(this.SaveJobCommonInfo), jobCommonInfo);
+
+        try
+        {
+            using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+            {
+                AgentProfile settings = handler.Profile.LoadAgentProfile();
+
+                if (settings.WorkingDir != jobCommonInfo.TempFolder)
+                {
+                    settings.WorkingDir = jobCommonInfo.TempFolder;
+
+                    handler.Profile.SaveAgentProfile(settings, false);
+                }
+            }
+
+            var result = new ResponseInfo<bool>(true);
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(this.SaveJobCommonInfo), result);
+
+            return result;
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, nameof(this.SaveJobCommonInfo));
+
+            var result = new ResponseInfo<bool>(ex);
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(this.SaveJobCommonInfo), result);
+
+            return result;
+        }
+    }
+
+    public ResponseInfo<JobCommonSettingsInfo> GetJobCommonInfo()
+    {
+        Log.Debug("{0}. Begin.", nameof(this.GetJobCommonInfo));
+
+        try
+        {
+            var result = new ResponseInfo<JobCommonSettingsInfo>(DesktopAppHandler.GetJobCommonInfo(this.ServiceContext));
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(this.GetJobCommonInfo), result);
+
+            return result;
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, nameof(this.GetJobCommonInfo));
+
+            var result = new ResponseInfo<JobCommonSettingsInfo>(ex);
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(this.GetJobCommonInfo), result);
+
+            return result;
+        }
+    }
+
+    #endregion
+
+        public ResponseInfo<BaseJobSettingsInfo> LoadJobSettings(int jobId)
+        {
+            Log.Debug("{0}. Begin. JobId: \"{1}\".", nameof(this.LoadJobSettings), jobId);
+
+            try
+            {
+                var currentJobId = new JobId(jobId);
+
+                using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+                {
+                    Log.Debug("{0}. Loading job data info... JobId: \"{1}\".", nameof(this.LoadJobSettings), jobId);
+
+                    JobDataInfo currentJobDataInfo = handler.Jobs.LoadJobDataInfo(currentJobId);
+
+                    if (currentJobDataInfo == null)
+                    {
+                        Log.Warn("{0}. JobData is null.", nameof(this.LoadJobSettings));
+
+                        return new ResponseInfo<BaseJobSettingsInfo>(new JobSettingInfo
+                        {
+                            HasValue = false
+                        });
+                    }
+
+                    Log.Debug("{0}. JobData loaded. Loading the job settings. JobType: \"{1}\".", nameof(this.LoadJobSettings), currentJobDataInfo.JobType);
+
+                    BaseJobSettingsInfo result;
+
+                    switch ((global::PRINORA.Channel.Contract.DataContract.Enum.JobType) currentJobDataInfo.JobType)
+                    {
+                        case global::PRINORA.Channel.Contract.DataContract.Enum.JobType.Backup:
+                            result = DesktopAppHandler.LoadBackupJobSettings(this.ServiceContext, currentJobDataInfo, handler, currentJobId);
+
+                            break;
+                        case global::PRINORA.Channel.Contract.DataContract.Enum.JobType.Restore:
+                            result = DesktopAppHandler.LoadRestoreJobSettingsInfo(this.ServiceContext, currentJobDataInfo, handler, currentJobId);
+
+                            break;
+                        case global::PRINORA.Channel.Contract.DataContract.Enum.JobType.Maintenance:
+                            result = DesktopAppHandler.LoadMaintenanceJobSettingsInfo(this.ServiceContext, currentJobDataInfo, handler, currentJobId);
+
+                            break;
+                        default:
+                            throw new InvalidOperationException($"Invalid job type: {(global::PRINORA.Channel.Contract.DataContract.Enum.JobType) currentJobDataInfo.JobType}.");
+                    }
+
+                    var response = new ResponseInfo<BaseJobSettingsInfo>(result);
+
+                    Log.Debug("{0}. Return: \"{1}\".", nameof(this.LoadJobSettings), response);
+
+                    return response;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.LoadJobSettings));
+
+                return new ResponseInfo<BaseJobSettingsInfo>(ex);
+            }
+        }
+
+        public ResponseInfo<SystemCredentialsInfo> LoadSystemCredentials(int jobId)
+        {
+            Log.Debug("{0}. JobId: \"{1}\"", nameof(this.LoadSystemCredentials), jobId);
+
+            try
+            {
+                global::Net.Tortevik.DorneDex.Job.Core.SystemCredentials credentials;
+
+                using (var handler = new ContextDatabaseHandler(this.ContextHandler))
+                {
+                    credentials = handler.Jobs.LoadJobSysCredentials(new JobId(jobId));
+                }
+
+                var response = new ResponseInfo<SystemCredentialsInfo>(credentials?.ToDesktopData());
+
+                return response;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.LoadSystemCredentials));
+
+                return new ResponseInfo<SystemCredentialsInfo>(ex);
+            }
+        }
+
+        public ResponseInfo<BackupJobInfo> LoadLastJobInfo()
+        {
+            Log.Debug("{0}. Begin.", nameof(this.LoadLastJobInfo));
+
+            try
+            {
+                (string serializedJobInfo, int jobId) result;
+
+                using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+                {
+                    result = handler.Jobs.LoadLastJobInfo();
+                }
+
+                var jobId2 = new JobId(result.jobId);
+
+                var response = new ResponseInfo<BackupJobInfo>(DesktopAppHandler.GetJobInfo(this.ServiceContext, jobId2, result.serializedJobInfo).ToDesktopData(this.ServiceContext));
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.LoadLastJobInfo), response);
+
+                return response;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.LoadLastJobInfo));
+
+                var response = new ResponseInfo<BackupJobInfo>(ex);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.LoadLastJobInfo), response);
+
+                return response;
+            }
+        }
+
+        public ResponseInfo<JobShortInfo[]> GetAllJobs(string password)
+        {
+            Log.Debug("{0}. Begin.", nameof(this.GetAllJobs));
+
+            try
+            {
+                PrinoraAgentSettingsState mexServiceSettings = (this.ContextHandler.ServiceContext as ServiceContext).ServiceStates.PrinoraAgentSettingsStateManager.StateObject;
+
+                string currentPassword = mexServiceSettings?.IsAppPasswordEnabled == true ? mexServiceSettings.AppPassword : null;
+
+                ResponseInfo<JobShortInfo[]> result;
+
+                if (!string.IsNullOrEmpty(currentPassword) && !Equals(currentPassword, password))
+                {
+                    result = new ResponseInfo<JobShortInfo[]>(Array.Empty<JobShortInfo>())
+                    {
+                        Code = string.IsNullOrEmpty(password) ? ResponseCode.MissingPassword : ResponseCode.InvalidCredentials
+                    };
+                }
+                else
+                {
+                    result = new ResponseInfo<JobShortInfo[]>(ClientContentHandler.ListJobs(this.ServiceContext));
+                }
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.GetAllJobs), result);
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.GetAllJobs));
+
+                var result = new ResponseInfo<JobShortInfo[]>(ex);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.GetAllJobs), result);
+
+                return result;
+            }
+        }
+
+        private (int backupId, JobStatus jobStatus) GetBackupStatus(long backupId, RoutinesDatabaseHandler handler = null)
+        {
+            Log.Debug("{0}. Begin. BackupId: \"{1}\"; Handler: \"{2}\".", nameof(this.GetBackupStatus), backupId, handler);
+
+            try
+            {
+                JobBackupHeaderRecord backupHeader;
+
+                using (var rdbHandler = handler == null ? new RoutinesDatabaseHandler(this.ServiceContext.Handler) : null)
+                {
+                    backupHeader = (handler ?? rdbHandler).LoadJobBackupHeaderRecord(backupId);
+                }
+
+                if (backupHeader == null)
+                {
+                    Log.Debug("{0}. Backup header is null.", nameof(this.GetBackupStatus));
+
+                    Log.Debug("{0}. Return. JobId: \"{1}\"; JobStatus: \"{2}\".", nameof(this.GetBackupStatus), 0, JobStatus.Unknown);
+
+                    return (0, JobStatus.Unknown);
+                }
+
+                var result = (backupHeader.LocalId, backupHeader.EndTime == null ? JobStatus.Active : backupHeader.IsSuccess ? JobStatus.Success : JobStatus.Fail);
+
+                Log.Debug("{0}. Return. JobId: \"{1}\"; JobStatus: \"{2}\".", nameof(this.GetBackupStatus), result.LocalId, result.Item2);
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.GetBackupStatus));
+
+                throw;
+            }
+        }
+
+        #endregion
+
+        #region Service
+
+        public ResponseInfo<ServiceCredentialsInfo> GetServiceCredentials()
+        {
+            Log.Debug("{0}. Begin.", nameof(this.GetServiceCredentials));
+
+            try
+            {
+                string credentials = DesktopAppHandler.GetUserName();
+
+                var result = new ResponseInfo<ServiceCredentialsInfo>(new ServiceCredentialsInfo
+                {
+                    UserName = credentials
+                });
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.GetServiceCredentials), result);
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.GetServiceCredentials));
+
+                var result = new ResponseInfo<ServiceCredentialsInfo>(ex);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.GetServiceCredentials), result);
+
+                return result;
+            }
+        }
+
+        public ResponseInfo<CredentialsShortInfo[]> GetAllJobShortCredentials()
+        {
+            Log.Debug("{0}. Begin.", nameof(this.GetAllJobShortCredentials));
+
+            try
+            {
+                JobCredentialsShortInfo[] credentials;
+
+                using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+                {
+                    credentials = handler.ClientContent.LoadAllJobCredentialsShortInfo();
+                }
+
+                var elements = credentials.Select(x => new CredentialsShortInfo
+                {
+                    Id = new CredentialsId
+                    {
+                        LocalId = x.Id?.LocalId,
+                        GlobalId = x.Id?.GlobalId
+                    },
+                    ServerType = x.ServerType,
+                    Name = x.Name
+                })
+                .ToArray();
+
+                var windowsCredentials = SqlEnvironment.GetSqlServers()
+                    .Where(x => !elements.Any(x1 => x1.ServerType == ServerType.MSSQL && (x1.Name ?? string.Empty).Equals(x)))
+                    .Select(x => new CredentialsShortInfo
+                    {
+                        Name = x,
+                        ServerType = ServerType.MSSQL
+                    });
+
+                var result = new ResponseInfo<CredentialsShortInfo[]>(elements.Union(windowsCredentials).ToArray());
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.GetAllJobShortCredentials), result);
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(this.GetAllJobShortCredentials));
+
+                var result = new ResponseInfo<CredentialsShortInfo[]>(ex);
+
+                Log.Debug("{0}. Return: \"{1}\".", nameof(this.GetAllJobShortCredentials), result);
+
+                return result;
+            }
+        }
+
+        #endregion
+    
+        /// <summary>
+        /// Every operation catches all exceptions, logs them and returns them inside ResponseInfo.
+        /// No fault crosses the channel as a WCF exception.
+        /// </summary>
+        public ResponseInfo<CredentialsShortInfo[]> GetAllJobCredentials(ServerType[] serverTypes)
+        {
+            Log.Debug("{0}. Begin. ServerTypes: \"{1}\".", nameof(GetAllJobCredentials), serverTypes);
+            ResponseInfo<CredentialsShortInfo[]> result;
+            try
+            {
+                JobCredentialsShortInfo[] credentials;
+                var serverTypes2 = serverTypes?.ToArray();
+                using (var contextDb = new ContextDatabaseHandler(ServiceContext.Handler))
+                    credentials = contextDb.ClientContent.LoadAllJobCredentialsInfo(false, serverTypes2);
+                // The condition is true when serverTypes is null or contains Local. A null filter
+                // therefore means every server type, and local instances are added in that case
+                // too.
+                if (serverTypes?.Contains(ServerType.Local) != false)
+                {
+                    // Null entries are dropped only for the duplicate check. The list that is
+                    // merged and returned still comes from the original array.
+                    var notNullCredentials = credentials.Where(info => info != null).ToArray();
+                    // Each local SQL Server instance that has no stored credential, evaluated as
+                    // Local under the same name, gets a default integrated-security entry. Names
+                    // are compared with ordinal, case-sensitive Equals, and a null stored name
+                    // counts as empty. So a stored "PC\SQL" does not hide a discovered "pc\sql".
+                    var addCredentials = SqlEnvironment.GetSqlServers().Where(x => !notNullCredentials.Any(x1 => x1.ServerType.EvaluateServerType(x1.Name) == ServerType.Local && (x1.Name ?? string.Empty).Equals(x)))
+                        .Select(x => new LocalSqlJobCredentialsInfo { Name = x, IsIntegratedSecurity = true });
+                    // Union also removes duplicates inside the stored list, using the types' own
+                    // equality.
+                    credentials = credentials.Union(addCredentials).ToArray();
+                }
+                result = new ResponseInfo<CredentialsShortInfo[]>(credentials.Select(x => x.ToDesktopData()).ToArray());
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(GetAllJobCredentials));
+                result = new ResponseInfo<CredentialsShortInfo[]>(ex);
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(GetAllJobCredentials), result);
+            return result;
+        }
+
+        public ResponseInfo<CredentialsShortInfo> GetJobCredentials(int jobId)
+        {
+            Log.Debug("{0}. Begin. JobId: \"{1}\".", nameof(GetJobCredentials), jobId);
+            ResponseInfo<CredentialsShortInfo> result;
+            try
+            {
+                JobCredentialsShortInfo credentials;
+                using (var contextDb = new ContextDatabaseHandler(ServiceContext.Handler))
+                    credentials = contextDb.ClientContent.LoadJobCredentialsInfo(new JobCredentialsRequest { JobId = new JobId(jobId) });
+                // A missing record gives an empty response rather than an error.
+                result = credentials == null ? new ResponseInfo<CredentialsShortInfo>() : new ResponseInfo<CredentialsShortInfo>(credentials.ToDesktopData());
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(GetJobCredentials));
+                result = new ResponseInfo<CredentialsShortInfo>(ex);
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(GetJobCredentials), result);
+            return result;
+        }
+
+        public ResponseInfo<CredentialsShortInfo> SaveCredentials(CredentialsShortInfo credentialsInfo)
+        {
+            Log.Debug("{0}. Begin. CredentialsInfo: \"{1}\".", nameof(SaveCredentials), credentialsInfo);
+            ResponseInfo<CredentialsShortInfo> result;
+            try
+            {
+                var serverCred = credentialsInfo.ToServiceData();
+                // The returned value is what the content service gives back after saving, not the
+                // object that was sent. Any values it fills in reach the app that way.
+                result = new ResponseInfo<CredentialsShortInfo>(ServiceContext.ClientContentService.SaveJobCredentialsInfo(serverCred).ToDesktopData());
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(SaveCredentials));
+                result = new ResponseInfo<CredentialsShortInfo>(ex);
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(SaveCredentials), result);
+            return result;
+        }
+
+        /// <summary>
+        /// Success is reported whenever the delete call does not throw. A non-existent id is not
+        /// told apart by this method.
+        /// </summary>
+        public ResponseInfo<bool> DeleteCredentials(long id)
+        {
+            Log.Debug("{0}. Begin. Id: \"{1}\".", nameof(DeleteCredentials), id);
+            ResponseInfo<bool> result;
+            try
+            {
+                ServiceContext.ClientContentService.DeleteJobCredentialsInfo(new JobCredentialsId(id));
+
+                result = new ResponseInfo<bool>(true);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(DeleteCredentials));
+                result = new ResponseInfo<bool>(ex);
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(DeleteCredentials), result);
+            return result;
+        }
+
+        public ResponseInfo<TestResult> TestSystemCredentials(SystemCredentialsInfo systemCredentials)
+        {
+            Log.Debug("{0}. Begin. SystemCredentials: \"{1}\".", nameof(TestSystemCredentials), systemCredentials);
+            ResponseInfo<TestResult> result;
+            try
+            {
+                // Only Overriding credentials are checked. Any other logon type reports success
+                // without trying anything.
+                if (systemCredentials.LogOnType == LogOnType.Overriding)
+                {
+                    // The empty block opens the logon and closes it at once. Success here only
+                    // means the logon was accepted; nothing runs under it.
+                    using (new WindowsImpersonationContextFacade(systemCredentials.DomainName, systemCredentials.UserName, systemCredentials.Password))
+                    {
+                    }
+                }
+
+                result = new ResponseInfo<TestResult>(new TestResult { IsSuccess = true });
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(TestSystemCredentials));
+                // A failed logon is reported as a TestResult with IsSuccess false and the full
+                // message. It is not returned as an error response, unlike the other operations.
+                result = new ResponseInfo<TestResult>(new TestResult { IsSuccess = false, ErrorMessage = ex.GetFullMessage() });
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(TestSystemCredentials), result);
+            return result;
+        }
+
+        public ResponseInfo<TestResult> TestJobCredentials(CredentialsTestArgsInfo credentialsTestArgs)
+        {
+            // Impersonation applies only when system credentials are given, the test is not
+            // integrated security, the logon type is not None, and a user name or password is
+            // present. In every other case it returns null. A using block accepts null, so the
+            // test then runs under the service's own account.
+            WindowsImpersonationContextFacade Impersonate(SystemCredentials sc, bool isIntegratedSecurity)
+            {
+                if (sc != null && !isIntegratedSecurity && sc.LogOnType != global::Net.Tortevik.DorneDex.Job.Business.Common.Job.LogOnType.None && (!string.IsNullOrEmpty(sc.UserName) || !string.IsNullOrEmpty(sc.Password)))
+                    return new global::Net.Tortevik.DorneDex.Defs.Native.WindowsImpersonationContextFacade(sc.Domain, sc.UserName, sc.Password);
+
+                return null;
+            }
+
+            Log.Debug("{0}. Begin. CredentialsInfo: \"{1}\".", nameof(TestJobCredentials), credentialsTestArgs);
+            ResponseInfo<TestResult> result;
+            try
+            {
+                var credentialsInfo = credentialsTestArgs.Credentials.ToServiceData();
+                // The system credentials take the ProcessId of the job credentials. They must
+                // therefore be converted after credentialsInfo.
+                var systemCredentials = credentialsTestArgs.SystemCredentials?.ToServiceData(credentialsInfo.ProcessId);
+
+                Log.Debug("{0}. Running the test... Credentials: \"{1}\"; SysCredentials: \"{2}\".", nameof(TestJobCredentials), credentialsInfo, systemCredentials);
+                JobCredentialsTestResult testResult;
+                // The test runs inside the impersonated logon, so any Windows authentication it
+                // does uses those credentials. The logon ends before the result is converted.
+                using (Impersonate(systemCredentials, credentialsInfo.IsIntegratedSecurity))
+                {
+                    testResult = ServiceContext.ClientContentService.TestJobCredentials(credentialsInfo);
+                }
+                result = new ResponseInfo<TestResult>(testResult.ToDesktopData());
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(TestJobCredentials));
+                // Here a failure becomes an error response. A credential check that runs but fails
+                // is instead carried in testResult.
+                result = new ResponseInfo<TestResult>(ex);
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(TestJobCredentials), result);
+            return result;
+        }
+
+        public ResponseInfo<String> GetCommantLineExample(CredentialsShortInfo jobCredentialsInfo)
+        {
+            Log.Debug("{0}. Begin. JobCredentialsInfo: \"{1}\".", nameof(GetCommantLineExample), jobCredentialsInfo);
+            ResponseInfo<String> result;
+            try
+            {
+                result = new ResponseInfo<String>(DesktopAppHandler.GetCommantLineExample(jobCredentialsInfo));
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(GetCommantLineExample));
+                result = new ResponseInfo<String>(ex);
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(GetCommantLineExample), result);
+            return result;
+        }
+
+        /// <summary>
+        /// This lists the same local instances that GetAllJobCredentials merges in, but without
+        /// stored credentials.
+        /// </summary>
+        public ResponseInfo<String[]> GetSqlSerevers()
+        {
+            Log.Debug("{0}. Begin.", nameof(GetSqlSerevers));
+            ResponseInfo<String[]> result;
+            try
+            {
+                result = new ResponseInfo<String[]>(SqlEnvironment.GetSqlServers().ToArray());
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(GetSqlSerevers));
+                result = new ResponseInfo<String[]>(ex);
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(GetSqlSerevers), result);
+            return result;
+        }
+
+        /// <summary>
+        /// The offset and limit are passed straight to the history query. The count of all rows
+        /// comes from GetCountJobExecHistory, so the caller pages with both.
+        /// </summary>
+        public ResponseInfo<JobExecInfo[]> LoadJobExecHistory(long offset, int limit, int jobId)
+        {
+            Log.Debug("{0}. Begin. JobId: \"{1}\"; Offset: \"{2}\"; Limit: \"{3}\".", nameof(LoadJobExecHistory), jobId, offset, limit);
+            ResponseInfo<JobExecInfo[]> result;
+            try
+            {
+                JobExecInfo[] jobExecs;
+                JobShortInfo jobInfo;
+                // The job type must be known before the history database is opened. It comes from
+                // the context database, a separate handler closed before the routines query.
+                using (ContextDatabaseHandler contextDb = new ContextDatabaseHandler(ServiceContext.Handler))
+                    jobInfo = contextDb.Jobs.LoadJobShortInfo(new JobId(jobId));
+
+                using (var contextDb = new RoutinesDatabaseHandler(ServiceContext.Handler))
+                {
+                    // Job type 3 reads restore runs. Every other type reads backup runs, so a new
+                    // job type falls into the backup branch.
+                    if (jobInfo.JobType == 3)
+                    {
+                        // The settings are loaded once and shared by every row. The as cast yields
+                        // null when the stored settings are not restore settings.
+                        var restoreJobSettings = DesktopAppHandler.LoadJobSettings(ServiceContext, new JobId(jobId)) as RestoreJobSettingsInfo;
+                        jobExecs = contextDb.LoadAllRunsRestore(offset, limit, jobId).Select(x => {
+                            var ret = x.ToRestoreJobExecInfo(ServiceContext, restoreJobSettings);
+                            return ret;
+                            }).ToArray();
+                    }
+                    else
+                        jobExecs = contextDb.LoadAllBakups(offset, limit, jobId).Select(x => x.ToBackupJobExecInfo()).ToArray();
+                }
+                result = new ResponseInfo<JobExecInfo[]>(jobExecs);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(LoadJobExecHistory));
+                result = new ResponseInfo<JobExecInfo[]>(ex);
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(LoadJobExecHistory), result);
+            return result;
+        }
+
+        /// <summary>
+        /// jobId is a long here but an int in LoadJobExecHistory. Ids above int.MaxValue can be
+        /// counted but not listed.
+        /// </summary>
+        public ResponseInfo<int> GetCountJobExecHistory(long jobId)
+        {
+            Log.Debug("{0}. Begin. JobId: \"{1}\".", nameof(GetCountJobExecHistory), jobId);
+            ResponseInfo<int> result;
+            try
+            {
+                int count;
+                using (var contextDb = new RoutinesDatabaseHandler(ServiceContext.Handler))
+                    count = contextDb.GetCountHistoryJob(jobId);
+                result = new ResponseInfo<int>(count);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(GetCountJobExecHistory));
+                result = new ResponseInfo<int>(ex);
+            }
+            Log.Debug("{0}. Return: \"{1}\".", nameof(GetCountJobExecHistory), result);
+            return result;
+        }
+		#region public implementation members
+
+		#region Implementation of IDesktopAppService
+
+		public ResponseInfo<JobLogDetailBase> LoadJobLogDetail(long backupId, MessageType messageType)
+		{
+			Log.Debug("{0}. Begin. BackupId: \"{1}\"; MessageType: \"{2}\".", nameof(LoadJobLogDetail), backupId, messageType);
+			ResponseInfo<JobLogDetailBase> result;
+			try
+			{
+				// Both database handlers stay open while the detail is built, because the object
+				// conversions read from them.
+				using (var contextDbHandler = new ContextDatabaseHandler(ServiceContext.Handler))
+				{
+					JobLogDetailBase resultInfo;
+					using (var dbHandler = new RoutinesDatabaseHandler(ServiceContext.Handler))
+					{
+						var backupInfo = dbHandler.GetBackupItem(backupId);
+						// An unknown backup id is not an error. It yields a successful response
+						// whose value is null.
+						if (backupInfo == null)
+						{
+							resultInfo = null;
+						}
+						else
+						{
+							var backupStatus = GetBackupStatus(backupId, dbHandler);
+							var job = contextDbHandler.Jobs.LoadJobShortInfo(new global::Net.Tortevik.Client.Common.SyncToGlobalDB.JobId(backupStatus.Id));
+							var jobType = (JobType)job.JobType;
+							Log.Debug("{0}. JobType: \"{1}\".", nameof(LoadJobLogDetail), jobType);
+							switch (jobType)
+							{
+								case JobType.BaseJob:
+								case JobType.GroupChildBaseJob:
+									resultInfo = new JobLogDetail.BackupLogDetailsInfo
+									{
+										JobId = backupStatus.Id,
+										JobStatus = backupStatus.Status,
+										JobBackupResultInfos = dbHandler.LoadJobBackupObjectResultRecords(backupId)
+										                                .Select(x => x.ToDesktopData())
+										                                .ToArray(),
+										StartTime = backupInfo.StartTime,
+										EndTime = backupInfo.EndTime == backupInfo.StartTime ? null : (DateTime?)backupInfo.EndTime,
+										Size = backupInfo.Size,
+										ArchiveSize = backupInfo.ArchiveSize,
+										JobName = job?.Name,
+										JobObjectInfos = dbHandler.LoadBackupObjectInfos(backupId, false)
+										                          .Select(x => x.ToDesktopData(contextDbHandler))
+										                          .ToArray()
+									};
+									break;
+								case JobType.RestoreJob:
+									var res = new JobLogDetail.RestoreLogDetailsInfo
+									{
+										JobId = backupStatus.Id,
+										JobStatus = backupStatus.Status,
+										StartTime = backupInfo.StartTime,
+										EndTime = backupInfo.EndTime == backupInfo.StartTime ? null : (DateTime?)backupInfo.EndTime,
+										JobName = job?.Name,
+										JobObjectInfos = dbHandler.LoadRestoreOjbects(backupId)
+										                          .Select(x => x.ToDesktopData(contextDbHandler, dbHandler))
+										                          .ToArray(),
+										DestinationPlacePoint = new DestinationPlacePointInfo()
+									};
+									// The destination comes from the restore run record when one
+									// exists. Otherwise the first destination configured on the
+									// job is used. If neither gives a record, the empty
+									// DestinationPlacePointInfo set above is returned.
+									var restoreRunInfo = dbHandler.GetRestoreRunInfo(backupId);
+									if (restoreRunInfo != null)
+									{
+										var destinationRecord = contextDbHandler.Destinations.LoadDestinationShortDataInfo(restoreRunInfo.DestinationId);
+										if (destinationRecord != null)
+										{
+											res.DestinationPlacePoint = new DestinationPlacePointInfo
+											{
+												ConfigurationName = destinationRecord.DestinationName,
+												DestinationId = destinationRecord.DestinationId.LocalId,
+												DestinationType = (DestinationType)(int)destinationRecord.DestinationType
+											};
+										}
+									}
+									else
+									{
+										var jobDestinationInfos = contextDbHandler.Jobs.LoadJobDestinationDataInfos(job.Id);
+										var jobDestinationInfo = jobDestinationInfos.FirstOrDefault();
+										if (jobDestinationInfo != null)
+										{
+											var destinationInfo = contextDbHandler.Destinations.LoadDestinationShortDataInfo(jobDestinationInfo.DestinationId);
+											if (destinationInfo != null)
+											{
+												res.DestinationPlacePoint = new DestinationPlacePointInfo
+												{
+													ConfigurationName = destinationInfo.DestinationName,
+													DestinationId = destinationInfo.DestinationId.LocalId,
+													DestinationType = (DestinationType)(int)destinationInfo.DestinationType
+												};
+											}
+										}
+									}
+									resultInfo = res;
+									break;
+								// Any job type other than base, group child base or restore is
+								// reported to the caller as an error response.
+								default:
+									throw new ArgumentOutOfRangeException(nameof(JobType), jobType, "Unexpected job type.");
+							}
+						}
+					}
+					result = new ResponseInfo<JobLogDetailBase>(resultInfo);
+				}
+			}
+			catch (Exception ex)
+			{
+				// Every public method catches all exceptions and returns them inside ResponseInfo,
+				// so the app always gets a reply rather than a channel fault.
+				Log.Error(ex, nameof(LoadJobLogDetail));
+				result = new ResponseInfo<JobLogDetailBase>(ex);
+			}
+			Log.Debug("{0}. Return: \"{1}\".", nameof(LoadJobLogDetail), result);
+			return result;
+		}
+
+		/// <summary>
+		/// Records are paged by offset and limit and filtered by message type, which is sent to the
+		/// database as a byte.
+		/// </summary>
+		public ResponseInfo<JobLogRecord[]> LoadChunkJobLogDetail(long backupId, long offset, int limit, MessageType messageType)
+		{
+			Log.Debug("{0}. Begin. BackupId: \"{1}\".", nameof(LoadChunkJobLogDetail), backupId);
+			ResponseInfo<JobLogRecord[]> result;
+			try
+			{
+				// When the license state object is not loaded yet, knowledge base links are
+				// allowed by default.
+				var allowKnowleadgeBaseUrl = ServiceContext
+				                             .ServiceStates
+				                             .PrinoraLicenseStateManager
+				                             .StateObject?.AllowKnowleadgeBaseUrl ?? true;
+				using (var dbHandler = new RoutinesDatabaseHandler(ServiceContext.Handler))
+				{
+					result = new ResponseInfo<JobLogRecord[]>(dbHandler
+					                                          .LoadJobBackupLogRecords(backupId, limit: limit, offset: offset, messageType: (byte)messageType)
+					                                          .Select(record => record.ToDesktopData(allowKnowleadgeBaseUrl))
+					                                          .ToArray());
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(LoadChunkJobLogDetail));
+				result = new ResponseInfo<JobLogRecord[]>(ex);
+			}
+			Log.Debug("{0}. Return.Length: \"{1}\".", nameof(LoadChunkJobLogDetail), result);
+			return result;
+		}
+
+		/// <summary>
+		/// The count uses the same message type filter as the paged loader, so the app can work out
+		/// the number of pages.
+		/// </summary>
+		public ResponseInfo<int> GetCountRecordsOfJobLogDetail(long backupId, MessageType messageType)
+		{
+			Log.Debug("{0}. Begin. BackupId: \"{1}\".", nameof(GetCountRecordsOfJobLogDetail), backupId);
+			ResponseInfo<int> result;
+			try
+			{
+				using (var dbHandler = new RoutinesDatabaseHandler(ServiceContext.Handler))
+				{
+					result = new ResponseInfo<int>(dbHandler.GetCountRecordsOfJobBackupLog(backupId, (byte)messageType));
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(GetCountRecordsOfJobLogDetail));
+				result = new ResponseInfo<int>(ex);
+			}
+			Log.Debug("{0}. Return: \"{1}\".", nameof(GetCountRecordsOfJobLogDetail), result);
+			return result;
+		}
+
+		public ResponseInfo<JobLogDetailDelta> LoadDeltaJobLogDetail(long backupId, long backupLogId, MessageType messageType)
+		{
+			Log.Debug("{0}. Begin. BackupId: \"{1}\"; BackupLogId: \"{2}\".", nameof(LoadDeltaJobLogDetail), backupId, backupLogId);
+			ResponseInfo<JobLogDetailDelta> result;
+			try
+			{
+				// Unlike the paged loader, this reads the license state without a null check, so a
+				// missing state object throws and the caller gets an error response instead of
+				// records.
+				var allowKnowleadgeBaseUrl = ServiceContext.ServiceStates.PrinoraLicenseStateManager.StateObject.AllowKnowleadgeBaseUrl;
+				JobLogDetailDelta resultInfo;
+				using (var contextHandler = new ContextDatabaseHandler(ServiceContext.Handler))
+				{
+					using (var dbHandler = new RoutinesDatabaseHandler(ServiceContext.Handler))
+					{
+						var backupRecordDelta = dbHandler.GetBackupDeltaRecord(backupId);
+						var jobShortInfo = contextHandler.Jobs.LoadJobShortInfo(backupRecordDelta.JobId);
+
+						resultInfo = new JobLogDetailDelta
+						{
+							Size = backupRecordDelta.Size,
+							ArchiveSize = backupRecordDelta.ArchiveSize,
+							JobLogRecords = dbHandler.LoadJobBackupLogRecords(backupId: backupId, fromId: backupLogId, messageType: (byte)messageType)
+							                         .Select(record => record.ToDesktopData(allowKnowleadgeBaseUrl))
+							                         .ToArray(),
+							JobObjectInfos = dbHandler.LoadBackupObjectInfos(backupId, false)
+							                          .Select(info => info.ToDesktopData(contextHandler))
+							                          .ToArray(),
+							JobBackupResultInfos = dbHandler.LoadJobBackupObjectResultRecords(backupId)
+							                                .Select(x => x.ToDesktopData())
+							                                .ToArray()
+						};
+						// JobObjectInfos is filled first with backup objects and then replaced by
+						// job type. Restore jobs get their restore objects instead, and any other
+						// job type, including group child jobs, keeps the backup objects set
+						// above.
+						switch ((JobType)jobShortInfo.JobType)
+						{
+							case JobType.BaseJob:
+								resultInfo.JobObjectInfos = dbHandler.LoadBackupObjectInfos(backupId, false)
+								                                     .Select(x => x.ToDesktopData(contextHandler))
+								                                     .ToArray();
+
+								break;
+							case JobType.RestoreJob:
+								resultInfo.JobObjectInfos = dbHandler.LoadRestoreOjbects(backupId)
+								                                     .Select(x => x.ToDesktopData(contextHandler, dbHandler))
+								                                     .ToArray();
+								break;
+						}
+					}
+				}
+				result = new ResponseInfo<JobLogDetailDelta>(resultInfo);
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(LoadDeltaJobLogDetail));
+				result = new ResponseInfo<JobLogDetailDelta>(ex);
+			}
+			Log.Debug("{0}. Return: \"{1}\".", nameof(LoadDeltaJobLogDetail), result);
+			return result;
+		}
+
+		public ResponseInfo<bool> RunJob(int jobId, global::PRINORA.Channel.Contract.DataContract.BackupType backupType, string applicationKey)
+		{
+			Log.Debug("{0}. Begin. JobId: \"{1}\".", nameof(RunJob), jobId);
+			ResponseInfo<bool> result;
+			try
+			{
+				// BackupType's default value means the caller left the type open; the job's own
+				// settings then decide. Copy-only is chosen only when the job is a SQL job whose
+				// backup options say CopyOnly is true; any other job, missing options or a null
+				// flag falls back to Full.
+				if (backupType == default(global::PRINORA.Channel.Contract.DataContract.BackupType))
+				{
+					var sqBackupJobInfo = DesktopAppHandler.GetJobInfo(ServiceContext, new global::Net.Tortevik.Client.Common.SyncToGlobalDB.JobId(jobId)) as global::Tortevik.NET.DorneDex.Job.Sql.Impl.JobInfo;
+					var copyOnly = (sqBackupJobInfo?.DatabaseBackupInfo.BackupOptions as global::Tortevik.NET.DorneDex.Job.Sql.Impl.DatabaseBackupOptions)?.CopyOnly;
+					backupType = copyOnly == true ? global::PRINORA.Channel.Contract.DataContract.BackupType.CopyOnly : global::PRINORA.Channel.Contract.DataContract.BackupType.Full;
+				}
+				// The job is started in console run mode with the resolved backup type and the
+				// caller's application key; success here means the launch call returned, not that
+				// the job finished.
+				AppLauncher.RunJob(ServiceContext, new global::Net.Tortevik.Client.Common.SyncToGlobalDB.JobId(jobId), global::Net.Tortevik.DorneDex.Job.Business.Common.Job.RunMode.FromConsole
+					, new global::Net.Tortevik.DorneDex.Job.Business.Common.Job.DbSqlBackupType(backupType), applicationKey: applicationKey);
+				result = new ResponseInfo<bool>(true);
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(RunJob));
+				result = new ResponseInfo<bool>(ex);
+			}
+			Log.Debug("{0}. Return: \"{1}\".", nameof(RunJob), result);
+			return result;
+		}
+
+		public ResponseInfo<bool> CancelJob(long backupId)
+		{
+			Log.Debug("{0}. Begin. BackupId: \"{1}\".", nameof(CancelJob), backupId);
+			ResponseInfo<bool> result;
+			try
+			{
+				using (var dbHandler = new RoutinesDatabaseHandler(ServiceContext.Handler))
+				{
+					// The header record gives the local backup id that running processes are
+					// tracked by; the backup id the app sends is not used for matching.
+					var backup = dbHandler.LoadJobBackupHeaderRecord(backupId);
+					// Every service process started for this backup's local id is closed. A backup
+					// with no running process is still reported as cancelled.
+					ServiceProcess.CloseProcesses(x => x.LocalBackupId == backup.LocalBackupId);
+				}
+				result = new ResponseInfo<bool>(true);
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(CancelJob));
+				result = new ResponseInfo<bool>(ex);
+			}
+			Log.Debug("{0}. Return: \"{1}\".", nameof(CancelJob), result);
+			return result;
+		}
+
+		public ResponseInfo<string> StartDownloadBackup(long backupObjectId, int processId)
+		{
+			Log.Debug("{0}. BackupObjectId: \"{1}\"; ProcessId: \"{2}\"", nameof(StartDownloadBackup), backupObjectId, processId);
+			ResponseInfo<string> result;
+			try
+			{
+				// The download runs impersonating the user of the given process, so the file is
+				// fetched and written with that user's rights. The impersonation ends when the
+				// using block exits, including on failure.
+				using (new WindowsImpersonationContextFacade(processId: processId))
+				{
+					result = new ResponseInfo<string>(AppLauncher.DownloadDatabaseBackup(backupObjectId));
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(StartDownloadBackup));
+				result = new ResponseInfo<string>(ex);
+			}
+			Log.Debug("{0}. Return: \"{1}\"", nameof(StartDownloadBackup), result);
+			return result;
+		}
+
+		public ResponseInfo<bool> CancelDownload(long backupObjectId)
+		{
+			Log.Debug("{0}. BackupObjectId: \"{1}\"", nameof(CancelDownload), backupObjectId);
+			ResponseInfo<bool> result;
+			try
+			{
+				// Downloads are cancelled by closing processes tagged with this backup object id.
+				// Returning true does not mean any process was found.
+				ServiceProcess.CloseProcesses(x => x.BackupObjectId == backupObjectId);
+				result = new ResponseInfo<bool>(true);
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(CancelDownload));
+				result = new ResponseInfo<bool>(ex);
+			}
+			Log.Debug("{0}. Return: \"{1}\"", nameof(CancelDownload), result);
+			return result;
+		}		
+
+		#endregion
+
+		#endregion
+
+	
+		/// <summary>
+		/// Cancels only SQL restore processes for this backup object, whether they are still
+		/// preparing or already restoring. It returns true even when no process matched, so a
+		/// caller cannot use the result to tell whether anything was running.
+		/// </summary>
+		public ResponseInfo<bool> CancelRestore(long backupObjectId)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. BackupObjectId: \"{1}\"", "CancelRestore", backupObjectId);
+			ResponseInfo<bool> responseInfo;
+			try
+			{
+				// All three conditions must hold. Other process types, and other actions on the
+				// same backup object, are left running.
+				ServiceProcess.CloseProcesses((ICommandProcess x) => x.ProcessType == ProcessType.JobRestoreSql2 && (x.ProcessAction == ProcessAction.JobRestore || x.ProcessAction == ProcessAction.JobRestorePreparing) && x.BackupObjectId == backupObjectId);
+				responseInfo = new ResponseInfo<bool>(true);
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "CancelRestore");
+				responseInfo = new ResponseInfo<bool>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\"", "CancelRestore", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// Builds each destination's full settings through the handler for its stored type. An
+		/// empty store gives a successful, empty array.
+		/// </summary>
+		public ResponseInfo<BaseJobDestintionInfo[]> GetAllDestinations()
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin.", "GetAllDestinations");
+			ResponseInfo<BaseJobDestintionInfo[]> responseInfo = new ResponseInfo<BaseJobDestintionInfo[]>();
+			List<BaseJobDestintionInfo> list = new List<BaseJobDestintionInfo>();
+			try
+			{
+				DestinationDataInfo[] array;
+				// The database handler is disposed once the list is loaded. The per-destination
+				// handlers below run without holding it open.
+				using (ContextDatabaseHandler contextDatabaseHandler = new ContextDatabaseHandler(ServiceContext.Handler))
+				{
+					array = contextDatabaseHandler.Jobs.LoadAllDestination();
+				}
+				foreach (DestinationDataInfo destinationDataInfo in array)
+				{
+					// The stored integer is cast straight to DestinationType, so a value with no
+					// handler fails in CreateInstanse and is caught below.
+					ResponseInfo<BaseJobDestintionInfo> responseInfo2 = BaseDestinationHandler.CreateInstanse((DestinationType)destinationDataInfo.DestinationType, ServiceContext).LoadDestinationSettings(null, destinationDataInfo.DestinationId.LocalId);
+					// The first failure stops the loop and sets the error. Value is still assigned
+					// afterwards, so the response carries the error together with the destinations
+					// gathered before it. For example, if the third of five fails, the response
+					// holds two destinations and the error.
+					if (!responseInfo2.IsSuccess)
+					{
+						responseInfo.SetError(responseInfo2.Error.Message);
+						break;
+					}
+					list.Add(responseInfo2.Value);
+				}
+				responseInfo.Value = list.ToArray();
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "GetAllDestinations");
+				responseInfo.SetError(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "GetAllDestinations", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// Removes only the link between the job and the destination. The destination record itself
+		/// is not deleted here.
+		/// </summary>
+		public ResponseInfo<bool> DeleteJobDestination(int jobId, int destinationId)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. JobId: \"{1}\"; DestinationId: \"{2}\".", "DeleteJobDestination", jobId, destinationId);
+			ResponseInfo<bool> responseInfo;
+			try
+			{
+				using (ContextDatabaseHandler contextDatabaseHandler = new ContextDatabaseHandler(ServiceContext.Handler))
+				{
+					contextDatabaseHandler.Jobs.DeleteJobDestination(new JobId(jobId), new DestinationId(destinationId));
+				}
+				responseInfo = new ResponseInfo<bool>(true);
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "DeleteJobDestination");
+				responseInfo = new ResponseInfo<bool>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "DeleteJobDestination", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// The tag is passed through unchanged to the type-specific handler, which decides what it
+		/// means.
+		/// </summary>
+		public ResponseInfo<BaseJobDestintionInfo> LoadDefaultDestinationSettings(int jobId, DestinationType destinationType, string tag)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. JobId: \"{1}\"; DestinationType: \"{2}\"; Tag: \"{3}\".", "LoadDefaultDestinationSettings", jobId, destinationType, tag);
+			ResponseInfo<BaseJobDestintionInfo> responseInfo;
+			try
+			{
+				responseInfo = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).LoadDefaultDestinationSettings(jobId, tag);
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "LoadDefaultDestinationSettings");
+				responseInfo = new ResponseInfo<BaseJobDestintionInfo>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "LoadDefaultDestinationSettings", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// For a differential job, every other destination linked to that job is unlinked, and its
+		/// record is deleted where possible, before the new settings are saved. This leaves the job
+		/// with the single destination being saved. When JobId is null, nothing is pruned and the
+		/// settings are saved as they are.
+		/// </summary>
+		public ResponseInfo<JobLinkDestinationShortInfo> SaveDestinationSettings(DestinationType destinationType, BaseJobDestintionInfo jobDestintionInfo)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. DestinationType: \"{1}\"; JobDestintionInfo: \"{2}\".", "SaveDestinationSettings", destinationType, jobDestintionInfo);
+			ResponseInfo<JobLinkDestinationShortInfo> responseInfo;
+			try
+			{
+				int? jobId = jobDestintionInfo.JobId;
+				JobId jobKey = ((!jobId.HasValue) ? null : new JobId(jobId.Value));
+				using (ContextDatabaseHandler contextDatabaseHandler = new ContextDatabaseHandler(ServiceContext.Handler))
+				{
+					// A null JobId means the settings are not tied to a job yet, so there are no
+					// existing links to prune.
+					if (!jobDestintionInfo.JobId.HasValue)
+					{
+						log.Debug("{0}. JobId is null.", "SaveDestinationSettings");
+					}
+					else
+					{
+						JobDataInfo jobDataInfo = contextDatabaseHandler.Jobs.LoadJobDataInfo(jobKey);
+						if (jobDataInfo.JobType == JobType.Differential)
+						{
+							// The destination being saved is excluded by its local id, so it is
+							// never removed by its own save.
+							foreach (DestinationDataInfo item in jobDataInfo.Destinations.Where((DestinationDataInfo x1) => x1.DestinationId.LocalId != jobDestintionInfo.DestinationId))
+							{
+								log.Trace("{0}. Delete the job destination settings. JobId: \"{1}\"; DestinationId: \"{2}\".", "SaveDestinationSettings", jobKey, item.DestinationId);
+								// The job link is removed before the record is deleted, so the
+								// record is no longer referenced by this job when its deletion is
+								// attempted.
+								contextDatabaseHandler.Jobs.DeleteJobDestination(jobKey, item.DestinationId);
+								log.Trace("{0}. Try to delete the destination. DestinationId: \"{1}\".", "SaveDestinationSettings", item.DestinationId);
+								// A failure to delete the record is only logged as a warning. The
+								// link is already gone, and the save still goes ahead.
+								try
+								{
+									contextDatabaseHandler.Destinations.DeleteDestination(item.DestinationId.LocalId);
+									jobDestintionInfo.DestinationId = null;
+								}
+								catch (Exception ex)
+								{
+									log.Warn(ex, "{0}. Can't delete the destination settings. DestinationId: \"{1}\"", "SaveDestinationSettings", item.DestinationId);
+								}
+							}
+						}
+					}
+				}
+				// This runs after the database handler above has been disposed. The type-specific
+				// handler does its own persistence.
+				responseInfo = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).SaveDestinationSettings(jobDestintionInfo);
+			}
+			catch (Exception ex2)
+			{
+				log.Error(ex2, "SaveDestinationSettings");
+				responseInfo = new ResponseInfo<JobLinkDestinationShortInfo>(ex2);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "SaveDestinationSettings", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// Only token lengths and the expiry are logged, so token values never reach the log.
+		/// </summary>
+		public ResponseInfo<TokenInfo> UpdateTokenInfo(DestinationType destinationType, TokenInfo tokenInfo)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. AccessTokenLength: \"{1}\"; RefreshTokenLength: \"{2}\"; ExpiresAt: \"{3}\".", "UpdateTokenInfo", tokenInfo.AccessToken?.Length, tokenInfo.RefreshToken?.Length, tokenInfo.ExpiresAt);
+			ResponseInfo<TokenInfo> responseInfo;
+			try
+			{
+				responseInfo = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).UpdateTokenInfo(tokenInfo);
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "UpdateTokenInfo");
+				responseInfo = new ResponseInfo<TokenInfo>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "UpdateTokenInfo", responseInfo);
+			return responseInfo;
+		}
+
+		public ResponseInfo<TestResultInfo> TestDestination(DestinationType destinationType, BaseJobDestintionInfo jobDestintionInfo, Dictionary<string, string> parameters)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. DestinationType: \"{1}\"; JobDestintionInfo: \"{2}\".", "TestDestination", destinationType, jobDestintionInfo);
+			ResponseInfo<TestResultInfo> responseInfo;
+			try
+			{
+				responseInfo = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).TestDestination(jobDestintionInfo, parameters);
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "TestDestination");
+				responseInfo = new ResponseInfo<TestResultInfo>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "TestDestination", responseInfo);
+			return responseInfo;
+		}
+
+		public ResponseInfo<string> GetAuthUrl(DestinationType destinationType, string endPoint)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. DestintationType: \"{1}\"; EndPoint: \"{2}\".", "GetAuthUrl", destinationType, endPoint);
+			ResponseInfo<string> responseInfo;
+			try
+			{
+				responseInfo = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).GetAuthUrl(endPoint);
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "GetAuthUrl");
+				responseInfo = new ResponseInfo<string>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "GetAuthUrl", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// Only Gmail is supported. Any other type throws, and the catch returns that exception as
+		/// an error response instead of letting it escape.
+		/// </summary>
+		public ResponseInfo<string> GetEmailOauthUrl(EmailType emailType)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. EmailType: \"{1}\".", "GetEmailOauthUrl", emailType);
+			ResponseInfo<string> responseInfo;
+			try
+			{
+				// Converts between the contract and service enums by numeric value, so both must
+				// keep matching numbers for Gmail.
+				ServiceEmailType serviceEmailType = (ServiceEmailType)emailType;
+				switch (serviceEmailType)
+				{
+				case ServiceEmailType.Gmail:
+				{
+					IEmailOauthHandler emailOauthHandler = EmailOauthHandlerFactory.CreateHandler(serviceEmailType);
+					GmailOauthAuthData authData = new GmailOauthAuthData();
+					responseInfo = new ResponseInfo<string>(emailOauthHandler.GetAuthorizationUrl(authData));
+					break;
+				}
+				default:
+					throw new InvalidOperationException(string.Format("Unsupported email type for OAuth: {0}", emailType));
+				}
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "GetEmailOauthUrl");
+				responseInfo = new ResponseInfo<string>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "GetEmailOauthUrl", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// The authorization code is exchanged for tokens first. The new access token is then used
+		/// to look up the account address, which is returned with the tokens. Only the length of
+		/// the code is logged.
+		/// </summary>
+		public ResponseInfo<EmailOauthInfo> ConfirmEmailAuthorization(EmailType emailType, string code)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. EmailType: \"{1}\"; CodeLength: \"{2}\".", "ConfirmEmailAuthorization", emailType, code?.Length);
+			ResponseInfo<EmailOauthInfo> responseInfo;
+			try
+			{
+				ServiceEmailType serviceEmailType = (ServiceEmailType)emailType;
+				switch (serviceEmailType)
+				{
+				case ServiceEmailType.Gmail:
+				{
+					IEmailOauthHandler emailOauthHandler = EmailOauthHandlerFactory.CreateHandler(serviceEmailType);
+					GmailOauthAuthData authData = new GmailOauthAuthData();
+					// If the exchange throws, the address lookup is skipped and the whole call
+					// returns the error.
+					EmailOauthTokenInfo emailOauthTokenInfo = emailOauthHandler.ExchangeCodeForTokens(authData, code);
+					string userEmail = emailOauthHandler.GetUserEmail(emailOauthTokenInfo.AccessToken);
+					responseInfo = new ResponseInfo<EmailOauthInfo>(new EmailOauthInfo
+					{
+						AccessToken = emailOauthTokenInfo.AccessToken,
+						RefreshToken = emailOauthTokenInfo.RefreshToken,
+						ExpiresAt = emailOauthTokenInfo.ExpiresAt,
+						AccountEmail = userEmail
+					});
+					break;
+				}
+				default:
+					throw new InvalidOperationException(string.Format("Unsupported email type for OAuth: {0}", emailType));
+				}
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "ConfirmEmailAuthorization");
+				responseInfo = new ResponseInfo<EmailOauthInfo>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "ConfirmEmailAuthorization", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// The endpoint is passed on with the code so the handler can complete the exchange for the
+		/// same endpoint used when the sign-in URL was built.
+		/// </summary>
+		public ResponseInfo<TokenInfo> ConfirmAuthorization(DestinationType destinationType, string code, string endPoint)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. DestinationType: \"{1}\" CodeLength: \"{2}\"; EndPoint: \"{3}\".", "ConfirmAuthorization", destinationType, code?.Length, endPoint);
+			ResponseInfo<TokenInfo> responseInfo;
+			try
+			{
+				responseInfo = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).ConfirmAuth(code, endPoint);
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "ConfirmAuthorization");
+				responseInfo = new ResponseInfo<TokenInfo>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "ConfirmAuthorization", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// The stored channel is converted to its desktop contract type before it is returned.
+		/// </summary>
+		public ResponseInfo<BaseNotificationChannelInfo> LoadNotificationChannelSettings(int notificationChannelId)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin.  NotificationChannelId: \"{1}\".", "LoadNotificationChannelSettings", notificationChannelId);
+			ResponseInfo<BaseNotificationChannelInfo> responseInfo;
+			try
+			{
+				using (ContextDatabaseHandler contextDatabaseHandler = new ContextDatabaseHandler(ServiceContext.Handler))
+				{
+					responseInfo = new ResponseInfo<BaseNotificationChannelInfo>(Convectors.ToDesktopData(contextDatabaseHandler.Jobs.LoadNotificationChannelDataInfo(notificationChannelId)));
+				}
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "LoadNotificationChannelSettings");
+				responseInfo = new ResponseInfo<BaseNotificationChannelInfo>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "LoadNotificationChannelSettings", responseInfo);
+			return responseInfo;
+		}
+
+		public ResponseInfo<BaseNotificationChannelInfo> LoadDefaultNotificationChannelSettings(NotificationChannelType notificationChannelType)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. NotificationChannelType: \"{1}\".", "LoadDefaultNotificationChannelSettings", notificationChannelType);
+			ResponseInfo<BaseNotificationChannelInfo> responseInfo;
+			try
+			{
+				responseInfo = new ResponseInfo<BaseNotificationChannelInfo>(NotificationHandler.LoadDefaultNotificationChannelSettings(ServiceContext, notificationChannelType));
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "LoadDefaultNotificationChannelSettings");
+				responseInfo = new ResponseInfo<BaseNotificationChannelInfo>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "LoadDefaultNotificationChannelSettings", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// Success only means that SendTest did not throw. Any exception from sending becomes the
+		/// error response.
+		/// </summary>
+		public ResponseInfo<bool> TestNotificationChannelSettings(BaseNotificationChannelInfo baseNotificationChannelInfo)
+		{
+			NLog.Logger log = Log;
+			// Only the runtime type is logged, so channel settings such as credentials stay out of
+			// the log.
+			log.Debug("{0}. Begin. NotificationChannelType: \"{1}\".", "TestNotificationChannelSettings", baseNotificationChannelInfo.GetType());
+			ResponseInfo<bool> result;
+			try
+			{
+				NotificationHandler.SendTest(baseNotificationChannelInfo.ToServiceData());
+				result = new ResponseInfo<bool>(true);
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "TestNotificationChannelSettings");
+				result = new ResponseInfo<bool>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "TestNotificationChannelSettings", result);
+			return result;
+		}
+
+		/// <summary>
+		/// The channel is saved first so that its id is available for the job link. The id is
+		/// returned whether or not a link was made.
+		/// </summary>
+		public ResponseInfo<int> SaveNotificationChannelSettings(JobNotificationChannelInfo jobNotificationChannelInfo, BaseNotificationChannelInfo baseNotificationChannelInfo)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. NotificationChannelType: \"{1}\";.", "SaveNotificationChannelSettings", baseNotificationChannelInfo.GetType());
+			ResponseInfo<int> responseInfo;
+			try
+			{
+				global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo data = baseNotificationChannelInfo.ToServiceData();
+				int num;
+				using (ContextDatabaseHandler contextDatabaseHandler = new ContextDatabaseHandler(ServiceContext.Handler))
+				{
+					num = contextDatabaseHandler.Jobs.SaveNotificationChannel(data);
+					// A missing JobId, or one of zero or less, saves the channel alone without
+					// linking it to any job.
+					if (jobNotificationChannelInfo.JobId.HasValue && jobNotificationChannelInfo.JobId.Value > 0)
+					{
+						string settingsString = jobNotificationChannelInfo.ToJobNotificationSettingsString();
+						contextDatabaseHandler.Jobs.SaveJobNotificationChannel(num, new JobId(jobNotificationChannelInfo.JobId.Value), settingsString);
+					}
+				}
+				responseInfo = new ResponseInfo<int>(num);
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "SaveNotificationChannelSettings");
+				responseInfo = new ResponseInfo<int>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "SaveNotificationChannelSettings", responseInfo);
+			return responseInfo;
+		}
+
+		/// <summary>
+		/// Removes only the job's link to the channel. The channel record itself is left in place.
+		/// </summary>
+		public ResponseInfo<bool> DeleteJobNotificationChannel(int jobId, int notificationChannelId)
+		{
+			NLog.Logger log = Log;
+			log.Debug("{0}. Begin. JobId: \"{1}\"; NotificationChannelId: \"{2}\".", "DeleteJobNotificationChannel", jobId, notificationChannelId);
+			ResponseInfo<bool> responseInfo;
+			try
+			{
+				using (ContextDatabaseHandler contextDatabaseHandler = new ContextDatabaseHandler(ServiceContext.Handler))
+				{
+					contextDatabaseHandler.Jobs.DeleteJobNotificationChannel(new JobId(jobId), notificationChannelId);
+					responseInfo = new ResponseInfo<bool>(true);
+				}
+			}
+			catch (Exception ex)
+			{
+				log.Error(ex, "DeleteJobNotificationChannel");
+				responseInfo = new ResponseInfo<bool>(ex);
+			}
+			log.Debug("{0}. Return: \"{1}\".", "DeleteJobNotificationChannel", responseInfo);
+			return responseInfo;
+		}
+        #region Methods (Interface: IDesktopAppService)
+
+        /// <inheritdoc />
+        public ResponseInfo<Dictionary<long, double>> LoadRestoreState()
+        {
+            Log.Debug("{0}. Begin.", nameof(LoadRestoreState));
+
+            ResponseInfo<Dictionary<long, double>> responseInfo;
+	        try
+	        {
+		        responseInfo = new ResponseInfo<Dictionary<long, double>>(DesktopCallbak.StateRestore);
+	        }
+	        catch (Exception ex)
+	        {
+		        Log.Error(ex, nameof(LoadRestoreState));
+		        responseInfo = new ResponseInfo<Dictionary<long, double>>(ex);
+	        }
+
+			Log.Debug("{0}. Return: \"{1}\".", nameof(LoadRestoreState), responseInfo);
+			return responseInfo;
+		}
+
+		/// <inheritdoc />
+		public ResponseInfo<Dictionary<long, double>> LoadDownloadState()
+		{
+			Log.Debug("{0}. Begin.", nameof(LoadDownloadState));
+
+			ResponseInfo<Dictionary<long, double>> responseInfo;
+			try
+			{
+				responseInfo = new ResponseInfo<Dictionary<long, double>>(DesktopCallbak.StateDownload);
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(LoadDownloadState));
+				responseInfo = new ResponseInfo<Dictionary<long, double>>(ex);
+			}
+
+			Log.Debug("{0}. Return: \"{1}\".", nameof(LoadDownloadState), responseInfo);
+			return responseInfo;
+		}
+
+		/// <inheritdoc />
+		public ResponseInfo<int> SaveFullJob(JobMetaInfo jobMetaInfo, CredentialsShortInfo credentialsInfo,
+			BackupJobInfo jobInfo, global::PRINORA.Channel.Contract.DataContract.ScheduleInfo.ScheduleInfo scheduleInfo, BaseJobDestintionInfo[] destintionInfos,
+			JobNotificationChannelInfo[] notificationChannelInfos, JobCommonSettingsInfo jobCommonSettingsInfo)
+		{
+			Log.Debug("{0}. Begin.", nameof(SaveFullJob));
+
+			ResponseInfo<int> responseInfo;
+			try
+			{
+				int jobId;
+				using (ContextDatabaseHandler context = new ContextDatabaseHandler(ServiceContext.Handler))
+				{
+					// The meta record is created first because every later save is keyed by this
+					// job id.
+					var celarJobId = new SyncToGlobalDB.JobId(context.Jobs.SaveJobMetaInfo(null, jobMetaInfo.Name, jobMetaInfo.JobType));
+					jobId = celarJobId.LocalId;
+
+					//Save credentials
+					var credentialsId = context.ClientContent.LoadJobCredentialsInfo(new global::Net.Tortevik.DorneDex.Log.ClientContent.JobCredentialsRequest { Name = credentialsInfo.Name, ServerType = credentialsInfo.ServerType }) 
+					                 ?.Id ?? context.ClientContent.SaveJobCredentials(credentialsInfo.ToServiceData());
+					// The link is skipped when neither lookup nor save yields an id, leaving the
+					// job without credentials rather than failing.
+					if (credentialsId != null)
+					{
+						context.Jobs.SaveJobCredentials(celarJobId, credentialsId);
+					}
+
+					//Save job info
+					string serializedJobMedatadata;
+					string serializedSchedule;
+					// The serialized job metadata depends on the credentials' server type, so the
+					// same job info serializes differently for different server types.
+					using (XDataSerializer serializer = new XDataSerializer(true))
+					{
+						serializedJobMedatadata = serializer.Serialize(jobInfo.ToServiceData(credentialsInfo.ServerType));
+						serializedSchedule = serializer.Serialize(scheduleInfo.ToServiceData());
+					}
+					context.Jobs.SaveJobInfo(celarJobId, serializedJobMedatadata, jobMetaInfo.JobType);
+					context.Jobs.SaveScheduleInfo(celarJobId, serializedSchedule, scheduleInfo.Enabled);
+
+					//Save destination info
+					var destintinationInfosResponse = GetAllDestinations();
+					if (!destintinationInfosResponse.IsSuccess)
+					{
+						throw new InvalidOperationException(destintinationInfosResponse.Error.Message);
+					}
+
+					var allDestinations = destintinationInfosResponse.Value;
+
+					// Destination types matched by exact runtime type, not by inheritance; a
+					// subclass of one of these is treated as a non-OAuth destination.
+					Type[] oauthDestinationInfo = {
+						typeof(JobDestinationGoogleDriveInfo),                
+						typeof(JobDestinationOneDrive4BusinessInfo),          
+						typeof(JobDestinationOneDriveInfo),                   
+						typeof(JobDestinationBoxInfo),
+						typeof(JobDestinationYandexDiskInfoDto)};
+
+					foreach (var destinationInfo in destintionInfos)
+					{
+						// Only OAuth destinations (Google Drive, OneDrive, OneDrive for Business,
+						// Box, Yandex Disk) with the same configuration name and exact type are
+						// reused, so their stored authorization is kept and only the job settings
+						// are replaced; every other destination is saved as sent.
+						var existingDestinationInfo = allDestinations.FirstOrDefault(info =>
+						        oauthDestinationInfo.Any(type => type == info.GetType())
+						        &&  info.ConfigurationName == destinationInfo.ConfigurationName
+						        && info.GetType() == destinationInfo.GetType());
+
+						if (existingDestinationInfo == null)
+						{
+							existingDestinationInfo = destinationInfo;
+						}
+						else
+						{
+							existingDestinationInfo.JobDestinationSettings = destinationInfo.JobDestinationSettings;
+						}
+
+						existingDestinationInfo.JobId = celarJobId.LocalId;
+
+						// Any failed destination save aborts the whole job save through the catch
+						// block below, after the job, credentials, schedule and earlier
+						// destinations have already been written.
+						var saveJobDestinationResponse = SaveDestinationSettings(existingDestinationInfo.ToPrinoraDestinationType(), existingDestinationInfo);
+						if (!saveJobDestinationResponse.IsSuccess)
+						{
+							throw new InvalidOperationException(saveJobDestinationResponse.Error.Message);
+						}
+					}
+
+					//Save notification channels
+
+					if (notificationChannelInfos != null)
+					{
+						// Null entries in the channel array are skipped; a null array means no
+						// channels are linked.
+						foreach (var notificationChannelInfo in notificationChannelInfos.Where(x => x != null))
+						{
+							context.Jobs.SaveJobNotificationChannel(notificationChannelInfo.NotificationChannelShortInfo.Id, celarJobId,
+								notificationChannelInfo.ToJobNotificationSettingsString());
+						}
+					}
+
+					// The temp folder is a profile-wide setting, not per job, so saving any job
+					// changes the working directory for all jobs; it is written only when it
+					// differs.
+					var profile = context.Profile.LoadAgentProfile();
+					if (profile.WorkingDir != jobCommonSettingsInfo.TempFolder)
+					{
+						profile.WorkingDir = jobCommonSettingsInfo.TempFolder;
+						context.Profile.SaveAgentProfile(profile, false);
+					}
+				}
+
+				responseInfo = new ResponseInfo<int>(jobId);
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(SaveFullJob));
+				responseInfo = new ResponseInfo<int>(ex);
+
+				// The rollback runs only when the failed response still carries a non-negative
+				// value; the local job id assigned inside the try is not passed to it.
+				if (responseInfo.Value >= 0)
+				{
+					DeleteJob(responseInfo.Value);
+				}
+			}
+
+			// Clients are told about the new job only after a successful save and after the
+			// database context is disposed.
+			if (responseInfo.IsSuccess)
+			{
+				DesktopCallbak.NewJob(responseInfo.Value);
+			}
+
+			Log.Debug("{0}. Return: \"{1}\".", nameof(SaveFullJob), responseInfo);
+			return responseInfo;
+		}	
+
+		/// <inheritdoc />
+		public ResponseInfo<bool> UpdateNow(bool killApps)
+        {
+            Log.Debug("{0}. Beign. KillApps: \"{1}\"", nameof(UpdateNow), killApps);
+            
+            ResponseInfo<bool> responseInfo;
+            try
+            {
+                // The restart script is rewritten from resources on every call, so edits to the
+                // file on disk do not survive an update request.
+                var elevatedUpdateScriptPath = Path.Combine(ProductInfo.ProductProvider.EnvironmentInfo.GetSettingsPath(), "sqlbackupandftp.restart.bat");
+                File.WriteAllText(elevatedUpdateScriptPath, Resources.RestartScript);
+                
+                if (killApps)
+                {
+                    // Desktop processes are closed on a background task so this call can return
+                    // its response to the caller before the connection it uses is torn down;
+                    // failures there are only logged.
+                    Task.Factory.StartNew(() =>
+                    {
+                        try
+                        {
+                            DesktopCallbak.Kill(true);
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Error(ex, "{0}. Failed to kill desktop processes.", nameof(UpdateNow));
+                        }
+                    });
+                }
+
+                responseInfo = new ResponseInfo<bool>(true);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(UpdateNow));
+                responseInfo = new ResponseInfo<bool>(ex);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(UpdateNow), responseInfo);
+            return responseInfo;
+        }
+
+        /// <inheritdoc />
+        public ResponseInfo<bool> KillAllApps(bool isUpdate)
+        {
+            Log.Debug("{0}. Begin. IsUpdate: \"{1}\".", nameof(KillAllApps), isUpdate);
+
+			ResponseInfo<bool> responseInfo;
+			// For an update, a batch file is left in the Events folder that waits three seconds
+			// and then starts the main application again. Failure to write it is logged and does
+			// not stop the close.
+			if (isUpdate)
+			{
+				Log.Debug("{0}. Writting command file to restart the app...", nameof(KillAllApps));
+
+				try
+				{
+					var commandFile = ProductInfo.ProductProvider.EnvironmentInfo.MainApplicationFileName;
+					// Without a main application file name there is nothing to restart, so the
+					// apps are still closed but will not come back.
+					if (string.IsNullOrEmpty(commandFile))
+					{
+						Log.Warn("{0}. {1} is empty.", nameof(KillAllApps), nameof(EnvironmentInfo.MainApplicationFileName));
+					}
+					else
+					{
+						var commandsFolderPath = Path.Combine(ProductInfo.ProductProvider.EnvironmentInfo.GetSettingsPath(), "Events");
+						if (!Directory.Exists(commandsFolderPath))
+						{
+							Directory.CreateDirectory(commandsFolderPath);
+						}
+
+						var commandsFilePath = Path.Combine(commandsFolderPath, "cli-install-after.bat");
+						File.WriteAllText(commandsFilePath, $"sleep 3{Environment.NewLine}call \"{commandFile}\"");
+					}
+				}
+				catch (Exception ex)
+				{
+					Log.Error(ex, nameof(KillAllApps));
+				}
+			}
+
+			try
+            {
+                Log.Debug("{0}. Close all apps...", nameof(KillAllApps));
+
+                // The result is whatever CloseAll reports; the restart command file has no effect
+                // on it.
+                responseInfo =
+                    new ResponseInfo<bool>(NetPipeCleanupHandler.CloseAll(this));
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(KillAllApps));
+                responseInfo = new ResponseInfo<bool>(ex);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(KillAllApps), responseInfo);
+            return responseInfo;
+        }
+
+        /// <inheritdoc />
+        public ResponseInfo<bool> TraceError(string message, string stackTrace)
+        {
+            Log.Debug("{0}. Begin. Message: \"{1}\"; StackTrace: \"{2}\".", nameof(TraceError), message, stackTrace);
+
+            ResponseInfo<bool> responseInfo;
+            try
+            {
+                SilentLogHandler.TraceAppError(ServiceContext, message, stackTrace);
+
+                responseInfo = new ResponseInfo<bool>(true);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(TraceError));
+                responseInfo = new ResponseInfo<bool>(ex);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(TraceError), responseInfo);
+            return responseInfo;
+        }
+
+        /// <inheritdoc />
+        public ResponseInfo<AdsInfo> GetAds(bool force)
+        {
+            Log.Debug("{0}. Begin. Force: \"{1}\".", nameof(GetAds), force);
+
+            ResponseInfo<AdsInfo> responseInfo;
+            try
+            {
+                responseInfo = new ResponseInfo<AdsInfo>(AdsHandler.GetAds(ServiceContext, force));
+            }
+	        catch (Exception ex)
+	        {
+		        Log.Error(ex, nameof(GetAds));
+		        responseInfo = new ResponseInfo<AdsInfo>(ex);
+	        }
+
+	        Log.Debug("{0}. Return: \"{1}\".", nameof(GetAds), responseInfo);
+            return responseInfo;
+        }
+
+        /// <inheritdoc />
+        public ResponseInfo<VersionInfo> GetAppVersion()
+        {
+            Log.Debug("{0}. Begin.", nameof(GetAppVersion));
+
+            ResponseInfo<VersionInfo> responseInfo;
+            try
+            {
+	            var version = ServiceContext.Service.ConfigurationService.GetProductVersion();
+	            responseInfo = new ResponseInfo<VersionInfo>(new VersionInfo(version.MajorVersion, version.MinorVersion, version.PatchVersion, version.RevisionVersion));
+			}
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(GetAppVersion));
+                responseInfo = new ResponseInfo<VersionInfo>(ex);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\"", nameof(GetAppVersion), responseInfo);
+            return responseInfo;
+        }
+
+        /// <inheritdoc />
+        public ResponseInfo<ClientInfo> GetClient()
+        {
+            Log.Debug("{0}. Begin.", nameof(GetClient));
+
+            ResponseInfo<ClientInfo> responseInfo;
+            try
+            {
+	            var agentIdentificator = ServiceContext.Service.ConfigurationService.GetAgentIdentificator();
+				responseInfo = new ResponseInfo<ClientInfo>(new ClientInfo{ClientName = agentIdentificator.AgentName});
+            }
+            catch (Exception ex)
+            {
+                Log.Error(nameof(GetClient));
+                responseInfo = new ResponseInfo<ClientInfo>(ex);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(GetClient), responseInfo);
+            return responseInfo;
+        }
+
+		/// <inheritdoc />
+		public ResponseInfo<string> GetUpdateString()
+		{
+			Log.Debug("{0}. Begin.", nameof(GetUpdateString));
+
+			
+			ResponseInfo<string> responseInfo;
+			try
+			{
+				// When the license state does not say, only stable versions are requested.
+				responseInfo = new ResponseInfo<string>(UpdateRequestHelper.GetPrinoraUpdateToken(ServiceContext.AgentIdentificator.AgentGuid, "manually", ServiceContext.ServiceStates.PrinoraLicenseStateManager.StateObject.OnlyStableVersion ?? true));
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(GetUpdateString));
+				responseInfo = new ResponseInfo<string>(ex);
+			}
+
+			Log.Debug("{0}. Return: \"{1}\".", nameof(GetUpdateString), responseInfo);
+			return responseInfo;
+		}
+
+        public ResponseInfo<AppInfo> GetAppInfo()
+        {
+            Log.Debug("{0}. Begin.", nameof(GetAppInfo));
+
+            ResponseInfo<AppInfo> responseInfo;
+            try
+            {
+                var agentIdentificator = ServiceContext.AgentIdentificator;
+                responseInfo = new ResponseInfo<AppInfo>(new AppInfo
+                {
+                    IsSystemName = agentIdentificator.IsSystemName ?? true,
+                    ComputerName = agentIdentificator.AgentName
+                });
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(GetAppInfo));
+                responseInfo = new ResponseInfo<AppInfo>(ex);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(GetAppInfo), responseInfo);
+            return responseInfo;
+        }
+
+        public ResponseInfo<AppInfo> UpdateAppInfo(AppInfo appInfo)
+        {
+            Log.Debug("{0}. Begin. AppInfo: \"{1}\".", nameof(UpdateAppInfo), appInfo);
+
+            ResponseInfo<AppInfo> responseInfo;
+            try
+            {
+                var identificator = ServiceContext.AgentIdentificator;
+                var key = identificator.AgentKey;
+
+                var version = ConfigService.GetStaticProductVersion().ToServiceModel();
+                // A blank or whitespace-only name falls back to the machine name, so the agent is
+                // never registered with an empty name.
+                var trimmedName = appInfo.ComputerName?.Trim();
+                var registrationInfo = new AgentRegistrationInfo
+                {
+                    AgentKey = key,
+                    AgentName = string.IsNullOrEmpty(trimmedName) ? Environment.MachineName : trimmedName,
+                    AgentVersion = version,
+                    ApplicationType = global::Net.Tortevik.DorneDex.Tools.ApplicationType.Desktop,
+                    AccessToken = key == null ? null : Cryptography.Sign(key)
+                };
+
+				// Registration happens before the local identificator is saved, so if it throws,
+				// the local name and flag stay unchanged.
+				var agentInfo = ServiceContext.AccountContentService.RegisterAnonymousAgent(registrationInfo, true);
+
+                identificator.IsSystemName = appInfo.IsSystemName;
+                identificator.AgentName = registrationInfo.AgentName;
+                identificator.Save();
+
+				responseInfo = new ResponseInfo<AppInfo>(new AppInfo
+                {
+	                ComputerName = agentInfo.AgentName,
+					IsSystemName = appInfo.IsSystemName
+                });
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(UpdateAppInfo));
+                responseInfo = new ResponseInfo<AppInfo>(ex);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(UpdateAppInfo), responseInfo);
+            return responseInfo;
+        }
+
+        /// <inheritdoc />
+        public ResponseInfo<LicenseInfo> ActivateLicenseKey(string activationKey)
+        {
+            // Only the key length is logged, never the key itself.
+            Log.Debug("{0}. Begin. ActivationKey.Length: \"{1}\".", nameof(ActivateLicenseKey), activationKey?.Length);
+
+            ResponseInfo<LicenseInfo> responseInfo;
+            try
+            {
+	            // A rejected key comes back as an error response carrying the handler's message
+	            // instead of a thrown exception.
+	            responseInfo = LicenseHandler.ActivateKey(ServiceContext, activationKey, out var message)
+	                ? new ResponseInfo<LicenseInfo>(ServiceContext.ServiceStates.PrinoraLicenseStateManager.StateObject.ToDesktopData(ServiceContext))
+	                : new ResponseInfo<LicenseInfo>(new InvalidOperationException(message));
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(ActivateLicenseKey));
+                responseInfo = new ResponseInfo<LicenseInfo>(ex);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(ActivateLicenseKey), responseInfo);
+            return responseInfo;
+        }
+
+		/// <inheritdoc />
+		public ResponseInfo<LicenseInfo> GetLicense(bool syncByServer)
+		{
+			Log.Debug("{0}. Begin. SyncByServer: \"{1}\".", nameof(GetLicense), syncByServer);
+
+			ResponseInfo<LicenseInfo> responseInfo;
+			try
+			{
+				// A server sync runs before the state is read, so the result reflects it;
+				// otherwise the cached state is returned at once and refreshed in the background.
+				if (syncByServer)
+				{
+					LicenseHandler.UpdateLicense(ServiceContext, true);
+				}
+
+				var state = ServiceContext.ServiceStates.PrinoraLicenseStateManager.StateObject;
+				// With no license state the client gets type None and an empty short key rather
+				// than null.
+				responseInfo = new ResponseInfo<LicenseInfo>(state?.ToDesktopData(ServiceContext) 
+				                                             ?? new LicenseInfo { LicenseType = LicenseType.None, LicenseShortKey = string.Empty });
+
+				if (!syncByServer)
+				{
+					// Background refresh failures are only logged; the caller already has the
+					// cached answer and is not told.
+					Task.Factory.StartNew(() => LicenseHandler.UpdateLicense(ServiceContext, false))
+						.ContinueWith(task => {
+							if (task?.Exception != null) {
+								Log.Error(task.Exception, "{0}. Failed to update the license info.", nameof(GetLicense));
+							}
+						}, TaskContinuationOptions.OnlyOnFaulted);
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(GetLicense));
+				responseInfo = new ResponseInfo<LicenseInfo>(ex);
+			}
+
+			Log.Debug("{0}. Return: \"{1}\".", nameof(GetLicense), responseInfo);
+			return responseInfo;
+		}
+
+		/// <inheritdoc />
+		public ResponseInfo<LicenseInfo> RemoveLicense()
+		{
+			Log.Debug("{0}. Begin.", nameof(RemoveLicense));
+
+			ResponseInfo<LicenseInfo> responseInfo;
+			try
+			{
+				LicenseHandler.RemoveLicense(ServiceContext);
+
+				// The state read after removal is normally the post-removal one; if it is null the
+				// client gets type None and an empty short key.
+				var state = ServiceContext.ServiceStates.PrinoraLicenseStateManager.StateObject;
+				responseInfo = state != null
+					? new ResponseInfo<LicenseInfo>(state.ToDesktopData(ServiceContext))
+					: new ResponseInfo<LicenseInfo>(new LicenseInfo { LicenseType = LicenseType.None, LicenseShortKey = string.Empty });
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(RemoveLicense));
+				responseInfo = new ResponseInfo<LicenseInfo>(ex);
+			}
+
+			Log.Debug("{0}. Return: \"{1}\".", nameof(RemoveLicense), responseInfo);
+			return responseInfo;
+		}
+
+		/// <inheritdoc />
+		public ResponseInfo<bool> DeleteBackup(long backupId)
+		{
+			Log.Debug("{0}. Begin. BackupId: \"{1}\".", nameof(DeleteBackup), backupId);
+
+			ResponseInfo<bool> responseInfo;
+			try
+			{
+				using (RoutinesDatabaseHandler context = new RoutinesDatabaseHandler(ServiceContext.Handler))
+				{
+					// Only the backup record is cleaned through the routines database handler.
+					context.CleanBackupRecord(backupId);
+				}
+
+				responseInfo = new ResponseInfo<bool>(true);
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, nameof(DeleteBackup));
+				responseInfo = new ResponseInfo<bool>(ex);
+			}
+
+			Log.Debug("{0}. Return: \"{1}\".", nameof(DeleteBackup), responseInfo);
+			return responseInfo;
+		}
+
+		#endregion
+	
+        #region IDesktopAppService_Implementation
+
+        public ResponseInfo<AppOptionsInfo> SetAppOptions(AppOptionsInfo value)
+        {
+            Log.Debug("{0}. Begin. Value: \"{1}\".", nameof(SetAppOptions), value);
+            ResponseInfo<AppOptionsInfo> result;
+            try
+            {
+                using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
+                {
+                    // The auto-update and error-report flags are stored in the agent profile. The
+                    // temp folder and language are stored separately below, so a failure part-way
+                    // leaves the earlier saves in place.
+                    var agentProfile = handler.Profile.LoadAgentProfile();
+                    agentProfile.IsAutoUpdateEnabled = value.IsAutoUpdateEnabled;
+                    agentProfile.IsSendErrorReportEnabled = value.IsSendErrorReportEnabled;
+                    handler.Profile.SaveAgentProfile(agentProfile);
+                }
+
+                // A new settings state is built from the previous one with the default temp folder
+                // replaced.
+                ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.EditState(s => new PrinoraAgentSettingsState(s, value.DefaultTempFolder));
+                ApplicationLanguageSettings.SaveAndApplyLanguage(Log, nameof(SetAppOptions), value.Language);
+
+                result = new ResponseInfo<AppOptionsInfo>(value);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, nameof(SetAppOptions));
+                result = new ResponseInfo<AppOptionsInfo>(e);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(SetAppOptions), result);
+            return result;
+        }
+
+        public ResponseInfo<UpdateInfo> CheckUpdate()
+        {
+            Log.Debug("{0}. Begin.", nameof(CheckUpdate));
+            ResponseInfo<UpdateInfo> result;
+            try
+            {
+                var osSignature = OsUtils.GetOsSignature();
+                // The access token is the agent key signed with this machine's OS signature, and
+                // the same signature is also sent in the request.
+                CheckUpdateInfo updateInfo = PrinoraAgentKeyHandler.PrinoraAccountApiInvoke(ServiceContext,
+                    (client, identificator) => client.GetUpdateInfo(new CheckUpdateRequestInfo
+                    {
+                        AgentKey = identificator.AgentKey,
+                        AccessToken = Cryptography.Sign(identificator.AgentKey, osSignature),
+                        OsSignature = osSignature,
+                        Mode = UpdateMode.Stable
+                    }));
+
+                // A missing revision number becomes int.MaxValue, so a version such as 2.5.1 with
+                // no revision compares above every 2.5.1.x build that has one.
+                result = new ResponseInfo<UpdateInfo>(new UpdateInfo
+                {
+                    LastAllowedVersion = new VersionInfo(updateInfo.LastVersion.MajorVersion, updateInfo.LastVersion.MinorVersion, updateInfo.LastVersion.PatchVersion, updateInfo.LastVersion.RevisionVersion ?? int.MaxValue),
+                    MaxVersion = new VersionInfo(updateInfo.MaxAllowedVersion.MajorVersion, updateInfo.MaxAllowedVersion.MinorVersion, updateInfo.MaxAllowedVersion.PatchVersion, updateInfo.MaxAllowedVersion.RevisionVersion ?? int.MaxValue),
+                    ExistRunningJob = UpdateHelper.IsAnyProcessRunning(ServiceContext, ProcessType.Backup),
+                    Message = updateInfo.Message
+                });
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, nameof(CheckUpdate));
+                result = new ResponseInfo<UpdateInfo>(e);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(CheckUpdate), result);
+            return result;
+        }
+
+        public ResponseInfo<bool> FinishedOperationConfiguration(InoutConfigurationInfo configurationInfo)
+        {
+            Log.Debug("{0}. Begin.", nameof(FinishedOperationConfiguration));
+            ResponseInfo<bool> result;
+            try
+            {
+                // Any exception from the delayed callback cannot reach this catch block. It only
+                // covers a failure to start the task.
+                Task.Factory.StartNew(() =>
+                {
+                    // The callback to the desktop app is delayed by four seconds and runs off the
+                    // request thread. This call therefore returns true before the app is notified,
+                    // and a callback failure shows up only in the log, never in this response.
+                    Thread.Sleep(4000);
+
+                    ServiceContext.DesktopCallback.OperationConfigurationFinished(configurationInfo);
+                }).ContinueWith(task =>
+                {
+                    // OnlyOnFaulted means this continuation runs only when the callback task
+                    // threw. The null check is a guard.
+                    if (task.Exception != null)
+                        Log.Error(task.Exception, nameof(FinishedOperationConfiguration));
+                }, TaskContinuationOptions.OnlyOnFaulted);
+
+                result = new ResponseInfo<bool>(true);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, nameof(FinishedOperationConfiguration));
+                result = new ResponseInfo<bool>(e);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(FinishedOperationConfiguration), result);
+            return result;
+        }
+
+        ResponseInfo<InoutConfigurationInfo> IDesktopAppService.GetImportConfigurationInfo()
+        {
+            Log.Debug("{0}. Begin.", "GetImportConfigurationInfo");
+            ResponseInfo<InoutConfigurationInfo> result;
+            try
+            {
+                var import = InoutHelper.ImportStateInfo;
+                result = new ResponseInfo<InoutConfigurationInfo>
+                {
+                    Value = new InoutConfigurationInfo
+                    {
+                        IsSuccess = import?.IsSuccess ?? true,
+                        ErrorMessage = import?.ErrorMessage ?? string.Empty,
+                        OperationType = ConfigurationOperationType.Import
+                    }
+                };
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "GetImportConfigurationInfo");
+                result = new ResponseInfo<InoutConfigurationInfo>(e);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", "GetImportConfigurationInfo", result);
+            return result;
+        }
+
+        #region ADVANCED LOG
+
+        public ResponseInfo<AdvancedLogInfo> LoadAdvancedLogInfo()
+        {
+            Log.Debug("{0}. Begin.", nameof(LoadAdvancedLogInfo));
+            var result = new ResponseInfo<AdvancedLogInfo>();
+            try
+            {
+                var logger = ServiceContext.Loggers.PrinoraAdvancedLogger;
+                var logState = ServiceContext.ServiceStates.PrinoraLogStateManager.StateObject;
+                var currentLogModel = new AdvancedLogInfo
+                {
+                    PathOfLog = logger.LogFileFullName,
+                    IsActive = logger.IsConfigurationEnabled,
+                    LogLevel = logState?.PrinoraAdvancedLogLevel ?? PrinoraAdvancedLoggerNew.DefaultLogLevel
+                };
+
+                Log.Debug("{0}. PathOfLog: \"{1}\".", nameof(LoadAdvancedLogInfo), currentLogModel.PathOfLog);
+                result.Value = currentLogModel;
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, nameof(LoadAdvancedLogInfo));
+                result.SetError(e);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(LoadAdvancedLogInfo), result);
+            return result;
+        }
+
+        public ResponseInfo<AdvancedLogInfo> SaveAdvancedLogInfo(AdvancedLogInfo advancedLogInfo)
+        {
+            Log.Debug("{0}. Begin.", nameof(SaveAdvancedLogInfo));
+            var result = new ResponseInfo<AdvancedLogInfo>();
+            try
+            {
+                // The log level is saved before the logger is activated or deactivated. It is
+                // saved again below with the same value.
+                ServiceContext.ServiceStates.PrinoraLogStateManager.EditState(s => new PrinoraLogState(s, advancedLogInfo.LogLevel));
+                var logger = ServiceContext.Loggers.PrinoraAdvancedLogger;
+                if (advancedLogInfo.IsActive)
+                {
+                    Log.Debug("{0}. Enable advanced logger.", nameof(SaveAdvancedLogInfo));
+                    logger.ActivateConfiguration();
+                }
+                else
+                {
+                    Log.Debug("{0}. Disable advanced logger.", nameof(SaveAdvancedLogInfo));
+                    // The logger is deactivated with false. The meaning of that flag is not shown
+                    // here.
+                    logger.Deactivate(false);
+                }
+
+                // The returned path and active flag are read back from the logger after the
+                // change, not copied from the request. The log level is echoed from the request.
+                var advancedLogModel = new AdvancedLogInfo
+                {
+                    PathOfLog = logger.LogFileFullName,
+                    IsActive = logger.IsConfigurationEnabled,
+                    LogLevel = advancedLogInfo.LogLevel
+                };
+
+                ServiceContext.ServiceStates.PrinoraLogStateManager.EditState(s => new PrinoraLogState(s, advancedLogInfo.LogLevel));
+                result.Value = advancedLogModel;
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "SaveAdvancedLogInfo");
+                result.SetError(e);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(SaveAdvancedLogInfo), result);
+            return result;
+        }
+
+        public ResponseInfo<bool> SendAdvancedLogToDeveloper()
+        {
+            Log.Debug("{0}. Begin.", nameof(SendAdvancedLogToDeveloper));
+            ResponseInfo<bool> result;
+            try
+            {
+                var filesForUploadDict = ServiceContext.Loggers.PrinoraAdvancedLogger.GetFilesForUpload();
+
+                // With no log files, the method throws, and the outer catch turns that into an
+                // error response.
+                if (!filesForUploadDict.Any())
+                    throw new FileNotFoundException("PSB: " + Strings.Ws_LogFilesNotFoundError);
+
+                var osSignature = OsUtils.GetOsSignature();
+
+                var productProvider = ProductInfo.ProductProvider;
+                var productInfo = productProvider.ProductInfo;
+                var systemInfo = OsUtils.GetSystemInfo(productInfo.ProductName, productInfo.ProducerName, productInfo.SoftwareUpdateFolder, productProvider.EnvironmentInfo.NtServiceDisplayedName);
+
+                AdvancedLogDto requestData = new AdvancedLogDto
+                {
+                    AccessToken = null,
+                    OsSignature = osSignature,
+                    SystemInfo = systemInfo
+                };
+
+                try
+                {
+                    foreach (var fileDict in filesForUploadDict)
+                    {
+                        var sessionId = fileDict.Key;
+                        var files = fileDict.Value;
+
+                        FileMovedHandler.UploadFilesToServer(ServiceContext, files, sessionId);
+
+                        // The dictionary key must parse as a Guid. A key that does not parse
+                        // throws here, after that session's files were already uploaded.
+                        requestData.SessionId = Guid.Parse(sessionId);
+                        PrinoraAgentKeyHandler.PrinoraAccountApiInvoke(ServiceContext, (client, identificator) =>
+                        {
+                            requestData.AgentKey = identificator.AgentKey;
+                            // The token is signed once, on the first session, and reused for every
+                            // later session in this loop. It is only recomputed when it is still
+                            // null.
+                            requestData.AccessToken = requestData.AccessToken ?? Cryptography.Sign(requestData.AgentKey, osSignature);
+                            client.SendLogToDevelopers(requestData);
+                            return true;
+                        });
+                    }
+                }
+                finally
+                {
+                    foreach (var keyValuePair in filesForUploadDict)
+                    {
+                        FileMovedHandler.DeleteUploadSessionFolder(keyValuePair.Key);
+                    }
+                }
+
+                result = new ResponseInfo<bool>(true);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, nameof(SendAdvancedLogToDeveloper));
+                result = new ResponseInfo<bool>(e);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\"", nameof(SendAdvancedLogToDeveloper), result);
+            return result;
+        }
+
+        public ResponseInfo<bool> ClearAdvancedLogFiles()
+        {
+            Log.Debug("{0}. Begin.", nameof(ClearAdvancedLogFiles));
+            // A result constructed without a value is returned on success, so the app gets that
+            // type's default.
+            var result = new ResponseInfo<bool>();
+            try
+            {
+                ServiceContext.Loggers.PrinoraAdvancedLogger.DeleteLogFiles();
+            }
+            catch (Exception e)
+            {
+                result.SetError(e);
+                Log.Error(e, nameof(ClearAdvancedLogFiles));
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(ClearAdvancedLogFiles), result);
+            return result;
+        }
+
+        #endregion
+
+        #region WEBLOG
+
+        public ResponseInfo<string> GetWebLogUri(int jobId)
+        {
+            try
+            {
+                // The web-log call logs nothing, and any failure goes back to the app only as the
+                // error response.
+                var webLogUri = WebLogHandler.GetWebLogEndPointForJob(ServiceContext, new JobId(jobId));
+                return new ResponseInfo<string>(webLogUri.AbsoluteUri);
+            }
+            catch (Exception e)
+            {
+                return new ResponseInfo<string>(e);
+            }
+        }
+
+        #endregion
+
+        public ResponseInfo<bool> SaveProxySettings(ProxySettingsInfo proxySettingsInfo)
+        {
+            Log.Debug("{0}. Begin. ProxySettingsInfo: \"{1}\".", nameof(SaveProxySettings), proxySettingsInfo);
+            var result = new ResponseInfo<bool>();
+            try
+            {
+                var storage = new SettingsStorage();
+                var node = storage.CreateNode("Client");
+
+                ConnectionSettings settings = ConnectionSettings.DeserializeInstance(node.GetString("ConnectionSettings"));
+
+                // Missing web or FTP sections get a System connection type before they are filled
+                // in, so the later property assignments always have an object to write into.
+                if (settings.WebConnection == null)
+                    settings.WebConnection = new WebConnectionSettings { WebConnectionType = ConnectionType.System };
+
+                settings.WebConnection.WebProxySettings = proxySettingsInfo.WebProxySettingsInfo.ToWebProxySettings();
+                // The web proxy settings are always replaced. Only the Enabled flag decides
+                // between a custom proxy and the system one.
+                settings.WebConnection.WebConnectionType = proxySettingsInfo.WebProxySettingsInfo.Enabled
+                    ? ConnectionType.Custom
+                    : ConnectionType.System;
+
+                if (settings.FtpConnection == null)
+                    settings.FtpConnection = new FtpConnectionSettings { FtpConnectionType = ConnectionType.System };
+
+                if (proxySettingsInfo.FtpProxySettingsInfo.Enabled)
+                {
+                    settings.FtpConnection.FtpProxySettings = new FtpProxySettings
+                    {
+                        Host = proxySettingsInfo.FtpProxySettingsInfo.Address,
+                        AuthenticationMethod = FtpProxyAuthentication.Manual,
+                        Credentials = new UserCredentials
+                        {
+                            UserName = proxySettingsInfo.FtpProxySettingsInfo.UserName,
+                            Password = proxySettingsInfo.FtpProxySettingsInfo.Password
+                        },
+                        BypassProxyOnLocal = proxySettingsInfo.FtpProxySettingsInfo.Bypass,
+                        ProxyType = proxySettingsInfo.FtpProxySettingsInfo.FtpProxyType,
+                        Port = proxySettingsInfo.FtpProxySettingsInfo.Port
+                    };
+                    settings.FtpConnection.FtpConnectionType = ConnectionType.Custom;
+                }
+                else
+                {
+                    // Disabling the FTP proxy clears its settings but leaves FtpConnectionType as
+                    // it was. A connection previously set to Custom stays Custom.
+                    settings.FtpConnection.FtpProxySettings = null;
+                }
+
+                if (proxySettingsInfo.SftpProxySettingsInfo.Enabled)
+                {
+                    settings.SocketConnection = new SocketConnectionSettings
+                    {
+                        SocketConnectionType = ConnectionType.Custom,
+                        SocketProxySettings = new SocketProxySettings
+                        {
+                            LocalPortRange = new PortRange
+                            {
+                                Port = proxySettingsInfo.SftpProxySettingsInfo.Port,
+                                RangeType = proxySettingsInfo.SftpProxySettingsInfo.PortRangeType,
+                                PortMax = proxySettingsInfo.SftpProxySettingsInfo.MaxPort,
+                                PortMin = proxySettingsInfo.SftpProxySettingsInfo.MinPort
+                            },
+                            Host = proxySettingsInfo.SftpProxySettingsInfo.Address,
+                            AuthenticationMethod = SocketProxyAuthentication.Manual,
+                            Credentials = new UserCredentials
+                            {
+                                UserName = proxySettingsInfo.SftpProxySettingsInfo.UserName,
+                                Password = proxySettingsInfo.SftpProxySettingsInfo.Password
+                            },
+                            BypassProxyOnLocal = proxySettingsInfo.SftpProxySettingsInfo.Bypass,
+                            ProxyType = proxySettingsInfo.SftpProxySettingsInfo.FtpProxyType,
+                            Port = proxySettingsInfo.SftpProxySettingsInfo.Port
+                        }
+                    };
+                }
+                else
+                {
+                    // Disabling the SFTP proxy drops the whole socket connection section rather
+                    // than only its proxy.
+                    settings.SocketConnection = null;
+                }
+
+                settings.Expect100Continue = proxySettingsInfo.Expect100Continue;
+
+                // The settings are persisted before any of them are applied in-process. If
+                // applying fails, the stored settings have already changed.
+                node.SetString("ConnectionSettings", settings.SerializeInstance(false));
+
+                // Expect100Continue is nullable. Null leaves the process-wide ServicePointManager
+                // value untouched, while true or false overrides it for every later HTTP
+                // connection in the service.
+                if (settings.Expect100Continue is bool isExpect100Continue)
+                {
+                    Log.Debug("{0}. Set Expect100Continue: \"{1}\".", nameof(SaveProxySettings), isExpect100Continue);
+                    ServicePointManager.Expect100Continue = isExpect100Continue;
+                }
+
+                settings.WebConnection.Initialize();
+
+                // The running configuration service reloads its connection settings from storage.
+                // That is why the node is written first.
+                this.ServiceContext.Service.ConfigurationService.ReloadConnectionSettings();
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, nameof(SaveProxySettings));
+                result.SetError(e);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\".", nameof(SaveProxySettings), result);
+            return result;
+        }
+
+        #endregion
+    
+        public ResponseInfo<bool> TestWebProxySettings(WebProxySettingsInfo webProxySettingsInfo, bool expect100Continue)
+        {
+            var log = Log;
+            log.Debug("{0}. Begin. WebProxySettingsInfo: \"{1}\"; Expect100Continue: \"{2}\".",
+                      nameof(TestWebProxySettings), webProxySettingsInfo, expect100Continue);
+
+            var result = new ResponseInfo<bool>();
+
+            try
+            {
+                var currentConnectionSettings = GetWebConnectionSettings();
+                log.Debug("{0}. CurrentConnectionSettings: \"{1}\".", nameof(TestWebProxySettings), currentConnectionSettings);
+                var currentProxySettings = currentConnectionSettings.WebConnection.WebProxySettings;
+                var currentConnectionType = currentConnectionSettings.WebConnection.WebConnectionType;
+                // The global proxy, connection type and Expect100Continue are swapped in only for
+                // this probe. The finally block below puts them back whether the probe succeeds or
+                // throws, so a failed test never leaves the service running on the settings it was
+                // only asked to try.
+                try
+                {
+                    ServicePointManager.Expect100Continue = expect100Continue;
+                    currentConnectionSettings.WebConnection.WebProxySettings = webProxySettingsInfo.ToWebProxySettings();
+                    // A null result from ToWebProxySettings means no proxy was asked for, so the
+                    // probe runs as a direct connection instead of a proxied one with empty
+                    // settings.
+                    currentConnectionSettings.WebConnection.WebConnectionType = currentConnectionSettings.WebConnection.WebProxySettings == null
+                                                                                    ? ConnectionType.DirectConnection
+                                                                                    : ConnectionType.WithProxy;
+                    currentConnectionSettings.WebConnection.Initialize(null);
+                    // The account content service is closed and reopened so that it picks up the
+                    // connection just initialized. Without this, the permission call below could
+                    // still go out over the old channel and test nothing.
+                    ServiceContext.CloseAccountContentService();
+                    ServiceContext.OpenAccountContentService();
+                    // A real account API round trip is the actual test. Any failure in it throws,
+                    // skips the success path and is reported through the catch below; success is
+                    // the default state of the response.
+                    PrinoraAgentKeyHandler.PrinoraAccountApiInvoke<AgentPermissionDataInfo>(ServiceContext,
+                        (client, identificator) => client.GetAgentPermission(identificator.AgentGuid));
+                }
+                finally
+                {
+                    // Restoring runs in reverse order of the swap. The saved proxy and type go
+                    // back first, then Initialize rebuilds the connection from them, and only then
+                    // is the process-wide Expect100Continue reset.
+                    currentConnectionSettings.WebConnection.WebProxySettings = currentProxySettings;
+                    currentConnectionSettings.WebConnection.WebConnectionType = currentConnectionType;
+                    currentConnectionSettings.WebConnection.Initialize(null);
+                    // This resets from the stored settings rather than from a value captured
+                    // before the test. A stored null becomes false, even if the flag held
+                    // something else when the call began.
+                    ServicePointManager.Expect100Continue = currentConnectionSettings.Expect100Continue ?? false;
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, nameof(TestWebProxySettings));
+                result.SetError(ex);
+            }
+
+            log.Debug("{0}. Return.", nameof(TestWebProxySettings));
+            return result;
+        }
+
+        private static ConnectionSettings GetWebConnectionSettings()
+        {
+            var storage = new global::Net.Tortevik.DorneDex.Defs.Storage.SettingsStorage();
+            var data = storage.CreateNode("Client").GetString("ConnectionSettings");
+            // An empty or missing "ConnectionSettings" node falls back to the defaults, so a fresh
+            // install can still be tested without first saving settings.
+            return string.IsNullOrEmpty(data)
+                ? ConnectionSettings.GetDefault()
+                : XDataSerializer.LoadInstance<ConnectionSettings>(data, true);
+        }
+
+        public ResponseInfo<bool> TestFtpProxySettings(FtpProxySettingsInfo ftpProxySettingsInfo, string hostAddress, int port, bool expect100Continue)
+        {
+            var log = Log;
+            log.Debug("{0}. Begin.", nameof(TestFtpProxySettings));
+            ResponseInfo<bool> result;
+
+            // ServicePointManager.Expect100Continue is process-wide, so the current value is
+            // captured before it is changed. The finally block puts it back, because other
+            // requests in the service would otherwise inherit the test value.
+            var oldExpect100 = ServicePointManager.Expect100Continue;
+            try
+            {
+                ServicePointManager.Expect100Continue = expect100Continue;
+                FtpConnection.TestFtpProxy(hostAddress, port, ftpProxySettingsInfo.ToFtpProxySettings());
+                result = new ResponseInfo<bool>(true);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, nameof(TestFtpProxySettings));
+                result = new ResponseInfo<bool>(ex);
+            }
+            finally
+            {
+                ServicePointManager.Expect100Continue = oldExpect100;
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(TestFtpProxySettings), result);
+            return result;
+        }
+
+        public ResponseInfo<bool> TestSFtpProxySettings(SftpProxySettingsInfo sftpProxySettingsInfo, string hostAddress, int port, bool expect100Continue)
+        {
+            var log = Log;
+            log.Debug("{0}. Begin.", nameof(TestSFtpProxySettings));
+            ResponseInfo<bool> result;
+
+            // This does the same capture and restore of the process-wide Expect100Continue as the
+            // FTP test, here around the SFTP proxy probe.
+            var oldExpect100 = ServicePointManager.Expect100Continue;
+            try
+            {
+                ServicePointManager.Expect100Continue = expect100Continue;
+                FtpConnection.TestSFtpProxy(hostAddress, port, sftpProxySettingsInfo.ToSFtpProxySettings());
+                result = new ResponseInfo<bool>(true);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, nameof(TestSFtpProxySettings));
+                result = new ResponseInfo<bool>(ex);
+            }
+            finally
+            {
+                ServicePointManager.Expect100Continue = oldExpect100;
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(TestFtpProxySettings), result);
+            return result;
+        }
+
+        public ResponseInfo<DownAlertInfo> LoadDownAlertInfo()
+        {
+            var log = Log;
+            log.Debug("{0}. Begin.", nameof(LoadDownAlertInfo));
+
+            ResponseInfo<DownAlertInfo> result;
+            try
+            {
+                // If no agent settings state has been stored yet, a new state object supplies the
+                // initial values instead of causing a null dereference.
+                var stateObject = ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject ?? new PrinoraAgentSettingsState();
+
+                result = new ResponseInfo<DownAlertInfo>(
+                    new DownAlertInfo
+                    {
+                        IsActiveDownAlert = stateObject.IsActiveDownAlert,
+                        DownAlertEmailList = stateObject.EmailsForDownAlert
+                    });
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, nameof(LoadDownAlertInfo));
+                result = new ResponseInfo<DownAlertInfo>(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(LoadDownAlertInfo), result);
+            return result;
+        }
+
+        public ResponseInfo<bool> SaveDownAlertInfo(DownAlertInfo alertInfo)
+        {
+            var log = Log;
+            log.Debug("{0}. Begin. AlertInfo: \"{1}\".", nameof(SaveDownAlertInfo), alertInfo);
+
+            var result = new ResponseInfo<bool>();
+
+            try
+            {
+                // The edit callback may receive null before any state exists. It creates one so
+                // the first save works, and it must return the state it changed, because the
+                // returned object is what gets stored.
+                ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.EditState(state =>
+                    {
+                        if ( state == null )
+                            state = new PrinoraAgentSettingsState();
+
+                        state.IsActiveDownAlert = alertInfo.IsActiveDownAlert;
+                        state.EmailsForDownAlert = alertInfo.DownAlertEmailList;
+
+                        return state;
+                    });
+                // The new settings are pushed out only after the local state has been saved. If
+                // the push throws, the local change stays and the caller still gets an error.
+                PrinoraDownAlertsHandler.SendDownAlertsSettings(ServiceContext);
+
+                result.IsSuccess = true;
+            }
+            catch (Exception ex)
+            {
+                result.SetError(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(SaveDownAlertInfo), result);
+            return result;
+        }
+
+        public ResponseInfo<RestoreItemsSourceInfo> SearchOnDestination(
+            int jobId,
+            BackupType[] backupTypes = null)
+        {
+            var log = Log;
+            log.Debug("{0}. Begin. JobId: \"{1}\".", nameof(SearchOnDestination), jobId);
+            ResponseInfo<RestoreItemsSourceInfo> result;
+
+            try
+            {
+                result = new ResponseInfo<RestoreItemsSourceInfo>(
+                    SearchOnDestinationHelper.SearchOnDestination(
+                        ServiceContext, new JobId(jobId), backupTypes));
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, nameof(SearchOnDestination));
+                result = new ResponseInfo<RestoreItemsSourceInfo>(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(SearchOnDestination), result);
+            return result;
+        }
+
+        public ResponseInfo<int> SaveRestoreJobInfo(int? jobId, RestoreJobInfo info)
+        {
+            var log = Log;
+            log.Debug("{0}. Begin. JobId: \"{1}\"; Info: \"{2}\".",
+                      nameof(SaveRestoreJobInfo), jobId, info);
+
+            ResponseInfo<int> result;
+
+            // Each restore item is logged only when debug is enabled, which avoids walking and
+            // formatting the list on every call.
+            if ( log.IsDebugEnabled )
+            {
+                foreach ( var restoreObjectItem in info.RestoreItemInfos )
+                    log.Debug("{0}. RestoreObjectItem: \"{1}\".", nameof(SaveRestoreJobInfo), restoreObjectItem);
+            }
+
+            try
+            {
+                int resultJobId;
+                string strJobInfo;
+
+                // Job data is serialized with the master key enabled, so that sensitive values in
+                // it are protected before being written to the database.
+                using ( var xDataSerializer = new XDataSerializer(useMasterKey: true) )
+                {
+                    strJobInfo = xDataSerializer.Serialize(info.ToServiceData(), null);
+                }
+
+                log.Trace("{0}. StrJobInfo: \"{1}\".", nameof(SaveRestoreJobInfo), strJobInfo);
+
+                using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
+                {
+                    // A null job id makes SaveJobInfo create a new restore job; otherwise the
+                    // existing job is overwritten. The returned id is the one used for the token
+                    // step.
+                    resultJobId = handler.Jobs.SaveJobInfo(jobId == null? null :
+                        new JobId((int)jobId), strJobInfo, JobType.Restore);
+                }
+
+                // Tokens are handled only after SaveJobInfo, because a new job gets its id only
+                // from that call. A null OAuth block leaves any stored token untouched.
+                if (info.EmailInfo?.EmailAdvancedSettingsInfo?.EmailOauth != null)
+                {
+                    ApplyEmailTokenInfo(resultJobId,
+                                        info.EmailInfo?.EmailAdvancedSettingsInfo?.EmailType,
+                                        info.EmailInfo?.EmailAdvancedSettingsInfo?.EmailOauth);
+                }
+
+                result = new ResponseInfo<int>(resultJobId);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, nameof(SaveRestoreJobInfo));
+                result = new ResponseInfo<int>(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(SaveRestoreJobInfo), result);
+            return result;
+        }
+
+        private void ApplyEmailTokenInfo(int localId,
+                                         EmailType? emailType,
+                                         EmailOauthInfo emailOauthInfo)
+        {
+            // Any email type other than Provider, including null, removes a stored OAuth token for
+            // the job, so switching away from provider mail drops the old credentials.
+            if (emailType != EmailType.Provider)
+            {
+                using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
+                {
+                    handler.Jobs.DeleteEmailOauthToken(new JobId(localId));
+                }
+            }
+            else if (string.IsNullOrEmpty(emailOauthInfo.AccessToken) == false
+                    && string.IsNullOrEmpty(emailOauthInfo.RefreshToken) == false)
+            {
+                using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
+                {
+                    handler.Jobs.SaveEmailOauthToken(new JobId(localId), emailOauthInfo.ToTokenInfo(), emailType.Value);
+                }
+            }
+        }
+
+        public ResponseInfo<int> SaveMaintenanceJobInfo(int? jobId, MaintenanceJobInfo maintenanceJobInfo)
+        {
+            var log = Log;
+            log.Debug("{0}. Begin. JobId: \"{1}\".", nameof(SaveBackupJobInfo), jobId);
+
+            ResponseInfo<int> result;
+
+            try
+            {
+                string strJobInfo;
+                int resultJobId;
+
+                ServerType serverType;
+                // The server type of an existing job decides how the maintenance data is
+                // serialized. A new job, or an id with no stored job, is treated as SQL Server.
+                if (jobId != null)
+                {
+                    using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
+                    {
+                        serverType = handler.Jobs.LoadJobShortInfo(new JobId((int)jobId))?.ServerType ?? ServerType.SqlServer;
+                    }
+                }
+                else
+                {
+                    serverType = ServerType.SqlServer;
+                }
+
+                using ( var xDataSerializer = new XDataSerializer(useMasterKey: true) )
+                {
+                    strJobInfo = xDataSerializer.Serialize(maintenanceJobInfo.ToServiceData(serverType), null);
+                }
+
+                using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
+                {
+                    resultJobId = handler.Jobs.SaveJobInfo(jobId == null
+                                                               ? null
+                                                               : new JobId((int)jobId),
+                                                           strJobInfo, JobType.Maintain);
+                }
+
+                // As with restore jobs, tokens are applied after the save so that the final job id
+                // is known.
+                if (maintenanceJobInfo.EmailInfo?.EmailAdvancedSettingsInfo?.EmailOauth != null)
+                {
+                    ApplyEmailTokenInfo(resultJobId,
+                                        maintenanceJobInfo.EmailInfo
+                                                          ?.EmailAdvancedSettingsInfo?.EmailType,
+                                        maintenanceJobInfo.EmailInfo
+                                                          ?.EmailAdvancedSettingsInfo?.EmailOauth);
+                }
+
+                result = new ResponseInfo<int>(resultJobId);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, nameof(SaveBackupJobInfo));
+                result = new ResponseInfo<int>(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(SaveBackupJobInfo), result);
+
+            return result;
+        }
+
+
+        public ResponseInfo<bool> RescheduleJob(int jobId)
+        {
+            ResponseInfo<bool> result;
+            var log = Log;
+            log.Debug("{0}. Begin. JobId: \"{1}\".", nameof(RescheduleJob), jobId);
+
+            try
+            {
+                JobShortInfo shortInfo;
+                using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
+                {
+                    shortInfo = handler.Jobs.LoadJobShortInfo(new JobId(jobId));
+                }
+                // The job is reloaded from the database so that the schedule-change event carries
+                // its current stored state. The event is raised with an Update action.
+                ServiceContext.Handler.RaiseJobScheduleChanged(shortInfo, EntityAction.Update);
+                result = new ResponseInfo<bool>(true);
+            }
+            catch ( Exception ex )
+            {
+                log.Error(ex, nameof(RescheduleJob));
+                result = new ResponseInfo<bool>(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(RescheduleJob), result);
+            return result;
+        }
+
+        public ResponseInfo<string> CorrectBackupName(string dbName)
+        {
+            ResponseInfo<string> result;
+            var log = Log;
+            log.Debug("{0}. Begin. DbName: \"{1}\".", nameof(CorrectBackupName), dbName);
+
+            try
+            {
+                // Extension patterns from all server types are pooled and deduplicated, so a name
+                // is stripped of any known backup extension whichever server produced it.
+                var pool = ServerFeaturesFactory.GetAllServerFeatureses();
+                var allExtensionPatterns = pool.SelectMany(p => p.GetBackupFileExtensionPatterns()).Distinct().ToArray();
+
+                result = new ResponseInfo<string>(
+                    new BackupFileNameHelper(allExtensionPatterns)
+                        .GetBackupFileInfo(dbName)?.ObjectName ?? dbName);
+            }
+            catch ( Exception ex )
+            {
+                log.Error(ex, nameof(CorrectBackupName));
+                result = new ResponseInfo<string>(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(CorrectBackupName), result);
+            return result;
+        }
+
+        public ResponseInfo<JobBackupSettings> GetDefaultBackupSettings()
+        {
+            ResponseInfo<JobBackupSettings> result;
+            var log = Log;
+            log.Debug("{0}. Begin.", nameof(GetDefaultBackupSettings));
+
+            try
+            {
+                ServerType type;
+                using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
+                {
+                    // The server type of the most recent job becomes the default for a new one. If
+                    // that job has no short info, the enum default is used.
+                    var lastId = handler.Jobs.LoadLastJobInfo().Item2;
+                    type = handler.Jobs.LoadJobShortInfo(new JobId(lastId))?.ServerType ?? default(ServerType);
+                }
+                result = new ResponseInfo<JobBackupSettings>(new JobBackupSettings { ServerType = type });
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, nameof(GetDefaultBackupSettings));
+                result = new ResponseInfo<JobBackupSettings>(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(GetDefaultBackupSettings), result);
+            return result;
+        }
+
+        public ResponseInfo<BaseBackupOptionsInfo> GetDefaultBackupOptions(ServerType serverType)
+        {
+            var log = Log;
+            log.Debug("{0}. Begin. ServerType: \"{1}\".", nameof(GetDefaultBackupOptions), serverType);
+            ResponseInfo<BaseBackupOptionsInfo> result;
+
+            try
+            {
+                IDatabaseBackupOptions options;
+
+                // Unlisted server types fall back to the generic database options. MySQL defaults
+                // turn off column statistics in the generated SQL.
+                switch ( serverType )
+                {
+                    case ServerType.SqlAzure:
+                        options = new AzureBackupOptions();
+                        break;
+
+                    case ServerType.AmazonRds:
+                        options = new AmazonRdsBackupOptions();
+                        break;
+
+                    case ServerType.MySql:
+                        options = new MySqlBackupOptions { SqlColumnStatistics = false };
+                        break;
+
+                    case ServerType.PhpMyAdmin:
+                        options = new PhpMyAdminBackupOptions();
+                        break;
+
+                    case ServerType.PostgreSql:
+                        options = new PostgreSqlBackupOptions();
+                        break;
+
+                    case ServerType.Scripting:
+                        options = new ScriptingBackupOptions();
+                        break;
+
+                    default:
+                        options = new DatabaseBackupOptions();
+                        break;
+                }
+
+                result = new ResponseInfo<BaseBackupOptionsInfo>(options.ToDesktopInfo(null));
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, nameof(GetDefaultBackupOptions));
+                result = new ResponseInfo<BaseBackupOptionsInfo>(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(GetDefaultBackupOptions), result);
+            return result;
+        }
+
+        /// <summary>
+        /// The value is encrypted with the service master key. Failures come back as an error
+        /// response instead of being thrown across the channel.
+        /// </summary>
+        public ResponseInfo<string> Encrypt(string value)
+        {
+            try
+            {
+                return new ResponseInfo<string>(ProtectorUtils.EncryptWithMasterKey(value));
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(Encrypt));
+                return new ResponseInfo<string>(ex);
+            }
+        }
+
+        public ResponseInfo<bool> RaiseLazyUpdateJob(int jobId, int credentialsId, ServerType serverType)
+        {
+            var log = Log;
+            log.Debug("{0}. Begin. JobId: \"{1}\"; CredentialsId: \"{2}\"; ServerType: \"{3}\".",
+                      nameof(RaiseLazyUpdateJob), jobId, credentialsId, serverType);
+
+            ResponseInfo<bool> result;
+
+            try
+            {
+                // The work runs on a background task, so the response reports only that the task
+                // was started. Errors inside the task are logged by the handler here and never
+                // reach the caller.
+                TaskTools.CreateTask(() =>
+                {
+                    // A container is added only when none exists yet for this credentials id and
+                    // server type, which keeps the lazy update list free of duplicates for that
+                    // pair.
+                    if ( ServiceContext.ServiceStates.ServerAuthStateManager.IsContainer(credentialsId,
+                                                                                         serverType) == null )
+                    {
+                        var credentials = new ContextDatabaseHandler(ServiceContext.Handler)
+                                              .Jobs.LoadJobInfo(new JobId(jobId)).Credentials;
+
+                        ServiceContext.ServiceStates.ServerAuthStateManager
+                            .EditState(state =>
+                                       {
+                                           // The container is keyed by the authentication id found
+                                           // in the job's stored credentials, not by the
+                                           // credentialsId passed in.
+                                           state.LazyUpdateAuthContainers
+                                               .Add(new ServerAuthState.ServerAuthContainer
+                                                    {
+                                                        Id = credentials.AuthInfo.AuthenticationId,
+                                                        Type = serverType
+                                                    });
+
+                                           return state;
+                                       });
+                    }
+                }, exception => log.Error(exception, nameof(RaiseLazyUpdateJob))).Start();
+
+                result = new ResponseInfo<bool>(true);
+            }
+            catch ( Exception ex )
+            {
+                log.Error(ex, nameof(RaiseLazyUpdateJob));
+                result = new ResponseInfo<bool>(ex);
+            }
+
+            log.Trace("{0}. Return: \"{1}\".", nameof(RaiseLazyUpdateJob), result);
+            return result;
+        }
+
+        public ResponseInfo<bool> ClearAllOid()
+        {
+            ResponseInfo<bool> result;
+            var log = Log;
+            log.Debug("{0}. Begin.", nameof(ClearAllOid));
+
+            try
+            {
+                using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
+                {
+                    // Every stored OID is removed in one call, not just those for a single job.
+                    handler.ClientContent.CleanAllOid();
+                }
+
+                result = new ResponseInfo<bool>(true);
+            }
+            catch ( Exception ex )
+            {
+                log.Error(ex, nameof(ClearAllOid));
+                result = new ResponseInfo<bool>(ex);
+            }
+
+            log.Debug("{0}. Return: \"{1}\".", nameof(ClearAllOid), result);
+            return result;
+        }
+    /// <summary>
+    /// Builds the desktop view of one finished backup run: credentials summary, per-object results
+    /// and the job objects. Failures never reach the WCF channel as faults; they are logged and
+    /// returned inside the response.
+    /// </summary>
+    public ResponseInfo<JobBackupObjectsInfo> LoadJobObjects(long backupId)
+    {
+        var log = Log;
+
+        log.Debug("{0}. Begin. BackupId: \"{1}\".", nameof(LoadJobObjects), backupId);
+
+        // The response is created before the try block and already holds BackupId. That way an
+        // error response still tells the caller which run it refers to.
+        var response = new ResponseInfo<JobBackupObjectsInfo>(new JobBackupObjectsInfo
+        {
+            BackupId = backupId
+        });
+
+        try
+        {
+            int jobId;
+            // This handler is a using declaration, so it lives until the method returns. It must
+            // outlive the inner context handler block because the restore mapping below reads from
+            // both handlers at once.
+            using var dbHandler = new RoutinesDatabaseHandler(ServiceContext.Handler);
+
+            // Only the LocalId column is requested, so nothing else on the returned record should
+            // be relied on here. If no record exists for the id, the null-forgiving access throws
+            // a NullReferenceException. The catch below turns that into an error response.
+            jobId = dbHandler.LoadJobBackupRecord(backupId: backupId, loadEnd: true,
+                columns: GlobalJobBackupHeaderRecordColumns.LocalId)!.LocalId;
+            using (var contextDbHandler = new ContextDatabaseHandler(ServiceContext.Handler))
+            {
+                var jobData = contextDbHandler.Jobs.LoadJobDataInfo(jobId: new JobId(jobId), fullLoad: false);
+                // Credentials are optional on a job. When JobCredentialsId is null no lookup is
+                // made, and ServerType, CredentialName and CredentialsId keep their defaults in
+                // the response.
+                var credentials = jobData.JobCredentialsId == null
+                    ? null
+                    : contextDbHandler.ClientContent.LoadJobCredentialsInfo(jobCredentialsId: jobData.JobCredentialsId);
+                log.Debug("{0}. JobCredentialsInfo: \"{1}\".", nameof(LoadJobObjects), credentials);
+                if (credentials != null)
+                {
+                    response.Value.ServerType = credentials.ServerType;
+                    response.Value.CredentialName = credentials.GenerateName();
+                    // LocalId is cast down to int for the desktop contract.
+                    response.Value.CredentialsId = (int)jobData.JobCredentialsId.LocalId;
+                }
+
+                log.Debug("{0}. JobId: \"{1}\".", nameof(LoadJobObjects), jobId);
+                // rowLimit of int.MaxValue requests every result row of this run in one call. With
+                // no parent result id given, the lookup is not narrowed to a parent result.
+                response.Value.JobBackupResults =
+                    (dbHandler.LoadJobBackupObjectResultRecords(
+                            parentJobBackupRecordId: backupId,
+                            loadEnd: true,
+                            parentJobBackupObjectResultRecordId: null,
+                            rowLimit: int.MaxValue))
+                    .Select(x => x.ToDesktopData())
+                    .ToArray();
+
+                // The object list depends on the job kind. Backup and MultiDatabase jobs read
+                // backup object infos, and Restore jobs read restore object infos, which also need
+                // the routines handler to map. Any other job type yields an empty array, not an
+                // error, so the desktop side gets results with no objects.
+                response.Value.JobObjects = ((JobType)jobData.JobType) switch
+                {
+                    JobType.Backup or JobType.MultiDatabase =>
+                        dbHandler.LoadBackupObjectInfos(backupId: backupId, fullLoad: false).Select(x => x.ToDesktopData(contextDbHandler)).ToArray(),
+                    JobType.Restore =>
+                        dbHandler.LoadRestoreObjectInfos(backupId: backupId, fullLoad: false).Select(x => x.ToDesktopData(contextDbHandler, dbHandler)).ToArray(),
+                    _ =>
+                        []
+                };
+            }
+        }
+        catch (Exception ex)
+        {
+            log.Error(ex, nameof(LoadJobObjects));
+            // SetError records the exception on the response that was already partly filled.
+            // Values assigned before the failure, such as the credential fields, may still be
+            // present alongside the error.
+            response.SetError(ex);
+        }
+
+        // The full response, including an error if one was set, is logged on every path before
+        // returning.
+        log.Debug("{0}. Return: \"{1}\".", nameof(LoadJobObjects), response);
+
+        return response;
+    }
+
+    /// <summary>
+    /// Returns the folder for kept files of a job identified by its local id. Any exception from
+    /// the lookup becomes an error response instead of a fault.
+    /// </summary>
+    public ResponseInfo<string> GetKeepedFilesFolder(int localJobId)
+    {
+        var log = Log;
+
+        log.Debug("{0}. Begin. LocalJobId: \"{1}\".", nameof(GetKeepedFilesFolder), localJobId);
+
+        ResponseInfo<string> response;
+        try
+        {
+            // The local int id is wrapped in JobId before the lookup, matching how LoadJobObjects
+            // addresses jobs.
+            response = new(ClientContentHandler.GetKeepedFilesFolder(new JobId(localJobId), ServiceContext));
+        }
+        catch (Exception ex)
+        {
+            log.Error(ex, nameof(GetKeepedFilesFolder));
+            response = new(ex);
+        }
+
+        log.Debug("{0}. Return: \"{1}\".", nameof(GetKeepedFilesFolder), response);
+
+        return response;
+    }
+
+    /// <summary>
+    /// Reports where the MySQL command-line tools are found, as resolved by the shared resolver
+    /// handler with the current service context.
+    /// </summary>
+    public ResponseInfo<MySqlBinPathInfo> GetMySqlBinPathInfo()
+    {
+        var log = Log;
+
+        log.Debug("{0}. Begin.", nameof(GetMySqlBinPathInfo));
+
+        ResponseInfo<MySqlBinPathInfo> response;
+        try
+        {
+            response = new(MySqlBinPathResolverHandler.GetBinPathInfo(ServiceContext));
+        }
+        catch (Exception ex)
+        {
+            log.Error(ex, nameof(GetMySqlBinPathInfo));
+            response = new(ex);
+        }
+
+        log.Debug("{0}. Return: \"{1}\".", nameof(GetMySqlBinPathInfo), response);
+
+        return response;
+    }
+
+    /// <summary>
+    /// Asks the resolver to start fetching the MySQL tools from the given url. True means only that
+    /// StartDownload returned without throwing. Any exception, including one about the url, comes
+    /// back as an error response.
+    /// </summary>
+    public ResponseInfo<bool> StartMySqlBinFilesDownload(string downloadUrl)
+    {
+        var log = Log;
+
+        log.Debug("{0}. Begin. Url: \"{1}\".", nameof(StartMySqlBinFilesDownload), downloadUrl);
+
+        ResponseInfo<bool> response;
+        try
+        {
+            MySqlBinPathResolverHandler.StartDownload(ServiceContext, downloadUrl);
+            response = new(true);
+        }
+        catch (Exception ex)
+        {
+            log.Error(ex, nameof(StartMySqlBinFilesDownload));
+            response = new(ex);
+        }
+
+        log.Debug("{0}. Return: \"{1}\".", nameof(StartMySqlBinFilesDownload), response);
+
+        return response;
+    }
+
+    /// <summary>
+    /// Cancels a download identified by the same url string that was passed to
+    /// StartMySqlBinFilesDownload. Unlike start, no service context is passed.
+    /// </summary>
+    public ResponseInfo<bool> CancelMySqlBinFilesDownload(string downloadUrl)
+    {
+        var log = Log;
+
+        log.Debug("{0}. Begin. Url: \"{1}\".", nameof(CancelMySqlBinFilesDownload), downloadUrl);
+
+        ResponseInfo<bool> response;
+        try
+        {
+            MySqlBinPathResolverHandler.CancelDownload(downloadUrl);
+            response = new();
+        }
+        catch (Exception ex)
+        {
+            log.Error(ex, nameof(CancelMySqlBinFilesDownload));
+            response = new(ex);
+        }
+
+        log.Debug("{0}. Return: \"{1}\".", nameof(CancelMySqlBinFilesDownload), response);
+
+        return response;
+    }
+
+    /// <summary>
+    /// The logger is looked up on each access, so each method reads it once into a local and reuses
+    /// that for all its log calls.
+    /// </summary>
+    private static Logger Log => LogManager.GetCurrentClassLogger();
+
+        #endregion Restore
+
+        #region Destination
+
+        /// <summary>
+        /// Picks the destination handler from the type the client sends.
+        /// </summary>
+        public ResponseInfo<BaseJobDestintionInfo> LoadDestinationSettings(int jobId, int destinationId, DestinationType destinationType)
+        {
+            Log.Debug(
+                "{0}. JobId: \"{1}\"; DestinationId: \"{2}\"; DestinationType: \"{3}\"",
+                nameof(LoadDestinationSettings),
+                jobId,
+                destinationId,
+                destinationType
+                );
+
+            ResponseInfo<BaseJobDestintionInfo> res;
+
+            try
+            {
+                // Passes false for the last argument, the same value used when listing all
+                // destinations.
+                res = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).LoadDestinationSetting(jobId, destinationId, false);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, nameof(LoadDestinationSettings));
+
+                res = new ResponseInfo<BaseJobDestintionInfo>(ex);
+            }
+
+            Log.Debug("{0}. Return: \"{1}\"", nameof(LoadDestinationSettings), res);
+
+            return (res);
+        }
+
+    #endregion
+
+    #region AppOptions
+
+    public ResponseInfo<AppOptionsInfo> GetAppOptions()
+    {
+      Log.Debug("GetAppOptions");
+
+      ResponseInfo<AppOptionsInfo> result;
+      try
+      {
+        AgentProfile agentProfile;
+        using (var contextDb = new ContextDatabaseHandler(ServiceContext.Handler))
+        {
+          agentProfile = contextDb.Profile.LoadAgentProfile();
+        }
+
+        var value = new AppOptionsInfo
+        {
+          IsAutoUpdateEnabled = agentProfile.IsAutoUpdateEnabled ?? true,
+          IsSendErrorReportEnabled = agentProfile.IsSendErrorReportEnabled ?? true,
+          IsUploadStatistic = ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject?.IsActiveUploadStatistic ?? true
+        };
+
+        result = new ResponseInfo<AppOptionsInfo>(value);
+      }
+      catch (Exception exception)
+      {
+        Log.Error(exception, "GetAppOptions");
+
+        result = new ResponseInfo<AppOptionsInfo>(exception);
+      }
+
+      Log.Debug("{0}. Return: \"{1}\"", "GetAppOptions", result);
+
+      return result;
+    }
         #endregion // CommonJobInfo
 
         #endregion // API
