@@ -12,27 +12,28 @@ namespace Net.Tortevik.DorneDex.Tools.Data
     public static class DbCommandExtension
     {
         /// <summary>
-        /// Types are matched by their GUID; enums are looked up through their underlying type.
+        /// Types are matched by the Type itself (Mono gives the built-in types no GUID); enums are
+        /// looked up through their underlying type.
         /// </summary>
-        private static readonly Guid DateTimeGUID = typeof(System.DateTime).GUID;
+        private static readonly Type DateTimeGUID = typeof(System.DateTime);
         /// <summary>
         /// Maps each supported CLR type to the typed DbDataReader getter that is invoked through
         /// reflection.
         /// </summary>
-        private static readonly Dictionary<Guid, MethodInfo> SupportedTypes = new Dictionary<Guid, MethodInfo>
+        private static readonly Dictionary<Type, MethodInfo> SupportedTypes = new Dictionary<Type, MethodInfo>
         {
-            { typeof(Int64).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetInt64)) },
-            { typeof(Int32).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetInt32)) },
-            { typeof(Int16).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetInt16)) },
-            { typeof(byte).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetByte)) },
-            { typeof(double).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetDouble)) },
-            { typeof(decimal).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetDecimal)) },
-            { typeof(float).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetFloat)) },
-            { typeof(bool).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetBoolean)) },
-            { typeof(char).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetChar)) },
-            { typeof(Guid).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetGuid)) },
+            { typeof(Int64), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetInt64)) },
+            { typeof(Int32), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetInt32)) },
+            { typeof(Int16), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetInt16)) },
+            { typeof(byte), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetByte)) },
+            { typeof(double), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetDouble)) },
+            { typeof(decimal), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetDecimal)) },
+            { typeof(float), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetFloat)) },
+            { typeof(bool), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetBoolean)) },
+            { typeof(char), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetChar)) },
+            { typeof(Guid), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetGuid)) },
             { DateTimeGUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetDateTime)) },
-            { typeof(string).GUID, typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetString)) }
+            { typeof(string), typeof(DbDataReader).GetMethod(nameof(DbDataReader.GetString)) }
         };
 
         private struct ColumnInfo<T>
@@ -61,7 +62,7 @@ namespace Net.Tortevik.DorneDex.Tools.Data
                     return Enum.ToObject(valueType, value);
                 };
             }
-            else if (valueType.GUID == DateTimeGUID)
+            else if (valueType == DateTimeGUID)
             {
                 var dateTimeKind = context?.DateTimeKind;
                 return (value) =>
@@ -99,7 +100,7 @@ namespace Net.Tortevik.DorneDex.Tools.Data
             var valueType = typeof(T);
             valueType = Nullable.GetUnderlyingType(valueType) ?? valueType;
 
-            var valueGuid = valueType.IsEnum ? valueType.GetEnumUnderlyingType().GUID : valueType.GUID;
+            var valueGuid = valueType.IsEnum ? valueType.GetEnumUnderlyingType() : valueType;
             if (!SupportedTypes.TryGetValue(valueGuid, out var getValue))
             {
                 throw new ArgumentException($"Type '{typeof(T).FullName}' is not supported.");
@@ -136,7 +137,7 @@ namespace Net.Tortevik.DorneDex.Tools.Data
             var valueType = typeof(T);
             valueType = Nullable.GetUnderlyingType(valueType) ?? valueType;
 
-            var valueGuid = valueType.IsEnum ? valueType.GetEnumUnderlyingType().GUID : valueType.GUID;
+            var valueGuid = valueType.IsEnum ? valueType.GetEnumUnderlyingType() : valueType;
             if (!SupportedTypes.TryGetValue(valueGuid, out var getValue))
             {
                 throw new ArgumentException($"Type '{typeof(T).FullName}' is not supported.");
@@ -189,7 +190,7 @@ namespace Net.Tortevik.DorneDex.Tools.Data
                     throw new ArgumentException($"The type '{typeof(T).FullName}' does not contain a property named '{columnName}'");
 
                 var propertyType = Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
-                var propertyGuid = propertyType.IsEnum ? propertyType.GetEnumUnderlyingType().GUID : propertyType.GUID;
+                var propertyGuid = propertyType.IsEnum ? propertyType.GetEnumUnderlyingType() : propertyType;
                 if (SupportedTypes.TryGetValue(propertyGuid, out var getValue))
                 {
                     var valueConvertor = GetValueConvertor(propertyType, conversionContext);
