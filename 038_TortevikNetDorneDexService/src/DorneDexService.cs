@@ -260,7 +260,7 @@ namespace Tortevik.Net.DorneDex.Service
 
                 ApplicationLanguageSettings.ApplyConfiguredLanguage(log, nameof(DoOnStart));
 
-                Rebex.Licensing.Key = @"Code:byR12u6Kp8deiniC685ApIKa6OGQt9ix5NX4RU4H40w3jvkWzqvlrAkD4i+D08J0DoyNhsyXLVCbRrdm9fBa+yuKnthAk+ZwYtUQPMxEtB0=".DecryptString(encode: true);
+                Rebex.Licensing.Key = @"Code:byR12u6Kp8deiniC685ApIKa6OGQt9ix5NX4RU4H40w3jvkWzqvlrAkD4i+D08J0DoyNhsyXLVCbRrdm9fBa+yuKnthAk+ZwYtUQPMxEtB0=".DecryptString(checkPrefix: true);
                 Rebex.Security.Cryptography.AsymmetricKeyAlgorithm.Register(Rebex.Security.Cryptography.Ed25519.Create);
 
                 // Load configuration from file.
