@@ -1,9 +1,15 @@
 using System.Runtime.Serialization;
+using PRINORA.Channel.Contract.DataContract.Destination.AmazonS3;
+using PRINORA.Channel.Contract.DataContract.Destination.Azure;
+using PRINORA.Channel.Contract.DataContract.Destination.BackBlaze;
 using PRINORA.Channel.Contract.DataContract.Destination.Box;
 using PRINORA.Channel.Contract.DataContract.Destination.Dropbox;
+using PRINORA.Channel.Contract.DataContract.Destination.Folder;
+using PRINORA.Channel.Contract.DataContract.Destination.Ftp;
 using PRINORA.Channel.Contract.DataContract.Destination.GoogleDrive;
 using PRINORA.Channel.Contract.DataContract.Destination.OneDrive;
 using PRINORA.Channel.Contract.DataContract.Destination.OneDrive4Business;
+using PRINORA.Channel.Contract.DataContract.Destination.S3Compatible;
 using PRINORA.Channel.Contract.DataContract.Destination.YandexDisk;
 
 namespace PRINORA.Channel.Contract.DataContract.Destination
@@ -14,6 +20,12 @@ namespace PRINORA.Channel.Contract.DataContract.Destination
 	/// and the state shown for it. Each kind of destination derives from this and adds its own
 	/// access; a kind travels where this type is declared only when it is listed as a KnownType.
 	/// </summary>
+	[KnownType(typeof(JobDestinationFolderInfo))]
+	[KnownType(typeof(JobDestinationFtpInfo))]
+	[KnownType(typeof(JobDestinationAmazonS3Info))]
+	[KnownType(typeof(JobDestinationS3CompatibleInfo))]
+	[KnownType(typeof(JobDestinationAzureInfo))]
+	[KnownType(typeof(JobDestinationBackBlazeInfoDto))]
 	[KnownType(typeof(JobDestinationDropboxInfo))]
 	[KnownType(typeof(JobDestinationGoogleDriveInfo))]
 	[KnownType(typeof(JobDestinationBoxInfo))]

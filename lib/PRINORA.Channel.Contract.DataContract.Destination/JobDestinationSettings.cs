@@ -42,6 +42,6 @@ namespace PRINORA.Channel.Contract.DataContract.Destination
 		public bool IsUploadSpeedLimitEnabled { get; set; }
 
 		[DataMember]
-		public int MaxUploadSpeedKilobytesPerSecond { get; set; }
+		public long MaxUploadSpeedKilobytesPerSecond { get; set; }
 	}
 }

@@ -12,7 +12,6 @@ using Net.Tortevik.DorneDex.Tools.Encryption;
 using Net.Tortevik.DorneDex.Web.Client.Model;
 
 using Tortevik.Net.DorneDex.Service.Context;
-using Tortevik.Net.DorneDex.Service.Handling.Times;
 using PRINORA.Channel.Contract.DataContract.Ads;
 
 using Ads = Net.Tortevik.DorneDex.Web.Client.PRINORAAds;

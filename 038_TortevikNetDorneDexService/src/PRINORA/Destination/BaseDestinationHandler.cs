@@ -1,5 +1,4 @@
 using System;
-using Net.Tortevik.Client.Common.Ext.Http;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Defs.Native;
 using Net.Tortevik.DorneDex.Log.ClientContent;

@@ -7,9 +7,7 @@ using NLog;
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Defs;
 using Net.Tortevik.DorneDex.Defs.AccountContent;
-using Net.Tortevik.DorneDex.Defs.Attributes;
 using Net.Tortevik.DorneDex.Defs.Common;
-using Net.Tortevik.DorneDex.Defs.Handling.Messages;
 using Net.Tortevik.DorneDex.Defs.Model;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Tools;
@@ -24,8 +22,6 @@ using Tortevik.Net.DorneDex.Service.Account.Content.Ext;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Data;
 using Tortevik.Net.DorneDex.Service.Handling.Messages;
-using Tortevik.Net.DorneDex.Service.Handling.Times;
-using Tortevik.Net.DorneDex.Service.Libraries.Web.Ext;
 using Tortevik.Net.DorneDex.Service.PRINORA.AgentIdentificator;
 
 using System.ServiceModel;

@@ -1,4 +1,3 @@
-using Net.Tortevik.Client.Common.Extension;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Context.Context.Data;

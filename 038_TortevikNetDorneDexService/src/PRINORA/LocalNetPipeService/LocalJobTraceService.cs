@@ -20,7 +20,6 @@ using Tortevik.SqlServerMeta;
 using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
 using PRINORA.Channel.Contract.DataContract.Enum;
 using PRINORA.Channel.Contract.OperationContract;
-using PRINORA.Defs;
 using DorneDex.Destination.Provider.Data;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.PRINORA.Defs.Def;

@@ -34,16 +34,10 @@ using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.State.States;
 using Tortevik.Net.DorneDex.Service.State.States.Business;
 using Tortevik.NET.DorneDex.Job.MySql.impl;
-using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
-using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
-using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using DorneDex.Destination.Provider.Data;
 using Tortevik.SqlServerMeta.Restore;
 using DorneDex.Job.PostgreSql.Business;
-using DorneDex.Job.PostgreSql.Impl;
-using DorneDex.Job.PostgreSql.Impl.Connection;
-using DorneDex.Log.Contracts;
 using System.Reflection;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic

@@ -9,16 +9,12 @@ using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Job.Core.Ext;
 using Net.Tortevik.DorneDex.Log.ClientContent;
 using Net.Tortevik.DorneDex.Log.ClientContent.Credentials;
-using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
-using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp;
 using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.Credentials;
 using PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials;
 using DorneDex.Destination.Provider.Data;
-using DorneDex.Job.PostgreSql.Impl;
-using DorneDex.Job.PostgreSql.Impl.Local;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {

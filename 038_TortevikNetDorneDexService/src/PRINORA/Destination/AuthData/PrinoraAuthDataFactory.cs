@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Net.Tortevik.Client.OneDrive.Business.Model;
 using NLog;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination.AuthData

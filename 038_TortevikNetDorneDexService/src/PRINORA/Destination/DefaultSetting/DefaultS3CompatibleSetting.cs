@@ -44,7 +44,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination.DefaultSetting
                 case S3PresetType.AmazonS3:
                     isDefaultSettings = info.SupportMultipartUpload &&
                                         info.MultipleParallelThread == DefaultMultipleParallelThread &&
-                                        info.AddressingMode == S3AddressingMode.Auto;
+                                        info.AddressingMode == S3AddressingMode.VirtualHostedStyle;
                     break;
                 // DigitalOcean settings are always treated as default, whatever their values.
                 case S3PresetType.DigitalOcean:

@@ -1,0 +1,15 @@
+using System.Runtime.Serialization;
+
+namespace PRINORA.Channel.Contract.DataContract.Destination.BackBlaze
+{
+	/// <summary>The Backblaze B2 account and application key.</summary>
+	[DataContract]
+	public class BackBlazeAccessInfoDto
+	{
+		[DataMember]
+		public string AccountId { get; set; }
+
+		[DataMember]
+		public string ApplicationKey { get; set; }
+	}
+}
