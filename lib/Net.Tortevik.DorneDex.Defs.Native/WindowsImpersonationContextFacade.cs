@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using Net.Tortevik.DorneDex.Defs.Communication;
@@ -7,9 +8,9 @@ using Net.Tortevik.DorneDex.Defs.Communication;
 namespace Net.Tortevik.DorneDex.Defs.Native
 {
 	/// <summary>
-	/// Runs the code inside a using block under another Windows account: the account is logged on
-	/// with its password and impersonated until Dispose. Impersonation needs Windows; elsewhere
-	/// the constructor throws PlatformNotSupportedException.
+	/// Runs the code inside a using block under another Windows account until Dispose: an account
+	/// logged on with its password, or the account of a running process. Impersonation needs
+	/// Windows; elsewhere the constructor throws PlatformNotSupportedException.
 	/// </summary>
 	public sealed class WindowsImpersonationContextFacade : IDisposable
 	{
@@ -17,24 +18,49 @@ namespace Net.Tortevik.DorneDex.Defs.Native
 		private const int Logon32LogonNewCredentials = 9;
 		private const int Logon32ProviderDefault = 0;
 		private const int Logon32ProviderWinnt50 = 3;
+		private const uint TokenQuery = 0x0008;
+		private const uint TokenDuplicate = 0x0002;
+		private const uint TokenImpersonate = 0x0004;
 
 		private IntPtr _token;
 		private WindowsImpersonationContext _context;
 
-		public WindowsImpersonationContextFacade(string domain, string userName, string password)
+		public WindowsImpersonationContextFacade(UserCredentials credentials)
+			: this(credentials?.Domain, credentials?.UserName, credentials?.Password)
 		{
-			if (string.IsNullOrEmpty(userName)) throw new ArgumentNullException(nameof(userName));
+		}
+
+		/// <summary>
+		/// With <paramref name="processId"/>, the account of that process; else the account
+		/// <paramref name="domain"/>\<paramref name="userName"/>.
+		/// </summary>
+		public WindowsImpersonationContextFacade(string domain = null, string userName = null, string password = null, int? processId = null)
+		{
+			if (processId == null && string.IsNullOrEmpty(userName)) throw new ArgumentNullException(nameof(userName));
 
 			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
 			{
 				throw new PlatformNotSupportedException("Impersonating a Windows account needs Windows.");
 			}
 
-			var domainName = string.IsNullOrEmpty(domain) ? "." : domain;
-			if (!LogonUser(userName, domainName, password, Logon32LogonInteractive, Logon32ProviderDefault, out _token)
-				&& !LogonUser(userName, domainName, password, Logon32LogonNewCredentials, Logon32ProviderWinnt50, out _token))
+			if (processId != null)
 			{
-				throw new Win32Exception(Marshal.GetLastWin32Error());
+				using (var process = Process.GetProcessById(processId.Value))
+				{
+					if (!OpenProcessToken(process.Handle, TokenQuery | TokenDuplicate | TokenImpersonate, out _token))
+					{
+						throw new Win32Exception(Marshal.GetLastWin32Error());
+					}
+				}
+			}
+			else
+			{
+				var domainName = string.IsNullOrEmpty(domain) ? "." : domain;
+				if (!LogonUser(userName, domainName, password, Logon32LogonInteractive, Logon32ProviderDefault, out _token)
+					&& !LogonUser(userName, domainName, password, Logon32LogonNewCredentials, Logon32ProviderWinnt50, out _token))
+				{
+					throw new Win32Exception(Marshal.GetLastWin32Error());
+				}
 			}
 
 			try
@@ -74,6 +100,9 @@ namespace Net.Tortevik.DorneDex.Defs.Native
 
 		[DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
 		private static extern bool LogonUser(string userName, string domain, string password, int logonType, int logonProvider, out IntPtr token);
+
+		[DllImport("advapi32.dll", SetLastError = true)]
+		private static extern bool OpenProcessToken(IntPtr processHandle, uint desiredAccess, out IntPtr tokenHandle);
 
 		[DllImport("kernel32.dll", SetLastError = true)]
 		private static extern bool CloseHandle(IntPtr handle);
