@@ -28,6 +28,9 @@ namespace Tests.Defs
 			public ConnectionSettings ConnectionSettings => ConnectionSettings.GetDefault();
 			public void ReloadConnectionSettings() { }
 			public AgentScriptsInfo GetAgentScriptsInfo() => new AgentScriptsInfo();
+			public AppSettingsGroupInfo GetAppSettings(AppSettingsGroup group) => new AppSecuritySettingsInfo { AllowRunningDBMSScripts = true };
+			public AppSettingsInfo LoadAppSettings() => null;
+			public void SaveAppSettings(AppSettingsInfo appSettings) { }
 		}
 
 		[Fact]
@@ -46,6 +49,7 @@ namespace Tests.Defs
 				Assert.Equal("3.2.1", channel.GetProductVersion().ToString());
 				Assert.Equal("/tmp/work", channel.GetAgentProfile().WorkingDir);
 				Assert.Equal((short)1, channel.GetAlgorithmId(1));
+				Assert.True(((AppSecuritySettingsInfo)channel.GetAppSettings(AppSettingsGroup.Security)).AllowRunningDBMSScripts);
 
 				((IClientChannel)channel).Abort();
 				factory.Abort();
