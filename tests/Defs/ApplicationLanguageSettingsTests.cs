@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Tests.Defs
 {
+	[Collection("SettingsStorage")]
 	public class ApplicationLanguageSettingsTests : IDisposable
 	{
 		private readonly string _root = Path.Combine(Path.GetTempPath(), "fd-settings-" + Guid.NewGuid().ToString("N"));

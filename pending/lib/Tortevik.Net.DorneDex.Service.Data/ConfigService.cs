@@ -12,6 +12,8 @@ using Net.Tortevik.DorneDex.Defs.Storage;
 using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
 using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
+using Tortevik.Net.DorneDex.Service.Data.Ext;
+using Tortevik.Net.DorneDex.Service.State.States;
 
 namespace Tortevik.Net.DorneDex.Service.Data
 {
@@ -100,17 +102,36 @@ namespace Tortevik.Net.DorneDex.Service.Data
 
         public AgentConnectionShortInfo GetAgentConnectionShortInfo(long connectionId)
         {
-            using (var dh = new ContextDatabaseHandler(ServiceContext.Handler))
+            // The agent is this one; the connection's name is not kept apart from its settings.
+            var ident = ServiceContext.AgentIdentificator;
+            return new AgentConnectionShortInfo
             {
-                return dh.ClientContent.GetAgentConnectionShortInfo(connectionId);
-            }
+                AgentId = ident?.AgentId ?? 0,
+                AgentName = ident?.AgentName,
+                AgentIsActive = ident?.IsActive ?? false,
+                AgentIsDeleted = false,
+                ConnectionId = connectionId,
+            };
         }
 
         public JobId FindJobByName(string jobName)
         {
+            if (string.IsNullOrEmpty(jobName)) return null;
             using (var dh = new ContextDatabaseHandler(ServiceContext.Handler))
+            using (var connection = dh.CreateDbConnection())
+            using (var command = connection.CreateCommand())
             {
-                return dh.Jobs.FindJobByName(jobName);
+                command.CommandText = $"select [{JobTable.JobIdFieldName}], [{JobTable.JobGlobalIdFieldName}] from [{JobTable.JobTableName}] where [{JobTable.JobNameFieldName}] = @JobName";
+                var parameter = command.CreateParameter();
+                parameter.ParameterName = "@JobName";
+                parameter.Value = jobName;
+                command.Parameters.Add(parameter);
+                using (var reader = command.ExecuteReader())
+                {
+                    if (!reader.Read()) return null;
+                    var localId = Convert.ToInt32(reader.GetValue(0));
+                    return reader.IsDBNull(1) ? new JobId(localId) : new JobId(localId, Convert.ToInt32(reader.GetValue(1)));
+                }
             }
         }
 
@@ -130,6 +151,49 @@ namespace Tortevik.Net.DorneDex.Service.Data
         public AgentScriptsInfo GetAgentScriptsInfo()
         {
             return new AgentScriptsInfo();
+        }
+
+        /// <summary>
+        /// The application's settings from the service's states (defaults for a state never saved).
+        /// </summary>
+        public AppSettingsInfo LoadAppSettings()
+        {
+            return ServiceContext.ServiceStates.ToServiceInfo(ServiceContext.Loggers.DorneDexAdvancedLogger);
+        }
+
+        public AppSettingsGroupInfo GetAppSettings(AppSettingsGroup group)
+        {
+            var settings = LoadAppSettings();
+            switch (group)
+            {
+                case AppSettingsGroup.General:
+                    return settings.AppGeneralSettings;
+                case AppSettingsGroup.Security:
+                    return settings.AppSecuritySettings;
+                case AppSettingsGroup.Protection:
+                    return settings.AppProtectionSettings;
+                case AppSettingsGroup.Log:
+                    return settings.AppLogSettings;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(group), group, null);
+            }
+        }
+
+        /// <summary>
+        /// Stores each group given into its state.
+        /// </summary>
+        public void SaveAppSettings(AppSettingsInfo appSettings)
+        {
+            if (appSettings == null) throw new ArgumentNullException(nameof(appSettings));
+            var states = ServiceContext.ServiceStates;
+            if (appSettings.AppGeneralSettings != null)
+                states.GeneralState.EditState(x => { x = x ?? new AppGeneralState(); x.Apply(appSettings.AppGeneralSettings); return x; });
+            if (appSettings.AppSecuritySettings != null)
+                states.SecurityState.EditState(x => { x = x ?? new AppSecurityState(); x.Apply(appSettings.AppSecuritySettings); return x; });
+            if (appSettings.AppProtectionSettings != null)
+                states.ProtectionState.EditState(x => { x = x ?? new AppProtectionState(); x.Apply(appSettings.AppProtectionSettings); return x; });
+            if (appSettings.AppLogSettings != null)
+                states.DorneDexLogStateManager.EditState(x => { x = x ?? new DorneDexLogState(); x.Apply(appSettings.AppLogSettings); return x; });
         }
 
         /// <summary>
