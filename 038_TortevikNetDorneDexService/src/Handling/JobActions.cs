@@ -109,7 +109,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
             {
                 // The console message id is passed along so a later cancel request can find this
                 // run by MessageId before a backup id exists.
-                AppLauncher.RunJob(context, jobDataInfo.JobId, RunMode.Manual, new DbSqlBackupType(jobDataInfo.BackupType), jobDataInfo.SpecifiedDatabases, jobDataInfo.SpecifiedDatabasesOnly, messageId: message.MessageId);
+                AppLauncher.RunJob(context, jobDataInfo.JobId, RunMode.Manually, new DbSqlBackupType(jobDataInfo.BackupType), jobDataInfo.SpecifiedDatabases, jobDataInfo.SpecifiedDatabasesOnly, messageId: message.MessageId);
 
                 result.IsSuccess = true;
             }
@@ -133,7 +133,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                 // A process is cancelled when either its backup id or its message id matches the
                 // request. Both sides must have a value for a comparison to count, so a request
                 // with neither id set matches no process.
-                ServiceProcess.CloseProcesses(x => (dataInfo.BackupId.HasValue && x.BackupId.HasValue && dataInfo.BackupId.Value == x.BackupId.Value) || (dataInfo.MessageId.HasValue && x.MessageId.HasValue && dataInfo.MessageId.Value == x.MessageId.Value), ProcessCloseCode.CancelProcess);
+                ServiceProcess.CloseProcesses(x => (dataInfo.BackupId.HasValue && x.BackupId.HasValue && dataInfo.BackupId.Value == x.BackupId.Value) || (dataInfo.MessageId.HasValue && x.MessageId.HasValue && dataInfo.MessageId.Value == x.MessageId.Value), ProcessCloseCode.ProcessCancel);
 
                 result.IsSuccess = true;
                 result.Error = null;

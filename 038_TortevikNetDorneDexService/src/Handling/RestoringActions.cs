@@ -100,7 +100,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                     // для отмены процесса достаточно закрыть канал.
                     try
                     {
-                        process.Value.Channel.Close(ProcessCloseCode.Cancel);
+                        process.Value.Channel.Close(ProcessCloseCode.ProcessCancel);
                     }
                     catch (ObjectDisposedException) { }
                     catch (Exception ex)

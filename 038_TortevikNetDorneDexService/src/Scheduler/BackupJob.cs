@@ -104,20 +104,20 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                                                       IsScheduled = true
                                                   };
 
-                                    log.Debug("{0}. Running RaiseJobChanged... Action: \"{1}\".", "Execute", EntityAction.Remove);
+                                    log.Debug("{0}. Running RaiseJobChanged... Action: \"{1}\".", "Execute", EntityAction.Deleted);
                                     try
                                     {
-                                        contextHandler.RaiseJobChange(jobInfo, jobInfo, EntityAction.Remove);
+                                        contextHandler.RaiseJobChange(jobInfo, jobInfo, EntityAction.Deleted);
                                     }
                                     catch (Exception exception)
                                     {
                                         log.Error(exception, "{0}. Error on RaiseJobChanged invocation.", "Execute");
                                     }
 
-                                    log.Debug("{0}. Running RaiseJobScheduleChanged... Action: \"{1}\".", "Execute", EntityAction.Remove);
+                                    log.Debug("{0}. Running RaiseJobScheduleChanged... Action: \"{1}\".", "Execute", EntityAction.Deleted);
                                     try
                                     {
-                                        contextHandler.RaiseJobScheduleChanged(jobInfo, EntityAction.Remove);
+                                        contextHandler.RaiseJobScheduleChanged(jobInfo, EntityAction.Deleted);
                                     }
                                     catch (Exception exception)
                                     {
@@ -134,7 +134,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                                     {
                                         log.Debug("{0}. Performing the scheduled job... JobId: \"{1}\".", "Execute", jobInfo.Id);
 
-                                        AppLauncher.RunJob(contextHandler.ServiceContext as ServiceContext, jobId, RunMode.Backup, dbBackupType);
+                                        AppLauncher.RunJob(contextHandler.ServiceContext as ServiceContext, jobId, RunMode.Schedule, dbBackupType);
 
                                         log.Debug("{0}. The scheduled job has been performed. JobId: \"{1}\".", "Execute", jobInfo.Id);
                                     }
@@ -158,7 +158,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                                     // schedule was removed, but the backup does not run.
                                     try
                                     {
-                                        contextHandler.RaiseJobScheduleChanged(jobInfo, EntityAction.Remove);
+                                        contextHandler.RaiseJobScheduleChanged(jobInfo, EntityAction.Deleted);
                                     }
                                     catch (Exception exception)
                                     {

@@ -115,7 +115,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                     JobScheduleEntry<ScheduleInfo> scheduleEntry;
                     // A job that is deleted, or no longer scheduled, leaves scheduleEntry null,
                     // and the trace below then reports an empty next-execution point.
-                    if (e.Entity.IsScheduled && e.Action != EntityAction.Delete)
+                    if (e.Entity.IsScheduled && e.Action != EntityAction.Deleted)
                     {
                         using (ContextDatabaseHandler contextDatabaseHandler = new ContextDatabaseHandler(ContextHandler))
                         {
