@@ -219,7 +219,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
     /// </summary>
     private void Handler_NeedMaintenanse(object sender, global::Net.Tortevik.DorneDex.Context.Context.Data.NeedMaitenanseEventArgs e)
     {
-      if (e.AppDbType == global::Net.Tortevik.DorneDex.Context.Context.Data.AppDbType.MonitoringApp)
+      if (e.AppDbType == global::Net.Tortevik.DorneDex.Context.Context.Data.AppDbType.Routines)
       {
         _serviceContext.ServiceStates.MaintanenseState.EditState(state =>
         {
