@@ -175,7 +175,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 		{
 		}
 		
-		public void CloseAllProcesses(ProcessCloseCode code, ProcessType[] processTypes)
+		public void CloseAllProcesses(ProcessCloseCode code, params ProcessType[] processTypes)
 		{
 			var log = Log;
 			log.Debug( "{0}. Begin. Code: \"{1}\".", nameof(CloseAllProcesses), code );

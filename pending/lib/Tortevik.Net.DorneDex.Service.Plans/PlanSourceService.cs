@@ -9,7 +9,8 @@ namespace Tortevik.Net.DorneDex.Service.Plans
     /// <summary>
     /// The agent's plan (monitoring allowed, connection check interval), kept in the settings
     /// database's Plan table. PlanInfo is read from there on first use; with no stored plan it is
-    /// the empty plan (no monitoring, no check). PlanUpdated tells the monitoring services.
+    /// the empty plan (no monitoring, no check). PlanUpdated tells the monitoring services; setting PlanInfo only replaces
+    /// the plan in force (the caller stores it).
     /// </summary>
     public class PlanSourceService
     {
@@ -39,6 +40,7 @@ namespace Tortevik.Net.DorneDex.Service.Plans
                 }
                 return _planInfo;
             }
+            set { _planInfo = value; }
         }
 
         /// <summary>
