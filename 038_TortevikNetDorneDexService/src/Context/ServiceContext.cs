@@ -264,8 +264,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
                     if (result != null)
                     {
                         result.WriteErrorToEventLog(
-                            id: 1,
-                            messageDefault: Strings.Ws_ClientInfoUpdateError);
+                            eventId: 1,
+                            text: Strings.Ws_ClientInfoUpdateError);
                     }
                     else
                     {
@@ -273,8 +273,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
                         if (exception != null)
                         {
                             exception.WriteErrorToEventLog(
-                                id: 1,
-                                messageDefault: Strings.Ws_ClientInfoUpdateError,
+                                eventId: 1,
+                                text: Strings.Ws_ClientInfoUpdateError,
                                 exceptionInfo: new ExceptionInfo("APP", 8004, 7));
                         }
                     }
@@ -399,8 +399,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
                                     try
                                     {
                                         exceptions.WriteErrorToEventLog(
-                                            id: 1,
-                                            messageDefault: Strings.Ws_ProcessCleanupError,
+                                            eventId: 1,
+                                            text: Strings.Ws_ProcessCleanupError,
                                             exceptionInfo: new ExceptionInfo(
                                                 source: "SRV",
                                                 id: 8001,
@@ -1387,8 +1387,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
                             {
                                 new SystemEventLog(true)
                                     .WriteWarning(
-                                        id: 2006,
-                                        messageDefault: Strings.Ws_ForceUpdate,
+                                        eventId: 2006,
+                                        message: Strings.Ws_ForceUpdate,
                                         parameters: null);
                             }
                             _isCheckingForInstall = false;
@@ -1419,8 +1419,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
 
                         var eventLog = new SystemEventLog(true);
                         eventLog.WriteWarning(
-                            id: 2005,
-                            messageDefault:string.Format(Strings.Ws_UpdateStatusWarning2, updaterStep, 2),
+                            eventId: 2005,
+                            message:string.Format(Strings.Ws_UpdateStatusWarning2, updaterStep, 2),
                             parameters: null
                             );
 
@@ -1538,9 +1538,9 @@ namespace Tortevik.Net.DorneDex.Service.Context
                         IsVisibleOnDashboard = true
                     }
                         .WriteError(
-                            id: 2005,
-                            messageDefault: "Failed to download and install update." + Environment.NewLine + exception.Message,
-                            stacktrace: exception.StackTrace,
+                            eventId: 2005,
+                            message: "Failed to download and install update." + Environment.NewLine + exception.Message,
+                            stackTrace: exception.StackTrace,
                             parameters: null
                             );
 
@@ -2039,9 +2039,9 @@ namespace Tortevik.Net.DorneDex.Service.Context
             {
                 var systemEventLog = new SystemEventLog(true);
                 systemEventLog.WriteError(
-                    id: 1,
-                    messageDefault: e.ErrorTitle + ": " + e.ErrorMessage,
-                    stacktrace: null,
+                    eventId: 1,
+                    message: e.ErrorTitle + ": " + e.ErrorMessage,
+                    stackTrace: null,
                     parameters: null
                     );
             }
@@ -2073,8 +2073,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
             {
                 var log = new SystemEventLog(true);
                 log.WriteInformation(
-                    id: 2002,
-                    messageDefault: Strings.Ws_UpdateReadyToInstallMessage,
+                    eventId: 2002,
+                    message: Strings.Ws_UpdateReadyToInstallMessage,
                     parameters: null);
 
                 var updater = sender as AutomaticUpdaterBackend;
@@ -2161,8 +2161,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
                                         if (message != lastMessage)
                                         {
                                             log.WriteWarning(
-                                                id: 2005,
-                                                messageDefault: message,
+                                                eventId: 2005,
+                                                message: message,
                                                 parameters: null);
                                             lastMessage = message;
                                         }
@@ -2176,8 +2176,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
                                     if (message != lastMessage)
                                     {
                                         exception.WriteErrorToEventLog(
-                                            id: 1,
-                                            messageDefault: Strings.Ws_ClientUpdateError,
+                                            eventId: 1,
+                                            text: Strings.Ws_ClientUpdateError,
                                             exceptionInfo: new ExceptionInfo("APP", 8005, 8));
                                         lastMessage = message;
                                     }
@@ -2216,8 +2216,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
                 else
                 {
                     log.WriteWarning(
-                        id: 2005,
-                        messageDefault: string.Format(Strings.Ws_UpdateStatusWarning2, updaterStep, 3),
+                        eventId: 2005,
+                        message: string.Format(Strings.Ws_UpdateStatusWarning2, updaterStep, 3),
                         parameters: null);
                 }
             }
@@ -2261,8 +2261,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
             logger.Debug("{0}. Begin. Args: \"{1}\".", nameof(UpdaterOnBeforeDownloading), e);
 
             new SystemEventLog(true).WriteInformation(
-                id: 2001,
-                messageDefault: Strings.Ws_UpdateDownloadingMessage,
+                eventId: 2001,
+                message: Strings.Ws_UpdateDownloadingMessage,
                 parameters: null
                 );
 
@@ -2275,9 +2275,9 @@ namespace Tortevik.Net.DorneDex.Service.Context
             logger.Debug("{0}. Begin. ErrorTitle: \"{1}\"; ErrorMessage: \"{2}\".", nameof(UpdaterOnDownloadingFailed), e.ErrorTitle, e.ErrorMessage);
             var systemEventLog = new SystemEventLog(true);
             systemEventLog.WriteError(
-                id: 1,
-                messageDefault:e.ErrorTitle + ": " + e.ErrorMessage,
-                stacktrace: null,
+                eventId: 1,
+                message:e.ErrorTitle + ": " + e.ErrorMessage,
+                stackTrace: null,
                 parameters: null
                 );
             UpdateSettings = null;
@@ -2290,8 +2290,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
             logger.Debug("{0}. Begin. Args: \"{1}\".", nameof(UpdaterOnBeforeInstalling), e);
 
             new SystemEventLog(true).WriteInformation(
-                id: 2003,
-                messageDefault: Strings.Ws_UpdateInstallingMessage,
+                eventId: 2003,
+                message: Strings.Ws_UpdateInstallingMessage,
                 parameters: null
                 );
 
@@ -2304,9 +2304,9 @@ namespace Tortevik.Net.DorneDex.Service.Context
             logger.Debug("{0}. Begin. ErrorTitle: \"{1}\"; ErrorMessage: \"{2}\".", nameof(UpdaterOnExtractingFailed), e.ErrorTitle, e.ErrorMessage);
             var systemEventLog = new SystemEventLog(true);
             systemEventLog.WriteError(
-                id: 1,
-                messageDefault: e.ErrorTitle + ": " + e.ErrorMessage,
-                stacktrace: null,
+                eventId: 1,
+                message: e.ErrorTitle + ": " + e.ErrorMessage,
+                stackTrace: null,
                 parameters: null
                 );
             UpdateSettings = null;
@@ -2319,8 +2319,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
             logger.Debug("{0}. Begin. Version: \"{1}\".", nameof(UpdaterOnUpdateSuccessful), e.Version);
 
             new SystemEventLog(true).WriteInformation(
-                id: 2004,
-                messageDefault: string.Format(Strings.Ws_UpdateSuccessfulMessage, e.Version),
+                eventId: 2004,
+                message: string.Format(Strings.Ws_UpdateSuccessfulMessage, e.Version),
                 parameters: null
                 );
 
@@ -2334,9 +2334,9 @@ namespace Tortevik.Net.DorneDex.Service.Context
             logger.Debug("{0}. Begin. ErrorTitle: \"{1}\"; ErrorMessage: \"{2}\".", nameof(UpdaterOnUpdateFailed), e.ErrorTitle, e.ErrorMessage);
             var systemEventLog = new SystemEventLog(true);
             systemEventLog.WriteError(
-                id: 1,
-                messageDefault:e.ErrorTitle + ": " + e.ErrorMessage,
-                stacktrace: null,
+                eventId: 1,
+                message:e.ErrorTitle + ": " + e.ErrorMessage,
+                stackTrace: null,
                 parameters: null
                 );
             logger.Debug("{0}. Return.", nameof(UpdaterOnUpdateFailed));
@@ -2400,8 +2400,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
             {
                 logger.Error(ex, "{0}. Error occurred.", nameof(CanBeUpdated));
                 ex.WriteErrorToEventLog(
-                    id: 1,
-                    messageDefault: Strings.Ws_UpdateServiceCheckError,
+                    eventId: 1,
+                    text: Strings.Ws_UpdateServiceCheckError,
                     exceptionInfo: new ExceptionInfo("APP", 8005, 9));
                 result.IsSuccess = false;
                 result.Error = ex;
@@ -2470,8 +2470,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
                     if (t.Exception != null)
                     {
                         log.Error(t.Exception, nameof(UpdateContextDatabaseProcessVersion));
-                        t.Exception.WriteErrorToEventLog(id: 1,
-                            messageDefault: string.Format(Strings.Ws_LocalDatabaseUpdateError2, "context",
+                        t.Exception.WriteErrorToEventLog(eventId: 1,
+                            text: string.Format(Strings.Ws_LocalDatabaseUpdateError2, "context",
                                 updatingVersion),
                             exceptionInfo: ExceptionInfo.GetEmpty());
                     }

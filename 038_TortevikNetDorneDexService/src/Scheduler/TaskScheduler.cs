@@ -161,7 +161,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                 catch (Exception ex)
                 {
                     log.Error(ex, "OnJobScheduleChanged");
-                    ex.WriteErrorToEventLog(EventLogEntryType.Error, Strings.Ws_ScheduleLoadError, new ExceptionInfo("SCH", 5002, EventLogEventId.SchService));
+                    ex.WriteErrorToEventLog(1, Strings.Ws_ScheduleLoadError, new ExceptionInfo("SCH", 5002, EventLogEventId.SchService));
                 }
             }
             else
@@ -224,7 +224,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
             catch (Exception ex)
             {
                 log.Error(ex, "Start");
-                ex.WriteErrorToEventLog(EventLogEntryType.Error, Strings.Ws_ScheduleStartError, new ExceptionInfo("SCH", 5003, EventLogEventId.SchServiceStart));
+                ex.WriteErrorToEventLog(1, Strings.Ws_ScheduleStartError, new ExceptionInfo("SCH", 5003, EventLogEventId.SchServiceStart));
             }
             log.Debug("{0}. Return.", "Start");
         }
@@ -252,7 +252,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
             catch (Exception ex)
             {
                 log.Error(ex, "Stop");
-                ex.WriteErrorToEventLog(EventLogEntryType.Error, Strings.Ws_ScheduleStopError, new ExceptionInfo("SCH", 5003, EventLogEventId.SchServiceStop));
+                ex.WriteErrorToEventLog(1, Strings.Ws_ScheduleStopError, new ExceptionInfo("SCH", 5003, EventLogEventId.SchServiceStop));
             }
             log.Debug("{0}. Return.", "Stop");
         }
@@ -365,7 +365,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
             catch (Exception ex)
             {
                 log.Error(ex, "ConfigureUploadStatisticService");
-                ex.WriteErrorToEventLog(EventLogEntryType.Error, Strings.Ws_ScheduleStartError, new ExceptionInfo("SCH", 5003, EventLogEventId.ServiceLogConfigUpdateSchedule));
+                ex.WriteErrorToEventLog(1, Strings.Ws_ScheduleStartError, new ExceptionInfo("SCH", 5003, EventLogEventId.ServiceLogConfigUpdateSchedule));
             }
             log.Debug("{0}. Return.", "ConfigureUploadStatisticService");
         }
