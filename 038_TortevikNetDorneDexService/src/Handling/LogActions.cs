@@ -5,6 +5,7 @@ using Net.Tortevik.DorneDex.Messages.Core;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
 using Net.Tortevik.DorneDex.Messages.Data.Log;
 using Net.Tortevik.DorneDex.Log.Utils;
+using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.DynamicLog;
 using Net.Tortevik.DorneDex.Log;
 
