@@ -11,6 +11,9 @@ namespace Net.Tortevik.PRINORA.Defs.Def
 
 		Agent = 1,
 
-		SqlBackupAndFtp = 2
+		SqlBackupAndFtp = 2,
+
+		/// <summary>DorneDex Plus: its jobs also keep a metadata index on each destination (017 DestinationHandler).</summary>
+		DorneDexPlus = 3
 	}
 }

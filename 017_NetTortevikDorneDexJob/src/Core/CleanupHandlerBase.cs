@@ -10,6 +10,8 @@ namespace Net.Tortevik.DorneDex.Job.Core
   using Net.Tortevik.DorneDex.Defs.Messages;
   using Net.Tortevik.DorneDex.Destination.Core;
   using Net.Tortevik.DorneDex.Job.Business.Interface;
+  using Net.Tortevik.DorneDex.Job.Business.Common;
+  using Net.Tortevik.DorneDex.Tools;
   using Net.Tortevik.DorneDex.Log.Core;
   using Net.Tortevik.DorneDex.Log.Utils;
 
@@ -174,7 +176,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
               // Prefix match, e.g. name "Sales" gives "Sales*.*", which also matches files of
               // objects whose names start with "Sales".
               var filter = string.Format("{0}*.*", fileNameWithoutExtension);
-              var files = fileHandler.Search(dfi, filter, DestinationItemType.Files).OfType<IDestinationFileInfo>().ToArray();
+              var files = fileHandler.Search(dfi, filter, DestinationItemType.File).OfType<IDestinationFileInfo>().ToArray();
               IBackupFileInfo[] selectedFiles;
               switch (obj.ItemType)
               {

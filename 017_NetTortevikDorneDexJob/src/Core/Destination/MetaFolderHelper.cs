@@ -58,7 +58,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Destination {
                         // Only subscription and last-chain files are kept, so every cached entry
                         // has an object name.
                         metaFiles = destination.FileHandler
-                            .Search( metaFolder, "*", DestinationItemType.Files )
+                            .Search( metaFolder, "*", DestinationItemType.File )
                             .Select( p => MetaFileNamesHelper.GetMetaFileInfo( p.Name ) )
                             .Where(p => p.MetaFileType != MetaFileType.Unknown)
                             .ToList();

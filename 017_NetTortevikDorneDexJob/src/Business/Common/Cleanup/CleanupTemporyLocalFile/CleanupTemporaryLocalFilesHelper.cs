@@ -111,7 +111,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
 		{
 			foreach (var file in files)
 			{
-				if (file.FileType == LocalBackupFileType.Folder)
+				if (file.FileType == LocalBackupFileType.TemporaryFolder)
 				{
 					DeleteFolder(file.FilePath);
 				}
