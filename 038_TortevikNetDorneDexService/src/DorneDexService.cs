@@ -33,8 +33,8 @@ using Net.Tortevik.DorneDex.Tools.Encryption;
 using Net.Tortevik.DorneDex.Tools.Security;
 using Net.Tortevik.DorneDex.Tools.Task;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
-using Net.Tortevik.DorneDex.WS.Client;
 using NLog;
+using Logger = NLog.Logger;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Data;
 using Tortevik.Net.DorneDex.Service.PRINORA.Logging;
@@ -933,7 +933,7 @@ namespace Tortevik.Net.DorneDex.Service
         /// Resolved on every access, which lets the static handlers log without holding an
         /// instance.
         /// </summary>
-        private static Logger Log => LogManager.GetCurrentClassLogger();
+        private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
         #region Component Designer generated code
 

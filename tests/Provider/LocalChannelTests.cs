@@ -8,6 +8,7 @@ using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Log.Core;
 using Xunit;
 using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using LocalChannels = Net.Tortevik.DorneDex.Context.Communication.LocalChannels;
 
 namespace Tests.Provider
 {

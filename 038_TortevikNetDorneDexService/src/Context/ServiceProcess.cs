@@ -10,6 +10,7 @@ using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Process;
 using Net.Tortevik.DorneDex.Log.Core;
 using NLog;
+using Logger = NLog.Logger;
 
 namespace Tortevik.Net.DorneDex.Service.Context
 {
@@ -46,7 +47,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 		/// <summary>
 		/// Resolved on each access, so methods copy it into a local once.
 		/// </summary>
-		private static Logger Log => LogManager.GetCurrentClassLogger();
+		private static NLog.Logger Log => LogManager.GetCurrentClassLogger();
 
 		#endregion
 		
