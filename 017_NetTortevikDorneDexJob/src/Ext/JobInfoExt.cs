@@ -91,7 +91,7 @@ namespace Net.Tortevik.DorneDex.Job.Ext
             {
                 Configuration = serializer.Serialize<IJobDestinationInfo>(destinationInfo),
                 DestinationId = destinationId,
-                Ord = destinationInfo.Ord
+                Ord = (byte)destinationInfo.Ord
             };
             return dataInfo;
         }
