@@ -16,6 +16,9 @@ using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
 using BackupObjectType = Net.Tortevik.DorneDex.Log.Backup.BackupObjectType;
 using Logger = NLog.Logger;
+using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
+using ExceptionExt = Net.Tortevik.DorneDex.Tools.ExceptionExt;
+using BackupResult = Net.Tortevik.DorneDex.Job.Business.Common.BackupResult;
 
 namespace Net.Tortevik.DorneDex.Job.Core
 {
@@ -215,7 +218,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
                                     // Three attempts one second apart before falling back to the
                                     // alternate handler.
                                     fileList =
-                                        LocalChannels.CreateBackupLogConnection()
+                                        LocalChannels.CreateBackupLogChannelFactory()
                                         .UsingF(f => f.GetBackupsForCleanup(bcj), true, 3, 1000);
                                 }
                                 catch (Exception ex)
@@ -292,7 +295,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
                                             try
                                             {
                                                 destFolder = string.IsNullOrEmpty(objectInfo.Folder)
-                                                                ? handler.GetRootFolderInfo
+                                                                ? handler.GetRootFolderInfo()
                                                                 : handler.GetFolderByPath(objectInfo.Folder);
                                             }
                                             catch (Exception getFldEx)
@@ -459,7 +462,7 @@ namespace Net.Tortevik.DorneDex.Job.Core
 
                                             try
                                             {
-                                                LocalChannels.CreateBackupLogConnection()
+                                                LocalChannels.CreateBackupLogChannelFactory()
                                                 .UsingA(f => f.DeleteBackupFilesList(fileItems.ToArray()), true, 3, 1000);
                                             }
                                             catch (Exception deleteEx)
