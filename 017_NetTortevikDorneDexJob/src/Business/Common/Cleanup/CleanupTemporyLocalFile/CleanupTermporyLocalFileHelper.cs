@@ -48,7 +48,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
                     FileType = fileType,
                     FilePath = pathOfFile,
                     JobId = jobid
-                }), attempts: 3);
+                }), attemptsCount: 3);
             }
             catch (Exception exc)
             {
@@ -75,7 +75,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
             {
                 // Passing the job id with no backup id; per the parameter description, a null or
                 // empty job id selects the files of every job.
-                DeleteObjects(LocalChannels.CreateJobTraceChannelFactory().UsingF(x => x.LoadLocalBackupFiles(jobId, null), attempts: 3));
+                DeleteObjects(LocalChannels.CreateJobTraceChannelFactory().UsingF(x => x.LoadLocalBackupFiles(jobId, null), attemptsCount: 3));
             }
             catch (Exception exc)
             {
@@ -106,7 +106,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
             {
                 // Snapshot entries are folders and are removed recursively with their contents;
                 // every other type is treated as a single file.
-                if (data.FileType == LocalBackupFileType.FileSystemSnapshot)
+                if (data.FileType == LocalBackupFileType.TemporaryFolder)
                 {
                     DeleteFolder(data.FilePath);
                 }
@@ -127,7 +127,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
         {
             Log.Debug("{0}. PathToFile: \"{1}\"", nameof(UndoDeleteFile), pathToFile);
             // Only the registration is removed; the file or filter on disk is left untouched.
-            LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFile), attempts: 3);
+            LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFile), attemptsCount: 3);
             Log.Debug($"{nameof(UndoDeleteFile)}. Return");
 
         }
@@ -153,7 +153,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
 
                 // The registration is removed whether or not the file existed, so a path already
                 // gone from disk stops being reported by later cleanups.
-                LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFile), attempts: 3);
+                LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFile), attemptsCount: 3);
             }
             catch (Exception exc)
             {
@@ -161,7 +161,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
                 // removed below, so a file that cannot be deleted is dropped from tracking rather
                 // than retried on the next cleanup.
                 Log.Error(exc, nameof(DeleteObjects));
-                LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFile), attempts: 3);
+                LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFile), attemptsCount: 3);
             }
 
             Log.Debug("{0}. Return", nameof(DeleteFile));
@@ -188,14 +188,14 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
                     Log.Trace("{0}. The folder does not exist. Folder: \"{1}\"", nameof(DeleteFolder), pathToFolder);
                 }
 
-                LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFolder), attempts: 3);
+                LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFolder), attemptsCount: 3);
             }
             catch (Exception exc)
             {
                 // As with files, a failed folder delete still removes the registration, and the
                 // error is only logged, not rethrown.
                 Log.Error(exc, nameof(DeleteFolder));
-                LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFolder), attempts: 3);
+                LocalChannels.CreateJobTraceChannelFactory().UsingA(x => x.TraceDeleteLocalBackupFile(pathToFolder), attemptsCount: 3);
             }
 
             Log.Debug("{0}. Return", nameof(DeleteFolder));
@@ -206,7 +206,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
             Log.Debug("{0}. BackupId: \"{1}\"", nameof(CleanupTemporyFile), backupId);
             // Unlike the other overloads, a failure to load the list here propagates to the caller
             // unwrapped.
-            DeleteObjects(LocalChannels.CreateJobTraceChannelFactory().UsingF(x => x.LoadLocalBackupFiles(null, backupId), attempts: 3));
+            DeleteObjects(LocalChannels.CreateJobTraceChannelFactory().UsingF(x => x.LoadLocalBackupFiles(null, backupId), attemptsCount: 3));
             Log.Debug("{0}. Return", nameof(CleanupTemporyFile));
         }
 
@@ -217,7 +217,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalF
             {
                 // Null job and null backup select every registered file; errors are logged and
                 // swallowed so the caller is never interrupted.
-                DeleteObjects(LocalChannels.CreateJobTraceChannelFactory().UsingF(x => x.LoadLocalBackupFiles(null, null), attempts: 3));
+                DeleteObjects(LocalChannels.CreateJobTraceChannelFactory().UsingF(x => x.LoadLocalBackupFiles(null, null), attemptsCount: 3));
             }
             catch (Exception exc)
             {
