@@ -13,6 +13,7 @@ using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Core.Scripting.Ext;
 using NLog;
 using Logger = NLog.Logger;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Provider.Business;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
