@@ -79,7 +79,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common
 			// The output file is registered as a temporary object before anything writes it.
 			// BackupIdLocal must already have a value, or .Value throws.
 			CleanupTemporaryLocalFilesHelper.TraceTemporaryObject(Job.JobInfo.Id, runInfo.BackupIdLocal.Value,
-				LocalBackupFileType.ActiveFolderOutput, outputFileName);
+				LocalBackupFileType.BackupFile, outputFileName);
 
 			// The exception is captured here so the original is rethrown, rather than one wrapped
 			// by task.Result.
@@ -92,7 +92,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common
 					try
 					{
 						return connectionInfo.DatabaseOperations.BackupDatabase(Job.JobInfo, databaseName,
-							outputFileName, backupType.ObjectType, cts.Token);
+							outputFileName, (Net.Tortevik.DorneDex.Log.Backup.ObjectType)backupType.ObjectType, cts.Token);
 					}
 					catch (Exception e)
 					{
