@@ -52,7 +52,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             List<string> errorStrings = new List<string>();
             InvalidOperationException exception = null;
 
-            var productInfo = Net.Tortevik.DorneDex.Provider.Context.ProductInfo.ProductProvider.ProductInfo;
+            var productInfo = global::Net.Tortevik.DorneDex.Provider.Context.ProductInfo.ProductProvider.ProductInfo;
 
             using (FileStream stream = File.Open(pathToOutputFile, FileMode.CreateNew, FileAccess.Write, FileShare.None))
             using (var streamWriter = new StreamWriter(stream))

@@ -4,7 +4,7 @@ using Tortevik.NET.DorneDex.Job.MySql.Business;
 using Tortevik.NET.DorneDex.Job.MySql.Def;
 using Tortevik.NET.DorneDex.Job.MySql.impl;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
-using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export;
+using ExportOptions = Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export.ExportOptions;
 using Tortevik.SqlServerMeta.ServerFeature;
 using System;
 using System.Collections.Generic;
@@ -241,7 +241,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
                             }
                         }
 
-                        result = Net.Tortevik.DorneDex.Tools.Files.FileUtil.GetFileSHA512(destinationFilePath);
+                        result = global::Net.Tortevik.DorneDex.Tools.Files.FileUtil.GetFileSHA512(destinationFilePath);
                         connectionInfo.DatabaseHashItems[dbName] = result;
                     }
                     finally
@@ -543,7 +543,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             // ReplaceParamName
             //
 
-            if (options.SqlType == ExportOptions.SqlType.Replace && !ParamExists(extraCommandLineParams, ReplaceParamName))
+            if (options.SqlType == ExportOptions.SqlType.REPLACE && !ParamExists(extraCommandLineParams, ReplaceParamName))
             {
                 commandLineStringBuilder.AppendFormat(" {0}", ReplaceParamName);
             }
@@ -574,8 +574,8 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             // SQLCompatibility
             //
 
-            if (options.SQLCompatibility != ExportOptions.SqlCompatibility.DefaultCompatible &&
-                options.SQLCompatibility != ExportOptions.SqlCompatibility.SQLNone &&
+            if (options.SQLCompatibility != ExportOptions.SqlCompatibility.NONE &&
+                options.SQLCompatibility != ExportOptions.SqlCompatibility.NONE &&
                 !ParamEqExists(options.ExtraCommandLineParameters, CompatibleParamName))
             {
                 commandLineStringBuilder.AppendFormat(" {0}={1}", CompatibleParamName, options.SQLCompatibility);
@@ -1143,7 +1143,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             {
                 var fileName = Path.GetFileName(pathToDumpFile);
                 Log.Debug("{0}. Extracting value from the file name: \"{1}\".", nameof(GetDatabaseName), fileName);
-                var fileNameExtensions = ServerFeaturesFactory.GetServerFeatures(Tortevik.SqlServerMeta.ServerType.MySql).GetBackupFileExtensionPatterns().ToArray();
+                var fileNameExtensions = ServerFeaturesFactory.GetServerFeatures(Tortevik.SqlServerMeta.ServerType.MySqlServer).GetBackupFileExtensionPatterns().ToArray();
                 var backupFileNameHelper = new BackupFileNameHelper(fileNameExtensions);
                 // Falls back to the file name when no USE or routines line is found in the first
                 // 512 lines; if the helper cannot parse the name, the extension is stripped, so

@@ -14,7 +14,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             string fileName = dbName + fileSuffix + ".sql";
 
             string fileFullName = Path.Combine(WorkingFolders
-                .GetCommonBackupFolder(volumeName: null, logger: null), fileName);
+                .GetCommonBackupFolder(null), fileName);
 
             return fileFullName;
         }

@@ -27,7 +27,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
                 // The versioned comment runs only on servers of version 4.1.1 or later; setting
                 // SQL_LOG_BIN needs a privilege that managed cloud servers withhold.
                 mySqlCliConnectionHandler.ExecuteQueryUnformatted("/*!40101 SET SESSION SQL_LOG_BIN=0 */;", cancellationToken);
-                return MySqlCloudEnum.CommunityEdition;
+                return MySqlCloudEnum.General;
             }
             catch (Exception e)
             {
@@ -36,7 +36,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
                 if (e.Message?.Contains("ERROR 1227") == true)
                 {
                     Log.Debug(e, "{0}. Error while checking MySql cloud type. Returns Aurora cloud type.", nameof(GetMySqlCloud));
-                    return MySqlCloudEnum.AuroraRds;
+                    return MySqlCloudEnum.Aurora;
                 }
 
                 throw;

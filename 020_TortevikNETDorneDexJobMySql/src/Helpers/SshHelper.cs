@@ -5,13 +5,13 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
 {
     public static class SshHelper
     {
-        public static void OpenSshTunel(string host, string userName, string userPassword, uint sshPort, uint localMappedSshPort, uint localPort, out Ssh ssh, out SshTunnel sshTunnel)
+        public static void OpenSshTunel(string host, string userName, string userPassword, uint sshPort, uint localMappedSshPort, uint localPort, out Rebex.Net.Ssh ssh, out SshTunnel sshTunnel)
         {
             ssh = null;
             sshTunnel = null;
             try
             {
-                ssh = new Ssh();
+                ssh = new Rebex.Net.Ssh();
                 ssh.FingerprintCheck += (sender, args) => { args.Accept = true; };
 
                 ssh.Connect(host, (int)sshPort);

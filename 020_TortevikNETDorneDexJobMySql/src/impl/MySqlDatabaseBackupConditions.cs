@@ -51,7 +51,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl
             out Exception exception)
 		{
 			exception = null;
-			return ObjectBackupAction.None;
+			return ObjectBackupAction.Backup;
 		}
 	}
 }

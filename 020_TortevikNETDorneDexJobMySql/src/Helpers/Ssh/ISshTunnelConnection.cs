@@ -2,7 +2,7 @@ using System;
 
 namespace Tortevik.NET.DorneDex.Job.MySql.Helpers.Ssh
 {
-    public interface ISshTunnelConnection : IDisposable
+    public interface ISshTunnelConnection : ISshTunelConnection
     {
         string Key { get; }
         void CheckConflict(string remouteMappedHost, uint remouteMappedPort, string userName);

@@ -117,7 +117,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers.Ssh
     private void OpenTunnel()
     {
       Log.Debug("{0}. Open tunnel: \"{1}\"", "OpenTunnel", ToString());
-      SshHelper.OpenSshTunel(_remoteMappedHost, _remoteHost, _userName, _password, _sshPort, _remoteMappedPort,
+      SshHelper.OpenSshTunelByRebex(_remoteMappedHost, _remoteHost, _userName, _password, _sshPort, _remoteMappedPort,
                              _localMappedPort, out _ssh, out _sshTunnel);
       Log.Debug("{0}. Return", "OpenTunnel");
     }

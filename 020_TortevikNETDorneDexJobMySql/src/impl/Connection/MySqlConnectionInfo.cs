@@ -5,7 +5,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using NLog;
 using Net.Tortevik.BackupCore.XSerialization;
-using Net.Tortevik.DorneDex.Defs.Communication;
+using global::Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Job.Annotations;
 using Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
@@ -56,8 +56,8 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
         private ushort          _sshMappedPort;
         private string          _sshUsername;
         private string          _sshPassword;
-        private Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod? _sshAuthenticationMethod;
-        private const Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod DefaultSshAuthenticationMethod = Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod.ByPassword;
+        private global::Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod? _sshAuthenticationMethod;
+        private const global::Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod DefaultSshAuthenticationMethod = global::Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod.ByPassword;
         private string          _sshPrivateKey;
 
         #endregion
@@ -169,7 +169,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
         /// already created is disposed and the exception is rethrown; on success the returned
         /// connection holds both the handler and the tunnel.
         /// </summary>
-        public PrinoraMySqlConnection OpenMySqlConnection(string dbName = "mysql", bool passwordInEnv = false) {
+        public PrinoraMySqlConnection OpenMySqlConnection(string dbName = "mysql", bool passwordInEnv = false, bool openSshIfNeeded = true) {
             var log = Log;
             log.Debug("{0}. Begin. ServerHost: \"{1}\"; ServerPort: \"{2}\"; Username: \"{3}\".", nameof(OpenMySqlConnection),
                 ServerHost, ServerPort, Username);
@@ -177,7 +177,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
             MySqlCliConnectionHandler mySql = null;
             ISshTunnelConnection ssh = null;
             try {
-                if (UseSsh) {
+                if (UseSsh && openSshIfNeeded) {
                     SshTunnelSettings sshTunnelSettings = new SshTunnelSettings() {
                         SshHost = SshHost,
                         SshPort = SshPort,
@@ -185,7 +185,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
                         AuthenticationMethod = SshAuthenticationMethod,
                         LocalMappedPort = SshMappedPort,
                         Password = SecureStringTools.ToSecureString(SshPassword),
-                        PrivateKey = Net.Tortevik.DorneDex.Network.SSH.Key.SshKeyTools.ToByteArray(SshPrivateKey),
+                        PrivateKey = global::Net.Tortevik.DorneDex.Network.SSH.Key.SshKeyTools.ToByteArray(SshPrivateKey),
                         RemoteHostName = StringTools.ReplaceBlockComment(ServerHost),
                         RemoteMappedPort = ServerPort
                     };
@@ -207,7 +207,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
 
         public string GetDefaultBackupFolder()
         {
-            return WorkingFolders.GetCommonBackupFolder();
+            return WorkingFolders.GetCommonBackupFolder(null);
         }
 
         public string GetBackupFolder(string subFolder)
@@ -235,7 +235,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
 
         public ServerType GetServerType()
         {
-            return ServerType.MySql;
+            return ServerType.MySqlServer;
 
         }
 
@@ -410,7 +410,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
         }
 
         [XmlAttribute("SshAuthenticationMethod"), XmlDefaultValue(DefaultSshAuthenticationMethod)]
-        public Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod SshAuthenticationMethod
+        public global::Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod SshAuthenticationMethod
         {
             // A stored value of null reads as ByPassword, and XmlDefaultValue means that value is
             // omitted when serialized.

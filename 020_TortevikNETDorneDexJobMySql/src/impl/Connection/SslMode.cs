@@ -1,13 +1,10 @@
 #nullable enable
 
 using JetBrains.Annotations;
-using Net.Tortevik.Client.Common.Utils;
 using Tortevik.NET.DorneDex.Job.MySql.Business;
 using Tortevik.NET.DorneDex.Job.MySql.Helpers;
 using Tortevik.NET.DorneDex.Job.MySql.impl;
-using Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Credential;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper;
-using DorneDex.Client.Resources;
 
 namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
 {

@@ -81,23 +81,23 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Operations
             log.Debug("{0}. BinLogData: \"{1}\".", nameof(BackupInc), binLogData);
 
             var lastBackupObjectResult = GetLastBackupObjectResultInfo(jobInfo.Id, binLogObjectName, jobInfo.DatabaseBackupInfo.GetDatabasesForBackup()) 
-                ?? throw new JobException(string.Format(Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Job_BinLogNotSelectedError1, 1), false);
+                ?? throw new JobException(string.Format(global::Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Job_BinLogNotSelectedError1, 1), false);
         
             if (lastBackupObjectResult.LastBinLog==null)
             {
-                throw new JobException(string.Format(Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Job_BinLogNotSelectedError1,2), false);
+                throw new JobException(string.Format(global::Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Job_BinLogNotSelectedError1,2), false);
             }
             // Lists the server's logs starting from the last log already covered by a backup. Each
             // error code passed to the message (1 to 4) marks which step found no log to take.
             var binLogs= BinLogData
-                .EnumerateBinLogs(binLogData,lastBackupObjectResult.LastBinLog)
+                .EnumerateBinLogs(binLogData,lastBackupObjectResult.LastBinLog, null)
                 .ToArray();
 
             // Both checks are needed. One log only means the active log, which is skipped below,
             // so there is nothing to copy.
             if (!binLogs.Any())
             {
-                throw new JobException(string.Format(Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Job_BinLogNotSelectedError1,3), false);
+                throw new JobException(string.Format(global::Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Job_BinLogNotSelectedError1,3), false);
             }
             var lastBinLog = binLogs.LastOrDefault();
 
@@ -109,7 +109,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Operations
 
             if (!takeBinLogs.Any())
             {
-                throw new JobException(string.Format(Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Job_BinLogNotSelectedError1,4), false);
+                throw new JobException(string.Format(global::Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Job_BinLogNotSelectedError1,4), false);
             }
 
             var binLogFileNames = takeBinLogs.Select(x => x.PathToFile).ToArray();
@@ -121,7 +121,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Operations
                 log.Debug("{0}. Take bin log files: \"{1}\".", nameof(BackupInc), string.Join(",", binLogFileNames.Select(x => Path.GetFileName(x as string))));
             }
             
-            var databaseBackupMediaInfo = new SqlDatabaseBackupMediaInfo(new DbSqlServerType(operations.DatabaseConnectionInfo.ServerType), binLogObjectName, databaseName, binLogFileNames, false, indexName: lastBinLog?.IndexName);
+            var databaseBackupMediaInfo = new SqlDatabaseBackupMediaInfo(new DbSqlServerType(operations.DatabaseConnectionInfo.ServerType), binLogObjectName, databaseName, binLogFileNames, false, null, null, lastBinLog?.IndexName);
 
             log.Debug("{0}. Return: \"{1}\".",nameof(BackupInc),databaseBackupMediaInfo);
 
@@ -135,7 +135,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Operations
             // precedence below.
             var lastSuccessBinLogFullResultInfo =
                 LocalChannels.CreateJobTraceChannelFactory().UsingF(x =>
-                        x.GetBackupObjectResults(jobId, Net.Tortevik.DorneDex.Log.Backup.ObjectType.Database))
+                        x.GetBackupObjectResults(jobId, global::Net.Tortevik.DorneDex.Log.Backup.ObjectType.DatabaseFullBackup))
                     .Where(x => x.IsSuccess && !string.IsNullOrEmpty(x.LastBinLog))
                     .Where(x => objectName == x.OriginalObjectName || objectsForBackup.Contains(x.OriginalObjectName))
                     .OrderBy(x => BinLogData.GetBinLogNumber(x.LastBinLog)).FirstOrDefault();
@@ -152,7 +152,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Operations
             
             var lastSuccessBinLogIncResultInfo=  LocalChannels.CreateJobTraceChannelFactory().UsingF(x=>
 
-                    x.GetBackupObjectResult(jobId,Net.Tortevik.DorneDex.Log.Backup.ObjectType.DatabaseIncremental, objectName,
+                    x.GetBackupObjectResult(jobId,global::Net.Tortevik.DorneDex.Log.Backup.ObjectType.DatabaseIncBackup, objectName,
                         'i'));
             if (lastSuccessBinLogIncResultInfo!=null)
             {
@@ -186,7 +186,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Operations
             log.Debug("{0}. The database schema hash loaded. DatabaseName: \"{1}\"; Hash: \"{2}\".", nameof(CheckDatabaseSchemaHash), databaseName, newDatabaseSchemaHash);
 
             var priorDatabaseSchemaHash= LocalChannels.CreateJobTraceChannelFactory().UsingF(x=>
-                    x.GetBackupObjectResult(jobInfo.Id,ObjectType.Database,databaseName, 'f'))?.DatabaseHash;
+                    x.GetBackupObjectResult(jobInfo.Id,ObjectType.DatabaseFullBackup,databaseName, 'f'))?.DatabaseHash;
             
 
             log.Debug("{0}. Comparing the current database schema hash with the prior database schema hash. DatabaseName: \"{1}\"; Hash: \"{2}\".", nameof(CheckDatabaseSchemaHash), databaseName, priorDatabaseSchemaHash);
