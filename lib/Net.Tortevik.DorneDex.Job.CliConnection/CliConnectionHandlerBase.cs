@@ -100,7 +100,14 @@ namespace Net.Tortevik.DorneDex.Job.CliConnection
 
 		private List<string[]> Query(string query, CancellationToken cancellationToken)
 		{
-			return ParseHtmlTable(ExecuteQueryHtml(query, cancellationToken));
+			var output = ExecuteQueryHtml(query, cancellationToken);
+			// A client that printed something but no table answered with messages only.
+			if (!string.IsNullOrWhiteSpace(output) && output.IndexOf("<table", StringComparison.OrdinalIgnoreCase) < 0)
+			{
+				throw new Exceptions.CliConnectionEmptyResponseError(output.Trim());
+			}
+
+			return ParseHtmlTable(output);
 		}
 
 		/// <summary>

@@ -94,6 +94,15 @@ namespace Net.Tortevik.DorneDex.Tools.Files
 		}
 
 		/// <summary>
+		/// Gives folder <paramref name="target"/> the access rules of folder
+		/// <paramref name="source"/> (Windows only).
+		/// </summary>
+		public static void InheritPermissionsAsCopy(DirectoryInfo target, DirectoryInfo source)
+		{
+			InheritPermissionsAsCopy(target.FullName, source.FullName);
+		}
+
+		/// <summary>
 		/// The SHA-512 of the file, as lowercase hex.
 		/// </summary>
 		public static string GetFileSHA512(string path)

@@ -2368,6 +2368,12 @@ namespace Net.Tortevik.DorneDex.Client.Resources.Data {
             }
         }
         
+        public static string PostgreSql_WalSummarizationDisabledError {
+            get {
+                return ResourceManager.GetString("PostgreSql_WalSummarizationDisabledError", resourceCulture);
+            }
+        }
+        
         public static string Ws_PlinkError {
             get {
                 return ResourceManager.GetString("Ws_PlinkError", resourceCulture);

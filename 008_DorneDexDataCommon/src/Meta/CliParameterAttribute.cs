@@ -229,8 +229,87 @@ public class CliParameterAttribute : Attribute
     private static extern IntPtr CommandLineToArgvW(
        [MarshalAs(UnmanagedType.LPWStr)] string lpCmdLine, out int pNumArgs);
 
+    /// <summary>
+    /// Splits a command line as CommandLineToArgvW does: white space separates arguments unless
+    /// quoted; 2n backslashes before a quote give n and the quote delimits, 2n+1 give n and a
+    /// literal quote; other backslashes are literal.
+    /// </summary>
+    private static string[] SplitCommandLine(string commandLine)
+    {
+        var args = new System.Collections.Generic.List<string>();
+        var current = new StringBuilder();
+        var inQuotes = false;
+        var hasArgument = false;
+        var line = commandLine ?? string.Empty;
+        for (var i = 0; i < line.Length; i++)
+        {
+            var c = line[i];
+            if (c == '\\')
+            {
+                var start = i;
+                while (i < line.Length && line[i] == '\\')
+                {
+                    i++;
+                }
+
+                var count = i - start;
+                if (i < line.Length && line[i] == '"')
+                {
+                    current.Append('\\', count / 2);
+                    if (count % 2 == 1)
+                    {
+                        current.Append('"');
+                    }
+                    else
+                    {
+                        inQuotes = !inQuotes;
+                    }
+                }
+                else
+                {
+                    current.Append('\\', count);
+                    i--;
+                }
+
+                hasArgument = true;
+            }
+            else if (c == '"')
+            {
+                inQuotes = !inQuotes;
+                hasArgument = true;
+            }
+            else if (char.IsWhiteSpace(c) && !inQuotes)
+            {
+                if (hasArgument)
+                {
+                    args.Add(current.ToString());
+                    current.Clear();
+                    hasArgument = false;
+                }
+            }
+            else
+            {
+                current.Append(c);
+                hasArgument = true;
+            }
+        }
+
+        if (hasArgument)
+        {
+            args.Add(current.ToString());
+        }
+
+        return args.ToArray();
+    }
+
     private static string[] CommandLineToArgs(string commandLine)
     {
+        // shell32 is there on Windows only; elsewhere the same rules are applied here.
+        if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+        {
+            return SplitCommandLine(commandLine);
+        }
+
         // CommandLineToArgvW returns a single allocated block, so a single free afterwards
         // releases the pointer array and all of its strings.
         var argv = CommandLineToArgvW(commandLine, out var argc);

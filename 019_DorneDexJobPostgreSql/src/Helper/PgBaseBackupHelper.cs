@@ -1,4 +1,3 @@
-using Net.Tortevik.DorneDex.Defs.Data.Sql;
 using DorneDex.Job.PostgreSql.Impl;
 using DorneDex.Job.PostgreSql.Impl.Connection;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
@@ -11,7 +10,6 @@ using Net.Tortevik.DorneDex.Tools.Task;
 using System.Threading;
 using DorneDex.Job.PostgreSql.Impl.Helpers;
 using Net.Tortevik.DorneDex.Log.Backup;
-using Net.Tortevik.DorneDex.Defs.Management.Cleanup;
 
 namespace DorneDex.Job.PostgreSql.Helper;
 
@@ -68,12 +66,12 @@ internal class PgBaseBackupHelper
 
             // A single point is copied straight into the data directory, so anything other than
             // the Diff type is refused before the service is stopped.
-            if (restorePoint.ObjectType != ObjectType.Diff)
+            if (restorePoint.ObjectType != ObjectType.DatabaseFullBackup)
             {
-                throw new InvalidOperationException($"Invalid backup type: {restorePoint.ObjectType}. Expected: {ObjectType.Diff}.");
+                throw new InvalidOperationException($"Invalid backup type: {restorePoint.ObjectType}. Expected: {ObjectType.DatabaseFullBackup}.");
             }
 
-            RestoreByMovePreparedFiles(localConnection, restorePoint.BackupPath);
+            RestoreByMovePreparedFiles(localConnection, restorePoint.BackupFile.FullName);
         }
         else if (backups.Count() > 1)
         {
@@ -127,7 +125,7 @@ internal class PgBaseBackupHelper
         // Each path is wrapped in double quotes so folders containing spaces stay single
         // arguments; a path containing a quote character would still split.
         var arguments = $"--output=\"{tempCombineBackupDir}\" " +
-                        $"{string.Join(" ", backups.Select(b => $"\"{b.BackupPath}\""))}";
+                        $"{string.Join(" ", backups.Select(b => $"\"{b.BackupFile.FullName}\""))}";
 
         log.Debug("{0}. Command: \"{1}\"; Arguments: \"{2}\".", nameof(DBMSRestore), combineBackupCommand, arguments);
 
@@ -143,7 +141,7 @@ internal class PgBaseBackupHelper
         var log = Log;
         log.Debug("{0}. Begin.", nameof(GetPgDataPath));
 
-        using var connection = new PostgreSqlCliConnection(cliConnection, cliConnection.DefaultDatabaseName);
+        using var connection = new PostgreSqlCliConnection((PostgreSqlConnectionInfo)cliConnection, cliConnection.DefaultDatabaseName);
 
         // The first row is taken; an empty result throws from First rather than returning null.
         var result = new DirectoryInfo(connection.ExecuteQuery<string>("SHOW data_directory;", CancellationToken.None)

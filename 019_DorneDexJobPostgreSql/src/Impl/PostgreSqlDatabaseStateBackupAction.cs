@@ -2,6 +2,7 @@ namespace DorneDex.Job.PostgreSql.Impl
 {
     using System.Xml.Serialization;
     using Net.Tortevik.BackupCore.XSerialization;
+    using DatabaseStates = Tortevik.NET.DorneDex.Job.MySql.impl.DatabaseStates;
 
     /// <summary>
     /// Defines a database state backup action.

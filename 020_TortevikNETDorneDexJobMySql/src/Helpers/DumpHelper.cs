@@ -293,11 +293,52 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             Version result;
             if (!Version.TryParse(versionInfo.FileVersion, out result))
             {
-                result = null;
+                // A tool without version resources (as on Linux) says its version itself.
+                result = ParseMySqlDumpVersion(RunForVersion(pathToDumpExe));
             }
 
             Log.Debug("{0}. Return: \"{1}\".", nameof(GetMySqlDumpVersion), result);
             return result;
+        }
+
+        /// <summary>
+        /// The version in mysqldump's --version line: the server release after "Distrib" when it
+        /// names one ("mysqldump  Ver 10.19 Distrib 10.11.6-MariaDB, ..." gives 10.11.6), else the one
+        /// after "Ver" ("mysqldump  Ver 8.0.36 for Linux" gives 8.0.36); null when there is none.
+        /// </summary>
+        internal static Version ParseMySqlDumpVersion(string versionLine)
+        {
+            var match = Regex.Match(versionLine ?? string.Empty, @"Distrib\s+(\d+\.\d+(\.\d+)?)");
+            if (!match.Success)
+            {
+                match = Regex.Match(versionLine ?? string.Empty, @"Ver\s+(\d+\.\d+(\.\d+)?)");
+            }
+
+            return match.Success ? new Version(match.Groups[1].Value) : null;
+        }
+
+        private static string RunForVersion(string pathToDumpExe)
+        {
+            try
+            {
+                using (var process = Process.Start(new ProcessStartInfo(pathToDumpExe, "--version")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    CreateNoWindow = true
+                }))
+                {
+                    var output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    return output;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Warn(ex, "{0}. Failed to run the tool. Path: \"{1}\".", nameof(RunForVersion), pathToDumpExe);
+                return null;
+            }
         }
 
         private static string DoBackup(string pathToDumpExe,

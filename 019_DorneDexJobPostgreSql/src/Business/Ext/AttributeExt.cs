@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using EnumStringValueAttribute = DorneDex.Data.Common.Meta.StringValueAttribute;
 
 namespace DorneDex.Job.PostgreSql.Business.Ext {
     internal static class AttributeExt {

@@ -4,9 +4,7 @@ using System;
 using System.Linq;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Defs.Communication;
-using Net.Tortevik.DorneDex.Defs.Data.Sql;
 using Net.Tortevik.DorneDex.Defs.Messages;
-using Net.Tortevik.DorneDex.Defs.Sql;
 
 /// <summary>
 /// Выявляет известные ошибки PostgreSQL при выполнении инкрементального резервного копирования

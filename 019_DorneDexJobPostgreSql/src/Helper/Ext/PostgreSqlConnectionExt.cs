@@ -13,7 +13,7 @@ namespace DorneDex.Job.PostgreSql.Helper.Ext
 
             // PGPASSWORD is set only for this setter type; otherwise the tools are left to find
             // the password in the password file.
-            if (postgreConnection.PasswordSetterType == PostgreSqlPasswordSetterType.PgPassword)
+            if (postgreConnection.PasswordSetterType == Business.PasswordSetterType.Environment)
             {
                 // A null password is sent as empty, because a null value cannot be added to the
                 // process environment.

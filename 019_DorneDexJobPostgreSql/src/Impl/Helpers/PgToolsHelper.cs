@@ -6,6 +6,7 @@ using Net.Tortevik.DorneDex.Job.Business.Common;
 using NLog;
 using DorneDex.Job.PostgreSql.Business.Def;
 using DorneDex.Job.PostgreSql.Impl.Connection;
+using DorneDex.Job.PostgreSql.Helper.Ext;
 
 namespace DorneDex.Job.PostgreSql.Impl.Helpers
 {
@@ -82,6 +83,50 @@ namespace DorneDex.Job.PostgreSql.Impl.Helpers
             }
 
             return version;
+        }
+
+        /// <summary>
+        /// Runs a PostgreSQL tool with the connection's environment (password, SSL mode) and waits
+        /// for it; a cancelled token kills it. A non-zero exit code throws PgToolProcessException
+        /// with what the tool printed.
+        /// </summary>
+        internal static void ExecutePostgreSqlCommand(string command, string arguments, ILocalPostgreSqlConnectionInfo connectionInfo, System.Threading.CancellationToken cancellationToken)
+        {
+            var psi = new ProcessStartInfo(command, arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true,
+                RedirectStandardOutput = true,
+                CreateNoWindow = true
+            };
+            if (connectionInfo is PostgreSqlConnectionInfo postgreSqlConnectionInfo)
+            {
+                foreach (var variable in postgreSqlConnectionInfo.GetEnvironmentVariables())
+                {
+                    psi.EnvironmentVariables[variable.Key] = variable.Value;
+                }
+            }
+
+            var output = new System.Collections.Generic.List<string>();
+            var errors = new System.Collections.Generic.List<string>();
+            using (var process = new Process { StartInfo = psi })
+            {
+                process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
+                process.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (errors) errors.Add(e.Data); };
+                process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                using (cancellationToken.Register(() => { try { process.Kill(); } catch (InvalidOperationException) { } }))
+                {
+                    process.WaitForExit();
+                }
+
+                cancellationToken.ThrowIfCancellationRequested();
+                if (process.ExitCode != 0)
+                {
+                    throw new Helper.Exceptions.PgToolProcessException(process.ExitCode, output, errors);
+                }
+            }
         }
 
         private static Logger Log => LogManager.GetCurrentClassLogger();

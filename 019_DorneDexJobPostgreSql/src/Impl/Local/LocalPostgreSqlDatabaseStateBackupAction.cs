@@ -1,5 +1,6 @@
 using System.Xml.Serialization;
 using Net.Tortevik.BackupCore.XSerialization;
+using DatabaseStates = Tortevik.NET.DorneDex.Job.MySql.impl.DatabaseStates;
 
 namespace DorneDex.Job.PostgreSql.Impl.Local
 {

@@ -10,10 +10,7 @@ using Net.Tortevik.DorneDex.Job;
 using Net.Tortevik.DorneDex.Job.Business.Base;
 using Net.Tortevik.DorneDex.Job.Business.Common;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
-using Net.Tortevik.DorneDex.Job.Business.Interface.Backup;
 using Net.Tortevik.DorneDex.Job.Business.Interface.Restore;
-using Net.Tortevik.DorneDex.Job.Connection;
-using Net.Tortevik.DorneDex.Job.Logging;
 using Net.Tortevik.DorneDex.Log.Backup;
 using DorneDex.Job.PostgreSql.Business;
 using DorneDex.Job.PostgreSql.Business.Def;
@@ -325,7 +322,7 @@ namespace DorneDex.Job.PostgreSql.Impl.Operations
                 {
                     // Plain SQL dumps and archive-format dumps need different restore commands, so
                     // the format is read from the file first.
-                    case PgDumpFileFormat.plain:
+                    case PgDumpFileFormat.Plain:
                         connection.RestorePlain(targetDatabaseName, backup.FullName, cancellationToken);
                         break;
 

@@ -1,0 +1,41 @@
+using System;
+using System.ComponentModel;
+using System.Xml.Serialization;
+using Net.Tortevik.BackupCore.XSerialization;
+using Net.Tortevik.DorneDex.Job.Business.Common.Job;
+using Net.Tortevik.DorneDex.Job.Business.Interface;
+
+namespace DorneDex.Job.PostgreSql.Impl.Local
+{
+	/// <summary>
+	/// A local PostgreSQL job's backup conditions (kept in its settings): every database is backed
+	/// up whatever its state.
+	/// </summary>
+	public class LocalPostgreSqlDatabaseBackupConditions : IDatabaseBackupConditions, INotifyPropertyChanged
+	{
+		private LocalPostgreSqlDatabaseStateBackupAction _databaseStateBackupAction;
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		[XmlElement("DatabaseStateBackupAction")]
+		[XmlDataType(typeof(LocalPostgreSqlDatabaseStateBackupAction))]
+		public LocalPostgreSqlDatabaseStateBackupAction DatabaseStateBackupAction
+		{
+			get => _databaseStateBackupAction;
+			set
+			{
+				if (_databaseStateBackupAction != value)
+				{
+					_databaseStateBackupAction = value;
+					PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DatabaseStateBackupAction)));
+				}
+			}
+		}
+
+		public ObjectBackupAction CanBackup(IDatabaseConnectionInfo databaseConnection, IDbBackupType backupType, string database, out Exception exception)
+		{
+			exception = null;
+			return ObjectBackupAction.Backup;
+		}
+	}
+}

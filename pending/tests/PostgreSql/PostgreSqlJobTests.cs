@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+using DorneDex.Job.PostgreSql.Business;
+using DorneDex.Job.PostgreSql.Impl;
+using Net.Tortevik.DorneDex.Job.Business.Interface.Restore;
+using Net.Tortevik.DorneDex.Log.Backup;
+using Xunit;
+
+namespace Tests.PostgreSql
+{
+	/// <summary>
+	/// A PostgreSQL job's backup against a cluster of the test's own: the job settings
+	/// (PostgreSqlJobInfo) as the service holds them once it has loaded the job's connection, and
+	/// the dump its operations make with pg_dump (PostgreSqlJob itself stops at the service
+	/// channels' signature check, so the run goes through its operations).
+	/// </summary>
+	public class PostgreSqlJobTests : IClassFixture<PostgreSqlServer>
+	{
+		private readonly PostgreSqlServer _server;
+
+		public PostgreSqlJobTests(PostgreSqlServer server)
+		{
+			_server = server;
+		}
+
+		private PostgreSqlJobInfo NewJob(PgDumpFileFormat format, string password = PostgreSqlServer.Password)
+		{
+			var jobInfo = new PostgreSqlJobInfo();
+			var backupInfo = jobInfo.DatabaseBackupInfo;
+			backupInfo.ConnectionInfo = new PostgreSqlConnectionInfo
+			{
+				Server = "127.0.0.1",
+				Port = _server.Port,
+				Login = "postgres",
+				Password = password,
+				SslMode = SslMode.Disable,
+				JobCredentialsId = 1
+			};
+			((PostgreSqlBackupOptions)backupInfo.BackupOptions).FileFormat = format;
+			return jobInfo;
+		}
+
+		[PostgreSqlFact]
+		public void PostgreSqlJob_DumpsADatabase_AndTheDumpRestoresUnderAnotherName()
+		{
+			_server.Sql("CREATE DATABASE shop;");
+			_server.Sql("CREATE TABLE items (id int PRIMARY KEY, name text); INSERT INTO items VALUES (1, 'crème \"brûlée\"'), (2, 'tea');", "shop");
+			var jobInfo = NewJob(PgDumpFileFormat.Custom);
+			var operations = jobInfo.DatabaseBackupInfo.ConnectionInfo.DatabaseOperations;
+			var file = Path.Combine(Path.GetTempPath(), "dornedex-shop-" + System.Guid.NewGuid().ToString("N") + ".custom");
+			try
+			{
+				var media = operations.BackupDatabase(jobInfo, "shop", file, ObjectType.DatabaseFullBackup, CancellationToken.None);
+
+				Assert.Equal(file, media.BackupPath);
+				Assert.Equal("PGDMP", Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 5));
+
+				operations.RestoreDatabase("shop_copy", new Dictionary<FileInfo, ObjectType> { { new FileInfo(file), ObjectType.DatabaseFullBackup } },
+					new CommonRestoreOptions(), CancellationToken.None);
+				Assert.Equal("1|crème \"brûlée\"\n2|tea\n", _server.Sql("SELECT id, name FROM items ORDER BY id;", "shop_copy"));
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		[PostgreSqlFact]
+		public void PostgreSqlConnection_WithAWrongPassword_FailsWithTheServersError()
+		{
+			var operations = NewJob(PgDumpFileFormat.Plain, "wrong").DatabaseBackupInfo.ConnectionInfo.DatabaseOperations;
+
+			Assert.False(operations.TestConnection(out var exception));
+			Assert.Contains("password authentication failed", exception.Message);
+		}
+	}
+}
