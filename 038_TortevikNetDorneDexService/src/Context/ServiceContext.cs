@@ -65,7 +65,6 @@ using Tortevik.Net.DorneDex.Service.Trace;
 using Quartz.Impl.Matchers;
 using PRINORA.Channel.Contract.OperationContract;
 using wyDay.Controls;
-using AgentInfo = Net.Tortevik.DorneDex.Defs.Model.AgentInfo;
 using TaskScheduler = Tortevik.Net.DorneDex.Service.Scheduler.TaskScheduler;
 
 namespace Tortevik.Net.DorneDex.Service.Context
@@ -411,7 +410,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
                                 }, TaskContinuationOptions.OnlyOnFaulted);
 
                             Task.Delay(TimeSpan.FromSeconds(30))
-                                .ContinueWith(_ => BackupJobCollector.Collect(context: Handler, isStartup: true))
+                                .ContinueWith(_ => BackupJobCollector.Collect(handler: Handler, endJobs: true))
                                 .ContinueWith(t =>
                                 {
                                     Log.Error(t.Exception, "{0}. Job collector error.", nameof(Start));
