@@ -1,0 +1,116 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using Net.Tortevik.DorneDex.Defs.Communication;
+using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
+using Xunit;
+
+namespace Tests.MySql
+{
+	/// <summary>
+	/// A MySQL job's connection through an SSH tunnel: an sshd of the test's own on loopback (key
+	/// login for the user running the tests), forwarding the job's mapped port to the MariaDB server.
+	/// </summary>
+	public class MySqlSshTests : IClassFixture<MariaDbServer>, IDisposable
+	{
+		private readonly MariaDbServer _server;
+		private readonly string _root = Path.Combine(Path.GetTempPath(), "dornedex-sshd-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		private Process _sshd;
+
+		public MySqlSshTests(MariaDbServer server)
+		{
+			_server = server;
+		}
+
+		private ushort StartSshd()
+		{
+			Directory.CreateDirectory(_root);
+			Directory.CreateDirectory("/run/sshd");
+			Run("ssh-keygen", $"-q -t ed25519 -N \"\" -f {_root}/host_key");
+			Run("ssh-keygen", $"-q -t rsa -b 2048 -m PEM -N \"\" -f {_root}/id");
+			File.Copy($"{_root}/id.pub", $"{_root}/authorized_keys");
+			var port = MariaDbServer.FreePort();
+			File.WriteAllText($"{_root}/config", $"Port {port}\nListenAddress 127.0.0.1\nHostKey {_root}/host_key\nPidFile {_root}/pid\n" +
+				$"AuthorizedKeysFile {_root}/authorized_keys\nPermitRootLogin prohibit-password\nStrictModes no\nPasswordAuthentication no\nUsePAM no\nAllowTcpForwarding yes\n");
+			_sshd = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", $"-D -e -f {_root}/config") { UseShellExecute = false, RedirectStandardError = true });
+			_sshd.BeginErrorReadLine();
+			for (var i = 0; i < 40 && !Listening(port); i++)
+			{
+				Thread.Sleep(250);
+			}
+
+			return port;
+		}
+
+		private static bool Listening(ushort port)
+		{
+			try
+			{
+				using (new TcpClient("127.0.0.1", port))
+				{
+					return true;
+				}
+			}
+			catch (SocketException)
+			{
+				return false;
+			}
+		}
+
+		[MariaDbFact]
+		public void MySqlConnection_OverSsh_ReachesTheServerThroughTheTunnel_AndClosesItAfter()
+		{
+			if (!File.Exists("/usr/sbin/sshd"))
+			{
+				return;
+			}
+
+			var connection = new MySqlConnectionInfo
+			{
+				ServerHost = "127.0.0.1",
+				ServerPort = _server.Port,
+				Username = MariaDbServer.User,
+				Password = MariaDbServer.Password,
+				PathToBinFolder = _server.Tools,
+				UseSsh = true,
+				SshHost = "127.0.0.1",
+				SshPort = StartSshd(),
+				SshUsername = Environment.UserName,
+				SshAuthenticationMethod = SshAuthenticationMethod.ByPrivateKey,
+				SshPrivateKey = File.ReadAllText($"{_root}/id"),
+				SshMappedPort = MariaDbServer.FreePort()
+			};
+
+			var databases = connection.DatabaseOperations.GetDatabases();
+
+			Assert.Contains("mysql", databases);
+			Assert.False(Listening(connection.SshMappedPort));
+		}
+
+		private static void Run(string file, string arguments)
+		{
+			using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }))
+			{
+				process.WaitForExit();
+			}
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				_sshd?.Kill();
+			}
+			catch (InvalidOperationException)
+			{
+			}
+
+			if (Directory.Exists(_root))
+			{
+				Directory.Delete(_root, true);
+			}
+		}
+	}
+}
