@@ -6,7 +6,6 @@ namespace DorneDex.Job.PostgreSql.Impl
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
-    using Net.Tortevik.DorneDex.Defs.Business;
     using Net.Tortevik.DorneDex.Job.Business.Common;
     using Net.Tortevik.DorneDex.Job.Business.Interface;
     using Tortevik.SqlServerMeta.ServerFeature;

@@ -39,7 +39,7 @@ namespace DorneDex.Job.PostgreSql.Impl
 			}
 
 			var script = string.Join(Environment.NewLine, scriptRunInfo.ScriptEntry.CommandScript.Text);
-			var operations = _jobInfo.DatabaseBackupInfo.GetConnectionInfo().DatabaseOperations;
+			var operations = _jobInfo.DatabaseBackupInfo.ConnectionInfo.DatabaseOperations;
 			scriptRunInfo.JobRunInfo.Logger.BeginForcedSection();
 			try
 			{

@@ -40,7 +40,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl
 			}
 
 			var script = string.Join(Environment.NewLine, scriptRunInfo.ScriptEntry.CommandScript.Text);
-			var operations = _jobInfo.DatabaseBackupInfo.GetConnectionInfo().DatabaseOperations;
+			var operations = _jobInfo.DatabaseBackupInfo.ConnectionInfo.DatabaseOperations;
 			scriptRunInfo.JobRunInfo.Logger.BeginForcedSection();
 			try
 			{

@@ -24,7 +24,7 @@ namespace DorneDex.Job.PostgreSql.Impl.Local
         /// Full runs use the base rules. Incremental runs may be turned into full, and any other
         /// type throws.
         /// </summary>
-        public override (IDbBackupType type, ObjectBackupAction action) EvaluateBackupType(
+        public override (IDbBackupType backupType, ObjectBackupAction action) EvaluateBackupType(
             JobId jobId,
             IJobInfo jobInfo,
             IJobRunInfo jobRunInfo,
