@@ -1,4 +1,3 @@
-using Net.Tortevik.DorneDex.Defs.Business;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Job.Business.Base;
 using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
