@@ -13,7 +13,7 @@ namespace PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption
 	[KnownType(typeof(RemouteSqlBackupOptionInfo))]
 	[KnownType(typeof(LocalPostgreSqlBackupOptionsInfo))]
 	[DataContract]
-	public class BaseBackupOptionInfo
+	public class BaseBackupOptionInfo : BaseBackupOptionsInfo
 	{
 	}
 }
