@@ -1,0 +1,24 @@
+using System.Runtime.Serialization;
+
+namespace PRINORA.Channel.Contract.DataContract.AppOptions
+{
+	/// <summary>The application's options: automatic updates, error reports, statistics upload, the folder for temporary files, and the language.</summary>
+	[DataContract]
+	public class AppOptionsInfo
+	{
+		[DataMember]
+		public bool IsAutoUpdateEnabled { get; set; }
+
+		[DataMember]
+		public bool IsSendErrorReportEnabled { get; set; }
+
+		[DataMember]
+		public bool IsUploadStatistic { get; set; }
+
+		[DataMember]
+		public string DefaultTempFolder { get; set; }
+
+		[DataMember]
+		public string Language { get; set; }
+	}
+}

@@ -1,0 +1,30 @@
+using System.Runtime.Serialization;
+
+namespace PRINORA.Channel.Contract.DataContract.ScheduleInfo
+{
+	/// <summary>The days of the week a job's schedule runs on.</summary>
+	[DataContract]
+	public class BusinessDays
+	{
+		[DataMember]
+		public bool Monday { get; set; }
+
+		[DataMember]
+		public bool Tuesday { get; set; }
+
+		[DataMember]
+		public bool Wednesday { get; set; }
+
+		[DataMember]
+		public bool Thursday { get; set; }
+
+		[DataMember]
+		public bool Friday { get; set; }
+
+		[DataMember]
+		public bool Saturday { get; set; }
+
+		[DataMember]
+		public bool Sunday { get; set; }
+	}
+}
