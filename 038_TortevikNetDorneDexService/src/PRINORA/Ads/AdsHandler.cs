@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 
+using JetBrains.Annotations;
 using NLog;
 
 using Net.Tortevik.DorneDex.Context.Context.Data;

@@ -11,6 +11,7 @@ using Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
 using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Data;
+using AgentInfo = Net.Tortevik.DorneDex.Defs.Model.AgentInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.AgentIdentificator
 {

@@ -27,6 +27,9 @@ using ApiType = Net.Tortevik.Client.OneDrive4Business.Business.Model.OneDriveFor
 using TokenInfo = PRINORA.Channel.Contract.DataContract.Destination.TokenInfo;
 using DestinationTokenInfo = Net.Tortevik.DorneDex.Destination.OneDrive4Business.Impl.TokenInfo;
 using DorneDex.Destination.Provider.Data;
+using Net.Tortevik.Client.OneDrive4Business.Business.Auth.Graph;
+using Net.Tortevik.Client.OneDrive4Business.Business.Interaction;
+using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 {

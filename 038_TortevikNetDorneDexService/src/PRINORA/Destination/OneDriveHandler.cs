@@ -24,6 +24,8 @@ using IConfiguration = Net.Tortevik.DorneDex.Destination.Core.IConfiguration;
 using JobDestinationType = PRINORA.Channel.Contract.DataContract.Destination.JobDestinationType;
 using TokenInfo = PRINORA.Channel.Contract.DataContract.Destination.TokenInfo;
 using DestinationTokenInfo = Net.Tortevik.DorneDex.Destination.OneDrive.Impl.TokenInfo;
+using Net.Tortevik.DorneDex.Context.Context.Data.Validation;
+using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 {

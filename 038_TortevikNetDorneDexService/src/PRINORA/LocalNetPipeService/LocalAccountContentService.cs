@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
+using JetBrains.Annotations;
 using NLog;
 
 using Net.Tortevik.DorneDex.Context.Context.Data;
@@ -27,6 +28,8 @@ using Tortevik.Net.DorneDex.Service.PRINORA.AgentIdentificator;
 using System.ServiceModel;
 
 using PrinoraAccount = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
+using AgentInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentInfo;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.AccountContent.AgentProfile;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
 {
@@ -379,7 +382,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
         /// when its message is requested. The order is: context database, then routines database,
         /// then local message storage.
         /// </summary>
-        internal static IEnumerable<string> ResetEntities([global::NotNull] global::Tortevik.Net.DorneDex.Service.Context.ServiceContext serviceContext)
+        internal static IEnumerable<string> ResetEntities([NotNull] global::Tortevik.Net.DorneDex.Service.Context.ServiceContext serviceContext)
         {
             string message;
             using (var context = new ContextDatabaseHandler(serviceContext.Handler))

@@ -11,6 +11,7 @@ using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Restore;
 using Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler;
 using System;
+using JobDestinationDataInfo = Net.Tortevik.DorneDex.Log.Trace.JobDestinationDataInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
 {

@@ -14,6 +14,7 @@ using NLog;
 using Tortevik.SqlServerMeta;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using JobShortInfo = Net.Tortevik.DorneDex.Log.Core.JobShortInfo;
+using JobCredentialsTestResult = Net.Tortevik.DorneDex.Log.ClientContent.JobCredentialsTestResult;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
 {

@@ -56,6 +56,9 @@ using System.ServiceModel;
 using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Net.Tortevik.DorneDex.Job.Cli.Business;
 using Net.Tortevik.DorneDex.Web.Client.Model.Ext;
+using JobRunParameters = Net.Tortevik.DorneDex.Log.Trace.JobRunParameters;
+using ObjectType = Net.Tortevik.DorneDex.Log.Backup.ObjectType;
+using ApplicationType = Net.Tortevik.PRINORA.Defs.Def.ApplicationType;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
 {

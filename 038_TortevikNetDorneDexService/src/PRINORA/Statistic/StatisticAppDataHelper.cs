@@ -39,6 +39,11 @@ using DorneDex.Destination.Provider.Data;
 using Tortevik.SqlServerMeta.Restore;
 using DorneDex.Job.PostgreSql.Business;
 using System.Reflection;
+using DorneDex.Job.PostgreSql.Impl;
+using DorneDex.Job.PostgreSql.Impl.Connection;
+using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
 {

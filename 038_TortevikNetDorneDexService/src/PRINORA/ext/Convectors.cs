@@ -23,7 +23,6 @@ using PRINORA.Channel.Contract.DataContract.Destination.OneDrive4Business;
 using PRINORA.Channel.Contract.DataContract.Destination.YandexDisk;
 using PRINORA.Channel.Contract.DataContract.Enum;
 using PRINORA.Channel.Contract.DataContract.JobLog;
-using PRINORA.Channel.Contract.DataContract.RestoreOnAnotherComputer;
 using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
 using Tortevik.Net.DorneDex.Service.PRINORA.ext;
 using Net.Tortevik.DorneDex.Destination.Core;
@@ -67,7 +66,6 @@ using PRINORA.Channel.Contract.DataContract.Destination.OneDrive;
 using PRINORA.Channel.Contract.DataContract.Destination.S3Compatible;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Common;
-using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PhpMyAdmin;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql;
@@ -169,6 +167,11 @@ using PRINORA.Channel.Contract.DataContract.JobInfo;
 using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
 using PRINORA.Channel.Contract.DataContract.JobInfo.Scripts;
 using PRINORA.Channel.Contract.DataContract.Restore;
+using DorneDex.Job.PostgreSql.Impl;
+using DorneDex.Job.PostgreSql.Impl.Local;
+using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {

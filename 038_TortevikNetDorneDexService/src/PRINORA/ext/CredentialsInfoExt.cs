@@ -15,6 +15,10 @@ using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.Credentials;
 using PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials;
 using DorneDex.Destination.Provider.Data;
+using DorneDex.Job.PostgreSql.Impl;
+using DorneDex.Job.PostgreSql.Impl.Local;
+using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {

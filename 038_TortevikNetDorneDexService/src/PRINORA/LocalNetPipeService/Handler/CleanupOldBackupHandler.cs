@@ -10,8 +10,6 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler
 	using global::Net.Tortevik.DorneDex.Destination.Core;
 	using global::Net.Tortevik.DorneDex.Job.Business.Common.Cleanup;
 	using global::Net.Tortevik.DorneDex.Log.Backup;
-	using global::Net.Tortevik.DorneDex.Log.Common;
-	using global::Net.Tortevik.DorneDex.Log.Destination;
 	using global::Net.Tortevik.DorneDex.Log.Trace;
 	using global::Net.Tortevik.DorneDex.Messages.Data.Destination;
 	using global::Net.Tortevik.DorneDex.Messages.Data.Job;
