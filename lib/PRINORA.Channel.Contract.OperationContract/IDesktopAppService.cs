@@ -313,6 +313,10 @@ namespace PRINORA.Channel.Contract.OperationContract
 		[OperationContract]
 		ResponseInfo<bool> FinishedOperationConfiguration(InoutConfigurationInfo configurationInfo);
 
+		/// <summary>How the last import of a configuration went.</summary>
+		[OperationContract]
+		ResponseInfo<InoutConfigurationInfo> GetImportConfigurationInfo();
+
 		[OperationContract]
 		ResponseInfo<bool> ClearAllOid();
 

@@ -118,7 +118,6 @@ using Net.Tortevik.DorneDex.Log.RestoreJob;
 using PRINORA.Channel.Contract;
 using PRINORA.Channel.Contract.DataContract.ConnectionResponse;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql;
-using Xds.Core.BinarySerializer;
 using Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql;
 using Net.Tortevik.DorneDex.Web.Client;
 using Tortevik.Net.DorneDex.Service.Job;
@@ -127,7 +126,6 @@ using Net.Tortevik.DorneDex.Context;
 using Microsoft.Win32;
 using NLog.Common;
 using PRINORA.Channel.Contract.DataContract.Update;
-using XDSerialization;
 using Net.Tortevik.DorneDex.Log.Job;
 using Tortevik.NET.DorneDex.Job.Sql;
 using PRINORA;
@@ -135,19 +133,13 @@ using global::PRINORA.Channel.Contract.DataContract;
 using global::PRINORA.Channel.Contract.DataContract.Enum;
 using global::PRINORA.Channel.Contract.OperationContract;
 using global::PRINORA.Channel.Contract.DataContract.Destination;
-using global::PRINORA.Channel.Contract.DataContract.Setting;
 using global::Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using global::Net.Tortevik.DorneDex.Context.Context.Data;
-using global::Net.Tortevik.DorneDex.Context.Context.Data.Routine;
 using global::Net.Tortevik.DorneDex.Context.Context.Process;
 using global::Net.Tortevik.DorneDex.Log.Core;
 using global::Net.Tortevik.Client.Common.SyncToGlobalDB;
-using global::Net.Tortevik.DorneDex.Net.Messages.Client;
 using global::Net.Tortevik.DorneDex.Defs.Native;
-using global::Net.Tortevik.DorneDex.Net.Messages.Data;
 using global::Net.Tortevik.DorneDex.Messages.Data.Destination;
-using global::Net.Tortevik.DorneDex.Net.Messages.Client.Content;
-using global::Net.Tortevik.DorneDex.Net.Messages.Job.Enum;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Net.Tortevik.DorneDex.Destination;
@@ -162,6 +154,16 @@ using Tortevik.NET.DorneDex.Job.Sql.Impl.Operations;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 {
+    // The desktop channel's own types, where the service's types of the same name are also in scope.
+    using global::PRINORA.Channel.Contract.DataContract;
+    using BackupType = global::PRINORA.Channel.Contract.DataContract.BackupType;
+    using EmailInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailInfo;
+    using EmailType = global::PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailType;
+    using JobShortInfo = global::PRINORA.Channel.Contract.DataContract.JobShortInfo;
+    using Logger = global::NLog.Logger;
+    using ScheduleInfo = global::PRINORA.Channel.Contract.DataContract.ScheduleInfo.ScheduleInfo;
+    using ServerType = global::Tortevik.SqlServerMeta.ServerType;
+
     [ServiceBehavior(
         InstanceContextMode = InstanceContextMode.Single,
         ConcurrencyMode = ConcurrencyMode.Multiple)]
