@@ -24,6 +24,7 @@ using PRINORA.Channel.Contract.DataContract.Destination.YandexDisk;
 using PRINORA.Channel.Contract.DataContract.Enum;
 using PRINORA.Channel.Contract.DataContract.JobLog;
 using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
+using PRINORA.Channel.Contract.DataContract.RestoreOnAnotherComputer;
 using Tortevik.Net.DorneDex.Service.PRINORA.ext;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Job.Business.Common.Archive;
@@ -34,16 +35,6 @@ using Net.Tortevik.DorneDex.Log.ClientContent;
 using Net.Tortevik.DorneDex.Log.Notification;
 using PRINORA.Channel.Contract.DataContract.JobInfo.Email;
 using PRINORA.Channel.Contract.DataContract.Notification;
-using BackupInfo = PRINORA.Channel.Contract.DataContract.ScheduleInfo.BackupInfo;
-using BackupType = PRINORA.Channel.Contract.DataContract.BackupType;
-using CompressionInfo = PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionInfo;
-using CompressionLevel = PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionLevel;
-using CompressionMethod = PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionMethod;
-using CompressionPriority = PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionPriority;
-using EmailInfo = PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailInfo;
-using EncryptionMethod = PRINORA.Channel.Contract.DataContract.JobInfo.Compression.EncryptionMethod;
-using GfsKeepInfo = PRINORA.Channel.Contract.DataContract.Destination.GfsKeepInfo;
-using KeepInfo = PRINORA.Channel.Contract.DataContract.Destination.KeepInfo;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl;
@@ -75,7 +66,6 @@ using DorneDex.Destination.AzureStorage2.Impl;
 using DorneDex.Destination.BackBlaze.Impl;
 using DorneDex.Destination.Dropbox.Impl;
 using DorneDex.Destination.GoogleDrive.Impl;
-using ObjectBackupType = Net.Tortevik.DorneDex.Job.Business.Common.BackupType;
 using global::PRINORA.Channel.Contract.DataContract;
 using global::Net.Tortevik.DorneDex.Job.Business.Base;
 using global::Net.Tortevik.DorneDex.Job.Business.Common.Archive;
@@ -86,29 +76,6 @@ using global::Net.Tortevik.DorneDex.Job.Business.Interface;
 using global::Net.Tortevik.DorneDex.Job.Business.Common.Email;
 using global::Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export;
-using BackupOption = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption;
-using BaseBackupOptionsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.BaseBackupOptionsInfo;
-using Compression = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression;
-using DataBackupInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup.DataBackupInfo;
-using DatabaseBackupInfo = Tortevik.NET.DorneDex.Job.Sql.Impl.DatabaseBackupInfo;
-using DbInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup.DbInfo;
-using Email = global::PRINORA.Channel.Contract.DataContract.JobInfo.Email;
-using EmailAdvancedSettingsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailAdvancedSettingsInfo;
-using MySql = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
-using MySqlBackupOptionsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql.MySqlBackupOptionsInfo;
-using PhpMyAdmin = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PhpMyAdmin;
-using PhpMyAdminBackupOptionsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PhpMyAdmin.PhpMyAdminBackupOptionsInfo;
-using PostgreSql = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
-using PostgreSqlBackupOptionsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.PostgreSqlBackupOptionsInfo;
-using Sql = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql;
-using BackupObjectType = Net.Tortevik.DorneDex.Destination.Core.BackupObjectType;
-using BaseJobInfo = PRINORA.Channel.Contract.DataContract.JobInfo.BaseJobInfo;
-using IBackupObjectType = Net.Tortevik.DorneDex.Destination.Core.IBackupObjectType;
-using JobInfoBase = Net.Tortevik.DorneDex.Job.Business.Base.JobInfoBase;
-using JobType = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
-using RestoreJobInfo = PRINORA.Channel.Contract.DataContract.Restore.RestoreJobInfo;
-using ServiceFolderBackupInfo = Net.Tortevik.DorneDex.Job.Business.Common.Folder.FolderBackupInfo;
-using ServiceFolderInfo = Net.Tortevik.DorneDex.Job.Business.Common.Folder.FolderSource;
 using Tortevik.Net.DorneDex.Service.State.States;
 using Tortevik.Net.DorneDex.Service.State.States.Ext;
 using Rebex.Net;
@@ -136,7 +103,7 @@ using global::Net.Tortevik.DorneDex.Destination.OneDrive.Impl;
 using global::Net.Tortevik.DorneDex.Destination.OneDrive4Business.Impl;
 using global::Net.Tortevik.DorneDex.Destination.YandexDisk.Impl;
 using global::Net.Tortevik.DorneDex.Log.ClientContent;
-using global::Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using static global::Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using global::PRINORA.Channel.Contract.DataContract.Destination.BackBlaze;
 using global::PRINORA.Channel.Contract.DataContract.Destination.Box;
 using global::PRINORA.Channel.Contract.DataContract.Destination.GoogleDrive;
@@ -144,16 +111,10 @@ using global::PRINORA.Channel.Contract.DataContract.Destination.OneDrive;
 using global::PRINORA.Channel.Contract.DataContract.Destination.OneDrive4Business;
 using global::PRINORA.Channel.Contract.DataContract.Destination.S3Compatible;
 using global::PRINORA.Channel.Contract.DataContract.Destination.YandexDisk;
-using global::PRINORA.Channel.Contract.DataContract.Ext;
 using global::PRINORA.Channel.Contract.DataContract.JobInfo;
-using global::PRINORA.Channel.Contract.DataContract.JobInfo.SchedulerInfo;
 using global::PRINORA.Channel.Contract.DataContract.License;
-using global::PRINORA.Channel.Contract.DataContract.License.SubscriptionFeature;
 using global::DorneDex.Destination.AzureStorage2.Impl;
 using global::DorneDex.Destination.BackBlaze.Impl;
-using Dropbox = global::PRINORA.Channel.Contract.DataContract.Destination.Dropbox;
-using FtpProtocol = global::PRINORA.Channel.Contract.DataContract.Destination.Ftp.FtpProtocol;
-using FtpSslMode = global::Net.Tortevik.DorneDex.Destination.Ftp.Impl.FtpSslMode;
 using Net.Tortevik.DorneDex.Client.Resources;
 using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Job.Business.Common.Destination;
@@ -175,6 +136,46 @@ using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {
+    using BackupInfo = global::PRINORA.Channel.Contract.DataContract.ScheduleInfo.BackupInfo;
+    using BackupType = global::PRINORA.Channel.Contract.DataContract.BackupType;
+    using CompressionInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionInfo;
+    using CompressionLevel = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionLevel;
+    using CompressionMethod = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionMethod;
+    using CompressionPriority = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionPriority;
+    using EmailInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailInfo;
+    using EncryptionMethod = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.EncryptionMethod;
+    using GfsKeepInfo = global::PRINORA.Channel.Contract.DataContract.Destination.GfsKeepInfo;
+    using KeepInfo = global::PRINORA.Channel.Contract.DataContract.Destination.KeepInfo;
+    using ObjectBackupType = global::Net.Tortevik.DorneDex.Job.Business.Common.Backup.ObjectBackupType;
+    using BackupOption = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption;
+    using BaseBackupOptionsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.BaseBackupOptionsInfo;
+    using Compression = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression;
+    using DataBackupInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup.DataBackupInfo;
+    using DatabaseBackupInfo = global::Tortevik.NET.DorneDex.Job.Sql.Impl.DatabaseBackupInfo;
+    using DbInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup.DbInfo;
+    using Email = global::PRINORA.Channel.Contract.DataContract.JobInfo.Email;
+    using EmailAdvancedSettingsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailAdvancedSettingsInfo;
+    using MySql = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
+    using MySqlBackupOptionsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql.MySqlBackupOptionsInfo;
+    using PhpMyAdmin = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PhpMyAdmin;
+    using PhpMyAdminBackupOptionsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PhpMyAdmin.PhpMyAdminBackupOptionsInfo;
+    using PostgreSql = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
+    using PostgreSqlBackupOptionsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.PostgreSqlBackupOptionsInfo;
+    using Sql = global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql;
+    using BackupObjectType = global::Net.Tortevik.DorneDex.Destination.Core.BackupObjectType;
+    using BaseJobInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.BaseJobInfo;
+    using IBackupObjectType = global::Net.Tortevik.DorneDex.Destination.Core.IBackupObjectType;
+    using JobInfoBase = global::Net.Tortevik.DorneDex.Job.Business.Base.JobInfoBase;
+    using JobType = global::Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
+    using RestoreJobInfo = global::PRINORA.Channel.Contract.DataContract.Restore.RestoreJobInfo;
+    using ServiceFolderBackupInfo = global::Net.Tortevik.DorneDex.Job.Business.Common.Folder.FolderBackupInfo;
+    using FolderBackupInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.FolderBackup.FolderBackupInfo;
+    using JobCredentialsTestResult = global::Net.Tortevik.DorneDex.Log.ClientContent.JobCredentialsTestResult;
+    using TestResult = global::PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.TestResult;
+    using ServiceFolderInfo = global::Net.Tortevik.DorneDex.Job.Business.Common.Folder.FolderSource;
+    using Dropbox = global::PRINORA.Channel.Contract.DataContract.Destination.Dropbox;
+    using FtpProtocol = global::PRINORA.Channel.Contract.DataContract.Destination.Ftp.FtpProtocol;
+    using FtpSslMode = global::Net.Tortevik.DorneDex.Destination.Ftp.Impl.FtpSslMode;
     public static partial class Convectors
     {
         public const string BearerTokenType = "Bearer";
@@ -560,7 +561,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         /// backup type matches. A disabled backup is left untouched, so it keeps whatever NextStart
         /// it already had.
         /// </summary>
-        private static void SetTimeNextExecution(BackupInfo backup, BackupSchedulePointInfo[] list, global::PRINORA.Channel.Contract.DataContract.Enum.BackupType backupType)
+        private static void SetTimeNextExecution(BackupInfo backup, BackupSchedulePointInfo[] list, global::PRINORA.Channel.Contract.DataContract.BackupType backupType)
         {
             if (backup.Enabled)
             {
@@ -2097,7 +2098,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         /// Adds one entry per flag that is set, always in the order Full, Diff, Tran, Inc, Folder.
         /// No flags gives an empty collection.
         /// </summary>
-        public static Collection<IBackupObjectType> ToBackupObject(this global::PRINORA.Channel.Contract.DataContract.BackupTypes backupItems)
+        public static Collection<IBackupObjectType> ToBackupObject(this global::PRINORA.Channel.Contract.DataContract.Destination.BackupTypes backupItems)
         {
             var items = new List<IBackupObjectType>();
             if (backupItems.Full)
