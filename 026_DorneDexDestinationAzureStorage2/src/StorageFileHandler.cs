@@ -7,6 +7,7 @@ using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.CheckSumm;
 using Net.Tortevik.DorneDex.Tools.Task;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,11 +6,11 @@ using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using JetBrains.Annotations;
-using Net.Tortevik.DorneDex.Defs.Helpers;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl.S3Compatible;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Destination.Defs.Meta.AmazonS3;
+using AwsS3Endpoint = Net.Tortevik.DorneDex.Destination.Defs.Meta.AmazonS3.S3Endpoint;
 using NLog;
 using Resources = Net.Tortevik.DorneDex.Client.Resources;
 
@@ -123,7 +123,7 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl {
                 ForcePathStyle = config.AddressingMode == S3AddressingMode.PathStyle,
                 Timeout = TimeSpan.FromMinutes(3),
                 MaxErrorRetry = 3,
-                RetryMode = RequestRetryMode.Legacy // See. https://docs.aws.amazon.com/sdkref/latest/guide/feature-retry-behavior.html
+                RetryMode = RequestRetryMode.Standard // See. https://docs.aws.amazon.com/sdkref/latest/guide/feature-retry-behavior.html
             };
 
             // A blank or whitespace-only value is ignored so the SDK keeps deriving the signing
@@ -158,8 +158,8 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl {
             // A configured region that is not in the known list is an error; with no region
             // configured, "us-east-1" is used.
             var s3Region = !string.IsNullOrEmpty(config.Region)
-                ? S3Endpoint.Items.FirstOrDefault(x => x.EqualsByRegion(config.Region)) ?? throw new DestinationException(ExceptionInfo.GetEmpty(), string.Format(Resources.Data.Strings.Dst_AwsS3RegionNotFoundError1, config.Region))
-                : S3Endpoint.Items.First(x => x.Region == "us-east-1") /* Default region ID */;
+                ? AwsS3Endpoint.Items.FirstOrDefault(x => x.EqualsByRegion(config.Region)) ?? throw new DestinationException(ExceptionInfo.GetEmpty(), string.Format(Resources.Data.Strings.Dst_AwsS3RegionNotFoundError1, config.Region))
+                : AwsS3Endpoint.Items.First(x => x.Region == "us-east-1") /* Default region ID */;
 
             // Matches the SDK region by system name or by any of the alternate names on the known
             // endpoint, ignoring case.
@@ -178,7 +178,7 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl {
                         AuthenticationRegion = endpoint.SystemName,
                         Timeout = TimeSpan.FromMinutes(3),
                         MaxErrorRetry = 3,
-                        RetryMode = RequestRetryMode.Legacy, // See. https://docs.aws.amazon.com/sdkref/latest/guide/feature-retry-behavior.html
+                        RetryMode = RequestRetryMode.Standard, // See. https://docs.aws.amazon.com/sdkref/latest/guide/feature-retry-behavior.html
                     }));
 
                 log.Debug("{0}. Getting the bucket location... BucketName: \"{1}\"; RegionEndpoint: \"{2}\"; AuthenticationRegion: \"{3}\".", nameof(CreateAmazonClient), config.BucketName,
@@ -214,13 +214,13 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl {
                                 AuthenticationRegion = endpoint.SystemName,
                                 Timeout = TimeSpan.FromMinutes(3),
                                 MaxErrorRetry = 3,
-                                RetryMode = RequestRetryMode.Legacy, // See. https://docs.aws.amazon.com/sdkref/latest/guide/feature-retry-behavior.html
+                                RetryMode = RequestRetryMode.Standard, // See. https://docs.aws.amazon.com/sdkref/latest/guide/feature-retry-behavior.html
                             }));
                     } else {
                         log.Error("{0}. Invalid configured bucket location. ConfiguredBucketLocation: \"{1}\"; CurrentBucketLocation: \"{2}\"; S3Region: \"{3}\".",
                             nameof(CreateAmazonClient), transfer.S3Client.Config.RegionEndpoint.SystemName, bucketLocation.Value, s3Region);
 
-                        var region = S3Endpoint.Items.FirstOrDefault(x => x.EqualsByRegion(bucketLocation.Value));
+                        var region = AwsS3Endpoint.Items.FirstOrDefault(x => x.EqualsByRegion(bucketLocation.Value));
                         // Shows "region: name" when the bucket's region is known, otherwise the
                         // raw location value.
                         var regionId = region == null ? bucketLocation.Value : $"{region.Region}: {region.RegionName}";
@@ -308,7 +308,7 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl {
             // An empty location is mapped through the known endpoints; if none matches, the result
             // becomes null.
             if (result == string.Empty) {
-                result = S3Endpoint.Items.FirstOrDefault(x => x.EqualsByRegion(result))?.Region;
+                result = AwsS3Endpoint.Items.FirstOrDefault(x => x.EqualsByRegion(result))?.Region;
             }
 
             log.Debug("{0}. Return: \"{1}\".", nameof(GetBucketRegion), result);

@@ -20,7 +20,9 @@ using Net.Tortevik.DorneDex.Tools.Security;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
 using Net.Tortevik.DorneDex.Provider.Context;
+using ProductInfo = Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Net.Tortevik.DorneDex.Tools.Task;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
 using Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl.S3Compatible;
 
 namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl

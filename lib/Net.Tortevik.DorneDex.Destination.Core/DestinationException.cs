@@ -32,18 +32,30 @@ namespace Net.Tortevik.DorneDex.Destination.Core
             CanRetry = canRetry;
         }
 
+        /// <param name="canContinue">True when the job may go on without what failed (e.g. a
+        /// bucket without transfer acceleration is used without it).</param>
+        public DestinationException(ExceptionInfo exceptionInfo, string message, bool canRetry = false, bool canContinue = false)
+            : this(exceptionInfo, message, null, canRetry)
+        {
+            CanContinue = canContinue;
+        }
+
         protected DestinationException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
             CanRetry = info.GetBoolean(nameof(CanRetry));
+            CanContinue = info.GetBoolean(nameof(CanContinue));
         }
 
         public bool CanRetry { get; }
+
+        public bool CanContinue { get; }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
             info.AddValue(nameof(CanRetry), CanRetry);
+            info.AddValue(nameof(CanContinue), CanContinue);
         }
     }
 }

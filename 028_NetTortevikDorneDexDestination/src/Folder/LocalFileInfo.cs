@@ -37,6 +37,12 @@ namespace Net.Tortevik.DorneDex.Destination.Core
 
         public string Md5Summ => string.Empty;
 
+        /// <summary>
+        /// The file's MD5 in base64 when a caller that has hashed the file sets it; an upload sends
+        /// it for the server to check the content (null: not sent).
+        /// </summary>
+        public string MD5Hash { get; set; }
+
         #endregion
         public override string ToString()
         {

@@ -2,10 +2,9 @@ using System;
 using System.Linq;
 using System.Xml.Serialization;
 using Amazon.S3;
-using BackupCore.Descriptors;
-using Net.Tortevik.BackupCore;
 using Net.Tortevik.BackupCore.XSerialization;
 using Net.Tortevik.PRINORA.Defs;
+using Net.Tortevik.PRINORA.Defs.Lic;
 using Net.Tortevik.PRINORA.Defs.Destination.S3Compatible;
 using Net.Tortevik.DorneDex.Destination.Core;
 
@@ -266,7 +265,7 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl.S3Compatible
 		public S3AddressingMode AddressingMode
 		{
 			// The preset mode is used only when it has a value; otherwise the stored mode applies.
-			get { return PresetData?.AddressingMode.HasValue  == true ? PresetData.AddressingMode.Value : _addressingMode; }
+			get { return PresetData?.AddressingMode.HasValue  == true ? (S3AddressingMode)PresetData.AddressingMode.Value : _addressingMode; }
 			set
 			{
 				if (_addressingMode != value)

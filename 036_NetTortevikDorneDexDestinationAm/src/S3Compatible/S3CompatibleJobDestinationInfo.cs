@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using BackupCore.Descriptors;
 using Net.Tortevik.BackupCore.XSerialization;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
