@@ -20,6 +20,16 @@ namespace Tests.Destinations
 		}
 	}
 
+	/// <summary>Runs cases only where a server's program is installed (.ci/run installs them).</summary>
+	public sealed class ServerTheoryAttribute : TheoryAttribute
+	{
+		public ServerTheoryAttribute(string program, string install)
+		{
+			if (LoopbackServer.Find(program) == null)
+				Skip = $"{program} is not installed ({install}).";
+		}
+	}
+
 	/// <summary>A server program of the tests' own, listening on a free loopback port until disposed.</summary>
 	public sealed class LoopbackServer : IDisposable
 	{
