@@ -13,5 +13,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.AccountContent
 
 		[System.Runtime.Serialization.DataMember]
 		public string Value { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public short FeatureId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public short AlgorithmId { get; set; }
 	}
 }

@@ -28,5 +28,17 @@ namespace Net.Tortevik.DorneDex.Web.Client.ClientTrace
 
 		[System.Runtime.Serialization.DataMember]
 		public System.DateTime? CreatedAt { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public WinEventLogEntryType EntryType { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool? Visible { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public byte[] MessageHash { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public WinEventLogParameter[] Parameters { get; set; }
 	}
 }

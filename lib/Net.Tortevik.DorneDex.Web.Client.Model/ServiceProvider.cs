@@ -62,11 +62,17 @@ namespace Net.Tortevik.DorneDex.Web.Client.Model
 		public static AccountContent.AccountContentRESTClient CreateAccountContentRESTClient()
 			=> Create("AccountContent", (b, a) => new AccountContent.AccountContentRESTClient(b, a));
 
+		public static AccountContent.AccountContentClient CreateAccountContentClient()
+			=> Create("AccountContent", (b, a) => new AccountContent.AccountContentClient(b, a));
+
 		public static BackupLog.BackupLogClient CreateBackupLogClient()
 			=> Create("BackupLog", (b, a) => new BackupLog.BackupLogClient(b, a));
 
 		public static ClientTrace.ClientTraceClient CreateClientTraceClient()
 			=> Create("ClientTrace", (b, a) => new ClientTrace.ClientTraceClient(b, a));
+
+		public static ClientContent.ClientContentClient CreateClientContentClient()
+			=> Create("ClientContent", (b, a) => new ClientContent.ClientContentClient(b, a));
 
 		public static DownloadTrace.DownloadTraceClient CreateDownloadTraceClient()
 			=> Create("DownloadTrace", (b, a) => new DownloadTrace.DownloadTraceClient(b, a));

@@ -22,5 +22,14 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public bool IsActive { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string AccountName { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public PrivateLabelInfo PrivateLabel { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public AgentProfile Profile { get; set; }
 	}
 }

@@ -9,7 +9,7 @@ using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Defs.Storage;
 using Net.Tortevik.DorneDex.Tools.DynamicLog;
-using CompressionInfo = Tortevik.NET.DorneDex.Job.Sql.Impl.CompressionInfo;
+using CompressionInfo = Net.Tortevik.DorneDex.Job.Business.Common.Job.CompressionInfo;
 
 namespace Tortevik.Net.DorneDex.Service.Logging
 {

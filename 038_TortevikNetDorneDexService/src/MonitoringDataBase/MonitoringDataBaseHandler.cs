@@ -27,6 +27,7 @@ using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Data;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
+using ServerType = Tortevik.SqlServerMeta.ServerType;
 
 namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase
 {
@@ -408,7 +409,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase
                             FROM [Job] j
                             INNER JOIN [JobCredentials] c ON c.[JobCredentialsId] = j.[JobCredentialsId]
                             WHERE
-                                c.[ServerType] = {ServerType.MsSql.ToString("d")}";
+                                c.[ServerType] = {ServerType.LocalSqlServer.ToString("d")}";
 
                     jobInfos = await cmd.SqlQueryAsync<JobPartialInfo>(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 
@@ -576,26 +577,6 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase
             public long JobCredentialsId { get; set; }
 
             public string JobInfo { get; set; }
-        }
-
-        class DbInfo
-        {
-            public Int32 DbId { get; set; }
-
-            public String DbName { get; set; }
-        }
-
-        class DatabaseFileInfo
-        {
-            public const byte FILE_TYPE_DATA = 0;
-
-            public const byte FILE_TYPE_LOG = 1;
-
-            public decimal TotalSize { get; set; }
-
-            public decimal UsedSize { get; set; }
-
-            public byte FileType { get; set; }
         }
 
         class ObjectFragmintationInfo

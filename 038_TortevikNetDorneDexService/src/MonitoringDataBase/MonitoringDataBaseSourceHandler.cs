@@ -266,19 +266,5 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase {
         /// A logger is fetched on every access; the methods cache it in a local once per call.
         /// </summary>
         private static Logger Log => LogManager.GetCurrentClassLogger();
-
-        private class DatabaseFileInfo {
-            public const byte FILE_TYPE_DATA = 0;
-            public const byte FILE_TYPE_LOG = 1;
-
-            public decimal TotalSize { get; set; }
-            public decimal UsedSize { get; set; }
-            public byte FileType { get; set; }
-        }
-        
-        private class DbInfo {
-            public int DbId { get; set; }
-            public string DbName { get; set; }
-        }
     }
 }

@@ -18,6 +18,7 @@ using Net.Tortevik.DorneDex.Web.Client.MonitoringDataBase;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Net.Tortevik.DorneDex.Web.Client.Model;
+using StateDbmsInfo = Net.Tortevik.DorneDex.Log.StateDbms.StateDbmsInfo;
 
 #endregion
 

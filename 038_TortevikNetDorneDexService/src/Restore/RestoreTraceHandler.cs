@@ -1,8 +1,6 @@
 using Net.Tortevik.DorneDex.Context.Context.Ext;
 using Net.Tortevik.DorneDex.Messages.Client.Core;
-using Net.Tortevik.DorneDex.Provider.Base;
 using Net.Tortevik.DorneDex.Web.Client;
-using Net.Tortevik.DorneDex.Defs.Assertions;
 using Net.Tortevik.DorneDex.Log.Restore;
 using Net.Tortevik.DorneDex.Web.Client.RestoreTrace;
 using System.Data.Common;
@@ -14,6 +12,15 @@ using Tortevik.Net.DorneDex.Service.Restore.Ext;
 using NClientExt = Net.Tortevik.DorneDex.Context.Context.Ext;
 using Tortevik.Net.DorneDex.Service.Context;
 using Net.Tortevik.DorneDex.Log.Routines;
+using RestoreRunParameters = Net.Tortevik.DorneDex.Log.Restore.RestoreRunParameters;
+using RestoreBeginInfo = Net.Tortevik.DorneDex.Log.Restore.RestoreBeginInfo;
+using RestoreProgressInfo = Net.Tortevik.DorneDex.Log.Restore.RestoreProgressInfo;
+using RestoreEndInfo = Net.Tortevik.DorneDex.Log.Restore.RestoreEndInfo;
+using RestoreInfo = Net.Tortevik.DorneDex.Log.Restore.RestoreInfo;
+using RestoreItemInfo = Net.Tortevik.DorneDex.Log.Restore.RestoreItemInfo;
+using RestoreListRequest = Net.Tortevik.DorneDex.Log.Restore.RestoreListRequest;
+using RestoreItemRequest = Net.Tortevik.DorneDex.Log.Restore.RestoreItemRequest;
+using RestorePingInfo = Net.Tortevik.DorneDex.Log.Restore.RestorePingInfo;
 
 namespace Tortevik.Net.DorneDex.Service.Restore
 {

@@ -13,6 +13,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace {
 	using global::Net.Tortevik.DorneDex.Web.Client.Model.Ext;
 	using global::Net.Tortevik.DorneDex.Web.Client.Receiver;
 	using global::Net.Tortevik.DorneDex.Web.Client.Sender;
+	using WinEventLogEntryType = global::Net.Tortevik.DorneDex.Defs.Model.WinEventLogEntryType;
 
 	/// <summary>
 	/// Sends event log records and messages for an agent to the web service, opening a fresh client

@@ -5,6 +5,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace {
 	using global::Net.Tortevik.DorneDex.Defs.Model;
 	using global::Net.Tortevik.DorneDex.Log.Trace;
 	using global::Net.Tortevik.DorneDex.Messages.Client.Core;
+	using global::Net.Tortevik.DorneDex.Messages.Data.Entities;
 	using Tortevik.Net.DorneDex.Service.Context;
 
 	/// <summary>

@@ -25,6 +25,7 @@ using Net.Tortevik.DorneDex.Messages.Data.Destination;
 using Net.Tortevik.DorneDex.Messages.Data.Job;
 using Net.Tortevik.DorneDex.Provider.Business;
 using Tortevik.Net.DorneDex.Service.Context;
+using JobRunParameters = Net.Tortevik.DorneDex.Log.Trace.JobRunParameters;
 
 namespace Tortevik.Net.DorneDex.Service.Trace
 {

@@ -17,6 +17,8 @@ using System;
 using System.Linq;
 using System.ServiceModel;
 using AccountContentClient = Net.Tortevik.DorneDex.Web.Client.AccountContent.AccountContentClient;
+using AgentInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentInfo;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.AccountContent.AgentProfile;
 using CheckUpdateRequestInfo = Net.Tortevik.DorneDex.Web.Client.AccountContent.CheckUpdateRequestInfo;
 using RegisterAgentRequestDto = Net.Tortevik.DorneDex.Web.Client.AccountContent.RegisterAgentRequestDto;
 

@@ -11,7 +11,6 @@ using Net.Tortevik.DorneDex.Tools;
 
 using Tortevik.Net.DorneDex.Service.Context;
 
-using PRINORA.Defs;
 
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 

@@ -3,7 +3,6 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Context.Context.Ext;
 using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Job.Business.Common.Job;
-using Net.Tortevik.DorneDex.Job.Business.Common.Job.Helpers;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers;
@@ -12,10 +11,10 @@ using Net.Tortevik.DorneDex.Log.ClientContent.Credentials;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
-using Net.Tortevik.DorneDex.Service.Client.Content.Ext;
-using Net.Tortevik.DorneDex.Service.Context;
-using Net.Tortevik.DorneDex.Service.PRINORA.ext;
-using Net.Tortevik.DorneDex.Service.PRINORA.PipeToApp;
+using Tortevik.Net.DorneDex.Service.Client.Content.Ext;
+using Tortevik.Net.DorneDex.Service.Context;
+using Tortevik.Net.DorneDex.Service.PRINORA.ext;
+using Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Net.Tortevik.DorneDex.Web.Client.ClientContent;
 using Net.Tortevik.DorneDex.Web.Client.Model;
@@ -33,6 +32,7 @@ using JobShortInfoLog = Net.Tortevik.DorneDex.Log.Core.JobShortInfo;
 using ElementInfoBase = PRINORA.Channel.Contract.DataContract.ElementInfo;
 using JobShortInfo = PRINORA.Channel.Contract.DataContract.JobShortInfo;
 using JobType = PRINORA.Channel.Contract.DataContract.Enum.JobType;
+using ServerType = Tortevik.SqlServerMeta.ServerType;
 
 namespace Tortevik.Net.DorneDex.Service.Client.Content
 {

@@ -12,6 +12,7 @@ using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.Credentials;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Tortevik.SqlServerMeta;
+using JobCredentialsTestResult = Net.Tortevik.DorneDex.Log.ClientContent.JobCredentialsTestResult;
 
 namespace Tortevik.Net.DorneDex.Service.Client.Content
 {

@@ -15,7 +15,7 @@ namespace Tortevik.Net.DorneDex.Service.Restore.Ext
 		/// <summary>
 		/// A null credentials id sends a null global id instead of throwing.
 		/// </summary>
-		public static Web.Client.RestoreTrace.RestoreBeginInfo ToWebData(this RestoreBeginInfo beginInfo, Client.Common.SyncToGlobalDB.JobCredentialsId id)
+		public static Web.Client.RestoreTrace.RestoreBeginInfo ToWebData(this RestoreBeginInfo beginInfo, global::Net.Tortevik.Client.Common.SyncToGlobalDB.JobCredentialsId id)
 		{
 			var reqData = new Web.Client.RestoreTrace.RestoreBeginInfo
 			{

@@ -2,6 +2,7 @@ using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Log.ClientContent;
 using Net.Tortevik.DorneDex.Web.Client.ClientContent;
 using PRINORA.Channel.Contract.DataContract;
+using JobCredentialsInfo = Net.Tortevik.DorneDex.Web.Client.ClientContent.JobCredentialsInfo;
 
 namespace Tortevik.Net.DorneDex.Service.Client.Content.Ext
 {
