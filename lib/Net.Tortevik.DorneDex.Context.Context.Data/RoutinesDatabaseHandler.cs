@@ -1,8 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
+using System.Data.SQLite;
+using System.Linq;
+using System.Xml.Linq;
+using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Data.Requests;
 using Net.Tortevik.DorneDex.Context.Properties;
+using Net.Tortevik.DorneDex.Log.Backup;
+using Net.Tortevik.DorneDex.Log.Prinora;
+using Net.Tortevik.DorneDex.Log.Routines;
+using Net.Tortevik.DorneDex.Log.Trace;
 using NLog;
 
 namespace Net.Tortevik.DorneDex.Context.Context.Data
@@ -79,6 +88,486 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				return result;
 			}
 		}
+
+		#region Backup runs (Backup)
+
+		/// <summary>
+		/// Records the start of a job run: a row of [Backup] flagged as running; returns its local id.
+		/// The start time is the begin info's, or now when it has none.
+		/// </summary>
+		public long TraceBeginJob(JobBeginInfo beginInfo)
+		{
+			if (beginInfo == null) throw new ArgumentNullException(nameof(beginInfo));
+			Log.Debug("{0}. JobId: \"{1}\"; BackupKey: \"{2}\"; BackupType: \"{3}\".", nameof(TraceBeginJob), beginInfo.JobId, beginInfo.BackupKey, beginInfo.BackupType);
+
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = @"insert into [Backup] ([JobId], [BackupKey], [MessageId], [BackupType], [IsQuiet], [StartTime], [IsRun], [MajorAppVersion], [MinorAppVersion], [PatchAppVersion])
+values (@JobId, @BackupKey, @MessageId, @BackupType, @IsQuiet, @StartTime, 1, @Major, @Minor, @Patch);
+select last_insert_rowid();";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = beginInfo.JobId?.LocalId ?? 0 });
+				command.Parameters.Add(new SQLiteParameter("@BackupKey", DbType.String) { Value = (object)beginInfo.BackupKey ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@MessageId", DbType.Int64) { Value = (object)beginInfo.MessageId ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@BackupType", DbType.String) { Value = beginInfo.BackupType == '\0' ? "F" : beginInfo.BackupType.ToString() });
+				command.Parameters.Add(new SQLiteParameter("@IsQuiet", DbType.Boolean) { Value = beginInfo.IsQuiet });
+				command.Parameters.Add(new SQLiteParameter("@StartTime", DbType.DateTime) { Value = ToUtc(beginInfo.BeginAt ?? DateTime.UtcNow) });
+				command.Parameters.Add(new SQLiteParameter("@Major", DbType.Int32) { Value = beginInfo.MajorAppVersion });
+				command.Parameters.Add(new SQLiteParameter("@Minor", DbType.Int32) { Value = beginInfo.MinorAppVersion });
+				command.Parameters.Add(new SQLiteParameter("@Patch", DbType.Int32) { Value = beginInfo.PatchAppVersion });
+				var id = Convert.ToInt64(command.ExecuteScalar());
+				transaction?.Commit();
+				return id;
+			}
+		}
+
+		/// <summary>
+		/// Keeps the web service's id of a run beside its local id.
+		/// </summary>
+		public void SaveRemoteBackupId(long localBackupId, long? backupId)
+		{
+			Execute("update [Backup] set [BackupId] = @BackupId where [Id] = @Id",
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = (object)backupId ?? DBNull.Value },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
+		}
+
+		/// <summary>
+		/// Records the end of a job run: the run is no longer running and keeps its status, success,
+		/// sizes, job name and end time (now when the end info has none). The run is found by its local
+		/// id, else by its backup key; returns false when no run matches.
+		/// </summary>
+		public bool TraceEndJob(JobEndInfo endInfo)
+		{
+			if (endInfo == null) throw new ArgumentNullException(nameof(endInfo));
+			Log.Debug("{0}. LocalBackupId: \"{1}\"; BackupKey: \"{2}\"; Status: \"{3}\".", nameof(TraceEndJob), endInfo.LocalBackupId, endInfo.BackupKey, endInfo.Status);
+
+			var where = endInfo.LocalBackupId != null ? "[Id] = @Id" : "[BackupKey] = @BackupKey and [IsRun] = 1";
+			var count = Execute($@"update [Backup] set [IsRun] = 0, [EndTime] = @EndTime, [Status] = @Status, [IsSuccess] = @IsSuccess,
+[Size] = @Size, [ArchiveSize] = @ArchiveSize, [JobName] = coalesce(@JobName, [JobName]),
+[BackupId] = coalesce([BackupId], @BackupId) where {where}",
+				new SQLiteParameter("@EndTime", DbType.DateTime) { Value = ToUtc(endInfo.EndAt ?? DateTime.UtcNow) },
+				new SQLiteParameter("@Status", DbType.Byte) { Value = (byte)endInfo.Status },
+				new SQLiteParameter("@IsSuccess", DbType.Boolean) { Value = endInfo.IsSuccess },
+				new SQLiteParameter("@Size", DbType.Int64) { Value = endInfo.Size },
+				new SQLiteParameter("@ArchiveSize", DbType.Int64) { Value = endInfo.ArchiveSize },
+				new SQLiteParameter("@JobName", DbType.String) { Value = string.IsNullOrEmpty(endInfo.JobName) ? (object)DBNull.Value : endInfo.JobName },
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = endInfo.BackupId != null && endInfo.BackupId != endInfo.LocalBackupId ? (object)endInfo.BackupId : DBNull.Value },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = (object)endInfo.LocalBackupId ?? DBNull.Value },
+				new SQLiteParameter("@BackupKey", DbType.String) { Value = (object)endInfo.BackupKey ?? DBNull.Value });
+			return count > 0;
+		}
+
+		/// <summary>
+		/// The runs that match the request, newest first: running or ended (IsRun), of the statuses
+		/// asked (a run still running has no status and matches only AllBackupStatuses or no status
+		/// list), started within the interval, sent or not, at most Limit of them.
+		/// </summary>
+		public BackupItemInfo[] GetBackupItems(BackupListRequest request)
+		{
+			request = request ?? new BackupListRequest();
+			var predicates = new List<string>();
+			var parameters = new List<SQLiteParameter>();
+			if (request.IsRun != null)
+			{
+				predicates.Add("b.[IsRun] = @IsRun");
+				parameters.Add(new SQLiteParameter("@IsRun", DbType.Boolean) { Value = request.IsRun.Value });
+			}
+			if (!request.AllBackupStatuses && request.BackupStatuses != null)
+			{
+				var names = new List<string>();
+				for (int i = 0; i < request.BackupStatuses.Length; i++)
+				{
+					names.Add("@Status" + i);
+					parameters.Add(new SQLiteParameter("@Status" + i, DbType.Byte) { Value = (byte)request.BackupStatuses[i] });
+				}
+				predicates.Add(names.Count == 0 ? "0 = 1" : $"b.[Status] in ({string.Join(", ", names)})");
+			}
+			if (request.StartTimeInterval?.MinValue != null)
+			{
+				predicates.Add("b.[StartTime] >= @MinStart");
+				parameters.Add(new SQLiteParameter("@MinStart", DbType.DateTime) { Value = ToUtc(request.StartTimeInterval.MinValue.Value) });
+			}
+			if (request.StartTimeInterval?.MaxValue != null)
+			{
+				predicates.Add("b.[StartTime] <= @MaxStart");
+				parameters.Add(new SQLiteParameter("@MaxStart", DbType.DateTime) { Value = ToUtc(request.StartTimeInterval.MaxValue.Value) });
+			}
+			if (request.IsSent != null)
+			{
+				predicates.Add("b.[IsSent] = @IsSent");
+				parameters.Add(new SQLiteParameter("@IsSent", DbType.Boolean) { Value = request.IsSent.Value });
+			}
+
+			var sql = "select " + BackupItemColumns + " from [Backup] b"
+				+ (predicates.Count > 0 ? " where " + string.Join(" and ", predicates) : string.Empty)
+				+ " order by b.[StartTime] desc, b.[Id] desc"
+				+ (request.Limit != null ? " limit " + request.Limit.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : string.Empty);
+			return Query(sql, ReadBackupItem, parameters.ToArray()).ToArray();
+		}
+
+		/// <summary>
+		/// One run by its local id, or null.
+		/// </summary>
+		public BackupItemInfo GetBackupItem(long localBackupId)
+		{
+			return Query("select " + BackupItemColumns + " from [Backup] b where b.[Id] = @Id", ReadBackupItem,
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId }).FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Marks runs as sent to the web service (or not).
+		/// </summary>
+		public void SetBackupIsSent(long localBackupId, bool isSent)
+		{
+			Execute("update [Backup] set [IsSent] = @IsSent where [Id] = @Id",
+				new SQLiteParameter("@IsSent", DbType.Boolean) { Value = isSent },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
+		}
+
+		/// <summary>
+		/// Deletes the runs the request names, with their log records and their local files' records;
+		/// returns the number of runs deleted.
+		/// </summary>
+		public int DeleteBackup(DeleteBackupRequest request)
+		{
+			if (request == null) throw new ArgumentNullException(nameof(request));
+			Log.Debug("{0}. Request: \"{1}\".", nameof(DeleteBackup), request);
+
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			{
+				var result = request.Run(connection);
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					command.ExecuteNonQuery();
+				}
+				transaction?.Commit();
+				return result;
+			}
+		}
+
+		#endregion
+
+		#region Backup log (BackupLog)
+
+		/// <summary>
+		/// Stores a log record of a run (of its local id, else of its BackupId); returns the record's
+		/// local id. A record with no run id, or a dynamic one, is not stored: null. A forced record
+		/// stays forced.
+		/// </summary>
+		public long? TraceBackupLog(BackupLogInfo logInfo, bool isForced = false)
+		{
+			if (logInfo == null) throw new ArgumentNullException(nameof(logInfo));
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			{
+				var id = InsertBackupLog(connection, logInfo, isForced);
+				transaction?.Commit();
+				return id;
+			}
+		}
+
+		/// <summary>
+		/// Stores several log records in one transaction; the ids come back in the same order (null
+		/// for a record not stored).
+		/// </summary>
+		public long?[] TraceBackupLogs(BackupLogInfo[] logInfos)
+		{
+			if (logInfos == null) throw new ArgumentNullException(nameof(logInfos));
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			{
+				var result = logInfos.Select(x => InsertBackupLog(connection, x, false)).ToArray();
+				transaction?.Commit();
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Keeps the web service's ids of log records beside their local ids (matched by position).
+		/// </summary>
+		public void SaveBackupLogRemoteIds(long?[] localLogIds, long[] remoteIds)
+		{
+			if (localLogIds == null) throw new ArgumentNullException(nameof(localLogIds));
+			if (remoteIds == null) throw new ArgumentNullException(nameof(remoteIds));
+			if (localLogIds.Length != remoteIds.Length) throw new ArgumentException("Local and remote ids differ in number.", nameof(remoteIds));
+
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = "update [BackupLog] set [RemoteId] = @RemoteId where [Id] = @Id";
+				var remote = new SQLiteParameter("@RemoteId", DbType.Int64);
+				var local = new SQLiteParameter("@Id", DbType.Int64);
+				command.Parameters.Add(remote);
+				command.Parameters.Add(local);
+				for (int i = 0; i < localLogIds.Length; i++)
+				{
+					if (localLogIds[i] == null) continue;
+					remote.Value = remoteIds[i];
+					local.Value = localLogIds[i].Value;
+					command.ExecuteNonQuery();
+				}
+				transaction?.Commit();
+			}
+		}
+
+		public void SaveBackupLogRemoteId(long localLogId, long remoteId)
+		{
+			SaveBackupLogRemoteIds(new long?[] { localLogId }, new[] { remoteId });
+		}
+
+		/// <summary>
+		/// The log records of a run, oldest first.
+		/// </summary>
+		public BackupLogInfo[] LoadBackupLogRecords(long localBackupId)
+		{
+			return Query("select l.[Id], l.[BackupId], l.[BackupLogKey], l.[ActionType], l.[Severity], l.[CreatedAt], l.[Parameters], l.[IsForced], b.[BackupId], b.[JobId] from [BackupLog] l left join [Backup] b on b.[Id] = l.[BackupId] where l.[BackupId] = @Id order by l.[CreatedAt], l.[Id]",
+				reader => new BackupLogInfo
+				{
+					BackupLogId = reader.GetInt64(0),
+					LocalBackupId = reader.GetInt64(1),
+					BackupLogKey = reader.IsDBNull(2) ? null : reader.GetString(2),
+					ActionType = reader.IsDBNull(3) ? null : reader.GetString(3),
+					Severity = (Severity)reader.GetByte(4),
+					CreatedAt = DateTime.SpecifyKind(reader.GetDateTime(5), DateTimeKind.Utc),
+					Parameters = ReadParameters(reader.IsDBNull(6) ? null : reader.GetString(6)),
+					IsForced = reader.GetBoolean(7),
+					BackupId = reader.IsDBNull(8) ? (long?)null : reader.GetInt64(8),
+					LocalJobId = reader.IsDBNull(9) ? (int?)null : reader.GetInt32(9),
+				},
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId }).ToArray();
+		}
+
+		/// <summary>
+		/// Time of the last log record of a run, or null when it has none.
+		/// </summary>
+		public DateTime? GetLastJobLogTime(long localBackupId)
+		{
+			return Query("select max([CreatedAt]) from [BackupLog] where [BackupId] = @Id",
+				reader => reader.IsDBNull(0) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(0), DateTimeKind.Utc),
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId }).FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Deletes the log records of a run; returns how many were deleted.
+		/// </summary>
+		public int DeleteBackupLogRecords(long localBackupId)
+		{
+			return Execute("delete from [BackupLog] where [BackupId] = @Id",
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
+		}
+
+		private long? InsertBackupLog(DbConnection connection, BackupLogInfo logInfo, bool isForced)
+		{
+			var runId = logInfo.LocalBackupId ?? logInfo.BackupId;
+			if (logInfo.IsDynamic || runId == null)
+			{
+				Log.Debug("{0}. The record is not stored. LocalBackupId: \"{1}\"; IsDynamic: \"{2}\".", nameof(TraceBackupLog), runId, logInfo.IsDynamic);
+				return null;
+			}
+
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = @"insert into [BackupLog] ([BackupId], [BackupLogKey], [ActionType], [Severity], [CreatedAt], [Parameters], [IsForced])
+values (@BackupId, @Key, @ActionType, @Severity, @CreatedAt, @Parameters, @IsForced);
+select last_insert_rowid();";
+				command.Parameters.Add(new SQLiteParameter("@BackupId", DbType.Int64) { Value = runId.Value });
+				command.Parameters.Add(new SQLiteParameter("@Key", DbType.String) { Value = (object)logInfo.BackupLogKey ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@ActionType", DbType.String) { Value = (object)logInfo.ActionType ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@Severity", DbType.Byte) { Value = (byte)logInfo.Severity });
+				command.Parameters.Add(new SQLiteParameter("@CreatedAt", DbType.DateTime) { Value = ToUtc(logInfo.CreatedAt ?? DateTime.UtcNow) });
+				command.Parameters.Add(new SQLiteParameter("@Parameters", DbType.String) { Value = (object)WriteParameters(logInfo.Parameters) ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@IsForced", DbType.Boolean) { Value = isForced || logInfo.IsForced });
+				return Convert.ToInt64(command.ExecuteScalar());
+			}
+		}
+
+		private static string WriteParameters(BackupLogParameter[] parameters)
+		{
+			if (parameters == null || parameters.Length == 0) return null;
+			var root = new XElement("Parameters", parameters.Select(x => new XElement("Parameter",
+				new XAttribute("Name", x.Name ?? string.Empty),
+				x.Value == null ? null : new XAttribute("Value", Truncate(x.Value)),
+				x.AdditionalInfo == null ? null : new XAttribute("AdditionalInfo", Truncate(x.AdditionalInfo)))));
+			return root.ToString(SaveOptions.DisableFormatting);
+		}
+
+		private static BackupLogParameter[] ReadParameters(string text)
+		{
+			if (string.IsNullOrEmpty(text)) return null;
+			return XElement.Parse(text).Elements("Parameter").Select(x => new BackupLogParameter(
+				(string)x.Attribute("Name"), (string)x.Attribute("Value")) { AdditionalInfo = (string)x.Attribute("AdditionalInfo") }).ToArray();
+		}
+
+		private static string Truncate(string value)
+		{
+			return value.Length > MaxLogRecordParamLength ? value.Substring(0, MaxLogRecordParamLength) : value;
+		}
+
+		#endregion
+
+		#region Local backup files (LocalBackupFile)
+
+		/// <summary>
+		/// Records a file (or folder) that a run left on this machine: kept backup files, archives
+		/// and temporary folders that the retention of kept files later removes.
+		/// </summary>
+		public void SaveLocalBackupFile(LocalBackupFileInfo fileInfo)
+		{
+			if (fileInfo == null) throw new ArgumentNullException(nameof(fileInfo));
+			if (string.IsNullOrEmpty(fileInfo.FilePath)) throw new ArgumentException("The file path is empty.", nameof(fileInfo));
+			Execute("insert or replace into [LocalBackupFile] ([JobId], [BackupId], [FileType], [FilePath]) values (@JobId, @BackupId, @FileType, @FilePath)",
+				new SQLiteParameter("@JobId", DbType.Int32) { Value = fileInfo.JobId?.LocalId ?? 0 },
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = fileInfo.BackupId },
+				new SQLiteParameter("@FileType", DbType.Byte) { Value = (byte)fileInfo.FileType },
+				new SQLiteParameter("@FilePath", DbType.String) { Value = fileInfo.FilePath });
+		}
+
+		/// <summary>
+		/// The files a job's runs left on this machine (of one run when backupId is given), oldest run
+		/// first.
+		/// </summary>
+		public LocalBackupFileInfo[] LoadLocalBackupFiles(JobId jobId, long? backupId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			var sql = "select [JobId], [BackupId], [FileType], [FilePath] from [LocalBackupFile] where [JobId] = @JobId"
+				+ (backupId != null ? " and [BackupId] = @BackupId" : string.Empty) + " order by [BackupId], [FilePath]";
+			return Query(sql, reader => new LocalBackupFileInfo
+				{
+					JobId = new JobId(reader.GetInt32(0)),
+					BackupId = reader.GetInt64(1),
+					FileType = (LocalBackupFileType)reader.GetByte(2),
+					FilePath = reader.GetString(3),
+				},
+				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId },
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = (object)backupId ?? DBNull.Value }).ToArray();
+		}
+
+		/// <summary>
+		/// Forgets the files recorded at a path or under it (a removed folder takes its files along);
+		/// returns how many records were deleted.
+		/// </summary>
+		public int DeleteLocalBackupFiles(string path)
+		{
+			if (string.IsNullOrEmpty(path)) throw new ArgumentException("The path is empty.", nameof(path));
+			var folder = path.TrimEnd('/', '\\');
+			return Execute("delete from [LocalBackupFile] where [FilePath] = @Path or substr([FilePath], 1, length(@Folder) + 1) in (@Folder || '/', @Folder || '\\')",
+				new SQLiteParameter("@Path", DbType.String) { Value = path },
+				new SQLiteParameter("@Folder", DbType.String) { Value = folder });
+		}
+
+		#endregion
+
+		#region Data of a job per destination (JobDestinationData)
+
+		/// <summary>
+		/// What a job keeps for one of its destinations (the time of the last cleanup of old backups),
+		/// or null when nothing is kept.
+		/// </summary>
+		public JobDestinationDataInfo LoadJobDestinationData(int jobId, int destinationId)
+		{
+			var text = Query("select [Data] from [JobDestinationData] where [JobId] = @JobId and [DestinationId] = @DestinationId",
+				reader => reader.IsDBNull(0) ? null : reader.GetString(0),
+				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId },
+				new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId }).FirstOrDefault();
+			if (string.IsNullOrEmpty(text)) return null;
+
+			var element = XElement.Parse(text);
+			var lastCleanupAt = (string)element.Attribute(nameof(JobDestinationDataInfo.LastCleanupAt));
+			return new JobDestinationDataInfo
+			{
+				LastCleanupAt = lastCleanupAt == null ? (DateTime?)null : DateTime.Parse(lastCleanupAt, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal),
+			};
+		}
+
+		/// <summary>
+		/// Keeps what a job keeps for one of its destinations; null forgets it.
+		/// </summary>
+		public void SaveJobDestinationData(int jobId, int destinationId, JobDestinationDataInfo data)
+		{
+			var jobParameter = new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId };
+			var destinationParameter = new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId };
+			if (data == null)
+			{
+				Execute("delete from [JobDestinationData] where [JobId] = @JobId and [DestinationId] = @DestinationId", jobParameter, destinationParameter);
+				return;
+			}
+
+			var element = new XElement("JobDestinationData",
+				data.LastCleanupAt == null ? null : new XAttribute(nameof(JobDestinationDataInfo.LastCleanupAt), ToUtc(data.LastCleanupAt.Value).ToString("o", System.Globalization.CultureInfo.InvariantCulture)));
+			Execute("insert or replace into [JobDestinationData] ([JobId], [DestinationId], [Data]) values (@JobId, @DestinationId, @Data)",
+				jobParameter, destinationParameter,
+				new SQLiteParameter("@Data", DbType.String) { Value = element.ToString(SaveOptions.DisableFormatting) });
+		}
+
+		#endregion
+
+		#region Helpers
+
+		private const string BackupItemColumns = "b.[Id], b.[BackupKey], b.[BackupId], b.[MessageId], b.[Status], b.[StartTime], b.[EndTime], b.[JobId], b.[BackupType], b.[IsSuccess], b.[ArchiveSize], b.[WebLogState], b.[MajorAppVersion], b.[MinorAppVersion], b.[PatchAppVersion]";
+
+		private static BackupItemInfo ReadBackupItem(DbDataReader reader)
+		{
+			return new BackupItemInfo
+			{
+				LocalBackupId = reader.GetInt64(0),
+				BackupKey = reader.IsDBNull(1) ? null : reader.GetString(1),
+				BackupId = reader.IsDBNull(2) ? (long?)null : reader.GetInt64(2),
+				MessageId = reader.IsDBNull(3) ? (long?)null : reader.GetInt64(3),
+				BackupStatus = reader.IsDBNull(4) ? (BackupStatus?)null : (BackupStatus)reader.GetByte(4),
+				StartTime = DateTime.SpecifyKind(reader.GetDateTime(5), DateTimeKind.Utc),
+				EndTime = reader.IsDBNull(6) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(6), DateTimeKind.Utc),
+				JobId = reader.GetInt32(7),
+				BackupType = reader.GetString(8)[0],
+				IsSuccess = reader.IsDBNull(9) ? (bool?)null : reader.GetBoolean(9),
+				ArchiveSize = reader.GetInt64(10),
+				WebLogState = (WebLogState)reader.GetByte(11),
+				MajorAppVersion = reader.IsDBNull(12) ? (int?)null : reader.GetInt32(12),
+				MinorAppVersion = reader.IsDBNull(13) ? (int?)null : reader.GetInt32(13),
+				PatсhAppVersion = reader.IsDBNull(14) ? (int?)null : reader.GetInt32(14),
+			};
+		}
+
+		private static DateTime ToUtc(DateTime value)
+		{
+			return value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : DateTime.SpecifyKind(value, DateTimeKind.Utc);
+		}
+
+		private int Execute(string sql, params SQLiteParameter[] parameters)
+		{
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = sql;
+				command.Parameters.AddRange(parameters);
+				var result = command.ExecuteNonQuery();
+				transaction?.Commit();
+				return result;
+			}
+		}
+
+		private List<T> Query<T>(string sql, Func<DbDataReader, T> read, params SQLiteParameter[] parameters)
+		{
+			var result = new List<T>();
+			using (DbConnection connection = CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = sql;
+				command.Parameters.AddRange(parameters);
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+						result.Add(read(reader));
+				}
+			}
+			return result;
+		}
+
+		#endregion
 
 		public void Dispose()
 		{

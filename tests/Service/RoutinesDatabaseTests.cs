@@ -1,0 +1,237 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using Net.Tortevik.Client.Common.SyncToGlobalDB;
+using Net.Tortevik.DorneDex.Context.Context.Data;
+using Net.Tortevik.DorneDex.Context.Context.Data.Requests;
+using Net.Tortevik.DorneDex.Log.Backup;
+using Net.Tortevik.DorneDex.Log.Core;
+using Net.Tortevik.DorneDex.Log.Routines;
+using Net.Tortevik.DorneDex.Log.Trace;
+using Xunit;
+using BackupStatus = Net.Tortevik.DorneDex.Log.Trace.BackupStatus;
+using Severity = Net.Tortevik.DorneDex.Log.Trace.Severity;
+
+namespace DorneDex.Tests.Service
+{
+	/// <summary>
+	/// The routines database as the service's job trace, crashed-job cleanup, backup log and kept-files
+	/// handlers use it: runs begun and ended, their log records, the files they leave behind and what a
+	/// job keeps per destination.
+	/// </summary>
+	public class RoutinesDatabaseTests : IDisposable
+	{
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dornedex-routines-" + Guid.NewGuid().ToString("N"));
+		private readonly RoutinesDatabaseHandler _db;
+
+		public RoutinesDatabaseTests()
+		{
+			DatabaseHandler.DatabaseFolder = _folder;
+			_db = new RoutinesDatabaseHandler(new ContextHandler(null, () => null));
+		}
+
+		public void Dispose()
+		{
+			_db.Dispose();
+			DatabaseHandler.DatabaseFolder = null;
+			SQLiteConnection.ClearAllPools();
+			try { Directory.Delete(_folder, true); } catch (IOException) { }
+		}
+
+		private long Begin(int jobId, string key, DateTime at) =>
+			_db.TraceBeginJob(new JobBeginInfo { JobId = new JobId(jobId), BackupKey = key, BackupType = 'F', BeginAt = at, MajorAppVersion = 12 });
+
+		private static readonly DateTime T0 = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+
+		[Fact]
+		public void RunIsRunningUntilItEnds_ThenKeepsItsStatusAndSizes()
+		{
+			var id = Begin(7, "k1", T0);
+
+			var running = _db.GetBackupItems(new BackupListRequest { IsRun = true }).Single();
+			Assert.Equal(id, running.LocalBackupId);
+			Assert.Equal(7, running.JobId);
+			Assert.Equal("k1", running.BackupKey);
+			Assert.Null(running.BackupStatus);
+			Assert.Equal(T0, running.StartTime);
+
+			_db.SaveRemoteBackupId(id, 900);
+			Assert.True(_db.TraceEndJob(new JobEndInfo { LocalBackupId = id, IsSuccess = true, Status = BackupStatus.Success, Size = 100, ArchiveSize = 40, EndAt = T0.AddMinutes(3), JobName = "nightly" }));
+
+			Assert.Empty(_db.GetBackupItems(new BackupListRequest { IsRun = true }));
+			var ended = _db.GetBackupItem(id);
+			Assert.Equal(BackupStatus.Success, ended.BackupStatus);
+			Assert.Equal(true, ended.IsSuccess);
+			Assert.Equal(40, ended.ArchiveSize);
+			Assert.Equal(900, ended.BackupId);
+			Assert.Equal(T0.AddMinutes(3), ended.EndTime);
+			Assert.Equal(12, ended.MajorAppVersion);
+		}
+
+		[Fact]
+		public void RunWithoutLocalIdEndsByItsKey_UnknownRunIsNotEnded()
+		{
+			var id = Begin(1, "by-key", T0);
+			Assert.True(_db.TraceEndJob(new JobEndInfo { BackupKey = "by-key", Status = BackupStatus.Failed }));
+			Assert.Equal(BackupStatus.Failed, _db.GetBackupItem(id).BackupStatus);
+			Assert.False(_db.TraceEndJob(new JobEndInfo { BackupKey = "none", Status = BackupStatus.Failed }));
+		}
+
+		[Theory]
+		[InlineData(new[] { BackupStatus.Success }, false, null, "ok")]
+		[InlineData(new[] { BackupStatus.Failed, BackupStatus.Warning }, false, null, "bad,warn")]
+		[InlineData(new BackupStatus[0], false, null, "")]
+		[InlineData(new[] { BackupStatus.Success }, true, null, "running,bad,warn,ok")]
+		[InlineData(null, false, (ushort)2, "running,bad")]
+		public void RunsAreListedNewestFirst_ByStatusAndLimit(BackupStatus[] statuses, bool all, ushort? limit, string expected)
+		{
+			var ok = Begin(1, "ok", T0);
+			_db.TraceEndJob(new JobEndInfo { LocalBackupId = ok, Status = BackupStatus.Success });
+			var warn = Begin(1, "warn", T0.AddHours(1));
+			_db.TraceEndJob(new JobEndInfo { LocalBackupId = warn, Status = BackupStatus.Warning });
+			var bad = Begin(2, "bad", T0.AddHours(2));
+			_db.TraceEndJob(new JobEndInfo { LocalBackupId = bad, Status = BackupStatus.Failed });
+			Begin(2, "running", T0.AddHours(3));
+
+			var items = _db.GetBackupItems(new BackupListRequest { BackupStatuses = statuses, AllBackupStatuses = all, Limit = limit });
+
+			Assert.Equal(expected, string.Join(",", items.Select(x => x.BackupKey)));
+		}
+
+		[Fact]
+		public void RunsAreListedByStartTimeAndSentState()
+		{
+			var first = Begin(1, "a", T0);
+			Begin(1, "b", T0.AddDays(1));
+			_db.SetBackupIsSent(first, true);
+
+			var interval = new DateTimeInterval { MinValue = T0.AddHours(1), MaxValue = T0.AddDays(2) };
+			Assert.Equal("b", _db.GetBackupItems(new BackupListRequest { StartTimeInterval = interval }).Single().BackupKey);
+			Assert.Equal("a", _db.GetBackupItems(new BackupListRequest { IsSent = true }).Single().BackupKey);
+			Assert.Equal("b", _db.GetBackupItems(new BackupListRequest { IsSent = false }).Single().BackupKey);
+		}
+
+		[Fact]
+		public void LogRecordsOfARunAreKeptWithTheirParameters_DynamicOrRunlessOnesAreNot()
+		{
+			var id = Begin(3, "k", T0);
+			var longValue = new string('x', RoutinesDatabaseHandler.MaxLogRecordParamLength + 10);
+
+			var logIds = _db.TraceBackupLogs(new[]
+			{
+				new BackupLogInfo { LocalBackupId = id, ActionType = "Backup of db1", Severity = Severity.Info, CreatedAt = T0.AddSeconds(5),
+					Parameters = new[] { new BackupLogParameter("db", "db1"), new BackupLogParameter("long", longValue) } },
+				new BackupLogInfo { LocalBackupId = id, ActionType = "dynamic", IsDynamic = true },
+				new BackupLogInfo { ActionType = "no run" },
+			});
+			var forcedId = _db.TraceBackupLog(new BackupLogInfo { BackupId = id, ActionType = "Upload failed", Severity = Severity.Error, CreatedAt = T0.AddSeconds(9) }, true);
+
+			Assert.NotNull(logIds[0]);
+			Assert.Null(logIds[1]);
+			Assert.Null(logIds[2]);
+			Assert.NotNull(forcedId);
+
+			var records = _db.LoadBackupLogRecords(id);
+			Assert.Equal(new[] { "Backup of db1", "Upload failed" }, records.Select(x => x.ActionType));
+			Assert.Equal(new[] { false, true }, records.Select(x => x.IsForced));
+			Assert.Equal(Severity.Error, records[1].Severity);
+			Assert.Equal(3, records[0].LocalJobId);
+			Assert.Equal("db1", records[0].Parameters[0].Value);
+			Assert.Equal(RoutinesDatabaseHandler.MaxLogRecordParamLength, records[0].Parameters[1].Value.Length);
+			Assert.Equal(T0.AddSeconds(9), _db.GetLastJobLogTime(id));
+			Assert.Null(_db.GetLastJobLogTime(id + 1));
+		}
+
+		[Fact]
+		public void CrashedRunIsClosedAsTheCleanupDoes_AtItsLastLogTime()
+		{
+			// What CleanupCrashedJobHandler does with a run left running by a service that stopped.
+			var id = Begin(4, "crashed", T0);
+			_db.TraceBackupLog(new BackupLogInfo { LocalBackupId = id, ActionType = "Backup of db1", CreatedAt = T0.AddMinutes(1) });
+
+			foreach (var run in _db.GetBackupItems(new BackupListRequest { IsRun = true }))
+			{
+				var last = _db.GetLastJobLogTime(run.LocalBackupId.Value) ?? DateTime.UtcNow;
+				_db.TraceBackupLog(new BackupLogInfo { BackupId = run.LocalBackupId, LocalBackupId = run.LocalBackupId, CreatedAt = last, Severity = Severity.Error, ActionType = "closed" }, true);
+				_db.TraceEndJob(new JobEndInfo { LocalBackupId = run.LocalBackupId, BackupKey = run.BackupKey, IsSuccess = false, Status = BackupStatus.Failed, EndAt = last });
+			}
+
+			var item = _db.GetBackupItem(id);
+			Assert.Equal(BackupStatus.Failed, item.BackupStatus);
+			Assert.Equal(T0.AddMinutes(1), item.EndTime);
+			Assert.Empty(_db.GetBackupItems(new BackupListRequest { IsRun = true }));
+		}
+
+		[Fact]
+		public void RemoteIdsOfLogRecordsGoByPosition()
+		{
+			var id = Begin(1, "k", T0);
+			var ids = _db.TraceBackupLogs(new[] { new BackupLogInfo { LocalBackupId = id }, new BackupLogInfo { LocalBackupId = id } });
+			Assert.Throws<ArgumentException>(() => _db.SaveBackupLogRemoteIds(ids, new long[] { 1 }));
+			_db.SaveBackupLogRemoteIds(ids, new long[] { 11, 12 });
+		}
+
+		[Fact]
+		public void DeletedRunsTakeTheirLogAndFileRecordsAlong_ByRunOrByJob()
+		{
+			var a = Begin(5, "a", T0);
+			var b = Begin(6, "b", T0);
+			foreach (var run in new[] { a, b })
+			{
+				_db.TraceBackupLog(new BackupLogInfo { LocalBackupId = run, ActionType = "x" });
+				_db.SaveLocalBackupFile(new LocalBackupFileInfo { JobId = new JobId(run == a ? 5 : 6), BackupId = run, FileType = LocalBackupFileType.BackupFile, FilePath = "/kept/" + run + ".bak" });
+			}
+
+			Assert.Equal(1, _db.DeleteBackup(new DeleteBackupRequest { LocalBackupId = a }));
+			Assert.Empty(_db.LoadBackupLogRecords(a));
+			Assert.Empty(_db.LoadLocalBackupFiles(new JobId(5), null));
+			Assert.Single(_db.LoadBackupLogRecords(b));
+			Assert.Single(_db.LoadLocalBackupFiles(new JobId(6), null));
+
+			Assert.Equal(1, _db.DeleteBackup(new DeleteBackupRequest { LocalJobId = 6 }));
+			Assert.Empty(_db.GetBackupItems(null));
+			Assert.Empty(_db.LoadBackupLogRecords(b));
+			Assert.Empty(_db.LoadLocalBackupFiles(new JobId(6), null));
+		}
+
+		[Fact]
+		public void KeptFilesAreListedPerJobAndRun_AndForgottenByFileOrFolder()
+		{
+			void Save(int job, long run, string path, LocalBackupFileType type = LocalBackupFileType.BackupFile) =>
+				_db.SaveLocalBackupFile(new LocalBackupFileInfo { JobId = new JobId(job), BackupId = run, FileType = type, FilePath = path });
+
+			Save(1, 10, "/kept/job1/a.bak");
+			Save(1, 10, "/kept/job1/a.zip", LocalBackupFileType.ArchiveFile);
+			Save(1, 11, "/kept/job1/run11/b.bak");
+			Save(1, 11, "/kept/job1/run11b/c.bak");
+			Save(2, 12, "/kept/job2/d.bak");
+			Save(1, 10, "/kept/job1/a.zip", LocalBackupFileType.ArchiveFile);
+
+			Assert.Equal(4, _db.LoadLocalBackupFiles(new JobId(1), null).Length);
+			Assert.Equal(new[] { LocalBackupFileType.BackupFile, LocalBackupFileType.ArchiveFile },
+				_db.LoadLocalBackupFiles(new JobId(1), 10).OrderBy(x => x.FilePath).Select(x => x.FileType).ToArray());
+
+			Assert.Equal(1, _db.DeleteLocalBackupFiles("/kept/job1/run11/"));
+			Assert.Equal(1, _db.DeleteLocalBackupFiles("/kept/job1/a.zip"));
+			Assert.Equal(new[] { "/kept/job1/a.bak", "/kept/job1/run11b/c.bak" },
+				_db.LoadLocalBackupFiles(new JobId(1), null).Select(x => x.FilePath));
+		}
+
+		[Fact]
+		public void LastCleanupOfAJobDestinationIsKeptUntilForgotten()
+		{
+			Assert.Null(_db.LoadJobDestinationData(1, 2));
+
+			var at = new DateTime(2026, 12, 2, 3, 4, 5, DateTimeKind.Utc);
+			_db.SaveJobDestinationData(1, 2, new JobDestinationDataInfo { LastCleanupAt = at });
+			_db.SaveJobDestinationData(1, 3, new JobDestinationDataInfo());
+
+			Assert.Equal(at, _db.LoadJobDestinationData(1, 2).LastCleanupAt);
+			Assert.Null(_db.LoadJobDestinationData(1, 3).LastCleanupAt);
+
+			_db.SaveJobDestinationData(1, 2, null);
+			Assert.Null(_db.LoadJobDestinationData(1, 2));
+		}
+	}
+}
