@@ -1,6 +1,7 @@
 using System;
 using System.ServiceModel;
 using NLog;
+using Logger = NLog.Logger;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Context.Communication;
 using Net.Tortevik.DorneDex.Context.Context.Process;

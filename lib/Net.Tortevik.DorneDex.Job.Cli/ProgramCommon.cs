@@ -1,4 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using Net.Tortevik.DorneDex.Client.Resources.Data;
+using Net.Tortevik.DorneDex.Context.Context.Process;
+using Net.Tortevik.DorneDex.Job.Cli.Business;
+using Net.Tortevik.DorneDex.Log.Core;
 
 namespace Net.Tortevik.DorneDex.Job.Cli
 {
@@ -10,6 +17,135 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 	/// </summary>
 	public static class ProgramCommon
 	{
+		#region Commands
+
+		/// <summary>
+		/// A command of the command line: the process action it runs as and what it does with the
+		/// program's arguments.
+		/// </summary>
+		public sealed class ProcessActionDef
+		{
+			internal ProcessActionDef(ProcessAction processAction, Action<CommandProcess, string[]> action)
+			{
+				ProcessAction = processAction;
+				Action = action;
+			}
+
+			public ProcessAction ProcessAction { get; }
+
+			internal Action<CommandProcess, string[]> Action { get; }
+		}
+
+		/// <summary>
+		/// The command keys (the program's first argument, matched without regard to case) and
+		/// their commands. DecodeSignal, DecodeError, Version and CopyFiles run alone; every other
+		/// command runs subscribed to the service.
+		/// </summary>
+		private static readonly Dictionary<string, ProcessActionDef> ProcessActions = new Dictionary<string, ProcessActionDef>(StringComparer.OrdinalIgnoreCase)
+		{
+			{ @"-decodeSignal", new ProcessActionDef(ProcessAction.DecodeSignal, (p, args) => DecodeSignal(args)) },
+			{ @"-decodeError", new ProcessActionDef(ProcessAction.DecodeError, (p, args) => DecodeError(args)) },
+			{ @"-version", new ProcessActionDef(ProcessAction.Version, (p, args) => WriteVersion()) },
+			{ @"-copyFiles", new ProcessActionDef(ProcessAction.CopyFiles, (p, args) => CopyFiles(args)) },
+		};
+
+		/// <summary>The command keys, in the order of the table.</summary>
+		public static IEnumerable<string> CommandKeys => ProcessActions.Keys;
+
+		public static bool TryGetProcessAction(string key, out ProcessActionDef actionDef)
+		{
+			actionDef = null;
+			return key != null && ProcessActions.TryGetValue(key, out actionDef);
+		}
+
+		/// <summary>
+		/// The callback object of this run, which the service reaches over the duplex channel;
+		/// -messageId is the service's message that started the run, when it did.
+		/// </summary>
+		internal static CommandProcess CreateCommandProcess(string processId, string[] args)
+		{
+			return new CommandProcess(processId)
+			{
+				MessageId = GetLongArgument(args, @"-messageId")
+			};
+		}
+
+		/// <summary>-code N: the name of close code N, the request the service sends a process to end it.</summary>
+		private static void DecodeSignal(string[] args)
+		{
+			var code = GetRequiredIntArgument(args, @"-code");
+			Console.Out.WriteLine(Enum.IsDefined(typeof(ProcessCloseCode), code) ? ((ProcessCloseCode) code).ToString() : string.Format(Strings.Cli_EnumArgValueNotSuppotedError2, @"-code", code));
+		}
+
+		/// <summary>-code N: the system's message for error code N.</summary>
+		private static void DecodeError(string[] args)
+		{
+			var code = GetRequiredIntArgument(args, @"-code");
+			Console.Out.WriteLine(new Win32Exception(code).Message);
+		}
+
+		private static void WriteVersion()
+		{
+			Console.Out.WriteLine(typeof(ProgramCommon).Assembly.GetName().Version);
+		}
+
+		/// <summary>
+		/// -source PATH -target FOLDER [-overwrite]: copies a file, or a folder's files and
+		/// subfolders, into FOLDER (made when missing). Without -overwrite an existing file stops
+		/// the copy with its error.
+		/// </summary>
+		private static void CopyFiles(string[] args)
+		{
+			var source = GetRequiredArgument(args, @"-source");
+			var target = GetRequiredArgument(args, @"-target");
+			var overwrite = GetBoolArgument(args, @"-overwrite") ?? false;
+
+			if (File.Exists(source))
+			{
+				Directory.CreateDirectory(target);
+				File.Copy(source, Path.Combine(target, Path.GetFileName(source)), overwrite);
+				return;
+			}
+			if (!Directory.Exists(source))
+				throw new FileNotFoundException(Strings.Cli_FileNotFoundError, source);
+
+			foreach (var folder in Directory.GetDirectories(source, "*", SearchOption.AllDirectories))
+				Directory.CreateDirectory(Path.Combine(target, folder.Substring(source.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)));
+			Directory.CreateDirectory(target);
+			foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				var copy = Path.Combine(target, file.Substring(source.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+				File.Copy(file, copy, overwrite);
+				Console.Out.WriteLine(copy);
+			}
+		}
+
+		#endregion
+
+		#region Arguments
+
+		/// <summary>The value of option <paramref name="name"/>; a missing one stops the command.</summary>
+		internal static string GetRequiredArgument(string[] args, string name)
+		{
+			return GetStringArgument(args, name) ?? throw new ArgumentException(string.Format(Strings.Cli_RequiredArgumentError1, name));
+		}
+
+		internal static int GetRequiredIntArgument(string[] args, string name)
+		{
+			var value = GetRequiredArgument(args, name);
+			return int.TryParse(value, out var result) ? result : throw new ArgumentException(string.Format(Strings.Cli_CastArgError3, name, value, typeof(int).Name));
+		}
+
+		internal static long? GetLongArgument(string[] args, string name)
+		{
+			var value = GetStringArgument(args, name);
+			if (value == null)
+				return null;
+			return long.TryParse(value, out var result) ? result : throw new ArgumentException(string.Format(Strings.Cli_CastArgError3, name, value, typeof(long).Name));
+		}
+
+		#endregion
+
 		/// <summary>
 		/// The value of option <paramref name="name"/>, or <paramref name="defaultValue"/> when the
 		/// option is missing or has no value.

@@ -23,7 +23,10 @@ namespace DorneDex.Stubs.NetPipe
 
 		protected override TChannel OnCreateChannel(EndpointAddress address, Uri via)
 		{
-			return _inner.CreateChannel(address, NetPipeAddressMap.ToTcp(via ?? address.Uri));
+			TChannel channel = _inner.CreateChannel(address, NetPipeAddressMap.ToTcp(via ?? address.Uri));
+			// Mono's duplex client channel hangs on Close: the wrapper aborts it instead.
+			var duplex = channel as IDuplexSessionChannel;
+			return duplex != null ? (TChannel)(object)new NetPipeTcpDuplexSessionChannel(this, duplex) : channel;
 		}
 
 		protected override void OnOpen(TimeSpan timeout)

@@ -48,7 +48,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
 		/// </summary>
 		public ProcessType ProcessType
 		{
-			get => ProcessType.Job;
+			get => ProcessType.CliProcess;
 			set {}
 		}
 		
@@ -97,8 +97,8 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
 			// Switches only a backup that has a local id but no BackupId yet, meaning it is still
 			// running quietly and hasn't started uploading; in every other case the notice is only
 			// logged.
-			if (processAction == ProcessAction.Backup 
-			    && listenerMode == ListenerMode.SendOnline 
+			if (processAction == ProcessAction.RunJob 
+			    && listenerMode == ListenerMode.Intensive 
 			    && localBackupId != null
 			    && backupId == null)
 			{

@@ -208,6 +208,14 @@ namespace Net.Tortevik.DorneDex.Log.Core
         }
 
         /// <summary>
+        /// An Error event with no stack trace (the command line's error lines).
+        /// </summary>
+        public void WriteError(Int32 eventId, string message)
+        {
+            WriteError(eventId, message, null, (IEnumerable<LogParameter>) null);
+        }
+
+        /// <summary>
         /// Write Event Log and trace it to event logger service as Error event
         /// </summary>
         public void WriteError(Int32 eventId, string message, string stackTrace, LogParameter parameter)

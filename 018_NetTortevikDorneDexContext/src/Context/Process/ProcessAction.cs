@@ -37,6 +37,15 @@ namespace Net.Tortevik.DorneDex.Context.Context.Process
 		[EnumMember]
 		License,
 		[EnumMember]
-		RestoreJob
+		RestoreJob,
+		/// <summary>The command line's own commands, run without the service.</summary>
+		[EnumMember]
+		DecodeSignal,
+		[EnumMember]
+		DecodeError,
+		[EnumMember]
+		Version,
+		[EnumMember]
+		CopyFiles
 	}
 }
