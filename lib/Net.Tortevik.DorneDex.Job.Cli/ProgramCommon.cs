@@ -6,6 +6,7 @@ using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Context.Context.Process;
 using Net.Tortevik.DorneDex.Job.Cli.Business;
 using Net.Tortevik.DorneDex.Log.Core;
+using Tortevik.NET.DorneDex.Job.Sql.Impl;
 
 namespace Net.Tortevik.DorneDex.Job.Cli
 {
@@ -47,6 +48,9 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 			{ @"-decodeError", new ProcessActionDef(ProcessAction.DecodeError, (p, args) => DecodeError(args)) },
 			{ @"-version", new ProcessActionDef(ProcessAction.Version, (p, args) => WriteVersion()) },
 			{ @"-copyFiles", new ProcessActionDef(ProcessAction.CopyFiles, (p, args) => CopyFiles(args)) },
+			{ @"-writeSqlEnvironmentInfo", new ProcessActionDef(ProcessAction.WriteSqlEnvironmentInfo, WriteSqlEnvironmentInfo) },
+			{ @"-testWorkingDir", new ProcessActionDef(ProcessAction.TestWorkingDir, (p, args) => EnvironmentCommands.TestWorkingDirectory(GetStringArgument(args, @"-requestId"), GetStringArgument(args, @"-path") ?? throw new ArgumentException(string.Format(Strings.Cli_PathNotPassError1, @"-path")))) },
+			{ @"-configuration", new ProcessActionDef(ProcessAction.Configuration, (p, args) => EnvironmentCommands.ConfigureClient(GetBoolArgument(args, @"-keepLogLocal"), GetBoolArgument(args, @"-isServiceLocal"))) },
 		};
 
 		/// <summary>The command keys, in the order of the table.</summary>
@@ -68,6 +72,24 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 			{
 				MessageId = GetLongArgument(args, @"-messageId")
 			};
+		}
+
+		/// <summary>
+		/// [-server S] [-userName U -password P] [-databases] [-requestId ID]: the SQL Servers of
+		/// this machine (or server S alone), with their databases when -databases is given; Windows
+		/// authentication without -userName. With -requestId the lines also go to the service.
+		/// </summary>
+		private static void WriteSqlEnvironmentInfo(CommandProcess process, string[] args)
+		{
+			var userName = GetStringArgument(args, @"-userName");
+			var connectionInfo = new DatabaseConnectionInfo
+			{
+				Server = GetStringArgument(args, @"-server"),
+				IntegratedSecurity = string.IsNullOrEmpty(userName),
+				UserName = userName,
+				Password = GetStringArgument(args, @"-password")
+			};
+			EnvironmentCommands.WriteSqlEvironment(GetStringArgument(args, @"-requestId"), connectionInfo, GetBoolArgument(args, @"-databases") ?? false, process);
 		}
 
 		/// <summary>-code N: the name of close code N, the request the service sends a process to end it.</summary>

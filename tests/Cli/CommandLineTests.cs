@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests.Cli
 {
 	// Program.Run sets Environment.ExitCode and writes to the console: one at a time.
-	[Collection("Console")]
+	[Collection("ProcessService")]
 	public class CommandLineTests : IDisposable
 	{
 		private readonly TextWriter _out = Console.Out;

@@ -12,6 +12,8 @@ using LocalChannels = Net.Tortevik.DorneDex.Context.Communication.LocalChannels;
 
 namespace Tests.Provider
 {
+	// Opens the process service's address, as tests/Cli do.
+	[Collection("ProcessService")]
 	public class LocalChannelTests
 	{
 		[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
