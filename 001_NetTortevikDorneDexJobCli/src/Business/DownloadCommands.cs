@@ -342,7 +342,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                         BackupObjectFileId = fileId.Value,
                                         DownloadId = downloadParams.DownloadId,
                                         ProgressSize = destinationFile.DestinationFile.Length,
-                                        Status = DownloadStatus.Success
+                                        Status = DownloadStatus.Completed
                                     };
                                     LocalChannels.CreateDownloadTraceChannelFactory().UsingA(x => x.EndFileDownload(fileEndInfo), true, 3, 1000);
                                     // The completed size goes up only after the end of the file
@@ -357,7 +357,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                         BackupObjectFileId = fileId.Value,
                                         DownloadId = downloadParams.DownloadId,
                                         Status = fileError is OperationCanceledException
-                                            ? DownloadStatus.Break
+                                            ? DownloadStatus.Canceled
                                             : DownloadStatus.Error,
                                         Message = fileError.GetFullMessage()
                                     };
@@ -377,7 +377,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                         BackupObjectId = objectInfo.BackupObjectId ?? objectInfo.Id.Value,
                         DownloadId = downloadParams.DownloadId,
                         ProgressSize = beginInfo.TotalSize,
-                        Status = DownloadStatus.Success
+                        Status = DownloadStatus.Completed
                     };
                     LocalChannels.CreateDownloadTraceChannelFactory().UsingA(x => x.EndDownload(endInfo, isRetoreProcess), true, 3, 1000);
                 }
@@ -409,7 +409,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                             BackupObjectId = objectInfo.BackupObjectId ?? objectInfo.Id.Value,
                             DownloadId = downloadParams.DownloadId,
                             Status = e is OperationCanceledException
-                                ? DownloadStatus.Break
+                                ? DownloadStatus.Canceled
                                 : DownloadStatus.Error,
                             ErrorMessage = e is OperationCanceledException
                                 ? string.Empty
