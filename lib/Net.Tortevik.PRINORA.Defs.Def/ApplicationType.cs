@@ -19,6 +19,9 @@ namespace Net.Tortevik.PRINORA.Defs.Def
 
 		ServiceApp = 4,
 
-		Prinora = 5
+		Prinora = 5,
+
+		/// <summary>DorneDex Plus: its jobs also keep a metadata index on each destination (017 DestinationHandler).</summary>
+		DorneDexPlus = 6
 	}
 }
