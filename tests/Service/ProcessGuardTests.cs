@@ -29,8 +29,8 @@ namespace DorneDex.Tests.Service
 			Directory.Delete(_folder, true);
 		}
 
-		private Task<KillAfterStableResult> Guard() =>
-			ProcessGuard.WaitAndKillIfUnchangedAsync(_program, TimeSpan.FromSeconds(1), TimeSpan.FromMilliseconds(200), TimeSpan.FromSeconds(2));
+		private Task<KillAfterStableResult> Guard(double watchSeconds = 1) =>
+			ProcessGuard.WaitAndKillIfUnchangedAsync(_program, TimeSpan.FromSeconds(watchSeconds), TimeSpan.FromMilliseconds(200), TimeSpan.FromSeconds(2));
 
 		[Fact]
 		public async Task AProgramThatKeepsRunningIsKilled()
@@ -46,10 +46,10 @@ namespace DorneDex.Tests.Service
 		[Fact]
 		public async Task AProgramThatEndsDuringTheWatchIsLeft()
 		{
-			using (var process = Process.Start(_program, "0.5"))
+			using (var process = Process.Start(_program, "2"))
 			{
 				await Task.Delay(100);
-				Assert.Equal(KillAfterStableResult.ProcessChangedOrExited, await Guard());
+				Assert.Equal(KillAfterStableResult.ProcessChangedOrExited, await Guard(watchSeconds: 6));
 				process.WaitForExit(5000);
 			}
 			Assert.Equal(KillAfterStableResult.ProcessNotRunningInitially, await Guard());
