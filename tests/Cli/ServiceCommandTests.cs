@@ -18,6 +18,11 @@ namespace Tests.Cli
 	[Collection("ProcessService")]
 	public class ServiceCommandTests
 	{
+		public ServiceCommandTests()
+		{
+			global::Tests.LocalPorts.UseFreshPorts();
+		}
+
 		[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
 		private class ServiceProcessProbe : IServiceProcess
 		{

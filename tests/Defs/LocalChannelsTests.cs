@@ -13,6 +13,11 @@ namespace Tests.Defs
 {
 	public class LocalChannelsTests
 	{
+		public LocalChannelsTests()
+		{
+			global::Tests.LocalPorts.UseFreshPorts();
+		}
+
 		[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
 		private class ConfigServiceProbe : IConfigService
 		{

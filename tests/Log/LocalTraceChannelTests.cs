@@ -21,6 +21,11 @@ namespace Tests.Log
 	/// </summary>
 	public class LocalTraceChannelTests
 	{
+		public LocalTraceChannelTests()
+		{
+			global::Tests.LocalPorts.UseFreshPorts();
+		}
+
 		[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
 		private class BackupLogHost : IBackupLog
 		{

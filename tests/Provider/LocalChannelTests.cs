@@ -16,6 +16,11 @@ namespace Tests.Provider
 	[Collection("ProcessService")]
 	public class LocalChannelTests
 	{
+		public LocalChannelTests()
+		{
+			global::Tests.LocalPorts.UseFreshPorts();
+		}
+
 		[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
 		private class ServiceProcessProbe : IServiceProcess
 		{

@@ -46,10 +46,11 @@ namespace DorneDex.Tests.Service
 		[Fact]
 		public async Task AProgramThatEndsDuringTheWatchIsLeft()
 		{
-			using (var process = Process.Start(_program, "0.5"))
+			using (var process = Process.Start(_program, "1.5"))
 			{
 				await Task.Delay(100);
-				Assert.Equal(KillAfterStableResult.ProcessChangedOrExited, await Guard());
+				Assert.Equal(KillAfterStableResult.ProcessChangedOrExited,
+					await ProcessGuard.WaitAndKillIfUnchangedAsync(_program, TimeSpan.FromSeconds(4), TimeSpan.FromMilliseconds(200), TimeSpan.FromSeconds(6)));
 				process.WaitForExit(5000);
 			}
 			Assert.Equal(KillAfterStableResult.ProcessNotRunningInitially, await Guard());
