@@ -131,7 +131,10 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				Version = 3,
 				FailIfMissing = false,
 				DefaultTimeout = 60,
-				ForeignKeys = false
+				ForeignKeys = false,
+				// The handlers keep their own units of work: an ambient System.Transactions
+				// transaction of the caller is not joined.
+				Enlist = false
 			};
 			var connection = new SQLiteConnection(builder.ConnectionString);
 			try

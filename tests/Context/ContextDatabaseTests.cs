@@ -44,7 +44,7 @@ namespace Tests.Context
 
 		private void Execute(string sql)
 		{
-			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile))
+			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile + ";Enlist=False"))
 			{
 				connection.Open();
 				using (var command = connection.CreateCommand())
@@ -57,7 +57,7 @@ namespace Tests.Context
 
 		private object Scalar(string sql)
 		{
-			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile))
+			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile + ";Enlist=False"))
 			{
 				connection.Open();
 				using (var command = connection.CreateCommand())
