@@ -24,6 +24,13 @@ namespace Tests.Defs
 			public AgentConnectionShortInfo GetAgentConnectionShortInfo(long connectionId) => null;
 			public JobId FindJobByName(string jobName) => null;
 			public short? GetAlgorithmId(short defaultAlgorithmId) => defaultAlgorithmId;
+			public bool IsActive { get; set; }
+			public ConnectionSettings ConnectionSettings => ConnectionSettings.GetDefault();
+			public void ReloadConnectionSettings() { }
+			public AgentScriptsInfo GetAgentScriptsInfo() => new AgentScriptsInfo();
+			public AppSettingsGroupInfo GetAppSettings(AppSettingsGroup group) => new AppSecuritySettingsInfo { AllowRunningDBMSScripts = true };
+			public AppSettingsInfo LoadAppSettings() => null;
+			public void SaveAppSettings(AppSettingsInfo appSettings) { }
 		}
 
 		[Fact]
@@ -42,6 +49,7 @@ namespace Tests.Defs
 				Assert.Equal("3.2.1", channel.GetProductVersion().ToString());
 				Assert.Equal("/tmp/work", channel.GetAgentProfile().WorkingDir);
 				Assert.Equal((short)1, channel.GetAlgorithmId(1));
+				Assert.True(((AppSecuritySettingsInfo)channel.GetAppSettings(AppSettingsGroup.Security)).AllowRunningDBMSScripts);
 
 				((IClientChannel)channel).Abort();
 				factory.Abort();

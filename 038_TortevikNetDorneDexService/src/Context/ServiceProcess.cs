@@ -10,6 +10,7 @@ using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Process;
 using Net.Tortevik.DorneDex.Log.Core;
 using NLog;
+using Logger = NLog.Logger;
 
 namespace Tortevik.Net.DorneDex.Service.Context
 {
@@ -174,7 +175,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
 		{
 		}
 		
-		public void CloseAllProcesses(ProcessCloseCode code, ProcessType[] processTypes)
+		public void CloseAllProcesses(ProcessCloseCode code, params ProcessType[] processTypes)
 		{
 			var log = Log;
 			log.Debug( "{0}. Begin. Code: \"{1}\".", nameof(CloseAllProcesses), code );

@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using Net.Tortevik.Client.AutomaticUpdate;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
-using Net.Tortevik.DorneDex.Defs.Assertions;
-using Net.Tortevik.DorneDex.Destination.Provider;
 using Net.Tortevik.DorneDex.Job.Business;
 using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Log.Utils;
-using Net.Tortevik.DorneDex.Provider.Common;
 using Net.Tortevik.DorneDex.Web.Client;
 using Net.Tortevik.DorneDex.Context.Scheduler;
 using Net.Tortevik.DorneDex.Defs.Messages;
@@ -119,7 +115,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                     JobScheduleEntry<ScheduleInfo> scheduleEntry;
                     // A job that is deleted, or no longer scheduled, leaves scheduleEntry null,
                     // and the trace below then reports an empty next-execution point.
-                    if (e.Entity.IsScheduled && e.Action != EntityAction.Delete)
+                    if (e.Entity.IsScheduled && e.Action != EntityAction.Deleted)
                     {
                         using (ContextDatabaseHandler contextDatabaseHandler = new ContextDatabaseHandler(ContextHandler))
                         {

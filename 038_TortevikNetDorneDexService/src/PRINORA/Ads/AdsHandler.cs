@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 
+using JetBrains.Annotations;
 using NLog;
 
 using Net.Tortevik.DorneDex.Context.Context.Data;
@@ -12,7 +13,6 @@ using Net.Tortevik.DorneDex.Tools.Encryption;
 using Net.Tortevik.DorneDex.Web.Client.Model;
 
 using Tortevik.Net.DorneDex.Service.Context;
-using Tortevik.Net.DorneDex.Service.Handling.Times;
 using PRINORA.Channel.Contract.DataContract.Ads;
 
 using Ads = Net.Tortevik.DorneDex.Web.Client.PRINORAAds;

@@ -5,14 +5,10 @@ using Net.Tortevik.Client.Common.Auth;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.Client.OneDrive4Business.Business;
 using Net.Tortevik.Client.OneDrive4Business.Business.Auth;
-using Net.Tortevik.Client.OneDrive4Business.Business.Auth.Graph;
-using Net.Tortevik.Client.OneDrive4Business.Business.Interaction;
 using Net.Tortevik.Client.OneDrive4Business.Business.Model;
 using Net.Tortevik.DorneDex.Context;
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
-using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
-using Net.Tortevik.DorneDex.Destination.OneDrive4Business.Impl;
 using Net.Tortevik.DorneDex.Job.Ext;
 using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
@@ -31,6 +27,9 @@ using ApiType = Net.Tortevik.Client.OneDrive4Business.Business.Model.OneDriveFor
 using TokenInfo = PRINORA.Channel.Contract.DataContract.Destination.TokenInfo;
 using DestinationTokenInfo = Net.Tortevik.DorneDex.Destination.OneDrive4Business.Impl.TokenInfo;
 using DorneDex.Destination.Provider.Data;
+using Net.Tortevik.Client.OneDrive4Business.Business.Auth.Graph;
+using Net.Tortevik.Client.OneDrive4Business.Business.Interaction;
+using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 {

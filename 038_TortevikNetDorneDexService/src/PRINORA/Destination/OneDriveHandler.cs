@@ -2,16 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Net.Tortevik.Client.OneDrive.Business;
-using Net.Tortevik.Client.OneDrive.Business.Auth;
-using Net.Tortevik.Client.OneDrive.Business.Auth.Graph;
-using Net.Tortevik.Client.OneDrive.Business.Interaction;
-using Net.Tortevik.Client.OneDrive.Business.Model;
 using Net.Tortevik.DorneDex.Context.Context.Data;
-using Net.Tortevik.DorneDex.Context.Context.Data.Validation;
 using Net.Tortevik.DorneDex.Destination.Core;
-using Net.Tortevik.DorneDex.Destination.OneDrive.Impl;
-using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
 using Net.Tortevik.DorneDex.Job.Ext;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
@@ -32,6 +24,8 @@ using IConfiguration = Net.Tortevik.DorneDex.Destination.Core.IConfiguration;
 using JobDestinationType = PRINORA.Channel.Contract.DataContract.Destination.JobDestinationType;
 using TokenInfo = PRINORA.Channel.Contract.DataContract.Destination.TokenInfo;
 using DestinationTokenInfo = Net.Tortevik.DorneDex.Destination.OneDrive.Impl.TokenInfo;
+using Net.Tortevik.DorneDex.Context.Context.Data.Validation;
+using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 {

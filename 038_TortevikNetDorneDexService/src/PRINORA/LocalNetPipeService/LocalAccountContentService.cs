@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
+using JetBrains.Annotations;
 using NLog;
 
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Defs;
 using Net.Tortevik.DorneDex.Defs.AccountContent;
-using Net.Tortevik.DorneDex.Defs.Attributes;
 using Net.Tortevik.DorneDex.Defs.Common;
-using Net.Tortevik.DorneDex.Defs.Handling.Messages;
 using Net.Tortevik.DorneDex.Defs.Model;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Tools;
@@ -24,13 +23,13 @@ using Tortevik.Net.DorneDex.Service.Account.Content.Ext;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Data;
 using Tortevik.Net.DorneDex.Service.Handling.Messages;
-using Tortevik.Net.DorneDex.Service.Handling.Times;
-using Tortevik.Net.DorneDex.Service.Libraries.Web.Ext;
 using Tortevik.Net.DorneDex.Service.PRINORA.AgentIdentificator;
 
 using System.ServiceModel;
 
 using PrinoraAccount = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
+using AgentInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentInfo;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.AccountContent.AgentProfile;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
 {
@@ -383,7 +382,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
         /// when its message is requested. The order is: context database, then routines database,
         /// then local message storage.
         /// </summary>
-        internal static IEnumerable<string> ResetEntities([global::NotNull] global::Tortevik.Net.DorneDex.Service.Context.ServiceContext serviceContext)
+        internal static IEnumerable<string> ResetEntities([NotNull] global::Tortevik.Net.DorneDex.Service.Context.ServiceContext serviceContext)
         {
             string message;
             using (var context = new ContextDatabaseHandler(serviceContext.Handler))

@@ -1,4 +1,3 @@
-using Net.Tortevik.Client.Common.Extension;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Context.Context.Data;
@@ -12,6 +11,7 @@ using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Restore;
 using Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler;
 using System;
+using JobDestinationDataInfo = Net.Tortevik.DorneDex.Log.Trace.JobDestinationDataInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
 {

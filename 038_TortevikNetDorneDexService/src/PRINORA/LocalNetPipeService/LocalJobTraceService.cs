@@ -20,7 +20,6 @@ using Tortevik.SqlServerMeta;
 using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
 using PRINORA.Channel.Contract.DataContract.Enum;
 using PRINORA.Channel.Contract.OperationContract;
-using PRINORA.Defs;
 using DorneDex.Destination.Provider.Data;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.PRINORA.Defs.Def;
@@ -57,6 +56,9 @@ using System.ServiceModel;
 using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using Net.Tortevik.DorneDex.Job.Cli.Business;
 using Net.Tortevik.DorneDex.Web.Client.Model.Ext;
+using JobRunParameters = Net.Tortevik.DorneDex.Log.Trace.JobRunParameters;
+using ObjectType = Net.Tortevik.DorneDex.Log.Backup.ObjectType;
+using ApplicationType = Net.Tortevik.PRINORA.Defs.Def.ApplicationType;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
 {
