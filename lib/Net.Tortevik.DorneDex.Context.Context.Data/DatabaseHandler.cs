@@ -6,6 +6,7 @@ using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Transactions;
 using Net.Tortevik.DorneDex.Provider.Context;
 using NLog;
 
@@ -139,7 +140,12 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			var connection = new SQLiteConnection(builder.ConnectionString);
 			try
 			{
-				connection.Open();
+				// Opening looks at the ambient transaction even when it is not joined; a scope of
+				// the caller's thread (even a completed one) stays out of the way.
+				using (new TransactionScope(TransactionScopeOption.Suppress))
+				{
+					connection.Open();
+				}
 			}
 			catch
 			{

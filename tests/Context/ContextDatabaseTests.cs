@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Transactions;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Context.Context.Data.Validation;
@@ -46,7 +47,11 @@ namespace Tests.Context
 		{
 			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile + ";Enlist=False"))
 			{
-				connection.Open();
+				using (new TransactionScope(TransactionScopeOption.Suppress))
+				{
+					connection.Open();
+				}
+
 				using (var command = connection.CreateCommand())
 				{
 					command.CommandText = sql;
@@ -59,7 +64,11 @@ namespace Tests.Context
 		{
 			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile + ";Enlist=False"))
 			{
-				connection.Open();
+				using (new TransactionScope(TransactionScopeOption.Suppress))
+				{
+					connection.Open();
+				}
+
 				using (var command = connection.CreateCommand())
 				{
 					command.CommandText = sql;
