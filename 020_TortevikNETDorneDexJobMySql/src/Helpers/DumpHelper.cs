@@ -4,7 +4,7 @@ using Tortevik.NET.DorneDex.Job.MySql.Business;
 using Tortevik.NET.DorneDex.Job.MySql.Def;
 using Tortevik.NET.DorneDex.Job.MySql.impl;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
-using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export;
+using ExportOptions = Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export.ExportOptions;
 using Tortevik.SqlServerMeta.ServerFeature;
 using System;
 using System.Collections.Generic;
@@ -241,7 +241,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
                             }
                         }
 
-                        result = Net.Tortevik.DorneDex.Tools.Files.FileUtil.GetFileSHA512(destinationFilePath);
+                        result = global::Net.Tortevik.DorneDex.Tools.Files.FileUtil.GetFileSHA512(destinationFilePath);
                         connectionInfo.DatabaseHashItems[dbName] = result;
                     }
                     finally
@@ -293,11 +293,52 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             Version result;
             if (!Version.TryParse(versionInfo.FileVersion, out result))
             {
-                result = null;
+                // A tool without version resources (as on Linux) says its version itself.
+                result = ParseMySqlDumpVersion(RunForVersion(pathToDumpExe));
             }
 
             Log.Debug("{0}. Return: \"{1}\".", nameof(GetMySqlDumpVersion), result);
             return result;
+        }
+
+        /// <summary>
+        /// The version in mysqldump's --version line: the server release after "Distrib" when it
+        /// names one ("mysqldump  Ver 10.19 Distrib 10.11.6-MariaDB, ..." gives 10.11.6), else the one
+        /// after "Ver" ("mysqldump  Ver 8.0.36 for Linux" gives 8.0.36); null when there is none.
+        /// </summary>
+        internal static Version ParseMySqlDumpVersion(string versionLine)
+        {
+            var match = Regex.Match(versionLine ?? string.Empty, @"Distrib\s+(\d+\.\d+(\.\d+)?)");
+            if (!match.Success)
+            {
+                match = Regex.Match(versionLine ?? string.Empty, @"Ver\s+(\d+\.\d+(\.\d+)?)");
+            }
+
+            return match.Success ? new Version(match.Groups[1].Value) : null;
+        }
+
+        private static string RunForVersion(string pathToDumpExe)
+        {
+            try
+            {
+                using (var process = Process.Start(new ProcessStartInfo(pathToDumpExe, "--version")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    CreateNoWindow = true
+                }))
+                {
+                    var output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    return output;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Warn(ex, "{0}. Failed to run the tool. Path: \"{1}\".", nameof(RunForVersion), pathToDumpExe);
+                return null;
+            }
         }
 
         private static string DoBackup(string pathToDumpExe,
@@ -543,7 +584,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             // ReplaceParamName
             //
 
-            if (options.SqlType == ExportOptions.SqlType.Replace && !ParamExists(extraCommandLineParams, ReplaceParamName))
+            if (options.SqlType == ExportOptions.SqlType.REPLACE && !ParamExists(extraCommandLineParams, ReplaceParamName))
             {
                 commandLineStringBuilder.AppendFormat(" {0}", ReplaceParamName);
             }
@@ -574,8 +615,8 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             // SQLCompatibility
             //
 
-            if (options.SQLCompatibility != ExportOptions.SqlCompatibility.DefaultCompatible &&
-                options.SQLCompatibility != ExportOptions.SqlCompatibility.SQLNone &&
+            if (options.SQLCompatibility != ExportOptions.SqlCompatibility.NONE &&
+                options.SQLCompatibility != ExportOptions.SqlCompatibility.NONE &&
                 !ParamEqExists(options.ExtraCommandLineParameters, CompatibleParamName))
             {
                 commandLineStringBuilder.AppendFormat(" {0}={1}", CompatibleParamName, options.SQLCompatibility);
@@ -1143,7 +1184,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             {
                 var fileName = Path.GetFileName(pathToDumpFile);
                 Log.Debug("{0}. Extracting value from the file name: \"{1}\".", nameof(GetDatabaseName), fileName);
-                var fileNameExtensions = ServerFeaturesFactory.GetServerFeatures(Tortevik.SqlServerMeta.ServerType.MySql).GetBackupFileExtensionPatterns().ToArray();
+                var fileNameExtensions = ServerFeaturesFactory.GetServerFeatures(Tortevik.SqlServerMeta.ServerType.MySqlServer).GetBackupFileExtensionPatterns().ToArray();
                 var backupFileNameHelper = new BackupFileNameHelper(fileNameExtensions);
                 // Falls back to the file name when no USE or routines line is found in the first
                 // 512 lines; if the helper cannot parse the name, the extension is stripped, so
