@@ -46,6 +46,9 @@ namespace PRINORA.Channel.Contract.DataContract.Enum
 		YandexDisk = 11,
 
 		[EnumMember]
-		S3Compatible = 12
+		S3Compatible = 12,
+
+		/// <summary>The same as <see cref="Azure"/> (the name the handler factory uses).</summary>
+		AzureStorage = Azure
 	}
 }
