@@ -19,6 +19,7 @@ using Net.Tortevik.DorneDex.Messages.Data.Job;
 using Net.Tortevik.DorneDex.Messages.Data.Job.Email;
 using Quartz;
 using PRINORA.Channel.Contract.DataContract;
+using PRINORA.Channel.Contract.DataContract.Destination;
 using PRINORA.Channel.Contract.DataContract.Enum;
 using PRINORA.Channel.Contract.DataContract.JobInfo;
 using PRINORA.Channel.Contract.DataContract.JobInfo.Compression;

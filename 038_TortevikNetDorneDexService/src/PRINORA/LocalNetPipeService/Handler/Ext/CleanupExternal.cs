@@ -17,11 +17,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler.Ext
 		{
 			switch (downloadStatus)
 			{
-				case DownloadStatus.Cancel:
+				case DownloadStatus.Canceled:
 					return EndDownloadStatus.Cancel;
-				case DownloadStatus.Success:
+				case DownloadStatus.Completed:
 					return EndDownloadStatus.Success;
-				case DownloadStatus.Fail:
+				case DownloadStatus.Error:
 					return EndDownloadStatus.Fail;
 				default:
 					throw new ArgumentOutOfRangeException(nameof(downloadStatus), downloadStatus, null);
