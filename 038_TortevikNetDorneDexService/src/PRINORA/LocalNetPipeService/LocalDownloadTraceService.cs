@@ -61,7 +61,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
             {
                 // Only failed, aborted or blocking-error endings are sent, so a successful end
                 // closes no session from here; restores send nothing.
-                if (endInfo.Status == DownloadStatus.Failed || endInfo.Status == DownloadStatus.Aborted || endInfo.Status == DownloadStatus.BlockingError)
+                if (endInfo.Status == DownloadStatus.Error || endInfo.Status == DownloadStatus.Canceled)
                 {
                     // The status is converted to the desktop contract's type together with the
                     // error message.
