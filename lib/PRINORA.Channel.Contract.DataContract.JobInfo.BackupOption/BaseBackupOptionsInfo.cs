@@ -1,4 +1,6 @@
 using System.Runtime.Serialization;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PhpMyAdmin;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql;
 
@@ -14,6 +16,8 @@ namespace PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption
 	[KnownType(typeof(RemoteSqlBackupOptionsInfo))]
 	[KnownType(typeof(AzureSqlBackupOptionsInfo))]
 	[KnownType(typeof(AmazonRdsSqlBackupOptionsInfo))]
+	[KnownType(typeof(MySqlBackupOptionsInfo))]
+	[KnownType(typeof(PhpMyAdminBackupOptionsInfo))]
 	[KnownType(typeof(PostgreSqlBackupOptionsInfo))]
 	[KnownType(typeof(LocalPostgreSqlBackupOptionsInfo))]
 	public abstract class BaseBackupOptionsInfo
