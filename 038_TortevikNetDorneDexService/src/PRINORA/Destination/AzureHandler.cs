@@ -15,6 +15,7 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Job.Ext;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
 using Net.Tortevik.DorneDex.Messages.Data.Job;
+using Tortevik.Net.DorneDex.Service.Context;
 using PRINORA.Channel.Contract.DataContract.Destination.Azure;
 using PRINORA.Channel.Contract.DataContract.Destination;
 using PRINORA.Channel.Contract.DataContract.Enum;

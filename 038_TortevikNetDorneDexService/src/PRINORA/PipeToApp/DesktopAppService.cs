@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using Net.Tortevik.DorneDex.Context.Context.Data;
+using Net.Tortevik.DorneDex.Defs.Service;
 using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Job.Business.Common.Email;
 using Net.Tortevik.DorneDex.Job.Business.Common.Job;
