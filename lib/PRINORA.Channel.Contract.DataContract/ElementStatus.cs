@@ -4,6 +4,8 @@ namespace PRINORA.Channel.Contract.DataContract
 {
 	/// <summary>
 	/// Whether an element shown in the desktop apps (a destination, a connection...) is usable.
+	/// The numbers are those of the service's element states (Messages.Data.Common.ElementStatus:
+	/// Ok, Message, Warning, Error), which are cast to these.
 	/// </summary>
 	[DataContract]
 	public enum ElementStatus
@@ -12,6 +14,12 @@ namespace PRINORA.Channel.Contract.DataContract
 		Success = 0,
 
 		[EnumMember]
-		Error = 1
+		Message = 1,
+
+		[EnumMember]
+		Warning = 2,
+
+		[EnumMember]
+		Error = 3
 	}
 }
