@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Threading;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Context.Context.Process;
 using Net.Tortevik.DorneDex.Job.Cli.Business;
@@ -50,6 +51,8 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 			{ @"-copyFiles", new ProcessActionDef(ProcessAction.CopyFiles, (p, args) => CopyFiles(args)) },
 			{ @"-writeSqlEnvironmentInfo", new ProcessActionDef(ProcessAction.WriteSqlEnvironmentInfo, WriteSqlEnvironmentInfo) },
 			{ @"-testWorkingDir", new ProcessActionDef(ProcessAction.TestWorkingDir, (p, args) => EnvironmentCommands.TestWorkingDirectory(GetStringArgument(args, @"-requestId"), GetStringArgument(args, @"-path") ?? throw new ArgumentException(string.Format(Strings.Cli_PathNotPassError1, @"-path")))) },
+			{ @"-downloadDatabaseBackup", new ProcessActionDef(ProcessAction.DownloadDatabaseBackup, DownloadBackup) },
+			{ @"-downloadFolderBackup", new ProcessActionDef(ProcessAction.DownloadFolderBackup, DownloadBackup) },
 			{ @"-configuration", new ProcessActionDef(ProcessAction.Configuration, (p, args) => EnvironmentCommands.ConfigureClient(GetBoolArgument(args, @"-keepLogLocal"), GetBoolArgument(args, @"-isServiceLocal"))) },
 		};
 
@@ -90,6 +93,34 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 				Password = GetStringArgument(args, @"-password")
 			};
 			EnvironmentCommands.WriteSqlEvironment(GetStringArgument(args, @"-requestId"), connectionInfo, GetBoolArgument(args, @"-databases") ?? false, process);
+		}
+
+		/// <summary>
+		/// -backupObjectId N [-keepLocal]: downloads the files of a backup object (a database's or
+		/// a folder's backup) from its destination and prints where they are; with -keepLocal the
+		/// files of a local folder destination are used where they are. A close request from the
+		/// service cancels the download.
+		/// </summary>
+		private static void DownloadBackup(CommandProcess process, string[] args)
+		{
+			var backupObjectId = GetLongArgument(args, @"-backupObjectId")
+			                     ?? throw new ArgumentException(string.Format(Strings.Cli_BackupObjectNotPassError1, @"-backupObjectId"));
+			process.BackupObjectId = backupObjectId;
+			using (var cancellation = new CancellationTokenSource())
+			{
+				EventHandler<CloseRequestEventArgs> onCloseRequest = (sender, e) => cancellation.Cancel();
+				process.CloseRequest += onCloseRequest;
+				try
+				{
+					var download = DownloadCommands.DownloadBackupObject(backupObjectId, process.MessageId, process, cancellation.Token, GetBoolArgument(args, @"-keepLocal") ?? false);
+					foreach (var file in download.Files ?? new FileInfo[0])
+						Console.Out.WriteLine(file.FullName);
+				}
+				finally
+				{
+					process.CloseRequest -= onCloseRequest;
+				}
+			}
 		}
 
 		/// <summary>-code N: the name of close code N, the request the service sends a process to end it.</summary>

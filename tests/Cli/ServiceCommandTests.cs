@@ -44,6 +44,8 @@ namespace Tests.Cli
 		[InlineData("-testWorkingDir", "-path")]
 		[InlineData("-writeSqlEnvironmentInfo", "-databases")]
 		[InlineData("-configuration", "-keepLogLocal")]
+		[InlineData("-downloadDatabaseBackup", "-backupObjectId", "7")]
+		[InlineData("-downloadFolderBackup", "-backupObjectId", "8", "-keepLocal")]
 		public void ServiceCommand_SubscribesToTheService_ThenStopsAtTheSignatureCheck(params string[] args)
 		{
 			var info = ProductProvider.CommunicationInfo;
