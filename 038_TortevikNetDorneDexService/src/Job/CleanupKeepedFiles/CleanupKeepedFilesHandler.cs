@@ -13,6 +13,7 @@ using Net.Tortevik.DorneDex.Job.Core.RestoreJob;
 using Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers;
 using DorneDex.Destination.Provider.Data;
 using Tortevik.SqlServerMeta.Restore;
+using Logger = NLog.Logger;
 
 namespace Tortevik.Net.DorneDex.Service.Job.CleanupKeepedFiles
 {

@@ -193,13 +193,13 @@ namespace Tortevik.Net.DorneDex.Service.Trace.Ext
             // Any level outside these four falls through to Info instead of throwing.
             switch(severity)
             {
-                case Log.Trace.Severity.Info:
+                case global::Net.Tortevik.DorneDex.Log.Trace.Severity.Info:
                     return Severity.Info;
-                case Log.Trace.Severity.Warning:
+                case global::Net.Tortevik.DorneDex.Log.Trace.Severity.Warning:
                     return Severity.Warning;
-                case Log.Trace.Severity.Error:
+                case global::Net.Tortevik.DorneDex.Log.Trace.Severity.Error:
                     return Severity.Error;
-                case Log.Trace.Severity.Debug:
+                case global::Net.Tortevik.DorneDex.Log.Trace.Severity.Debug:
                     return Severity.Debug;
             }
 
@@ -214,7 +214,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace.Ext
             return new BackupLogParameter
             {
                 Name = logParameter.Name,
-                Value = StringTools.TruncateString(logParameter.Value, Context.Data.RoutinesDatabaseHandler.MaxLogRecordParamLength, StringTools.StringTruncateMode.End)
+                Value = StringTools.TruncateString(logParameter.Value, global::Net.Tortevik.DorneDex.Context.Context.Data.RoutinesDatabaseHandler.MaxLogRecordParamLength, StringTools.StringTruncateMode.End)
             };
         }
         
