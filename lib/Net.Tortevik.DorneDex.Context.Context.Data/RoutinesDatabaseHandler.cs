@@ -226,7 +226,7 @@ select last_insert_rowid();";
 		}
 
 		/// <summary>
-		/// Deletes the runs the request names, with their log records and their local files' records;
+		/// Deletes the runs the request names, with their log records, object records and local files' records;
 		/// returns the number of runs deleted.
 		/// </summary>
 		public int DeleteBackup(DeleteBackupRequest request)
@@ -240,7 +240,7 @@ select last_insert_rowid();";
 				var result = request.Run(connection);
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
 					command.ExecuteNonQuery();
 				}
 				transaction?.Commit();
@@ -405,6 +405,86 @@ select last_insert_rowid();";
 		private static string Truncate(string value)
 		{
 			return value.Length > MaxLogRecordParamLength ? value.Substring(0, MaxLogRecordParamLength) : value;
+		}
+
+		#endregion
+
+		#region Objects backed up (BackupObject)
+
+		/// <summary>
+		/// Records an object (a database, a folder) that a run backed up, to a destination or not;
+		/// returns the record's local id, or null when the object names no run.
+		/// </summary>
+		public long? TraceBackupObject(BackupObjectInfo objectInfo)
+		{
+			if (objectInfo == null) throw new ArgumentNullException(nameof(objectInfo));
+			var runId = objectInfo.LocalBackupId ?? objectInfo.BackupId;
+			if (runId == null)
+			{
+				Log.Debug("{0}. The object names no run: not stored. ObjectName: \"{1}\".", nameof(TraceBackupObject), objectInfo.ObjectName);
+				return null;
+			}
+
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = @"insert into [BackupObject] ([BackupId], [JobId], [DestinationId], [ObjectType], [ObjectName], [OriginalObjectName], [FullObjectName], [Folder], [IsSuccess], [BackupAt], [BackupObjectKey], [Size], [ArchiveSize])
+values (@BackupId, coalesce(@JobId, (select [JobId] from [Backup] where [Id] = @BackupId), 0), @DestinationId, @ObjectType, @ObjectName, @OriginalObjectName, @FullObjectName, @Folder, @IsSuccess, @BackupAt, @Key, @Size, @ArchiveSize);
+select last_insert_rowid();";
+				command.Parameters.Add(new SQLiteParameter("@BackupId", DbType.Int64) { Value = runId.Value });
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = objectInfo.JobId != null ? (object)objectInfo.JobId.LocalId : DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = objectInfo.DestinationId != null ? (object)objectInfo.DestinationId.LocalId : DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@ObjectType", DbType.Byte) { Value = objectInfo.ObjectType });
+				command.Parameters.Add(new SQLiteParameter("@ObjectName", DbType.String) { Value = (object)objectInfo.ObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@OriginalObjectName", DbType.String) { Value = (object)objectInfo.OriginalObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@FullObjectName", DbType.String) { Value = (object)objectInfo.FullObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@Folder", DbType.String) { Value = (object)objectInfo.Folder ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@IsSuccess", DbType.Boolean) { Value = objectInfo.IsSuccess });
+				command.Parameters.Add(new SQLiteParameter("@BackupAt", DbType.DateTime) { Value = ToUtc(objectInfo.BackupAt ?? DateTime.UtcNow) });
+				command.Parameters.Add(new SQLiteParameter("@Key", DbType.String) { Value = (object)objectInfo.BackupObjectKey ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@Size", DbType.Int64) { Value = objectInfo.Size });
+				command.Parameters.Add(new SQLiteParameter("@ArchiveSize", DbType.Int64) { Value = objectInfo.ArchiveSize });
+				var id = Convert.ToInt64(command.ExecuteScalar());
+				transaction?.Commit();
+				return id;
+			}
+		}
+
+		/// <summary>
+		/// Keeps the web service's id of an object record beside its local id.
+		/// </summary>
+		public void SaveBackupObjectRemoteId(long localBackupObjectId, long? remoteId)
+		{
+			Execute("update [BackupObject] set [RemoteId] = @RemoteId where [Id] = @Id",
+				new SQLiteParameter("@RemoteId", DbType.Int64) { Value = (object)remoteId ?? DBNull.Value },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupObjectId });
+		}
+
+		/// <summary>
+		/// The names (original names where known) of the objects of a kind backed up between two
+		/// times, each once, in name order: what the licence counts against its object limit.
+		/// </summary>
+		public string[] GetLastDbList(BackupObjectType backupObjectType, DateTime startDate, DateTime endDate)
+		{
+			var types = backupObjectType.GetObjectTypes();
+			if (types.Length == 0) return new string[0];
+
+			var parameters = new List<SQLiteParameter>
+			{
+				new SQLiteParameter("@Start", DbType.DateTime) { Value = ToUtc(startDate) },
+				new SQLiteParameter("@End", DbType.DateTime) { Value = ToUtc(endDate) },
+			};
+			var names = new List<string>();
+			for (int i = 0; i < types.Length; i++)
+			{
+				names.Add("@Type" + i);
+				parameters.Add(new SQLiteParameter("@Type" + i, DbType.Byte) { Value = (byte)types[i] });
+			}
+
+			return Query($@"select distinct coalesce([OriginalObjectName], [ObjectName]) as [Name] from [BackupObject]
+where [BackupAt] >= @Start and [BackupAt] <= @End and [ObjectType] in ({string.Join(", ", names)}) and coalesce([OriginalObjectName], [ObjectName]) is not null
+order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray();
 		}
 
 		#endregion

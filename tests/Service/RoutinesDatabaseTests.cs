@@ -183,7 +183,10 @@ namespace DorneDex.Tests.Service
 				_db.SaveLocalBackupFile(new LocalBackupFileInfo { JobId = new JobId(run == a ? 5 : 6), BackupId = run, FileType = LocalBackupFileType.BackupFile, FilePath = "/kept/" + run + ".bak" });
 			}
 
+			_db.TraceBackupObject(new BackupObjectInfo { LocalBackupId = a, ObjectType = (byte)ObjectType.DatabaseFullBackup, ObjectName = "db", BackupAt = T0 });
+
 			Assert.Equal(1, _db.DeleteBackup(new DeleteBackupRequest { LocalBackupId = a }));
+			Assert.Empty(_db.GetLastDbList(BackupObjectType.Database, T0.AddDays(-1), T0.AddDays(1)));
 			Assert.Empty(_db.LoadBackupLogRecords(a));
 			Assert.Empty(_db.LoadLocalBackupFiles(new JobId(5), null));
 			Assert.Single(_db.LoadBackupLogRecords(b));
@@ -193,6 +196,30 @@ namespace DorneDex.Tests.Service
 			Assert.Empty(_db.GetBackupItems(null));
 			Assert.Empty(_db.LoadBackupLogRecords(b));
 			Assert.Empty(_db.LoadLocalBackupFiles(new JobId(6), null));
+		}
+
+		[Theory]
+		[InlineData(BackupObjectType.Database, 0, 48, "db1,db2,renamed")]
+		[InlineData(BackupObjectType.Database, 25, 48, "db2")]
+		[InlineData(BackupObjectType.Folder, 0, 48, "/data")]
+		public void ObjectsBackedUpInAWindowAreNamedOnce_ByKind(BackupObjectType kind, int fromHour, int toHour, string expected)
+		{
+			var run1 = Begin(1, "r1", T0);
+			var run2 = Begin(2, "r2", T0.AddDays(1));
+			void Object(long run, ObjectType type, string name, string original, int hour) =>
+				Assert.NotNull(_db.TraceBackupObject(new BackupObjectInfo { LocalBackupId = run, ObjectType = (byte)type, ObjectName = name, OriginalObjectName = original, BackupAt = T0.AddHours(hour), IsSuccess = true }));
+
+			Object(run1, ObjectType.DatabaseFullBackup, "db1", null, 1);
+			Object(run1, ObjectType.DatabaseTransactionLogBackup, "db1", null, 2);
+			Object(run1, ObjectType.DatabaseFullBackup, "db3_20261201.bak", "renamed", 3);
+			Object(run1, ObjectType.FolderFullBackup, "/data", null, 4);
+			Object(run2, ObjectType.DatabaseDifferentialBackup, "db2", null, 26);
+			Object(run2, ObjectType.DatabaseFullCopyOnlyBackup, "copyonly", null, 27);
+			Assert.Null(_db.TraceBackupObject(new BackupObjectInfo { ObjectName = "no run" }));
+
+			var names = _db.GetLastDbList(kind, T0.AddHours(fromHour), T0.AddHours(toHour));
+
+			Assert.Equal(expected, string.Join(",", names));
 		}
 
 		[Fact]

@@ -550,7 +550,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
             // handler with the agent key.
             switch (request.BackupListType)
             {
-                case BackupListType.LocalMachine:
+                case BackupListType.Local:
                 {
                     // The local handler is built from the JobTraceHandler's context rather than
                     // directly from Context, so it first forces Handler to be created.
@@ -561,7 +561,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
 
                     break;
                 }
-                case BackupListType.Cloud:
+                case BackupListType.Remote:
                 {
                     result = Handler.GetBackupItems(Context.AgentIdentificator.AgentKey, request);
 
@@ -589,6 +589,26 @@ namespace Tortevik.Net.DorneDex.Service.Trace
 
             logger.Debug("{0}. Return: \"{1}\".", MethodBase.GetCurrentMethod().Name, result);
 
+            return result;
+        }
+
+        /// <summary>
+        /// The objects of a kind that this agent's jobs backed up in a time window, each name once,
+        /// from the local database (the licence's object limit counts them).
+        /// </summary>
+        public string[] GetLastDbList(BackupObjectType backupObjectType, DateTime startDate, DateTime endDate)
+        {
+            var logger = Log;
+
+            logger.Debug("{0}. Begin. BackupObjectType: \"{1}\"; StartDate: \"{2}\"; EndDate: \"{3}\".", nameof(GetLastDbList), backupObjectType, startDate, endDate);
+
+            string[] result;
+            using (var handler = new RoutinesDatabaseHandler(Context.Handler))
+            {
+                result = handler.GetLastDbList(backupObjectType, startDate, endDate);
+            }
+
+            logger.Debug("{0}. Return: \"{1}\" names.", nameof(GetLastDbList), result.Length);
             return result;
         }
 
