@@ -585,6 +585,38 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 
 		#endregion
 
+		#region Maintenance
+
+		/// <summary>
+		/// Tidies the routines database while nothing else uses it (MaintenanceAppDbHandler,
+		/// DatabaseMaintenanceJob): forgets the log, object and file records whose run is gone, then
+		/// gives the freed space back to the file system (vacuum).
+		/// </summary>
+		public void Maintenance()
+		{
+			Log.Debug("{0}. Begin. Path: \"{1}\".", nameof(Maintenance), DatabaseFilePath);
+			using (DbConnection connection = CreateDbConnection())
+			{
+				using (var transaction = UseTransaction(connection))
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					var count = command.ExecuteNonQuery();
+					transaction?.Commit();
+					Log.Debug("{0}. Orphan records deleted: \"{1}\".", nameof(Maintenance), count);
+				}
+
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "vacuum";
+					command.ExecuteNonQuery();
+				}
+			}
+			Log.Debug("{0}. Return.", nameof(Maintenance));
+		}
+
+		#endregion
+
 		#region Helpers
 
 		private const string BackupItemColumns = "b.[Id], b.[BackupKey], b.[BackupId], b.[MessageId], b.[Status], b.[StartTime], b.[EndTime], b.[JobId], b.[BackupType], b.[IsSuccess], b.[ArchiveSize], b.[WebLogState], b.[MajorAppVersion], b.[MinorAppVersion], b.[PatchAppVersion]";

@@ -31,5 +31,8 @@ namespace Net.Tortevik.DorneDex.Web.Client.BackupLog
 
 		[System.Runtime.Serialization.DataMember]
 		public string DetailInfo { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string FullObjectName { get; set; }
 	}
 }

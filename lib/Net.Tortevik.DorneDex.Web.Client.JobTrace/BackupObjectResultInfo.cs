@@ -31,5 +31,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.JobTrace
 
 		[System.Runtime.Serialization.DataMember]
 		public string DetailInfo { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public long? BackupObjectResultId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string FullObjectName { get; set; }
 	}
 }

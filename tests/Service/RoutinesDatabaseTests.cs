@@ -223,6 +223,29 @@ namespace DorneDex.Tests.Service
 		}
 
 		[Fact]
+		public void MaintenanceForgetsRecordsWhoseRunIsGone()
+		{
+			var kept = Begin(1, "kept", T0);
+			var gone = Begin(1, "gone", T0);
+			foreach (var run in new[] { kept, gone })
+				_db.TraceBackupLog(new BackupLogInfo { LocalBackupId = run, ActionType = "x" });
+			using (var connection = new SQLiteConnection("Data Source=" + _db.DatabaseFilePath))
+			{
+				connection.Open();
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "delete from [Backup] where [Id] = " + gone;
+					command.ExecuteNonQuery();
+				}
+			}
+
+			_db.Maintenance();
+
+			Assert.Single(_db.LoadBackupLogRecords(kept));
+			Assert.Empty(_db.LoadBackupLogRecords(gone));
+		}
+
+		[Fact]
 		public void KeptFilesAreListedPerJobAndRun_AndForgottenByFileOrFolder()
 		{
 			void Save(int job, long run, string path, LocalBackupFileType type = LocalBackupFileType.BackupFile) =>

@@ -5,6 +5,7 @@ using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Net.Tortevik.DorneDex.Job.Compression;
+using Net.Tortevik.DorneDex.Job.Business.Common.Archive;
 using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Defs.Storage;

@@ -111,9 +111,9 @@ namespace Tortevik.Net.DorneDex.Service.MaintenanceAppDb
 				// Maintenance is refused while a Cli or Config process is running, so it never
 				// competes with them.
 				if (UpdateHelper.IsAnyProcessRunning(serviceContext,
-				  ProcessType.Cli) ||
+				  ProcessType.CliProcess) ||
 			  UpdateHelper.IsAnyProcessRunning(serviceContext,
-				  ProcessType.Config))
+				  ProcessType.ConfigProcess))
 				{
 					l.Debug($"{nameof(CheckAllowMaintenance)}. Cli or config process is running");
 					result = false;

@@ -210,6 +210,27 @@ namespace Net.Tortevik.DorneDex.Tools.DynamicLog
                 nameof(AttachConfiguration));
         }
 
+        /// <summary>
+        /// The log file that an NLog configuration file writes to: the file name of its first file
+        /// target (wrapped targets included), rendered for a message of no logger; null when the
+        /// configuration has no file target.
+        /// </summary>
+        public static string GetPathOfLog(string configurationFilePath)
+        {
+            var configuration = new XmlLoggingConfiguration(configurationFilePath);
+            foreach (var target in configuration.AllTargets)
+            {
+                var current = target;
+                while (current is NLog.Targets.Wrappers.WrapperTargetBase wrapper && wrapper.WrappedTarget != null)
+                    current = wrapper.WrappedTarget;
+
+                if (current is FileTarget fileTarget && fileTarget.FileName != null)
+                    return fileTarget.FileName.Render(LogEventInfo.CreateNullEvent());
+            }
+
+            return null;
+        }
+
         private static Logger Log => LogManager.GetCurrentClassLogger();
     }
 }

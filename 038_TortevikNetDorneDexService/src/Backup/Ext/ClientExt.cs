@@ -43,7 +43,7 @@ namespace Tortevik.Net.DorneDex.Service.Backup.Ext
                 IsSuccess = info.IsSuccess,
                 ObjectFileInfos = info.ObjectFileInfos != null ? info.ObjectFileInfos.Select(x => x.ToLocalData()).ToArray() : null,
                 OriginalObjectName = info.ObjectName,
-                ObjectType = info.ObjectType,
+                ObjectType = (byte)info.ObjectType,
                 BackupObjectKey = info.BackupObjectKey
             };
         }
@@ -58,7 +58,7 @@ namespace Tortevik.Net.DorneDex.Service.Backup.Ext
                 IsSuccess = info.IsSuccess,
                 OriginalObjectName = info.ObjectName,
                 FullObjectName = info.FullObjectName,
-                ObjectType = info.ObjectType
+                ObjectType = (byte)info.ObjectType
             };
         }
 
@@ -84,7 +84,7 @@ namespace Tortevik.Net.DorneDex.Service.Backup.Ext
             {
                 DestinationId = info.DestinationId.GlobalId,
                 JobId = info.JobId.GlobalId,
-                BackupObjectType = info.BackupObjectType,
+                BackupObjectType = (global::Net.Tortevik.DorneDex.Web.Client.BackupLog.BackupObjectType)info.BackupObjectType,
                 ObjectName = info.ObjectName,
                 KeepFullBackups = info.KeepFullBackups,
                 KeepIncBackups = info.KeepIncBackups,

@@ -53,7 +53,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupKeepedFiles
 
             // Restore jobs may run under a different account, so the working folder is resolved
             // while impersonating each job, and the paths can differ per account.
-            foreach (var job in databaseJobs.Where(x => x.JobType == (int)JobType.RestoreJob))
+            foreach (var job in databaseJobs.Where(x => x.JobType == (int)JobType.Restore))
             {
                 string workingFolder = null;
 
@@ -111,7 +111,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupKeepedFiles
 
                     using (var databaseHandler = new ContextDatabaseHandler(serviceContext.Handler))
                     {
-                        foreach (var job in databaseHandler.Jobs.GetJobs().Where(x => x.JobType == (int)JobType.RestoreJob && !string.IsNullOrEmpty(x.Oid)))
+                        foreach (var job in databaseHandler.Jobs.GetJobs().Where(x => x.JobType == (int)JobType.Restore && !string.IsNullOrEmpty(x.Oid)))
                         {
                             try
                             {
