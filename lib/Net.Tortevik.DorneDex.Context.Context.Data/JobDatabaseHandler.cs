@@ -107,6 +107,114 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			return null;
 		}
 
+		/// <summary>
+		/// Every job of the context database, in the order they were created.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Log.Core.JobShortInfo[] GetJobs()
+		{
+			return LoadJobShortInfos(null);
+		}
+
+		/// <summary>
+		/// A job by its local id (its global id is looked up first when only that is known), or null.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Log.Core.JobShortInfo LoadJobShortInfo(JobId jobId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+			}
+			var result = LoadJobShortInfos(jobId.LocalId);
+			return result.Length == 0 ? null : result[0];
+		}
+
+		/// <summary>
+		/// What is stored of a job: its settings (JobInfo, ScheduleInfo as stored), version, type,
+		/// open id and times; with <paramref name="fullLoad"/> also the destinations it sends to (by
+		/// id, in their stored order). Null when the job is not stored.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Job.JobDataInfo LoadJobDataInfo(JobId jobId, bool fullLoad = true)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+
+				Net.Tortevik.DorneDex.Messages.Data.Job.JobDataInfo result;
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = $"select [JobInfo], [ScheduleInfo], [IsScheduled], [Version], [JobType], [Oid], [LastModifiedAt] from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId";
+					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+					using (var reader = command.ExecuteReader())
+					{
+						if (!reader.Read())
+							return null;
+
+						result = new Net.Tortevik.DorneDex.Messages.Data.Job.JobDataInfo
+						{
+							JobInfo = reader.IsDBNull(0) ? null : reader.GetString(0),
+							ScheduleInfo = reader.IsDBNull(1) ? null : reader.GetString(1),
+							IsScheduled = reader.GetBoolean(2),
+							JobVersion = reader.GetInt32(3),
+							JobType = reader.GetByte(4),
+							Oid = reader.IsDBNull(5) ? null : reader.GetString(5),
+							LastModifiedAt = reader.IsDBNull(6) ? default(DateTime) : DateTime.SpecifyKind(reader.GetDateTime(6), DateTimeKind.Utc),
+						};
+					}
+				}
+
+				if (fullLoad)
+				{
+					var destinations = new List<Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo>();
+					using (var command = connection.CreateCommand())
+					{
+						command.CommandText = "select [DestinationId] from [JobDestinations] where [JobId] = @JobId order by rowid";
+						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+						using (var reader = command.ExecuteReader())
+						{
+							while (reader.Read())
+								destinations.Add(new Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo { DestinationId = new DestinationId(reader.GetInt32(0)), Ord = (byte)destinations.Count });
+						}
+					}
+					result.JobDestinations = destinations.ToArray();
+				}
+
+				return result;
+			}
+		}
+
+		private Net.Tortevik.DorneDex.Log.Core.JobShortInfo[] LoadJobShortInfos(int? localJobId)
+		{
+			var result = new List<Net.Tortevik.DorneDex.Log.Core.JobShortInfo>();
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = $"select [{JobTable.JobIdFieldName}], [{JobTable.JobGlobalIdFieldName}], [{JobTable.JobNameFieldName}], [JobType], [ServerType], [IsScheduled], [JobCredentialsId], [{JobTable.JobOidFieldName}] from [{JobTable.JobTableName}]"
+					+ (localJobId != null ? $" where [{JobTable.JobIdFieldName}] = @JobId" : string.Empty)
+					+ $" order by [{JobTable.JobIdFieldName}]";
+				if (localJobId != null)
+					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = localJobId.Value });
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+					{
+						result.Add(new Net.Tortevik.DorneDex.Log.Core.JobShortInfo
+						{
+							Id = new JobId(reader.GetInt32(0), reader.GetInt32(1)),
+							Name = reader.GetString(2),
+							JobType = reader.GetByte(3),
+							ServerType = reader.IsDBNull(4) ? (global::Tortevik.SqlServerMeta.ServerType?)null : (global::Tortevik.SqlServerMeta.ServerType)reader.GetByte(4),
+							IsScheduled = reader.GetBoolean(5),
+							JobCredentialsLocalId = reader.IsDBNull(6) ? 0 : reader.GetInt64(6),
+							Oid = reader.IsDBNull(7) ? null : reader.GetString(7),
+						});
+					}
+				}
+			}
+			return result.ToArray();
+		}
+
 		private static Logger Log => LogManager.GetCurrentClassLogger();
 	}
 }

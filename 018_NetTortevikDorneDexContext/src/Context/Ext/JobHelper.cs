@@ -18,7 +18,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Ext
         /// exception when jobId is null, and false with the caught exception when loading
         /// credentials, impersonating or the action itself throws.
         /// </summary>
-        public static bool ImpersonateAsJob(ContextHandler contextHandler, int? jobId, Action action, out Exception exception)
+        public static bool ImpersonateAsJob(this ContextHandler contextHandler, int? jobId, Action action, out Exception exception)
         {
             Log.Debug("{0}. Begin. JobId: \"{1}\".", nameof(ImpersonateAsJob), jobId);
 
