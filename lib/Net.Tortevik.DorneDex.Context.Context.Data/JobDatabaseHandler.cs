@@ -108,6 +108,19 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		}
 
 		/// <summary>
+		/// Whether the context database holds any job.
+		/// </summary>
+		public bool HasJobs()
+		{
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = $"select exists (select 1 from [{JobTable.JobTableName}])";
+				return Convert.ToInt64(command.ExecuteScalar()) != 0;
+			}
+		}
+
+		/// <summary>
 		/// Every job of the context database, in the order they were created.
 		/// </summary>
 		public Net.Tortevik.DorneDex.Log.Core.JobShortInfo[] GetJobs()

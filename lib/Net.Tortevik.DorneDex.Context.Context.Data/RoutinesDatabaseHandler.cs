@@ -314,9 +314,11 @@ select last_insert_rowid();";
 			}
 		}
 
-		public void SaveBackupLogRemoteId(long localLogId, long remoteId)
+		public void SaveBackupLogRemoteId(long localLogId, long? remoteId)
 		{
-			SaveBackupLogRemoteIds(new long?[] { localLogId }, new[] { remoteId });
+			Execute("update [BackupLog] set [RemoteId] = @RemoteId where [Id] = @Id",
+				new SQLiteParameter("@RemoteId", DbType.Int64) { Value = (object)remoteId ?? DBNull.Value },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localLogId });
 		}
 
 		/// <summary>

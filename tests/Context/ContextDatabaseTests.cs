@@ -21,6 +21,7 @@ namespace Tests.Context
 	/// The settings (context) database of the service, in a folder of its own, through the
 	/// handlers as the service calls them.
 	/// </summary>
+	[Collection("SettingsDatabase")]
 	public class ContextDatabaseTests : IDisposable
 	{
 		private readonly string _folder;

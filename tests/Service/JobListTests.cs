@@ -13,6 +13,7 @@ namespace DorneDex.Tests.Service
 	/// The jobs of the settings database as the service's kept-files cleanup, maintenance and client
 	/// content handlers list and load them.
 	/// </summary>
+	[Collection("SettingsDatabase")]
 	public class JobListTests : IDisposable
 	{
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dornedex-jobs-" + Guid.NewGuid().ToString("N"));
@@ -48,6 +49,8 @@ namespace DorneDex.Tests.Service
 			using (var db = new ContextDatabaseHandler(_handler))
 			{
 				var jobs = db.Jobs.GetJobs();
+
+				Assert.True(db.Jobs.HasJobs());
 
 				Assert.Equal(new[] { "backup", "restore" }, jobs.Select(x => x.Name));
 				Assert.Equal(70, jobs[0].Id.GlobalId);

@@ -20,6 +20,7 @@ namespace DorneDex.Tests.Service
 	/// handlers use it: runs begun and ended, their log records, the files they leave behind and what a
 	/// job keeps per destination.
 	/// </summary>
+	[Collection("SettingsDatabase")]
 	public class RoutinesDatabaseTests : IDisposable
 	{
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dornedex-routines-" + Guid.NewGuid().ToString("N"));

@@ -26,6 +26,7 @@ using Net.Tortevik.DorneDex.Messages.Data.Job;
 using Net.Tortevik.DorneDex.Provider.Business;
 using Tortevik.Net.DorneDex.Service.Context;
 using JobRunParameters = Net.Tortevik.DorneDex.Log.Trace.JobRunParameters;
+using ObjectType = Net.Tortevik.DorneDex.Log.Backup.ObjectType;
 
 namespace Tortevik.Net.DorneDex.Service.Trace
 {
