@@ -216,6 +216,16 @@ select last_insert_rowid();";
 		}
 
 		/// <summary>
+		/// Marks a run as run in quiet mode (or not).
+		/// </summary>
+		public void SetIsQuietBackup(long localBackupId, bool isQuiet)
+		{
+			Execute("update [Backup] set [IsQuiet] = @IsQuiet where [Id] = @Id",
+				new SQLiteParameter("@IsQuiet", DbType.Boolean) { Value = isQuiet },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
+		}
+
+		/// <summary>
 		/// Marks runs as sent to the web service (or not).
 		/// </summary>
 		public void SetBackupIsSent(long localBackupId, bool isSent)
@@ -240,7 +250,7 @@ select last_insert_rowid();";
 				var result = request.Run(connection);
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
 					command.ExecuteNonQuery();
 				}
 				transaction?.Commit();
@@ -464,6 +474,91 @@ select last_insert_rowid();";
 		}
 
 		/// <summary>
+		/// Records the outcome of backing up an object in a run (status, hash, last binary log);
+		/// returns the record's local id, or null when the result names no run.
+		/// </summary>
+		public long? TraceBackupObjectResult(BackupObjectResultInfo resultInfo)
+		{
+			if (resultInfo == null) throw new ArgumentNullException(nameof(resultInfo));
+			var runId = resultInfo.LocalBackupId ?? resultInfo.BackupId;
+			if (runId == null)
+			{
+				Log.Debug("{0}. The result names no run: not stored. ObjectName: \"{1}\".", nameof(TraceBackupObjectResult), resultInfo.ObjectName);
+				return null;
+			}
+
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = @"insert into [BackupObjectResult] ([BackupId], [ObjectType], [ObjectName], [OriginalObjectName], [FullObjectName], [BackupAt], [IsSuccess], [Status], [BackupObjectResultKey], [DetailInfo], [DatabaseHash], [LastBinLog])
+values (@BackupId, @ObjectType, @ObjectName, @OriginalObjectName, @FullObjectName, @BackupAt, @IsSuccess, @Status, @Key, @DetailInfo, @DatabaseHash, @LastBinLog);
+select last_insert_rowid();";
+				command.Parameters.Add(new SQLiteParameter("@BackupId", DbType.Int64) { Value = runId.Value });
+				command.Parameters.Add(new SQLiteParameter("@ObjectType", DbType.Byte) { Value = resultInfo.ObjectType });
+				command.Parameters.Add(new SQLiteParameter("@ObjectName", DbType.String) { Value = (object)resultInfo.ObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@OriginalObjectName", DbType.String) { Value = (object)resultInfo.OriginalObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@FullObjectName", DbType.String) { Value = (object)resultInfo.FullObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@BackupAt", DbType.DateTime) { Value = ToUtc(resultInfo.BackupAt ?? DateTime.UtcNow) });
+				command.Parameters.Add(new SQLiteParameter("@IsSuccess", DbType.Boolean) { Value = resultInfo.IsSuccess });
+				command.Parameters.Add(new SQLiteParameter("@Status", DbType.Byte) { Value = (byte)resultInfo.Status });
+				command.Parameters.Add(new SQLiteParameter("@Key", DbType.String) { Value = (object)resultInfo.BackupObjectResultKey ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@DetailInfo", DbType.String) { Value = (object)resultInfo.DetailInfo ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@DatabaseHash", DbType.String) { Value = (object)resultInfo.DatabaseHash ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@LastBinLog", DbType.String) { Value = (object)resultInfo.LastBinLog ?? DBNull.Value });
+				var id = Convert.ToInt64(command.ExecuteScalar());
+				transaction?.Commit();
+				return id;
+			}
+		}
+
+		/// <summary>
+		/// Keeps the web service's id of an object result beside its local id.
+		/// </summary>
+		public void SaveBackupObjectResultRemoteId(long localBackupObjectResultId, long? remoteId)
+		{
+			Execute("update [BackupObjectResult] set [RemoteId] = @RemoteId where [Id] = @Id",
+				new SQLiteParameter("@RemoteId", DbType.Int64) { Value = (object)remoteId ?? DBNull.Value },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupObjectResultId });
+		}
+
+		/// <summary>
+		/// For each object (name and type) of a job's runs, its newest result; only of one object or
+		/// one type when they are given.
+		/// </summary>
+		public BackupObjectResultInfo[] LoadLastBackupObjectResults(JobId jobId, string objectName, ObjectType? objectType)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			return Query(@"select r.[Id], r.[BackupId], b.[BackupId], r.[ObjectType], r.[ObjectName], r.[OriginalObjectName], r.[FullObjectName], r.[BackupAt], r.[IsSuccess], r.[Status], r.[BackupObjectResultKey], r.[DetailInfo], r.[DatabaseHash], r.[LastBinLog]
+from [BackupObjectResult] r inner join [Backup] b on b.[Id] = r.[BackupId]
+where b.[JobId] = @JobId and (@ObjectName is null or r.[ObjectName] = @ObjectName) and (@ObjectType is null or r.[ObjectType] = @ObjectType)
+and not exists (select 1 from [BackupObjectResult] n inner join [Backup] nb on nb.[Id] = n.[BackupId]
+	where nb.[JobId] = b.[JobId] and n.[ObjectType] = r.[ObjectType] and coalesce(n.[ObjectName], '') = coalesce(r.[ObjectName], '')
+	and (n.[BackupAt] > r.[BackupAt] or (n.[BackupAt] = r.[BackupAt] and n.[Id] > r.[Id])))
+order by r.[ObjectName], r.[ObjectType]",
+				reader => new BackupObjectResultInfo
+				{
+					BackupObjectResultId = reader.GetInt64(0),
+					LocalBackupId = reader.GetInt64(1),
+					BackupId = reader.IsDBNull(2) ? (long?)null : reader.GetInt64(2),
+					ObjectType = reader.GetByte(3),
+					ObjectName = reader.IsDBNull(4) ? null : reader.GetString(4),
+					OriginalObjectName = reader.IsDBNull(5) ? null : reader.GetString(5),
+					FullObjectName = reader.IsDBNull(6) ? null : reader.GetString(6),
+					BackupAt = DateTime.SpecifyKind(reader.GetDateTime(7), DateTimeKind.Utc),
+					IsSuccess = reader.GetBoolean(8),
+					Status = (BackupObjectStatus)reader.GetByte(9),
+					BackupObjectResultKey = reader.IsDBNull(10) ? null : reader.GetString(10),
+					DetailInfo = reader.IsDBNull(11) ? null : reader.GetString(11),
+					DatabaseHash = reader.IsDBNull(12) ? null : reader.GetString(12),
+					LastBinLog = reader.IsDBNull(13) ? null : reader.GetString(13),
+				},
+				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId },
+				new SQLiteParameter("@ObjectName", DbType.String) { Value = (object)objectName ?? DBNull.Value },
+				new SQLiteParameter("@ObjectType", DbType.Byte) { Value = objectType != null ? (object)(byte)objectType.Value : DBNull.Value }).ToArray();
+		}
+
+		/// <summary>
 		/// The names (original names where known) of the objects of a kind backed up between two
 		/// times, each once, in name order: what the licence counts against its object limit.
 		/// </summary>
@@ -602,7 +697,7 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 				using (var transaction = UseTransaction(connection))
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
 					var count = command.ExecuteNonQuery();
 					transaction?.Commit();
 					Log.Debug("{0}. Orphan records deleted: \"{1}\".", nameof(Maintenance), count);

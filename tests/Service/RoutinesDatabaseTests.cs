@@ -246,6 +246,31 @@ namespace DorneDex.Tests.Service
 			Assert.Empty(_db.LoadBackupLogRecords(gone));
 		}
 
+		[Theory]
+		[InlineData(null, null, "db1:1:Success,db1:2:Success,db1:3:Failed,db2:1:Success")]
+		[InlineData("db1", null, "db1:1:Success,db1:2:Success,db1:3:Failed")]
+		[InlineData(null, ObjectType.DatabaseTransactionLogBackup, "db1:3:Failed")]
+		public void LastResultOfEachObjectOfAJob(string name, ObjectType? type, string expected)
+		{
+			var first = Begin(1, "first", T0);
+			var second = Begin(1, "second", T0.AddDays(1));
+			var other = Begin(2, "other job", T0.AddDays(2));
+			void Result(long run, string objectName, ObjectType objectType, BackupObjectStatus status, int hour) =>
+				Assert.NotNull(_db.TraceBackupObjectResult(new BackupObjectResultInfo { LocalBackupId = run, ObjectName = objectName, ObjectType = (byte)objectType, Status = status, IsSuccess = status == BackupObjectStatus.Success, BackupAt = T0.AddHours(hour) }));
+
+			Result(first, "db1", ObjectType.DatabaseFullBackup, BackupObjectStatus.Failed, 1);
+			Result(first, "db2", ObjectType.DatabaseFullBackup, BackupObjectStatus.Success, 2);
+			Result(second, "db1", ObjectType.DatabaseDifferentialBackup, BackupObjectStatus.Success, 25);
+			Result(second, "db1", ObjectType.DatabaseFullBackup, BackupObjectStatus.Success, 26);
+			Result(second, "db1", ObjectType.DatabaseTransactionLogBackup, BackupObjectStatus.Failed, 27);
+			Result(other, "db1", ObjectType.DatabaseFullBackup, BackupObjectStatus.Failed, 50);
+
+			var results = _db.LoadLastBackupObjectResults(new JobId(1), name, type);
+
+			Assert.Equal(expected, string.Join(",", results.Select(x => x.ObjectName + ":" + x.ObjectType + ":" + x.Status)));
+			Assert.All(results, x => Assert.NotEqual(other, x.LocalBackupId));
+		}
+
 		[Fact]
 		public void KeptFilesAreListedPerJobAndRun_AndForgottenByFileOrFolder()
 		{
