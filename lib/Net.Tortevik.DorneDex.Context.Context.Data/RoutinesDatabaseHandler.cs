@@ -104,8 +104,8 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			using (var transaction = UseTransaction(connection))
 			using (var command = connection.CreateCommand())
 			{
-				command.CommandText = @"insert into [Backup] ([JobId], [BackupKey], [MessageId], [BackupType], [IsQuiet], [StartTime], [IsRun], [MajorAppVersion], [MinorAppVersion], [PatchAppVersion])
-values (@JobId, @BackupKey, @MessageId, @BackupType, @IsQuiet, @StartTime, 1, @Major, @Minor, @Patch);
+				command.CommandText = @"insert into [Backup] ([JobId], [BackupKey], [MessageId], [BackupType], [IsQuiet], [StartTime], [IsRun], [MajorAppVersion], [MinorAppVersion], [PatchAppVersion], [OutputFileFormat])
+values (@JobId, @BackupKey, @MessageId, @BackupType, @IsQuiet, @StartTime, 1, @Major, @Minor, @Patch, @OutputFileFormat);
 select last_insert_rowid();";
 				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = beginInfo.JobId?.LocalId ?? 0 });
 				command.Parameters.Add(new SQLiteParameter("@BackupKey", DbType.String) { Value = (object)beginInfo.BackupKey ?? DBNull.Value });
@@ -116,6 +116,7 @@ select last_insert_rowid();";
 				command.Parameters.Add(new SQLiteParameter("@Major", DbType.Int32) { Value = beginInfo.MajorAppVersion });
 				command.Parameters.Add(new SQLiteParameter("@Minor", DbType.Int32) { Value = beginInfo.MinorAppVersion });
 				command.Parameters.Add(new SQLiteParameter("@Patch", DbType.Int32) { Value = beginInfo.PatchAppVersion });
+				command.Parameters.Add(new SQLiteParameter("@OutputFileFormat", DbType.Byte) { Value = beginInfo.OutputFileFormat });
 				var id = Convert.ToInt64(command.ExecuteScalar());
 				transaction?.Commit();
 				return id;
@@ -556,6 +557,86 @@ order by r.[ObjectName], r.[ObjectType]",
 				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId },
 				new SQLiteParameter("@ObjectName", DbType.String) { Value = (object)objectName ?? DBNull.Value },
 				new SQLiteParameter("@ObjectType", DbType.Byte) { Value = objectType != null ? (object)(byte)objectType.Value : DBNull.Value }).ToArray();
+		}
+
+		/// <summary>
+		/// The objects a job backed up, as the cleanup of old backups looks for them: of one kind (or
+		/// any), backed up from <paramref name="leftDate"/> (inclusive) to before
+		/// <paramref name="rightDate"/>, to one destination (or any), of one object (its binary-log
+		/// object too, when named), in runs of the given output file formats; without full backups
+		/// when <paramref name="ignoreFull"/>, only databases (no folders) when
+		/// <paramref name="databasesOnly"/>; at most <paramref name="limit"/>, oldest or newest first.
+		/// </summary>
+		public BackupObjectInfo[] FindBackupObjects(JobId jobId, byte? objectType, DateTime? leftDate, DateTime? rightDate,
+			DestinationId destinationId, string objectName, string binLogObjectName, int limit, bool orderAsc, bool ignoreFull,
+			bool databasesOnly, byte[] outputFileFormats)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			var predicates = new List<string> { "b.[JobId] = @JobId" };
+			var parameters = new List<SQLiteParameter> { new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId } };
+			if (objectType != null)
+			{
+				predicates.Add("o.[ObjectType] = @ObjectType");
+				parameters.Add(new SQLiteParameter("@ObjectType", DbType.Byte) { Value = objectType.Value });
+			}
+			if (ignoreFull)
+				predicates.Add("o.[ObjectType] <> " + (byte)ObjectType.DatabaseFullBackup);
+			if (databasesOnly)
+				predicates.Add("o.[ObjectType] <> " + (byte)ObjectType.FolderFullBackup);
+			if (leftDate != null)
+			{
+				predicates.Add("o.[BackupAt] >= @Left");
+				parameters.Add(new SQLiteParameter("@Left", DbType.DateTime) { Value = ToUtc(leftDate.Value) });
+			}
+			if (rightDate != null)
+			{
+				predicates.Add("o.[BackupAt] < @Right");
+				parameters.Add(new SQLiteParameter("@Right", DbType.DateTime) { Value = ToUtc(rightDate.Value) });
+			}
+			if (destinationId != null)
+			{
+				predicates.Add("o.[DestinationId] = @DestinationId");
+				parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId.LocalId });
+			}
+			if (objectName != null || binLogObjectName != null)
+			{
+				predicates.Add("coalesce(o.[OriginalObjectName], o.[ObjectName]) in (@Name, @BinLogName)");
+				parameters.Add(new SQLiteParameter("@Name", DbType.String) { Value = (object)objectName ?? DBNull.Value });
+				parameters.Add(new SQLiteParameter("@BinLogName", DbType.String) { Value = (object)binLogObjectName ?? DBNull.Value });
+			}
+			if (outputFileFormats != null)
+			{
+				var names = new List<string>();
+				for (int i = 0; i < outputFileFormats.Length; i++)
+				{
+					names.Add("@Format" + i);
+					parameters.Add(new SQLiteParameter("@Format" + i, DbType.Byte) { Value = outputFileFormats[i] });
+				}
+				predicates.Add(names.Count == 0 ? "0 = 1" : $"b.[OutputFileFormat] in ({string.Join(", ", names)})");
+			}
+
+			var order = orderAsc ? "asc" : "desc";
+			var sql = @"select o.[Id], o.[BackupId], b.[BackupId], b.[JobId], o.[DestinationId], o.[ObjectType], o.[ObjectName], o.[OriginalObjectName], o.[FullObjectName], o.[Folder], o.[IsSuccess], o.[BackupAt], o.[BackupObjectKey], o.[Size], o.[ArchiveSize]
+from [BackupObject] o inner join [Backup] b on b.[Id] = o.[BackupId]
+where " + string.Join(" and ", predicates) + $" order by o.[BackupAt] {order}, o.[Id] {order} limit " + Math.Max(0, limit).ToString(System.Globalization.CultureInfo.InvariantCulture);
+			return Query(sql, reader => new BackupObjectInfo
+				{
+					Id = reader.GetInt64(0),
+					LocalBackupId = reader.GetInt64(1),
+					BackupId = reader.IsDBNull(2) ? (long?)null : reader.GetInt64(2),
+					JobId = new JobId(reader.GetInt32(3)),
+					DestinationId = reader.IsDBNull(4) ? null : new DestinationId(reader.GetInt32(4)),
+					ObjectType = reader.GetByte(5),
+					ObjectName = reader.IsDBNull(6) ? null : reader.GetString(6),
+					OriginalObjectName = reader.IsDBNull(7) ? null : reader.GetString(7),
+					FullObjectName = reader.IsDBNull(8) ? null : reader.GetString(8),
+					Folder = reader.IsDBNull(9) ? null : reader.GetString(9),
+					IsSuccess = reader.GetBoolean(10),
+					BackupAt = DateTime.SpecifyKind(reader.GetDateTime(11), DateTimeKind.Utc),
+					BackupObjectKey = reader.IsDBNull(12) ? null : reader.GetString(12),
+					Size = reader.GetInt64(13),
+					ArchiveSize = reader.GetInt64(14),
+				}, parameters.ToArray()).ToArray();
 		}
 
 		/// <summary>

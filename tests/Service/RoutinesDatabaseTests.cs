@@ -271,6 +271,47 @@ namespace DorneDex.Tests.Service
 			Assert.All(results, x => Assert.NotEqual(other, x.LocalBackupId));
 		}
 
+		/// <summary>
+		/// The backups of job 1 that the cleanup of old backups chooses from: db1 full (h0, dest 1),
+		/// db1 diff (h1, dest 1), db1 full (h2, dest 2), db1 binlog "db1-bin" (h3, dest 1), db2 full
+		/// (h4, dest 1), folder /data (h5, dest 1), a full of db1 in a run of another output format
+		/// (h6) and one of job 2 (h7).
+		/// </summary>
+		[Theory]
+		[InlineData(null, null, null, null, null, 100, true, false, true, "db1@0,db1@1,db1@2,db1-bin@3,db2@4")]
+		[InlineData(null, null, null, 1, null, 100, true, false, true, "db1@0,db1@1,db1-bin@3,db2@4")]
+		[InlineData(null, null, null, null, "db1", 100, true, true, true, "db1@1,db1-bin@3")]
+		[InlineData((byte)1, null, 3, null, "db1", 1, false, false, true, "db1@2")]
+		[InlineData((byte)1, 1, 3, null, null, 100, true, false, true, "db1@2")]
+		[InlineData((byte)4, null, null, 1, null, 100, true, true, false, "/data@5")]
+		public void BackupsForCleanupAreFoundAsTheSelectorAsks(byte? type, int? fromHour, int? toHour, int? destination, string name,
+			int limit, bool orderAsc, bool ignoreFull, bool databasesOnly, string expected)
+		{
+			long Run(int job, byte format)
+			{
+				var id = _db.TraceBeginJob(new JobBeginInfo { JobId = new JobId(job), BackupKey = "r" + job + format, BackupType = 'F', BeginAt = T0, OutputFileFormat = format });
+				return id;
+			}
+			var run = Run(1, 0);
+			var otherFormat = Run(1, 2);
+			var otherJob = Run(2, 0);
+			void Object(long r, ObjectType objectType, string objectName, int hour, int dest) =>
+				_db.TraceBackupObject(new BackupObjectInfo { LocalBackupId = r, ObjectType = (byte)objectType, ObjectName = objectName, BackupAt = T0.AddHours(hour), DestinationId = new DestinationId(dest), IsSuccess = true });
+			Object(run, ObjectType.DatabaseFullBackup, "db1", 0, 1);
+			Object(run, ObjectType.DatabaseDifferentialBackup, "db1", 1, 1);
+			Object(run, ObjectType.DatabaseFullBackup, "db1", 2, 2);
+			Object(run, ObjectType.DatabaseIncBackup, "db1-bin", 3, 1);
+			Object(run, ObjectType.DatabaseFullBackup, "db2", 4, 1);
+			Object(run, ObjectType.FolderFullBackup, "/data", 5, 1);
+			Object(otherFormat, ObjectType.DatabaseFullBackup, "db1", 6, 1);
+			Object(otherJob, ObjectType.DatabaseFullBackup, "db1", 7, 1);
+
+			var found = _db.FindBackupObjects(new JobId(1), type, fromHour == null ? (DateTime?)null : T0.AddHours(fromHour.Value), toHour == null ? (DateTime?)null : T0.AddHours(toHour.Value),
+				destination == null ? null : new DestinationId(destination.Value), name, name == null ? null : name + "-bin", limit, orderAsc, ignoreFull, databasesOnly, new byte[] { 0, 1 });
+
+			Assert.Equal(expected, string.Join(",", found.Select(x => x.ObjectName + "@" + (x.BackupAt.Value - T0).TotalHours)));
+		}
+
 		[Fact]
 		public void KeptFilesAreListedPerJobAndRun_AndForgottenByFileOrFolder()
 		{

@@ -10,7 +10,7 @@ namespace Tortevik.Net.DorneDex.Service.Backup.Ext
 	/// </summary>
 	internal static class LocalDataExt
 	{
-		internal static JobDestinationDataInfo GetJobDestinationData(ServiceContext serviceContext, int jobId, int destinationId)
+		internal static JobDestinationDataInfo GetJobDestinationData(this ServiceContext serviceContext, int jobId, int destinationId)
 		{
 			JobDestinationDataInfo result;
 			using (RoutinesDatabaseHandler handler = new RoutinesDatabaseHandler(serviceContext.Handler))
@@ -22,7 +22,7 @@ namespace Tortevik.Net.DorneDex.Service.Backup.Ext
 			return result;
 		}
 
-		internal static void SetJobDestinationData(ServiceContext serviceContext, int jobId, int destinationId,
+		internal static void SetJobDestinationData(this ServiceContext serviceContext, int jobId, int destinationId,
 			JobDestinationDataInfo jobDestinationData)
 		{
 			using (RoutinesDatabaseHandler handler = new RoutinesDatabaseHandler(serviceContext.Handler))
