@@ -251,7 +251,7 @@ select last_insert_rowid();";
 				var result = request.Run(connection);
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [ObjectFile] where [BackupObjectId] not in (select [BackupObjectId] from [BackupObject]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
 					command.ExecuteNonQuery();
 				}
 				transaction?.Commit();
@@ -459,9 +459,128 @@ select last_insert_rowid();";
 				command.Parameters.Add(new SQLiteParameter("@Size", DbType.Int64) { Value = objectInfo.Size });
 				command.Parameters.Add(new SQLiteParameter("@ArchiveSize", DbType.Int64) { Value = objectInfo.ArchiveSize });
 				var id = Convert.ToInt64(command.ExecuteScalar());
+				InsertObjectFiles(connection, id, objectInfo.ObjectFileInfos);
 				transaction?.Commit();
 				return id;
 			}
+		}
+
+		private static void InsertObjectFiles(DbConnection connection, long backupObjectId, ObjectFileInfo[] files)
+		{
+			if (files == null || files.Length == 0) return;
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = "insert into [ObjectFile] ([BackupObjectId], [FileName], [FileSize], [Exist], [OutId]) values (@BackupObjectId, @FileName, @FileSize, @Exist, @OutId)";
+				var name = new SQLiteParameter("@FileName", DbType.String);
+				var size = new SQLiteParameter("@FileSize", DbType.Int64);
+				var exist = new SQLiteParameter("@Exist", DbType.Boolean);
+				var outId = new SQLiteParameter("@OutId", DbType.String);
+				command.Parameters.Add(new SQLiteParameter("@BackupObjectId", DbType.Int64) { Value = backupObjectId });
+				command.Parameters.AddRange(new[] { name, size, exist, outId });
+				foreach (var file in files.Where(x => !string.IsNullOrEmpty(x?.FileName)))
+				{
+					name.Value = file.FileName;
+					size.Value = (object)file.FileSize ?? DBNull.Value;
+					exist.Value = file.Exist ?? true;
+					outId.Value = (object)file.OutId ?? DBNull.Value;
+					command.ExecuteNonQuery();
+				}
+			}
+		}
+
+		/// <summary>
+		/// The files of a backed up object (in the order recorded).
+		/// </summary>
+		public ObjectFileInfo[] LoadObjectFile(long backupObjectId)
+		{
+			return Query("select [BackupObjectFileId], [FileName], [FileSize], [Exist], [OutId] from [ObjectFile] where [BackupObjectId] = @Id order by [BackupObjectFileId]",
+				reader => new ObjectFileInfo
+				{
+					BackupObjectFileId = reader.GetInt64(0),
+					FileName = reader.GetString(1),
+					FileSize = reader.IsDBNull(2) ? (long?)null : reader.GetInt64(2),
+					Exist = reader.GetBoolean(3),
+					OutId = reader.IsDBNull(4) ? null : reader.GetString(4),
+				},
+				new SQLiteParameter("@Id", DbType.Int64) { Value = backupObjectId }).ToArray();
+		}
+
+		/// <summary>
+		/// Notes that the files of a backed up object are gone (deleted by the cleanup of old backups).
+		/// </summary>
+		public int SetObjectFileNoExist(long backupObjectId)
+		{
+			return Execute("update [ObjectFile] set [Exist] = 0 where [BackupObjectId] = @Id",
+				new SQLiteParameter("@Id", DbType.Int64) { Value = backupObjectId });
+		}
+
+		/// <summary>
+		/// A backed up object by its local id (<paramref name="isLocalId"/>) or by the web service's id,
+		/// with its files: an array of one, or empty.
+		/// </summary>
+		public BackupObjectInfo[] LoadBackupObjectInfos(long backupObjectId, bool isLocalId)
+		{
+			return LoadObjects((isLocalId ? "o.[BackupObjectId]" : "o.[BackupObjectGlobalId]") + " = @Id",
+				new SQLiteParameter("@Id", DbType.Int64) { Value = backupObjectId });
+		}
+
+		/// <summary>
+		/// A backed up object by its ids (the local one when known, else the web service's one), with
+		/// its files: an array of one, or empty.
+		/// </summary>
+		public BackupObjectInfo[] LoadBackupObjectInfos(BackupObjectId backupObjectId)
+		{
+			if (backupObjectId == null) throw new ArgumentNullException(nameof(backupObjectId));
+			return backupObjectId.LocalId != 0
+				? LoadBackupObjectInfos(backupObjectId.LocalId, true)
+				: LoadBackupObjectInfos(backupObjectId.GlobalId, false);
+		}
+
+		/// <summary>
+		/// The record of an object that a run backed up to a destination, or null.
+		/// </summary>
+		public BackupObjectInfo LoadBackupObjectInfo(long localBackupId, DestinationId destinationId, byte objectType, string objectName)
+		{
+			return LoadObjects("o.[BackupId] = @Run and o.[ObjectType] = @Type and coalesce(o.[OriginalObjectName], o.[ObjectName]) = @Name"
+					+ (destinationId != null ? " and o.[DestinationId] = @Destination" : string.Empty),
+				new SQLiteParameter("@Run", DbType.Int64) { Value = localBackupId },
+				new SQLiteParameter("@Type", DbType.Byte) { Value = objectType },
+				new SQLiteParameter("@Name", DbType.String) { Value = (object)objectName ?? DBNull.Value },
+				new SQLiteParameter("@Destination", DbType.Int32) { Value = destinationId != null ? (object)destinationId.LocalId : DBNull.Value }).FirstOrDefault();
+		}
+
+		private BackupObjectInfo[] LoadObjects(string where, params SQLiteParameter[] parameters)
+		{
+			var objects = Query("select " + BackupObjectColumns + " from [BackupObject] o inner join [Backup] b on b.[Id] = o.[BackupId] where " + where + " order by o.[BackupAt], o.[BackupObjectId]",
+				ReadBackupObject, parameters);
+			foreach (var item in objects)
+				item.ObjectFileInfos = LoadObjectFile(item.Id.Value);
+			return objects.ToArray();
+		}
+
+		private const string BackupObjectColumns = "o.[BackupObjectId], o.[BackupId], b.[BackupId], b.[JobId], o.[DestinationId], o.[ObjectType], o.[ObjectName], o.[OriginalObjectName], o.[FullObjectName], o.[Folder], o.[IsSuccess], o.[BackupAt], o.[BackupObjectKey], o.[Size], o.[ArchiveSize], o.[BackupObjectGlobalId]";
+
+		private static BackupObjectInfo ReadBackupObject(DbDataReader reader)
+		{
+			return new BackupObjectInfo
+			{
+				Id = reader.GetInt64(0),
+				LocalBackupId = reader.GetInt64(1),
+				BackupId = reader.IsDBNull(2) ? (long?)null : reader.GetInt64(2),
+				JobId = new JobId(reader.GetInt32(3)),
+				DestinationId = reader.IsDBNull(4) ? null : new DestinationId(reader.GetInt32(4)),
+				ObjectType = reader.GetByte(5),
+				ObjectName = reader.IsDBNull(6) ? null : reader.GetString(6),
+				OriginalObjectName = reader.IsDBNull(7) ? null : reader.GetString(7),
+				FullObjectName = reader.IsDBNull(8) ? null : reader.GetString(8),
+				Folder = reader.IsDBNull(9) ? null : reader.GetString(9),
+				IsSuccess = reader.GetBoolean(10),
+				BackupAt = DateTime.SpecifyKind(reader.GetDateTime(11), DateTimeKind.Utc),
+				BackupObjectKey = reader.IsDBNull(12) ? null : reader.GetString(12),
+				Size = reader.GetInt64(13),
+				ArchiveSize = reader.GetInt64(14),
+				BackupObjectId = reader.GetInt64(15) == 0 ? (long?)null : reader.GetInt64(15),
+			};
 		}
 
 		/// <summary>
@@ -469,7 +588,7 @@ select last_insert_rowid();";
 		/// </summary>
 		public void SaveBackupObjectRemoteId(long localBackupObjectId, long? remoteId)
 		{
-			Execute("update [BackupObject] set [RemoteId] = @RemoteId where [Id] = @Id",
+			Execute("update [BackupObject] set [BackupObjectGlobalId] = coalesce(@RemoteId, 0) where [BackupObjectId] = @Id",
 				new SQLiteParameter("@RemoteId", DbType.Int64) { Value = (object)remoteId ?? DBNull.Value },
 				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupObjectId });
 		}
@@ -616,27 +735,10 @@ order by r.[ObjectName], r.[ObjectType]",
 			}
 
 			var order = orderAsc ? "asc" : "desc";
-			var sql = @"select o.[Id], o.[BackupId], b.[BackupId], b.[JobId], o.[DestinationId], o.[ObjectType], o.[ObjectName], o.[OriginalObjectName], o.[FullObjectName], o.[Folder], o.[IsSuccess], o.[BackupAt], o.[BackupObjectKey], o.[Size], o.[ArchiveSize]
+			var sql = "select " + BackupObjectColumns + @"
 from [BackupObject] o inner join [Backup] b on b.[Id] = o.[BackupId]
-where " + string.Join(" and ", predicates) + $" order by o.[BackupAt] {order}, o.[Id] {order} limit " + Math.Max(0, limit).ToString(System.Globalization.CultureInfo.InvariantCulture);
-			return Query(sql, reader => new BackupObjectInfo
-				{
-					Id = reader.GetInt64(0),
-					LocalBackupId = reader.GetInt64(1),
-					BackupId = reader.IsDBNull(2) ? (long?)null : reader.GetInt64(2),
-					JobId = new JobId(reader.GetInt32(3)),
-					DestinationId = reader.IsDBNull(4) ? null : new DestinationId(reader.GetInt32(4)),
-					ObjectType = reader.GetByte(5),
-					ObjectName = reader.IsDBNull(6) ? null : reader.GetString(6),
-					OriginalObjectName = reader.IsDBNull(7) ? null : reader.GetString(7),
-					FullObjectName = reader.IsDBNull(8) ? null : reader.GetString(8),
-					Folder = reader.IsDBNull(9) ? null : reader.GetString(9),
-					IsSuccess = reader.GetBoolean(10),
-					BackupAt = DateTime.SpecifyKind(reader.GetDateTime(11), DateTimeKind.Utc),
-					BackupObjectKey = reader.IsDBNull(12) ? null : reader.GetString(12),
-					Size = reader.GetInt64(13),
-					ArchiveSize = reader.GetInt64(14),
-				}, parameters.ToArray()).ToArray();
+where " + string.Join(" and ", predicates) + $" order by o.[BackupAt] {order}, o.[BackupObjectId] {order} limit " + Math.Max(0, limit).ToString(System.Globalization.CultureInfo.InvariantCulture);
+			return Query(sql, ReadBackupObject, parameters.ToArray()).ToArray();
 		}
 
 		/// <summary>
@@ -778,7 +880,7 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 				using (var transaction = UseTransaction(connection))
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [ObjectFile] where [BackupObjectId] not in (select [BackupObjectId] from [BackupObject]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
 					var count = command.ExecuteNonQuery();
 					transaction?.Commit();
 					Log.Debug("{0}. Orphan records deleted: \"{1}\".", nameof(Maintenance), count);

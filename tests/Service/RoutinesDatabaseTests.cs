@@ -313,6 +313,33 @@ namespace DorneDex.Tests.Service
 		}
 
 		[Fact]
+		public void ObjectsAreFoundByTheirIdsOrByRunWithTheirFiles_WhichTheCleanupMarksGone()
+		{
+			var run = Begin(1, "r", T0);
+			var id = _db.TraceBackupObject(new BackupObjectInfo
+			{
+				LocalBackupId = run, ObjectType = (byte)ObjectType.DatabaseFullBackup, ObjectName = "db1_full.sql", OriginalObjectName = "db1",
+				DestinationId = new DestinationId(2), BackupAt = T0, IsSuccess = true, Size = 10,
+				ObjectFileInfos = new[] { new ObjectFileInfo { FileName = "db1_full.sql.zip", FileSize = 4 }, new ObjectFileInfo { FileName = "db1_full.sql.z01", FileSize = 6 } },
+			}).Value;
+			_db.SaveBackupObjectRemoteId(id, 5000);
+
+			var byLocal = _db.LoadBackupObjectInfos(id, true).Single();
+			Assert.Equal(id, _db.LoadBackupObjectInfos(5000, false).Single().Id);
+			Assert.Equal(id, _db.LoadBackupObjectInfos(new BackupObjectId(0, 5000)).Single().Id);
+			Assert.Empty(_db.LoadBackupObjectInfos(id + 1, true));
+			Assert.Equal(5000, byLocal.BackupObjectId);
+			Assert.Equal(new[] { "db1_full.sql.zip", "db1_full.sql.z01" }, byLocal.ObjectFileInfos.Select(x => x.FileName));
+			Assert.All(byLocal.ObjectFileInfos, x => Assert.True(x.Exist));
+
+			Assert.Equal(id, _db.LoadBackupObjectInfo(run, new DestinationId(2), (byte)ObjectType.DatabaseFullBackup, "db1").Id);
+			Assert.Null(_db.LoadBackupObjectInfo(run, new DestinationId(3), (byte)ObjectType.DatabaseFullBackup, "db1"));
+
+			Assert.Equal(2, _db.SetObjectFileNoExist(id));
+			Assert.All(_db.LoadObjectFile(id), x => Assert.False(x.Exist));
+		}
+
+		[Fact]
 		public void KeptFilesAreListedPerJobAndRun_AndForgottenByFileOrFolder()
 		{
 			void Save(int job, long run, string path, LocalBackupFileType type = LocalBackupFileType.BackupFile) =>
