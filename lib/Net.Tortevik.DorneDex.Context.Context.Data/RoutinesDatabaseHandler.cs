@@ -10,6 +10,7 @@ using Net.Tortevik.DorneDex.Context.Context.Data.Requests;
 using Net.Tortevik.DorneDex.Context.Properties;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Prinora;
+using Net.Tortevik.DorneDex.Log.Restore;
 using Net.Tortevik.DorneDex.Log.Routines;
 using Net.Tortevik.DorneDex.Log.Trace;
 using NLog;
@@ -861,6 +862,83 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 			Execute("insert or replace into [JobDestinationData] ([JobId], [DestinationId], [Data]) values (@JobId, @DestinationId, @Data)",
 				jobParameter, destinationParameter,
 				new SQLiteParameter("@Data", DbType.String) { Value = element.ToString(SaveOptions.DisableFormatting) });
+		}
+
+		#endregion
+
+		/// <summary>
+		/// When the job last started each backup type (the LastBackup table).
+		/// </summary>
+		public LastJobBackupHandler LastJobBackup => new LastJobBackupHandler(this);
+
+		#region Local restore files (LocalRestoreFile)
+
+		/// <summary>
+		/// Records a file that a restore downloaded or unpacked on this machine; returns its id.
+		/// </summary>
+		public long SaveLocalRestoreFile(LocalRestoreFileInfo fileInfo)
+		{
+			return SaveLocalRestoreFiles(new[] { fileInfo })[0];
+		}
+
+		/// <summary>
+		/// Records several files of restores in one transaction; the ids come back in order.
+		/// </summary>
+		public long[] SaveLocalRestoreFiles(LocalRestoreFileInfo[] fileInfos)
+		{
+			if (fileInfos == null) throw new ArgumentNullException(nameof(fileInfos));
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = "insert into [LocalRestoreFile] ([RestoreId], [BackupObjectId], [FileType], [FilePath]) values (@RestoreId, @BackupObjectId, @FileType, @FilePath); select last_insert_rowid();";
+				var restore = new SQLiteParameter("@RestoreId", DbType.Int64);
+				var backupObject = new SQLiteParameter("@BackupObjectId", DbType.Int64);
+				var type = new SQLiteParameter("@FileType", DbType.Byte);
+				var path = new SQLiteParameter("@FilePath", DbType.String);
+				command.Parameters.AddRange(new[] { restore, backupObject, type, path });
+				var result = new long[fileInfos.Length];
+				for (int i = 0; i < fileInfos.Length; i++)
+				{
+					var info = fileInfos[i] ?? throw new ArgumentException("A file is null.", nameof(fileInfos));
+					if (string.IsNullOrEmpty(info.FilePath)) throw new ArgumentException("The file path is empty.", nameof(fileInfos));
+					restore.Value = info.RestoreId;
+					backupObject.Value = info.BackupObjectId;
+					type.Value = (byte)info.FileType;
+					path.Value = info.FilePath;
+					result[i] = Convert.ToInt64(command.ExecuteScalar());
+					info.Id = result[i];
+				}
+				transaction?.Commit();
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// The files recorded for a restore (for every restore when the request names none).
+		/// </summary>
+		public LocalRestoreFileInfo[] LoadLocalRestoreFiles(LocalRestoreFilesRequest request)
+		{
+			return Query("select [Id], [RestoreId], [BackupObjectId], [FileType], [FilePath] from [LocalRestoreFile] where @RestoreId is null or [RestoreId] = @RestoreId order by [Id]",
+				reader => new LocalRestoreFileInfo
+				{
+					Id = reader.GetInt64(0),
+					RestoreId = reader.GetInt64(1),
+					BackupObjectId = reader.GetInt64(2),
+					FileType = (LocalBackupFileType)reader.GetByte(3),
+					FilePath = reader.GetString(4),
+				},
+				new SQLiteParameter("@RestoreId", DbType.Int64) { Value = (object)request?.RestoreId ?? DBNull.Value }).ToArray();
+		}
+
+		/// <summary>
+		/// Forgets the files recorded for a restore (for every restore when the request names none);
+		/// returns how many.
+		/// </summary>
+		public int DeleteLocalRestoreFiles(LocalRestoreFilesRequest request)
+		{
+			return Execute("delete from [LocalRestoreFile] where @RestoreId is null or [RestoreId] = @RestoreId",
+				new SQLiteParameter("@RestoreId", DbType.Int64) { Value = (object)request?.RestoreId ?? DBNull.Value });
 		}
 
 		#endregion

@@ -7,6 +7,7 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Context.Context.Data.Requests;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Core;
+using Net.Tortevik.DorneDex.Log.Restore;
 using Net.Tortevik.DorneDex.Log.Routines;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Xunit;
@@ -337,6 +338,41 @@ namespace DorneDex.Tests.Service
 
 			Assert.Equal(2, _db.SetObjectFileNoExist(id));
 			Assert.All(_db.LoadObjectFile(id), x => Assert.False(x.Exist));
+		}
+
+		[Theory]
+		[InlineData(null, "D@2,F@3")]
+		[InlineData(new[] { 'F' }, "F@3")]
+		[InlineData(new char[0], "")]
+		public void TheLastStartOfEachBackupTypeIsKeptPerRunMode(char[] types, string expected)
+		{
+			void Start(int job, byte mode, char type, int hour) =>
+				_db.LastJobBackup.SaveLastBackup(new LastBackupStartInfo { JobId = new JobId(job), RunMode = mode, BackupType = type, StartDate = T0.AddHours(hour), IsStarted = true });
+			Start(1, 0, 'F', 1);
+			Start(1, 0, 'D', 2);
+			Start(1, 0, 'F', 3);
+			Start(1, 1, 'L', 4);
+			Start(2, 0, 'F', 5);
+
+			var starts = _db.LastJobBackup.LoadLastBackupStartInfos(new JobId(1), 0, types);
+
+			Assert.Equal(expected, string.Join(",", starts.Select(x => x.BackupType + "@" + (x.StartDate.Value - T0).TotalHours)));
+		}
+
+		[Fact]
+		public void FilesOfARestoreAreKeptUntilItsCleanup()
+		{
+			var ids = _db.SaveLocalRestoreFiles(new[]
+			{
+				new LocalRestoreFileInfo { RestoreId = 1, BackupObjectId = 10, FileType = LocalBackupFileType.ArchiveFile, FilePath = "/tmp/r1/db.zip" },
+				new LocalRestoreFileInfo { RestoreId = 1, BackupObjectId = 10, FileType = LocalBackupFileType.BackupFile, FilePath = "/tmp/r1/db.sql" },
+			});
+			_db.SaveLocalRestoreFile(new LocalRestoreFileInfo { RestoreId = 2, BackupObjectId = 11, FileType = LocalBackupFileType.TemporaryFolder, FilePath = "/tmp/r2" });
+
+			Assert.Equal(ids, _db.LoadLocalRestoreFiles(new LocalRestoreFilesRequest { RestoreId = 1 }).Select(x => x.Id.Value));
+			Assert.Equal(3, _db.LoadLocalRestoreFiles(null).Length);
+			Assert.Equal(2, _db.DeleteLocalRestoreFiles(new LocalRestoreFilesRequest { RestoreId = 1 }));
+			Assert.Equal("/tmp/r2", _db.LoadLocalRestoreFiles(new LocalRestoreFilesRequest()).Single().FilePath);
 		}
 
 		[Fact]
