@@ -209,12 +209,33 @@ select last_insert_rowid();";
 		}
 
 		/// <summary>
-		/// One run by its local id, or null.
+		/// One run by its local id (its BackupId is that id, as in the local mode where no web service
+		/// gives another), with the objects it backed up; null when there is no such run.
 		/// </summary>
-		public BackupItemInfo GetBackupItem(long localBackupId)
+		public BackupInfo GetBackupItem(long localBackupId)
 		{
-			return Query("select " + BackupItemColumns + " from [Backup] b where b.[Id] = @Id", ReadBackupItem,
+			var result = Query("select b.[Id], b.[JobId], b.[BackupType], b.[IsSuccess], b.[StartTime], b.[EndTime], b.[MajorAppVersion], b.[MinorAppVersion], b.[PatchAppVersion], b.[Status], b.[WebLogState], b.[BackupKey], b.[Size], b.[ArchiveSize] from [Backup] b where b.[Id] = @Id",
+				reader => new BackupInfo
+				{
+					BackupId = reader.GetInt64(0),
+					JobId = reader.GetInt32(1),
+					BackupType = reader.GetString(2)[0],
+					IsSuccess = !reader.IsDBNull(3) && reader.GetBoolean(3),
+					StartTime = DateTime.SpecifyKind(reader.GetDateTime(4), DateTimeKind.Utc),
+					EndTime = reader.IsDBNull(5) ? default(DateTime) : DateTime.SpecifyKind(reader.GetDateTime(5), DateTimeKind.Utc),
+					MajorAppVersion = reader.IsDBNull(6) ? 0 : reader.GetInt32(6),
+					MinorAppVersion = reader.IsDBNull(7) ? 0 : reader.GetInt32(7),
+					PatchAppVersion = reader.IsDBNull(8) ? 0 : reader.GetInt32(8),
+					BackupStatus = reader.IsDBNull(9) ? (short)0 : (short)reader.GetByte(9),
+					WebLogState = (WebLogState)reader.GetByte(10),
+					BackupKey = reader.IsDBNull(11) ? null : reader.GetString(11),
+					Size = reader.GetInt64(12),
+					ArchiveSize = reader.GetInt64(13),
+				},
 				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId }).FirstOrDefault();
+			if (result != null)
+				result.BackupObjects = LoadObjects("o.[BackupId] = @Run", new SQLiteParameter("@Run", DbType.Int64) { Value = localBackupId });
+			return result;
 		}
 
 		/// <summary>
@@ -252,7 +273,7 @@ select last_insert_rowid();";
 				var result = request.Run(connection);
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [ObjectFile] where [BackupObjectId] not in (select [BackupObjectId] from [BackupObject]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [ObjectFile] where [BackupObjectId] not in (select [BackupObjectId] from [BackupObject]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]); delete from [RetryEmail] where [BackupId] not in (select [Id] from [Backup]);";
 					command.ExecuteNonQuery();
 				}
 				transaction?.Commit();
@@ -567,7 +588,7 @@ select last_insert_rowid();";
 			{
 				Id = reader.GetInt64(0),
 				LocalBackupId = reader.GetInt64(1),
-				BackupId = reader.IsDBNull(2) ? (long?)null : reader.GetInt64(2),
+				BackupId = reader.IsDBNull(2) ? reader.GetInt64(1) : reader.GetInt64(2),
 				JobId = new JobId(reader.GetInt32(3)),
 				DestinationId = reader.IsDBNull(4) ? null : new DestinationId(reader.GetInt32(4)),
 				ObjectType = reader.GetByte(5),
@@ -943,6 +964,56 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 
 		#endregion
 
+		/// <summary>
+		/// Sets the state of sending a run's log to the web log.
+		/// </summary>
+		public void SetBackupWebLogState(long localBackupId, WebLogState state)
+		{
+			Execute("update [Backup] set [WebLogState] = @State where [Id] = @Id",
+				new SQLiteParameter("@State", DbType.Byte) { Value = (byte)state },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
+		}
+
+		public void SetBackupWebLogFailedState(long localBackupId) => SetBackupWebLogState(localBackupId, WebLogState.Failed);
+
+		public void SetBackupWebLogForbiddenState(long localBackupId) => SetBackupWebLogState(localBackupId, WebLogState.Forbidden);
+
+		#region E-mails to send again (RetryEmail)
+
+		/// <summary>
+		/// Queues the report of a run for an address it could not be sent to (once per run and
+		/// address; the first failure's time is kept).
+		/// </summary>
+		public void AddRetryEmail(long backupId, string emailTo)
+		{
+			if (string.IsNullOrEmpty(emailTo)) throw new ArgumentException("The address is empty.", nameof(emailTo));
+			Execute("insert or ignore into [RetryEmail] ([BackupId], [EmailTo], [DateAdded]) values (@BackupId, @EmailTo, @DateAdded)",
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = backupId },
+				new SQLiteParameter("@EmailTo", DbType.String) { Value = emailTo },
+				new SQLiteParameter("@DateAdded", DbType.DateTime) { Value = DateTime.UtcNow });
+		}
+
+		/// <summary>
+		/// Every queued report and address, oldest first.
+		/// </summary>
+		public (long backupId, string emailTo, DateTime dateAddedUtc)[] GetAllRetryEmail()
+		{
+			return Query("select [BackupId], [EmailTo], [DateAdded] from [RetryEmail] order by [DateAdded], [BackupId], [EmailTo]",
+				reader => (reader.GetInt64(0), reader.GetString(1), DateTime.SpecifyKind(reader.GetDateTime(2), DateTimeKind.Utc))).ToArray();
+		}
+
+		/// <summary>
+		/// Takes a report and address off the queue (sent, or given up).
+		/// </summary>
+		public void DeleteRetryEmail(long backupId, string emailTo)
+		{
+			Execute("delete from [RetryEmail] where [BackupId] = @BackupId and [EmailTo] = @EmailTo",
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = backupId },
+				new SQLiteParameter("@EmailTo", DbType.String) { Value = (object)emailTo ?? DBNull.Value });
+		}
+
+		#endregion
+
 		#region Maintenance
 
 		/// <summary>
@@ -958,7 +1029,7 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 				using (var transaction = UseTransaction(connection))
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [ObjectFile] where [BackupObjectId] not in (select [BackupObjectId] from [BackupObject]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [ObjectFile] where [BackupObjectId] not in (select [BackupObjectId] from [BackupObject]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]); delete from [RetryEmail] where [BackupId] not in (select [Id] from [Backup]);";
 					var count = command.ExecuteNonQuery();
 					transaction?.Commit();
 					Log.Debug("{0}. Orphan records deleted: \"{1}\".", nameof(Maintenance), count);

@@ -7,6 +7,7 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Context.Context.Data.Requests;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Core;
+using Net.Tortevik.DorneDex.Log.Prinora;
 using Net.Tortevik.DorneDex.Log.Restore;
 using Net.Tortevik.DorneDex.Log.Routines;
 using Net.Tortevik.DorneDex.Log.Trace;
@@ -44,6 +45,8 @@ namespace DorneDex.Tests.Service
 		private long Begin(int jobId, string key, DateTime at) =>
 			_db.TraceBeginJob(new JobBeginInfo { JobId = new JobId(jobId), BackupKey = key, BackupType = 'F', BeginAt = at, MajorAppVersion = 12 });
 
+		private BackupItemInfo Item(long localBackupId) => _db.GetBackupItems(null).Single(x => x.LocalBackupId == localBackupId);
+
 		private static readonly DateTime T0 = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
 
 		[Fact]
@@ -62,13 +65,19 @@ namespace DorneDex.Tests.Service
 			Assert.True(_db.TraceEndJob(new JobEndInfo { LocalBackupId = id, IsSuccess = true, Status = BackupStatus.Success, Size = 100, ArchiveSize = 40, EndAt = T0.AddMinutes(3), JobName = "nightly" }));
 
 			Assert.Empty(_db.GetBackupItems(new BackupListRequest { IsRun = true }));
-			var ended = _db.GetBackupItem(id);
+			var ended = Item(id);
 			Assert.Equal(BackupStatus.Success, ended.BackupStatus);
 			Assert.Equal(true, ended.IsSuccess);
 			Assert.Equal(40, ended.ArchiveSize);
 			Assert.Equal(900, ended.BackupId);
 			Assert.Equal(T0.AddMinutes(3), ended.EndTime);
 			Assert.Equal(12, ended.MajorAppVersion);
+
+			var info = _db.GetBackupItem(id);
+			Assert.Equal(id, info.BackupId);
+			Assert.Equal(7, info.JobId);
+			Assert.Equal((short)BackupStatus.Success, info.BackupStatus);
+			Assert.Null(_db.GetBackupItem(id + 1));
 		}
 
 		[Fact]
@@ -76,7 +85,7 @@ namespace DorneDex.Tests.Service
 		{
 			var id = Begin(1, "by-key", T0);
 			Assert.True(_db.TraceEndJob(new JobEndInfo { BackupKey = "by-key", Status = BackupStatus.Failed }));
-			Assert.Equal(BackupStatus.Failed, _db.GetBackupItem(id).BackupStatus);
+			Assert.Equal(BackupStatus.Failed, Item(id).BackupStatus);
 			Assert.False(_db.TraceEndJob(new JobEndInfo { BackupKey = "none", Status = BackupStatus.Failed }));
 		}
 
@@ -157,12 +166,16 @@ namespace DorneDex.Tests.Service
 				var last = _db.GetLastJobLogTime(run.LocalBackupId.Value) ?? DateTime.UtcNow;
 				_db.TraceBackupLog(new BackupLogInfo { BackupId = run.LocalBackupId, LocalBackupId = run.LocalBackupId, CreatedAt = last, Severity = Severity.Error, ActionType = "closed" }, true);
 				_db.TraceEndJob(new JobEndInfo { LocalBackupId = run.LocalBackupId, BackupKey = run.BackupKey, IsSuccess = false, Status = BackupStatus.Failed, EndAt = last });
+				_db.SetBackupWebLogFailedState(run.LocalBackupId.Value);
+				_db.AddRetryEmail(run.LocalBackupId.Value, "admin@localhost");
 			}
 
-			var item = _db.GetBackupItem(id);
+			var item = Item(id);
 			Assert.Equal(BackupStatus.Failed, item.BackupStatus);
 			Assert.Equal(T0.AddMinutes(1), item.EndTime);
 			Assert.Empty(_db.GetBackupItems(new BackupListRequest { IsRun = true }));
+			Assert.Equal(WebLogState.Failed, item.WebLogState);
+			Assert.Equal(new[] { (id, "admin@localhost") }, _db.GetAllRetryEmail().Select(x => (x.backupId, x.emailTo)));
 		}
 
 		[Fact]
@@ -373,6 +386,23 @@ namespace DorneDex.Tests.Service
 			Assert.Equal(3, _db.LoadLocalRestoreFiles(null).Length);
 			Assert.Equal(2, _db.DeleteLocalRestoreFiles(new LocalRestoreFilesRequest { RestoreId = 1 }));
 			Assert.Equal("/tmp/r2", _db.LoadLocalRestoreFiles(new LocalRestoreFilesRequest()).Single().FilePath);
+		}
+
+		[Fact]
+		public void ReportsToSendAgainAreQueuedOncePerRunAndAddress_UntilTakenOff()
+		{
+			var run = Begin(1, "r", T0);
+			_db.AddRetryEmail(run, "a@localhost");
+			_db.AddRetryEmail(run, "b@localhost");
+			_db.AddRetryEmail(run, "a@localhost");
+
+			Assert.Equal(new[] { "a@localhost", "b@localhost" }, _db.GetAllRetryEmail().Select(x => x.emailTo));
+
+			_db.DeleteRetryEmail(run, "a@localhost");
+			Assert.Equal("b@localhost", _db.GetAllRetryEmail().Single().emailTo);
+			_db.DeleteBackup(new DeleteBackupRequest { LocalBackupId = run });
+			_db.Maintenance();
+			Assert.Empty(_db.GetAllRetryEmail());
 		}
 
 		[Fact]
