@@ -11,6 +11,10 @@ using Net.Tortevik.DorneDex.Context.Properties;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Prinora;
 using Net.Tortevik.DorneDex.Log.Restore;
+using Net.Tortevik.DorneDex.Log.RestoreJob;
+using Net.Tortevik.DorneDex.Log.RestoreJob.Enum;
+using RestoreType = Tortevik.SqlServerMeta.Restore.RestoreType;
+using RestoreStatus = Net.Tortevik.DorneDex.Log.RestoreJob.Enum.RestoreStatus;
 using Net.Tortevik.DorneDex.Log.Routines;
 using Net.Tortevik.DorneDex.Log.Trace;
 using NLog;
@@ -1011,6 +1015,165 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 				new SQLiteParameter("@BackupId", DbType.Int64) { Value = backupId },
 				new SQLiteParameter("@EmailTo", DbType.String) { Value = (object)emailTo ?? DBNull.Value });
 		}
+
+		#endregion
+
+		#region Restores (RestoreRun, RestoreObject, RestorePoint, RestoreFile)
+
+		/// <summary>
+		/// Records that a run is a restore (its kind and the destination it restores from); once per
+		/// run, a second record replaces the first. Returns the record's id.
+		/// </summary>
+		public long TraceRestoreRunInfo(RestoreRunInfo info)
+		{
+			if (info == null) throw new ArgumentNullException(nameof(info));
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = @"insert into [RestoreRun] ([BackupId], [RestoreType], [DestinationId]) values (@BackupId, @RestoreType, @DestinationId)
+on conflict ([BackupId]) do update set [RestoreType] = excluded.[RestoreType], [DestinationId] = excluded.[DestinationId];
+select [Id] from [RestoreRun] where [BackupId] = @BackupId;";
+				command.Parameters.Add(new SQLiteParameter("@BackupId", DbType.Int64) { Value = info.BackupId });
+				command.Parameters.Add(new SQLiteParameter("@RestoreType", DbType.Int32) { Value = Convert.ToInt32(info.RestoreType) });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = info.DestinationId != null ? (object)info.DestinationId.LocalId : DBNull.Value });
+				var id = Convert.ToInt64(command.ExecuteScalar());
+				transaction?.Commit();
+				info.Id = id;
+				return id;
+			}
+		}
+
+		/// <summary>
+		/// What kind of restore a run is, or null when the run is no restore.
+		/// </summary>
+		public RestoreRunInfo GetRestoreRunInfo(long backupId)
+		{
+			return Query("select [Id], [BackupId], [RestoreType], [DestinationId] from [RestoreRun] where [BackupId] = @BackupId",
+				reader => new RestoreRunInfo
+				{
+					Id = reader.GetInt64(0),
+					BackupId = reader.GetInt64(1),
+					RestoreType = (RestoreType)reader.GetInt32(2),
+					DestinationId = reader.IsDBNull(3) ? null : new DestinationId(reader.GetInt32(3)),
+				},
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = backupId }).FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Records an object a restore run restores (new when it has no id yet, else updated: end time
+		/// and state); returns its id.
+		/// </summary>
+		public long TraceRestoreObjectInfo(RestoreObjectInfo info)
+		{
+			if (info == null) throw new ArgumentNullException(nameof(info));
+			return Upsert("RestoreObject", info.Id,
+				new[] { "BackupId", "SourceObjectName", "TargetObjectName", "Path", "RunType", "StartTime", "EndTime", "RestoreStatus" },
+				new object[] { info.BackupId, info.SourceObjectName, info.TargetObjectName, info.Path, Convert.ToInt32(info.RunType), ToUtc(info.StartTime), Utc(info.EndTime), Convert.ToInt32(info.RestoreStatus) },
+				id => info.Id = id);
+		}
+
+		/// <summary>
+		/// The objects a restore run restores, in the order recorded.
+		/// </summary>
+		public RestoreObjectInfo[] LoadRestoreOjbects(long backupId)
+		{
+			return Query("select [Id], [BackupId], [SourceObjectName], [TargetObjectName], [Path], [RunType], [StartTime], [EndTime], [RestoreStatus] from [RestoreObject] where [BackupId] = @BackupId order by [Id]",
+				reader => new RestoreObjectInfo
+				{
+					Id = reader.GetInt64(0),
+					BackupId = reader.GetInt64(1),
+					SourceObjectName = reader.IsDBNull(2) ? null : reader.GetString(2),
+					TargetObjectName = reader.IsDBNull(3) ? null : reader.GetString(3),
+					Path = reader.IsDBNull(4) ? null : reader.GetString(4),
+					RunType = (RestoreType)reader.GetInt32(5),
+					StartTime = DateTime.SpecifyKind(reader.GetDateTime(6), DateTimeKind.Utc),
+					EndTime = reader.IsDBNull(7) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(7), DateTimeKind.Utc),
+					RestoreStatus = (RestoreObjectState)reader.GetInt32(8),
+				},
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = backupId }).ToArray();
+		}
+
+		/// <summary>
+		/// Records a backup (a point in time) that a restored object is restored from; new or updated
+		/// as <see cref="TraceRestoreObjectInfo"/>. Returns its id.
+		/// </summary>
+		public long TraceRestorePointInfo(RestorePointInfo info)
+		{
+			if (info == null) throw new ArgumentNullException(nameof(info));
+			return Upsert("RestorePoint", info.Id,
+				new[] { "RestoreObjectId", "BackupAt", "ObjectType", "DownloadStartTime", "DownloadEndTime", "RestoreStartTime", "RestoreEndTime", "Size", "ArchiveSize", "DownloadStatus", "RestoreStatus" },
+				new object[] { info.RestoreObjectId, Utc(info.BackupAt), Convert.ToInt32(info.ObjectType), Utc(info.DownloadStartTime), Utc(info.DownloadEndTime), Utc(info.RestoreStartTime), Utc(info.RestoreEndTime), info.Size, info.ArchiveSize, Convert.ToInt32(info.DownloadStatus), Convert.ToInt32(info.RestoreStatus) },
+				id => info.Id = id);
+		}
+
+		/// <summary>
+		/// The backups a restored object is restored from, oldest first.
+		/// </summary>
+		public RestorePointInfo[] GetRestorePoints(long restoreObjectId)
+		{
+			return Query("select [Id], [RestoreObjectId], [BackupAt], [ObjectType], [DownloadStartTime], [DownloadEndTime], [RestoreStartTime], [RestoreEndTime], [Size], [ArchiveSize], [DownloadStatus], [RestoreStatus] from [RestorePoint] where [RestoreObjectId] = @Id order by [BackupAt], [Id]",
+				reader => new RestorePointInfo
+				{
+					Id = reader.GetInt64(0),
+					RestoreObjectId = reader.GetInt64(1),
+					BackupAt = ReadUtc(reader, 2),
+					ObjectType = (ObjectType)reader.GetInt32(3),
+					DownloadStartTime = ReadUtc(reader, 4),
+					DownloadEndTime = ReadUtc(reader, 5),
+					RestoreStartTime = ReadUtc(reader, 6),
+					RestoreEndTime = ReadUtc(reader, 7),
+					Size = reader.IsDBNull(8) ? (long?)null : reader.GetInt64(8),
+					ArchiveSize = reader.IsDBNull(9) ? (long?)null : reader.GetInt64(9),
+					DownloadStatus = (DownloadFileStatus)reader.GetInt32(10),
+					RestoreStatus = (RestoreStatus)reader.GetInt32(11),
+				},
+				new SQLiteParameter("@Id", DbType.Int64) { Value = restoreObjectId }).ToArray();
+		}
+
+		/// <summary>
+		/// Records a file downloaded for a restore point; new or updated as
+		/// <see cref="TraceRestoreObjectInfo"/>. Returns its id.
+		/// </summary>
+		public long TraceRestoreFile(RestoreFileInfo info)
+		{
+			if (info == null) throw new ArgumentNullException(nameof(info));
+			return Upsert("RestoreFile", info.Id,
+				new[] { "RestorePointId", "FileName", "Size", "StartTime", "EndTime", "DownloadStatus" },
+				new object[] { info.RestorePointId, info.FileName ?? string.Empty, info.Size, ToUtc(info.StartTime), Utc(info.EndTime), Convert.ToInt32(info.DownloadStatus) },
+				id => info.Id = id);
+		}
+
+		private long Upsert(string table, long? id, string[] columns, object[] values, Action<long> setId)
+		{
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				for (int i = 0; i < columns.Length; i++)
+					command.Parameters.Add(new SQLiteParameter("@" + columns[i]) { Value = values[i] ?? DBNull.Value });
+				if (id == null)
+				{
+					command.CommandText = $"insert into [{table}] ({string.Join(", ", columns.Select(x => "[" + x + "]"))}) values ({string.Join(", ", columns.Select(x => "@" + x))}); select last_insert_rowid();";
+					id = Convert.ToInt64(command.ExecuteScalar());
+				}
+				else
+				{
+					command.CommandText = $"update [{table}] set {string.Join(", ", columns.Select(x => "[" + x + "] = @" + x))} where [Id] = @Id";
+					command.Parameters.Add(new SQLiteParameter("@Id", DbType.Int64) { Value = id.Value });
+					if (command.ExecuteNonQuery() == 0)
+						throw new InvalidOperationException($"No record {id} in {table}.");
+				}
+				transaction?.Commit();
+				setId(id.Value);
+				return id.Value;
+			}
+		}
+
+		private static object Utc(DateTime? value) => value == null ? null : (object)ToUtc(value.Value);
+
+		private static DateTime? ReadUtc(DbDataReader reader, int index) =>
+			reader.IsDBNull(index) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(index), DateTimeKind.Utc);
 
 		#endregion
 

@@ -9,6 +9,8 @@ using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Prinora;
 using Net.Tortevik.DorneDex.Log.Restore;
+using Net.Tortevik.DorneDex.Log.RestoreJob;
+using Net.Tortevik.DorneDex.Log.RestoreJob.Enum;
 using Net.Tortevik.DorneDex.Log.Routines;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Xunit;
@@ -403,6 +405,34 @@ namespace DorneDex.Tests.Service
 			_db.DeleteBackup(new DeleteBackupRequest { LocalBackupId = run });
 			_db.Maintenance();
 			Assert.Empty(_db.GetAllRetryEmail());
+		}
+
+		[Fact]
+		public void ARestoreRunKeepsItsObjectsPointsAndFiles_AndObjectsLeftPendingAreFailedAfterACrash()
+		{
+			var run = Begin(3, "restore", T0);
+			Assert.Null(_db.GetRestoreRunInfo(run));
+			_db.TraceRestoreRunInfo(new RestoreRunInfo { BackupId = run, RestoreType = Tortevik.SqlServerMeta.Restore.RestoreType.Restore, DestinationId = new DestinationId(4) });
+			var done = new RestoreObjectInfo { BackupId = run, SourceObjectName = "db1", TargetObjectName = "db1_copy", StartTime = T0, EndTime = T0.AddMinutes(5), RestoreStatus = RestoreObjectState.Restored };
+			var pending = new RestoreObjectInfo { BackupId = run, SourceObjectName = "db2", TargetObjectName = "db2", StartTime = T0.AddMinutes(5), RestoreStatus = RestoreObjectState.Pending };
+			_db.TraceRestoreObjectInfo(done);
+			_db.TraceRestoreObjectInfo(pending);
+			var late = _db.TraceRestorePointInfo(new RestorePointInfo { RestoreObjectId = done.Id.Value, BackupAt = T0.AddHours(-1), ObjectType = ObjectType.DatabaseDifferentialBackup });
+			var early = _db.TraceRestorePointInfo(new RestorePointInfo { RestoreObjectId = done.Id.Value, BackupAt = T0.AddHours(-5), ObjectType = ObjectType.DatabaseFullBackup });
+			Assert.True(_db.TraceRestoreFile(new RestoreFileInfo { RestorePointId = early, FileName = "db1_full.zip", Size = 3, StartTime = T0 }) > 0);
+
+			Assert.Equal(4, _db.GetRestoreRunInfo(run).DestinationId.LocalId);
+			Assert.Equal(new[] { early, late }, _db.GetRestorePoints(done.Id.Value).Select(x => x.Id.Value));
+
+			// What LocalCleanupCrashedJobHandler does with a restore run whose process is gone.
+			foreach (var restoreObject in _db.LoadRestoreOjbects(run).Where(x => x.RestoreStatus == RestoreObjectState.Pending))
+			{
+				restoreObject.RestoreStatus = RestoreObjectState.Failed;
+				_db.TraceRestoreObjectInfo(restoreObject);
+			}
+
+			Assert.Equal(new[] { RestoreObjectState.Restored, RestoreObjectState.Failed }, _db.LoadRestoreOjbects(run).Select(x => x.RestoreStatus).ToArray());
+			Assert.Throws<InvalidOperationException>(() => _db.TraceRestoreObjectInfo(new RestoreObjectInfo { Id = 999, BackupId = run }));
 		}
 
 		[Fact]
