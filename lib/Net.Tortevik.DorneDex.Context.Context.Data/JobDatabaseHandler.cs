@@ -108,6 +108,49 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		}
 
 		/// <summary>
+		/// The schedule of a job as stored (its ScheduleInfo), or null.
+		/// </summary>
+		public string GetScheduleStr(JobId jobId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = $"select [ScheduleInfo] from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId";
+					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+					var value = command.ExecuteScalar();
+					return value == null || value is DBNull ? null : (string)value;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Deletes a job with what the settings database keeps for it (its destinations, the last
+		/// results of its objects); returns false when there was no such job.
+		/// </summary>
+		public bool DeleteJob(JobId jobId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			Log.Debug("{0}. JobId: \"{1}\".", nameof(DeleteJob), jobId);
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				int count;
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
+					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+					count = Convert.ToInt32(command.ExecuteScalar());
+				}
+				transaction?.Commit();
+				return count > 0;
+			}
+		}
+
+		/// <summary>
 		/// Whether the context database holds any job.
 		/// </summary>
 		public bool HasJobs()

@@ -64,6 +64,23 @@ namespace DorneDex.Tests.Service
 			}
 		}
 
+		[Fact]
+		public void ADeletedJobTakesItsDestinationsAndLastResultsAlong()
+		{
+			using (var db = new ContextDatabaseHandler(_handler))
+			{
+				db.Jobs.LoadJobShortInfo(new JobId(1));
+				db.ObjectBackup.SaveLastBackupResult(new JobId(1), 'F', new Net.Tortevik.DorneDex.Log.Trace.BackupObjectResultInfo { ObjectName = "db1", IsSuccess = true });
+
+				Assert.True(db.Jobs.DeleteJob(new JobId(0, 70)));
+				Assert.False(db.Jobs.DeleteJob(new JobId(1)));
+
+				Assert.Equal(new[] { "restore" }, db.Jobs.GetJobs().Select(x => x.Name));
+				Assert.Null(db.Jobs.LoadJobDataInfo(new JobId(1)));
+				Assert.Empty(db.ObjectBackup.GetLastObjectBackupResults(1, null, null, null, null));
+			}
+		}
+
 		[Theory]
 		[InlineData(false, "")]
 		[InlineData(true, "9,5")]
