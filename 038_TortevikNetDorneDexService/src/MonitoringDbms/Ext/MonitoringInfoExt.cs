@@ -15,8 +15,8 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms.Ext {
             return new WebStateDbms.StateDbmsInfo() {
                 ErrorDetail = x.ErrorDetail,
                 ServerName = x.ServerName,
-                ServerType = x.ServerType,
-                StateActivityDbms = x.StateActivityDbms,
+                ServerType = (WebStateDbms.ServerType)x.ServerType,
+                StateActivityDbms = (WebStateDbms.StateActivityDbms)x.StateActivityDbms,
                 StateDate = x.StateDate,
                 TimePreviosStateChange = x.TimePreviosStateChange
             };
