@@ -18,7 +18,7 @@ namespace Net.Tortevik.DorneDex.Web.Client.JobTrace
 		public long? MessageId { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
-		public BackupStatus BackupStatus { get; set; }
+		public BackupStatus? BackupStatus { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
 		public System.DateTime StartTime { get; set; }

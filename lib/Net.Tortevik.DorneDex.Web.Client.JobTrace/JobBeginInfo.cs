@@ -42,7 +42,7 @@ namespace Net.Tortevik.DorneDex.Web.Client.JobTrace
 		public int RevisionAppVersion { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
-		public int? JobCredentialsId { get; set; }
+		public long? JobCredentialsId { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
 		public bool? IsEncrypted { get; set; }

@@ -9,7 +9,7 @@ namespace Net.Tortevik.DorneDex.Web.Client.RestoreTrace
 		public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
-		public int? JobCredentialsId { get; set; }
+		public long? JobCredentialsId { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
 		public long? MessageId { get; set; }
