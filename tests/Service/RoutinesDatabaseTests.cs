@@ -7,6 +7,10 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Context.Context.Data.Requests;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Core;
+using Net.Tortevik.DorneDex.Log.Prinora;
+using Net.Tortevik.DorneDex.Log.Restore;
+using Net.Tortevik.DorneDex.Log.RestoreJob;
+using Net.Tortevik.DorneDex.Log.RestoreJob.Enum;
 using Net.Tortevik.DorneDex.Log.Routines;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Xunit;
@@ -20,6 +24,7 @@ namespace DorneDex.Tests.Service
 	/// handlers use it: runs begun and ended, their log records, the files they leave behind and what a
 	/// job keeps per destination.
 	/// </summary>
+	[Collection("SettingsDatabase")]
 	public class RoutinesDatabaseTests : IDisposable
 	{
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dornedex-routines-" + Guid.NewGuid().ToString("N"));
@@ -42,6 +47,8 @@ namespace DorneDex.Tests.Service
 		private long Begin(int jobId, string key, DateTime at) =>
 			_db.TraceBeginJob(new JobBeginInfo { JobId = new JobId(jobId), BackupKey = key, BackupType = 'F', BeginAt = at, MajorAppVersion = 12 });
 
+		private BackupItemInfo Item(long localBackupId) => _db.GetBackupItems(null).Single(x => x.LocalBackupId == localBackupId);
+
 		private static readonly DateTime T0 = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
 
 		[Fact]
@@ -60,13 +67,19 @@ namespace DorneDex.Tests.Service
 			Assert.True(_db.TraceEndJob(new JobEndInfo { LocalBackupId = id, IsSuccess = true, Status = BackupStatus.Success, Size = 100, ArchiveSize = 40, EndAt = T0.AddMinutes(3), JobName = "nightly" }));
 
 			Assert.Empty(_db.GetBackupItems(new BackupListRequest { IsRun = true }));
-			var ended = _db.GetBackupItem(id);
+			var ended = Item(id);
 			Assert.Equal(BackupStatus.Success, ended.BackupStatus);
 			Assert.Equal(true, ended.IsSuccess);
 			Assert.Equal(40, ended.ArchiveSize);
 			Assert.Equal(900, ended.BackupId);
 			Assert.Equal(T0.AddMinutes(3), ended.EndTime);
 			Assert.Equal(12, ended.MajorAppVersion);
+
+			var info = _db.GetBackupItem(id);
+			Assert.Equal(id, info.BackupId);
+			Assert.Equal(7, info.JobId);
+			Assert.Equal((short)BackupStatus.Success, info.BackupStatus);
+			Assert.Null(_db.GetBackupItem(id + 1));
 		}
 
 		[Fact]
@@ -74,7 +87,7 @@ namespace DorneDex.Tests.Service
 		{
 			var id = Begin(1, "by-key", T0);
 			Assert.True(_db.TraceEndJob(new JobEndInfo { BackupKey = "by-key", Status = BackupStatus.Failed }));
-			Assert.Equal(BackupStatus.Failed, _db.GetBackupItem(id).BackupStatus);
+			Assert.Equal(BackupStatus.Failed, Item(id).BackupStatus);
 			Assert.False(_db.TraceEndJob(new JobEndInfo { BackupKey = "none", Status = BackupStatus.Failed }));
 		}
 
@@ -155,12 +168,16 @@ namespace DorneDex.Tests.Service
 				var last = _db.GetLastJobLogTime(run.LocalBackupId.Value) ?? DateTime.UtcNow;
 				_db.TraceBackupLog(new BackupLogInfo { BackupId = run.LocalBackupId, LocalBackupId = run.LocalBackupId, CreatedAt = last, Severity = Severity.Error, ActionType = "closed" }, true);
 				_db.TraceEndJob(new JobEndInfo { LocalBackupId = run.LocalBackupId, BackupKey = run.BackupKey, IsSuccess = false, Status = BackupStatus.Failed, EndAt = last });
+				_db.SetBackupWebLogFailedState(run.LocalBackupId.Value);
+				_db.AddRetryEmail(run.LocalBackupId.Value, "admin@localhost");
 			}
 
-			var item = _db.GetBackupItem(id);
+			var item = Item(id);
 			Assert.Equal(BackupStatus.Failed, item.BackupStatus);
 			Assert.Equal(T0.AddMinutes(1), item.EndTime);
 			Assert.Empty(_db.GetBackupItems(new BackupListRequest { IsRun = true }));
+			Assert.Equal(WebLogState.Failed, item.WebLogState);
+			Assert.Equal(new[] { (id, "admin@localhost") }, _db.GetAllRetryEmail().Select(x => (x.backupId, x.emailTo)));
 		}
 
 		[Fact]
@@ -183,7 +200,10 @@ namespace DorneDex.Tests.Service
 				_db.SaveLocalBackupFile(new LocalBackupFileInfo { JobId = new JobId(run == a ? 5 : 6), BackupId = run, FileType = LocalBackupFileType.BackupFile, FilePath = "/kept/" + run + ".bak" });
 			}
 
+			_db.TraceBackupObject(new BackupObjectInfo { LocalBackupId = a, ObjectType = (byte)ObjectType.DatabaseFullBackup, ObjectName = "db", BackupAt = T0 });
+
 			Assert.Equal(1, _db.DeleteBackup(new DeleteBackupRequest { LocalBackupId = a }));
+			Assert.Empty(_db.GetLastDbList(BackupObjectType.Database, T0.AddDays(-1), T0.AddDays(1)));
 			Assert.Empty(_db.LoadBackupLogRecords(a));
 			Assert.Empty(_db.LoadLocalBackupFiles(new JobId(5), null));
 			Assert.Single(_db.LoadBackupLogRecords(b));
@@ -193,6 +213,226 @@ namespace DorneDex.Tests.Service
 			Assert.Empty(_db.GetBackupItems(null));
 			Assert.Empty(_db.LoadBackupLogRecords(b));
 			Assert.Empty(_db.LoadLocalBackupFiles(new JobId(6), null));
+		}
+
+		[Theory]
+		[InlineData(BackupObjectType.Database, 0, 48, "db1,db2,renamed")]
+		[InlineData(BackupObjectType.Database, 25, 48, "db2")]
+		[InlineData(BackupObjectType.Folder, 0, 48, "/data")]
+		public void ObjectsBackedUpInAWindowAreNamedOnce_ByKind(BackupObjectType kind, int fromHour, int toHour, string expected)
+		{
+			var run1 = Begin(1, "r1", T0);
+			var run2 = Begin(2, "r2", T0.AddDays(1));
+			void Object(long run, ObjectType type, string name, string original, int hour) =>
+				Assert.NotNull(_db.TraceBackupObject(new BackupObjectInfo { LocalBackupId = run, ObjectType = (byte)type, ObjectName = name, OriginalObjectName = original, BackupAt = T0.AddHours(hour), IsSuccess = true }));
+
+			Object(run1, ObjectType.DatabaseFullBackup, "db1", null, 1);
+			Object(run1, ObjectType.DatabaseTransactionLogBackup, "db1", null, 2);
+			Object(run1, ObjectType.DatabaseFullBackup, "db3_20261201.bak", "renamed", 3);
+			Object(run1, ObjectType.FolderFullBackup, "/data", null, 4);
+			Object(run2, ObjectType.DatabaseDifferentialBackup, "db2", null, 26);
+			Object(run2, ObjectType.DatabaseFullCopyOnlyBackup, "copyonly", null, 27);
+			Assert.Null(_db.TraceBackupObject(new BackupObjectInfo { ObjectName = "no run" }));
+
+			var names = _db.GetLastDbList(kind, T0.AddHours(fromHour), T0.AddHours(toHour));
+
+			Assert.Equal(expected, string.Join(",", names));
+		}
+
+		[Fact]
+		public void MaintenanceForgetsRecordsWhoseRunIsGone()
+		{
+			var kept = Begin(1, "kept", T0);
+			var gone = Begin(1, "gone", T0);
+			foreach (var run in new[] { kept, gone })
+				_db.TraceBackupLog(new BackupLogInfo { LocalBackupId = run, ActionType = "x" });
+			using (var connection = new SQLiteConnection("Data Source=" + _db.DatabaseFilePath))
+			{
+				connection.Open();
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "delete from [Backup] where [Id] = " + gone;
+					command.ExecuteNonQuery();
+				}
+			}
+
+			_db.Maintenance();
+
+			Assert.Single(_db.LoadBackupLogRecords(kept));
+			Assert.Empty(_db.LoadBackupLogRecords(gone));
+		}
+
+		[Theory]
+		[InlineData(null, null, "db1:1:Success,db1:2:Success,db1:3:Failed,db2:1:Success")]
+		[InlineData("db1", null, "db1:1:Success,db1:2:Success,db1:3:Failed")]
+		[InlineData(null, ObjectType.DatabaseTransactionLogBackup, "db1:3:Failed")]
+		public void LastResultOfEachObjectOfAJob(string name, ObjectType? type, string expected)
+		{
+			var first = Begin(1, "first", T0);
+			var second = Begin(1, "second", T0.AddDays(1));
+			var other = Begin(2, "other job", T0.AddDays(2));
+			void Result(long run, string objectName, ObjectType objectType, BackupObjectStatus status, int hour) =>
+				Assert.NotNull(_db.TraceBackupObjectResult(new BackupObjectResultInfo { LocalBackupId = run, ObjectName = objectName, ObjectType = (byte)objectType, Status = status, IsSuccess = status == BackupObjectStatus.Success, BackupAt = T0.AddHours(hour) }));
+
+			Result(first, "db1", ObjectType.DatabaseFullBackup, BackupObjectStatus.Failed, 1);
+			Result(first, "db2", ObjectType.DatabaseFullBackup, BackupObjectStatus.Success, 2);
+			Result(second, "db1", ObjectType.DatabaseDifferentialBackup, BackupObjectStatus.Success, 25);
+			Result(second, "db1", ObjectType.DatabaseFullBackup, BackupObjectStatus.Success, 26);
+			Result(second, "db1", ObjectType.DatabaseTransactionLogBackup, BackupObjectStatus.Failed, 27);
+			Result(other, "db1", ObjectType.DatabaseFullBackup, BackupObjectStatus.Failed, 50);
+
+			var results = _db.LoadLastBackupObjectResults(new JobId(1), name, type);
+
+			Assert.Equal(expected, string.Join(",", results.Select(x => x.ObjectName + ":" + x.ObjectType + ":" + x.Status)));
+			Assert.All(results, x => Assert.NotEqual(other, x.LocalBackupId));
+		}
+
+		/// <summary>
+		/// The backups of job 1 that the cleanup of old backups chooses from: db1 full (h0, dest 1),
+		/// db1 diff (h1, dest 1), db1 full (h2, dest 2), db1 binlog "db1-bin" (h3, dest 1), db2 full
+		/// (h4, dest 1), folder /data (h5, dest 1), a full of db1 in a run of another output format
+		/// (h6) and one of job 2 (h7).
+		/// </summary>
+		[Theory]
+		[InlineData(null, null, null, null, null, 100, true, false, true, "db1@0,db1@1,db1@2,db1-bin@3,db2@4")]
+		[InlineData(null, null, null, 1, null, 100, true, false, true, "db1@0,db1@1,db1-bin@3,db2@4")]
+		[InlineData(null, null, null, null, "db1", 100, true, true, true, "db1@1,db1-bin@3")]
+		[InlineData((byte)1, null, 3, null, "db1", 1, false, false, true, "db1@2")]
+		[InlineData((byte)1, 1, 3, null, null, 100, true, false, true, "db1@2")]
+		[InlineData((byte)4, null, null, 1, null, 100, true, true, false, "/data@5")]
+		public void BackupsForCleanupAreFoundAsTheSelectorAsks(byte? type, int? fromHour, int? toHour, int? destination, string name,
+			int limit, bool orderAsc, bool ignoreFull, bool databasesOnly, string expected)
+		{
+			long Run(int job, byte format)
+			{
+				var id = _db.TraceBeginJob(new JobBeginInfo { JobId = new JobId(job), BackupKey = "r" + job + format, BackupType = 'F', BeginAt = T0, OutputFileFormat = format });
+				return id;
+			}
+			var run = Run(1, 0);
+			var otherFormat = Run(1, 2);
+			var otherJob = Run(2, 0);
+			void Object(long r, ObjectType objectType, string objectName, int hour, int dest) =>
+				_db.TraceBackupObject(new BackupObjectInfo { LocalBackupId = r, ObjectType = (byte)objectType, ObjectName = objectName, BackupAt = T0.AddHours(hour), DestinationId = new DestinationId(dest), IsSuccess = true });
+			Object(run, ObjectType.DatabaseFullBackup, "db1", 0, 1);
+			Object(run, ObjectType.DatabaseDifferentialBackup, "db1", 1, 1);
+			Object(run, ObjectType.DatabaseFullBackup, "db1", 2, 2);
+			Object(run, ObjectType.DatabaseIncBackup, "db1-bin", 3, 1);
+			Object(run, ObjectType.DatabaseFullBackup, "db2", 4, 1);
+			Object(run, ObjectType.FolderFullBackup, "/data", 5, 1);
+			Object(otherFormat, ObjectType.DatabaseFullBackup, "db1", 6, 1);
+			Object(otherJob, ObjectType.DatabaseFullBackup, "db1", 7, 1);
+
+			var found = _db.FindBackupObjects(new JobId(1), type, fromHour == null ? (DateTime?)null : T0.AddHours(fromHour.Value), toHour == null ? (DateTime?)null : T0.AddHours(toHour.Value),
+				destination == null ? null : new DestinationId(destination.Value), name, name == null ? null : name + "-bin", limit, orderAsc, ignoreFull, databasesOnly, new byte[] { 0, 1 });
+
+			Assert.Equal(expected, string.Join(",", found.Select(x => x.ObjectName + "@" + (x.BackupAt.Value - T0).TotalHours)));
+		}
+
+		[Fact]
+		public void ObjectsAreFoundByTheirIdsOrByRunWithTheirFiles_WhichTheCleanupMarksGone()
+		{
+			var run = Begin(1, "r", T0);
+			var id = _db.TraceBackupObject(new BackupObjectInfo
+			{
+				LocalBackupId = run, ObjectType = (byte)ObjectType.DatabaseFullBackup, ObjectName = "db1_full.sql", OriginalObjectName = "db1",
+				DestinationId = new DestinationId(2), BackupAt = T0, IsSuccess = true, Size = 10,
+				ObjectFileInfos = new[] { new ObjectFileInfo { FileName = "db1_full.sql.zip", FileSize = 4 }, new ObjectFileInfo { FileName = "db1_full.sql.z01", FileSize = 6 } },
+			}).Value;
+			_db.SaveBackupObjectRemoteId(id, 5000);
+
+			var byLocal = _db.LoadBackupObjectInfos(id, true).Single();
+			Assert.Equal(id, _db.LoadBackupObjectInfos(5000, false).Single().Id);
+			Assert.Equal(id, _db.LoadBackupObjectInfos(new BackupObjectId(0, 5000)).Single().Id);
+			Assert.Empty(_db.LoadBackupObjectInfos(id + 1, true));
+			Assert.Equal(5000, byLocal.BackupObjectId);
+			Assert.Equal(new[] { "db1_full.sql.zip", "db1_full.sql.z01" }, byLocal.ObjectFileInfos.Select(x => x.FileName));
+			Assert.All(byLocal.ObjectFileInfos, x => Assert.True(x.Exist));
+
+			Assert.Equal(id, _db.LoadBackupObjectInfo(run, new DestinationId(2), (byte)ObjectType.DatabaseFullBackup, "db1").Id);
+			Assert.Null(_db.LoadBackupObjectInfo(run, new DestinationId(3), (byte)ObjectType.DatabaseFullBackup, "db1"));
+
+			Assert.Equal(2, _db.SetObjectFileNoExist(id));
+			Assert.All(_db.LoadObjectFile(id), x => Assert.False(x.Exist));
+		}
+
+		[Theory]
+		[InlineData(null, "D@2,F@3")]
+		[InlineData(new[] { 'F' }, "F@3")]
+		[InlineData(new char[0], "")]
+		public void TheLastStartOfEachBackupTypeIsKeptPerRunMode(char[] types, string expected)
+		{
+			void Start(int job, byte mode, char type, int hour) =>
+				_db.LastJobBackup.SaveLastBackup(new LastBackupStartInfo { JobId = new JobId(job), RunMode = mode, BackupType = type, StartDate = T0.AddHours(hour), IsStarted = true });
+			Start(1, 0, 'F', 1);
+			Start(1, 0, 'D', 2);
+			Start(1, 0, 'F', 3);
+			Start(1, 1, 'L', 4);
+			Start(2, 0, 'F', 5);
+
+			var starts = _db.LastJobBackup.LoadLastBackupStartInfos(new JobId(1), 0, types);
+
+			Assert.Equal(expected, string.Join(",", starts.Select(x => x.BackupType + "@" + (x.StartDate.Value - T0).TotalHours)));
+		}
+
+		[Fact]
+		public void FilesOfARestoreAreKeptUntilItsCleanup()
+		{
+			var ids = _db.SaveLocalRestoreFiles(new[]
+			{
+				new LocalRestoreFileInfo { RestoreId = 1, BackupObjectId = 10, FileType = LocalBackupFileType.ArchiveFile, FilePath = "/tmp/r1/db.zip" },
+				new LocalRestoreFileInfo { RestoreId = 1, BackupObjectId = 10, FileType = LocalBackupFileType.BackupFile, FilePath = "/tmp/r1/db.sql" },
+			});
+			_db.SaveLocalRestoreFile(new LocalRestoreFileInfo { RestoreId = 2, BackupObjectId = 11, FileType = LocalBackupFileType.TemporaryFolder, FilePath = "/tmp/r2" });
+
+			Assert.Equal(ids, _db.LoadLocalRestoreFiles(new LocalRestoreFilesRequest { RestoreId = 1 }).Select(x => x.Id.Value));
+			Assert.Equal(3, _db.LoadLocalRestoreFiles(null).Length);
+			Assert.Equal(2, _db.DeleteLocalRestoreFiles(new LocalRestoreFilesRequest { RestoreId = 1 }));
+			Assert.Equal("/tmp/r2", _db.LoadLocalRestoreFiles(new LocalRestoreFilesRequest()).Single().FilePath);
+		}
+
+		[Fact]
+		public void ReportsToSendAgainAreQueuedOncePerRunAndAddress_UntilTakenOff()
+		{
+			var run = Begin(1, "r", T0);
+			_db.AddRetryEmail(run, "a@localhost");
+			_db.AddRetryEmail(run, "b@localhost");
+			_db.AddRetryEmail(run, "a@localhost");
+
+			Assert.Equal(new[] { "a@localhost", "b@localhost" }, _db.GetAllRetryEmail().Select(x => x.emailTo));
+
+			_db.DeleteRetryEmail(run, "a@localhost");
+			Assert.Equal("b@localhost", _db.GetAllRetryEmail().Single().emailTo);
+			_db.DeleteBackup(new DeleteBackupRequest { LocalBackupId = run });
+			_db.Maintenance();
+			Assert.Empty(_db.GetAllRetryEmail());
+		}
+
+		[Fact]
+		public void ARestoreRunKeepsItsObjectsPointsAndFiles_AndObjectsLeftPendingAreFailedAfterACrash()
+		{
+			var run = Begin(3, "restore", T0);
+			Assert.Null(_db.GetRestoreRunInfo(run));
+			_db.TraceRestoreRunInfo(new RestoreRunInfo { BackupId = run, RestoreType = Tortevik.SqlServerMeta.Restore.RestoreType.Restore, DestinationId = new DestinationId(4) });
+			var done = new RestoreObjectInfo { BackupId = run, SourceObjectName = "db1", TargetObjectName = "db1_copy", StartTime = T0, EndTime = T0.AddMinutes(5), RestoreStatus = RestoreObjectState.Restored };
+			var pending = new RestoreObjectInfo { BackupId = run, SourceObjectName = "db2", TargetObjectName = "db2", StartTime = T0.AddMinutes(5), RestoreStatus = RestoreObjectState.Pending };
+			_db.TraceRestoreObjectInfo(done);
+			_db.TraceRestoreObjectInfo(pending);
+			var late = _db.TraceRestorePointInfo(new RestorePointInfo { RestoreObjectId = done.Id.Value, BackupAt = T0.AddHours(-1), ObjectType = ObjectType.DatabaseDifferentialBackup });
+			var early = _db.TraceRestorePointInfo(new RestorePointInfo { RestoreObjectId = done.Id.Value, BackupAt = T0.AddHours(-5), ObjectType = ObjectType.DatabaseFullBackup });
+			Assert.True(_db.TraceRestoreFile(new RestoreFileInfo { RestorePointId = early, FileName = "db1_full.zip", Size = 3, StartTime = T0 }) > 0);
+
+			Assert.Equal(4, _db.GetRestoreRunInfo(run).DestinationId.LocalId);
+			Assert.Equal(new[] { early, late }, _db.GetRestorePoints(done.Id.Value).Select(x => x.Id.Value));
+
+			// What LocalCleanupCrashedJobHandler does with a restore run whose process is gone.
+			foreach (var restoreObject in _db.LoadRestoreOjbects(run).Where(x => x.RestoreStatus == RestoreObjectState.Pending))
+			{
+				restoreObject.RestoreStatus = RestoreObjectState.Failed;
+				_db.TraceRestoreObjectInfo(restoreObject);
+			}
+
+			Assert.Equal(new[] { RestoreObjectState.Restored, RestoreObjectState.Failed }, _db.LoadRestoreOjbects(run).Select(x => x.RestoreStatus).ToArray());
+			Assert.Throws<InvalidOperationException>(() => _db.TraceRestoreObjectInfo(new RestoreObjectInfo { Id = 999, BackupId = run }));
 		}
 
 		[Fact]
