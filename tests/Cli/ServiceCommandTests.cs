@@ -18,6 +18,11 @@ namespace Tests.Cli
 	[Collection("ProcessService")]
 	public class ServiceCommandTests
 	{
+		public ServiceCommandTests()
+		{
+			global::Tests.LocalPorts.UseFreshPorts();
+		}
+
 		[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
 		private class ServiceProcessProbe : IServiceProcess
 		{
@@ -44,6 +49,8 @@ namespace Tests.Cli
 		[InlineData("-testWorkingDir", "-path")]
 		[InlineData("-writeSqlEnvironmentInfo", "-databases")]
 		[InlineData("-configuration", "-keepLogLocal")]
+		[InlineData("-downloadDatabaseBackup", "-backupObjectId", "7")]
+		[InlineData("-downloadFolderBackup", "-backupObjectId", "8", "-keepLocal")]
 		public void ServiceCommand_SubscribesToTheService_ThenStopsAtTheSignatureCheck(params string[] args)
 		{
 			var info = ProductProvider.CommunicationInfo;
