@@ -48,6 +48,12 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 
 		public string DatabaseFilePath => Path.Combine(DatabaseFolder, DoGetDatabaseFileName());
 
+		/// <summary>
+		/// The schema version this handler brings its file to (the service compares it with the
+		/// process version it stored).
+		/// </summary>
+		public int DatabseVersion => DoGetDatabaseVersion();
+
 		public event EventHandler AfterClearDatabase;
 
 		public event EventHandler<DatabaseUpdateVersionEventArgs> DatabaseVersionUpdated;
