@@ -13,5 +13,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.BackupLog
 
 		[System.Runtime.Serialization.DataMember]
 		public string JobName { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int ClientId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int JobVersion { get; set; }
 	}
 }
