@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Linq;
 using DorneDex.Destination.Provider.Data;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Ext;
 using Net.Tortevik.DorneDex.Job.Core;
+using Net.Tortevik.DorneDex.Context.Scheduler;
 using NLog;
 
 namespace Net.Tortevik.DorneDex.Context.Context.Data
@@ -200,7 +202,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				Net.Tortevik.DorneDex.Messages.Data.Job.JobDataInfo result;
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = $"select [JobInfo], [ScheduleInfo], [IsScheduled], [Version], [JobType], [Oid], [LastModifiedAt] from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId";
+					command.CommandText = $"select [JobInfo], [ScheduleInfo], [IsScheduled], [Version], [JobType], [Oid], [LastModifiedAt], [{JobTable.JobGlobalIdFieldName}], [{JobTable.JobNameFieldName}], [ServerType], [JobCredentialsId], [SysCredentials] from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId";
 					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 					using (var reader = command.ExecuteReader())
 					{
@@ -216,6 +218,11 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 							JobType = reader.GetByte(4),
 							Oid = reader.IsDBNull(5) ? null : reader.GetString(5),
 							LastModifiedAt = reader.IsDBNull(6) ? default(DateTime) : DateTime.SpecifyKind(reader.GetDateTime(6), DateTimeKind.Utc),
+							JobId = new JobId(jobId.LocalId, reader.GetInt32(7)),
+							JobName = reader.GetString(8),
+							ServerType = reader.IsDBNull(9) ? default(global::Tortevik.SqlServerMeta.ServerType) : (global::Tortevik.SqlServerMeta.ServerType)reader.GetByte(9),
+							JobCredentialsId = reader.IsDBNull(10) ? null : new JobCredentialsId(reader.GetInt64(10)),
+							SystemCredentials = reader.IsDBNull(11) ? null : reader.GetString(11),
 						};
 					}
 				}
@@ -238,6 +245,159 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 
 				return result;
 			}
+		}
+
+		/// <summary>
+		/// Stores a job as a job data info carries it (its settings as serialized, schedule, name,
+		/// server type, credentials, version and open id, and the destinations it sends to, in
+		/// their order): a job already stored under its id (local, else global) is replaced, any
+		/// other is added. Returns the job's id with its local id set.
+		/// </summary>
+		public JobId SaveJob(Net.Tortevik.DorneDex.Messages.Data.Job.JobDataInfo jobDataInfo)
+		{
+			if (jobDataInfo == null) throw new ArgumentNullException(nameof(jobDataInfo));
+			var jobId = jobDataInfo.JobId ?? new JobId();
+			Log.Debug("{0}. JobId: \"{1}\"; JobName: \"{2}\".", nameof(SaveJob), jobId, jobDataInfo.JobName);
+
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			{
+				if (!jobId.IsEmpty)
+					jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				jobDataInfo.JobCredentialsId?.SyncToLocalDb(DatabaseHandler, connection, transaction);
+
+				bool exists = false;
+				if (jobId.LocalId != 0)
+				{
+					using (var command = connection.CreateCommand())
+					{
+						command.CommandText = $"select count(*) from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId";
+						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+						exists = Convert.ToInt64(command.ExecuteScalar()) != 0;
+					}
+				}
+
+				using (var command = connection.CreateCommand())
+				{
+					const string columns = "[JobGlobalId], [JobName], [JobType], [ServerType], [IsScheduled], [JobCredentialsId], [JobInfo], [ScheduleInfo], [SysCredentials], [Version], [LastModifiedAt], [Oid]";
+					const string values = "@JobGlobalId, @JobName, @JobType, @ServerType, @IsScheduled, @JobCredentialsId, @JobInfo, @ScheduleInfo, @SysCredentials, @Version, @LastModifiedAt, @Oid";
+					if (exists)
+					{
+						command.CommandText = $"update [{JobTable.JobTableName}] set ({columns}) = ({values}) where [{JobTable.JobIdFieldName}] = @JobId; select @JobId;";
+						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+					}
+					else if (jobId.LocalId != 0)
+					{
+						command.CommandText = $"insert into [{JobTable.JobTableName}] ([{JobTable.JobIdFieldName}], {columns}) values (@JobId, {values}); select @JobId;";
+						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+					}
+					else
+					{
+						command.CommandText = $"insert into [{JobTable.JobTableName}] ({columns}) values ({values}); select last_insert_rowid();";
+					}
+					command.Parameters.Add(new SQLiteParameter("@JobGlobalId", DbType.Int32) { Value = jobId.GetRawGlobalId() });
+					command.Parameters.Add(new SQLiteParameter("@JobName", DbType.String) { Value = jobDataInfo.JobName ?? string.Empty });
+					command.Parameters.Add(new SQLiteParameter("@JobType", DbType.Int32) { Value = (int)jobDataInfo.JobType });
+					command.Parameters.Add(new SQLiteParameter("@ServerType", DbType.Int32) { Value = Convert.ToInt32(jobDataInfo.ServerType) });
+					command.Parameters.Add(new SQLiteParameter("@IsScheduled", DbType.Boolean) { Value = jobDataInfo.IsScheduled });
+					command.Parameters.Add(new SQLiteParameter("@JobCredentialsId", DbType.Int64) { Value = jobDataInfo.JobCredentialsId != null && jobDataInfo.JobCredentialsId.LocalId != 0 ? (object)jobDataInfo.JobCredentialsId.LocalId : DBNull.Value });
+					command.Parameters.Add(new SQLiteParameter("@JobInfo", DbType.String) { Value = (object)jobDataInfo.JobInfo ?? DBNull.Value });
+					command.Parameters.Add(new SQLiteParameter("@ScheduleInfo", DbType.String) { Value = (object)jobDataInfo.ScheduleInfo ?? DBNull.Value });
+					command.Parameters.Add(new SQLiteParameter("@SysCredentials", DbType.String) { Value = (object)jobDataInfo.SystemCredentials ?? DBNull.Value });
+					command.Parameters.Add(new SQLiteParameter("@Version", DbType.Int32) { Value = jobDataInfo.JobVersion });
+					command.Parameters.Add(new SQLiteParameter("@LastModifiedAt", DbType.DateTime) { Value = jobDataInfo.LastModifiedAt == default(DateTime) ? (object)DBNull.Value : jobDataInfo.LastModifiedAt.ToUniversalTime() });
+					command.Parameters.Add(new SQLiteParameter("@Oid", DbType.String) { Value = (object)jobDataInfo.Oid ?? DBNull.Value });
+					jobId.LocalId = Convert.ToInt32(command.ExecuteScalar());
+				}
+
+				if (jobDataInfo.JobDestinations != null)
+				{
+					using (var command = connection.CreateCommand())
+					{
+						command.CommandText = "delete from [JobDestinations] where [JobId] = @JobId";
+						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+						command.ExecuteNonQuery();
+					}
+					foreach (var destination in jobDataInfo.JobDestinations.Where(x => x?.DestinationId != null).OrderBy(x => x.Ord))
+					{
+						destination.DestinationId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+						using (var command = connection.CreateCommand())
+						{
+							command.CommandText = "insert into [JobDestinations] ([JobId], [DestinationId]) values (@JobId, @DestinationId)";
+							command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+							command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destination.DestinationId.LocalId });
+							command.ExecuteNonQuery();
+						}
+					}
+				}
+
+				transaction?.Commit();
+			}
+
+			jobDataInfo.JobId = jobId;
+			return jobId;
+		}
+
+		/// <summary>
+		/// The account a job's backups are read and written with (the JobCredentials of the job's
+		/// connection), or null when the job has no connection or the connection keeps none.
+		/// </summary>
+		public JobCredentials LoadJobCredentials(JobId jobId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			string content;
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = $"select c.[JobCredentials] from [{JobTable.JobTableName}] j inner join [JobCredentials] c on c.[JobCredentialsId] = j.[JobCredentialsId] where j.[{JobTable.JobIdFieldName}] = @JobId";
+					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+					var value = command.ExecuteScalar();
+					content = value == null || value is DBNull ? null : (string)value;
+				}
+			}
+			return XDataSerializer.LoadInstance<JobCredentials>(content, true);
+		}
+
+		/// <summary>
+		/// The schedules of the scheduled jobs (those flagged as scheduled that keep a schedule),
+		/// each with its job, in the order of the jobs.
+		/// </summary>
+		public JobScheduleEntry<T>[] LoadSchedule<T>() where T : Net.Tortevik.DorneDex.Job.Business.Interface.IScheduleInfo
+		{
+			return LoadScheduleEntries<T>(null);
+		}
+
+		/// <summary>
+		/// The schedule of one job with the job, or null when the job is not stored, not scheduled
+		/// or keeps no schedule.
+		/// </summary>
+		public JobScheduleEntry<T> LoadSchedule<T>(JobId jobId) where T : Net.Tortevik.DorneDex.Job.Business.Interface.IScheduleInfo
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+			}
+			return LoadScheduleEntries<T>(jobId.LocalId).FirstOrDefault();
+		}
+
+		private JobScheduleEntry<T>[] LoadScheduleEntries<T>(int? localJobId) where T : Net.Tortevik.DorneDex.Job.Business.Interface.IScheduleInfo
+		{
+			var jobs = LoadJobShortInfos(localJobId).Where(x => x.IsScheduled).ToArray();
+			var result = new List<JobScheduleEntry<T>>();
+			using (var serializer = new XDataSerializer(true))
+			{
+				foreach (var job in jobs)
+				{
+					var schedule = GetScheduleStr(job.Id);
+					if (string.IsNullOrEmpty(schedule))
+						continue;
+					result.Add(new JobScheduleEntry<T> { JobInfo = job, ScheduleInfo = serializer.Load<T>(schedule) });
+				}
+			}
+			return result.ToArray();
 		}
 
 		private Net.Tortevik.DorneDex.Log.Core.JobShortInfo[] LoadJobShortInfos(int? localJobId)

@@ -1177,6 +1177,42 @@ select [Id] from [RestoreRun] where [BackupId] = @BackupId;";
 
 		#endregion
 
+		#region Temp strings (TempString)
+
+		/// <summary>
+		/// Keeps a value under id <paramref name="tempValue"/> (a <see cref="TempStringId"/>),
+		/// replacing the one kept before.
+		/// </summary>
+		public void SaveTempString(int tempValue, string value)
+		{
+			Log.Debug("{0}. Id: \"{1}\".", nameof(SaveTempString), tempValue);
+			Execute("insert or replace into [TempString] ([Id], [Value]) values (@Id, @Value)",
+				new SQLiteParameter("@Id", DbType.Int32) { Value = tempValue },
+				new SQLiteParameter("@Value", DbType.String) { Value = (object)value ?? DBNull.Value });
+		}
+
+		/// <summary>
+		/// The value kept under id <paramref name="tempValue"/>, or null when none is.
+		/// </summary>
+		public string ReadTempString(int tempValue)
+		{
+			return Query("select [Value] from [TempString] where [Id] = @Id",
+				reader => reader.IsDBNull(0) ? null : reader.GetString(0),
+				new SQLiteParameter("@Id", DbType.Int32) { Value = tempValue }).FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Forgets the value kept under id <paramref name="tempValue"/>.
+		/// </summary>
+		public void DeleteTempString(int tempValue)
+		{
+			Log.Debug("{0}. Id: \"{1}\".", nameof(DeleteTempString), tempValue);
+			Execute("delete from [TempString] where [Id] = @Id",
+				new SQLiteParameter("@Id", DbType.Int32) { Value = tempValue });
+		}
+
+		#endregion
+
 		#region Maintenance
 
 		/// <summary>

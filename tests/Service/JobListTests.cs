@@ -3,9 +3,14 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
+using DorneDex.Destination.Provider.Data;
 using Net.Tortevik.DorneDex.Context.Context.Data;
+using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
+using Net.Tortevik.DorneDex.Job.Core;
+using Net.Tortevik.DorneDex.Messages.Data.Job;
 using Tortevik.SqlServerMeta;
 using Xunit;
+using ServerType = Tortevik.SqlServerMeta.ServerType;
 
 namespace DorneDex.Tests.Service
 {
@@ -96,6 +101,41 @@ namespace DorneDex.Tests.Service
 				Assert.Equal(destinations, string.Join(",", byGlobal.JobDestinations?.Select(x => x.DestinationId.LocalId) ?? new int[0]));
 				Assert.Equal("restore", db.Jobs.LoadJobShortInfo(new JobId(2)).Name);
 				Assert.Null(db.Jobs.LoadJobDataInfo(new JobId(99), fullLoad));
+			}
+		}
+
+		[Fact]
+		public void ASavedJobLoadsBackWithItsScheduleAndCredentials_ASecondSaveReplacesIt()
+		{
+			using (var db = new ContextDatabaseHandler(_handler))
+			using (var serializer = new XDataSerializer(true))
+			{
+				using (var connection = db.CreateDbConnection())
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "update [JobCredentials] set [JobCredentials] = @Value where [JobCredentialsId] = 1";
+					command.Parameters.Add(new SQLiteParameter("@Value", serializer.Serialize(new JobCredentials { Domain = "d", UserName = "u", Password = "p" })));
+					command.ExecuteNonQuery();
+				}
+				var job = new JobDataInfo
+				{
+					JobName = "saved", ServerType = ServerType.PostgreSql, JobType = 1, JobVersion = 2, JobInfo = "<JobInfo/>", IsScheduled = true,
+					JobCredentialsId = new JobCredentialsId(1), ScheduleInfo = serializer.Serialize(new ScheduleInfo { Enabled = true }),
+					JobDestinations = new[] { new JobDestinationDataInfo { DestinationId = new DestinationId(4), Ord = 1 }, new JobDestinationDataInfo { DestinationId = new DestinationId(8), Ord = 0 } },
+				};
+
+				var id = db.Jobs.SaveJob(job);
+				job.JobName = "renamed";
+				job.JobDestinations = new[] { new JobDestinationDataInfo { DestinationId = new DestinationId(4) } };
+				Assert.Equal(id.LocalId, db.Jobs.SaveJob(job).LocalId);
+
+				var loaded = db.Jobs.LoadJobDataInfo(new JobId(id.LocalId));
+				Assert.Equal(new[] { "backup", "restore", "renamed" }, db.Jobs.GetJobs().Select(x => x.Name));
+				Assert.Equal((ServerType.PostgreSql, 2, 1L, "4"), (loaded.ServerType, loaded.JobVersion, loaded.JobCredentialsId.LocalId, string.Join(",", loaded.JobDestinations.Select(x => x.DestinationId.LocalId))));
+				Assert.Equal("u", db.Jobs.LoadJobCredentials(id).UserName);
+				Assert.True(db.Jobs.LoadSchedule<ScheduleInfo>(id).ScheduleInfo.Enabled);
+				Assert.Equal(new[] { "renamed" }, db.Jobs.LoadSchedule<ScheduleInfo>().Select(x => x.JobInfo.Name));
+				Assert.Null(db.Jobs.LoadJobCredentials(new JobId(2)));
 			}
 		}
 	}

@@ -408,6 +408,22 @@ namespace DorneDex.Tests.Service
 		}
 
 		[Fact]
+		public void TempStringIsKeptPerIdUntilDeleted_ASecondSaveReplacesIt()
+		{
+			var id = (int)TempStringId.ServiceVersion;
+			Assert.Null(_db.ReadTempString(id));
+
+			_db.SaveTempString(id, "1.2.3.4");
+			_db.SaveTempString(id, "1.2.3.5");
+			_db.SaveTempString((int)TempStringId.PRINORAAds, "ads");
+
+			Assert.Equal("1.2.3.5", _db.ReadTempString(id));
+			_db.DeleteTempString(id);
+			Assert.Null(_db.ReadTempString(id));
+			Assert.Equal("ads", _db.ReadTempString((int)TempStringId.PRINORAAds));
+		}
+
+		[Fact]
 		public void ARestoreRunKeepsItsObjectsPointsAndFiles_AndObjectsLeftPendingAreFailedAfterACrash()
 		{
 			var run = Begin(3, "restore", T0);

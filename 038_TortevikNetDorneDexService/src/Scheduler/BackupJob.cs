@@ -725,7 +725,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
 
             trigger.Priority = IncBackupSchedulePriority;
 
-            trigger.JobDataMap[BackupTypeMapKey] = SqlBackupType.Inc;
+            trigger.JobDataMap[BackupTypeMapKey] = SqlBackupType.Incremental;
 
             return trigger;
         }

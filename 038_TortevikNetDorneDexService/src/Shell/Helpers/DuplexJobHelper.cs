@@ -55,7 +55,7 @@ namespace Tortevik.Net.DorneDex.Service.Shell.Helpers
             {
                 // For differential or log backups, a normal run is rejected with an error, while
                 // other run modes proceed after logging an event log warning.
-                if (backupType.BackupType == SqlBackupType.Differential || backupType.BackupType == SqlBackupType.TransactionLog)
+                if (backupType.BackupType == SqlBackupType.Diff || backupType.BackupType == SqlBackupType.LogTran)
                 {
                     if (runMode == RunMode.Normal)
                     {
@@ -119,7 +119,7 @@ namespace Tortevik.Net.DorneDex.Service.Shell.Helpers
 
             try
             {
-                if (backupType.BackupType == SqlBackupType.Differential || backupType.BackupType == SqlBackupType.TransactionLog)
+                if (backupType.BackupType == SqlBackupType.Diff || backupType.BackupType == SqlBackupType.LogTran)
                 {
                     var handler = new LastJobBackupDatabaseHanlder(new RoutinesDatabaseHandler(serviceContext.Handler));
                     // Starts without a date are ignored; with no dated start, FirstOrDefault
