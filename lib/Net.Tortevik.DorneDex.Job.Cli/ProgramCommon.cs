@@ -17,7 +17,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 	/// value as the next argument ("-ConfigurePath FILE") or joined to it by ':' or '='
 	/// ("-ConfigurePath=FILE").
 	/// </summary>
-	public static class ProgramCommon
+	public static partial class ProgramCommon
 	{
 		#region Commands
 

@@ -14,6 +14,7 @@ using System.ServiceProcess;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Net.Tortevik.DorneDex.Messages.Data.Entities;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Context.Context;
 using Net.Tortevik.DorneDex.Context.Context.Data;

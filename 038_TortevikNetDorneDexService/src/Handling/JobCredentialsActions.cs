@@ -18,6 +18,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
     using Tortevik.NET.DorneDex.Job.Sql.Impl;
     using Tortevik.Net.DorneDex.Service.Context;
     using Tortevik.SqlServerMeta;
+    using ServerType = global::Tortevik.SqlServerMeta.ServerType;
     using global::DorneDex.Destination.Provider.Data;
     using global::DorneDex.Job.PostgreSql.Impl;
     using global::DorneDex.Job.PostgreSql.Impl.Local;
@@ -50,7 +51,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
             JobCredentials jobCredentials = null;
             switch (serverType)
             {
-                case ServerType.Local:
+                case ServerType.LocalSqlServer:
                     var dc = XDataSerializer.LoadInstance<DatabaseConnectionInfo>(connectionSettings);
                     jobCredentialsInfo = new LocalSqlJobCredentialsInfo { IsIntegratedSecurity = dc.IntegratedSecurity, UserName = dc.UserName };
                     if (dc.IntegratedSecurity)
@@ -71,7 +72,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                     // holds no Windows login.
                     sqlConnection = XDataSerializer.SerializeInstance(dc);
                     break;
-                case ServerType.Remote:
+                case ServerType.RemoteSqlServer:
                     var dcw = XDataSerializer.LoadInstance<RemoteDatabaseConnectionInfo>(connectionSettings);
                     jobCredentialsInfo = new RemoteSqlJobCredentialsInfo { IsIntegratedSecurity = dcw.IntegratedSecurity, UserName = dcw.UserName };
                     if (dcw.IntegratedSecurity)
@@ -85,12 +86,12 @@ namespace Tortevik.Net.DorneDex.Service.Handling
 
                     sqlConnection = XDataSerializer.SerializeInstance(dcw);
                     break;
-                case ServerType.Azure:
+                case ServerType.AzureSqlServer:
                     var dca = XDataSerializer.LoadInstance<AzureDatabaseConnectionInfo>(connectionSettings);
                     jobCredentialsInfo = new AzureSqlJobCredentialsInfo { UserName = dca.UserName };
                     sqlConnection = XDataSerializer.SerializeInstance(dca);
                     break;
-                case ServerType.AmazonRds:
+                case ServerType.AmazonRdsSqlServer:
                     var dcr = XDataSerializer.LoadInstance<AmazonRdsDatabaseConnectionInfo>(connectionSettings);
                     jobCredentialsInfo = new AmazonRdsSqlJobCredentialsInfo { UserName = dcr.UserName };
                     sqlConnection = XDataSerializer.SerializeInstance(dcr);
@@ -100,12 +101,12 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                     jobCredentialsInfo = new PostgresqlJobCredentialsInfo { UserName = pgc.Login };
                     sqlConnection = XDataSerializer.SerializeInstance(pgc);
                     break;
-                case ServerType.MySql:
+                case ServerType.MySqlServer:
                     var mc = XDataSerializer.LoadInstance<MySqlConnectionInfo>(connectionSettings);
                     jobCredentialsInfo = new LocalMySqlJobCredentialsInfo { UserName = mc.Username };
                     sqlConnection = XDataSerializer.SerializeInstance(mc);
                     break;
-                case ServerType.PhpMyAdmin:
+                case ServerType.PhpMyAdminServer:
                     var pca = XDataSerializer.LoadInstance<PhpMyAdminConnectionInfo>(connectionSettings);
                     jobCredentialsInfo = new PhpMyAdminJobCredentialsInfo { UserName = pca.Login };
                     sqlConnection = XDataSerializer.SerializeInstance(pca);
@@ -149,7 +150,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
             string connectionSettings;
             switch (jobCredentialsShortInfo.ServerType)
             {
-                case ServerType.Local:
+                case ServerType.LocalSqlServer:
                     var dc = XDataSerializer.LoadInstance<DatabaseConnectionInfo>(jobCredentialsShortInfo.SqlConnection);
                     // With integrated security set, the entry is expected to carry a
                     // JobCredentials blob, because GetJobCredentialsShortInfo writes one for
@@ -163,7 +164,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
 
                     connectionSettings = XDataSerializer.SerializeInstance(dc);
                     break;
-                case ServerType.Remote:
+                case ServerType.RemoteSqlServer:
                     var dcw = XDataSerializer.LoadInstance<RemoteDatabaseConnectionInfo>(jobCredentialsShortInfo.SqlConnection);
                     if (dcw.IntegratedSecurity)
                     {
@@ -174,11 +175,11 @@ namespace Tortevik.Net.DorneDex.Service.Handling
 
                     connectionSettings = XDataSerializer.SerializeInstance(dcw);
                     break;
-                case ServerType.Azure:
+                case ServerType.AzureSqlServer:
                     var dca = XDataSerializer.LoadInstance<AzureDatabaseConnectionInfo>(jobCredentialsShortInfo.SqlConnection);
                     connectionSettings = XDataSerializer.SerializeInstance(dca);
                     break;
-                case ServerType.AmazonRds:
+                case ServerType.AmazonRdsSqlServer:
                     var dcr = XDataSerializer.LoadInstance<AmazonRdsDatabaseConnectionInfo>(jobCredentialsShortInfo.SqlConnection);
                     connectionSettings = XDataSerializer.SerializeInstance(dcr);
                     break;
@@ -186,11 +187,11 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                     var pgc = XDataSerializer.LoadInstance<PostgreSqlConnectionInfo>(jobCredentialsShortInfo.SqlConnection);
                     connectionSettings = XDataSerializer.SerializeInstance(pgc);
                     break;
-                case ServerType.MySql:
+                case ServerType.MySqlServer:
                     var mc = XDataSerializer.LoadInstance<MySqlConnectionInfo>(jobCredentialsShortInfo.SqlConnection);
                     connectionSettings = XDataSerializer.SerializeInstance(mc);
                     break;
-                case ServerType.PhpMyAdmin:
+                case ServerType.PhpMyAdminServer:
                     var pca = XDataSerializer.LoadInstance<PhpMyAdminConnectionInfo>(jobCredentialsShortInfo.SqlConnection);
                     connectionSettings = XDataSerializer.SerializeInstance(pca);
                     break;

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
+using Net.Tortevik.DorneDex.Messages.Data.Entities;
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Job.Business;
