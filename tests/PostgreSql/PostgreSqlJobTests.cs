@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 using DorneDex.Job.PostgreSql.Business;
 using DorneDex.Job.PostgreSql.Impl;
+using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Business.Interface.Restore;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Xunit;
@@ -11,8 +12,8 @@ using Xunit;
 namespace Tests.PostgreSql
 {
 	/// <summary>
-	/// A PostgreSQL job's backup against a cluster of the test's own: the job settings
-	/// (PostgreSqlJobInfo) as the service holds them once it has loaded the job's connection, and
+	/// A PostgreSQL job's backup against a cluster of the test's own: the job's backup settings
+	/// (PostgreSqlDatabaseBackupInfo) as the service holds them once it has loaded the job's connection, and
 	/// the dump its operations make with pg_dump (PostgreSqlJob itself stops at the service
 	/// channels' signature check, so the run goes through its operations).
 	/// </summary>
@@ -25,10 +26,10 @@ namespace Tests.PostgreSql
 			_server = server;
 		}
 
-		private PostgreSqlJobInfo NewJob(PgDumpFileFormat format, string password = PostgreSqlServer.Password)
+		private IJobInfo NewJob(PgDumpFileFormat format, string password = PostgreSqlServer.Password)
 		{
-			var jobInfo = new PostgreSqlJobInfo();
-			var backupInfo = jobInfo.DatabaseBackupInfo;
+			var backupInfo = new PostgreSqlDatabaseBackupInfo();
+			var jobInfo = new Tests.MySql.JobInfoStandIn(backupInfo);
 			backupInfo.ConnectionInfo = new PostgreSqlConnectionInfo
 			{
 				Server = "127.0.0.1",

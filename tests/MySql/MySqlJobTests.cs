@@ -11,8 +11,8 @@ using Xunit;
 namespace Tests.MySql
 {
 	/// <summary>
-	/// A MySQL job's backup against a MariaDB server of the test's own: the job settings
-	/// (MySqlJobInfo) as the service holds them once it has loaded the job's connection, the
+	/// A MySQL job's backup against a MariaDB server of the test's own: the job's backup settings
+	/// (MySqlDatabaseBackupInfo) as the service holds them once it has loaded the job's connection, the
 	/// databases the job picks, and the dump its operations make with mysqldump (MySqlJob itself
 	/// stops at the service channels' signature check, so the run goes through its operations).
 	/// </summary>
@@ -30,8 +30,8 @@ namespace Tests.MySql
 		{
 			_server.Sql("CREATE DATABASE shop; CREATE TABLE shop.items (id INT PRIMARY KEY, name VARCHAR(40)); " +
 				"INSERT INTO shop.items VALUES (1, 'crème \"brûlée\"'), (2, 'tea'); CREATE DATABASE scratch;");
-			var jobInfo = new MySqlJobInfo();
-			var backupInfo = (MySqlDatabaseBackupInfo)jobInfo.DatabaseBackupInfo;
+			var backupInfo = new MySqlDatabaseBackupInfo();
+			var jobInfo = new JobInfoStandIn(backupInfo);
 			backupInfo.AllNonSystemDatabases = true;
 			backupInfo.ExcludeDatabases.Add("^scr");
 			backupInfo.ConnectionInfo = new MySqlConnectionInfo
