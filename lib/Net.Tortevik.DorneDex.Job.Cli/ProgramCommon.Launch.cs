@@ -68,7 +68,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 						continue;
 					case Enum value:
 						args.Add(option.Key);
-						args.Add(Convert.ToInt64(value).ToString(System.Globalization.CultureInfo.InvariantCulture));
+						args.Add(value.ToString());
 						continue;
 					case IEnumerable<string> values:
 						args.Add(option.Key);
@@ -87,9 +87,11 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 		/// <summary>
 		/// Starts the command line (next to this library) for <paramref name="processAction"/> with
 		/// a new process id, as the user of <paramref name="credentials"/> when it names one;
-		/// returns the process id. Under Mono the program is run through mono.
+		/// returns the process id. Under Mono the program is run through mono. What the run writes
+		/// goes to the log line by line (and its error lines to <paramref name="onError"/>), read
+		/// as it comes so the run never waits on a full pipe.
 		/// </summary>
-		public static string StartCommand(ProcessAction processAction, UserCredentials credentials, IEnumerable<KeyValuePair<string, object>> options, out Process process)
+		public static string StartCommand(ProcessAction processAction, UserCredentials credentials, IEnumerable<KeyValuePair<string, object>> options, out Process process, Action<string> onError = null)
 		{
 			var processId = Guid.NewGuid().ToString();
 			var arguments = BuildCommandLine(processAction, processId, options);
@@ -116,7 +118,22 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 			}
 
 			Log.Debug("{0}. Action: \"{1}\"; ProcessId: \"{2}\"; User: \"{3}\".", nameof(StartCommand), processAction, processId, credentials?.UserName);
-			process = Process.Start(startInfo) ?? throw new InvalidOperationException($"The command line did not start: \"{program}\".");
+			process = new Process { StartInfo = startInfo };
+			process.OutputDataReceived += (sender, e) =>
+			{
+				if (e.Data != null)
+					Log.Debug("{0}: {1}", processId, e.Data);
+			};
+			process.ErrorDataReceived += (sender, e) =>
+			{
+				if (e.Data == null)
+					return;
+				Log.Warn("{0}: {1}", processId, e.Data);
+				onError?.Invoke(e.Data);
+			};
+			process.Start();
+			process.BeginOutputReadLine();
+			process.BeginErrorReadLine();
 			return processId;
 		}
 
@@ -133,8 +150,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 				{ @"-backupObjectId", data.BackupObjectId },
 				{ @"-messageId", messageId },
 				{ DataOption, EncodeData(data) },
-			}, out var process);
-			process.Dispose();
+			}, out _);
 			return processId;
 		}
 

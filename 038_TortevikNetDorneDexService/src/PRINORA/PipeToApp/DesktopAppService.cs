@@ -1855,7 +1855,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 				// The job is started in console run mode with the resolved backup type and the
 				// caller's application key; success here means the launch call returned, not that
 				// the job finished.
-				AppLauncher.RunJob(ServiceContext, new global::Net.Tortevik.Client.Common.SyncToGlobalDB.JobId(jobId), global::Net.Tortevik.DorneDex.Job.Business.Common.Job.RunMode.FromConsole
+				AppLauncher.RunJob(ServiceContext, new global::Net.Tortevik.Client.Common.SyncToGlobalDB.JobId(jobId), global::Net.Tortevik.DorneDex.Job.Business.Common.Job.RunMode.Cli
 					, new global::Net.Tortevik.DorneDex.Job.Business.Common.Job.DbSqlBackupType(backupType), applicationKey: applicationKey);
 				result = new ResponseInfo<bool>(true);
 			}

@@ -57,7 +57,7 @@ namespace Tortevik.Net.DorneDex.Service.Shell.Helpers
                 // other run modes proceed after logging an event log warning.
                 if (backupType.BackupType == SqlBackupType.Diff || backupType.BackupType == SqlBackupType.LogTran)
                 {
-                    if (runMode == RunMode.Normal)
+                    if (runMode == RunMode.Manually)
                     {
                         logger.Debug("{0}. Tracing failed job execution...", methodName);
                         error = new DorneDexException(
