@@ -22,6 +22,17 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			State = TransactionState.Held;
 		}
 
+		/// <summary>
+		/// A unit of work of <paramref name="handler"/> on <paramref name="connection"/> that opens
+		/// no SQLite transaction, for statements that can't run inside one (vacuum); it is tracked
+		/// as every unit is.
+		/// </summary>
+		public static TransactionHandler BeginFakeTransaction(DatabaseHandler handler, DbConnection connection)
+		{
+			if (handler == null) throw new ArgumentNullException(nameof(handler));
+			return new TransactionHandler(connection);
+		}
+
 		public DbConnection Connection { get; }
 
 		public TransactionState State { get; private set; }

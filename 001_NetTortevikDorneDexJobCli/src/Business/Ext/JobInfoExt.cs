@@ -43,17 +43,17 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Ext
                             switch (type)
                             {
                                 // Unknown maps to SQL Server settings here, like in JobFactory.
-                                case ServerType.Unknown:
-                                case ServerType.Sql:
-                                case ServerType.SqlAzure:
-                                case ServerType.SqlRemote:
-                                case ServerType.SqlAmazonRds:
+                                case ServerType.Undefined:
+                                case ServerType.LocalSqlServer:
+                                case ServerType.AzureSqlServer:
+                                case ServerType.RemoteSqlServer:
+                                case ServerType.AmazonRdsSqlServer:
                                     return new JobInfo();
 
-                                case ServerType.MySql:
+                                case ServerType.MySqlServer:
                                     return new MySqlJobInfo();
 
-                                case ServerType.PhpMyAdmin:
+                                case ServerType.PhpMyAdminServer:
                                     return new PhpMyAdminJobInfo();
 
                                 case ServerType.PostgreSql:
