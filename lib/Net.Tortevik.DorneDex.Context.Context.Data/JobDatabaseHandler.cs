@@ -400,6 +400,123 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			return result.ToArray();
 		}
 
+		/// <summary>
+		/// Stores a job's name and type: a new job when <paramref name="jobId"/> is null (or names
+		/// no stored job), else the job's name and type are replaced. The job's version goes up and
+		/// it is marked modified now. Returns the job's local id.
+		/// </summary>
+		public int SaveJobMetaInfo(JobId jobId, string name, Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType jobType)
+		{
+			return SaveJobColumns(jobId, new[] { JobTable.JobNameFieldName, "JobType" }, new object[] { name ?? string.Empty, (int)jobType });
+		}
+
+		/// <summary>
+		/// Stores a job's settings as serialized and its type, as <see cref="SaveJobMetaInfo"/>
+		/// stores its name. Returns the job's local id.
+		/// </summary>
+		public int SaveJobInfo(JobId jobId, string jobInfo, Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType jobType)
+		{
+			return SaveJobColumns(jobId, new[] { "JobInfo", "JobType" }, new object[] { jobInfo, (int)jobType });
+		}
+
+		/// <summary>
+		/// Stores a stored job's schedule as serialized and whether it runs on it.
+		/// </summary>
+		public void SaveScheduleInfo(JobId jobId, string scheduleInfo, bool isScheduled)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			SaveJobColumns(jobId, new[] { "ScheduleInfo", "IsScheduled" }, new object[] { scheduleInfo, isScheduled }, mustExist: true);
+		}
+
+		/// <summary>
+		/// Links a stored job to a connection (its JobCredentials row); null unlinks it.
+		/// </summary>
+		public void SaveJobCredentials(JobId jobId, JobCredentialsId jobCredentialsId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			{
+				jobCredentialsId?.SyncToLocalDb(DatabaseHandler, connection, null);
+			}
+			SaveJobColumns(jobId, new[] { "JobCredentialsId" }, new object[] { jobCredentialsId == null || jobCredentialsId.LocalId == 0 ? null : (object)jobCredentialsId.LocalId }, mustExist: true);
+		}
+
+		/// <summary>The same as <see cref="SaveJobCredentials"/>, by the name the client content handler calls.</summary>
+		public void SetJobCredentials(JobId jobId, JobCredentialsId jobCredentialsId) => SaveJobCredentials(jobId, jobCredentialsId);
+
+		/// <summary>
+		/// Stores the system account a stored job runs under (its protected values encrypted, as
+		/// <see cref="LoadJobSysCredentials(JobId)"/> reads them); null clears it.
+		/// </summary>
+		public void SaveJobSysCredentials(JobId jobId, SystemCredentials credentials)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			string content = null;
+			if (credentials != null)
+			{
+				using (var serializer = new XDataSerializer(true))
+				{
+					content = serializer.Serialize(credentials);
+				}
+			}
+			SaveJobColumns(jobId, new[] { "SysCredentials" }, new object[] { content }, mustExist: true);
+		}
+
+		/// <summary>
+		/// The settings (as serialized) and local id of the job created last; (null, 0) when there is
+		/// no job.
+		/// </summary>
+		public (string serializedJobInfo, int jobId) LoadLastJobInfo()
+		{
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = $"select [JobInfo], [{JobTable.JobIdFieldName}] from [{JobTable.JobTableName}] order by [{JobTable.JobIdFieldName}] desc limit 1";
+				using (var reader = command.ExecuteReader())
+				{
+					return reader.Read() ? (reader.IsDBNull(0) ? null : reader.GetString(0), reader.GetInt32(1)) : ((string)null, 0);
+				}
+			}
+		}
+
+		private int SaveJobColumns(JobId jobId, string[] columns, object[] values, bool mustExist = false)
+		{
+			Log.Debug("{0}. JobId: \"{1}\"; Columns: \"{2}\".", nameof(SaveJobColumns), jobId, string.Join(", ", columns));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				if (jobId != null && !jobId.IsEmpty)
+					jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				for (int i = 0; i < columns.Length; i++)
+					command.Parameters.Add(new SQLiteParameter("@" + columns[i]) { Value = values[i] ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId?.LocalId ?? 0 });
+				command.Parameters.Add(new SQLiteParameter("@Now", DbType.DateTime) { Value = DateTime.UtcNow });
+
+				command.CommandText = $"update [{JobTable.JobTableName}] set {string.Join(", ", columns.Select(x => $"[{x}] = @{x}"))}, [Version] = [Version] + 1, [LastModifiedAt] = @Now where [{JobTable.JobIdFieldName}] = @JobId";
+				int localId;
+				if (command.ExecuteNonQuery() > 0)
+				{
+					localId = jobId.LocalId;
+				}
+				else if (mustExist)
+				{
+					throw new InvalidOperationException($"No job \"{jobId}\" is stored.");
+				}
+				else
+				{
+					command.CommandText = $"insert into [{JobTable.JobTableName}] ({string.Join(", ", columns.Select(x => $"[{x}]"))}, [Version], [LastModifiedAt], [{JobTable.JobOidFieldName}]) values ({string.Join(", ", columns.Select(x => "@" + x))}, 1, @Now, @Oid); select last_insert_rowid();";
+					command.Parameters.Add(new SQLiteParameter("@Oid", DbType.String) { Value = Guid.NewGuid().ToString() });
+					localId = Convert.ToInt32(command.ExecuteScalar());
+					if (jobId != null)
+						jobId.LocalId = localId;
+				}
+
+				transaction?.Commit();
+				return localId;
+			}
+		}
+
 		private Net.Tortevik.DorneDex.Log.Core.JobShortInfo[] LoadJobShortInfos(int? localJobId)
 		{
 			var result = new List<Net.Tortevik.DorneDex.Log.Core.JobShortInfo>();

@@ -138,5 +138,25 @@ namespace DorneDex.Tests.Service
 				Assert.Null(db.Jobs.LoadJobCredentials(new JobId(2)));
 			}
 		}
+
+		[Fact]
+		public void TheDesktopAppBuildsAJobPieceByPiece_EachSaveRaisesItsVersion()
+		{
+			using (var db = new ContextDatabaseHandler(_handler))
+			{
+				var id = db.Jobs.SaveJobMetaInfo(null, "new", Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType.Backup);
+				Assert.Equal(id, db.Jobs.SaveJobInfo(new JobId(id), "<JobInfo id='3'/>", Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType.Backup));
+				db.Jobs.SaveScheduleInfo(new JobId(id), "<ScheduleInfo/>", true);
+				db.Jobs.SaveJobCredentials(new JobId(id), new JobCredentialsId(1));
+				db.Jobs.SaveJobSysCredentials(new JobId(id), new SystemCredentials { UserName = "svc", Password = "plain-secret-9" });
+
+				var job = db.Jobs.LoadJobDataInfo(new JobId(id));
+				Assert.Equal(("new", 5, true, 1L), (job.JobName, job.JobVersion, job.IsScheduled, job.JobCredentialsId.LocalId));
+				Assert.Equal(("<JobInfo id='3'/>", id), db.Jobs.LoadLastJobInfo());
+				Assert.Equal("plain-secret-9", db.Jobs.LoadJobSysCredentials(new JobId(id)).Password);
+				Assert.DoesNotContain("plain-secret-9", job.SystemCredentials);
+				Assert.Throws<InvalidOperationException>(() => db.Jobs.SaveScheduleInfo(new JobId(99), "<ScheduleInfo/>", true));
+			}
+		}
 	}
 }
