@@ -10,6 +10,11 @@ using Net.Tortevik.DorneDex.Context.Context.Data.Requests;
 using Net.Tortevik.DorneDex.Context.Properties;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Prinora;
+using Net.Tortevik.DorneDex.Log.Restore;
+using Net.Tortevik.DorneDex.Log.RestoreJob;
+using Net.Tortevik.DorneDex.Log.RestoreJob.Enum;
+using RestoreType = Tortevik.SqlServerMeta.Restore.RestoreType;
+using RestoreStatus = Net.Tortevik.DorneDex.Log.RestoreJob.Enum.RestoreStatus;
 using Net.Tortevik.DorneDex.Log.Routines;
 using Net.Tortevik.DorneDex.Log.Trace;
 using NLog;
@@ -104,8 +109,8 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			using (var transaction = UseTransaction(connection))
 			using (var command = connection.CreateCommand())
 			{
-				command.CommandText = @"insert into [Backup] ([JobId], [BackupKey], [MessageId], [BackupType], [IsQuiet], [StartTime], [IsRun], [MajorAppVersion], [MinorAppVersion], [PatchAppVersion])
-values (@JobId, @BackupKey, @MessageId, @BackupType, @IsQuiet, @StartTime, 1, @Major, @Minor, @Patch);
+				command.CommandText = @"insert into [Backup] ([JobId], [BackupKey], [MessageId], [BackupType], [IsQuiet], [StartTime], [IsRun], [MajorAppVersion], [MinorAppVersion], [PatchAppVersion], [OutputFileFormat])
+values (@JobId, @BackupKey, @MessageId, @BackupType, @IsQuiet, @StartTime, 1, @Major, @Minor, @Patch, @OutputFileFormat);
 select last_insert_rowid();";
 				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = beginInfo.JobId?.LocalId ?? 0 });
 				command.Parameters.Add(new SQLiteParameter("@BackupKey", DbType.String) { Value = (object)beginInfo.BackupKey ?? DBNull.Value });
@@ -116,6 +121,7 @@ select last_insert_rowid();";
 				command.Parameters.Add(new SQLiteParameter("@Major", DbType.Int32) { Value = beginInfo.MajorAppVersion });
 				command.Parameters.Add(new SQLiteParameter("@Minor", DbType.Int32) { Value = beginInfo.MinorAppVersion });
 				command.Parameters.Add(new SQLiteParameter("@Patch", DbType.Int32) { Value = beginInfo.PatchAppVersion });
+				command.Parameters.Add(new SQLiteParameter("@OutputFileFormat", DbType.Byte) { Value = beginInfo.OutputFileFormat });
 				var id = Convert.ToInt64(command.ExecuteScalar());
 				transaction?.Commit();
 				return id;
@@ -207,12 +213,43 @@ select last_insert_rowid();";
 		}
 
 		/// <summary>
-		/// One run by its local id, or null.
+		/// One run by its local id (its BackupId is that id, as in the local mode where no web service
+		/// gives another), with the objects it backed up; null when there is no such run.
 		/// </summary>
-		public BackupItemInfo GetBackupItem(long localBackupId)
+		public BackupInfo GetBackupItem(long localBackupId)
 		{
-			return Query("select " + BackupItemColumns + " from [Backup] b where b.[Id] = @Id", ReadBackupItem,
+			var result = Query("select b.[Id], b.[JobId], b.[BackupType], b.[IsSuccess], b.[StartTime], b.[EndTime], b.[MajorAppVersion], b.[MinorAppVersion], b.[PatchAppVersion], b.[Status], b.[WebLogState], b.[BackupKey], b.[Size], b.[ArchiveSize] from [Backup] b where b.[Id] = @Id",
+				reader => new BackupInfo
+				{
+					BackupId = reader.GetInt64(0),
+					JobId = reader.GetInt32(1),
+					BackupType = reader.GetString(2)[0],
+					IsSuccess = !reader.IsDBNull(3) && reader.GetBoolean(3),
+					StartTime = DateTime.SpecifyKind(reader.GetDateTime(4), DateTimeKind.Utc),
+					EndTime = reader.IsDBNull(5) ? default(DateTime) : DateTime.SpecifyKind(reader.GetDateTime(5), DateTimeKind.Utc),
+					MajorAppVersion = reader.IsDBNull(6) ? 0 : reader.GetInt32(6),
+					MinorAppVersion = reader.IsDBNull(7) ? 0 : reader.GetInt32(7),
+					PatchAppVersion = reader.IsDBNull(8) ? 0 : reader.GetInt32(8),
+					BackupStatus = reader.IsDBNull(9) ? (short)0 : (short)reader.GetByte(9),
+					WebLogState = (WebLogState)reader.GetByte(10),
+					BackupKey = reader.IsDBNull(11) ? null : reader.GetString(11),
+					Size = reader.GetInt64(12),
+					ArchiveSize = reader.GetInt64(13),
+				},
 				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId }).FirstOrDefault();
+			if (result != null)
+				result.BackupObjects = LoadObjects("o.[BackupId] = @Run", new SQLiteParameter("@Run", DbType.Int64) { Value = localBackupId });
+			return result;
+		}
+
+		/// <summary>
+		/// Marks a run as run in quiet mode (or not).
+		/// </summary>
+		public void SetIsQuietBackup(long localBackupId, bool isQuiet)
+		{
+			Execute("update [Backup] set [IsQuiet] = @IsQuiet where [Id] = @Id",
+				new SQLiteParameter("@IsQuiet", DbType.Boolean) { Value = isQuiet },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
 		}
 
 		/// <summary>
@@ -226,7 +263,7 @@ select last_insert_rowid();";
 		}
 
 		/// <summary>
-		/// Deletes the runs the request names, with their log records and their local files' records;
+		/// Deletes the runs the request names, with their log records, object records and local files' records;
 		/// returns the number of runs deleted.
 		/// </summary>
 		public int DeleteBackup(DeleteBackupRequest request)
@@ -240,7 +277,7 @@ select last_insert_rowid();";
 				var result = request.Run(connection);
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]);";
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [ObjectFile] where [BackupObjectId] not in (select [BackupObjectId] from [BackupObject]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]); delete from [RetryEmail] where [BackupId] not in (select [Id] from [Backup]);";
 					command.ExecuteNonQuery();
 				}
 				transaction?.Commit();
@@ -314,9 +351,11 @@ select last_insert_rowid();";
 			}
 		}
 
-		public void SaveBackupLogRemoteId(long localLogId, long remoteId)
+		public void SaveBackupLogRemoteId(long localLogId, long? remoteId)
 		{
-			SaveBackupLogRemoteIds(new long?[] { localLogId }, new[] { remoteId });
+			Execute("update [BackupLog] set [RemoteId] = @RemoteId where [Id] = @Id",
+				new SQLiteParameter("@RemoteId", DbType.Int64) { Value = (object)remoteId ?? DBNull.Value },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localLogId });
 		}
 
 		/// <summary>
@@ -405,6 +444,353 @@ select last_insert_rowid();";
 		private static string Truncate(string value)
 		{
 			return value.Length > MaxLogRecordParamLength ? value.Substring(0, MaxLogRecordParamLength) : value;
+		}
+
+		#endregion
+
+		#region Objects backed up (BackupObject)
+
+		/// <summary>
+		/// Records an object (a database, a folder) that a run backed up, to a destination or not;
+		/// returns the record's local id, or null when the object names no run.
+		/// </summary>
+		public long? TraceBackupObject(BackupObjectInfo objectInfo)
+		{
+			if (objectInfo == null) throw new ArgumentNullException(nameof(objectInfo));
+			var runId = objectInfo.LocalBackupId ?? objectInfo.BackupId;
+			if (runId == null)
+			{
+				Log.Debug("{0}. The object names no run: not stored. ObjectName: \"{1}\".", nameof(TraceBackupObject), objectInfo.ObjectName);
+				return null;
+			}
+
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = @"insert into [BackupObject] ([BackupId], [JobId], [DestinationId], [ObjectType], [ObjectName], [OriginalObjectName], [FullObjectName], [Folder], [IsSuccess], [BackupAt], [BackupObjectKey], [Size], [ArchiveSize])
+values (@BackupId, coalesce(@JobId, (select [JobId] from [Backup] where [Id] = @BackupId), 0), @DestinationId, @ObjectType, @ObjectName, @OriginalObjectName, @FullObjectName, @Folder, @IsSuccess, @BackupAt, @Key, @Size, @ArchiveSize);
+select last_insert_rowid();";
+				command.Parameters.Add(new SQLiteParameter("@BackupId", DbType.Int64) { Value = runId.Value });
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = objectInfo.JobId != null ? (object)objectInfo.JobId.LocalId : DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = objectInfo.DestinationId != null ? (object)objectInfo.DestinationId.LocalId : DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@ObjectType", DbType.Byte) { Value = objectInfo.ObjectType });
+				command.Parameters.Add(new SQLiteParameter("@ObjectName", DbType.String) { Value = (object)objectInfo.ObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@OriginalObjectName", DbType.String) { Value = (object)objectInfo.OriginalObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@FullObjectName", DbType.String) { Value = (object)objectInfo.FullObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@Folder", DbType.String) { Value = (object)objectInfo.Folder ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@IsSuccess", DbType.Boolean) { Value = objectInfo.IsSuccess });
+				command.Parameters.Add(new SQLiteParameter("@BackupAt", DbType.DateTime) { Value = ToUtc(objectInfo.BackupAt ?? DateTime.UtcNow) });
+				command.Parameters.Add(new SQLiteParameter("@Key", DbType.String) { Value = (object)objectInfo.BackupObjectKey ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@Size", DbType.Int64) { Value = objectInfo.Size });
+				command.Parameters.Add(new SQLiteParameter("@ArchiveSize", DbType.Int64) { Value = objectInfo.ArchiveSize });
+				var id = Convert.ToInt64(command.ExecuteScalar());
+				InsertObjectFiles(connection, id, objectInfo.ObjectFileInfos);
+				transaction?.Commit();
+				return id;
+			}
+		}
+
+		private static void InsertObjectFiles(DbConnection connection, long backupObjectId, ObjectFileInfo[] files)
+		{
+			if (files == null || files.Length == 0) return;
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = "insert into [ObjectFile] ([BackupObjectId], [FileName], [FileSize], [Exist], [OutId]) values (@BackupObjectId, @FileName, @FileSize, @Exist, @OutId)";
+				var name = new SQLiteParameter("@FileName", DbType.String);
+				var size = new SQLiteParameter("@FileSize", DbType.Int64);
+				var exist = new SQLiteParameter("@Exist", DbType.Boolean);
+				var outId = new SQLiteParameter("@OutId", DbType.String);
+				command.Parameters.Add(new SQLiteParameter("@BackupObjectId", DbType.Int64) { Value = backupObjectId });
+				command.Parameters.AddRange(new[] { name, size, exist, outId });
+				foreach (var file in files.Where(x => !string.IsNullOrEmpty(x?.FileName)))
+				{
+					name.Value = file.FileName;
+					size.Value = (object)file.FileSize ?? DBNull.Value;
+					exist.Value = file.Exist ?? true;
+					outId.Value = (object)file.OutId ?? DBNull.Value;
+					command.ExecuteNonQuery();
+				}
+			}
+		}
+
+		/// <summary>
+		/// The files of a backed up object (in the order recorded).
+		/// </summary>
+		public ObjectFileInfo[] LoadObjectFile(long backupObjectId)
+		{
+			return Query("select [BackupObjectFileId], [FileName], [FileSize], [Exist], [OutId] from [ObjectFile] where [BackupObjectId] = @Id order by [BackupObjectFileId]",
+				reader => new ObjectFileInfo
+				{
+					BackupObjectFileId = reader.GetInt64(0),
+					FileName = reader.GetString(1),
+					FileSize = reader.IsDBNull(2) ? (long?)null : reader.GetInt64(2),
+					Exist = reader.GetBoolean(3),
+					OutId = reader.IsDBNull(4) ? null : reader.GetString(4),
+				},
+				new SQLiteParameter("@Id", DbType.Int64) { Value = backupObjectId }).ToArray();
+		}
+
+		/// <summary>
+		/// Notes that the files of a backed up object are gone (deleted by the cleanup of old backups).
+		/// </summary>
+		public int SetObjectFileNoExist(long backupObjectId)
+		{
+			return Execute("update [ObjectFile] set [Exist] = 0 where [BackupObjectId] = @Id",
+				new SQLiteParameter("@Id", DbType.Int64) { Value = backupObjectId });
+		}
+
+		/// <summary>
+		/// A backed up object by its local id (<paramref name="isLocalId"/>) or by the web service's id,
+		/// with its files: an array of one, or empty.
+		/// </summary>
+		public BackupObjectInfo[] LoadBackupObjectInfos(long backupObjectId, bool isLocalId)
+		{
+			return LoadObjects((isLocalId ? "o.[BackupObjectId]" : "o.[BackupObjectGlobalId]") + " = @Id",
+				new SQLiteParameter("@Id", DbType.Int64) { Value = backupObjectId });
+		}
+
+		/// <summary>
+		/// A backed up object by its ids (the local one when known, else the web service's one), with
+		/// its files: an array of one, or empty.
+		/// </summary>
+		public BackupObjectInfo[] LoadBackupObjectInfos(BackupObjectId backupObjectId)
+		{
+			if (backupObjectId == null) throw new ArgumentNullException(nameof(backupObjectId));
+			return backupObjectId.LocalId != 0
+				? LoadBackupObjectInfos(backupObjectId.LocalId, true)
+				: LoadBackupObjectInfos(backupObjectId.GlobalId, false);
+		}
+
+		/// <summary>
+		/// The record of an object that a run backed up to a destination, or null.
+		/// </summary>
+		public BackupObjectInfo LoadBackupObjectInfo(long localBackupId, DestinationId destinationId, byte objectType, string objectName)
+		{
+			return LoadObjects("o.[BackupId] = @Run and o.[ObjectType] = @Type and coalesce(o.[OriginalObjectName], o.[ObjectName]) = @Name"
+					+ (destinationId != null ? " and o.[DestinationId] = @Destination" : string.Empty),
+				new SQLiteParameter("@Run", DbType.Int64) { Value = localBackupId },
+				new SQLiteParameter("@Type", DbType.Byte) { Value = objectType },
+				new SQLiteParameter("@Name", DbType.String) { Value = (object)objectName ?? DBNull.Value },
+				new SQLiteParameter("@Destination", DbType.Int32) { Value = destinationId != null ? (object)destinationId.LocalId : DBNull.Value }).FirstOrDefault();
+		}
+
+		private BackupObjectInfo[] LoadObjects(string where, params SQLiteParameter[] parameters)
+		{
+			var objects = Query("select " + BackupObjectColumns + " from [BackupObject] o inner join [Backup] b on b.[Id] = o.[BackupId] where " + where + " order by o.[BackupAt], o.[BackupObjectId]",
+				ReadBackupObject, parameters);
+			foreach (var item in objects)
+				item.ObjectFileInfos = LoadObjectFile(item.Id.Value);
+			return objects.ToArray();
+		}
+
+		private const string BackupObjectColumns = "o.[BackupObjectId], o.[BackupId], b.[BackupId], b.[JobId], o.[DestinationId], o.[ObjectType], o.[ObjectName], o.[OriginalObjectName], o.[FullObjectName], o.[Folder], o.[IsSuccess], o.[BackupAt], o.[BackupObjectKey], o.[Size], o.[ArchiveSize], o.[BackupObjectGlobalId]";
+
+		private static BackupObjectInfo ReadBackupObject(DbDataReader reader)
+		{
+			return new BackupObjectInfo
+			{
+				Id = reader.GetInt64(0),
+				LocalBackupId = reader.GetInt64(1),
+				BackupId = reader.IsDBNull(2) ? reader.GetInt64(1) : reader.GetInt64(2),
+				JobId = new JobId(reader.GetInt32(3)),
+				DestinationId = reader.IsDBNull(4) ? null : new DestinationId(reader.GetInt32(4)),
+				ObjectType = reader.GetByte(5),
+				ObjectName = reader.IsDBNull(6) ? null : reader.GetString(6),
+				OriginalObjectName = reader.IsDBNull(7) ? null : reader.GetString(7),
+				FullObjectName = reader.IsDBNull(8) ? null : reader.GetString(8),
+				Folder = reader.IsDBNull(9) ? null : reader.GetString(9),
+				IsSuccess = reader.GetBoolean(10),
+				BackupAt = DateTime.SpecifyKind(reader.GetDateTime(11), DateTimeKind.Utc),
+				BackupObjectKey = reader.IsDBNull(12) ? null : reader.GetString(12),
+				Size = reader.GetInt64(13),
+				ArchiveSize = reader.GetInt64(14),
+				BackupObjectId = reader.GetInt64(15) == 0 ? (long?)null : reader.GetInt64(15),
+			};
+		}
+
+		/// <summary>
+		/// Keeps the web service's id of an object record beside its local id.
+		/// </summary>
+		public void SaveBackupObjectRemoteId(long localBackupObjectId, long? remoteId)
+		{
+			Execute("update [BackupObject] set [BackupObjectGlobalId] = coalesce(@RemoteId, 0) where [BackupObjectId] = @Id",
+				new SQLiteParameter("@RemoteId", DbType.Int64) { Value = (object)remoteId ?? DBNull.Value },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupObjectId });
+		}
+
+		/// <summary>
+		/// Records the outcome of backing up an object in a run (status, hash, last binary log);
+		/// returns the record's local id, or null when the result names no run.
+		/// </summary>
+		public long? TraceBackupObjectResult(BackupObjectResultInfo resultInfo)
+		{
+			if (resultInfo == null) throw new ArgumentNullException(nameof(resultInfo));
+			var runId = resultInfo.LocalBackupId ?? resultInfo.BackupId;
+			if (runId == null)
+			{
+				Log.Debug("{0}. The result names no run: not stored. ObjectName: \"{1}\".", nameof(TraceBackupObjectResult), resultInfo.ObjectName);
+				return null;
+			}
+
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = @"insert into [BackupObjectResult] ([BackupId], [ObjectType], [ObjectName], [OriginalObjectName], [FullObjectName], [BackupAt], [IsSuccess], [Status], [BackupObjectResultKey], [DetailInfo], [DatabaseHash], [LastBinLog])
+values (@BackupId, @ObjectType, @ObjectName, @OriginalObjectName, @FullObjectName, @BackupAt, @IsSuccess, @Status, @Key, @DetailInfo, @DatabaseHash, @LastBinLog);
+select last_insert_rowid();";
+				command.Parameters.Add(new SQLiteParameter("@BackupId", DbType.Int64) { Value = runId.Value });
+				command.Parameters.Add(new SQLiteParameter("@ObjectType", DbType.Byte) { Value = resultInfo.ObjectType });
+				command.Parameters.Add(new SQLiteParameter("@ObjectName", DbType.String) { Value = (object)resultInfo.ObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@OriginalObjectName", DbType.String) { Value = (object)resultInfo.OriginalObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@FullObjectName", DbType.String) { Value = (object)resultInfo.FullObjectName ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@BackupAt", DbType.DateTime) { Value = ToUtc(resultInfo.BackupAt ?? DateTime.UtcNow) });
+				command.Parameters.Add(new SQLiteParameter("@IsSuccess", DbType.Boolean) { Value = resultInfo.IsSuccess });
+				command.Parameters.Add(new SQLiteParameter("@Status", DbType.Byte) { Value = (byte)resultInfo.Status });
+				command.Parameters.Add(new SQLiteParameter("@Key", DbType.String) { Value = (object)resultInfo.BackupObjectResultKey ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@DetailInfo", DbType.String) { Value = (object)resultInfo.DetailInfo ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@DatabaseHash", DbType.String) { Value = (object)resultInfo.DatabaseHash ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@LastBinLog", DbType.String) { Value = (object)resultInfo.LastBinLog ?? DBNull.Value });
+				var id = Convert.ToInt64(command.ExecuteScalar());
+				transaction?.Commit();
+				return id;
+			}
+		}
+
+		/// <summary>
+		/// Keeps the web service's id of an object result beside its local id.
+		/// </summary>
+		public void SaveBackupObjectResultRemoteId(long localBackupObjectResultId, long? remoteId)
+		{
+			Execute("update [BackupObjectResult] set [RemoteId] = @RemoteId where [Id] = @Id",
+				new SQLiteParameter("@RemoteId", DbType.Int64) { Value = (object)remoteId ?? DBNull.Value },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupObjectResultId });
+		}
+
+		/// <summary>
+		/// For each object (name and type) of a job's runs, its newest result; only of one object or
+		/// one type when they are given.
+		/// </summary>
+		public BackupObjectResultInfo[] LoadLastBackupObjectResults(JobId jobId, string objectName, ObjectType? objectType)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			return Query(@"select r.[Id], r.[BackupId], b.[BackupId], r.[ObjectType], r.[ObjectName], r.[OriginalObjectName], r.[FullObjectName], r.[BackupAt], r.[IsSuccess], r.[Status], r.[BackupObjectResultKey], r.[DetailInfo], r.[DatabaseHash], r.[LastBinLog]
+from [BackupObjectResult] r inner join [Backup] b on b.[Id] = r.[BackupId]
+where b.[JobId] = @JobId and (@ObjectName is null or r.[ObjectName] = @ObjectName) and (@ObjectType is null or r.[ObjectType] = @ObjectType)
+and not exists (select 1 from [BackupObjectResult] n inner join [Backup] nb on nb.[Id] = n.[BackupId]
+	where nb.[JobId] = b.[JobId] and n.[ObjectType] = r.[ObjectType] and coalesce(n.[ObjectName], '') = coalesce(r.[ObjectName], '')
+	and (n.[BackupAt] > r.[BackupAt] or (n.[BackupAt] = r.[BackupAt] and n.[Id] > r.[Id])))
+order by r.[ObjectName], r.[ObjectType]",
+				reader => new BackupObjectResultInfo
+				{
+					BackupObjectResultId = reader.GetInt64(0),
+					LocalBackupId = reader.GetInt64(1),
+					BackupId = reader.IsDBNull(2) ? (long?)null : reader.GetInt64(2),
+					ObjectType = reader.GetByte(3),
+					ObjectName = reader.IsDBNull(4) ? null : reader.GetString(4),
+					OriginalObjectName = reader.IsDBNull(5) ? null : reader.GetString(5),
+					FullObjectName = reader.IsDBNull(6) ? null : reader.GetString(6),
+					BackupAt = DateTime.SpecifyKind(reader.GetDateTime(7), DateTimeKind.Utc),
+					IsSuccess = reader.GetBoolean(8),
+					Status = (BackupObjectStatus)reader.GetByte(9),
+					BackupObjectResultKey = reader.IsDBNull(10) ? null : reader.GetString(10),
+					DetailInfo = reader.IsDBNull(11) ? null : reader.GetString(11),
+					DatabaseHash = reader.IsDBNull(12) ? null : reader.GetString(12),
+					LastBinLog = reader.IsDBNull(13) ? null : reader.GetString(13),
+				},
+				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId },
+				new SQLiteParameter("@ObjectName", DbType.String) { Value = (object)objectName ?? DBNull.Value },
+				new SQLiteParameter("@ObjectType", DbType.Byte) { Value = objectType != null ? (object)(byte)objectType.Value : DBNull.Value }).ToArray();
+		}
+
+		/// <summary>
+		/// The objects a job backed up, as the cleanup of old backups looks for them: of one kind (or
+		/// any), backed up from <paramref name="leftDate"/> (inclusive) to before
+		/// <paramref name="rightDate"/>, to one destination (or any), of one object (its binary-log
+		/// object too, when named), in runs of the given output file formats; without full backups
+		/// when <paramref name="ignoreFull"/>, only databases (no folders) when
+		/// <paramref name="databasesOnly"/>; at most <paramref name="limit"/>, oldest or newest first.
+		/// </summary>
+		public BackupObjectInfo[] FindBackupObjects(JobId jobId, byte? objectType, DateTime? leftDate, DateTime? rightDate,
+			DestinationId destinationId, string objectName, string binLogObjectName, int limit, bool orderAsc, bool ignoreFull,
+			bool databasesOnly, byte[] outputFileFormats)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			var predicates = new List<string> { "b.[JobId] = @JobId" };
+			var parameters = new List<SQLiteParameter> { new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId } };
+			if (objectType != null)
+			{
+				predicates.Add("o.[ObjectType] = @ObjectType");
+				parameters.Add(new SQLiteParameter("@ObjectType", DbType.Byte) { Value = objectType.Value });
+			}
+			if (ignoreFull)
+				predicates.Add("o.[ObjectType] <> " + (byte)ObjectType.DatabaseFullBackup);
+			if (databasesOnly)
+				predicates.Add("o.[ObjectType] <> " + (byte)ObjectType.FolderFullBackup);
+			if (leftDate != null)
+			{
+				predicates.Add("o.[BackupAt] >= @Left");
+				parameters.Add(new SQLiteParameter("@Left", DbType.DateTime) { Value = ToUtc(leftDate.Value) });
+			}
+			if (rightDate != null)
+			{
+				predicates.Add("o.[BackupAt] < @Right");
+				parameters.Add(new SQLiteParameter("@Right", DbType.DateTime) { Value = ToUtc(rightDate.Value) });
+			}
+			if (destinationId != null)
+			{
+				predicates.Add("o.[DestinationId] = @DestinationId");
+				parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId.LocalId });
+			}
+			if (objectName != null || binLogObjectName != null)
+			{
+				predicates.Add("coalesce(o.[OriginalObjectName], o.[ObjectName]) in (@Name, @BinLogName)");
+				parameters.Add(new SQLiteParameter("@Name", DbType.String) { Value = (object)objectName ?? DBNull.Value });
+				parameters.Add(new SQLiteParameter("@BinLogName", DbType.String) { Value = (object)binLogObjectName ?? DBNull.Value });
+			}
+			if (outputFileFormats != null)
+			{
+				var names = new List<string>();
+				for (int i = 0; i < outputFileFormats.Length; i++)
+				{
+					names.Add("@Format" + i);
+					parameters.Add(new SQLiteParameter("@Format" + i, DbType.Byte) { Value = outputFileFormats[i] });
+				}
+				predicates.Add(names.Count == 0 ? "0 = 1" : $"b.[OutputFileFormat] in ({string.Join(", ", names)})");
+			}
+
+			var order = orderAsc ? "asc" : "desc";
+			var sql = "select " + BackupObjectColumns + @"
+from [BackupObject] o inner join [Backup] b on b.[Id] = o.[BackupId]
+where " + string.Join(" and ", predicates) + $" order by o.[BackupAt] {order}, o.[BackupObjectId] {order} limit " + Math.Max(0, limit).ToString(System.Globalization.CultureInfo.InvariantCulture);
+			return Query(sql, ReadBackupObject, parameters.ToArray()).ToArray();
+		}
+
+		/// <summary>
+		/// The names (original names where known) of the objects of a kind backed up between two
+		/// times, each once, in name order: what the licence counts against its object limit.
+		/// </summary>
+		public string[] GetLastDbList(BackupObjectType backupObjectType, DateTime startDate, DateTime endDate)
+		{
+			var types = backupObjectType.GetObjectTypes();
+			if (types.Length == 0) return new string[0];
+
+			var parameters = new List<SQLiteParameter>
+			{
+				new SQLiteParameter("@Start", DbType.DateTime) { Value = ToUtc(startDate) },
+				new SQLiteParameter("@End", DbType.DateTime) { Value = ToUtc(endDate) },
+			};
+			var names = new List<string>();
+			for (int i = 0; i < types.Length; i++)
+			{
+				names.Add("@Type" + i);
+				parameters.Add(new SQLiteParameter("@Type" + i, DbType.Byte) { Value = (byte)types[i] });
+			}
+
+			return Query($@"select distinct coalesce([OriginalObjectName], [ObjectName]) as [Name] from [BackupObject]
+where [BackupAt] >= @Start and [BackupAt] <= @End and [ObjectType] in ({string.Join(", ", names)}) and coalesce([OriginalObjectName], [ObjectName]) is not null
+order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray();
 		}
 
 		#endregion
@@ -501,6 +887,324 @@ select last_insert_rowid();";
 			Execute("insert or replace into [JobDestinationData] ([JobId], [DestinationId], [Data]) values (@JobId, @DestinationId, @Data)",
 				jobParameter, destinationParameter,
 				new SQLiteParameter("@Data", DbType.String) { Value = element.ToString(SaveOptions.DisableFormatting) });
+		}
+
+		#endregion
+
+		/// <summary>
+		/// When the job last started each backup type (the LastBackup table).
+		/// </summary>
+		public LastJobBackupHandler LastJobBackup => new LastJobBackupHandler(this);
+
+		#region Local restore files (LocalRestoreFile)
+
+		/// <summary>
+		/// Records a file that a restore downloaded or unpacked on this machine; returns its id.
+		/// </summary>
+		public long SaveLocalRestoreFile(LocalRestoreFileInfo fileInfo)
+		{
+			return SaveLocalRestoreFiles(new[] { fileInfo })[0];
+		}
+
+		/// <summary>
+		/// Records several files of restores in one transaction; the ids come back in order.
+		/// </summary>
+		public long[] SaveLocalRestoreFiles(LocalRestoreFileInfo[] fileInfos)
+		{
+			if (fileInfos == null) throw new ArgumentNullException(nameof(fileInfos));
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = "insert into [LocalRestoreFile] ([RestoreId], [BackupObjectId], [FileType], [FilePath]) values (@RestoreId, @BackupObjectId, @FileType, @FilePath); select last_insert_rowid();";
+				var restore = new SQLiteParameter("@RestoreId", DbType.Int64);
+				var backupObject = new SQLiteParameter("@BackupObjectId", DbType.Int64);
+				var type = new SQLiteParameter("@FileType", DbType.Byte);
+				var path = new SQLiteParameter("@FilePath", DbType.String);
+				command.Parameters.AddRange(new[] { restore, backupObject, type, path });
+				var result = new long[fileInfos.Length];
+				for (int i = 0; i < fileInfos.Length; i++)
+				{
+					var info = fileInfos[i] ?? throw new ArgumentException("A file is null.", nameof(fileInfos));
+					if (string.IsNullOrEmpty(info.FilePath)) throw new ArgumentException("The file path is empty.", nameof(fileInfos));
+					restore.Value = info.RestoreId;
+					backupObject.Value = info.BackupObjectId;
+					type.Value = (byte)info.FileType;
+					path.Value = info.FilePath;
+					result[i] = Convert.ToInt64(command.ExecuteScalar());
+					info.Id = result[i];
+				}
+				transaction?.Commit();
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// The files recorded for a restore (for every restore when the request names none).
+		/// </summary>
+		public LocalRestoreFileInfo[] LoadLocalRestoreFiles(LocalRestoreFilesRequest request)
+		{
+			return Query("select [Id], [RestoreId], [BackupObjectId], [FileType], [FilePath] from [LocalRestoreFile] where @RestoreId is null or [RestoreId] = @RestoreId order by [Id]",
+				reader => new LocalRestoreFileInfo
+				{
+					Id = reader.GetInt64(0),
+					RestoreId = reader.GetInt64(1),
+					BackupObjectId = reader.GetInt64(2),
+					FileType = (LocalBackupFileType)reader.GetByte(3),
+					FilePath = reader.GetString(4),
+				},
+				new SQLiteParameter("@RestoreId", DbType.Int64) { Value = (object)request?.RestoreId ?? DBNull.Value }).ToArray();
+		}
+
+		/// <summary>
+		/// Forgets the files recorded for a restore (for every restore when the request names none);
+		/// returns how many.
+		/// </summary>
+		public int DeleteLocalRestoreFiles(LocalRestoreFilesRequest request)
+		{
+			return Execute("delete from [LocalRestoreFile] where @RestoreId is null or [RestoreId] = @RestoreId",
+				new SQLiteParameter("@RestoreId", DbType.Int64) { Value = (object)request?.RestoreId ?? DBNull.Value });
+		}
+
+		#endregion
+
+		/// <summary>
+		/// Sets the state of sending a run's log to the web log.
+		/// </summary>
+		public void SetBackupWebLogState(long localBackupId, WebLogState state)
+		{
+			Execute("update [Backup] set [WebLogState] = @State where [Id] = @Id",
+				new SQLiteParameter("@State", DbType.Byte) { Value = (byte)state },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
+		}
+
+		public void SetBackupWebLogFailedState(long localBackupId) => SetBackupWebLogState(localBackupId, WebLogState.Failed);
+
+		public void SetBackupWebLogForbiddenState(long localBackupId) => SetBackupWebLogState(localBackupId, WebLogState.Forbidden);
+
+		#region E-mails to send again (RetryEmail)
+
+		/// <summary>
+		/// Queues the report of a run for an address it could not be sent to (once per run and
+		/// address; the first failure's time is kept).
+		/// </summary>
+		public void AddRetryEmail(long backupId, string emailTo)
+		{
+			if (string.IsNullOrEmpty(emailTo)) throw new ArgumentException("The address is empty.", nameof(emailTo));
+			Execute("insert or ignore into [RetryEmail] ([BackupId], [EmailTo], [DateAdded]) values (@BackupId, @EmailTo, @DateAdded)",
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = backupId },
+				new SQLiteParameter("@EmailTo", DbType.String) { Value = emailTo },
+				new SQLiteParameter("@DateAdded", DbType.DateTime) { Value = DateTime.UtcNow });
+		}
+
+		/// <summary>
+		/// Every queued report and address, oldest first.
+		/// </summary>
+		public (long backupId, string emailTo, DateTime dateAddedUtc)[] GetAllRetryEmail()
+		{
+			return Query("select [BackupId], [EmailTo], [DateAdded] from [RetryEmail] order by [DateAdded], [BackupId], [EmailTo]",
+				reader => (reader.GetInt64(0), reader.GetString(1), DateTime.SpecifyKind(reader.GetDateTime(2), DateTimeKind.Utc))).ToArray();
+		}
+
+		/// <summary>
+		/// Takes a report and address off the queue (sent, or given up).
+		/// </summary>
+		public void DeleteRetryEmail(long backupId, string emailTo)
+		{
+			Execute("delete from [RetryEmail] where [BackupId] = @BackupId and [EmailTo] = @EmailTo",
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = backupId },
+				new SQLiteParameter("@EmailTo", DbType.String) { Value = (object)emailTo ?? DBNull.Value });
+		}
+
+		#endregion
+
+		#region Restores (RestoreRun, RestoreObject, RestorePoint, RestoreFile)
+
+		/// <summary>
+		/// Records that a run is a restore (its kind and the destination it restores from); once per
+		/// run, a second record replaces the first. Returns the record's id.
+		/// </summary>
+		public long TraceRestoreRunInfo(RestoreRunInfo info)
+		{
+			if (info == null) throw new ArgumentNullException(nameof(info));
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = @"insert into [RestoreRun] ([BackupId], [RestoreType], [DestinationId]) values (@BackupId, @RestoreType, @DestinationId)
+on conflict ([BackupId]) do update set [RestoreType] = excluded.[RestoreType], [DestinationId] = excluded.[DestinationId];
+select [Id] from [RestoreRun] where [BackupId] = @BackupId;";
+				command.Parameters.Add(new SQLiteParameter("@BackupId", DbType.Int64) { Value = info.BackupId });
+				command.Parameters.Add(new SQLiteParameter("@RestoreType", DbType.Int32) { Value = Convert.ToInt32(info.RestoreType) });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = info.DestinationId != null ? (object)info.DestinationId.LocalId : DBNull.Value });
+				var id = Convert.ToInt64(command.ExecuteScalar());
+				transaction?.Commit();
+				info.Id = id;
+				return id;
+			}
+		}
+
+		/// <summary>
+		/// What kind of restore a run is, or null when the run is no restore.
+		/// </summary>
+		public RestoreRunInfo GetRestoreRunInfo(long backupId)
+		{
+			return Query("select [Id], [BackupId], [RestoreType], [DestinationId] from [RestoreRun] where [BackupId] = @BackupId",
+				reader => new RestoreRunInfo
+				{
+					Id = reader.GetInt64(0),
+					BackupId = reader.GetInt64(1),
+					RestoreType = (RestoreType)reader.GetInt32(2),
+					DestinationId = reader.IsDBNull(3) ? null : new DestinationId(reader.GetInt32(3)),
+				},
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = backupId }).FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Records an object a restore run restores (new when it has no id yet, else updated: end time
+		/// and state); returns its id.
+		/// </summary>
+		public long TraceRestoreObjectInfo(RestoreObjectInfo info)
+		{
+			if (info == null) throw new ArgumentNullException(nameof(info));
+			return Upsert("RestoreObject", info.Id,
+				new[] { "BackupId", "SourceObjectName", "TargetObjectName", "Path", "RunType", "StartTime", "EndTime", "RestoreStatus" },
+				new object[] { info.BackupId, info.SourceObjectName, info.TargetObjectName, info.Path, Convert.ToInt32(info.RunType), ToUtc(info.StartTime), Utc(info.EndTime), Convert.ToInt32(info.RestoreStatus) },
+				id => info.Id = id);
+		}
+
+		/// <summary>
+		/// The objects a restore run restores, in the order recorded.
+		/// </summary>
+		public RestoreObjectInfo[] LoadRestoreOjbects(long backupId)
+		{
+			return Query("select [Id], [BackupId], [SourceObjectName], [TargetObjectName], [Path], [RunType], [StartTime], [EndTime], [RestoreStatus] from [RestoreObject] where [BackupId] = @BackupId order by [Id]",
+				reader => new RestoreObjectInfo
+				{
+					Id = reader.GetInt64(0),
+					BackupId = reader.GetInt64(1),
+					SourceObjectName = reader.IsDBNull(2) ? null : reader.GetString(2),
+					TargetObjectName = reader.IsDBNull(3) ? null : reader.GetString(3),
+					Path = reader.IsDBNull(4) ? null : reader.GetString(4),
+					RunType = (RestoreType)reader.GetInt32(5),
+					StartTime = DateTime.SpecifyKind(reader.GetDateTime(6), DateTimeKind.Utc),
+					EndTime = reader.IsDBNull(7) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(7), DateTimeKind.Utc),
+					RestoreStatus = (RestoreObjectState)reader.GetInt32(8),
+				},
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = backupId }).ToArray();
+		}
+
+		/// <summary>
+		/// Records a backup (a point in time) that a restored object is restored from; new or updated
+		/// as <see cref="TraceRestoreObjectInfo"/>. Returns its id.
+		/// </summary>
+		public long TraceRestorePointInfo(RestorePointInfo info)
+		{
+			if (info == null) throw new ArgumentNullException(nameof(info));
+			return Upsert("RestorePoint", info.Id,
+				new[] { "RestoreObjectId", "BackupAt", "ObjectType", "DownloadStartTime", "DownloadEndTime", "RestoreStartTime", "RestoreEndTime", "Size", "ArchiveSize", "DownloadStatus", "RestoreStatus" },
+				new object[] { info.RestoreObjectId, Utc(info.BackupAt), Convert.ToInt32(info.ObjectType), Utc(info.DownloadStartTime), Utc(info.DownloadEndTime), Utc(info.RestoreStartTime), Utc(info.RestoreEndTime), info.Size, info.ArchiveSize, Convert.ToInt32(info.DownloadStatus), Convert.ToInt32(info.RestoreStatus) },
+				id => info.Id = id);
+		}
+
+		/// <summary>
+		/// The backups a restored object is restored from, oldest first.
+		/// </summary>
+		public RestorePointInfo[] GetRestorePoints(long restoreObjectId)
+		{
+			return Query("select [Id], [RestoreObjectId], [BackupAt], [ObjectType], [DownloadStartTime], [DownloadEndTime], [RestoreStartTime], [RestoreEndTime], [Size], [ArchiveSize], [DownloadStatus], [RestoreStatus] from [RestorePoint] where [RestoreObjectId] = @Id order by [BackupAt], [Id]",
+				reader => new RestorePointInfo
+				{
+					Id = reader.GetInt64(0),
+					RestoreObjectId = reader.GetInt64(1),
+					BackupAt = ReadUtc(reader, 2),
+					ObjectType = (ObjectType)reader.GetInt32(3),
+					DownloadStartTime = ReadUtc(reader, 4),
+					DownloadEndTime = ReadUtc(reader, 5),
+					RestoreStartTime = ReadUtc(reader, 6),
+					RestoreEndTime = ReadUtc(reader, 7),
+					Size = reader.IsDBNull(8) ? (long?)null : reader.GetInt64(8),
+					ArchiveSize = reader.IsDBNull(9) ? (long?)null : reader.GetInt64(9),
+					DownloadStatus = (DownloadFileStatus)reader.GetInt32(10),
+					RestoreStatus = (RestoreStatus)reader.GetInt32(11),
+				},
+				new SQLiteParameter("@Id", DbType.Int64) { Value = restoreObjectId }).ToArray();
+		}
+
+		/// <summary>
+		/// Records a file downloaded for a restore point; new or updated as
+		/// <see cref="TraceRestoreObjectInfo"/>. Returns its id.
+		/// </summary>
+		public long TraceRestoreFile(RestoreFileInfo info)
+		{
+			if (info == null) throw new ArgumentNullException(nameof(info));
+			return Upsert("RestoreFile", info.Id,
+				new[] { "RestorePointId", "FileName", "Size", "StartTime", "EndTime", "DownloadStatus" },
+				new object[] { info.RestorePointId, info.FileName ?? string.Empty, info.Size, ToUtc(info.StartTime), Utc(info.EndTime), Convert.ToInt32(info.DownloadStatus) },
+				id => info.Id = id);
+		}
+
+		private long Upsert(string table, long? id, string[] columns, object[] values, Action<long> setId)
+		{
+			using (DbConnection connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				for (int i = 0; i < columns.Length; i++)
+					command.Parameters.Add(new SQLiteParameter("@" + columns[i]) { Value = values[i] ?? DBNull.Value });
+				if (id == null)
+				{
+					command.CommandText = $"insert into [{table}] ({string.Join(", ", columns.Select(x => "[" + x + "]"))}) values ({string.Join(", ", columns.Select(x => "@" + x))}); select last_insert_rowid();";
+					id = Convert.ToInt64(command.ExecuteScalar());
+				}
+				else
+				{
+					command.CommandText = $"update [{table}] set {string.Join(", ", columns.Select(x => "[" + x + "] = @" + x))} where [Id] = @Id";
+					command.Parameters.Add(new SQLiteParameter("@Id", DbType.Int64) { Value = id.Value });
+					if (command.ExecuteNonQuery() == 0)
+						throw new InvalidOperationException($"No record {id} in {table}.");
+				}
+				transaction?.Commit();
+				setId(id.Value);
+				return id.Value;
+			}
+		}
+
+		private static object Utc(DateTime? value) => value == null ? null : (object)ToUtc(value.Value);
+
+		private static DateTime? ReadUtc(DbDataReader reader, int index) =>
+			reader.IsDBNull(index) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(index), DateTimeKind.Utc);
+
+		#endregion
+
+		#region Maintenance
+
+		/// <summary>
+		/// Tidies the routines database while nothing else uses it (MaintenanceAppDbHandler,
+		/// DatabaseMaintenanceJob): forgets the log, object and file records whose run is gone, then
+		/// gives the freed space back to the file system (vacuum).
+		/// </summary>
+		public void Maintenance()
+		{
+			Log.Debug("{0}. Begin. Path: \"{1}\".", nameof(Maintenance), DatabaseFilePath);
+			using (DbConnection connection = CreateDbConnection())
+			{
+				using (var transaction = UseTransaction(connection))
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "delete from [BackupLog] where [BackupId] not in (select [Id] from [Backup]); delete from [BackupObject] where [BackupId] not in (select [Id] from [Backup]); delete from [ObjectFile] where [BackupObjectId] not in (select [BackupObjectId] from [BackupObject]); delete from [BackupObjectResult] where [BackupId] not in (select [Id] from [Backup]); delete from [LocalBackupFile] where [BackupId] not in (select [Id] from [Backup]); delete from [RetryEmail] where [BackupId] not in (select [Id] from [Backup]);";
+					var count = command.ExecuteNonQuery();
+					transaction?.Commit();
+					Log.Debug("{0}. Orphan records deleted: \"{1}\".", nameof(Maintenance), count);
+				}
+
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "vacuum";
+					command.ExecuteNonQuery();
+				}
+			}
+			Log.Debug("{0}. Return.", nameof(Maintenance));
 		}
 
 		#endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Transactions;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Context.Context.Data.Validation;
@@ -21,6 +22,7 @@ namespace Tests.Context
 	/// The settings (context) database of the service, in a folder of its own, through the
 	/// handlers as the service calls them.
 	/// </summary>
+	[Collection("SettingsDatabase")]
 	public class ContextDatabaseTests : IDisposable
 	{
 		private readonly string _folder;
@@ -44,9 +46,13 @@ namespace Tests.Context
 
 		private void Execute(string sql)
 		{
-			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile))
+			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile + ";Enlist=False"))
 			{
-				connection.Open();
+				using (new TransactionScope(TransactionScopeOption.Suppress))
+				{
+					connection.Open();
+				}
+
 				using (var command = connection.CreateCommand())
 				{
 					command.CommandText = sql;
@@ -57,9 +63,13 @@ namespace Tests.Context
 
 		private object Scalar(string sql)
 		{
-			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile))
+			using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile + ";Enlist=False"))
 			{
-				connection.Open();
+				using (new TransactionScope(TransactionScopeOption.Suppress))
+				{
+					connection.Open();
+				}
+
 				using (var command = connection.CreateCommand())
 				{
 					command.CommandText = sql;
