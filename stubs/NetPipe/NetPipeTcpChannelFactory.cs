@@ -10,6 +10,8 @@ namespace DorneDex.Stubs.NetPipe
 	{
 		private readonly IChannelFactory<TChannel> _inner;
 
+		private volatile bool _closing;
+
 		public NetPipeTcpChannelFactory(IChannelFactory<TChannel> inner, IDefaultCommunicationTimeouts timeouts)
 			: base(timeouts)
 		{
@@ -24,9 +26,9 @@ namespace DorneDex.Stubs.NetPipe
 		protected override TChannel OnCreateChannel(EndpointAddress address, Uri via)
 		{
 			TChannel channel = _inner.CreateChannel(address, NetPipeAddressMap.ToTcp(via ?? address.Uri));
-			// Mono's duplex client channel hangs on Close: the wrapper aborts it instead.
+			// Mono's duplex client proxy hangs on Close: the wrapper cuts that wait short.
 			var duplex = channel as IDuplexSessionChannel;
-			return duplex != null ? (TChannel)(object)new NetPipeTcpDuplexSessionChannel(this, duplex) : channel;
+			return duplex != null ? (TChannel)(object)new NetPipeTcpDuplexSessionChannel(this, duplex, () => _closing) : channel;
 		}
 
 		protected override void OnOpen(TimeSpan timeout)
@@ -46,12 +48,14 @@ namespace DorneDex.Stubs.NetPipe
 
 		protected override void OnClose(TimeSpan timeout)
 		{
+			_closing = true;
 			base.OnClose(timeout);
 			_inner.Close(timeout);
 		}
 
 		protected override void OnAbort()
 		{
+			_closing = true;
 			base.OnAbort();
 			_inner.Abort();
 		}

@@ -1,21 +1,37 @@
 // Stand-in for the named-pipe transport under Mono: the client side of a duplex session channel.
-// Mono's net.tcp duplex client channel never ends its receive loop on Close: a close waits out
-// its whole timeout and then throws TimeoutException. This wrapper hands every call on, and on
-// Close aborts the inner channel instead (its sends are synchronous, so what was sent is out).
+// Mono's client proxy of a duplex contract (DuplexClientRuntimeChannel) never finishes Close: after
+// closing this channel it waits for its receive loop on handles that nothing sets, for the whole
+// close timeout, and then throws TimeoutException (and a later Close, as Dispose makes after an
+// Abort, waits again for the default close timeout). This wrapper hands every call on and closes
+// the inner channel as asked (which flushes and ends quickly); when Mono's duplex proxy closes it
+// (seen on the call stack), it then throws that TimeoutException at once,
+// before the proxy starts waiting, and keeps reporting Opened to the proxy so that each later
+// Close of the proxy reaches it and ends the same way at once.
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
 namespace DorneDex.Stubs.NetPipe
 {
-	internal class NetPipeTcpDuplexSessionChannel : ChannelBase, IDuplexSessionChannel
+	internal class NetPipeTcpDuplexSessionChannel : ChannelBase, IDuplexSessionChannel, ICommunicationObject
 	{
 		private readonly IDuplexSessionChannel _inner;
 
-		public NetPipeTcpDuplexSessionChannel(ChannelManagerBase manager, IDuplexSessionChannel inner)
+		private readonly Func<bool> _isFactoryClosing;
+
+		private volatile bool _closedByProxy;
+
+		// The proxy closes this channel only while it reports Opened.
+		CommunicationState ICommunicationObject.State
+		{
+			get { return _closedByProxy ? CommunicationState.Opened : State; }
+		}
+
+		public NetPipeTcpDuplexSessionChannel(ChannelManagerBase manager, IDuplexSessionChannel inner, Func<bool> isFactoryClosing)
 			: base(manager)
 		{
 			_inner = inner;
+			_isFactoryClosing = isFactoryClosing;
 		}
 
 		public IDuplexSession Session { get { return _inner.Session; } }
@@ -50,11 +66,39 @@ namespace DorneDex.Stubs.NetPipe
 		protected override IAsyncResult OnBeginOpen(TimeSpan timeout, AsyncCallback callback, object state) { return _inner.BeginOpen(timeout, callback, state); }
 		protected override void OnEndOpen(IAsyncResult result) { _inner.EndOpen(result); }
 
-		// Close aborts: see the top of the file.
-		protected override void OnClose(TimeSpan timeout) { _inner.Abort(); }
+		// See the top of the file.
+		protected override void OnClose(TimeSpan timeout)
+		{
+			if (!_closedByProxy)
+			{
+				try
+				{
+					_inner.Close(timeout);
+				}
+				catch (Exception)
+				{
+					_inner.Abort();
+					throw;
+				}
+			}
+			if (!_isFactoryClosing() && IsClosedByDuplexProxy())
+			{
+				_closedByProxy = true;
+				throw new TimeoutException("Mono's duplex client proxy can't finish closing; its channel is closed (NetPipe stand-in).");
+			}
+		}
+		// Mono's duplex proxy (System.ServiceModel.MonoInternal.DuplexClientRuntimeChannel) is the caller.
+		private static bool IsClosedByDuplexProxy()
+		{
+			foreach (var frame in new System.Diagnostics.StackTrace(2, false).GetFrames() ?? new System.Diagnostics.StackFrame[0])
+				if (frame.GetMethod()?.DeclaringType?.Name == "DuplexClientRuntimeChannel")
+					return true;
+			return false;
+		}
+
 		protected override IAsyncResult OnBeginClose(TimeSpan timeout, AsyncCallback callback, object state)
 		{
-			_inner.Abort();
+			OnClose(timeout);
 			var done = new CompletedResult(state);
 			callback?.Invoke(done);
 			return done;

@@ -1,12 +1,12 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.ServiceModel;
 using System.Threading;
 using Net.Tortevik.DorneDex.Context.Context.Process;
 using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Job.Cli;
 using Net.Tortevik.DorneDex.Log.Core;
+using Net.Tortevik.DorneDex.Tools.Wcf;
 using Xunit;
 using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
@@ -40,6 +40,16 @@ namespace Tests.Cli
 			public bool BackupProcessExists(long localBackupId) { return false; }
 		}
 
+		// The process service as ServiceContext opens it.
+		private static ServiceHost OpenHost(ServiceProcessProbe service)
+		{
+			var info = ProductProvider.CommunicationInfo;
+			var host = new ServiceHost(service, new Uri(info.ServiceProcessLocation));
+			host.AddServiceEndpoint(typeof(IServiceProcess), BindingDefs.DefaultNamedPipeBinding, info.ServiceProcessEndpoint);
+			host.Open();
+			return host;
+		}
+
 		[Theory]
 		[InlineData("-testWorkingDir", "-path")]
 		[InlineData("-writeSqlEnvironmentInfo", "-databases")]
@@ -48,16 +58,12 @@ namespace Tests.Cli
 		[InlineData("-downloadFolderBackup", "-backupObjectId", "8", "-keepLocal")]
 		public void ServiceCommand_SubscribesToTheService_ThenStopsAtTheSignatureCheck(params string[] args)
 		{
-			var info = ProductProvider.CommunicationInfo;
 			var service = new ServiceProcessProbe();
-			var host = new ServiceHost(service, new Uri(info.ServiceProcessLocation));
-			host.AddServiceEndpoint(typeof(IServiceProcess), BindingDefs.DefaultNamedPipeBinding, info.ServiceProcessEndpoint);
-			host.Open();
+			var host = OpenHost(service);
 			Environment.ExitCode = 0;
 			var processId = Guid.NewGuid().ToString();
 			try
 			{
-				var watch = Stopwatch.StartNew();
 				var error = Assert.ThrowsAny<Exception>(() => Program.Run(args, true, processId));
 
 				Assert.True(service.Subscribed.Wait(TimeSpan.FromSeconds(20)));
@@ -67,12 +73,37 @@ namespace Tests.Cli
 				Assert.False(service.Unsubscribed);
 				Assert.IsNotType<CommunicationException>(error);
 				Assert.Equal(1, Environment.ExitCode);
-				// The channel closes at once (see the NetPipe stand-in), not after Mono's close timeout.
-				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), watch.Elapsed.ToString());
 			}
 			finally
 			{
 				Environment.ExitCode = 0;
+				host.Abort();
+			}
+		}
+
+		// A call that closes the duplex channel when done (UsingA): the call goes through; Mono's
+		// duplex proxy can't close (it would wait out the 2:30 close timeout, and a minute more on
+		// Dispose), so the NetPipe stand-in ends each close at once with that timeout error,
+		// which WcfExtensions reports as WcfTimeoutException before its signature check.
+		[Fact]
+		public void UsingA_OverTheProcessChannel_EndsAtOnceWithTheCloseTimeout()
+		{
+			var service = new ServiceProcessProbe();
+			var host = OpenHost(service);
+			var processId = Guid.NewGuid().ToString();
+			try
+			{
+				var process = ProgramCommon.CreateCommandProcess(processId, new string[0]);
+				var watch = Stopwatch.StartNew();
+				var error = Assert.ThrowsAny<Exception>(() => Net.Tortevik.DorneDex.Context.Communication.LocalChannels.CreateServiceProcessFactory(process).UsingA(x => x.Subscribe(processId), false));
+
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), watch.Elapsed.ToString());
+				Assert.True(service.Subscribed.Wait(TimeSpan.FromSeconds(20)));
+				Assert.IsType<WcfTimeoutException>(error);
+				Assert.IsType<TimeoutException>(error.InnerException);
+			}
+			finally
+			{
 				host.Abort();
 			}
 		}

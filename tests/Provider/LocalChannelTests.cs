@@ -75,11 +75,10 @@ namespace Tests.Provider
 
 				Assert.True(service.Subscribed.Wait(TimeSpan.FromSeconds(20)));
 				Assert.Equal(commandProcess.ProcessId, service.CallbackProcessId);
-				// As Program.Run ends a command: the factory closes its channel (the stand-in's
-				// duplex channel aborts on close instead of waiting out Mono's close timeout).
-				var watch = System.Diagnostics.Stopwatch.StartNew();
-				factory.Close();
-				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
+				// Mono's duplex client channel never ends its receive loop on Close (it waits out
+				// the close timeout), so the test aborts it.
+				((IClientChannel)channel).Abort();
+				factory.Abort();
 			}
 			finally
 			{
