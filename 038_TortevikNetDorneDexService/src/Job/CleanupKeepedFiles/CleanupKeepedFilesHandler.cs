@@ -13,6 +13,7 @@ using Net.Tortevik.DorneDex.Job.Core.RestoreJob;
 using Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers;
 using DorneDex.Destination.Provider.Data;
 using Tortevik.SqlServerMeta.Restore;
+using Logger = NLog.Logger;
 
 namespace Tortevik.Net.DorneDex.Service.Job.CleanupKeepedFiles
 {
@@ -52,7 +53,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupKeepedFiles
 
             // Restore jobs may run under a different account, so the working folder is resolved
             // while impersonating each job, and the paths can differ per account.
-            foreach (var job in databaseJobs.Where(x => x.JobType == (int)JobType.RestoreJob))
+            foreach (var job in databaseJobs.Where(x => x.JobType == (int)JobType.Restore))
             {
                 string workingFolder = null;
 
@@ -110,7 +111,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupKeepedFiles
 
                     using (var databaseHandler = new ContextDatabaseHandler(serviceContext.Handler))
                     {
-                        foreach (var job in databaseHandler.Jobs.GetJobs().Where(x => x.JobType == (int)JobType.RestoreJob && !string.IsNullOrEmpty(x.Oid)))
+                        foreach (var job in databaseHandler.Jobs.GetJobs().Where(x => x.JobType == (int)JobType.Restore && !string.IsNullOrEmpty(x.Oid)))
                         {
                             try
                             {
