@@ -17,5 +17,14 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 		{
 			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
 		}
+
+		[System.Runtime.Serialization.DataMember]
+		public string AgentKey { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string AccessToken { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string OsSignature { get; set; }
 	}
 }

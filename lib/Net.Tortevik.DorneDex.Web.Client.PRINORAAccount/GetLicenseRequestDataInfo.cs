@@ -6,5 +6,8 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 	[System.Runtime.Serialization.DataContract(Name = "GetLicenseRequestDataInfo", Namespace = "http://schemas.datacontract.org/2004/07/Net.Tortevik.DorneDex.Messages.Client.Sql.Prinora.License")]
 	public partial class GetLicenseRequestDataInfo : BaseSignedInfo
 	{
+
+		[System.Runtime.Serialization.DataMember]
+		public PrinoraApplicationStage Stage { get; set; }
 	}
 }

@@ -8,5 +8,8 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 	{
 		[System.Runtime.Serialization.DataMember]
 		public string LicenseKey { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string ActivationKey { get; set; }
 	}
 }

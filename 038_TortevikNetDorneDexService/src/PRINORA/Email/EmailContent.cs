@@ -1,4 +1,4 @@
-using Net.Tortevik.DorneDex.Web.Client;
+using PRINORAAccount = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
 {

@@ -3,8 +3,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Collections.Generic;
 using Net.Tortevik.DorneDex.Defs.Model;
-using Net.Tortevik.DorneDex.Exceptions;
-using Net.Tortevik.DorneDex.Job.Archive;
+using Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using Net.Tortevik.DorneDex.Job.Business.Common.Archive;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Compression;
@@ -151,7 +150,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
                 logFileName = Path.GetDirectoryName(path);
             }
 
-            var extension = archiveMethod == ArchiveMethod.Format7Zip ? ".7z" : ".zip";
+            var extension = archiveMethod == ArchiveMethod.M7Zip ? ".7z" : ".zip";
 
             logFileName = Path.ChangeExtension(logFileName, extension);
 
@@ -233,13 +232,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
             {
                 var compressionUnit = new CompressionInfo
                 {
-                    Priority = CompressionPriority.VeryHigh
+                    Priority = CompressionPriority.High
                 };
 
                 compressionUnit.Engine = Zip7ArchiverHandler.Is7ZipInstalled
-                    ? ArchiveEngine.ArchiveHelper
-                    : ArchiveEngine.Native;
-                compressionUnit.Method = compressionUnit.Engine == ArchiveEngine.ArchiveHelper ? ArchiveMethod.Format7Zip : ArchiveMethod.FormatZip;
+                    ? ArchiveEngine.E7Zip
+                    : ArchiveEngine.EInternal;
+                compressionUnit.Method = compressionUnit.Engine == ArchiveEngine.E7Zip ? ArchiveMethod.M7Zip : ArchiveMethod.MZip;
 
                 var compressedFileName = GetArchiveFileName(pathToFile, compressionUnit.Method);
                 var outputPathToFile = Path.Combine(GetUploadSessionFolder(sessionId), compressedFileName);

@@ -5,7 +5,6 @@ using System;
 
 using _Def = Tortevik.Net.DorneDex.Service.Scheduler;
 using _Ctx = Net.Tortevik.DorneDex.Context.Context.Data;
-using _JobService = Tortevik.Net.DorneDex.Service.PRINORA.Job.RoutineService;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.WebLog
 {

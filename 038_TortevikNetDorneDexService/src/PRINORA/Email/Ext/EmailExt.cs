@@ -6,6 +6,7 @@ using Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl;
 using Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
 using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.Enum;
+using PRINORA.Channel.Contract.DataContract.JobLog;
 using LicDestinationType = Net.Tortevik.PRINORA.Defs.Lic.DestinationType;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Ext

@@ -4,7 +4,6 @@ using Net.Tortevik.DorneDex.Web.Client.Model;
 using Net.Tortevik.DorneDex.Web.Client.Logging;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Tortevik.Net.DorneDex.Service.Context;
-using Net.Tortevik.Client.Common.Exceptions;
 using System.IO.Compression;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.Loggers

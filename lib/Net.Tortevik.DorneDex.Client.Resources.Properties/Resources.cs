@@ -1,0 +1,53 @@
+namespace Net.Tortevik.DorneDex.Client.Resources.Properties
+{
+	/// <summary>
+	/// The mail bodies the service sends: Razor templates (rendered through RazorEngine with the
+	/// models of 038 PRINORA/Email/Template) and the test mail's format.
+	/// </summary>
+	public static class Resources
+	{
+		/// <summary>A server's state changed. Model: SqlDownAlertModel.</summary>
+		public static string SqlDownAlert =>
+@"@model Tortevik.Net.DorneDex.Service.PRINORA.Email.Template.SqlDownAlertModel
+<html>
+<body style=""font-family: Arial, sans-serif; font-size: 14px;"">
+<p>@Model.AppName on <b>@Model.AgentName</b>: the @Model.RelativeServerTypeString2 of @Model.SqlServerTypeName <b>@Model.SqlServerName</b> is <b>@Model.StatusLower</b>.</p>
+<p>It has been @Model.StatusLower since @Model.DateTo (the state before lasted from @Model.DateFrom, @Model.Hours hour(s)).</p>
+@if (Model.Offline)
+{
+<text><p>Error: @Model.ErrorDetail</p>
+</text>
+}
+@if (Model.AllowUnsubscribed)
+{
+<text><p style=""font-size: 11px;""><a href=""@Model.UnsubscribeString"">Unsubscribe</a> from @Model.SiteName alerts.</p>
+</text>
+}
+</body>
+</html>";
+
+		/// <summary>A test mail. {0}: the addresses, {1}: the machine, {2}: the unsubscribe link.</summary>
+		public static string TestEmail =>
+@"<html>
+<body style=""font-family: Arial, sans-serif; font-size: 14px;"">
+<p>This is a test message sent to {0} from {1}.</p>
+<p>If you received it, the mail settings work.</p>
+<p style=""font-size: 11px;""><a href=""{2}"">Unsubscribe</a></p>
+</body>
+</html>";
+
+		/// <summary>A job runs longer than its alert allows. Model: JobReportRunsTooLongModel.</summary>
+		public static string JobRunsTooLongNotification =>
+@"@model Tortevik.Net.DorneDex.Service.PRINORA.Email.Template.JobReportRunsTooLongModel
+<html>
+<body style=""font-family: Arial, sans-serif; font-size: 14px;"">
+<p>The job <b>@Model.JobName</b> on <b>@Model.ComputerName</b>, started at @Model.StartTime, is still running after @Model.Timeout.</p>
+@if (Model.AllowUnsubscribe)
+{
+<text><p style=""font-size: 11px;""><a href=""@Model.UnsubscribeString"">Unsubscribe</a></p>
+</text>
+}
+</body>
+</html>";
+	}
+}
