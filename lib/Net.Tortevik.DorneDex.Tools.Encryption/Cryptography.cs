@@ -126,6 +126,26 @@ namespace Net.Tortevik.DorneDex.Tools.Encryption
 				return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(osSignature ?? string.Empty)));
 		}
 
+		/// <summary>
+		/// Checks a signature that the web service sent back: it must be the one <see cref="Sign"/>
+		/// gives for <paramref name="value"/> (over no OS signature). An empty or missing signature is
+		/// not valid.
+		/// </summary>
+		public static bool ValidSign(string signature, string value)
+		{
+			if (string.IsNullOrEmpty(signature) || value == null)
+				return false;
+
+			byte[] expected = Encoding.ASCII.GetBytes(Sign(value));
+			byte[] actual = Encoding.ASCII.GetBytes(signature);
+			if (expected.Length != actual.Length)
+				return false;
+			int diff = 0;
+			for (int i = 0; i < expected.Length; i++)
+				diff |= expected[i] ^ actual[i];
+			return diff == 0;
+		}
+
 		private static byte[] GetKeys(string password)
 		{
 			if (password == null)

@@ -27,6 +27,7 @@ using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using JobType = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
 using ObjectType = PRINORA.Channel.Contract.DataContract.Enum.ObjectType;
+using BackupObjectInfo = PRINORA.Channel.Contract.DataContract.BackupObjectInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
 {
@@ -115,7 +116,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
                                           Subject = string.Format(LocalStrings.M_SqlDownSubject, model.AgentName, model.StatusLower, serverType, relativeServerTypeString),
                                           To = to,
                                           Body = body,
-                                          EmailType = EmailType.SqlServerAlert
+                                          EmailType = EmailType.SqlDown
                                       };
 
             logger.Debug(@"{0}. Return: ""{1}"".", "CreateSqlDownAlertEmailContent", result);
@@ -142,7 +143,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
                                           Subject = LocalStrings.M_MailTestSubject,
                                           To = to,
                                           Body = string.Format(Resources.TestEmail, to, Environment.MachineName, unsubscribeString),
-                                          EmailType = EmailType.Normal
+                                          EmailType = EmailType.TestEmail
                                       };
 
             Log.Debug(@"{0}. Return: ""{1}"".", "CreateTestEmailContent", result);

@@ -7,6 +7,11 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Email
     {
         Automatic = 0,
         GMail = 1,
-        Custom = 2
+        Custom = 2,
+        // The names the service's mail code uses for the same kinds, and Gmail over OAuth.
+        DorneDex = Automatic,
+        Gmail = GMail,
+        SmtpCustom = Custom,
+        GmailOAuth = 3
     }
 }

@@ -1,6 +1,7 @@
 using Tortevik.Net.DorneDex.Service.State.States.Business;
 using WebPrinoraSubscriptionFeature = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.PrinoraSubscriptionFeature;
 using DownAlertFeatureSubscription = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.DownAlertFeatureSubscription;
+using PrinoraSubscriptionFeatureState = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.PrinoraSubscriptionFeatureState;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.License.Ext
 {
