@@ -7,9 +7,6 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 	public partial class AgentRegistrationInfo : BaseSignedInfo
 	{
 		[System.Runtime.Serialization.DataMember]
-		public string AgentKey { get; set; }
-
-		[System.Runtime.Serialization.DataMember]
 		public string AgentName { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
