@@ -1,6 +1,7 @@
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.MonitoringDbms;
 using Tortevik.Net.DorneDex.Service.State.States.Business;
+using PrinoraSubscriptionFeatureState = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.PrinoraSubscriptionFeatureState;
 using System;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.DownAlerts

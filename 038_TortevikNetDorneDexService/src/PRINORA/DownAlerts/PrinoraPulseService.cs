@@ -2,6 +2,7 @@ using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Scheduler;
 using Tortevik.Net.DorneDex.Service.State.States.Business;
+using PrinoraSubscriptionFeatureState = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.PrinoraSubscriptionFeatureState;
 using System;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.DownAlerts

@@ -48,11 +48,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Ext
 		{
 			switch (objectType)
 			{
-				case ObjectType.Full:
+				case ObjectType.DatabaseFull:
 					return LocalStrings.M_FullBackup;
-				case ObjectType.Diff:
+				case ObjectType.DatabaseDifferential:
 					return LocalStrings.M_DiffBackup;
-				case ObjectType.Tran:
+				case ObjectType.DatabaseLog:
 					return LocalStrings.M_TranLogBackup;
 				default:
 					// Object types with no localized name fall back to the enum member name.
@@ -62,7 +62,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Ext
 
 		public static string GetDestinationName(this DestinationPlacePointInfo destinationPlacePointInfo)
 		{
-			if (destinationPlacePointInfo.DestinationType == DestinationType.S3CompatibleDestination)
+			if (destinationPlacePointInfo.DestinationType == DestinationType.S3Compatible)
 			{
 				// The Tag holds the S3 preset type's name, matched without regard to case.
 				var presetType = destinationPlacePointInfo.Tag;
@@ -73,7 +73,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Ext
 				// Enum.Parse throws if the Tag is not a valid preset name; there is no fallback
 				// here.
 				var s3presetType = (S3PresetType)Enum.Parse(typeof(S3PresetType), presetType, true);
-				return S3Destination.GetDestinationName(LicDestinationType.S3CompatibleDestination, s3presetType);
+				return S3Destination.GetDestinationName(LicDestinationType.S3Compatible, s3presetType);
 			}
 
 			return destinationPlacePointInfo.DestinationType.GetName();
@@ -83,27 +83,27 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Ext
 		{
 			switch (destinationType)
 			{
-				case DestinationType.AmazonS3Destination:
+				case DestinationType.AmazonS3:
 					return Strings.Wc_AmazonS3ServiceName;
-				case DestinationType.DropboxDestination:
+				case DestinationType.Dropbox:
 					return Strings.Wc_DropboxDestinationName;
-				case DestinationType.FolderDestination:
+				case DestinationType.Folder:
 					return Strings.Wc_FolderDestinationName;
-				case DestinationType.FtpDestination:
+				case DestinationType.Ftp:
 					return Strings.Wc_FtpDestinationName;
-				case DestinationType.GoogleDriveDestination:
+				case DestinationType.GoogleDrive:
 					return Strings.Wc_GoogleDriveServiceName;
-				case DestinationType.OneDriveDestination:
+				case DestinationType.OneDrive:
 					return Strings.Wc_OneDriveServiceName;
-				case DestinationType.AzureStorageDestination:
+				case DestinationType.Azure:
 					return Strings.Dst_WindowsAzureStorageDestinationName;
-				case DestinationType.OneDriveForBusinessDestination:
+				case DestinationType.OneDrive4Business:
 					return Strings.Wc_OneDrive4BusinessServiceName;
-				case DestinationType.BackBlazeDestination:
+				case DestinationType.BackBlaze:
 					return Strings.Wc_BackBlazeServiceName;
 				case DestinationType.YandexDisk:
 					return Strings.Wc_YandexDiskServiceName;
-				case DestinationType.S3CompatibleDestination:
+				case DestinationType.S3Compatible:
 					return Strings.Wc_S3CompatibleDestintionName;
 				default:
 					return destinationType.ToString();
