@@ -17,6 +17,7 @@ using Net.Tortevik.DorneDex.Tools.Encryption;
 using Net.Tortevik.DorneDex.Tools.OS;
 using Net.Tortevik.DorneDex.Web.Client;
 using Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
+using ApplicationType = Net.Tortevik.PRINORA.Defs.Def.ApplicationType;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.License
 {
