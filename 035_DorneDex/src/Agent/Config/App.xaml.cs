@@ -251,7 +251,7 @@ namespace DorneDex.Agent.Config {
 
       switch (e.Code) {
         // Any status other than Running also suppresses the unhandled-exception dialog.
-        case ProcessCloseCode.Upgrade:
+        case ProcessCloseCode.SoftwareUpdate:
           model.Status = ApplicationStatus.ClosingToUpdate;
           break;
         default:

@@ -4,6 +4,7 @@ using System.Windows.Data;
 using Net.Tortevik.DorneDex.Defs.Context;
 using System.Windows;
 using DorneDex.Agent.Config.Model;
+using ProductInfo = Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 
 namespace DorneDex.Agent.Config.Controls
 {

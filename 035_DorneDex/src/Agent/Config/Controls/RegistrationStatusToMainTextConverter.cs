@@ -5,6 +5,7 @@ using Net.Tortevik.DorneDex.Client.Resources;
 using Net.Tortevik.DorneDex.Defs.Context;
 using Net.Tortevik.DorneDex.Defs.Model;
 using DorneDex.Agent.Config.Model;
+using ProductInfo = Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 using AgentSettings = DorneDex.Agent.Config.Model.AgentSettings;
 
 namespace DorneDex.Agent.Config.Controls
