@@ -9,6 +9,7 @@ using DorneDex.App.Context.Model.Registration;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using AgentInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentInfo;
 
 namespace DorneDex.App.Context.Controller
 {

@@ -18,6 +18,17 @@ namespace DorneDex.App.Context.Model.App
     /// <summary>
     /// Reopen is requested.
     /// </summary>
-    UpdateRequested
+    UpdateRequested,
+
+    /// <summary>
+    /// Closing (the service asked the app to close).
+    /// </summary>
+    Closing,
+
+    Closed,
+
+    UpdateCompleted,
+
+    None = General
   }
 }

@@ -1,3 +1,4 @@
+using PRINORA.Channel.Contract.DataContract;
 using System.Collections.Generic;
 
 using Tortevik.SqlServerMeta;

@@ -1,3 +1,4 @@
+using Net.Tortevik.BackupCore.XSerialization;
 using System;
 using Net.Tortevik.DorneDex.Log.ClientContent;
 using System.Runtime.Serialization;

@@ -1,3 +1,4 @@
+using Net.Tortevik.BackupCore.XSerialization;
 using System;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;

@@ -1,3 +1,5 @@
+using PRINORA.Channel.Contract.DataContract;
+using Net.Tortevik.BackupCore.XSerialization;
 using System;
 using System.Collections.Generic;
 using Net.Tortevik.DorneDex.Tools;
@@ -368,6 +370,12 @@ namespace DorneDex.App.Context.Model.Connection
     /// The SSH checks come from the shared ISSHTunnelSettings helpers, so all tunnel-capable
     /// connections use the same rules.
     /// </summary>
+    [XmlNotSerialized]
+    public EnumModel<AuthenticationMethod>[] AllSSHAuthenticationMethods =>
+      _allSSHAuthenticationMethods ?? (_allSSHAuthenticationMethods = System.Linq.Enumerable.ToArray(EnumModel<AuthenticationMethod>.EnumerateModels()));
+
+    private EnumModel<AuthenticationMethod>[] _allSSHAuthenticationMethods;
+
     [XmlNotSerialized] public bool IsSSHValid => SSHTunnelSettingsExt.EvaluateIsSSHValid(this);
 
     protected override string DoGetError(string propertyName)

@@ -468,6 +468,11 @@ namespace DorneDex.App.Context.Model.Connection
                 || DefaultDatabaseName != "postgres"
                 || UseSSH;
         }
+        public EnumModel<AuthenticationMethod>[] AllSSHAuthenticationMethods =>
+            _allSSHAuthenticationMethods ?? (_allSSHAuthenticationMethods = EnumModel<AuthenticationMethod>.EnumerateModels().ToArray());
+
+        private EnumModel<AuthenticationMethod>[] _allSSHAuthenticationMethods;
+
         public bool IsSSHValid => this.EvaluateIsSSHValid();
         protected override string DoGetError(string propertyName)
         {

@@ -1,3 +1,4 @@
+using Net.Tortevik.BackupCore.XSerialization;
 using System.Collections.Generic;
 using Net.Tortevik.DorneDex.Tools;
 using System.Runtime.Serialization;

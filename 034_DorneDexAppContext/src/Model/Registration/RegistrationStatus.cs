@@ -58,6 +58,24 @@ namespace DorneDex.App.Context.Model.Registration
     /// <summary>
     /// Invalid password for the account.
     /// </summary>
-    InvalidPassword
+    InvalidPassword,
+
+    /// <summary>
+    /// The web service is under maintenance.
+    /// </summary>
+    ServerMaintenance,
+
+    /// <summary>
+    /// Registered; the machine name or licence is being edited, or the app closes.
+    /// </summary>
+    EditMachineOrLicenseOrClose,
+
+    Inactive,
+
+    Removed,
+
+    StandBy,
+
+    Suspended
   }
 }

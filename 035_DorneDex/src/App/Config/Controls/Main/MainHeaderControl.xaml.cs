@@ -7,7 +7,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Net.Tortevik.DorneDex.Provider.Context;
 using DorneDex.App.Config.Forms;
-using DorneDex.App.Config.Forms.Settings;
 using DorneDex.App.Config.Resources;
 using DorneDex.App.Context.Controller;
 using DorneDex.App.Context.Model.App;
