@@ -48,6 +48,24 @@ namespace PRINORA.Channel.Contract.DataContract
         [DataMember]
         public uint SshMappedPort { get; set; }
 
+        [DataMember]
+        public PRINORA.Channel.Contract.DataContract.Network.AuthenticationMethod SshAuthenticationMethod { get; set; }
+
+        [DataMember]
+        public string SshPrivateKey { get; set; }
+
+        /// <summary>
+        /// Seconds a command may take.
+        /// </summary>
+        [DataMember]
+        public int Timeout { get; set; }
+
+        /// <summary>
+        /// Folder of the client programs (mysqldump); empty: found on the machine.
+        /// </summary>
+        [DataMember]
+        public string PathToBinFolder { get; set; }
+
     }
 
 }

@@ -87,5 +87,24 @@ namespace Net.Tortevik.DorneDex.Defs.Service
 
 		[OperationContract]
 		void SaveAppSettings(AppSettingsInfo appSettings);
+
+		/// <summary>
+		/// Stores what a registration brought (the agent's identity and profile); with
+		/// <paramref name="encryptionChanged"/> the encryption password stored for the old identity goes.
+		/// </summary>
+		[OperationContract]
+		void WriteAgentInfo(AgentInfo agentInfo, bool encryptionChanged = false);
+
+		/// <summary>
+		/// Deletes the files of the advanced log (App Config's settings window).
+		/// </summary>
+		[OperationContract]
+		void DeleteAdvancedLogFiles();
+
+		/// <summary>
+		/// Sends the files of the advanced log to the product's developers (App Config's settings window).
+		/// </summary>
+		[OperationContract]
+		void SendAdvancedLogFilesToDevs();
 	}
 }

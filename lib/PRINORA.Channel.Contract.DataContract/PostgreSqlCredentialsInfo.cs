@@ -60,5 +60,8 @@ namespace PRINORA.Channel.Contract.DataContract
 
 		[DataMember]
 		public string SshPrivateKey { get; set; }
+
+		[DataMember]
+		public PRINORA.Channel.Contract.DataContract.Network.AuthenticationMethod SshAuthenticationMethod { get; set; }
 	}
 }

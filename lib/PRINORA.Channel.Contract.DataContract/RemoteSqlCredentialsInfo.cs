@@ -16,6 +16,14 @@ namespace PRINORA.Channel.Contract.DataContract
 			ServerType = ServerType.RemoteSqlServer;
 		}
 
+		/// <summary>
+		/// The user name with its domain (LocalSqlCredentialsInfo.CombineUserName).
+		/// </summary>
+		public string GetFullUserName()
+		{
+			return LocalSqlCredentialsInfo.CombineUserName(Domain, UserName);
+		}
+
 		[DataMember]
 		public string ServerName { get; set; }
 

@@ -36,6 +36,9 @@ namespace Tests.Defs
 			public AppSettingsGroupInfo GetAppSettings(AppSettingsGroup group) => new AppSecuritySettingsInfo { AllowRunningDBMSScripts = true };
 			public AppSettingsInfo LoadAppSettings() => null;
 			public void SaveAppSettings(AppSettingsInfo appSettings) { }
+			public void WriteAgentInfo(Net.Tortevik.DorneDex.Defs.Model.AgentInfo agentInfo, bool encryptionChanged) { }
+			public void DeleteAdvancedLogFiles() { }
+			public void SendAdvancedLogFilesToDevs() { }
 		}
 
 		[Fact]

@@ -42,6 +42,11 @@ namespace Net.Tortevik.DorneDex.Defs.Common
 		[EnumMember]
 		PasswordNeeded = 2,
 		[EnumMember]
-		InvalidPassword = 3
+		InvalidPassword = 3,
+		/// <summary>
+		/// The web service is under maintenance (App Config waits and says so).
+		/// </summary>
+		[EnumMember]
+		ServerMaintenance = 4
 	}
 }

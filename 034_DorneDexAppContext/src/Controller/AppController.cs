@@ -74,7 +74,7 @@ namespace DorneDex.App.Context.Controller
 								.UsingAsync<IAccountContent, ResponseInfo<AgentInfo>>(x => x.Get(aid.AgentKey, app.AppPassword?.ToPlainString()), ct);
 							switch (r.Code)
 							{
-								case ResponseCode.PasswordWrong:
+								case ResponseCode.InvalidPassword:
 									app.Machine.RegistrationStatus = RegistrationStatus.InvalidPassword;
 									break;
 

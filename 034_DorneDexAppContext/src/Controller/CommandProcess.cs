@@ -41,7 +41,7 @@ namespace DorneDex.App.Context.Controller
 		{
 			get
 			{
-				return ProcessType.Backup;
+				return ProcessType.ConfigProcess;
 			}
 			set
 			{
@@ -53,7 +53,7 @@ namespace DorneDex.App.Context.Controller
 		{
 			get
 			{
-				return ProcessAction.Create;
+				return ProcessAction.Configuration;
 			}
 			set
 			{

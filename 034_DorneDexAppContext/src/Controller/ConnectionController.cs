@@ -189,7 +189,7 @@ namespace DorneDex.App.Context.Controller
                 {
                     // A failed response becomes an exception so the caller cannot mistake it for a
                     // saved id.
-                    throw new InvalidOperationException(response.Error.Message);
+                    throw new InvalidOperationException(response.Message);
                 }
             }
             catch (Exception ex)
@@ -286,7 +286,7 @@ namespace DorneDex.App.Context.Controller
 					ct);
 				// A service failure returns its message instead of throwing, so the caller shows
 				// either result the same way.
-				ret = response.IsSuccess ? response.Value : response.Error.Message;
+				ret = response.IsSuccess ? response.Value : response.Message;
 			}
 			catch (Exception ex)
 			{
@@ -334,7 +334,7 @@ namespace DorneDex.App.Context.Controller
             }
 			else
 			{
-				throw new InvalidOperationException(response.Error.Message);
+				throw new InvalidOperationException(response.Message);
 			}
 
 			return ret;
@@ -361,7 +361,7 @@ namespace DorneDex.App.Context.Controller
         {
             // A SQL Compact item named "." is shown with the default resource name; surrounding
             // spaces are ignored.
-            return connectionItem.ServerType.Value == ServerType.SqlCompact
+            return connectionItem.ServerType.Value == ServerType.LocalSqlServer
                 && ".".Equals(connectionItem.Name?.Trim())
                     ? Resource.SqlConnectionDefaultName
                     : connectionItem.Name;

@@ -90,7 +90,7 @@ namespace DorneDex.App.Context.Controller
 
         await LocalChannels
           .CreateConfigurationServiceFactory()
-          .UsingAsync(x => x.SaveAgentIdentificator(id), ct);
+          .UsingAsync(x => x.WriteAgentIdentificator(id, true, true, false), ct);
         // The model takes the new name only after both service calls have succeeded.
         machine.MachineName = machineName;
       }

@@ -12,6 +12,12 @@ namespace DorneDex.App.Context.Model.Common
 	{
 		private readonly Func<object, CancellationToken, Task> _execute;
 		private CancellationTokenSource _cts;
+		private Task _currentTask = Task.CompletedTask;
+
+		/// <summary>
+		/// The task of the last execution (ended when none runs).
+		/// </summary>
+		public Task CurrentTask => Volatile.Read(ref _currentTask);
 
 		public AsyncRelayCommand(Func<object, CancellationToken, Task> execute, Func<object, bool> canExecute = null, string groupName = null)
 			: base(canExecute, groupName)
@@ -36,7 +42,7 @@ namespace DorneDex.App.Context.Model.Common
 		{
 			var cts = new CancellationTokenSource();
 			Interlocked.Exchange(ref _cts, cts)?.Dispose();
-			return Task.Run(async () =>
+			var task = Task.Run(async () =>
 			{
 				try
 				{
@@ -48,6 +54,8 @@ namespace DorneDex.App.Context.Model.Common
 					cts.Dispose();
 				}
 			});
+			Volatile.Write(ref _currentTask, task);
+			return task;
 		}
 
 		public void Cancel()

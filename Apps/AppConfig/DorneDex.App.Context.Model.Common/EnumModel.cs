@@ -29,12 +29,27 @@ namespace DorneDex.App.Context.Model.Common
 
 		public string Text => GetText(Value);
 
+		public string DisplayText => Text;
+
+		/// <summary>
+		/// The short display text: the text up to its first " (" (e.g. "SQL Server" of "SQL Server (local)").
+		/// </summary>
+		public string DisplayShortText
+		{
+			get
+			{
+				var text = Text;
+				var i = text.IndexOf(" (", StringComparison.Ordinal);
+				return i > 0 ? text.Substring(0, i) : text;
+			}
+		}
+
 		/// <summary>
 		/// One model for each member of the enum, in the order of their values.
 		/// </summary>
 		public static IEnumerable<EnumModel<T>> EnumerateModels()
 		{
-			return Enum.GetValues(typeof(T)).Cast<T>().Select(x => new EnumModel<T>(x));
+			return Enum.GetValues(typeof(T)).Cast<T>().Distinct().Select(x => new EnumModel<T>(x));
 		}
 
 		public static string GetText(T value)

@@ -16,7 +16,7 @@ namespace DorneDex.App.Context.Model.Common
 
 		public EnumSelectItemsModel()
 		{
-			_items = Enum.GetValues(typeof(T)).Cast<T>().Select(x => new EnumSelectModel<T>(x)).ToArray();
+			_items = Enum.GetValues(typeof(T)).Cast<T>().Distinct().Select(x => new EnumSelectModel<T>(x)).ToArray();
 			foreach (var item in _items)
 				item.PropertyChanged += (s, e) => ItemPropertyChanged?.Invoke(s, e);
 		}

@@ -197,6 +197,39 @@ namespace Tortevik.Net.DorneDex.Service.Data
         }
 
         /// <summary>
+        /// Stores what a registration brought: the identity (the old encryption password goes
+        /// when the encryption changed) and the profile.
+        /// </summary>
+        public void WriteAgentInfo(Net.Tortevik.DorneDex.Defs.Model.AgentInfo agentInfo, bool encryptionChanged = false)
+        {
+            if (agentInfo == null) throw new ArgumentNullException(nameof(agentInfo));
+            WriteAgentIdentificator(agentInfo.Identificator, true, true, encryptionChanged);
+            if (agentInfo.Profile != null)
+                WriteAgentProfile(agentInfo.Profile, true);
+        }
+
+        /// <summary>
+        /// Deletes the files of the advanced log (its folder stays).
+        /// </summary>
+        public void DeleteAdvancedLogFiles()
+        {
+            var folder = LoadAppSettings()?.AppLogSettings?.PathToLogFolder;
+            if (string.IsNullOrEmpty(folder) || !System.IO.Directory.Exists(folder))
+                return;
+            foreach (var file in System.IO.Directory.GetFiles(folder))
+                System.IO.File.Delete(file);
+        }
+
+        /// <summary>
+        /// The developers' receiving end is the product's web service, which has no operation for
+        /// log files among the contracts here: the request is refused with that reason.
+        /// </summary>
+        public void SendAdvancedLogFilesToDevs()
+        {
+            throw new NotSupportedException("Sending the advanced log to the developers: the web service has no operation for it here.");
+        }
+
+        /// <summary>
         /// The network settings of the "Client" node ("ConnectionSettings"), or the defaults.
         /// </summary>
         public ConnectionSettings ConnectionSettings

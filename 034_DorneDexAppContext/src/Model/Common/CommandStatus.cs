@@ -28,6 +28,14 @@ namespace DorneDex.App.Context.Model.Common
     /// <summary>
     /// Cancelled.
     /// </summary>
-    Cancelled
+    Cancelled,
+
+    // Names the windows use for the states above.
+    None = Created,
+    InProgress = Running,
+    Succeeded = Success,
+    UpdateCompleted = Success,
+    Error = Failed,
+    Canceled = Cancelled
   }
 }

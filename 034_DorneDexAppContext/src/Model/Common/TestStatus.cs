@@ -23,6 +23,17 @@ namespace DorneDex.App.Context.Model.Common
     /// <summary>
     /// Failed.
     /// </summary>
-    Failed
+    Failed,
+
+    /// <summary>
+    /// The test passed with a warning.
+    /// </summary>
+    Warning,
+
+    // Names the windows and models use for the states above.
+    None = Created,
+    Unknown = Created,
+    Testing = Running,
+    Successful = Success
   }
 }

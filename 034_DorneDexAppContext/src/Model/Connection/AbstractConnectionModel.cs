@@ -11,6 +11,10 @@ namespace DorneDex.App.Context.Model.Connection
     /// </summary>
     public abstract class AbstractConnectionModel : ConnectionItemModel
     {
+        protected AbstractConnectionModel(ServerType serverType) : this(serverType, null, null, 0)
+        {
+        }
+
         protected AbstractConnectionModel(ServerType serverType, ConnectionId id, string name, int version) : base(serverType, id, name, version)
         {
         }

@@ -14,7 +14,7 @@ namespace DorneDex.App.Context.Model.Connection
     /// </summary>
     public class AmazonRdsSqlServerConnectionModel : AbstractConnectionModel
     {
-        public AmazonRdsSqlServerConnectionModel(ConnectionId id, string name, int version) : base(ServerType.AmazonRdsSqlServer, id, name, version)
+        public AmazonRdsSqlServerConnectionModel(ConnectionId id, string name, int version) : base(global::Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer, id, name, version)
         {
         }
 
@@ -25,7 +25,7 @@ namespace DorneDex.App.Context.Model.Connection
         {
         }
 
-        public AmazonRdsSqlServerConnectionModel(AmazonRdsSqlCredentialsInfo info) : base(ServerType.AmazonRdsSqlServer, info)
+        public AmazonRdsSqlServerConnectionModel(AmazonRdsSqlCredentialsInfo info) : base(global::Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer, info)
         {
             _serverName = info.ServerName;
             _userName = info.UserName;

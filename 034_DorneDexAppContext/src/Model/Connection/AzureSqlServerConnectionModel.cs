@@ -29,17 +29,17 @@ namespace DorneDex.App.Context.Model.Connection
 
         #region Public Constructors
 
-        public AzureSqlServerConnectionModel(ConnectionId id, string name, int version) : base(ServerType.AzureSqlServer, id, name, version)
+        public AzureSqlServerConnectionModel(ConnectionId id, string name, int version) : base(global::Tortevik.SqlServerMeta.ServerType.AzureSqlServer, id, name, version)
         {
 
         }
 
-        public AzureSqlServerConnectionModel() : base(ServerType.AzureSqlServer)
+        public AzureSqlServerConnectionModel() : base(global::Tortevik.SqlServerMeta.ServerType.AzureSqlServer)
         {
 
         }
 
-        public AzureSqlServerConnectionModel(AzureSqlCredentialsInfo info) : base(ServerType.AzureSqlServer, info)
+        public AzureSqlServerConnectionModel(AzureSqlCredentialsInfo info) : base(global::Tortevik.SqlServerMeta.ServerType.AzureSqlServer, info)
         {
             _serverName = info.ServerName;
             _userName = info.UserName;

@@ -31,16 +31,16 @@ namespace DorneDex.App.Context.Model.Connection
                 case ServerType.AzureSqlServer:
                     return CreateAzureSqlServerConnection();
 
-                case ServerType.NetworkSqlServer:
+                case ServerType.RemoteSqlServer:
                     return CreateNetworkSqlServerConnection();
 
-                case ServerType.NetworkMySqlServer:
+                case ServerType.MySqlServer:
                     return CreateNetworkMySqlServerConnection();
 
-                case ServerType.PhpMyAdminMySqlServer:
+                case ServerType.PhpMyAdminServer:
                     return CreatePhpMyAdminMySqlServerConnection();
 
-                case ServerType.NetworkPostgreSqlServer:
+                case ServerType.PostgreSql:
                     return CreateNetworkPostgreSqlServerConnection();
 
                 case ServerType.AmazonRdsSqlServer:

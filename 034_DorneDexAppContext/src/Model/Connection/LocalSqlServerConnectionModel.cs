@@ -27,14 +27,14 @@ namespace DorneDex.App.Context.Model.Connection
     /// New connections default to integrated security. Encrypt and TrustServerCertificate are still
     /// false, so advanced settings start hidden.
     /// </summary>
-    public LocalSqlServerConnectionModel() : base(ServerType.LocalSqlServer, null, null, 0)
+    public LocalSqlServerConnectionModel() : base(global::Tortevik.SqlServerMeta.ServerType.LocalSqlServer, null, null, 0)
     {
       _isIntegratedSecurity = true;
       _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
     }
 
     public LocalSqlServerConnectionModel(ConnectionId id, string name, int version) :
-      base(ServerType.LocalSqlServer, id, name, version)
+      base(global::Tortevik.SqlServerMeta.ServerType.LocalSqlServer, id, name, version)
     {
       _isIntegratedSecurity = true;
       _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
@@ -44,7 +44,7 @@ namespace DorneDex.App.Context.Model.Connection
     /// Advanced settings open automatically when the saved connection uses Encrypt or
     /// TrustServerCertificate.
     /// </summary>
-    public LocalSqlServerConnectionModel(LocalSqlCredentialsInfo info) : base(ServerType.LocalSqlServer, info)
+    public LocalSqlServerConnectionModel(LocalSqlCredentialsInfo info) : base(global::Tortevik.SqlServerMeta.ServerType.LocalSqlServer, info)
     {
       _encrypt = info.Encypt;
       _isIntegratedSecurity = info.IsIntegratedSecurity;

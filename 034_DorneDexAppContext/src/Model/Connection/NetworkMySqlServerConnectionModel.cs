@@ -48,29 +48,29 @@ namespace DorneDex.App.Context.Model.Connection
     private string _pathToBinFolder;
     private bool _isAdvancedSettingsVisible;
 
-    public NetworkMySqlServerConnectionModel() : base(ServerType.NetworkMySqlServer, null, null, 0)
+    public NetworkMySqlServerConnectionModel() : base(global::Tortevik.SqlServerMeta.ServerType.MySqlServer, null, null, 0)
     {
       _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
     }
 
     public NetworkMySqlServerConnectionModel(ConnectionId id, string name, int version) :
-      base(ServerType.NetworkMySqlServer, id, name, version)
+      base(global::Tortevik.SqlServerMeta.ServerType.MySqlServer, id, name, version)
     {
       _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
     }
 
-    public NetworkMySqlServerConnectionModel(LocalMySqlCredentialsInfo info) : base(ServerType.NetworkMySqlServer, info)
+    public NetworkMySqlServerConnectionModel(LocalMySqlCredentialsInfo info) : base(global::Tortevik.SqlServerMeta.ServerType.MySqlServer, info)
     {
       _hostName = info.HostName;
-      _mySqlPort = info.MySqlPort;
+      _mySqlPort = (ushort)info.MySqlPort;
       _userName = info.UserName;
       _password = info.Password.ToSecureString();
       _timeout = info.Timeout;
 
       _useSSH = info.UseSsh;
       _sshHostName = info.SshHostName;
-      _sshPort = info.SshPort;
-      _sshMappedPort = info.SshMappedPort;
+      _sshPort = (ushort)info.SshPort;
+      _sshMappedPort = (ushort)info.SshMappedPort;
       _sshUserName = info.SshUserName;
       // The authentication method is converted from the contract enum into the app's EnumModel
       // form.

@@ -58,19 +58,19 @@ namespace DorneDex.App.Context.Model.Connection
         private bool _isAdvancedSettingsVisible;
         private volatile RelayCommand _setDefaultDatabaseNameCommand;
         public NetworkPostgreSqlServerConnectionModel(ConnectionId id, string name, int version)
-            : base(Tortevik.SqlServerMeta.ServerType.PostgreSQL, id, name, version)
+            : base(Tortevik.SqlServerMeta.ServerType.PostgreSql, id, name, version)
         {            
             // Evaluated once here, so with no stored info every default applies and advanced
             // settings start hidden.
             _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
         }
         public NetworkPostgreSqlServerConnectionModel()
-            : base(Tortevik.SqlServerMeta.ServerType.PostgreSQL)
+            : base(Tortevik.SqlServerMeta.ServerType.PostgreSql)
         {
             _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
         }
         public NetworkPostgreSqlServerConnectionModel(PostgreSqlCredentialsInfo info)
-            : base(Tortevik.SqlServerMeta.ServerType.PostgreSQL, info)
+            : base(Tortevik.SqlServerMeta.ServerType.PostgreSql, info)
         {
             _serverName = info.ServerName;
             _port = info.Port;

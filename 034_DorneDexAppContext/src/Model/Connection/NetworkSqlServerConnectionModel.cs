@@ -32,13 +32,13 @@ namespace DorneDex.App.Context.Model.Connection
     private bool _isAdvancedSettingsVisible;
     private volatile RelayCommand _setMyWindowsAccountCommand;
 
-    public NetworkSqlServerConnectionModel() : base(ServerType.NetworkSqlServer, null, null, 0)
+    public NetworkSqlServerConnectionModel() : base(global::Tortevik.SqlServerMeta.ServerType.RemoteSqlServer, null, null, 0)
     {
       _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
     }
 
     public NetworkSqlServerConnectionModel(ConnectionId id, string name, int version) :
-      base(ServerType.NetworkSqlServer, id, name, version)
+      base(global::Tortevik.SqlServerMeta.ServerType.RemoteSqlServer, id, name, version)
     {
       _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
     }
@@ -47,7 +47,7 @@ namespace DorneDex.App.Context.Model.Connection
     /// This loads every field from the saved info, including the password as a SecureString.
     /// Visibility is computed last so it sees the loaded values.
     /// </summary>
-    public NetworkSqlServerConnectionModel(RemoteSqlCredentialsInfo info) : base(ServerType.NetworkSqlServer, info)
+    public NetworkSqlServerConnectionModel(RemoteSqlCredentialsInfo info) : base(global::Tortevik.SqlServerMeta.ServerType.RemoteSqlServer, info)
     {
       _serverName = info.ServerName;
       _encrypt = info.Encypt;

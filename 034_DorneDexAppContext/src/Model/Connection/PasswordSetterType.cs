@@ -15,6 +15,11 @@ namespace DorneDex.App.Context.Model.Connection
     /// <summary>
     /// File.
     /// </summary>
-    File
+    File,
+
+    /// <summary>
+    /// The password goes to the client in a password file (the name the model uses).
+    /// </summary>
+    PassFile = File
   }
 }

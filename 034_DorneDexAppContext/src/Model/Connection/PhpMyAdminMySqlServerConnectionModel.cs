@@ -23,7 +23,7 @@ namespace DorneDex.App.Context.Model.Connection
         /// Used for a known connection id; host, user and password stay null until set.
         /// </summary>
         public PhpMyAdminMySqlServerConnectionModel(ConnectionId id, string name, string mySqlInstanceName, int version)
-            : base(Tortevik.SqlServerMeta.ServerType.PhpMyAdmin, id, name, version)
+            : base(Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer, id, name, version)
         {
             _mySqlInstanceName = mySqlInstanceName;
             // Recomputed only at construction, so later changes to MySqlInstanceName do not expand
@@ -31,7 +31,7 @@ namespace DorneDex.App.Context.Model.Connection
             _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
         }
         public PhpMyAdminMySqlServerConnectionModel()
-        : base(Tortevik.SqlServerMeta.ServerType.PhpMyAdmin)
+        : base(Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer)
         {
             // A brand-new connection starts with the URL scheme prefilled, so the user only types
             // the rest of the address.
@@ -39,7 +39,7 @@ namespace DorneDex.App.Context.Model.Connection
             _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
         }
         public PhpMyAdminMySqlServerConnectionModel(PhpMyAdminCredentialsInfo info)
-            : base(Tortevik.SqlServerMeta.ServerType.PhpMyAdmin, info)
+            : base(Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer, info)
         {
             _hostName = info.HostName;
             _userName = info.UserName;

@@ -35,7 +35,7 @@ namespace DorneDex.App.Context.Model.Connection
                     {
                         if(_serverType is null)
                         {
-                            _serverType = Tortevik.SqlServerMeta.ServerType.None;
+                            _serverType = Tortevik.SqlServerMeta.ServerType.Undefined;
                         }
                     }
                 }
@@ -60,6 +60,11 @@ namespace DorneDex.App.Context.Model.Connection
         /// Read-only once built; the list order comes from these values.
         /// </summary>
         public ushort Index { get; }
+
+        /// <summary>
+        /// The Undefined entry is not offered in the list of server types.
+        /// </summary>
+        public bool IsVisible => ServerType.Value != Tortevik.SqlServerMeta.ServerType.Undefined;
         public EnumModel<ServerTypeWeight> ServerTypeWeight
         {
             get
@@ -94,17 +99,17 @@ namespace DorneDex.App.Context.Model.Connection
         {
             if (withDefault)
             {
-                yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.None, 0, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
+                yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.Undefined, 0, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
             }
             // Only MSSQL, MySQL and PostgreSQL are marked WeightfulRecommended; the rest,
             // including the None entry, are Weightless.
-            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.MSSQL, 1, DorneDex.App.Context.Model.Connection.ServerTypeWeight.WeightfulRecommended);
-            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.MySQL, 2, DorneDex.App.Context.Model.Connection.ServerTypeWeight.WeightfulRecommended);
-            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.PostgreSQL, 3, DorneDex.App.Context.Model.Connection.ServerTypeWeight.WeightfulRecommended);
-            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.MongoDB, 4, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
-            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.RSDB, 5, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
-            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.FileSQL, 6, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
-            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.PhpMyAdmin, 7, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
+            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.LocalSqlServer, 1, DorneDex.App.Context.Model.Connection.ServerTypeWeight.WeightfulRecommended);
+            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.MySqlServer, 2, DorneDex.App.Context.Model.Connection.ServerTypeWeight.WeightfulRecommended);
+            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.PostgreSql, 3, DorneDex.App.Context.Model.Connection.ServerTypeWeight.WeightfulRecommended);
+            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.RemoteSqlServer, 4, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
+            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.AzureSqlServer, 5, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
+            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer, 6, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
+            yield return new ServerTypeModel(Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer, 7, DorneDex.App.Context.Model.Connection.ServerTypeWeight.Weightless);
         }
     }
 }

@@ -13,6 +13,16 @@ namespace DorneDex.App.Context.Model.Connection
     /// <summary>
     /// Server weight.
     /// </summary>
-    Heavy
+    Heavy,
+
+    /// <summary>
+    /// Not recommended in the list of server types.
+    /// </summary>
+    Weightless,
+
+    /// <summary>
+    /// Recommended in the list of server types.
+    /// </summary>
+    WeightfulRecommended
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using Net.Tortevik.DorneDex.Defs.Model;
 using System.Linq;
 using DorneDex.App.Context.Model.Common;
 

@@ -164,10 +164,10 @@ namespace DorneDex.App.Context.Model.Connection.Ext
         {
             switch (serverType)
             {
-                case ServerType.MySQL:
+                case ServerType.MySqlServer:
                     return MyInstallationsRegisrtyPath;
                 
-                case ServerType.Npgsql:
+                case ServerType.PostgreSql:
                     return PgInstallationsRegisrtyPath;
                 
                 default:
@@ -180,10 +180,10 @@ namespace DorneDex.App.Context.Model.Connection.Ext
         {
             switch (serverType)
             {
-                case ServerType.MySQL:
+                case ServerType.MySqlServer:
                     return MyInstallationRegistryKeyStart;
                 
-                case ServerType.Npgsql:
+                case ServerType.PostgreSql:
                     return PgInstallationRegistryKeyStart;
                 
                 default:
@@ -196,10 +196,10 @@ namespace DorneDex.App.Context.Model.Connection.Ext
         {
             switch (serverType)
             {
-                case ServerType.MySQL:
+                case ServerType.MySqlServer:
                     return MyVersionRegistryValue;
                 
-                case ServerType.Npgsql:
+                case ServerType.PostgreSql:
                     return PgVersionRegistryValue;
                 
                 default:
@@ -212,10 +212,10 @@ namespace DorneDex.App.Context.Model.Connection.Ext
         {
             switch (serverType)
             {
-                case ServerType.MySQL:
+                case ServerType.MySqlServer:
                     return MyBaseDirectoryRegistryValue;
                 
-                case ServerType.Npgsql:
+                case ServerType.PostgreSql:
                     return PgBaseDirectoryRegistryValue;
                 
                 default:

@@ -132,7 +132,7 @@ namespace DorneDex.App.Config.Forms.Connections
                                         comboBox.Dispatcher.InvokeAsync(new Action(
                                             () =>
                                             {
-                                                if (connectionEdit.ServerType.ServerType == ServerType.None)
+                                                if (connectionEdit.ServerType.ServerType == ServerType.Undefined)
                                                 {
                                                     comboBox.IsDropDownOpen = true;
                                                     comboBox.Focus();
