@@ -79,6 +79,17 @@ namespace Net.Tortevik.DorneDex.Provider.Business
 
 		public abstract string EventLogSource { get; }
 
+		/// <summary>
+		/// The installer's mutex: "Global\" and the application's name and "Installer".
+		/// </summary>
+		public virtual string AppInstallerMutexName
+		{
+			get
+			{
+				return "Global\\" + AppName + "Installer";
+			}
+		}
+
 		protected EnvironmentInfoBase(IProductProvider productProvider)
 		{
 			this.ProductProvider = productProvider;

@@ -33,6 +33,11 @@ namespace Net.Tortevik.DorneDex.Provider.Business
 		string EventLogSource { get; }
 
 		/// <summary>
+		/// Name of the mutex the product's installer holds while it runs.
+		/// </summary>
+		string AppInstallerMutexName { get; }
+
+		/// <summary>
 		/// Returns a folder under common application data derived from producer and product names.
 		/// </summary>
 		string GetSettingsPath();

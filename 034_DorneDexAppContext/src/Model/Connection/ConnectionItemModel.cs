@@ -206,5 +206,14 @@ namespace DorneDex.App.Context.Model.Connection
         return _openCreateJobUriCommand;
       }
     }
+
+    /// <summary>
+    /// The job page needs the connection's global id and a registered machine.
+    /// </summary>
+    private static bool CanExecuteOpenCreateJobUri(object parameter)
+    {
+      return parameter is ConnectionItemModel item && item.Id?.GlobalId != null
+        && AppModel.Instance.Machine.RegistrationStatus == DorneDex.App.Context.Model.Registration.RegistrationStatus.Registered;
+    }
   }
 }

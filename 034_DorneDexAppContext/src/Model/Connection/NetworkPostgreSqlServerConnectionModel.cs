@@ -77,8 +77,8 @@ namespace DorneDex.App.Context.Model.Connection
             _userName = info.UserName;
             _password = info.Password.ToSecureString();
             _defaultDatabaseName = info.DefaultDatabaseName;
-            _sslMode = info.SslMode;
-            _passwordSetterType = info.PasswordSetterType;
+            _sslMode = (SslMode)info.SslMode;
+            _passwordSetterType = (PasswordSetterType)info.PasswordSetterType;
             _pathToBinFolder = info.PathToBinFolder;
             _useSSH = info.UseSsh;
             _sshHostName = info.SshHostName;

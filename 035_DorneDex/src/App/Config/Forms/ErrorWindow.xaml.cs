@@ -20,7 +20,7 @@ namespace DorneDex.App.Config.Forms
             InitializeComponent();
         }
 
-        public static void ShowError(Exception error, Window owner)
+        public static void ShowError(Exception error, Window owner = null)
         {
             var log = Log;
             log.Debug(error, "{0}. Begin.", nameof(ShowError));

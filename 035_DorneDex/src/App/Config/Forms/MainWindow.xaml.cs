@@ -51,7 +51,7 @@ namespace DorneDex.App.Config.Forms {
             // The prompt is shown only when the close status is Active or DataContext is not an
             // AppModel, and only when the product defines a connected-close message. Otherwise the
             // window closes silently.
-            if ((DataContext is AppModel context ? context.CloseStatus.Value : RegistrationCloseStatus.Active) == RegistrationCloseStatus.Active && !string.IsNullOrEmpty(ProductProvider.ProductMessages.ConnectedCloseMessage)) {
+            if ((DataContext is AppModel context ? context.CloseStatus.Value : AppCloseStatus.None) == AppCloseStatus.None && !string.IsNullOrEmpty(ProductProvider.ProductMessages.ConnectedCloseMessage)) {
                 Settings config = Settings.Default;
                 // If the MainWindowCloseRequest setting cannot be read, it defaults to true, so
                 // the user is asked.

@@ -49,7 +49,7 @@ namespace DorneDex.App.Config.Controls.Main
 
         private void AppSettingsEditCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = this.DataContext is AppModel app && !NonSwitchableStatuses.Contains(app.Machine.RegistrationStatus);
+            e.CanExecute = this.DataContext is AppModel app && !NonSwitchableStatuses.Contains(app.Machine.RegistrationStatus.Value);
         }
 
         private void AppSettingsEditCommand_Executed(object sender, ExecutedRoutedEventArgs e)

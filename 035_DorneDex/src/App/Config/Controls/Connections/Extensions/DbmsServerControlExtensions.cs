@@ -9,7 +9,7 @@ namespace DorneDex.App.Config.Controls.Connections.Extensions
 {
     public static class DbmsServerControlExtensions
     {
-        public static bool SelectDbmsBinFolder(DependencyObject currentControl, EnumModel<Tortevik.SqlServerMeta.ServerType> serverType, ref string path)
+        public static bool SelectDbmsBinFolder(this DependencyObject currentControl, EnumModel<Tortevik.SqlServerMeta.ServerType> serverType, ref string path)
         {
             string description = string.Format(Resource.Ui_PathToDBMSBinFolderTitle1, serverType.DisplayShortText);
             var dialog = new FolderBrowserDialog
