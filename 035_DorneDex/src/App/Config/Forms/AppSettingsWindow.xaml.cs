@@ -84,6 +84,8 @@ namespace DorneDex.App.Config.Forms
         private void SetDataContext(AppSettingsModel appSettings)
         {
             appSettings.IsVisible = true;
+            // The pages start from the service's settings.
+            appSettings.LoadCommand.Execute(null);
             appSettings.SaveCommand.BeforeExecute += SaveCommand_BeforeExecute;
             appSettings.SaveCommand.AfterExecute += SaveCommand_AfterExecute;
             // Restores the group last stored by Window_Closed.
