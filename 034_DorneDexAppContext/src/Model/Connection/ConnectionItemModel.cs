@@ -1,3 +1,4 @@
+using Net.Tortevik.BackupCore.XSerialization;
 using System;
 using Net.Tortevik.DorneDex.Log.ClientContent;
 using System.Runtime.Serialization;
@@ -204,6 +205,15 @@ namespace DorneDex.App.Context.Model.Connection
 
         return _openCreateJobUriCommand;
       }
+    }
+
+    /// <summary>
+    /// The job page needs the connection's global id and a registered machine.
+    /// </summary>
+    private static bool CanExecuteOpenCreateJobUri(object parameter)
+    {
+      return parameter is ConnectionItemModel item && item.Id?.GlobalId != null
+        && AppModel.Instance.Machine.RegistrationStatus == DorneDex.App.Context.Model.Registration.RegistrationStatus.Registered;
     }
   }
 }
