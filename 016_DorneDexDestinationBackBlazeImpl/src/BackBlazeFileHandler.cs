@@ -12,11 +12,11 @@ using Net.Tortevik.Client.BackBlaze;
 using Net.Tortevik.Client.BackBlaze.Business;
 using Net.Tortevik.Client.BackBlaze.Business.Interaction;
 using Net.Tortevik.Client.BackBlaze.Business.Model;
-using Net.Tortevik.Client.Common.Model;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Destination.Core.Upload;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Task;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
 using NLog;
 
 namespace DorneDex.Destination.BackBlaze.Impl
