@@ -1,4 +1,5 @@
 using System;
+using Net.Tortevik.DorneDex.Destination.Annotations;
 // ReSharper disable MemberCanBeProtected.Global
 // ReSharper disable UnusedMember.Global
 // ReSharper disable UnusedTypeParameter

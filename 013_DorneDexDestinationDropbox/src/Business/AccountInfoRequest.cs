@@ -4,7 +4,6 @@ using System.Reflection;
 using NLog;
 using RestSharp;
 using DorneDex.Destination.Dropbox.Impl;
-using DorneDex.Log;
 
 namespace DorneDex.Destination.Dropbox.Business
 {

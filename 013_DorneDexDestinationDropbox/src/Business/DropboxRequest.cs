@@ -5,7 +5,6 @@ using NLog;
 using RestSharp;
 using RestSharp.Deserializers;
 using DorneDex.Destination.Dropbox.Impl;
-using DorneDex.Log;
 using FenbeVex.NetFx.Serialization;
 
 namespace DorneDex.Destination.Dropbox.Business

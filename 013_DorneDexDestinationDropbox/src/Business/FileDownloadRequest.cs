@@ -7,7 +7,6 @@ using NLog;
 using RestSharp;
 using Net.Tortevik.DorneDex.Destination.Core;
 using DorneDex.Destination.Dropbox.Impl;
-using DorneDex.Log;
 
 namespace DorneDex.Destination.Dropbox.Business
 {

@@ -1,0 +1,67 @@
+using System;
+using System.Xml.Serialization;
+using Net.Tortevik.BackupCore.XSerialization;
+using Net.Tortevik.Client.Common.Auth;
+
+namespace DorneDex.Destination.Dropbox.Impl
+{
+	/// <summary>
+	/// The Dropbox account's OAuth token as the destination's access info stores it (the access and
+	/// refresh tokens encrypted): the account's uid and the token secret of the older API are kept
+	/// beside it.
+	/// </summary>
+	public class DropboxTokenInfo : ITokenInfo, ICloneable
+	{
+		public DropboxTokenInfo()
+		{
+			CreatedAt = DateTime.UtcNow;
+		}
+
+		public DropboxTokenInfo(string accessToken, string tokenType, string uid, string secret, string refreshToken, DateTime? expiresAt)
+			: this()
+		{
+			AccessToken = accessToken;
+			TokenType = tokenType;
+			Uid = uid;
+			Secret = secret;
+			RefreshToken = refreshToken;
+			ExpiresAt = expiresAt;
+		}
+
+		[XmlAttribute("AccessToken")]
+		[XmlEncryption("AccessToken")]
+		public string AccessToken { get; set; }
+
+		[XmlAttribute("TokenType")]
+		public string TokenType { get; set; }
+
+		[XmlAttribute("Uid")]
+		public string Uid { get; set; }
+
+		[XmlAttribute("Secret")]
+		[XmlEncryption("Secret")]
+		public string Secret { get; set; }
+
+		[XmlAttribute("RefreshToken")]
+		[XmlEncryption("RefreshToken")]
+		public string RefreshToken { get; set; }
+
+		[XmlAttribute("CreatedAt")]
+		public DateTime CreatedAt { get; set; }
+
+		[XmlAttribute("ExpiresAt")]
+		public DateTime? ExpiresAt { get; set; }
+
+		public object Clone()
+		{
+			return new DropboxTokenInfo(AccessToken, TokenType, Uid, Secret, RefreshToken, ExpiresAt) { CreatedAt = CreatedAt };
+		}
+
+		public override string ToString()
+		{
+			// Lengths only, never the token text.
+			return $"{nameof(AccessToken)}.Length:{AccessToken?.Length}; {nameof(TokenType)}:{TokenType}; {nameof(Uid)}:{Uid}; " +
+				$"{nameof(CreatedAt)}:{CreatedAt}; {nameof(ExpiresAt)}:{ExpiresAt}; {nameof(RefreshToken)}.Length:{RefreshToken?.Length}";
+		}
+	}
+}
