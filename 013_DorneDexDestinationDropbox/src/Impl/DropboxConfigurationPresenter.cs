@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Tools;
 using Dropbox.Api;
-using DorneDex.Destination.Dropbox.Business.AppData;
+using AppDataFactory = DorneDex.Destination.Dropbox.Business.AppDataFactory;
 
 namespace DorneDex.Destination.Dropbox.Impl
 {

@@ -1,12 +1,12 @@
 using Dropbox.Api;
 using Dropbox.Api.Files;
 using NLog;
-using Net.Tortevik.Client.Common.Model;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Job.Business.CustomException;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Task;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
 using System;
 using System.Collections.Generic;
 using System.IO;
