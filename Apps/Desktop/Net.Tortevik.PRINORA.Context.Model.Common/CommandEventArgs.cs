@@ -1,0 +1,18 @@
+using System;
+
+namespace Net.Tortevik.PRINORA.Context.Model.Common
+{
+	/// <summary>One run of a model command: its parameter, and the error that stopped it, if any.</summary>
+	public class CommandEventArgs : EventArgs
+	{
+		public CommandEventArgs(object parameter, Exception error = null)
+		{
+			Parameter = parameter;
+			Error = error;
+		}
+
+		public object Parameter { get; }
+
+		public Exception Error { get; }
+	}
+}

@@ -1,0 +1,50 @@
+using System;
+using Net.Tortevik.PRINORA.Context.Model.Ads;
+using Net.Tortevik.PRINORA.Context.Model.Common;
+
+namespace Net.Tortevik.PRINORA.Context.Model
+{
+	/// <summary>
+	/// The model of the desktop app, one per process (<see cref="Instance"/>): the windows bind to
+	/// it, and its commands reach the service through <see cref="AppController"/>.
+	/// </summary>
+	public class AppModel : ModelBase
+	{
+		private static readonly Lazy<AppModel> LazyInstance = new Lazy<AppModel>(() => new AppModel(new AppController()));
+		private bool _isLoaded;
+
+		public AppModel(AppController appController)
+		{
+			AppController = appController ?? throw new ArgumentNullException(nameof(appController));
+			Ads = new AdsModel(appController);
+		}
+
+		public static AppModel Instance => LazyInstance.Value;
+
+		/// <summary>Set from the command line (-ignoreStatusService): the app does not watch the service's state.</summary>
+		public static bool IgnoreStatusService { get; set; }
+
+		public AppController AppController { get; }
+
+		public AdsModel Ads { get; }
+
+		public bool IsLoaded
+		{
+			get { return _isLoaded; }
+			set { SetField(ref _isLoaded, value); }
+		}
+
+		/// <summary>Tells the service that the app closes, and closes the channel.</summary>
+		public void NotifyClose()
+		{
+			try
+			{
+				AppController.ChannelHandler.Unsubscribe();
+			}
+			finally
+			{
+				AppController.Dispose();
+			}
+		}
+	}
+}
