@@ -28,10 +28,10 @@ namespace Net.Tortevik.PRINORA.Context.Model.Ads
 		}
 
 		/// <summary>Opens the page (a Uri parameter) in the browser.</summary>
-		public ModelCommand RequestNavigateCommand { get; }
+		public DelegateCommand RequestNavigateCommand { get; }
 
 		/// <summary>Reads the offers from the service; true as parameter makes it ask its server again.</summary>
-		public ModelCommand LoadCommand { get; }
+		public DelegateCommand LoadCommand { get; }
 
 		private void Load(bool force)
 		{

@@ -8,16 +8,15 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 		/// <summary>Raised when a command fails; a listener that showed the error marks it handled.</summary>
 		public static event EventHandler<CommandErrorEventArgs> CommandError;
 
-		public static ModelCommand Create(Action<object> execute, Func<object, bool> canExecute = null)
+		public static DelegateCommand Create(Action<object> execute, Func<object, bool> canExecute = null)
 		{
-			return new ModelCommand(execute, canExecute);
+			return new DelegateCommand(execute, canExecute);
 		}
 
 		/// <summary>True when some listener handled the error.</summary>
-		internal static bool OnCommandError(object command, Exception error)
+		internal static bool OnCommandError(CommandErrorEventArgs args)
 		{
-			var args = new CommandErrorEventArgs(command, error);
-			CommandError?.Invoke(command, args);
+			CommandError?.Invoke(args.Command, args);
 			return args.IsHandled;
 		}
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Documents;
-using Xceed.Wpf.Toolkit;
 using Net.Tortevik.SQLBackupAndFTP.Form.Tools;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Form.SimpleForm

@@ -4,23 +4,17 @@ using System.Windows.Input;
 namespace Net.Tortevik.PRINORA.Context.Model.Common
 {
 	/// <summary>
-	/// A command of the model: runs its action, tells before and after, and hands an error to
+	/// A command of the model: runs its work (<see cref="OnExecute"/>), tells before and after,
+	/// and hands an error first to its own listeners (<see cref="Error"/>), then to
 	/// <see cref="CommandFactory"/>; an error nobody handled goes on to the caller.
 	/// </summary>
-	public class ModelCommand : ICommand
+	public abstract class AbstractCommand : ICommand
 	{
-		private readonly Action<object> _execute;
-		private readonly Func<object, bool> _canExecute;
-
-		public ModelCommand(Action<object> execute, Func<object, bool> canExecute = null)
-		{
-			_execute = execute ?? throw new ArgumentNullException(nameof(execute));
-			_canExecute = canExecute;
-		}
-
 		public event EventHandler<CommandEventArgs> BeforeExecute;
 
 		public event EventHandler<CommandEventArgs> AfterExecute;
+
+		public event EventHandler<CommandErrorEventArgs> Error;
 
 		public event EventHandler CanExecuteChanged
 		{
@@ -28,10 +22,12 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 			remove { CommandManager.RequerySuggested -= value; }
 		}
 
-		public bool CanExecute(object parameter)
+		public virtual bool CanExecute(object parameter)
 		{
-			return _canExecute == null || _canExecute(parameter);
+			return true;
 		}
+
+		protected abstract void OnExecute(object parameter);
 
 		public void Execute(object parameter)
 		{
@@ -39,12 +35,14 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 			Exception error = null;
 			try
 			{
-				_execute(parameter);
+				OnExecute(parameter);
 			}
 			catch (Exception ex)
 			{
 				error = ex;
-				if (!CommandFactory.OnCommandError(this, ex))
+				var args = new CommandErrorEventArgs(this, parameter, ex);
+				Error?.Invoke(this, args);
+				if (!args.IsHandled && !CommandFactory.OnCommandError(args))
 				{
 					throw;
 				}

@@ -1,0 +1,24 @@
+namespace Net.Tortevik.PRINORA.Context.Model.Common
+{
+	/// <summary>
+	/// The parameter of a test command (connection, email, notification channel): its outcome
+	/// (<see cref="IsSucces"/>: null while it runs) and whether the user cancelled it.
+	/// </summary>
+	public class TestArgsModel : ModelBase
+	{
+		private bool? _isSucces;
+		private bool _isCancelled;
+
+		public bool? IsSucces
+		{
+			get { return _isSucces; }
+			set { SetField(ref _isSucces, value); }
+		}
+
+		public bool IsCancelled
+		{
+			get { return _isCancelled; }
+			set { SetField(ref _isCancelled, value); }
+		}
+	}
+}
