@@ -41,7 +41,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form.Tools
 		[DllImport("user32.dll")]
 		private static extern IntPtr SendMessage(IntPtr hwnd, uint msg, IntPtr wParam, IntPtr lParam);
 
-		public static void RemoveIcon(Window window)
+		public static void RemoveIcon(this Window window)
 		{
 			var hwnd = new WindowInteropHelper(window).Handle;
 			if (hwnd == IntPtr.Zero)
@@ -54,7 +54,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form.Tools
 			SetWindowPos(hwnd, IntPtr.Zero, 0, 0, 0, 0, SwpNoMove | SwpNoSize | SwpNoZOrder | SwpFrameChanged);
 		}
 
-		public static void DisableWindowButtons(Window window, params WindowButton[] buttons)
+		public static void DisableWindowButtons(this Window window, params WindowButton[] buttons)
 		{
 			foreach (var button in buttons)
 			{
@@ -62,7 +62,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form.Tools
 			}
 		}
 
-		public static void DisableWindowButton(Window window, WindowButton button)
+		public static void DisableWindowButton(this Window window, WindowButton button)
 		{
 			var hwnd = new WindowInteropHelper(window).Handle;
 			if (hwnd == IntPtr.Zero)
