@@ -7,7 +7,6 @@ using PRINORA.Channel.Contract.DataContract.JobInfo.Email;
 using PRINORA.Channel.Contract.DataContract.License;
 using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
 using System;
-using System.ServiceModel;
 using PRINORA.Channel.Contract.OperationContract;
 
 namespace Net.Tortevik.PRINORA.Context.ChannelToService
