@@ -9,6 +9,7 @@ using DorneDex.App.Context.Model.Registration;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using AgentInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentInfo;
 
 namespace DorneDex.App.Context.Controller
 {
@@ -89,7 +90,7 @@ namespace DorneDex.App.Context.Controller
 
         await LocalChannels
           .CreateConfigurationServiceFactory()
-          .UsingAsync(x => x.SaveAgentIdentificator(id), ct);
+          .UsingAsync(x => x.WriteAgentIdentificator(id, true, true, false), ct);
         // The model takes the new name only after both service calls have succeeded.
         machine.MachineName = machineName;
       }

@@ -6,20 +6,15 @@ using System.IO.Compression;
 using Net.Tortevik.DorneDex.Log.StateDbms;
 using Net.Tortevik.DorneDex.Client.Resources.Data.Email;
 using Net.Tortevik.DorneDex.Client.Resources.Properties;
-using Net.Tortevik.DorneDex.Msg.text;
 using Net.Tortevik.DorneDex.Provider.Business;
 using Net.Tortevik.DorneDex.Provider.Context;
-using Net.Tortevik.DorneDex.Provider.DataContext.Core;
 using Net.Tortevik.DorneDex.Job.Core.Ext;
 using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.PRINORA.Email.Template;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
-using Net.Tortevik.DorneDex.Context.Data.RoutinesData;
 using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Job.Core.Base;
-using Net.Tortevik.DorneDex.Job.Core.Ext.Jobs;
-using Net.Tortevik.DorneDex.Settings.DataContext;
 using RazorEngine;
 using RazorEngine.Templating;
 using PRINORA.Channel.Contract.DataContract.JobLog;
@@ -27,13 +22,12 @@ using Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
 using Net.Tortevik.DorneDex.Tools;
 using PRINORA.Channel.Contract.DataContract;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
-using Net.Tortevik.DorneDex.Messages.Data.RoutinesData;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
-using DestinationType = Net.Tortevik.DorneDex.Job.Business.Common.Destination.DestinationType;
 using JobType = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
 using ObjectType = PRINORA.Channel.Contract.DataContract.Enum.ObjectType;
+using BackupObjectInfo = PRINORA.Channel.Contract.DataContract.BackupObjectInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
 {
@@ -122,7 +116,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
                                           Subject = string.Format(LocalStrings.M_SqlDownSubject, model.AgentName, model.StatusLower, serverType, relativeServerTypeString),
                                           To = to,
                                           Body = body,
-                                          EmailType = EmailType.SqlServerAlert
+                                          EmailType = EmailType.SqlDown
                                       };
 
             logger.Debug(@"{0}. Return: ""{1}"".", "CreateSqlDownAlertEmailContent", result);
@@ -149,7 +143,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
                                           Subject = LocalStrings.M_MailTestSubject,
                                           To = to,
                                           Body = string.Format(Resources.TestEmail, to, Environment.MachineName, unsubscribeString),
-                                          EmailType = EmailType.Normal
+                                          EmailType = EmailType.TestEmail
                                       };
 
             Log.Debug(@"{0}. Return: ""{1}"".", "CreateTestEmailContent", result);
