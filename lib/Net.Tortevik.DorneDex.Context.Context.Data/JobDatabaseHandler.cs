@@ -143,7 +143,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				int count;
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
+					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
 					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 					count = Convert.ToInt32(command.ExecuteScalar());
 				}
@@ -232,12 +232,12 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 					var destinations = new List<Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo>();
 					using (var command = connection.CreateCommand())
 					{
-						command.CommandText = "select [DestinationId] from [JobDestinations] where [JobId] = @JobId order by rowid";
+						command.CommandText = "select d.[DestinationId], c.[Configuration] from [JobDestinations] d left join [JobDestinationConfiguration] c on c.[JobId] = d.[JobId] and c.[DestinationId] = d.[DestinationId] where d.[JobId] = @JobId order by ifnull(c.[Ord], 0), d.rowid";
 						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 						using (var reader = command.ExecuteReader())
 						{
 							while (reader.Read())
-								destinations.Add(new Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo { DestinationId = new DestinationId(reader.GetInt32(0)), Ord = (byte)destinations.Count });
+								destinations.Add(new Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo { DestinationId = new DestinationId(reader.GetInt32(0)), Configuration = reader.IsDBNull(1) ? null : reader.GetString(1), Ord = (byte)destinations.Count });
 						}
 					}
 					result.JobDestinations = destinations.ToArray();
@@ -314,7 +314,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				{
 					using (var command = connection.CreateCommand())
 					{
-						command.CommandText = "delete from [JobDestinations] where [JobId] = @JobId";
+						command.CommandText = "delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId;";
 						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 						command.ExecuteNonQuery();
 					}
@@ -323,9 +323,11 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 						destination.DestinationId.SyncToLocalDb(DatabaseHandler, connection, transaction);
 						using (var command = connection.CreateCommand())
 						{
-							command.CommandText = "insert into [JobDestinations] ([JobId], [DestinationId]) values (@JobId, @DestinationId)";
+							command.CommandText = "insert into [JobDestinations] ([JobId], [DestinationId]) values (@JobId, @DestinationId); insert into [JobDestinationConfiguration] ([JobId], [DestinationId], [Configuration], [Ord]) values (@JobId, @DestinationId, @Configuration, @Ord);";
 							command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 							command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destination.DestinationId.LocalId });
+							command.Parameters.Add(new SQLiteParameter("@Configuration", DbType.String) { Value = (object)destination.Configuration ?? DBNull.Value });
+							command.Parameters.Add(new SQLiteParameter("@Ord", DbType.Int32) { Value = (int)destination.Ord });
 							command.ExecuteNonQuery();
 						}
 					}
@@ -477,6 +479,79 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 					return reader.Read() ? (reader.IsDBNull(0) ? null : reader.GetString(0), reader.GetInt32(1)) : ((string)null, 0);
 				}
 			}
+		}
+
+		/// <summary>
+		/// Links a stored job to a destination with the job's settings for it (as serialized) and
+		/// its place among the job's destinations; a link that exists is replaced.
+		/// </summary>
+		public void SaveJobDestination(DestinationId destinationId, JobId jobId, string configuration, int ord)
+		{
+			if (destinationId == null) throw new ArgumentNullException(nameof(destinationId));
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			Log.Debug("{0}. JobId: \"{1}\"; DestinationId: \"{2}\"; Ord: \"{3}\".", nameof(SaveJobDestination), jobId, destinationId, ord);
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				destinationId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				command.CommandText = "insert or replace into [JobDestinations] ([JobId], [DestinationId], [LastModifiedAt]) values (@JobId, @DestinationId, @Now); insert or replace into [JobDestinationConfiguration] ([JobId], [DestinationId], [Configuration], [Ord]) values (@JobId, @DestinationId, @Configuration, @Ord);";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@Now", DbType.DateTime) { Value = DateTime.UtcNow });
+				command.Parameters.Add(new SQLiteParameter("@Configuration", DbType.String) { Value = (object)configuration ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@Ord", DbType.Int32) { Value = ord });
+				command.ExecuteNonQuery();
+				transaction?.Commit();
+			}
+		}
+
+		/// <summary>
+		/// Unlinks a job from a destination; returns false when they were not linked.
+		/// </summary>
+		public bool DeleteJobDestination(JobId jobId, DestinationId destinationId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			if (destinationId == null) throw new ArgumentNullException(nameof(destinationId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				destinationId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				command.CommandText = "delete from [JobDestinationConfiguration] where [JobId] = @JobId and [DestinationId] = @DestinationId; delete from [JobDestinations] where [JobId] = @JobId and [DestinationId] = @DestinationId; select changes();";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId.LocalId });
+				var count = Convert.ToInt32(command.ExecuteScalar());
+				transaction?.Commit();
+				return count > 0;
+			}
+		}
+
+		/// <summary>
+		/// A job's links to its destinations (to one destination when <paramref name="destinationId"/>
+		/// is given), with the job's settings for each, in the job's order.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo[] LoadJobDestinationDataInfos(JobId jobId, DestinationId destinationId = null)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			var result = new List<Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo>();
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+				destinationId?.SyncToLocalDb(DatabaseHandler, connection, null);
+				command.CommandText = "select d.[DestinationId], c.[Configuration], ifnull(c.[Ord], 0) from [JobDestinations] d left join [JobDestinationConfiguration] c on c.[JobId] = d.[JobId] and c.[DestinationId] = d.[DestinationId] where d.[JobId] = @JobId and (@DestinationId is null or d.[DestinationId] = @DestinationId) order by ifnull(c.[Ord], 0), d.rowid";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId != null ? (object)destinationId.LocalId : DBNull.Value });
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+						result.Add(new Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo { DestinationId = new DestinationId(reader.GetInt32(0)), Configuration = reader.IsDBNull(1) ? null : reader.GetString(1), Ord = (byte)reader.GetInt32(2) });
+				}
+			}
+			return result.ToArray();
 		}
 
 		private int SaveJobColumns(JobId jobId, string[] columns, object[] values, bool mustExist = false)

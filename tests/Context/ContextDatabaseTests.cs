@@ -93,7 +93,7 @@ namespace Tests.Context
 			}
 
 			Assert.True(File.Exists(DatabaseFile));
-			Assert.Equal(36L, Scalar("select [Version] from [DbVersion] where [Id] = 1"));
+			Assert.Equal(37L, Scalar("select [Version] from [DbVersion] where [Id] = 1"));
 		}
 
 		[Theory]
@@ -110,7 +110,7 @@ namespace Tests.Context
 				if (opens)
 				{
 					Assert.Equal(5, db.LoadProcessVersion());
-					Assert.Equal(36L, Scalar("select [Version] from [DbVersion] where [Id] = 1"));
+					Assert.Equal(37L, Scalar("select [Version] from [DbVersion] where [Id] = 1"));
 				}
 				else
 				{

@@ -140,7 +140,7 @@ namespace DorneDex.Tests.Service
 		}
 
 		[Fact]
-		public void TheDesktopAppBuildsAJobPieceByPiece_EachSaveRaisesItsVersion()
+		public void TheDesktopAppBuildsAJobPieceByPiece_EachSaveRaisesItsVersion_DestinationsKeepTheirOrderAndSettings()
 		{
 			using (var db = new ContextDatabaseHandler(_handler))
 			{
@@ -156,6 +156,14 @@ namespace DorneDex.Tests.Service
 				Assert.Equal("plain-secret-9", db.Jobs.LoadJobSysCredentials(new JobId(id)).Password);
 				Assert.DoesNotContain("plain-secret-9", job.SystemCredentials);
 				Assert.Throws<InvalidOperationException>(() => db.Jobs.SaveScheduleInfo(new JobId(99), "<ScheduleInfo/>", true));
+
+				db.Jobs.SaveJobDestination(new DestinationId(7), new JobId(id), "<Second/>", 1);
+				db.Jobs.SaveJobDestination(new DestinationId(3), new JobId(id), "<Old/>", 0);
+				db.Jobs.SaveJobDestination(new DestinationId(3), new JobId(id), "<First/>", 0);
+				Assert.Equal("3:<First/>,7:<Second/>", string.Join(",", db.Jobs.LoadJobDestinationDataInfos(new JobId(id)).Select(x => $"{x.DestinationId.LocalId}:{x.Configuration}")));
+				Assert.True(db.Jobs.DeleteJobDestination(new JobId(id), new DestinationId(3)));
+				Assert.False(db.Jobs.DeleteJobDestination(new JobId(id), new DestinationId(3)));
+				Assert.Equal(new[] { "<Second/>" }, db.Jobs.LoadJobDestinationDataInfos(new JobId(id), new DestinationId(7)).Select(x => x.Configuration));
 			}
 		}
 	}
