@@ -554,6 +554,43 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			return result.ToArray();
 		}
 
+		/// <summary>
+		/// What is stored of every job (as <see cref="LoadJobDataInfo"/> gives it), in the order
+		/// they were created; without <paramref name="withSchedule"/> the schedules are left out.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Job.JobDataInfo[] LoadJobsData(bool fullLoad, bool withSchedule)
+		{
+			return LoadJobShortInfos(null)
+				.Select(x => LoadJobDataInfo(new JobId(x.Id.LocalId), fullLoad))
+				.Where(x => x != null)
+				.Select(x =>
+				{
+					if (!withSchedule)
+						x.ScheduleInfo = null;
+					return x;
+				})
+				.ToArray();
+		}
+
+		/// <summary>
+		/// Every stored destination with its settings, in the order they were created.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Destination.DestinationDataInfo[] LoadAllDestination()
+		{
+			var ids = new List<int>();
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = $"select [{DestinationTable.DestinationIdFieldName}] from [{DestinationTable.DestinationTableName}] order by [{DestinationTable.DestinationIdFieldName}]";
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+						ids.Add(reader.GetInt32(0));
+				}
+			}
+			return ids.Select(x => DatabaseHandler.Destinations.LoadDestinationDataInfo(new DestinationId(x))).Where(x => x != null).ToArray();
+		}
+
 		private int SaveJobColumns(JobId jobId, string[] columns, object[] values, bool mustExist = false)
 		{
 			Log.Debug("{0}. JobId: \"{1}\"; Columns: \"{2}\".", nameof(SaveJobColumns), jobId, string.Join(", ", columns));

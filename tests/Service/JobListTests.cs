@@ -58,6 +58,7 @@ namespace DorneDex.Tests.Service
 				Assert.True(db.Jobs.HasJobs());
 
 				Assert.Equal(new[] { "backup", "restore" }, jobs.Select(x => x.Name));
+				Assert.Equal(new[] { "backup", "restore" }, db.Jobs.LoadJobsData(false, false).Select(x => x.JobName));
 				Assert.Equal(70, jobs[0].Id.GlobalId);
 				Assert.Equal(ServerType.MySqlServer, jobs[0].ServerType);
 				Assert.True(jobs[0].IsScheduled);
