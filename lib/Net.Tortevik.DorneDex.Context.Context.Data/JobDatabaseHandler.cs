@@ -143,7 +143,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				int count;
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
+					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId; delete from [JobTrigger] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
 					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 					count = Convert.ToInt32(command.ExecuteScalar());
 				}
@@ -241,6 +241,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 						}
 					}
 					result.JobDestinations = destinations.ToArray();
+					result.JobTriggers = LoadJobTriggers(jobId, null);
 				}
 
 				return result;
@@ -329,6 +330,29 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 							command.Parameters.Add(new SQLiteParameter("@Configuration", DbType.String) { Value = (object)destination.Configuration ?? DBNull.Value });
 							command.Parameters.Add(new SQLiteParameter("@Ord", DbType.Int32) { Value = (int)destination.Ord });
 							command.ExecuteNonQuery();
+						}
+					}
+				}
+
+				if (jobDataInfo.JobTriggers != null)
+				{
+					using (var command = connection.CreateCommand())
+					{
+						command.CommandText = "delete from [JobTrigger] where [JobId] = @JobId";
+						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+						command.ExecuteNonQuery();
+					}
+					foreach (var trigger in jobDataInfo.JobTriggers.Where(x => x != null))
+					{
+						using (var command = connection.CreateCommand())
+						{
+							command.CommandText = "insert into [JobTrigger] ([JobId], [TriggerTypeId], [Ord], [TriggerSettings]) values (@JobId, @TriggerTypeId, @Ord, @TriggerSettings); select last_insert_rowid();";
+							command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+							command.Parameters.Add(new SQLiteParameter("@TriggerTypeId", DbType.Int16) { Value = trigger.TriggerTypeId });
+							command.Parameters.Add(new SQLiteParameter("@Ord", DbType.Int32) { Value = (int)trigger.Ord });
+							command.Parameters.Add(new SQLiteParameter("@TriggerSettings", DbType.String) { Value = (object)trigger.TriggerSettings ?? DBNull.Value });
+							trigger.TriggerId = Convert.ToInt64(command.ExecuteScalar());
+							trigger.JobId = jobId;
 						}
 					}
 				}
@@ -589,6 +613,39 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				}
 			}
 			return ids.Select(x => DatabaseHandler.Destinations.LoadDestinationDataInfo(new DestinationId(x))).Where(x => x != null).ToArray();
+		}
+
+		/// <summary>
+		/// A job's triggers of one type (of every type when <paramref name="triggerTypeId"/> is
+		/// null), in their order.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Job.JobTriggerDataInfo[] LoadJobTriggers(JobId jobId, short? triggerTypeId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			var result = new List<Net.Tortevik.DorneDex.Messages.Data.Job.JobTriggerDataInfo>();
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+				command.CommandText = "select [TriggerId], [TriggerTypeId], [Ord], [TriggerSettings] from [JobTrigger] where [JobId] = @JobId and (@TriggerTypeId is null or [TriggerTypeId] = @TriggerTypeId) order by [Ord], [TriggerId]";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@TriggerTypeId", DbType.Int16) { Value = triggerTypeId != null ? (object)triggerTypeId.Value : DBNull.Value });
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+					{
+						result.Add(new Net.Tortevik.DorneDex.Messages.Data.Job.JobTriggerDataInfo
+						{
+							TriggerId = reader.GetInt64(0),
+							JobId = new JobId(jobId.LocalId, jobId.GetRawGlobalId()),
+							TriggerTypeId = (short)reader.GetInt32(1),
+							Ord = (byte)reader.GetInt32(2),
+							TriggerSettings = reader.IsDBNull(3) ? null : reader.GetString(3),
+						});
+					}
+				}
+			}
+			return result.ToArray();
 		}
 
 		private int SaveJobColumns(JobId jobId, string[] columns, object[] values, bool mustExist = false)

@@ -123,6 +123,7 @@ namespace DorneDex.Tests.Service
 					JobName = "saved", ServerType = ServerType.PostgreSql, JobType = 1, JobVersion = 2, JobInfo = "<JobInfo/>", IsScheduled = true,
 					JobCredentialsId = new JobCredentialsId(1), ScheduleInfo = serializer.Serialize(new ScheduleInfo { Enabled = true }),
 					JobDestinations = new[] { new JobDestinationDataInfo { DestinationId = new DestinationId(4), Ord = 1 }, new JobDestinationDataInfo { DestinationId = new DestinationId(8), Ord = 0 } },
+					JobTriggers = new[] { new JobTriggerDataInfo { TriggerTypeId = 2, Ord = 1, TriggerSettings = "b" }, new JobTriggerDataInfo { TriggerTypeId = 2, TriggerSettings = "a" }, new JobTriggerDataInfo { TriggerTypeId = 5, TriggerSettings = "c" } },
 				};
 
 				var id = db.Jobs.SaveJob(job);
@@ -134,6 +135,7 @@ namespace DorneDex.Tests.Service
 				Assert.Equal(new[] { "backup", "restore", "renamed" }, db.Jobs.GetJobs().Select(x => x.Name));
 				Assert.Equal((ServerType.PostgreSql, 2, 1L, "4"), (loaded.ServerType, loaded.JobVersion, loaded.JobCredentialsId.LocalId, string.Join(",", loaded.JobDestinations.Select(x => x.DestinationId.LocalId))));
 				Assert.Equal("u", db.Jobs.LoadJobCredentials(id).UserName);
+				Assert.Equal(("a,b", 3), (string.Join(",", db.Jobs.LoadJobTriggers(id, 2).Select(x => x.TriggerSettings)), loaded.JobTriggers.Length));
 				Assert.True(db.Jobs.LoadSchedule<ScheduleInfo>(id).ScheduleInfo.Enabled);
 				Assert.Equal(new[] { "renamed" }, db.Jobs.LoadSchedule<ScheduleInfo>().Select(x => x.JobInfo.Name));
 				Assert.Null(db.Jobs.LoadJobCredentials(new JobId(2)));
