@@ -143,7 +143,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				int count;
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId; delete from [JobTrigger] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
+					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId; delete from [JobTrigger] where [JobId] = @JobId; delete from [JobPlanViolations] where [JobId] = @JobId; delete from [JobEmailOauthToken] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
 					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 					count = Convert.ToInt32(command.ExecuteScalar());
 				}
@@ -646,6 +646,152 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				}
 			}
 			return result.ToArray();
+		}
+
+		/// <summary>
+		/// Keeps the last plan violations the server reported for a job (the job trace falls back
+		/// to them when the server can't be asked); null forgets them.
+		/// </summary>
+		public void SavePlanViolations(JobId jobId, Net.Tortevik.DorneDex.Log.Trace.JobPlanViolationsInfo violations)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				if (violations == null)
+				{
+					command.CommandText = "delete from [JobPlanViolations] where [JobId] = @JobId";
+				}
+				else
+				{
+					command.CommandText = "insert or replace into [JobPlanViolations] ([JobId], [Violations], [ForbiddenDetails], [ServerTimeUtc]) values (@JobId, @Violations, @ForbiddenDetails, @ServerTimeUtc)";
+					command.Parameters.Add(new SQLiteParameter("@Violations", DbType.String) { Value = (object)violations.JobPlanViolations?.OuterXml ?? DBNull.Value });
+					command.Parameters.Add(new SQLiteParameter("@ForbiddenDetails", DbType.String) { Value = (object)violations.ForbiddenDetails ?? DBNull.Value });
+					command.Parameters.Add(new SQLiteParameter("@ServerTimeUtc", DbType.DateTime) { Value = violations.ServerTimeUTC != null ? (object)DateTime.SpecifyKind(violations.ServerTimeUTC.Value, DateTimeKind.Utc) : DBNull.Value });
+				}
+				command.ExecuteNonQuery();
+				transaction?.Commit();
+			}
+		}
+
+		/// <summary>
+		/// The plan violations last kept for a job, or null when none are.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Log.Trace.JobPlanViolationsInfo LoadPlanViolations(JobId jobId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+				command.CommandText = "select [Violations], [ForbiddenDetails], [ServerTimeUtc] from [JobPlanViolations] where [JobId] = @JobId";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				using (var reader = command.ExecuteReader())
+				{
+					if (!reader.Read())
+						return null;
+					System.Xml.XmlElement violations = null;
+					if (!reader.IsDBNull(0))
+					{
+						var document = new System.Xml.XmlDocument();
+						document.LoadXml(reader.GetString(0));
+						violations = document.DocumentElement;
+					}
+					return new Net.Tortevik.DorneDex.Log.Trace.JobPlanViolationsInfo
+					{
+						JobPlanViolations = violations,
+						ForbiddenDetails = reader.IsDBNull(1) ? null : reader.GetString(1),
+						ServerTimeUTC = reader.IsDBNull(2) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(2), DateTimeKind.Utc),
+					};
+				}
+			}
+		}
+
+		/// <summary>
+		/// Keeps the OAuth token a job's reports are mailed with (one per job, for one kind of
+		/// mail service), encrypted; a token kept before is replaced.
+		/// </summary>
+		public void SaveEmailOauthToken(JobId jobId, Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo tokenInfo, Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType emailType)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			if (tokenInfo == null) throw new ArgumentNullException(nameof(tokenInfo));
+			ExecuteForJob(jobId, "insert or replace into [JobEmailOauthToken] ([JobId], [EmailType], [Token]) values (@JobId, @EmailType, @Token)",
+				new SQLiteParameter("@EmailType", DbType.Int32) { Value = (int)emailType },
+				new SQLiteParameter("@Token", DbType.String) { Value = Net.Tortevik.DorneDex.Tools.Encryption.CryptographyExt.EncryptString(Net.Tortevik.DorneDex.Messages.Data.Serialization.DataSerialization.Serialize(tokenInfo)) });
+		}
+
+		/// <summary>
+		/// Replaces a job's token by a refreshed one, for the same mail service; a refreshed token
+		/// that comes without a refresh token keeps the one kept before. Returns false when the job
+		/// keeps no token.
+		/// </summary>
+		public bool UpdateEmailOauthToken(JobId jobId, Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo tokenInfo)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			if (tokenInfo == null) throw new ArgumentNullException(nameof(tokenInfo));
+			var kept = LoadEmailOauthToken(jobId, null, out var emailType);
+			if (kept == null)
+				return false;
+			if (string.IsNullOrEmpty(tokenInfo.RefreshToken))
+				tokenInfo.RefreshToken = kept.RefreshToken;
+			SaveEmailOauthToken(jobId, tokenInfo, emailType);
+			return true;
+		}
+
+		/// <summary>
+		/// A job's OAuth token for mail service <paramref name="emailType"/>, or null when it keeps
+		/// none for it.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo LoadEmailOauthToken(JobId jobId, Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType emailType)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			return LoadEmailOauthToken(jobId, emailType, out _);
+		}
+
+		/// <summary>Forgets a job's OAuth token.</summary>
+		public void DeleteEmailOauthToken(JobId jobId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			ExecuteForJob(jobId, "delete from [JobEmailOauthToken] where [JobId] = @JobId");
+		}
+
+		private Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo LoadEmailOauthToken(JobId jobId, Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType? emailType, out Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType keptType)
+		{
+			keptType = default(Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType);
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+				command.CommandText = "select [EmailType], [Token] from [JobEmailOauthToken] where [JobId] = @JobId and (@EmailType is null or [EmailType] = @EmailType)";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@EmailType", DbType.Int32) { Value = emailType != null ? (object)(int)emailType.Value : DBNull.Value });
+				using (var reader = command.ExecuteReader())
+				{
+					if (!reader.Read())
+						return null;
+					keptType = (Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType)reader.GetInt32(0);
+					return Net.Tortevik.DorneDex.Messages.Data.Serialization.DataSerialization.Deserialize<Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo>(
+						Net.Tortevik.DorneDex.Tools.Encryption.CryptographyExt.DecryptString(reader.GetString(1)));
+				}
+			}
+		}
+
+		private void ExecuteForJob(JobId jobId, string sql, params SQLiteParameter[] parameters)
+		{
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				command.CommandText = sql;
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.AddRange(parameters);
+				command.ExecuteNonQuery();
+				transaction?.Commit();
+			}
 		}
 
 		private int SaveJobColumns(JobId jobId, string[] columns, object[] values, bool mustExist = false)

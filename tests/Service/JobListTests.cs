@@ -167,6 +167,20 @@ namespace DorneDex.Tests.Service
 				Assert.True(db.Jobs.DeleteJobDestination(new JobId(id), new DestinationId(3)));
 				Assert.False(db.Jobs.DeleteJobDestination(new JobId(id), new DestinationId(3)));
 				Assert.Equal(new[] { "<Second/>" }, db.Jobs.LoadJobDestinationDataInfos(new JobId(id), new DestinationId(7)).Select(x => x.Configuration));
+
+				var document = new System.Xml.XmlDocument();
+				document.LoadXml("<Violations Count='2'/>");
+				db.Jobs.SavePlanViolations(new JobId(id), new Net.Tortevik.DorneDex.Log.Trace.JobPlanViolationsInfo { JobPlanViolations = document.DocumentElement, ForbiddenDetails = "late" });
+				Assert.Equal(("2", "late"), (db.Jobs.LoadPlanViolations(new JobId(id)).JobPlanViolations.GetAttribute("Count"), db.Jobs.LoadPlanViolations(new JobId(id)).ForbiddenDetails));
+				Assert.Null(db.Jobs.LoadPlanViolations(new JobId(2)));
+
+				var gmail = Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType.Gmail;
+				db.Jobs.SaveEmailOauthToken(new JobId(id), new Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo { AccessToken = "a1", RefreshToken = "r1" }, gmail);
+				Assert.True(db.Jobs.UpdateEmailOauthToken(new JobId(id), new Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo { AccessToken = "a2" }));
+				Assert.Equal(("a2", "r1"), (db.Jobs.LoadEmailOauthToken(new JobId(id), gmail).AccessToken, db.Jobs.LoadEmailOauthToken(new JobId(id), gmail).RefreshToken));
+				db.Jobs.DeleteEmailOauthToken(new JobId(id));
+				Assert.Null(db.Jobs.LoadEmailOauthToken(new JobId(id), gmail));
+				Assert.False(db.Jobs.UpdateEmailOauthToken(new JobId(id), new Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo { AccessToken = "a3" }));
 			}
 		}
 	}
