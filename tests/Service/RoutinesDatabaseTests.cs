@@ -246,7 +246,7 @@ namespace DorneDex.Tests.Service
 			var gone = Begin(1, "gone", T0);
 			foreach (var run in new[] { kept, gone })
 				_db.TraceBackupLog(new BackupLogInfo { LocalBackupId = run, ActionType = "x" });
-			using (var connection = new SQLiteConnection("Data Source=" + _db.DatabaseFilePath))
+			using (var connection = new SQLiteConnection("Data Source=" + _db.DatabaseFilePath + ";Enlist=false"))
 			{
 				connection.Open();
 				using (var command = connection.CreateCommand())
