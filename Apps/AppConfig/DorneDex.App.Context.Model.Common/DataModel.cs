@@ -38,16 +38,26 @@ namespace DorneDex.App.Context.Model.Common
 				{
 					try
 					{
-						_isDesignMode = (bool)DesignerProperties.IsInDesignModeProperty
-							.GetMetadata(typeof(DependencyObject)).DefaultValue;
+						_isDesignMode = ReadIsInDesignMode();
 					}
 					catch (Exception)
 					{
+						// No WPF here (Mono): not a designer.
 						_isDesignMode = false;
 					}
 				}
 				return _isDesignMode.Value;
 			}
+		}
+
+		/// <summary>
+		/// Apart, so that a missing WPF assembly fails inside the caller's try.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static bool ReadIsInDesignMode()
+		{
+			return (bool)DesignerProperties.IsInDesignModeProperty
+				.GetMetadata(typeof(DependencyObject)).DefaultValue;
 		}
 
 		/// <summary>

@@ -32,17 +32,9 @@ namespace DorneDex.App.Context.Model.Common
 		public string DisplayText => Text;
 
 		/// <summary>
-		/// The short display text: the text up to its first " (" (e.g. "SQL Server" of "SQL Server (local)").
+		/// The short text (resource "Enum_{Type}_{Member}_ShortText"), else the text.
 		/// </summary>
-		public string DisplayShortText
-		{
-			get
-			{
-				var text = Text;
-				var i = text.IndexOf(" (", StringComparison.Ordinal);
-				return i > 0 ? text.Substring(0, i) : text;
-			}
-		}
+		public string DisplayShortText => GetResourceText(Value, "ShortText") ?? Text;
 
 		/// <summary>
 		/// One model for each member of the enum, in the order of their values.
@@ -52,11 +44,32 @@ namespace DorneDex.App.Context.Model.Common
 			return Enum.GetValues(typeof(T)).Cast<T>().Distinct().Select(x => new EnumModel<T>(x));
 		}
 
+		/// <summary>
+		/// The member's text: resource "Enum_{Type}_{Member}_Text" of the app's texts, else its
+		/// [Description], else its name.
+		/// </summary>
 		public static string GetText(T value)
 		{
+			var text = GetResourceText(value, "Text");
+			if (text != null)
+				return text;
 			var member = typeof(T).GetField(value.ToString(), BindingFlags.Public | BindingFlags.Static);
 			var description = member?.GetCustomAttribute<DescriptionAttribute>();
 			return description?.Description ?? value.ToString();
+		}
+
+		private static string GetResourceText(T value, string kind)
+		{
+			try
+			{
+				return DorneDex.App.Context.Resources.Resource.ResourceManager.GetString(
+					string.Format("Enum_{0}_{1}_{2}", typeof(T).Name, value, kind),
+					DorneDex.App.Context.Resources.Resource.Culture);
+			}
+			catch (System.Resources.MissingManifestResourceException)
+			{
+				return null;
+			}
 		}
 
 		public static implicit operator EnumModel<T>(T value)

@@ -59,12 +59,18 @@ namespace DorneDex.App.Context.Model.Common
 		{
 			try
 			{
-				CommandManager.InvalidateRequerySuggested();
+				Requery();
 			}
 			catch (Exception)
 			{
-				// No dispatcher (tests, a worker thread): nothing to refresh.
+				// No WPF (Mono) or no dispatcher: nothing to refresh.
 			}
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static void Requery()
+		{
+			CommandManager.InvalidateRequerySuggested();
 		}
 	}
 }

@@ -327,7 +327,7 @@ namespace DorneDex.App.Context.Model.Connection
     }
 
     [XmlNotSerialized]
-    public bool IsSSHPrivateKeyValid => SSHTunnelSettingsExt.EvaluateIsSSHUserNameValid(this);
+    public bool IsSSHPrivateKeyValid => SSHTunnelSettingsExt.EvaluateIsSSHPrivateKeyValue(this);
 
     [DataMember(IsRequired = false, Order = 30)]
     public string PathToBinFolder

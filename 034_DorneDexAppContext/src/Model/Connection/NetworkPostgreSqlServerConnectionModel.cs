@@ -441,7 +441,7 @@ namespace DorneDex.App.Context.Model.Connection
                 }
             }
         }        
-        public bool IsSSHPrivateKeyValid => this.EvaluateIsSSHUserNameValid();
+        public bool IsSSHPrivateKeyValid => this.EvaluateIsSSHPrivateKeyValue();
         public bool IsAdvancedSettingsVisible
         {
             get { return _isAdvancedSettingsVisible; }
