@@ -98,6 +98,17 @@ namespace DorneDex.Tests.AppContext
 			Assert.Same(shown, app.MainSpace);
 		}
 
+		[Fact]
+		public void PasswordNeeded_UnlocksOnlyWithAPassword()
+		{
+			var app = new AppModel();
+			app.Machine.RegistrationStatus = RegistrationStatus.PasswordNeeded;
+
+			Assert.False(app.UnlockCommand.CanExecute(null));
+			((AppPasswordNeededModel)app.MainSpace).Password = "secret".ToSecureString();
+			Assert.True(app.UnlockCommand.CanExecute(null));
+		}
+
 		[Theory]
 		[InlineData(true, RegistrationStatus.Registered)]
 		[InlineData(false, RegistrationStatus.Unregistered)]

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using NLog;
 using Net.Tortevik.DorneDex.Context.Communication;
 using Net.Tortevik.DorneDex.Context.Context.Process;
+using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using DorneDex.App.Context.Controller;
 using DorneDex.App.Context.Model.App.Settings;
@@ -40,6 +41,7 @@ namespace DorneDex.App.Context.Model.App
 		private bool _isUpdateAvailable;
 		private AppSettingsModel _appSettings;
 		private SecureString _appPassword;
+		private AsyncRelayCommand _unlockCommand;
 
 		public AppModel()
 		{
@@ -142,6 +144,18 @@ namespace DorneDex.App.Context.Model.App
 			get => _appPassword;
 			set => Set(ref _appPassword, value, nameof(AppPassword));
 		}
+
+		/// <summary>
+		/// Password needed: takes the password typed in the main space as the app's password and
+		/// loads the registration again with it.
+		/// </summary>
+		public AsyncRelayCommand UnlockCommand => _unlockCommand ?? (_unlockCommand = new AsyncRelayCommand(
+			async (x, ct) =>
+			{
+				AppPassword = (MainSpace as AppPasswordNeededModel)?.Password;
+				await this.LoadAsync(true, ct);
+			},
+			x => MainSpace is AppPasswordNeededModel passwordNeeded && !passwordNeeded.Password.IsNullOrEmpty()));
 
 		public void InvokeInDispatcher(Action action)
 		{
