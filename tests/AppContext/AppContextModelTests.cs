@@ -171,12 +171,15 @@ namespace DorneDex.Tests.AppContext
 		[InlineData(true, "secret", true)]
 		public void Protection_NeedsAPasswordWhenOn(bool isEnabled, string password, bool valid)
 		{
-			var protection = new AppSettingsModel().AppProtectionSettings;
+			var settings = new AppSettingsModel();
+			var protection = settings.AppProtectionSettings;
 
 			protection.IsEnabled = isEnabled;
 			protection.Password = password?.ToSecureString();
 
 			Assert.Equal(valid, protection.IsValid);
+			// The settings window saves only valid pages.
+			Assert.Equal(valid, settings.SaveCommand.CanExecute(settings));
 		}
 
 		[Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
@@ -16,6 +17,10 @@ namespace DorneDex.App.Context.Model.Common
 	{
 		private static readonly ConcurrentDictionary<Type, string[]> ValidatedProperties = new ConcurrentDictionary<Type, string[]>();
 		private static readonly ConcurrentDictionary<Type, string[]> ClearProperties = new ConcurrentDictionary<Type, string[]>();
+		private static readonly ConcurrentDictionary<Type, PropertyInfo[]> OwnedModels = new ConcurrentDictionary<Type, PropertyInfo[]>();
+
+		[ThreadStatic]
+		private static HashSet<DataModel> _validating;
 		private static bool? _isDesignMode;
 
 		/// <summary>
@@ -61,11 +66,34 @@ namespace DorneDex.App.Context.Model.Common
 		}
 
 		/// <summary>
-		/// True when no property of the model has an error.
+		/// True when no property of the model has an error, nor any model it owns (a get-only
+		/// property of a model type, e.g. the settings window's pages).
 		/// </summary>
 		public virtual bool IsValid
 		{
-			get { return GetValidatedProperties().All(x => string.IsNullOrEmpty(DoGetError(x))); }
+			get
+			{
+				if (!GetValidatedProperties().All(x => string.IsNullOrEmpty(DoGetError(x))))
+					return false;
+
+				var outer = _validating == null;
+				if (outer)
+					_validating = new HashSet<DataModel>();
+				try
+				{
+					if (!_validating.Add(this))
+						return true;
+					foreach (var property in GetOwnedModels())
+						if (property.GetValue(this) is DataModel owned && !_validating.Contains(owned) && !owned.IsValid)
+							return false;
+					return true;
+				}
+				finally
+				{
+					if (outer)
+						_validating = null;
+				}
+			}
 		}
 
 		/// <summary>
@@ -126,6 +154,15 @@ namespace DorneDex.App.Context.Model.Common
 				.Where(p => p.CanRead && p.GetIndexParameters().Length == 0
 					&& p.Name != nameof(IsValid) && p.Name != nameof(Error))
 				.Select(p => p.Name)
+				.ToArray());
+		}
+
+		private PropertyInfo[] GetOwnedModels()
+		{
+			return OwnedModels.GetOrAdd(GetType(), t => t
+				.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+				.Where(p => p.CanRead && !p.CanWrite && p.GetIndexParameters().Length == 0
+					&& typeof(DataModel).IsAssignableFrom(p.PropertyType))
 				.ToArray());
 		}
 
