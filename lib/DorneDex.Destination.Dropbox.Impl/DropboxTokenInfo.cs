@@ -52,6 +52,10 @@ namespace DorneDex.Destination.Dropbox.Impl
 		[XmlAttribute("ExpiresAt")]
 		public DateTime? ExpiresAt { get; set; }
 
+		/// <summary>Whether an access token is there.</summary>
+		[XmlIgnore]
+		public bool IsSet => !string.IsNullOrEmpty(AccessToken);
+
 		public object Clone()
 		{
 			return new DropboxTokenInfo(AccessToken, TokenType, Uid, Secret, RefreshToken, ExpiresAt) { CreatedAt = CreatedAt };

@@ -82,7 +82,7 @@ namespace DorneDex.Destination.Dropbox.Impl
           // after the app name.
           path = path.TrimStart(DropboxFileHandler.PathSeparators);
           // The desktop application's name is always used for the display path.
-          ApplicationType applicationType = ApplicationType.Desktop;
+          ApplicationType applicationType = ApplicationType.DorneDex;
           displayNameString = string.Format(DisplayNameFormat, configuration.Name, AppDataFactory.CreateIntstanse(applicationType).AppName, path, DropboxFileHandler.PathSeparators[0]);
         }
       }

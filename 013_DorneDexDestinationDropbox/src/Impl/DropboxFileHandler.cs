@@ -4,6 +4,8 @@ using NLog;
 using Net.Tortevik.DorneDex.Defs.Messages;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Job.Business.CustomException;
+using Net.Tortevik.DorneDex.Job.Core;
+using Upload = Net.Tortevik.DorneDex.Destination.Core.Upload;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Task;
 using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
@@ -573,9 +575,10 @@ namespace DorneDex.Destination.Dropbox.Impl
             throw;
           }
         }
+
+        result = new DropboxFileInfo(fileMetadata);
       }
 
-      result = new DropboxFileInfo(fileMetadata);
       log.Debug("{0}. Return: \"{1}\".", nameof(UploadFileInternal), result);
       return result;
     }
@@ -1294,7 +1297,7 @@ namespace DorneDex.Destination.Dropbox.Impl
       /// <summary>
       /// Clone does not copy DownloadUrl; each instance gets this same initializer value.
       /// </summary>
-      public string DownloadUrl { get; } = @"https://content.dropboxapi.com/2/files/download";
+      public string DownloadUrl { get; } = DropboxClient.ContentUrl.TrimEnd('/') + "/2/files/download";
 
       public string AuthorizationToken { get; set; }
 

@@ -1,0 +1,282 @@
+// Stand-in for the Dropbox service (API v2), which can't be had here: an HttpListener on 127.0.0.1
+// that keeps folders and files in memory and answers the calls the Dropbox destination makes
+// (metadata, folders, simple and session uploads, listing, search, space usage, download with
+// ranges, delete). It knows the tokens it issued (IssueToken); ExpireTokens() makes them expire.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace DorneDex.Stubs.Dropbox
+{
+	public sealed class DropboxStandIn : IDisposable
+	{
+		private readonly HttpListener _listener = new HttpListener();
+		private readonly object _sync = new object();
+		private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+		private readonly Dictionary<string, string> _display = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		private readonly HashSet<string> _folders = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+		private readonly Dictionary<string, MemoryStream> _sessions = new Dictionary<string, MemoryStream>();
+		private readonly HashSet<string> _tokens = new HashSet<string>();
+		private readonly HashSet<string> _expired = new HashSet<string>();
+		private int _next;
+
+		public DropboxStandIn()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Url = "http://127.0.0.1:" + port;
+			_listener.Prefixes.Add(Url + "/");
+			_listener.Start();
+			new Thread(Serve) { IsBackground = true }.Start();
+		}
+
+		public string Url { get; }
+
+		public string IssueToken()
+		{
+			lock (_sync)
+			{
+				var token = "dbx" + (++_next);
+				_tokens.Add(token);
+				return token;
+			}
+		}
+
+		public void ExpireTokens()
+		{
+			lock (_sync) _expired.UnionWith(_tokens);
+		}
+
+		public void Dispose()
+		{
+			_listener.Close();
+		}
+
+		private void Serve()
+		{
+			while (_listener.IsListening)
+			{
+				HttpListenerContext context;
+				try { context = _listener.GetContext(); }
+				catch (Exception) { return; }
+				ThreadPool.QueueUserWorkItem(_ => Answer(context));
+			}
+		}
+
+		private void Answer(HttpListenerContext context)
+		{
+			try
+			{
+				lock (_sync) Handle(context.Request, context.Response);
+			}
+			catch (Exception ex)
+			{
+				try { Json(context.Response, 500, new JObject { ["error_summary"] = ex.Message }); } catch (Exception) { }
+			}
+			finally
+			{
+				try { context.Response.Close(); } catch (Exception) { }
+			}
+		}
+
+		private void Handle(HttpListenerRequest request, HttpListenerResponse response)
+		{
+			var auth = request.Headers["Authorization"] ?? string.Empty;
+			var token = auth.StartsWith("Bearer ") ? auth.Substring(7) : null;
+			if (token == null || !_tokens.Contains(token))
+			{
+				Json(response, 401, new JObject { ["error_summary"] = "invalid_access_token/", ["error"] = new JObject { [".tag"] = "invalid_access_token" } });
+				return;
+			}
+			if (_expired.Contains(token))
+			{
+				Json(response, 401, new JObject { ["error_summary"] = "expired_access_token/", ["error"] = new JObject { [".tag"] = "expired_access_token" } });
+				return;
+			}
+			var route = request.Url.AbsolutePath.Substring("/2/".Length);
+			var header = request.Headers["Dropbox-API-Arg"];
+			var body = new MemoryStream();
+			request.InputStream.CopyTo(body);
+			JObject arg = header != null ? JObject.Parse(header) : body.Length > 0 && header == null ? JObject.Parse(Encoding.UTF8.GetString(body.ToArray())) : new JObject();
+			switch (route)
+			{
+				case "users/get_space_usage":
+					Json(response, 200, new JObject { ["used"] = _files.Values.Sum(f => (long)f.Length), ["allocation"] = new JObject { [".tag"] = "individual", ["allocated"] = 2L << 30 } });
+					break;
+				case "users/get_current_account":
+					Json(response, 200, new JObject { ["name"] = new JObject { ["display_name"] = "Backup Account" } });
+					break;
+				case "files/get_metadata":
+					var described = Describe((string)arg["path"]);
+					if (described == null) NotFound(response, "path");
+					else Json(response, 200, described);
+					break;
+				case "files/create_folder_v2":
+					var folder = Normalize((string)arg["path"]);
+					for (var p = folder; p.Length > 0; p = Parent(p)) { _folders.Add(p); _display[p] = p; }
+					Json(response, 200, new JObject { ["metadata"] = Describe(folder) });
+					break;
+				case "files/delete_v2":
+					var gone = Describe((string)arg["path"]);
+					if (gone == null) { NotFound(response, "path_lookup"); break; }
+					var key = Normalize((string)arg["path"]);
+					_files.Remove(key);
+					_folders.Remove(key);
+					foreach (var child in _files.Keys.Where(k => k.StartsWith(key + "/", StringComparison.OrdinalIgnoreCase)).ToList()) _files.Remove(child);
+					Json(response, 200, new JObject { ["metadata"] = gone });
+					break;
+				case "files/upload":
+					Json(response, 200, Store((string)arg["path"], body.ToArray()));
+					break;
+				case "files/upload_session/start":
+					var id = "session" + (++_next);
+					_sessions[id] = new MemoryStream();
+					body.WriteTo(_sessions[id]);
+					Json(response, 200, new JObject { ["session_id"] = id });
+					break;
+				case "files/upload_session/append_v2":
+				case "files/upload_session/finish":
+					var cursor = (JObject)arg["cursor"];
+					var session = _sessions[(string)cursor["session_id"]];
+					if ((long)cursor["offset"] != session.Length)
+					{
+						var offsetError = new JObject { [".tag"] = "incorrect_offset", ["correct_offset"] = session.Length };
+						Json(response, 409, new JObject { ["error_summary"] = "incorrect_offset/", ["error"] = route.EndsWith("finish") ? new JObject { [".tag"] = "lookup_failed", ["lookup_failed"] = offsetError } : offsetError });
+						break;
+					}
+					body.WriteTo(session);
+					if (route.EndsWith("finish")) Json(response, 200, Store((string)arg["commit"]["path"], session.ToArray()));
+					else Json(response, 200, new JObject());
+					break;
+				case "files/list_folder":
+				case "files/list_folder/continue":
+					var listed = route.EndsWith("continue") ? (string)arg["cursor"] : Normalize((string)arg["path"]);
+					Json(response, 200, new JObject { ["entries"] = new JArray(Children(listed).Select(Describe)), ["cursor"] = listed, ["has_more"] = false });
+					break;
+				case "files/search_v2":
+				case "files/search/continue_v2":
+					var under = Normalize((string)arg["options"]?["path"] ?? string.Empty);
+					var words = ((string)arg["query"] ?? string.Empty).Split(new[] { ' ', '*', '?' }, StringSplitOptions.RemoveEmptyEntries);
+					var found = _files.Keys.Concat(_folders)
+						.Where(k => k.StartsWith(under + "/", StringComparison.OrdinalIgnoreCase) && words.All(w => Name(k).IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0));
+					Json(response, 200, new JObject
+					{
+						["matches"] = new JArray(found.Select(k => new JObject { ["metadata"] = new JObject { [".tag"] = "metadata", ["metadata"] = Describe(k) } })),
+						["has_more"] = false
+					});
+					break;
+				case "files/download":
+					var path = Normalize((string)arg["path"]);
+					if (!_files.TryGetValue(path, out var content)) { NotFound(response, "path"); break; }
+					long from = 0, to = content.Length - 1;
+					var range = request.Headers["Range"];
+					if (range != null && range.StartsWith("bytes="))
+					{
+						var bounds = range.Substring(6).Split('-');
+						from = long.Parse(bounds[0]);
+						if (bounds[1].Length > 0) to = Math.Min(to, long.Parse(bounds[1]));
+						response.StatusCode = 206;
+					}
+					response.Headers["Dropbox-API-Result"] = Describe(path).ToString(Formatting.None);
+					response.ContentLength64 = to - from + 1;
+					response.OutputStream.Write(content, (int)from, (int)(to - from + 1));
+					break;
+				default:
+					Json(response, 404, new JObject { ["error_summary"] = "unknown route " + route });
+					break;
+			}
+		}
+
+		private JObject Store(string path, byte[] content)
+		{
+			var key = Normalize(path);
+			for (var p = Parent(key); p.Length > 0; p = Parent(p)) { _folders.Add(p); if (!_display.ContainsKey(p)) _display[p] = p; }
+			_files[key] = content;
+			_display[key] = key;
+			return Describe(key);
+		}
+
+		private IEnumerable<string> Children(string folder)
+		{
+			return _files.Keys.Concat(_folders).Where(k => string.Equals(Parent(k), folder, StringComparison.OrdinalIgnoreCase)).OrderBy(k => k).ToList();
+		}
+
+		private JObject Describe(string path)
+		{
+			var key = Normalize(path);
+			var shown = _display.TryGetValue(key, out var d) ? d : key;
+			var json = new JObject { ["name"] = Name(shown), ["path_lower"] = key.ToLowerInvariant(), ["path_display"] = shown, ["id"] = "id:" + key.ToLowerInvariant() };
+			if (_files.TryGetValue(key, out var content))
+			{
+				json[".tag"] = "file";
+				json["size"] = content.Length;
+				json["content_hash"] = ContentHash(content);
+				json["server_modified"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+				json["client_modified"] = json["server_modified"];
+				return json;
+			}
+			if (_folders.Contains(key))
+			{
+				json[".tag"] = "folder";
+				return json;
+			}
+			return null;
+		}
+
+		/// <summary>Dropbox's content hash: SHA-256 of the SHA-256s of each 4 MiB block.</summary>
+		private static string ContentHash(byte[] content)
+		{
+			using (var sha = SHA256.Create())
+			{
+				var blocks = new MemoryStream();
+				for (int offset = 0; offset < content.Length; offset += 4 * 1024 * 1024)
+				{
+					var hash = sha.ComputeHash(content, offset, Math.Min(4 * 1024 * 1024, content.Length - offset));
+					blocks.Write(hash, 0, hash.Length);
+				}
+				return string.Concat(sha.ComputeHash(blocks.ToArray()).Select(b => b.ToString("x2")));
+			}
+		}
+
+		private static string Normalize(string path)
+		{
+			path = (path ?? string.Empty).Replace('\\', '/').TrimEnd('/');
+			return path.Length == 0 || path.StartsWith("/") ? path : "/" + path;
+		}
+
+		private static string Parent(string path)
+		{
+			int i = path.LastIndexOf('/');
+			return i <= 0 ? string.Empty : path.Substring(0, i);
+		}
+
+		private static string Name(string path)
+		{
+			return path.Substring(path.LastIndexOf('/') + 1);
+		}
+
+		private static void NotFound(HttpListenerResponse response, string tag)
+		{
+			Json(response, 409, new JObject { ["error_summary"] = tag + "/not_found/", ["error"] = new JObject { [".tag"] = tag, [tag] = new JObject { [".tag"] = "not_found" } } });
+		}
+
+		private static void Json(HttpListenerResponse response, int status, JObject body)
+		{
+			var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
+			response.StatusCode = status;
+			response.ContentType = "application/json";
+			response.ContentLength64 = bytes.Length;
+			response.OutputStream.Write(bytes, 0, bytes.Length);
+		}
+	}
+}
