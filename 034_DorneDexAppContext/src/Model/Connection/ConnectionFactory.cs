@@ -31,16 +31,16 @@ namespace DorneDex.App.Context.Model.Connection
                 case ServerType.AzureSqlServer:
                     return CreateAzureSqlServerConnection();
 
-                case ServerType.NetworkSqlServer:
+                case ServerType.RemoteSqlServer:
                     return CreateNetworkSqlServerConnection();
 
-                case ServerType.NetworkMySqlServer:
+                case ServerType.MySqlServer:
                     return CreateNetworkMySqlServerConnection();
 
-                case ServerType.PhpMyAdminMySqlServer:
+                case ServerType.PhpMyAdminServer:
                     return CreatePhpMyAdminMySqlServerConnection();
 
-                case ServerType.NetworkPostgreSqlServer:
+                case ServerType.PostgreSql:
                     return CreateNetworkPostgreSqlServerConnection();
 
                 case ServerType.AmazonRdsSqlServer:
@@ -286,8 +286,8 @@ namespace DorneDex.App.Context.Model.Connection
                 UserName = model.UserName,
                 Password = model.Password?.ToPlainString(),
                 DefaultDatabaseName = model.DefaultDatabaseName,
-                SslMode = model.SSLMode.Value,
-                PasswordSetterType = model.PasswordSetterType.Value,
+                SslMode = (PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.SslMode)model.SSLMode.Value,
+                PasswordSetterType = (PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.PostgresqlPasswordSetterType)model.PasswordSetterType.Value,
                 PathToBinFolder = model.PathToBinFolder,
                 UseSsh = model.UseSSH,
                 SshHostName = model.SSHHostName,
