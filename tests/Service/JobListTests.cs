@@ -58,6 +58,7 @@ namespace DorneDex.Tests.Service
 				Assert.True(db.Jobs.HasJobs());
 
 				Assert.Equal(new[] { "backup", "restore" }, jobs.Select(x => x.Name));
+				Assert.Equal(new[] { "backup", "restore" }, db.Jobs.LoadJobsData(false, false).Select(x => x.JobName));
 				Assert.Equal(70, jobs[0].Id.GlobalId);
 				Assert.Equal(ServerType.MySqlServer, jobs[0].ServerType);
 				Assert.True(jobs[0].IsScheduled);
@@ -122,6 +123,7 @@ namespace DorneDex.Tests.Service
 					JobName = "saved", ServerType = ServerType.PostgreSql, JobType = 1, JobVersion = 2, JobInfo = "<JobInfo/>", IsScheduled = true,
 					JobCredentialsId = new JobCredentialsId(1), ScheduleInfo = serializer.Serialize(new ScheduleInfo { Enabled = true }),
 					JobDestinations = new[] { new JobDestinationDataInfo { DestinationId = new DestinationId(4), Ord = 1 }, new JobDestinationDataInfo { DestinationId = new DestinationId(8), Ord = 0 } },
+					JobTriggers = new[] { new JobTriggerDataInfo { TriggerTypeId = 2, Ord = 1, TriggerSettings = "b" }, new JobTriggerDataInfo { TriggerTypeId = 2, TriggerSettings = "a" }, new JobTriggerDataInfo { TriggerTypeId = 5, TriggerSettings = "c" } },
 				};
 
 				var id = db.Jobs.SaveJob(job);
@@ -133,9 +135,38 @@ namespace DorneDex.Tests.Service
 				Assert.Equal(new[] { "backup", "restore", "renamed" }, db.Jobs.GetJobs().Select(x => x.Name));
 				Assert.Equal((ServerType.PostgreSql, 2, 1L, "4"), (loaded.ServerType, loaded.JobVersion, loaded.JobCredentialsId.LocalId, string.Join(",", loaded.JobDestinations.Select(x => x.DestinationId.LocalId))));
 				Assert.Equal("u", db.Jobs.LoadJobCredentials(id).UserName);
+				Assert.Equal(("a,b", 3), (string.Join(",", db.Jobs.LoadJobTriggers(id, 2).Select(x => x.TriggerSettings)), loaded.JobTriggers.Length));
 				Assert.True(db.Jobs.LoadSchedule<ScheduleInfo>(id).ScheduleInfo.Enabled);
 				Assert.Equal(new[] { "renamed" }, db.Jobs.LoadSchedule<ScheduleInfo>().Select(x => x.JobInfo.Name));
 				Assert.Null(db.Jobs.LoadJobCredentials(new JobId(2)));
+			}
+		}
+
+		[Fact]
+		public void TheDesktopAppBuildsAJobPieceByPiece_EachSaveRaisesItsVersion_DestinationsKeepTheirOrderAndSettings()
+		{
+			using (var db = new ContextDatabaseHandler(_handler))
+			{
+				var id = db.Jobs.SaveJobMetaInfo(null, "new", Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType.Backup);
+				Assert.Equal(id, db.Jobs.SaveJobInfo(new JobId(id), "<JobInfo id='3'/>", Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType.Backup));
+				db.Jobs.SaveScheduleInfo(new JobId(id), "<ScheduleInfo/>", true);
+				db.Jobs.SaveJobCredentials(new JobId(id), new JobCredentialsId(1));
+				db.Jobs.SaveJobSysCredentials(new JobId(id), new SystemCredentials { UserName = "svc", Password = "plain-secret-9" });
+
+				var job = db.Jobs.LoadJobDataInfo(new JobId(id));
+				Assert.Equal(("new", 5, true, 1L), (job.JobName, job.JobVersion, job.IsScheduled, job.JobCredentialsId.LocalId));
+				Assert.Equal(("<JobInfo id='3'/>", id), db.Jobs.LoadLastJobInfo());
+				Assert.Equal("plain-secret-9", db.Jobs.LoadJobSysCredentials(new JobId(id)).Password);
+				Assert.DoesNotContain("plain-secret-9", job.SystemCredentials);
+				Assert.Throws<InvalidOperationException>(() => db.Jobs.SaveScheduleInfo(new JobId(99), "<ScheduleInfo/>", true));
+
+				db.Jobs.SaveJobDestination(new DestinationId(7), new JobId(id), "<Second/>", 1);
+				db.Jobs.SaveJobDestination(new DestinationId(3), new JobId(id), "<Old/>", 0);
+				db.Jobs.SaveJobDestination(new DestinationId(3), new JobId(id), "<First/>", 0);
+				Assert.Equal("3:<First/>,7:<Second/>", string.Join(",", db.Jobs.LoadJobDestinationDataInfos(new JobId(id)).Select(x => $"{x.DestinationId.LocalId}:{x.Configuration}")));
+				Assert.True(db.Jobs.DeleteJobDestination(new JobId(id), new DestinationId(3)));
+				Assert.False(db.Jobs.DeleteJobDestination(new JobId(id), new DestinationId(3)));
+				Assert.Equal(new[] { "<Second/>" }, db.Jobs.LoadJobDestinationDataInfos(new JobId(id), new DestinationId(7)).Select(x => x.Configuration));
 			}
 		}
 	}
