@@ -29,6 +29,11 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 
 		protected abstract void OnExecute(object parameter);
 
+		public void Execute()
+		{
+			Execute(null);
+		}
+
 		public void Execute(object parameter)
 		{
 			BeforeExecute?.Invoke(this, new CommandEventArgs(parameter));

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Net.Tortevik.PRINORA.Context.Model.Common;
+
+namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms
+{
+	/// <summary>The databases a job backs up: the ones chosen, or every database but the system ones.</summary>
+	public class DatabaseItemsModel : ModelBase, ICloneable
+	{
+		private bool _allNonSystemDatabases;
+		private ObservableCollection<DatabaseModel> _databases = new ObservableCollection<DatabaseModel>();
+
+		public bool AllNonSystemDatabases
+		{
+			get { return _allNonSystemDatabases; }
+			set { SetField(ref _allNonSystemDatabases, value); }
+		}
+
+		public ObservableCollection<DatabaseModel> Databases
+		{
+			get { return _databases; }
+			set { SetField(ref _databases, value ?? new ObservableCollection<DatabaseModel>()); }
+		}
+
+		/// <summary>True when the job has something to back up.</summary>
+		public bool HasAny => AllNonSystemDatabases || Databases.Any(x => x.IsSelected);
+
+		public object Clone()
+		{
+			return new DatabaseItemsModel
+			{
+				AllNonSystemDatabases = AllNonSystemDatabases,
+				Databases = new ObservableCollection<DatabaseModel>(Databases.Select(x => new DatabaseModel(x.Name, x.IsSystem) { IsSelected = x.IsSelected }))
+			};
+		}
+	}
+}

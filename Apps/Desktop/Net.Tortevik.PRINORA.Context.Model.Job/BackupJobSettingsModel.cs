@@ -1,0 +1,35 @@
+using Net.Tortevik.PRINORA.Context.ChannelToService;
+using Net.Tortevik.PRINORA.Context.Model.Destination;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo;
+using PRINORA.Channel.Contract.DataContract.Enum;
+
+namespace Net.Tortevik.PRINORA.Context.Model.Job
+{
+	/// <summary>The settings of a backup job: what it backs up and where it stores the backups.</summary>
+	public class BackupJobSettingsModel : BaseJobSettingsModel
+	{
+		public BackupJobSettingsModel(int? jobId = null, DesktopChannelHandler channel = null, JobType jobType = Job.JobType.SqlBakup)
+			: base(jobType, jobId, channel)
+		{
+		}
+
+		public BackupJobInfoModel JobInfo { get; } = new BackupJobInfoModel();
+
+		public JobDestinationItemsModel DestinationItems { get; } = new JobDestinationItemsModel();
+
+		/// <summary>A backup runs with at least one database and one destination.</summary>
+		public override JobStartManuallyResultState CheckBeforeRun()
+		{
+			var state = JobStartManuallyResultState.None;
+			if (!JobInfo.DatabaseItems.HasAny)
+			{
+				state |= JobStartManuallyResultState.DbListEmpty;
+			}
+			if (DestinationItems.JobDestinationItems.Count == 0)
+			{
+				state |= JobStartManuallyResultState.DestinationListEmpty;
+			}
+			return state == JobStartManuallyResultState.None ? JobStartManuallyResultState.OK : state;
+		}
+	}
+}
