@@ -1,3 +1,5 @@
+using PRINORA.Channel.Contract.DataContract;
+using Net.Tortevik.BackupCore.XSerialization;
 using System;
 using System.Collections.Generic;
 using Net.Tortevik.DorneDex.Tools;
@@ -46,29 +48,29 @@ namespace DorneDex.App.Context.Model.Connection
     private string _pathToBinFolder;
     private bool _isAdvancedSettingsVisible;
 
-    public NetworkMySqlServerConnectionModel() : base(ServerType.NetworkMySqlServer, null, null, 0)
+    public NetworkMySqlServerConnectionModel() : base(global::Tortevik.SqlServerMeta.ServerType.MySqlServer, null, null, 0)
     {
       _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
     }
 
     public NetworkMySqlServerConnectionModel(ConnectionId id, string name, int version) :
-      base(ServerType.NetworkMySqlServer, id, name, version)
+      base(global::Tortevik.SqlServerMeta.ServerType.MySqlServer, id, name, version)
     {
       _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
     }
 
-    public NetworkMySqlServerConnectionModel(LocalMySqlCredentialsInfo info) : base(ServerType.NetworkMySqlServer, info)
+    public NetworkMySqlServerConnectionModel(LocalMySqlCredentialsInfo info) : base(global::Tortevik.SqlServerMeta.ServerType.MySqlServer, info)
     {
       _hostName = info.HostName;
-      _mySqlPort = info.MySqlPort;
+      _mySqlPort = (ushort)info.MySqlPort;
       _userName = info.UserName;
       _password = info.Password.ToSecureString();
       _timeout = info.Timeout;
 
       _useSSH = info.UseSsh;
       _sshHostName = info.SshHostName;
-      _sshPort = info.SshPort;
-      _sshMappedPort = info.SshMappedPort;
+      _sshPort = (ushort)info.SshPort;
+      _sshMappedPort = (ushort)info.SshMappedPort;
       _sshUserName = info.SshUserName;
       // The authentication method is converted from the contract enum into the app's EnumModel
       // form.
@@ -368,6 +370,12 @@ namespace DorneDex.App.Context.Model.Connection
     /// The SSH checks come from the shared ISSHTunnelSettings helpers, so all tunnel-capable
     /// connections use the same rules.
     /// </summary>
+    [XmlNotSerialized]
+    public EnumModel<AuthenticationMethod>[] AllSSHAuthenticationMethods =>
+      _allSSHAuthenticationMethods ?? (_allSSHAuthenticationMethods = System.Linq.Enumerable.ToArray(EnumModel<AuthenticationMethod>.EnumerateModels()));
+
+    private EnumModel<AuthenticationMethod>[] _allSSHAuthenticationMethods;
+
     [XmlNotSerialized] public bool IsSSHValid => SSHTunnelSettingsExt.EvaluateIsSSHValid(this);
 
     protected override string DoGetError(string propertyName)

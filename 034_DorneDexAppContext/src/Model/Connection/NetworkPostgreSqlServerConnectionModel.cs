@@ -58,27 +58,27 @@ namespace DorneDex.App.Context.Model.Connection
         private bool _isAdvancedSettingsVisible;
         private volatile RelayCommand _setDefaultDatabaseNameCommand;
         public NetworkPostgreSqlServerConnectionModel(ConnectionId id, string name, int version)
-            : base(Tortevik.SqlServerMeta.ServerType.PostgreSQL, id, name, version)
+            : base(Tortevik.SqlServerMeta.ServerType.PostgreSql, id, name, version)
         {            
             // Evaluated once here, so with no stored info every default applies and advanced
             // settings start hidden.
             _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
         }
         public NetworkPostgreSqlServerConnectionModel()
-            : base(Tortevik.SqlServerMeta.ServerType.PostgreSQL)
+            : base(Tortevik.SqlServerMeta.ServerType.PostgreSql)
         {
             _isAdvancedSettingsVisible = EvaluateIsAdvancedSettingsVisible();
         }
         public NetworkPostgreSqlServerConnectionModel(PostgreSqlCredentialsInfo info)
-            : base(Tortevik.SqlServerMeta.ServerType.PostgreSQL, info)
+            : base(Tortevik.SqlServerMeta.ServerType.PostgreSql, info)
         {
             _serverName = info.ServerName;
             _port = info.Port;
             _userName = info.UserName;
             _password = info.Password.ToSecureString();
             _defaultDatabaseName = info.DefaultDatabaseName;
-            _sslMode = info.SslMode;
-            _passwordSetterType = info.PasswordSetterType;
+            _sslMode = (SslMode)info.SslMode;
+            _passwordSetterType = (PasswordSetterType)info.PasswordSetterType;
             _pathToBinFolder = info.PathToBinFolder;
             _useSSH = info.UseSsh;
             _sshHostName = info.SshHostName;
@@ -468,6 +468,11 @@ namespace DorneDex.App.Context.Model.Connection
                 || DefaultDatabaseName != "postgres"
                 || UseSSH;
         }
+        public EnumModel<AuthenticationMethod>[] AllSSHAuthenticationMethods =>
+            _allSSHAuthenticationMethods ?? (_allSSHAuthenticationMethods = EnumModel<AuthenticationMethod>.EnumerateModels().ToArray());
+
+        private EnumModel<AuthenticationMethod>[] _allSSHAuthenticationMethods;
+
         public bool IsSSHValid => this.EvaluateIsSSHValid();
         protected override string DoGetError(string propertyName)
         {

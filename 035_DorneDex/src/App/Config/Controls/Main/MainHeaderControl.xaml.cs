@@ -7,7 +7,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Net.Tortevik.DorneDex.Provider.Context;
 using DorneDex.App.Config.Forms;
-using DorneDex.App.Config.Forms.Settings;
 using DorneDex.App.Config.Resources;
 using DorneDex.App.Context.Controller;
 using DorneDex.App.Context.Model.App;
@@ -50,7 +49,7 @@ namespace DorneDex.App.Config.Controls.Main
 
         private void AppSettingsEditCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = this.DataContext is AppModel app && !NonSwitchableStatuses.Contains(app.Machine.RegistrationStatus);
+            e.CanExecute = this.DataContext is AppModel app && !NonSwitchableStatuses.Contains(app.Machine.RegistrationStatus.Value);
         }
 
         private void AppSettingsEditCommand_Executed(object sender, ExecutedRoutedEventArgs e)
