@@ -1,7 +1,9 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms.Command;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms
 {
@@ -10,6 +12,20 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms
 	{
 		private bool _allNonSystemDatabases;
 		private ObservableCollection<DatabaseModel> _databases = new ObservableCollection<DatabaseModel>();
+
+		/// <param name="channel">The channel to the service; null: the app's.</param>
+		public DatabaseItemsModel(DesktopChannelHandler channel = null)
+		{
+			_channel = channel;
+			LoadDatabasesCommand = new LoadDatabasesCommand(this, () => _channel ?? AppModel.Instance.AppController.ChannelHandler);
+		}
+
+		private readonly DesktopChannelHandler _channel;
+
+		/// <summary>The job's credentials on the server, which the databases are read with.</summary>
+		public long? CredentialsId { get; set; }
+
+		public LoadDatabasesCommand LoadDatabasesCommand { get; }
 
 		public bool AllNonSystemDatabases
 		{
@@ -28,8 +44,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms
 
 		public object Clone()
 		{
-			return new DatabaseItemsModel
+			return new DatabaseItemsModel(_channel)
 			{
+				CredentialsId = CredentialsId,
 				AllNonSystemDatabases = AllNonSystemDatabases,
 				Databases = new ObservableCollection<DatabaseModel>(Databases.Select(x => new DatabaseModel(x.Name, x.IsSystem) { IsSelected = x.IsSelected }))
 			};
