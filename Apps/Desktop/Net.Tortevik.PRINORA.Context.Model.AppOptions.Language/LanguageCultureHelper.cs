@@ -17,6 +17,22 @@ namespace Net.Tortevik.PRINORA.Context.Model.AppOptions.Language
 		public static string SettingsFile { get; set; } = Path.Combine(
 			Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DorneDex", "Desktop", "language.txt");
 
+		private static readonly string[] Codes = { "en", "de", "fr", "es", "it", "pt", "ru" };
+
+		public static string ToCode(AppLanguage language)
+		{
+			var index = (int)language;
+			return index >= 0 && index < Codes.Length ? Codes[index] : DefaultLanguageCode;
+		}
+
+		/// <summary>The language of a code ("de", "de-AT"); English for a code of no language of the app.</summary>
+		public static AppLanguage FromCode(string code)
+		{
+			var neutral = (code ?? string.Empty).Split('-')[0].Trim().ToLowerInvariant();
+			var index = System.Array.IndexOf(Codes, neutral);
+			return index < 0 ? AppLanguage.English : (AppLanguage)index;
+		}
+
 		public static string GetSavedLanguageCode()
 		{
 			if (!File.Exists(SettingsFile))

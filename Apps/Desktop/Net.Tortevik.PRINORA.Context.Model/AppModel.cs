@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using Net.Tortevik.PRINORA.Context.Model.Ads;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 
@@ -27,6 +28,9 @@ namespace Net.Tortevik.PRINORA.Context.Model
 		public AppController AppController { get; }
 
 		public AdsModel Ads { get; }
+
+		/// <summary>The app's password the user entered in this session (the service asks for it to show protected jobs).</summary>
+		public SecureString AppPassword { get; set; }
 
 		public bool IsLoaded
 		{

@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Navigation;
 using Net.Tortevik.PRINORA.Context.Events;
 using Net.Tortevik.PRINORA.Context.Model.Destination;
-using Net.Tortevik.SQLBackupAndFTP.Service;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Control.Destinations
 {
