@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Net.Tortevik.PRINORA.Context.Model.Job;
-using Net.Tortevik.PRINORA.Context.Model.JobCredentials;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.JobSettings.Remoute
 {
