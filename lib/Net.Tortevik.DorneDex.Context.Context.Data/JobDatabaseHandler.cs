@@ -143,7 +143,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				int count;
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId; delete from [JobTrigger] where [JobId] = @JobId; delete from [JobPlanViolations] where [JobId] = @JobId; delete from [JobEmailOauthToken] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
+					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId; delete from [JobTrigger] where [JobId] = @JobId; delete from [JobPlanViolations] where [JobId] = @JobId; delete from [JobEmailOauthToken] where [JobId] = @JobId; delete from [JobNotificationChannel] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
 					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 					count = Convert.ToInt32(command.ExecuteScalar());
 				}
@@ -777,6 +777,102 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 						Net.Tortevik.DorneDex.Tools.Encryption.CryptographyExt.DecryptString(reader.GetString(1)));
 				}
 			}
+		}
+
+		/// <summary>
+		/// Stores a notification channel (new when its id is 0, else replaced) and marks it
+		/// modified now; returns its id.
+		/// </summary>
+		public int SaveNotificationChannel(Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo data)
+		{
+			if (data == null) throw new ArgumentNullException(nameof(data));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = data.NotificationChannelId > 0
+					? "insert or replace into [NotificationChannel] ([NotificationChannelId], [Name], [NotificationType], [NotificationSettings], [LastModifiedAt]) values (@Id, @Name, @Type, @Settings, @Now); select @Id;"
+					: "insert into [NotificationChannel] ([Name], [NotificationType], [NotificationSettings], [LastModifiedAt]) values (@Name, @Type, @Settings, @Now); select last_insert_rowid();";
+				command.Parameters.Add(new SQLiteParameter("@Id", DbType.Int32) { Value = data.NotificationChannelId });
+				command.Parameters.Add(new SQLiteParameter("@Name", DbType.String) { Value = (object)data.Name ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@Type", DbType.Int32) { Value = Convert.ToInt32(data.NotificationType) });
+				command.Parameters.Add(new SQLiteParameter("@Settings", DbType.String) { Value = (object)data.NotificationSettings ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@Now", DbType.DateTime) { Value = DateTime.UtcNow });
+				data.NotificationChannelId = Convert.ToInt32(command.ExecuteScalar());
+				transaction?.Commit();
+				return data.NotificationChannelId;
+			}
+		}
+
+		/// <summary>A notification channel by its id, or null.</summary>
+		public Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo LoadNotificationChannelDataInfo(int notificationChannelId)
+		{
+			return LoadNotificationChannels("where [NotificationChannelId] = @Value", notificationChannelId);
+		}
+
+		/// <summary>The notification channel of a type modified last, or null.</summary>
+		public Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo LoadLastModifedNotificationChannelDataInfo(short notificationChannelType)
+		{
+			return LoadNotificationChannels("where [NotificationType] = @Value order by [LastModifiedAt] desc, [NotificationChannelId] desc", notificationChannelType);
+		}
+
+		private Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo LoadNotificationChannels(string condition, object value)
+		{
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = "select [NotificationChannelId], [Name], [NotificationType], [NotificationSettings] from [NotificationChannel] " + condition + " limit 1";
+				command.Parameters.Add(new SQLiteParameter("@Value") { Value = value });
+				using (var reader = command.ExecuteReader())
+				{
+					if (!reader.Read())
+						return null;
+					return new Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo
+					{
+						NotificationChannelId = reader.GetInt32(0),
+						Name = reader.IsDBNull(1) ? null : reader.GetString(1),
+						NotificationType = (Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType)Enum.ToObject(typeof(Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType), reader.GetInt32(2)),
+						NotificationSettings = reader.IsDBNull(3) ? null : reader.GetString(3),
+					};
+				}
+			}
+		}
+
+		/// <summary>Links a job to a notification channel with the job's settings for it; a link kept before is replaced.</summary>
+		public void SaveJobNotificationChannel(int notificationChannelId, JobId jobId, string jobNotificationSettings)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			ExecuteForJob(jobId, "insert or replace into [JobNotificationChannel] ([JobId], [NotificationChannelId], [JobNotificationSettings]) values (@JobId, @ChannelId, @Settings)",
+				new SQLiteParameter("@ChannelId", DbType.Int32) { Value = notificationChannelId },
+				new SQLiteParameter("@Settings", DbType.String) { Value = (object)jobNotificationSettings ?? DBNull.Value });
+		}
+
+		/// <summary>Unlinks a job from a notification channel.</summary>
+		public void DeleteJobNotificationChannel(JobId jobId, int notificationChannelId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			ExecuteForJob(jobId, "delete from [JobNotificationChannel] where [JobId] = @JobId and [NotificationChannelId] = @ChannelId",
+				new SQLiteParameter("@ChannelId", DbType.Int32) { Value = notificationChannelId });
+		}
+
+		/// <summary>The notification channels a job is linked to, with its settings for each.</summary>
+		public Net.Tortevik.DorneDex.Log.Notification.JobNotificationChannelDataInfo[] LoadJobNotificationChannelDataInfos(JobId jobId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			var result = new List<Net.Tortevik.DorneDex.Log.Notification.JobNotificationChannelDataInfo>();
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+				command.CommandText = "select [NotificationChannelId], [JobNotificationSettings] from [JobNotificationChannel] where [JobId] = @JobId order by [NotificationChannelId]";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+						result.Add(new Net.Tortevik.DorneDex.Log.Notification.JobNotificationChannelDataInfo { NotificationChannelId = reader.GetInt32(0), JobNotificationSettings = reader.IsDBNull(1) ? null : reader.GetString(1) });
+				}
+			}
+			return result.ToArray();
 		}
 
 		private void ExecuteForJob(JobId jobId, string sql, params SQLiteParameter[] parameters)

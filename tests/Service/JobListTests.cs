@@ -181,6 +181,14 @@ namespace DorneDex.Tests.Service
 				db.Jobs.DeleteEmailOauthToken(new JobId(id));
 				Assert.Null(db.Jobs.LoadEmailOauthToken(new JobId(id), gmail));
 				Assert.False(db.Jobs.UpdateEmailOauthToken(new JobId(id), new Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo { AccessToken = "a3" }));
+
+				var slack = Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType.Slack;
+				var first = db.Jobs.SaveNotificationChannel(new Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo { Name = "one", NotificationType = slack });
+				var second = db.Jobs.SaveNotificationChannel(new Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo { Name = "two", NotificationType = slack });
+				db.Jobs.SaveJobNotificationChannel(first, new JobId(id), "on-fail");
+				db.Jobs.SaveJobNotificationChannel(second, new JobId(id), "always");
+				db.Jobs.DeleteJobNotificationChannel(new JobId(id), second);
+				Assert.Equal(("two", "one", "on-fail"), (db.Jobs.LoadLastModifedNotificationChannelDataInfo((short)slack).Name, db.Jobs.LoadNotificationChannelDataInfo(first).Name, db.Jobs.LoadJobNotificationChannelDataInfos(new JobId(id)).Single().JobNotificationSettings));
 			}
 		}
 	}
