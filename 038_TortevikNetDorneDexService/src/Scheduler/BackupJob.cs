@@ -741,7 +741,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
 
             // With the copy-only option set, log and full backups use the copy-only variants,
             // which carry the same priorities.
-            trigger.JobDataMap[BackupTypeMapKey] = isCopyOnly ? SqlBackupType.LogCopyOnly : SqlBackupType.LogChain;
+            trigger.JobDataMap[BackupTypeMapKey] = isCopyOnly ? SqlBackupType.LogTranCopy : SqlBackupType.LogTran;
 
             return trigger;
         }
@@ -769,7 +769,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
 
             trigger.Priority = FullBackupSchedulePriority;
 
-            trigger.JobDataMap[BackupTypeMapKey] = isCopyOnly ? SqlBackupType.FullCopyOnly : SqlBackupType.Full;
+            trigger.JobDataMap[BackupTypeMapKey] = isCopyOnly ? SqlBackupType.FullCopy : SqlBackupType.Full;
 
             return trigger;
         }
