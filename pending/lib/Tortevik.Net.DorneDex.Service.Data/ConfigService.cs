@@ -200,7 +200,7 @@ namespace Tortevik.Net.DorneDex.Service.Data
         /// Stores what a registration brought: the identity (the old encryption password goes
         /// when the encryption changed) and the profile.
         /// </summary>
-        public void WriteAgentInfo(Net.Tortevik.DorneDex.Defs.Model.AgentInfo agentInfo, bool encryptionChanged = false)
+        public void WriteAgentInfo(global::Net.Tortevik.DorneDex.Defs.Model.AgentInfo agentInfo, bool encryptionChanged = false)
         {
             if (agentInfo == null) throw new ArgumentNullException(nameof(agentInfo));
             WriteAgentIdentificator(agentInfo.Identificator, true, true, encryptionChanged);
