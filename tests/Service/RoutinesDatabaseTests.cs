@@ -248,7 +248,8 @@ namespace DorneDex.Tests.Service
 				_db.TraceBackupLog(new BackupLogInfo { LocalBackupId = run, ActionType = "x" });
 			using (var connection = new SQLiteConnection("Data Source=" + _db.DatabaseFilePath + ";Enlist=false"))
 			{
-				connection.Open();
+				using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+					connection.Open();
 				using (var command = connection.CreateCommand())
 				{
 					command.CommandText = "delete from [Backup] where [Id] = " + gone;
