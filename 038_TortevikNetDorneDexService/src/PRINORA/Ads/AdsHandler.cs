@@ -161,7 +161,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Ads
                 if (ads is null)
                 {
                     // Remove from the table.
-                    db.DeleteTempString(tempValue: (int)TempString.PRINORAAds);
+                    db.DeleteTempString(tempValue: (int)TempStringId.PRINORAAds);
                     return;
                 }
                 // The value is serialized first and then encrypted. LoadAdsFromDb undoes these
@@ -170,7 +170,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Ads
                 //  Encrypt.
                 value = CryptographyExt.EncryptString(value);
                 // Save to the table.
-                db.SaveTempString(tempValue: (int)TempString.PRINORAAds, value: value);
+                db.SaveTempString(tempValue: (int)TempStringId.PRINORAAds, value: value);
             }
         }
 
@@ -180,7 +180,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Ads
             using (var db = new RoutinesDatabaseHandler(serviceContext.Handler))
             {
                 // Get from the table.
-                value = db.ReadTempString(tempValue: (int)TempString.PRINORAAds);
+                value = db.ReadTempString(tempValue: (int)TempStringId.PRINORAAds);
             }
             // An empty or missing row counts as no cache, which makes GetAds ask the service.
             if (string.IsNullOrEmpty(value))
