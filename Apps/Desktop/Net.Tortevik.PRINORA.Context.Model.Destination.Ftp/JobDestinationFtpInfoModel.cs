@@ -15,31 +15,18 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 	/// keep). <see cref="TestCommand"/> has the service connect with it, <see cref="SaveCommand"/>
 	/// gives it to the service; both refuse settings that are not valid, before asking.
 	/// </summary>
-	public class JobDestinationFtpInfoModel : ModelBase
+	public class JobDestinationFtpInfoModel : BaseJobDestinationSettingsModel
 	{
-		private readonly DesktopChannelHandler _channel;
 		private FtpSettingsModel _settings = new FtpSettingsModel();
 		private FtpAccessInfoModel _accessInfo = new FtpAccessInfoModel();
-		private string _configurationName = string.Empty;
-		private bool _isDefaultAdvancedSetting = true;
 		private TestResultInfo _testResult;
 
 		public JobDestinationFtpInfoModel(int? jobId, DesktopChannelHandler channel = null)
+			: base(jobId, channel)
 		{
-			JobId = jobId;
-			_channel = channel;
 			TestCommand = CommandFactory.Create(p => TestResult = Test());
 			SaveCommand = CommandFactory.Create(p => Save());
 		}
-
-		public int? JobId { get; }
-
-		public int? DestinationId { get; set; }
-
-		public int Ord { get; set; }
-
-		/// <summary>The job's folder and keeping rules of this destination (the service's settings, as they came).</summary>
-		public JobDestinationSettings JobDestinationSettings { get; set; } = new JobDestinationSettings();
 
 		public FtpSettingsModel Settings
 		{
@@ -53,18 +40,6 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 			set { SetField(ref _accessInfo, value ?? new FtpAccessInfoModel()); }
 		}
 
-		public string ConfigurationName
-		{
-			get { return _configurationName; }
-			set { SetField(ref _configurationName, value ?? string.Empty); }
-		}
-
-		public bool IsDefaultAdvancedSetting
-		{
-			get { return _isDefaultAdvancedSetting; }
-			set { SetField(ref _isDefaultAdvancedSetting, value); }
-		}
-
 		public TestResultInfo TestResult
 		{
 			get { return _testResult; }
@@ -75,10 +50,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 
 		public DelegateCommand SaveCommand { get; }
 
-		private DesktopChannelHandler Channel => _channel ?? AppModel.Instance.AppController.ChannelHandler;
-
 		/// <summary>What keeps the destination from being used, or null.</summary>
-		public string Validate()
+		public override string Validate()
 		{
 			return Settings.Error ?? AccessInfo.ValidateFor(Settings.Protocol);
 		}
