@@ -143,7 +143,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				int count;
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
+					command.CommandText = $"delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId; delete from [JobTrigger] where [JobId] = @JobId; delete from [ObjectBackup] where [JobId] = @JobId; delete from [ObjectDestinationResult] where [JobId] = @JobId; delete from [{JobTable.JobTableName}] where [{JobTable.JobIdFieldName}] = @JobId; select changes();";
 					command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 					count = Convert.ToInt32(command.ExecuteScalar());
 				}
@@ -232,15 +232,16 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 					var destinations = new List<Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo>();
 					using (var command = connection.CreateCommand())
 					{
-						command.CommandText = "select [DestinationId] from [JobDestinations] where [JobId] = @JobId order by rowid";
+						command.CommandText = "select d.[DestinationId], c.[Configuration] from [JobDestinations] d left join [JobDestinationConfiguration] c on c.[JobId] = d.[JobId] and c.[DestinationId] = d.[DestinationId] where d.[JobId] = @JobId order by ifnull(c.[Ord], 0), d.rowid";
 						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 						using (var reader = command.ExecuteReader())
 						{
 							while (reader.Read())
-								destinations.Add(new Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo { DestinationId = new DestinationId(reader.GetInt32(0)), Ord = (byte)destinations.Count });
+								destinations.Add(new Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo { DestinationId = new DestinationId(reader.GetInt32(0)), Configuration = reader.IsDBNull(1) ? null : reader.GetString(1), Ord = (byte)destinations.Count });
 						}
 					}
 					result.JobDestinations = destinations.ToArray();
+					result.JobTriggers = LoadJobTriggers(jobId, null);
 				}
 
 				return result;
@@ -314,7 +315,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				{
 					using (var command = connection.CreateCommand())
 					{
-						command.CommandText = "delete from [JobDestinations] where [JobId] = @JobId";
+						command.CommandText = "delete from [JobDestinations] where [JobId] = @JobId; delete from [JobDestinationConfiguration] where [JobId] = @JobId;";
 						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 						command.ExecuteNonQuery();
 					}
@@ -323,10 +324,35 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 						destination.DestinationId.SyncToLocalDb(DatabaseHandler, connection, transaction);
 						using (var command = connection.CreateCommand())
 						{
-							command.CommandText = "insert into [JobDestinations] ([JobId], [DestinationId]) values (@JobId, @DestinationId)";
+							command.CommandText = "insert into [JobDestinations] ([JobId], [DestinationId]) values (@JobId, @DestinationId); insert into [JobDestinationConfiguration] ([JobId], [DestinationId], [Configuration], [Ord]) values (@JobId, @DestinationId, @Configuration, @Ord);";
 							command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 							command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destination.DestinationId.LocalId });
+							command.Parameters.Add(new SQLiteParameter("@Configuration", DbType.String) { Value = (object)destination.Configuration ?? DBNull.Value });
+							command.Parameters.Add(new SQLiteParameter("@Ord", DbType.Int32) { Value = (int)destination.Ord });
 							command.ExecuteNonQuery();
+						}
+					}
+				}
+
+				if (jobDataInfo.JobTriggers != null)
+				{
+					using (var command = connection.CreateCommand())
+					{
+						command.CommandText = "delete from [JobTrigger] where [JobId] = @JobId";
+						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+						command.ExecuteNonQuery();
+					}
+					foreach (var trigger in jobDataInfo.JobTriggers.Where(x => x != null))
+					{
+						using (var command = connection.CreateCommand())
+						{
+							command.CommandText = "insert into [JobTrigger] ([JobId], [TriggerTypeId], [Ord], [TriggerSettings]) values (@JobId, @TriggerTypeId, @Ord, @TriggerSettings); select last_insert_rowid();";
+							command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+							command.Parameters.Add(new SQLiteParameter("@TriggerTypeId", DbType.Int16) { Value = trigger.TriggerTypeId });
+							command.Parameters.Add(new SQLiteParameter("@Ord", DbType.Int32) { Value = (int)trigger.Ord });
+							command.Parameters.Add(new SQLiteParameter("@TriggerSettings", DbType.String) { Value = (object)trigger.TriggerSettings ?? DBNull.Value });
+							trigger.TriggerId = Convert.ToInt64(command.ExecuteScalar());
+							trigger.JobId = jobId;
 						}
 					}
 				}
@@ -398,6 +424,266 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 				}
 			}
 			return result.ToArray();
+		}
+
+		/// <summary>
+		/// Stores a job's name and type: a new job when <paramref name="jobId"/> is null (or names
+		/// no stored job), else the job's name and type are replaced. The job's version goes up and
+		/// it is marked modified now. Returns the job's local id.
+		/// </summary>
+		public int SaveJobMetaInfo(JobId jobId, string name, Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType jobType)
+		{
+			return SaveJobColumns(jobId, new[] { JobTable.JobNameFieldName, "JobType" }, new object[] { name ?? string.Empty, (int)jobType });
+		}
+
+		/// <summary>
+		/// Stores a job's settings as serialized and its type, as <see cref="SaveJobMetaInfo"/>
+		/// stores its name. Returns the job's local id.
+		/// </summary>
+		public int SaveJobInfo(JobId jobId, string jobInfo, Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType jobType)
+		{
+			return SaveJobColumns(jobId, new[] { "JobInfo", "JobType" }, new object[] { jobInfo, (int)jobType });
+		}
+
+		/// <summary>
+		/// Stores a stored job's schedule as serialized and whether it runs on it.
+		/// </summary>
+		public void SaveScheduleInfo(JobId jobId, string scheduleInfo, bool isScheduled)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			SaveJobColumns(jobId, new[] { "ScheduleInfo", "IsScheduled" }, new object[] { scheduleInfo, isScheduled }, mustExist: true);
+		}
+
+		/// <summary>
+		/// Links a stored job to a connection (its JobCredentials row); null unlinks it.
+		/// </summary>
+		public void SaveJobCredentials(JobId jobId, JobCredentialsId jobCredentialsId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			{
+				jobCredentialsId?.SyncToLocalDb(DatabaseHandler, connection, null);
+			}
+			SaveJobColumns(jobId, new[] { "JobCredentialsId" }, new object[] { jobCredentialsId == null || jobCredentialsId.LocalId == 0 ? null : (object)jobCredentialsId.LocalId }, mustExist: true);
+		}
+
+		/// <summary>The same as <see cref="SaveJobCredentials"/>, by the name the client content handler calls.</summary>
+		public void SetJobCredentials(JobId jobId, JobCredentialsId jobCredentialsId) => SaveJobCredentials(jobId, jobCredentialsId);
+
+		/// <summary>
+		/// Stores the system account a stored job runs under (its protected values encrypted, as
+		/// <see cref="LoadJobSysCredentials(JobId)"/> reads them); null clears it.
+		/// </summary>
+		public void SaveJobSysCredentials(JobId jobId, SystemCredentials credentials)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			string content = null;
+			if (credentials != null)
+			{
+				using (var serializer = new XDataSerializer(true))
+				{
+					content = serializer.Serialize(credentials);
+				}
+			}
+			SaveJobColumns(jobId, new[] { "SysCredentials" }, new object[] { content }, mustExist: true);
+		}
+
+		/// <summary>
+		/// The settings (as serialized) and local id of the job created last; (null, 0) when there is
+		/// no job.
+		/// </summary>
+		public (string serializedJobInfo, int jobId) LoadLastJobInfo()
+		{
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = $"select [JobInfo], [{JobTable.JobIdFieldName}] from [{JobTable.JobTableName}] order by [{JobTable.JobIdFieldName}] desc limit 1";
+				using (var reader = command.ExecuteReader())
+				{
+					return reader.Read() ? (reader.IsDBNull(0) ? null : reader.GetString(0), reader.GetInt32(1)) : ((string)null, 0);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Links a stored job to a destination with the job's settings for it (as serialized) and
+		/// its place among the job's destinations; a link that exists is replaced.
+		/// </summary>
+		public void SaveJobDestination(DestinationId destinationId, JobId jobId, string configuration, int ord)
+		{
+			if (destinationId == null) throw new ArgumentNullException(nameof(destinationId));
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			Log.Debug("{0}. JobId: \"{1}\"; DestinationId: \"{2}\"; Ord: \"{3}\".", nameof(SaveJobDestination), jobId, destinationId, ord);
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				destinationId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				command.CommandText = "insert or replace into [JobDestinations] ([JobId], [DestinationId], [LastModifiedAt]) values (@JobId, @DestinationId, @Now); insert or replace into [JobDestinationConfiguration] ([JobId], [DestinationId], [Configuration], [Ord]) values (@JobId, @DestinationId, @Configuration, @Ord);";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@Now", DbType.DateTime) { Value = DateTime.UtcNow });
+				command.Parameters.Add(new SQLiteParameter("@Configuration", DbType.String) { Value = (object)configuration ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@Ord", DbType.Int32) { Value = ord });
+				command.ExecuteNonQuery();
+				transaction?.Commit();
+			}
+		}
+
+		/// <summary>
+		/// Unlinks a job from a destination; returns false when they were not linked.
+		/// </summary>
+		public bool DeleteJobDestination(JobId jobId, DestinationId destinationId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			if (destinationId == null) throw new ArgumentNullException(nameof(destinationId));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				destinationId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				command.CommandText = "delete from [JobDestinationConfiguration] where [JobId] = @JobId and [DestinationId] = @DestinationId; delete from [JobDestinations] where [JobId] = @JobId and [DestinationId] = @DestinationId; select changes();";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId.LocalId });
+				var count = Convert.ToInt32(command.ExecuteScalar());
+				transaction?.Commit();
+				return count > 0;
+			}
+		}
+
+		/// <summary>
+		/// A job's links to its destinations (to one destination when <paramref name="destinationId"/>
+		/// is given), with the job's settings for each, in the job's order.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo[] LoadJobDestinationDataInfos(JobId jobId, DestinationId destinationId = null)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			var result = new List<Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo>();
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+				destinationId?.SyncToLocalDb(DatabaseHandler, connection, null);
+				command.CommandText = "select d.[DestinationId], c.[Configuration], ifnull(c.[Ord], 0) from [JobDestinations] d left join [JobDestinationConfiguration] c on c.[JobId] = d.[JobId] and c.[DestinationId] = d.[DestinationId] where d.[JobId] = @JobId and (@DestinationId is null or d.[DestinationId] = @DestinationId) order by ifnull(c.[Ord], 0), d.rowid";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = destinationId != null ? (object)destinationId.LocalId : DBNull.Value });
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+						result.Add(new Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo { DestinationId = new DestinationId(reader.GetInt32(0)), Configuration = reader.IsDBNull(1) ? null : reader.GetString(1), Ord = (byte)reader.GetInt32(2) });
+				}
+			}
+			return result.ToArray();
+		}
+
+		/// <summary>
+		/// What is stored of every job (as <see cref="LoadJobDataInfo"/> gives it), in the order
+		/// they were created; without <paramref name="withSchedule"/> the schedules are left out.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Job.JobDataInfo[] LoadJobsData(bool fullLoad, bool withSchedule)
+		{
+			return LoadJobShortInfos(null)
+				.Select(x => LoadJobDataInfo(new JobId(x.Id.LocalId), fullLoad))
+				.Where(x => x != null)
+				.Select(x =>
+				{
+					if (!withSchedule)
+						x.ScheduleInfo = null;
+					return x;
+				})
+				.ToArray();
+		}
+
+		/// <summary>
+		/// Every stored destination with its settings, in the order they were created.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Destination.DestinationDataInfo[] LoadAllDestination()
+		{
+			var ids = new List<int>();
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = $"select [{DestinationTable.DestinationIdFieldName}] from [{DestinationTable.DestinationTableName}] order by [{DestinationTable.DestinationIdFieldName}]";
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+						ids.Add(reader.GetInt32(0));
+				}
+			}
+			return ids.Select(x => DatabaseHandler.Destinations.LoadDestinationDataInfo(new DestinationId(x))).Where(x => x != null).ToArray();
+		}
+
+		/// <summary>
+		/// A job's triggers of one type (of every type when <paramref name="triggerTypeId"/> is
+		/// null), in their order.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Messages.Data.Job.JobTriggerDataInfo[] LoadJobTriggers(JobId jobId, short? triggerTypeId)
+		{
+			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			var result = new List<Net.Tortevik.DorneDex.Messages.Data.Job.JobTriggerDataInfo>();
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
+				command.CommandText = "select [TriggerId], [TriggerTypeId], [Ord], [TriggerSettings] from [JobTrigger] where [JobId] = @JobId and (@TriggerTypeId is null or [TriggerTypeId] = @TriggerTypeId) order by [Ord], [TriggerId]";
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
+				command.Parameters.Add(new SQLiteParameter("@TriggerTypeId", DbType.Int16) { Value = triggerTypeId != null ? (object)triggerTypeId.Value : DBNull.Value });
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+					{
+						result.Add(new Net.Tortevik.DorneDex.Messages.Data.Job.JobTriggerDataInfo
+						{
+							TriggerId = reader.GetInt64(0),
+							JobId = new JobId(jobId.LocalId, jobId.GetRawGlobalId()),
+							TriggerTypeId = (short)reader.GetInt32(1),
+							Ord = (byte)reader.GetInt32(2),
+							TriggerSettings = reader.IsDBNull(3) ? null : reader.GetString(3),
+						});
+					}
+				}
+			}
+			return result.ToArray();
+		}
+
+		private int SaveJobColumns(JobId jobId, string[] columns, object[] values, bool mustExist = false)
+		{
+			Log.Debug("{0}. JobId: \"{1}\"; Columns: \"{2}\".", nameof(SaveJobColumns), jobId, string.Join(", ", columns));
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			using (var command = connection.CreateCommand())
+			{
+				if (jobId != null && !jobId.IsEmpty)
+					jobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				for (int i = 0; i < columns.Length; i++)
+					command.Parameters.Add(new SQLiteParameter("@" + columns[i]) { Value = values[i] ?? DBNull.Value });
+				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId?.LocalId ?? 0 });
+				command.Parameters.Add(new SQLiteParameter("@Now", DbType.DateTime) { Value = DateTime.UtcNow });
+
+				command.CommandText = $"update [{JobTable.JobTableName}] set {string.Join(", ", columns.Select(x => $"[{x}] = @{x}"))}, [Version] = [Version] + 1, [LastModifiedAt] = @Now where [{JobTable.JobIdFieldName}] = @JobId";
+				int localId;
+				if (command.ExecuteNonQuery() > 0)
+				{
+					localId = jobId.LocalId;
+				}
+				else if (mustExist)
+				{
+					throw new InvalidOperationException($"No job \"{jobId}\" is stored.");
+				}
+				else
+				{
+					command.CommandText = $"insert into [{JobTable.JobTableName}] ({string.Join(", ", columns.Select(x => $"[{x}]"))}, [Version], [LastModifiedAt], [{JobTable.JobOidFieldName}]) values ({string.Join(", ", columns.Select(x => "@" + x))}, 1, @Now, @Oid); select last_insert_rowid();";
+					command.Parameters.Add(new SQLiteParameter("@Oid", DbType.String) { Value = Guid.NewGuid().ToString() });
+					localId = Convert.ToInt32(command.ExecuteScalar());
+					if (jobId != null)
+						jobId.LocalId = localId;
+				}
+
+				transaction?.Commit();
+				return localId;
+			}
 		}
 
 		private Net.Tortevik.DorneDex.Log.Core.JobShortInfo[] LoadJobShortInfos(int? localJobId)
