@@ -8,11 +8,19 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 	{
 		private bool? _isSucces;
 		private bool _isCancelled;
+		private string _errorMessage;
 
 		public bool? IsSucces
 		{
 			get { return _isSucces; }
 			set { SetField(ref _isSucces, value); }
+		}
+
+		/// <summary>Why the test failed, when it did.</summary>
+		public string ErrorMessage
+		{
+			get { return _errorMessage; }
+			set { SetField(ref _errorMessage, value); }
 		}
 
 		public bool IsCancelled
