@@ -1,5 +1,6 @@
 using System;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
+using Net.Tortevik.PRINORA.Context.ChannelToService.OperationHandlers.DbmsBinPathResolver.MySql;
 
 namespace Net.Tortevik.PRINORA.Context.Model
 {
@@ -17,7 +18,10 @@ namespace Net.Tortevik.PRINORA.Context.Model
 		public AppController(DesktopChannelHandler channelHandler)
 		{
 			ChannelHandler = channelHandler ?? throw new ArgumentNullException(nameof(channelHandler));
+			MySqlBinFilesDownloadController = new MySqlBinFilesDownloadController(channelHandler.Callback);
 		}
+
+		public MySqlBinFilesDownloadController MySqlBinFilesDownloadController { get; }
 
 		public DesktopChannelHandler ChannelHandler { get; }
 
