@@ -6,7 +6,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export.Attributes
 	/// The name phpMyAdmin's export form (and mysqldump's --compatible) gives an option value or
 	/// export option; read back by Extensions.GetParamName and ExportHelper.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = true)]
 	public class PhpMyAdminParamNameAttribute : Attribute
 	{
 		public PhpMyAdminParamNameAttribute(string paramName)

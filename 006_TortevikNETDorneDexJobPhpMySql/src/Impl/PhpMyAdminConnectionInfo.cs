@@ -6,12 +6,9 @@ using System.Threading;
 using System.Xml.Serialization;
 using Net.Tortevik.BackupCore.XSerialization;
 using Net.Tortevik.DorneDex.Job.Annotations;
-using Net.Tortevik.DorneDex.Job.Business.Common.Client;
-using Net.Tortevik.DorneDex.Job.Business.Common.Cmd;
 using Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Business.Interface.Restore;
-using Net.Tortevik.DorneDex.Job.Business.Interface.Tools;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Operations;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Tortevik.SqlServerMeta;
@@ -136,7 +133,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Impl
 
         public ServerType ServerType
         {
-            get { return ServerType.PhpMyAdmin; }
+            get { return ServerType.PhpMyAdminServer; }
         }
 
         public bool CheckConnection(out string errorMessage)
@@ -181,12 +178,12 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Impl
 
         public string GetDefaultBackupFolder()
         {
-            return WorkingFolders.GetCommonBackupFolder();
+            return WorkingFolders.GetCommonBackupFolder(string.Empty);
         }
 
         public ServerType GetServerType()
         {
-            return ServerType.PhpMyAdmin;
+            return ServerType.PhpMyAdminServer;
         }
 
         #region Events

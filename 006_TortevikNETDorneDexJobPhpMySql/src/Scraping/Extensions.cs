@@ -101,7 +101,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping
             return regExp.Matches(content, start);
         }
 
-        public static Match Match(string content, string pattern)
+        public static Match Match(this string content, string pattern)
         {
             Regex regExp = new Regex(pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
@@ -152,7 +152,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping
         /// Uses the value's attribute name when it is present, and otherwise the enum member's own
         /// name. A value that is not a defined member makes GetField get a null name.
         /// </summary>
-        public static string GetParamName(Enum enumValue)
+        public static string GetParamName(this Enum enumValue)
         {
             var customAttribute = (PhpMyAdminParamNameAttribute)Attribute.GetCustomAttribute(
                                                                  enumValue.GetType().GetField(Enum.GetName(enumValue.GetType(), enumValue)),

@@ -71,7 +71,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping
 
             foreach (var n in this.DeltaNodes)
             {
-                if (n.Type == DeltaNodeType.UpdatePanel && n.Id == id)
+                if (n.Type == DeltaNodeType.updatePanel && n.Id == id)
                 {
                     deltaNode = n;
                     break;

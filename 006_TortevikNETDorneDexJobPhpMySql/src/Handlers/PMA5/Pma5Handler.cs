@@ -153,7 +153,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.PMA5
                 // message of its own.
                 if (refreshData.Contains("recaptcha"))
                 {
-                    throw new System.InvalidOperationException(Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Dst_PhpMyAdminRecapchaError);
+                    throw new System.InvalidOperationException(global::Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Dst_PhpMyAdminRecapchaError);
                 }
                 else if (refreshData.Contains(@"name=""login_form"""))
                 {

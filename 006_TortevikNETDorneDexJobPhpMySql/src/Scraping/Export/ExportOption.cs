@@ -16,7 +16,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export
         /// <summary>
         /// Gzip is used when no compression is given.
         /// </summary>
-        public ExportOption(string path) : this(path, Compression.Gzip)
+        public ExportOption(string path) : this(path, Compression.Gzipped)
         {
         }
 

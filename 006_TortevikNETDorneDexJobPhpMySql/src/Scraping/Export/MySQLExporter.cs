@@ -18,7 +18,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export
         /// Without an explicit compression the download is requested as BZ2.
         /// </summary>
         public SaveOptions(string path)
-            : this(path, Compression.BZ2)
+            : this(path, Compression.BZipped)
         {
 
         }

@@ -8,6 +8,7 @@ using NLog;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export.Attributes;
+using ExportOptions = Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export.ExportOptions;
 using Net.Tortevik.DorneDex.Tools.Timeouts;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping;
 using static Net.Tortevik.DorneDex.Provider.Context.ProductInfo;

@@ -118,7 +118,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
 			if (string.IsNullOrEmpty(url)) return url;
 			var localCulture = CultureInfo.InvariantCulture;
 			url = url.Trim();
-			foreach (var indexPage in Extensions.GetIndexPages())
+			foreach (var indexPage in Scraping.Extensions.GetIndexPages())
 			{
 				var sFind = "/" + indexPage;
 				if (url.EndsWith(sFind, StringComparison.InvariantCultureIgnoreCase))

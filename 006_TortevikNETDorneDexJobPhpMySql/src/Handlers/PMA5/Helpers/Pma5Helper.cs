@@ -184,7 +184,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.PMA5.Helpers
                 var content = connectionToken.Scraper.GetAsStream(url, data, ExportHelper.GetExportTimeoutSec(), cancellationToken);
                 if (content.Stream == null)
                 {
-                    throw new System.InvalidOperationException(Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Dst_PhpMyAdminFailedExportData);
+                    throw new System.InvalidOperationException(global::Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Dst_PhpMyAdminFailedExportData);
                 }
                 var info = new FileInfo(exportOption.Path);
                 // The old file is deleted first because OpenWrite does not shorten a longer file,
@@ -207,7 +207,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.PMA5.Helpers
             catch (System.Exception excp)
             {
                 logger.Error(excp, nameof(ExportBackup));
-                throw new System.InvalidOperationException(Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Dst_PhpMyAdminFailedCreateDump, excp);
+                throw new System.InvalidOperationException(global::Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Dst_PhpMyAdminFailedCreateDump, excp);
             }
             logger.Debug("{0}. Return.", nameof(ExportBackup));
         }
