@@ -18,7 +18,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Impl
 		private SqlType _sqlType = SqlType.INSERT;
 		private SqlCompatibility _sqlCompatibility = SqlCompatibility.NONE;
 		private FileCharSet _charSet = FileCharSet.utf_8;
-		private string _sqlHeaderComment = null;
+		private string _sqlHeaderComment = string.Empty;
 		private bool _sqlIncludeComments = true;
 		private bool _sqlAutoIncrement = true;
 		private bool _sqlBackQuotes = true;
@@ -54,10 +54,10 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Impl
 		[XmlAttribute("CharSet")]
 		public FileCharSet CharSet { get => _charSet; set => Set(ref _charSet, value); }
 
-		/// <summary>Comment written at the top of the dump.</summary>
+		/// <summary>Comment written at the top of the dump; never null (the export form sends every non-flag option).</summary>
 		[PhpMyAdminParamName("sql_header_comment")]
 		[XmlAttribute("SqlHeaderComment")]
-		public string SqlHeaderComment { get => _sqlHeaderComment; set => Set(ref _sqlHeaderComment, value); }
+		public string SqlHeaderComment { get => _sqlHeaderComment; set => Set(ref _sqlHeaderComment, value ?? string.Empty); }
 
 		[PhpMyAdminParamName("sql_include_comments")]
 		[XmlAttribute("SqlIncludeComments")]
