@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping;
+using Xunit;
+
+namespace Tests.PhpMyAdmin
+{
+	/// <summary>
+	/// The job's way into a panel (log in, read the token, list the databases with their
+	/// statistics) against a small phpMyAdmin 3 style panel served on loopback.
+	/// </summary>
+	public class PhpMyAdminPanelTests
+	{
+		[Fact]
+		public void ScraperLogsInAndListsTheDatabases()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+
+			var prefix = $"http://127.0.0.1:{port}/pma/";
+			using (var listener = new HttpListener())
+			{
+				listener.Prefixes.Add(prefix);
+				listener.Start();
+				var serving = Task.Run(() =>
+				{
+					for (var i = 0; i < 2; i++)
+					{
+						var context = listener.GetContext();
+						var basic = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("root:secret"));
+						string body;
+						if (context.Request.Headers["Authorization"] != basic)
+						{
+							body = "<div class=\"error\">Access denied</div>";
+						}
+						else if (context.Request.Url.AbsolutePath.EndsWith("/index.php"))
+						{
+							body = "<script>var token = 'f00d';</script>";
+						}
+						else
+						{
+							var form = new StreamReader(context.Request.InputStream).ReadToEnd();
+							body = form == "token=f00d&dbstats=1"
+								? "<table id=\"tabledatabases\"><tr><td><a href=\"#\">shop</a></td><td>utf8_general_ci</td><td>12</td></tr>"
+									+ "<tr><td><input type=\"checkbox\" /></td><td>blog</td></tr></table>"
+								: "<div class=\"error\">Bad token</div>";
+						}
+
+						var bytes = Encoding.UTF8.GetBytes(body);
+						context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+						context.Response.Close();
+					}
+				});
+
+				var databases = new MySQLScraper().GetDatabases("root", "secret", prefix, true, 10000).ToArray();
+				serving.Wait(TimeSpan.FromSeconds(10));
+
+				Assert.Equal(new[] { "shop", "blog" }, databases.Select(d => d.Name));
+				Assert.Equal("utf8_general_ci", databases[0].Statistics.DefaultCollocationName);
+				Assert.Equal(12, databases[0].Statistics.TablesCount);
+			}
+		}
+	}
+}
