@@ -167,6 +167,28 @@ namespace DorneDex.Tests.Service
 				Assert.True(db.Jobs.DeleteJobDestination(new JobId(id), new DestinationId(3)));
 				Assert.False(db.Jobs.DeleteJobDestination(new JobId(id), new DestinationId(3)));
 				Assert.Equal(new[] { "<Second/>" }, db.Jobs.LoadJobDestinationDataInfos(new JobId(id), new DestinationId(7)).Select(x => x.Configuration));
+
+				var document = new System.Xml.XmlDocument();
+				document.LoadXml("<Violations Count='2'/>");
+				db.Jobs.SavePlanViolations(new JobId(id), new Net.Tortevik.DorneDex.Log.Trace.JobPlanViolationsInfo { JobPlanViolations = document.DocumentElement, ForbiddenDetails = "late" });
+				Assert.Equal(("2", "late"), (db.Jobs.LoadPlanViolations(new JobId(id)).JobPlanViolations.GetAttribute("Count"), db.Jobs.LoadPlanViolations(new JobId(id)).ForbiddenDetails));
+				Assert.Null(db.Jobs.LoadPlanViolations(new JobId(2)));
+
+				var gmail = Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType.Gmail;
+				db.Jobs.SaveEmailOauthToken(new JobId(id), new Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo { AccessToken = "a1", RefreshToken = "r1" }, gmail);
+				Assert.True(db.Jobs.UpdateEmailOauthToken(new JobId(id), new Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo { AccessToken = "a2" }));
+				Assert.Equal(("a2", "r1"), (db.Jobs.LoadEmailOauthToken(new JobId(id), gmail).AccessToken, db.Jobs.LoadEmailOauthToken(new JobId(id), gmail).RefreshToken));
+				db.Jobs.DeleteEmailOauthToken(new JobId(id));
+				Assert.Null(db.Jobs.LoadEmailOauthToken(new JobId(id), gmail));
+				Assert.False(db.Jobs.UpdateEmailOauthToken(new JobId(id), new Net.Tortevik.DorneDex.Messages.Data.Job.Email.EmailOauthTokenInfo { AccessToken = "a3" }));
+
+				var slack = Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType.Slack;
+				var first = db.Jobs.SaveNotificationChannel(new Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo { Name = "one", NotificationType = slack });
+				var second = db.Jobs.SaveNotificationChannel(new Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo { Name = "two", NotificationType = slack });
+				db.Jobs.SaveJobNotificationChannel(first, new JobId(id), "on-fail");
+				db.Jobs.SaveJobNotificationChannel(second, new JobId(id), "always");
+				db.Jobs.DeleteJobNotificationChannel(new JobId(id), second);
+				Assert.Equal(("two", "one", "on-fail"), (db.Jobs.LoadLastModifedNotificationChannelDataInfo((short)slack).Name, db.Jobs.LoadNotificationChannelDataInfo(first).Name, db.Jobs.LoadJobNotificationChannelDataInfos(new JobId(id)).Single().JobNotificationSettings));
 			}
 		}
 	}
