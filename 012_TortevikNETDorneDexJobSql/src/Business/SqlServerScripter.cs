@@ -15,6 +15,7 @@ using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using NLog;
+using JobRunInfo = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobRunInfo;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Business
 {

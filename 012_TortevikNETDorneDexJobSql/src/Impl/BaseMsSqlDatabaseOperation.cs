@@ -15,7 +15,7 @@ using Net.Tortevik.DorneDex.Tools;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 {
-    public abstract class BaseMsSqlDatabaseOperation : Net.Tortevik.DorneDex.Job.Business.Common.BaseDatabaseOperation
+    public abstract class BaseMsSqlDatabaseOperation : global::Net.Tortevik.DorneDex.Job.Business.Common.BaseDatabaseOperation
     {
         protected BaseMsSqlDatabaseOperation(IDatabaseConnectionInfo databaseConnectionInfo) : base(databaseConnectionInfo)
         {
@@ -147,7 +147,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
             log.Debug("{0}. Return", nameof(ExecuteParametersQuery));
         }
 
-        public override void ExecuteScript(string script, Dictionary<string, object> preDefinedVariables, CancellationToken cancellationToken, EventHandler<(bool type, string msg)> onReciveMessage = null)
+        public override void ExecuteScript(string script, Dictionary<string, object> preDefinedVariables, CancellationToken cancellationToken, EventHandler<(bool isError, string message)> onReciveMessage = null)
         {
             var log = Log;
             log.Debug("{0}. Script: \"{1}\"", nameof(ExecuteScript), script);

@@ -201,7 +201,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
             Log.Debug("{0}. Return.", nameof(this.ExecuteParametersQuery));
         }
 
-        public override void ExecuteScript(string script, Dictionary<string, object> preDefinedVariables, CancellationToken cancellationToken, EventHandler<(bool IsInfo, string Message)> onReciveMessage = null, TimeSpan? timeout = null)
+        public override void ExecuteScript(string script, Dictionary<string, object> preDefinedVariables, CancellationToken cancellationToken, EventHandler<(bool isError, string message)> onReciveMessage = null, TimeSpan? timeout = null)
         {
             Log.Debug($"{nameof(this.ExecuteScript)}. Begin. Script:\r\n-\r\n{script}\r\n-\r\nTimeout: \"{timeout}\".");
 
@@ -288,7 +288,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
             Log.Debug("{0}. Return.", nameof(this.RestoreDatabase));
         }
 
-        public override (string Name, string Version) GetBackupToolsInfo()
+        public override (string, string) GetBackupToolsInfo()
         {
             return ("", "");
         }

@@ -1,5 +1,3 @@
-using Tortevik.NET.DorneDex.Job.Impl;
-
 namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 {
 	/// <summary>

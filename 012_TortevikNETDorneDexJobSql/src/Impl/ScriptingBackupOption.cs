@@ -1,12 +1,12 @@
 namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 {
     using System.Xml.Serialization;
-    using Net.Tortevik.DorneDex.Destination.Annotations;
+    using global::Net.Tortevik.DorneDex.Destination.Annotations;
 
     /// <summary>
     /// The options about scripting database.
     /// </summary>
-    public class ScriptingBackupOption : Net.Tortevik.DorneDex.Job.Business.Interface.IDatabaseBackupOptions, System.ComponentModel.INotifyPropertyChanged
+    public class ScriptingBackupOption : global::Net.Tortevik.DorneDex.Job.Business.Interface.IDatabaseBackupOptions, System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// Not set in the constructor, so verification starts off false, and saved XML without a

@@ -18,6 +18,8 @@ using Net.Tortevik.DorneDex.Tools;
 using NLog;
 
 using AppException = Net.Tortevik.DorneDex.Defs.Messages.DorneDexException;
+using ScriptingBackupOptions = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
+using JobRunInfo = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobRunInfo;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
 {

@@ -19,6 +19,9 @@ using Net.Tortevik.DorneDex.Tools.Timeouts;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
+using SqlServerVersion = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.SqlServerVersion;
+using ScriptingBackupOptions = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
+using JobRunInfo = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobRunInfo;
 
 // ReSharper disable once CheckNamespace
 namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting

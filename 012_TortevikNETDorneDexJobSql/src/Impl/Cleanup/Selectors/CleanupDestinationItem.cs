@@ -4,7 +4,9 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Cleanup.Selectors
 
 	using System;
 
-	using Net.Tortevik.DorneDex.Destination.Core;
+	using global::Net.Tortevik.DorneDex.Destination.Core;
+	using global::Net.Tortevik.DorneDex.Job.Business.Common.Job;
+	using global::Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.Selectors;
 	using Tortevik.NET.DorneDex.Job.Sql.Impl.Cleanup.Selectors.Ext;
 
 	#endregion

@@ -7,6 +7,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Cleanup.Selectors
 	using System.Linq;
 	using System.Reflection;
 
+	using global::Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.Selectors;
 	using NLog;
 
 	#endregion

@@ -3,6 +3,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Cleanup.Selectors.Ext
 	#region using...
 
 	using System.ComponentModel;
+	using global::Net.Tortevik.DorneDex.Job.Business.Common.Job;
 
 	#endregion
 
