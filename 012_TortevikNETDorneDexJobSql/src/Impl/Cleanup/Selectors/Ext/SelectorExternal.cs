@@ -4,6 +4,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Cleanup.Selectors.Ext
 
 	using System.ComponentModel;
 	using global::Net.Tortevik.DorneDex.Job.Business.Common.Job;
+	using global::Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.Selectors;
 
 	#endregion
 
