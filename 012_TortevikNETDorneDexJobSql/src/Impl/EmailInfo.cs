@@ -4,8 +4,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Xml.Serialization;
-    using Net.Tortevik.BackupCore.XSerialization;
-    using Net.Tortevik.DorneDex.Job.Core;
+    using global::Net.Tortevik.BackupCore.XSerialization;
+    using global::Net.Tortevik.DorneDex.Job.Core;
+    using global::Net.Tortevik.DorneDex.Job.Business.Common.Job;
+    using global::Net.Tortevik.DorneDex.Job.Business.Interface;
+    using global::Net.Tortevik.DorneDex.Job.Business.Base;
+    using global::Net.Tortevik.DorneDex.Job.Business.Common.Email;
 
     /// <summary>
     /// E-mail information.
