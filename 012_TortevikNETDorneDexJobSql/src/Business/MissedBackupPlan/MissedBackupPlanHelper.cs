@@ -75,12 +75,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.MissedBackupPlan
 			// method returns false.
 			switch( сurrentSqlBackupType.BackupType )
 			{
-				case SqlBackupType.Differential:
+				case SqlBackupType.Diff:
 					backupTypesForCheck = new[] { JobBackupType.Full };
 					break;
-				case SqlBackupType.Log:
+				case SqlBackupType.LogTran:
 				case SqlBackupType.Incremental:
-					backupTypesForCheck = new[] { JobBackupType.Full, JobBackupType.Differential };
+					backupTypesForCheck = new[] { JobBackupType.Full, JobBackupType.Diff };
 					break;
 				default:
 					backupTypesForCheck = Enumerable.Empty<JobBackupType>();

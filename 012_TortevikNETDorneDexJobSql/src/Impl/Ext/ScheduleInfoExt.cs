@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
+using Net.Tortevik.DorneDex.Log.Backup;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Ext
 {
@@ -18,18 +19,18 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Ext
             var objectTypesList = new List<byte>();
             if (scheduleInfo.FullBackupOptions.Enabled)
             {
-                objectTypesList.Add((byte)DbSqlBackupType.Database);
+                objectTypesList.Add((byte)ObjectType.DatabaseFullBackup);
                 // Upper case marks a copy-only full backup; differential always uses lower case.
                 backupTypesList.Add(isCopyOnly ? 'F' : 'f');
             }
             if (scheduleInfo.DiffBackupOptions.Enabled)
             {
-                objectTypesList.Add((byte)DbSqlBackupType.Differential);
+                objectTypesList.Add((byte)ObjectType.DatabaseDifferentialBackup);
                 backupTypesList.Add('d');
             }
             if (scheduleInfo.LogTranBackupOptions.Enabled)
             {
-                objectTypesList.Add((byte)DbSqlBackupType.Log);
+                objectTypesList.Add((byte)ObjectType.DatabaseTransactionLogBackup);
                 backupTypesList.Add(isCopyOnly ? 'L' : 'l');
             }
             // With nothing enabled, both arrays come back empty, not null.
