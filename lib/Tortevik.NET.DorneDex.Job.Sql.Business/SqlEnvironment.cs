@@ -97,7 +97,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			return result;
 		}
 
-		private static string CreateConnectionString(DatabaseConnectionInfo connectionInfo, string server)
+		internal static string CreateConnectionString(DatabaseConnectionInfo connectionInfo, string server)
 		{
 			var builder = new SqlConnectionStringBuilder
 			{
