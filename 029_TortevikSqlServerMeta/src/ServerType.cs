@@ -20,6 +20,9 @@ namespace Tortevik.SqlServerMeta
         /// <summary>
         /// Numbered 10, not 8, so values 8 and 9 are not members.
         /// </summary>
-        [EnumMember] LocalPostgreSql = 10
+        [EnumMember] LocalPostgreSql = 10,
+
+        /// <summary>SQL Server on the agent's machine (the name the job and the service use).</summary>
+        SqlServer = LocalSqlServer
     }
 }

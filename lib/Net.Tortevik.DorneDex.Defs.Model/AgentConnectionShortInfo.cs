@@ -29,5 +29,9 @@ namespace Net.Tortevik.DorneDex.Defs.Model
 
 		[DataMember]
 		public bool ConnectionIsDeleted { get; set; }
+
+		/// <summary>The kind of database server the connection goes to.</summary>
+		[DataMember]
+		public global::Tortevik.SqlServerMeta.ServerType ServerType { get; set; }
 	}
 }

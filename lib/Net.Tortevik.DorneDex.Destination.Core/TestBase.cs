@@ -16,6 +16,9 @@ namespace Net.Tortevik.DorneDex.Destination.Core
     {
         public const string PathParameter = "path";
 
+        /// <summary>Name of the file a test writes to check that a folder can be written.</summary>
+        public const string TestFileName = "DorneDexTest.tmp";
+
         private static readonly HashSet<string> RunningTests = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         protected TestBase(IDestination destination)

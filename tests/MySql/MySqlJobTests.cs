@@ -30,8 +30,8 @@ namespace Tests.MySql
 		{
 			_server.Sql("CREATE DATABASE shop; CREATE TABLE shop.items (id INT PRIMARY KEY, name VARCHAR(40)); " +
 				"INSERT INTO shop.items VALUES (1, 'crème \"brûlée\"'), (2, 'tea'); CREATE DATABASE scratch;");
-			var backupInfo = new MySqlDatabaseBackupInfo();
-			var jobInfo = new JobInfoStandIn(backupInfo);
+			var jobInfo = new MySqlJobInfo();
+			var backupInfo = (MySqlDatabaseBackupInfo)jobInfo.DatabaseBackupInfo;
 			backupInfo.AllNonSystemDatabases = true;
 			backupInfo.ExcludeDatabases.Add("^scr");
 			backupInfo.ConnectionInfo = new MySqlConnectionInfo

@@ -28,8 +28,8 @@ namespace Tests.PostgreSql
 
 		private IJobInfo NewJob(PgDumpFileFormat format, string password = PostgreSqlServer.Password)
 		{
-			var backupInfo = new PostgreSqlDatabaseBackupInfo();
-			var jobInfo = new Tests.MySql.JobInfoStandIn(backupInfo);
+			var jobInfo = new PostgreSqlJobInfo();
+			var backupInfo = (PostgreSqlDatabaseBackupInfo)jobInfo.DatabaseBackupInfo;
 			backupInfo.ConnectionInfo = new PostgreSqlConnectionInfo
 			{
 				Server = "127.0.0.1",

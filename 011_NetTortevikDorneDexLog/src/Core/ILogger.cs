@@ -15,7 +15,7 @@ namespace Net.Tortevik.DorneDex.Log.Core
         /// </summary>
         ILogRecord CreateLogRecord(DateTime timeStamp, Severity severity, string actionType, IEnumerable<ILogParameter> parameters, bool isForced, bool isDynamic = false);
 
-        ILogRecord CreateLogRecord(Severity severity, string actionType, IEnumerable<ILogParameter> parameters, bool isForced, bool isDynamic = false);
+        ILogRecord CreateLogRecord(Severity severity, string actionType, IEnumerable<ILogParameter> parameters, bool isForced = false, bool isDynamic = false);
 		ILogParameter CreateLogParameter(string name, string value, string additionalInfo = null);
 
 		ILogRecord Log(ILogRecord record);

@@ -48,7 +48,10 @@ namespace Net.Tortevik.DorneDex.Log.Restore
 
 		/// <summary>The scripts after restore are executing.</summary>
 		[EnumMember]
-		AfterRestoreScriptsExecuting	= 10
+		AfterRestoreScriptsExecuting	= 10,
+
+		/// <summary>A restore that failed inside the agent (the name the restore trigger checks); a failure.</summary>
+		InternalError	= Failed
 		
 	}
 }

@@ -24,6 +24,10 @@ namespace Net.Tortevik.DorneDex.Log.Trace
 
 		/// <summary>The skipped</summary>
         [EnumMember]
-        Skipped = 4
+        Skipped = 4,
+
+        // The names the job (017 JobBase) uses.
+        Successful = Success,
+        SuccessfulWithWarnings = Warning
 	}
 }

@@ -19,6 +19,12 @@ namespace Net.Tortevik.DorneDex.Log.Trace
         [EnumMember]
         ForbiddenNoDisplay = 4,
         [EnumMember]
-        ForbiddenStop = 5
+        ForbiddenStop = 5,
+
+        // The names the job (017 JobBase) gives the web service's behaviours.
+        Standard = None,
+        Error = ForbiddenContinue,
+        Forbidden = ForbiddenNoDisplay,
+        Throw = ForbiddenStop
     }
 }

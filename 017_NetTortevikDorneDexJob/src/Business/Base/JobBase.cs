@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.PRINORA.Defs.Def;
 using Net.Tortevik.PRINORA.Defs.Lic;
-using Net.Tortevik.PRINORA.Defs.Sec;
 using Net.Tortevik.DorneDex.Defs;
 using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Defs.Messages;
@@ -30,15 +29,11 @@ using Net.Tortevik.DorneDex.Job.Compression;
 using Net.Tortevik.DorneDex.Job.Lic;
 using Net.Tortevik.DorneDex.Job.Business.Internal;
 using Net.Tortevik.DorneDex.Job.Business.Common;
-using Net.Tortevik.DorneDex.Job.Job.Logging;
 using Net.Tortevik.DorneDex.Job.Core.BackupJob;
 using Net.Tortevik.DorneDex.Job.Business.Common.Destination;
 using Net.Tortevik.DorneDex.Job.Core.MaintenanceJob;
 using Net.Tortevik.DorneDex.Job.Core.RestoreJob;
-using Net.Tortevik.DorneDex.Job.Business.Common.Provider;
-using Net.Tortevik.DorneDex.Job.Business.Common.Replacement;
 using Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.CleanupTemporyLocalFile;
-using Net.Tortevik.DorneDex.Job.Compression.Exceptions;
 using Net.Tortevik.DorneDex.Log.Communication;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Prinora;
@@ -57,6 +52,7 @@ using JobRunParameters = Net.Tortevik.DorneDex.Log.Trace.JobRunParameters;
 using LocalChannels = Net.Tortevik.DorneDex.Log.Communication.LocalChannels;
 using ProductInfo = Net.Tortevik.DorneDex.Destination.Core.ProductInfo;
 using ApplicationType = Net.Tortevik.PRINORA.Defs.Def.ApplicationType;
+using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Base
 {

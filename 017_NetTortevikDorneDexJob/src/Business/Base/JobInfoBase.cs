@@ -15,7 +15,6 @@ using Net.Tortevik.DorneDex.Job.Core.Triggers;
 using Net.Tortevik.DorneDex.Log.Communication;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Tools.Wcf;
-using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using DorneDex.Destination.Provider.Data;
 using System;
 using System.Collections.Generic;

@@ -25,14 +25,18 @@ using Net.Tortevik.DorneDex.Log.Restore;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Messages.Client.Core;
 using Net.Tortevik.DorneDex.Messages.Data.Backup;
+using Net.Tortevik.DorneDex.Messages.Data.Common;
 using Net.Tortevik.DorneDex.Messages.Data.Destination.Transit;
 using Net.Tortevik.DorneDex.Messages.Data.Restore;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using NLog;
 using Tortevik.SqlServerMeta;
+using LocalChannels = Net.Tortevik.DorneDex.Log.Communication.LocalChannels;
 
 namespace Net.Tortevik.DorneDex.Job.Core.Triggers
 {
+    using ServerType = global::Tortevik.SqlServerMeta.ServerType;
+
     /// <summary>
     /// Restore step run after a backup job. It restores each listed database whose backup
     /// succeeded, through the agent that owns the connection in JobCredentialsId.
@@ -68,7 +72,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Triggers
             {
                 // проведенные бакапы в указанном списке
                 var backupTypes = BackupTypes;
-                var destinationId = new DestinationId(DestinationId_Source.ConfigId, DestinationGlobalId);
+                var destinationId = new DestinationId(0, DestinationGlobalId);
                 // For each listed database, take the first successful database-type result with
                 // the same source name. An empty BackupTypes list accepts any type. The matching
                 // backup object must also be on the configured destination, and it may be null;
@@ -106,7 +110,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Triggers
                     Log.Debug("{0}. AgentId: \"{1}\"; ConnectionId: \"{2}\"; DestinationGlobalId: \"{3}\"" + "; Timeout: \"{4}\"; WaitForComplete: \"{5}\".",
                         nameof(DoRun), agentId, connectionId, destinationId.GlobalId, timeout, waitForComplete);
 
-                    var agentConnectionInfo = LocalChannels.CreateConfigurationServiceFactory().UsingF(
+                    var agentConnectionInfo = Net.Tortevik.DorneDex.Defs.Communication.LocalChannels.CreateConfigurationServiceFactory().UsingF(
                         f => f.GetAgentConnectionShortInfo(connectionId));
                     // Checks run before any message is sent. A null connection, an inactive or
                     // deleted agent, or a deleted connection aborts the whole run.
@@ -131,7 +135,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Triggers
                         "DestinationType", destinationType, "DestinationConfiguration", destination.Configuration.Name);
 
                     var destinationInfo = destination.Configuration.ToDataInfo(true).ToWebDataInfo();
-                    var agentInfo = LocalChannels.CreateConfigurationServiceFactory().UsingF(
+                    var agentInfo = Net.Tortevik.DorneDex.Defs.Communication.LocalChannels.CreateConfigurationServiceFactory().UsingF(
                         x => x.GetAgentIdentificator());
 
                     // Stays null when scripts are disabled or absent, so the agent receives no
@@ -149,7 +153,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Triggers
                                 {
                                     StopOnFailed = p.StopOnFailed,
                                     Timeout = p.Timeout,
-                                    ScriptType = p.CommandScript.ScriptType,
+                                    ScriptType = (RestoreDataInfo.CustomScriptTypeEnum)p.CommandScript.ScriptType,
                                     Text = p.CommandScript.Text.ToList()
                                 }).ToList(),
                             ScriptsAfter = Scripts.ScriptsAfter
@@ -158,7 +162,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Triggers
                                 {
                                     StopOnFailed = p.StopOnFailed,
                                     Timeout = p.Timeout,
-                                    ScriptType = p.CommandScript.ScriptType,
+                                    ScriptType = (RestoreDataInfo.CustomScriptTypeEnum)p.CommandScript.ScriptType,
                                     Text = p.CommandScript.Text.ToList()
                                 }).ToList()
                         };
