@@ -23,6 +23,9 @@ namespace Tortevik.SqlServerMeta
         [EnumMember] LocalPostgreSql = 10,
 
         /// <summary>SQL Server on the agent's machine (the name the job and the service use).</summary>
-        SqlServer = LocalSqlServer
+        SqlServer = LocalSqlServer,
+
+        /// <summary>Azure SQL (the name the restore job uses).</summary>
+        SqlAzure = AzureSqlServer
     }
 }

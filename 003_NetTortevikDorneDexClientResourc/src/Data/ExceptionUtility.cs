@@ -42,6 +42,12 @@ namespace Net.Tortevik.DorneDex.Client.Resources.Data
 			return sb.ToString();
 		}
 
+		public static string GetMessageText( string actionType,
+		                                     params KeyValuePair< string, string >[] parameters )
+		{
+			return GetMessageText( actionType, (IEnumerable< KeyValuePair< string, string > >) parameters );
+		}
+
 		/// <summary>
 		/// Always returns an empty string, never null.
 		/// </summary>

@@ -28,6 +28,10 @@ namespace Tortevik.SqlServerMeta.Restore
         /// </summary>
         [EnumMember]Restore = 0,
         [EnumMember]InitialLogShipping = 1,
-        [EnumMember]LogShipping = 2
+        [EnumMember]LogShipping = 2,
+
+        // The restore job's names.
+        Normal = Restore,
+        LogShippingInit = InitialLogShipping
     }
 }

@@ -12,7 +12,10 @@ namespace Net.Tortevik.DorneDex.Log.RestoreJob.Enum
 	{  
         [EnumMember] Pending      = 0,
         [EnumMember] Success      = 1,
-        [EnumMember] Failed       = 2
+        [EnumMember] Failed       = 2,
+        [EnumMember] InProcess    = 3,
+        // The restore job's name for Success.
+        Completed    = Success
 	}
 
     /// <summary>
@@ -23,6 +26,9 @@ namespace Net.Tortevik.DorneDex.Log.RestoreJob.Enum
     {
         [EnumMember] Pending = 0,
         [EnumMember] Success = 1,
-        [EnumMember] Failed = 2
+        [EnumMember] Failed = 2,
+        [EnumMember] InProcess = 3,
+        // The restore job's name for Success.
+        Completed = Success
     }
 }

@@ -20,6 +20,16 @@ namespace Net.Tortevik.DorneDex.Log.RestoreJob.Enum
         [EnumMember] Restored		= 2, 
 
         /// <summary>Restoring of restore object has failled.</summary>
-        [EnumMember]	Failed		= 3
+        [EnumMember]	Failed		= 3,
+
+        /// <summary>Being restored (Running and InProcess are the restore job's names for it).</summary>
+        [EnumMember]	Run			= 4,
+
+        /// <summary>Restored, but with warnings (e.g. no newer backups to apply).</summary>
+        [EnumMember]	DmsgWarnings	= 5,
+
+        Running		= Run,
+        InProcess	= Run,
+        Completed	= Restored
 	}
 }

@@ -111,7 +111,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Destination {
         /// True only if the meta folder exists and holds this job's subscription file for the
         /// database. Never creates the folder.
         /// </summary>
-        internal static bool IsLogShippingSubscriptionExists(IDestination destination, Guid jobOid, string dbName) {
+        internal static bool IsLogShippingSubscriptionExists(this IDestination destination, Guid jobOid, string dbName) {
             var log = Log;
 
             log.Debug($"{nameof( IsLogShippingSubscriptionExists )}. Begin. DestinationId: \"{destination.Configuration.Id}\"; JobOid: \"{jobOid}\"; DbName: \"{dbName}\".");
@@ -143,7 +143,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Destination {
         /// Missing ones are skipped, so the result may be shorter than the input. It is empty when
         /// the meta folder is absent.
         /// </summary>
-        internal static IDestinationFileInfo[] GetMetadataFiles(IDestination destination, IEnumerable<string> databases) {
+        internal static IDestinationFileInfo[] GetMetadataFiles(this IDestination destination, IEnumerable<string> databases) {
             var log = Log;
 
             log.Debug($"{nameof( GetMetadataFiles )}. Begin. DestinationId: \"{destination.Configuration.Id}\".");
@@ -190,7 +190,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Destination {
         /// The downloaded copy is not deleted here.
         /// </summary>
         internal static string[] ExtractDestinationFiles(
-            IDestination destination,
+            this IDestination destination,
             IDestinationFileInfo metadataFile,
             DirectoryInfo tempFolder
         ) {
@@ -220,7 +220,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Destination {
         /// Makes sure this job's subscription file exists at the destination. It uploads a locally
         /// built marker and removes the local copy afterwards.
         /// </summary>
-        internal static void CreateLogShippingSubscription(IDestination destination, Guid jobOid, string dbName) {
+        internal static void CreateLogShippingSubscription(this IDestination destination, Guid jobOid, string dbName) {
             var log = Log;
             log.Debug($"{nameof( CreateLogShippingSubscription )}. Begin. JobOid: \"{jobOid}\"; DbName: \"{dbName}\".");
 

@@ -7,7 +7,6 @@ using Net.Tortevik.DorneDex.Job.Business.Common.Job.Ext;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Business.Interface.Restore;
 using Net.Tortevik.DorneDex.Job.Compression;
-using Net.Tortevik.DorneDex.Job.Compression.Ext;
 using Net.Tortevik.DorneDex.Job.Core.Destination;
 using Net.Tortevik.DorneDex.Job.Core.RestoreJob.Ext;
 using Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers;
@@ -35,6 +34,9 @@ using System.Threading;
 
 namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
 {
+    using ServerType = global::Tortevik.SqlServerMeta.ServerType;
+    using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
+
     internal class RestoreJobHandler2 : IDisposable
     {
         #region Fields
@@ -365,7 +367,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
                                     // 10:30 log. With a Diff at 10:45 as well, all four points
                                     // stay.
                                     if (!filteredByDateDestinationRestorePointInfo
-                                        .Where(p => p.ObjectType == ObjectType.Diff)
+                                        .Where(p => p.ObjectType == ObjectType.DatabaseDifferentialBackup)
                                         .Any())
                                     {
                                         restorePoints = filteredByDateDestinationRestorePointInfo;
@@ -382,7 +384,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
                                 // isLastOneRestoring is true.
                                 foreach (var restorePoint in restorePoints.OrderBy(p => p.TimeStamp))
                                 {
-                                    if (restorePoint.ObjectType == ObjectType.Diff)
+                                    if (restorePoint.ObjectType == ObjectType.DatabaseDifferentialBackup)
                                     {
                                         _logger.LogWarning("Job_LogShippingDiffWarningMessage");
                                     }
@@ -712,7 +714,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
                 Log.Debug("{0}. ObjectType: \"{1}\".", nameof(RestoreFromFile), objectType);
                 // BackupAt stays null here, so Restore stamps this point with the current UTC
                 // time.
-                var restorePoint = _restoreJobTraceObjectHelper.TraceRestorePoint(new RestorePointInfo
+                var restorePoint = _restoreJobTraceObjectHelper.TraceRestorePoint(new Net.Tortevik.DorneDex.Log.RestoreJob.RestorePointInfo
                 {
                     RestoreObjectId = restoreObject.Id.Value,
                     ObjectType = objectType,
@@ -1438,7 +1440,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
         /// </summary>
         private class DownloadedBackupInfo
         {
-            public DownloadedBackupInfo(FileInfo file, RestorePointInfo restorePoint)
+            public DownloadedBackupInfo(FileInfo file, Net.Tortevik.DorneDex.Log.RestoreJob.RestorePointInfo restorePoint)
             {
                 File = file;
                 RestorePoint = restorePoint;
@@ -1446,7 +1448,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
 
             public FileInfo File { get; set; }
 
-            public RestorePointInfo RestorePoint { get; set; }
+            public Net.Tortevik.DorneDex.Log.RestoreJob.RestorePointInfo RestorePoint { get; set; }
         }
 
         /// <summary>

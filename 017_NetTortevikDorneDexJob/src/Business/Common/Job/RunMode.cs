@@ -7,6 +7,8 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Job
     {
         Manually = 0,
         Schedule = 1,
+        /// <summary>The first run of a log-shipping restore job, which seeds the database.</summary>
+        OnInit = 2,
         Cli = 3
     }
 }

@@ -51,6 +51,19 @@ ORDER BY [rh].[restore_history_id] DESC";
         /// </summary>
         private static Logger Log => LogManager.GetCurrentClassLogger();
 
+        /// <summary>
+        /// The backups a log-shipping chain is restored from: full, differential and transaction log.
+        /// </summary>
+        internal static Net.Tortevik.DorneDex.Log.Backup.ObjectType[] GetLogShippingObjectTypes()
+        {
+            return new[]
+            {
+                Net.Tortevik.DorneDex.Log.Backup.ObjectType.DatabaseFullBackup,
+                Net.Tortevik.DorneDex.Log.Backup.ObjectType.DatabaseDifferentialBackup,
+                Net.Tortevik.DorneDex.Log.Backup.ObjectType.DatabaseTransactionLogBackup
+            };
+        }
+
         internal static bool IsWaitingNewTranLog(IDatabaseConnectionInfo databaseConnectionInfo, string dbName)
         {
             Log.Debug("{0}. Begin. DbName: \"{1}\".", nameof(IsWaitingNewTranLog), dbName);

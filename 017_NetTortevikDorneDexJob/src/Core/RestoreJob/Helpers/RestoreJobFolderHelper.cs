@@ -23,7 +23,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
         /// <summary>
         /// Creates sub folder for restore point in the temp folder.
         /// </summary>
-        internal static DirectoryInfo CreateRestorePointSubFolder(DirectoryInfo tempFolder, DateTime restorePoint)
+        internal static DirectoryInfo CreateRestorePointSubFolder(this DirectoryInfo tempFolder, DateTime restorePoint)
         {
             // The subfolder name comes from the culture-dependent text of restorePoint, so the
             // same point can map to different folder names on machines with different culture
@@ -34,7 +34,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
         /// <summary>
         /// Creates temporary folder for database backups.
         /// </summary>
-        internal static DirectoryInfo CreateDatabaseSubFolder(DirectoryInfo tempFolder, string objectName)
+        internal static DirectoryInfo CreateDatabaseSubFolder(this DirectoryInfo tempFolder, string objectName)
         {
             return CreateFolderAndGrantPermissions(RestoreJobKeepFilesHelper.GetTempPathForDatabase(tempFolder.FullName, objectName));
         }
@@ -45,7 +45,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
         /// <param name="tempFolder">The source folder.</param>
         /// <param name="jobOid">Job oid.</param>
         /// <param name="databaseConnectionInfo">Database connection info.</param>
-        public static DirectoryInfo CreateJobSubFolder(string tempFolder, Guid jobOid, IDatabaseConnectionInfo databaseConnectionInfo)
+        public static DirectoryInfo CreateJobSubFolder(this string tempFolder, Guid jobOid, IDatabaseConnectionInfo databaseConnectionInfo)
         {
             // The path is fixed for a given jobOid under the "KeepedFiles" folder, so repeated
             // calls reuse one folder. The common temp path below gets a new GUID on every call.
@@ -55,7 +55,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
         ///<summary>
         ///Creates and prepares job subfolder.
         ///</summary>
-        internal static DirectoryInfo CreateCommonJobSubFolder(string tempFolder, IDatabaseConnectionInfo databaseConnectionInfo)
+        internal static DirectoryInfo CreateCommonJobSubFolder(this string tempFolder, IDatabaseConnectionInfo databaseConnectionInfo)
         {
             return CreateFolderAndGrantPermissions(RestoreJobKeepFilesHelper.GetCommonTempPath(tempFolder), databaseConnectionInfo);
         }

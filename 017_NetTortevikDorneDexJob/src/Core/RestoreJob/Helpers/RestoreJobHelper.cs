@@ -21,6 +21,8 @@ using Net.Tortevik.DorneDex.Client.Resources.Data;
 
 namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
 {
+    using ServerType = global::Tortevik.SqlServerMeta.ServerType;
+
     internal static class RestoreJobHelper
     {
         /// <summary>
@@ -113,7 +115,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
         /// </summary>
         /// <param name="jobInfo">The job information.</param>
         /// <exception cref="InvalidOperationException">Job not found.</exception>
-        internal static RestoreJobInfo ReloadJobInfo(IJobInfo jobInfo)
+        internal static RestoreJobInfo ReloadJobInfo(this IJobInfo jobInfo)
         {
             Logger logger = Log;
             logger.Debug("{0}. Begin.", "ReloadJobInfo");
@@ -121,7 +123,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
             try
             {
                 // A null result from the local service means it does not know the job.
-                JobDataInfo jobDataInfo = LocalChannels.CreateJobTraceChannelFactory().UsingF((IJobTrace f) => f.GetJobDataInfo(jobInfo.Id, includeStorageLimitation: false, includeMd5Hash: false));
+                JobDataInfo jobDataInfo = LocalChannels.CreateJobTraceChannelFactory().UsingF((IJobTrace f) => f.GetJobDataInfo(jobInfo.Id, false, false));
                 if (jobDataInfo == null)
                 {
                     throw new InvalidOperationException(string.Format(Net.Tortevik.DorneDex.Client.Resources.Data.Strings.Cli_JobNotFoundError1, jobInfo.Id));
@@ -174,7 +176,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
             switch (lastBackupInChain.ObjectType)
             {
                 // An incremental backup needs only the newest full backup taken before it.
-                case ObjectType.Incremental:
+                case ObjectType.DatabaseIncBackup:
                     {
                         // last full backup to restore
                         {
@@ -183,28 +185,28 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
 
                         break;
                     }
-                case ObjectType.Differential:
-                case ObjectType.TransactLogCopyOnly:
-                case ObjectType.Log:
+                case ObjectType.DatabaseDifferentialBackup:
+                case ObjectType.DatabaseTransactionLogCopyOnlyBackup:
+                case ObjectType.DatabaseTransactionLogBackup:
                     // The walk goes backwards over earlier non-log, non-filegroup backups until a
                     // full backup is reached. Example: Full 1:00, Diff 2:00, Log 2:30, Diff 3:00,
                     // then Log 4:00 requested. The result is Log 4:00, Diff 3:00, Diff 2:00, Full
                     // 1:00.
                     foreach (T current in from p in backupObjectShortInfos
                                           where p.BackupAt < lastBackupInChain.BackupAt
-                                          where p.ObjectType != ObjectType.FilegroupCopyOnly
-                                          where p.ObjectType != ObjectType.Log
+                                          where p.ObjectType != ObjectType.DatabaseFullCopyOnlyBackup
+                                          where p.ObjectType != ObjectType.DatabaseTransactionLogBackup
                                           orderby p.BackupAt descending
                                           select p)
                     {
                         result.Add(current);
-                        if (current.ObjectType == ObjectType.Full)
+                        if (current.ObjectType == ObjectType.DatabaseFullBackup)
                         {
                             break;
                         }
                         // When an incremental backup is reached, the walk stops after adding the
                         // newest full backup preceding it.
-                        if (current.ObjectType == ObjectType.Incremental)
+                        if (current.ObjectType == ObjectType.DatabaseIncBackup)
                         {
                             AddOneLastFullBackupIfAny(current.BackupAt);
                             break;
@@ -214,16 +216,16 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
                 default:
                     throw new InvalidOperationException(string.Format("Unexpected backup type: {0}.", lastBackupInChain.ObjectType));
                 // These types end the chain by themselves and add nothing further.
-                case ObjectType.Full:
-                case ObjectType.SnapshotCopyOnly:
-                case ObjectType.FilegroupCopyOnly:
+                case ObjectType.DatabaseFullBackup:
+                case ObjectType.FolderFullBackup:
+                case ObjectType.DatabaseFullCopyOnlyBackup:
                     break;
             }
 
             // Every returned chain contains a Full or FilegroupCopyOnly entry. Otherwise an error
             // is logged and thrown.
-            if (!result.Where(p => p.ObjectType == ObjectType.Full).Any() && 
-                !result.Where(p => p.ObjectType == ObjectType.FilegroupCopyOnly).Any())
+            if (!result.Where(p => p.ObjectType == ObjectType.DatabaseFullBackup).Any() && 
+                !result.Where(p => p.ObjectType == ObjectType.DatabaseFullCopyOnlyBackup).Any())
             {
                 throw new InvalidOperationException(logger.LogError("Job_FullBackupNotFoundError").GetMessageText());
             }
@@ -235,7 +237,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
             void AddOneLastFullBackupIfAny(DateTime? timeStamp)
             {
                 T first = (from p in backupObjectShortInfos
-                           where p.ObjectType == ObjectType.Full
+                           where p.ObjectType == ObjectType.DatabaseFullBackup
                            where p.BackupAt < timeStamp
                            orderby p.BackupAt descending
                            select p).FirstOrDefault();
@@ -250,8 +252,8 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
         {
             // Every type except SnapshotCopyOnly and Undefined is returned.
             return (from p in Enum.GetValues(typeof(ObjectType)).Cast<ObjectType>()
-                    where p != ObjectType.SnapshotCopyOnly
-                    where p != ObjectType.Undefined
+                    where p != ObjectType.FolderFullBackup
+                    where p != ObjectType.Unknown
                     select p).ToArray();
         }
 

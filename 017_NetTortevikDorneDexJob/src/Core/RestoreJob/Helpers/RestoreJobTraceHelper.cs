@@ -14,6 +14,8 @@ using Net.Tortevik.Client.Common.SyncToGlobalDB;
 
 namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob.Helpers
 {
+    using RestorePointInfo = Net.Tortevik.DorneDex.Log.RestoreJob.RestorePointInfo;
+
     /// <summary>
     /// Sends restore progress records over the local job-trace channel. Every method logs a failure
     /// and rethrows it. Cancellation is checked only after the record has been sent, so a cancelled
