@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using Net.Tortevik.DorneDex.Defs.AccountContent;
 
 namespace Net.Tortevik.DorneDex.Defs.Model
 {
@@ -7,37 +8,15 @@ namespace Net.Tortevik.DorneDex.Defs.Model
 	/// channels carry it. Written as "1.2.3", or "1.2.3.4" when there is a revision.
 	/// </summary>
 	[DataContract]
-	public class ProductVersion
+	public class ProductVersion : AgentVersion
 	{
 		public ProductVersion()
 		{
 		}
 
 		public ProductVersion(int majorVersion, int minorVersion, int patchVersion, int revisionVersion)
+			: base(majorVersion, minorVersion, patchVersion, revisionVersion)
 		{
-			MajorVersion = majorVersion;
-			MinorVersion = minorVersion;
-			PatchVersion = patchVersion;
-			RevisionVersion = revisionVersion;
-		}
-
-		[DataMember]
-		public int MajorVersion { get; set; }
-
-		[DataMember]
-		public int MinorVersion { get; set; }
-
-		[DataMember]
-		public int PatchVersion { get; set; }
-
-		[DataMember]
-		public int RevisionVersion { get; set; }
-
-		public override string ToString()
-		{
-			return RevisionVersion != 0
-				? string.Format("{0}.{1}.{2}.{3}", MajorVersion, MinorVersion, PatchVersion, RevisionVersion)
-				: string.Format("{0}.{1}.{2}", MajorVersion, MinorVersion, PatchVersion);
 		}
 	}
 }
