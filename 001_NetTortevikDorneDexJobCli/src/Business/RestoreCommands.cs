@@ -301,7 +301,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                 // Get server type.
                                 // It does not matter which server type should be used for uncompression because the uncompression does not depend
                                 // on the server operation. The uncompression occours only on client's machine.
-                                var serverTypeForUncompression = (databaseConnectionInfo == null) ? ServerType.MsSql : databaseConnectionInfo.ServerType;
+                                var serverTypeForUncompression = (databaseConnectionInfo == null) ? ServerType.LocalSqlServer : databaseConnectionInfo.ServerType;
 
                                 // Get target folder to place uncompressed files.
                                 var targetUncompressDataFolder = ((databaseConnectionInfo != null) ? databaseConnectionInfo.GetBackupFolder() : string.Empty);
@@ -846,7 +846,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                             // The folder path is the target of the uncompression itself, so
                             // uncompressing is the folder restore; the server type passed here is
                             // not used for a folder.
-                            RestoreExt.UncompressBackups(backupFiles, ServerType.MsSql, folderPath, progressInfo, passwords, false, tokenSource.Token);
+                            RestoreExt.UncompressBackups(backupFiles, ServerType.LocalSqlServer, folderPath, progressInfo, passwords, false, tokenSource.Token);
 
                             endInfo.Status = RestoreStatus.Completed;
                         }

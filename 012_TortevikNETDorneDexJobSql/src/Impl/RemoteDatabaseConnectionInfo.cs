@@ -304,7 +304,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
         {
             get
             {
-                return ServerType.Remote;
+                return ServerType.RemoteSqlServer;
             }
         }
 

@@ -90,7 +90,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                     {
                         switch (credentialsInfo.ServerType)
                         {
-                            case ServerType.MsSqlServer:
+                            case ServerType.LocalSqlServer:
                                 {
                                     var databases = connectionInfo.DatabaseOperations.GetDatabases(new[] { "Status" })
                                         .Select(p => new DatabaseInfo(p.Key, p.Value.First().Value)).ToList();

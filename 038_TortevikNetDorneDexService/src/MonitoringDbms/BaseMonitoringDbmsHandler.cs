@@ -107,7 +107,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 				int attemptNo = 0, attemptsCount;
 				// A local server is tried once and a remote server up to three times. This way a
 				// short network hiccup is not reported as a state change.
-				if (jobCredentialInfo.ServerType == Tortevik.SqlServerMeta.ServerType.LocalServer) {
+				if (jobCredentialInfo.ServerType == Tortevik.SqlServerMeta.ServerType.LocalSqlServer) {
 					attemptsCount = 1;
 				}
 				else {

@@ -41,7 +41,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Ext
             }
 
             // The server type is derived from the server name, starting from Unknown.
-            var connection = new DatabaseConnectionInfo(ServerType.Unknown.EvaluateServerType(serverName))
+            var connection = new DatabaseConnectionInfo(ServerType.Undefined.EvaluateServerType(serverName))
             {
                 IntegratedSecurity = integratedSecurity,
                 Encrypt = encrypt,

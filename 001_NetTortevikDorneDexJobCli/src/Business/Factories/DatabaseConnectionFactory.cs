@@ -60,22 +60,22 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Factories
 
             switch (serverType)
             {
-                case ServerType.Sql:
+                case ServerType.LocalSqlServer:
                     connectionInfo = XDataSerializer.LoadInstance<DatabaseConnectionInfo>(xml);
                     break;
-                case ServerType.SqlRemote:
+                case ServerType.RemoteSqlServer:
                     connectionInfo = XDataSerializer.LoadInstance<RemoteDatabaseConnectionInfo>(xml);
                     break;
-                case ServerType.SqlAzure:
+                case ServerType.AzureSqlServer:
                     connectionInfo = XDataSerializer.LoadInstance<AzureDatabaseConnectionInfo>(xml);
                     break;
-                case ServerType.SqlAmazonRds:
+                case ServerType.AmazonRdsSqlServer:
                     connectionInfo = XDataSerializer.LoadInstance<AmazonRdsDatabaseConnectionInfo>(xml);
                     break;
-                case ServerType.MySql:
+                case ServerType.MySqlServer:
                     connectionInfo = XDataSerializer.LoadInstance<MySqlConnectionInfo>(xml);
                     break;
-                case ServerType.PhpMyAdmin:
+                case ServerType.PhpMyAdminServer:
                     connectionInfo = XDataSerializer.LoadInstance<PhpMyAdminConnectionInfo>(xml);
                     break;
                 case ServerType.PostgreSql:

@@ -21,16 +21,16 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Factories
 
             switch (serverType)
             {
-                case ServerType.Sql:
-                case ServerType.SqlAzure:
-                case ServerType.SqlAmazonRds:
-                case ServerType.SqlRemote:
+                case ServerType.LocalSqlServer:
+                case ServerType.AzureSqlServer:
+                case ServerType.AmazonRdsSqlServer:
+                case ServerType.RemoteSqlServer:
                     job = new SqlJob(jobInfo);
                     break;
-                case ServerType.MySql:
+                case ServerType.MySqlServer:
                     job = new MySqlJob(jobInfo);
                     break;
-                case ServerType.PhpMyAdmin:
+                case ServerType.PhpMyAdminServer:
                     job = new PhpMyAdminJob(jobInfo);
                     break;
                 case ServerType.PostgreSql:
@@ -38,7 +38,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Factories
                     break;
                 // Unknown is accepted here and falls back to a SQL job with a warning. The two
                 // other factories treat Unknown differently.
-                case ServerType.Unknown:
+                case ServerType.Undefined:
                     Log.Warn("{0}. Undefined server type. Create SQL job.", nameof(CreateJob));
                     job = new SqlJob(jobInfo);
                     break;

@@ -20,16 +20,16 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Factories
 
             switch (serverType)
             {
-                case ServerType.Sql:
-                case ServerType.SqlAzure:
-                case ServerType.SqlAmazonRds:
-                case ServerType.SqlRemote:
+                case ServerType.LocalSqlServer:
+                case ServerType.AzureSqlServer:
+                case ServerType.AmazonRdsSqlServer:
+                case ServerType.RemoteSqlServer:
                     jobInfo = new JobInfo();
                     break;
-                case ServerType.MySql:
+                case ServerType.MySqlServer:
                     jobInfo = new MySqlJobInfo();
                     break;
-                case ServerType.PhpMyAdmin:
+                case ServerType.PhpMyAdminServer:
                     jobInfo = new PhpMyAdminJobInfo();
                     break;
                 case ServerType.PostgreSql:

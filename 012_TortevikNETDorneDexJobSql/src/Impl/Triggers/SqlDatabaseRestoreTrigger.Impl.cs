@@ -567,7 +567,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Triggers
                     {
                         if (_connectionInfo == null)
                         {
-                            _connectionInfo = new DatabaseConnectionInfo(ServerType.SqlServer);
+                            _connectionInfo = new DatabaseConnectionInfo(ServerType.LocalSqlServer);
                         }
                     }
                 }

@@ -1149,7 +1149,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
             {
                 Log.Debug("{0}. Searching files on the destination... ServerType: \"{1}\".", nameof(ScanDestination), _connectionInfo.ServerType);
                 string mask = GetSearchMask();
-                if (_connectionInfo.ServerType == ServerType.SqlAzure)
+                if (_connectionInfo.ServerType == ServerType.AzureSqlServer)
                 {
                     // On SQL Azure, server-wide incremental files ("*_*inc.*") are added as well.
                     // FindRestorePoints then picks out those that belong to this server.
@@ -1200,7 +1200,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
 
             // Для SQL Azure может быть получена информация о всех базах сервера.
             // Нужно отфильтровать требуемые бэкапы.
-            var allBackupFiles = _connectionInfo.ServerType == ServerType.SqlAzure
+            var allBackupFiles = _connectionInfo.ServerType == ServerType.AzureSqlServer
                 ? destinationFiles.Where(
                         name => name.StartsWith(restoreJobItemInfo.ObjectName, StringComparison.InvariantCultureIgnoreCase)
                                 || name.StartsWith(_connectionInfo.Server + "_", StringComparison.InvariantCultureIgnoreCase)
@@ -1219,7 +1219,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
             var allBackupFileInfoList = allBackupFiles
                                         .Select(helper.GetBackupFileInfo)
                                         .Where(p => p != null)
-                                        .Where(p => _connectionInfo.ServerType != ServerType.SqlAzure
+                                        .Where(p => _connectionInfo.ServerType != ServerType.AzureSqlServer
                                             ? p.ObjectName.Equals(restoreJobItemInfo.ObjectName, StringComparison.InvariantCultureIgnoreCase)
                                             : p.ObjectName.Equals(restoreJobItemInfo.ObjectName, StringComparison.InvariantCultureIgnoreCase)
                                                 || p.SqlBackupType == SqlBackupType.Incremental

@@ -251,7 +251,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Triggers
 
                                 // File relocation settings are sent only for SQL Server
                                 // connections, and always with VerifyOnly off.
-                                if (agentConnectionInfo.ServerType == ServerType.SqlServer && database.LocalSqlServerSettings != null)
+                                if (agentConnectionInfo.ServerType == ServerType.LocalSqlServer && database.LocalSqlServerSettings != null)
                                 {
                                     ri.LocalSqlServerSettings = new RestoreDataInfo.LocalSqlServerDatabaseMoveSettings
                                     {

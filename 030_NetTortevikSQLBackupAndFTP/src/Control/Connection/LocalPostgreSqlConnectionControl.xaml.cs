@@ -140,7 +140,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Connection
 			// A failed lookup is logged and turned into null, so the dialog still opens.
 			try
 			{
-				result = ServerType.PostgreSQL.GetDbmsBinPath();
+				result = ServerType.PostgreSql.GetDbmsBinPath();
 			}
 			catch (Exception exception)
 			{

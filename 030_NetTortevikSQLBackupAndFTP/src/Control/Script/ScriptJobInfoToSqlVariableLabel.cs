@@ -45,7 +45,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Script
             }
             // A missing server type counts as MsSql, so the PostgreSQL note is added only when the
             // type is known.
-            if ((jobSettings?.JobCredentials?.ServerType?.Value ?? global::Tortevik.SqlServerMeta.ServerType.MsSql) == global::Tortevik.SqlServerMeta.ServerType.PostgreSql)
+            if ((jobSettings?.JobCredentials?.ServerType?.Value ?? global::Tortevik.SqlServerMeta.ServerType.LocalSqlServer) == global::Tortevik.SqlServerMeta.ServerType.PostgreSql)
             {
                 text += Resource.Ui_PostgresqlChangeDatabaseContext;
             }

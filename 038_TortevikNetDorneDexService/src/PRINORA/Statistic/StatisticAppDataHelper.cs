@@ -248,7 +248,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                         node.Add(new XAttribute("ServerType", jobCredentials.ServerType));
                         switch (jobCredentials.ServerType)
                         {
-                            case Tortevik.SqlServerMeta.ServerType.Local:
+                            case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
                                 try
                                 {
                                     // Only the parsed connection info is kept; the first out value
@@ -272,7 +272,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.Azure:
+                            case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                                 try
                                 {
                                     node.Add(new XElement("AzureSqlConnectionSettings"));
@@ -282,7 +282,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.Remote:
+                            case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
                                 try
                                 {
                                     node.Add(new XElement("RemoteSqlConnectionSettings"));
@@ -292,7 +292,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.MySQL:
+                            case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                                 try
                                 {
                                     jobCredentials.ExtractExt(out _, out var tempDatabaseConnectionInfo);
@@ -308,7 +308,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.PhpMyAdmin:
+                            case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                                 try
                                 {
                                     node.Add(new XElement("PhpMyAdminConnectionSettings"));
@@ -318,7 +318,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.PostgreSQL:
+                            case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                                 try
                                 {
                                     jobCredentials.ExtractExt(out _, out var tempDatabaseConnectionInfo);
@@ -794,18 +794,18 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                         AddSqlBackupOptionsMySql(backupOptionNode, mmJobInfo);
                         break;
                     case JobInfo j2JobInfo:
-                        if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.Local)
+                        if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.LocalSqlServer)
                         {
                             AddSqlBackupOptions(backupOptionNode, j2JobInfo);
                         }
-                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.Remote)
+                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.RemoteSqlServer)
                         {
                         }
-                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.Azure)
+                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.AzureSqlServer)
                         {
                             AddSqlBackupOptionsAzure(backupOptionNode, j2JobInfo);
                         }
-                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.SqlAmazonRDS)
+                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer)
                         {
                             AddSqlBackupOptions_Amazon_Rds(backupOptionNode, j2JobInfo);
                         }

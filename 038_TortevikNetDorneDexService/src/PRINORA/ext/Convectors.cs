@@ -1283,30 +1283,30 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             IDatabaseBackupOptions databaseBackupOptions;
             switch (serverType)
             {
-                case Tortevik.SqlServerMeta.ServerType.Local:
+                case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
                     databaseBackupOptions = new DatabaseBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.Script:
+                case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
                     databaseBackupOptions = new ScriptingBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.Azure:
+                case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                     databaseBackupOptions = new AzureBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.AmazonRDS:
+                case Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer:
                     databaseBackupOptions = new AmazonRdsBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySql:
+                case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                     databaseBackupOptions =
                         new Tortevik.NET.DorneDex.Job.MySql.impl.MySqlBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PhpMyAdmin:
+                case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                     databaseBackupOptions = new Tortevik.NET.DorneDex.Job.PhpMySql.Impl
                         .PhpMyAdminBackupOptions();
                     break;
                 case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                     databaseBackupOptions = new PostgreSqlBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PostgreSqlLocal:
+                case Tortevik.SqlServerMeta.ServerType.LocalPostgreSql:
                     databaseBackupOptions = new LocalPostgreSqlBackupOptions();
                     break;
                 default:
@@ -2219,22 +2219,22 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             switch (serverType)
             {
                 // All four SQL Server variants share one job class.
-                case Tortevik.SqlServerMeta.ServerType.MSSQLServer:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLExpress:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLLocalDB:
-                case Tortevik.SqlServerMeta.ServerType.SqlAzure:
+                case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                     serviceMaintenanceJobInfo = new JobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySqlPhpMyAdmin:
+                case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                     serviceMaintenanceJobInfo = new PhpMyAdminJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySql:
+                case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                     serviceMaintenanceJobInfo = new MySqlJobInfo();
                     break;
                 case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                     serviceMaintenanceJobInfo = new PostgreSqlJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PostgreSqlLocal:
+                case Tortevik.SqlServerMeta.ServerType.LocalPostgreSql:
                     serviceMaintenanceJobInfo = new LocalPostgreSqlJobInfo();
                     break;
                 default:
@@ -2261,22 +2261,22 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
             switch (serverType)
             {
-                case Tortevik.SqlServerMeta.ServerType.MSSQLServer:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLExpress:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLLocalDB:
-                case Tortevik.SqlServerMeta.ServerType.SqlAzure:
+                case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                     serviceJobInfo = new JobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySqlPhpMyAdmin:
+                case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                     serviceJobInfo = new PhpMyAdminJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySql:
+                case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                     serviceJobInfo = new MySqlJobInfo();
                     break;
                 case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                     serviceJobInfo = new PostgreSqlJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PostgreSqlLocal:
+                case Tortevik.SqlServerMeta.ServerType.LocalPostgreSql:
                     serviceJobInfo = new LocalPostgreSqlJobInfo();
                     break;
                 default:

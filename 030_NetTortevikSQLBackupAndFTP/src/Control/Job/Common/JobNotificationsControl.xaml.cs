@@ -86,7 +86,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Common
 			var model = this.DataContext as BaseJobSettingsModel;
 			if (model != null)
 			{
-				if (model.JobCredentials.ServerType.Value == global::Tortevik.SqlServerMeta.ServerType.None)
+				if (model.JobCredentials.ServerType.Value == global::Tortevik.SqlServerMeta.ServerType.Undefined)
 				{
 					MessageBox.Show(Resource.Exc_NoSqlConnectionMessage, model.JobName, MessageBoxButton.OK, MessageBoxImage.Warning);
 				}
@@ -120,7 +120,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Common
 				var model = this.DataContext as BaseJobSettingsModel;
 				// Rejected only in edit view when no SQL server type is set; the check box is
 				// cleared again before the warning appears.
-				if (model != null && model.JobCredentials.ServerType.Value == global::Tortevik.SqlServerMeta.ServerType.None && model.ViewStatus.Value == ViewStatus.Edit)
+				if (model != null && model.JobCredentials.ServerType.Value == global::Tortevik.SqlServerMeta.ServerType.Undefined && model.ViewStatus.Value == ViewStatus.Edit)
 				{
 					checkBox.IsChecked = false;
 					MessageBox.Show(Resource.Exc_NoSqlConnectionMessage, model.JobName, MessageBoxButton.OK, MessageBoxImage.Warning);
