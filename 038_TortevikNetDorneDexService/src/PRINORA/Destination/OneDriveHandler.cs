@@ -26,6 +26,8 @@ using TokenInfo = PRINORA.Channel.Contract.DataContract.Destination.TokenInfo;
 using DestinationTokenInfo = Net.Tortevik.DorneDex.Destination.OneDrive.Impl.TokenInfo;
 using Net.Tortevik.DorneDex.Context.Context.Data.Validation;
 using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
+using Net.Tortevik.Client.OneDrive.Business.Auth;
+using Net.Tortevik.Client.OneDrive.Business.Model;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 {

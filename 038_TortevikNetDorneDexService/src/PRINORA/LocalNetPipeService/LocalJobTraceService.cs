@@ -578,6 +578,21 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
             return BackupJob.GetNextJobExecutionList(Context.Scheduler.Scheduler, jobId, after);
         }
 
+        /// <summary>
+        /// The names of the objects of a kind that this agent's jobs backed up in a time window, each
+        /// once, from the local database (the licence's object limit counts them).
+        /// </summary>
+        public string[] GetLastDbList(BackupObjectType backupObjectType, DateTime startDate, DateTime endDate)
+        {
+            string[] result;
+            using (var ch = new RoutinesDatabaseHandler(Context.Handler))
+            {
+                result = ch.GetLastDbList(backupObjectType, startDate, endDate);
+            }
+
+            return result;
+        }
+
         public ObjectBackupResult[] GetLastObjectBackupResults(JobId jobId, byte[] objectTypes, string objectName, char[] backupTypes, int[] destinationIds)
         {
             ObjectBackupResult[] result;

@@ -175,7 +175,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
     using ServiceFolderInfo = global::Net.Tortevik.DorneDex.Job.Business.Common.Folder.FolderSource;
     using Dropbox = global::PRINORA.Channel.Contract.DataContract.Destination.Dropbox;
     using FtpProtocol = global::PRINORA.Channel.Contract.DataContract.Destination.Ftp.FtpProtocol;
-    using FtpSslMode = global::Net.Tortevik.DorneDex.Destination.Ftp.Impl.FtpSslMode;
+    using FtpSslMode = global::Rebex.Net.FtpSslMode;
     public static partial class Convectors
     {
         public const string BearerTokenType = "Bearer";

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using NLog;
+using Net.Tortevik.Client.OneDrive.Business.Model;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination.AuthData
 {
