@@ -12,6 +12,7 @@ using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Data;
 using AgentInfo = Net.Tortevik.DorneDex.Defs.Model.AgentInfo;
+using AgentRegistrationInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentRegistrationInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.AgentIdentificator
 {

@@ -17,6 +17,7 @@ using PRINORA.Channel.Contract.DataContract.JobInfo.Email;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using System.Collections.ObjectModel;
 using Net.Tortevik.DorneDex.Context.Context.Data;
+using JobHelper = Net.Tortevik.DorneDex.Context.Context.Ext.JobHelper;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 {
@@ -120,7 +121,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 
 						Logger.Debug ("{0}. SystemCredentials: \"{1}\".", nameof (TestDestination), systemCredentials);
 
-						if (systemCredentials != null && systemCredentials.LogOnType == LogOnType.CustomUser)
+						if (systemCredentials != null && systemCredentials.LogOnType == LogOnType.Custom)
 						{
 							userDomain = systemCredentials.Domain;
 							userName = systemCredentials.UserName;

@@ -212,7 +212,7 @@ int destinationId,
                             },
                             JobDestination = new JobDestinationShortInfo {
                                 Path = jobDestination.JobDestinationSettings.Path,
-                                IsEmergency = jobDestination.JobDestinationSettings.JobDestinationType == JobDestinationType.EmergencyCopies
+                                IsEmergency = jobDestination.JobDestinationSettings.JobDestinationType == JobDestinationType.Emergency
                             }
                         });
                     }

@@ -323,7 +323,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                             {
                                 Path = info.JobDestinationSettings.Path,
                                 IsEmergency =
-                                    info.JobDestinationSettings.JobDestinationType == JobDestinationType.Temporary
+                                    info.JobDestinationSettings.JobDestinationType == JobDestinationType.Emergency
                             }
                         };
 

@@ -307,7 +307,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                             JobDestination = new JobDestinationShortInfo
                             {
                                 Path = sJobDestinationS3CompatibleInfo.JobDestinationSettings.Path,
-                                IsEmergency = sJobDestinationS3CompatibleInfo.JobDestinationSettings.JobDestinationType == JobDestinationType.EmergencyBackupLocation
+                                IsEmergency = sJobDestinationS3CompatibleInfo.JobDestinationSettings.JobDestinationType == JobDestinationType.Emergency
                             }
                         });
                     }

@@ -14,6 +14,7 @@ using Tortevik.Net.DorneDex.Service.State.States.Business;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using EmailType = Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.DownAlerts
 {
@@ -47,14 +48,14 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.DownAlerts
 
             // The license check uses the Forced e-mail type, the same type given to the client
             // settings and the content below.
-            if (EmailHandler.CheckLicenseAllowed(serviceContext, EmailType.Forced))
+            if (EmailHandler.CheckLicenseAllowed(serviceContext, EmailType.DorneDex))
             {
                 // Missing agent settings or no addresses give an empty list, and then nothing is
                 // sent.
                 string[] mailRecipients = ParserHelper.ParseEmailAddresses(serviceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject?.EmailsForDownAlert ?? string.Empty);
                 if (mailRecipients.Any())
                 {
-                    EmailAdvancedSettings emailAdvancedSettings = new EmailAdvancedSettings { EmailType = EmailType.Forced };
+                    EmailAdvancedSettings emailAdvancedSettings = new EmailAdvancedSettings { EmailType = EmailType.DorneDex };
                     using (IEmailClient emailService = EmailClientFactory.CreateEmailClient(emailAdvancedSettings, serviceContext))
                     {
                         // One e-mail per DBMS entry; an empty array sends nothing but still
@@ -62,7 +63,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.DownAlerts
                         foreach (StateDbmsInfo stateDbmsInfo in stateDbmsInfos)
                         {
                             var emailContent = EmailContentFactory.CreateSqlDownAlertEmailContent(
-                                mailRecipients, stateDbmsInfo, emailAdvancedSettings.EmailType == EmailType.Forced);
+                                mailRecipients, stateDbmsInfo, emailAdvancedSettings.EmailType == EmailType.DorneDex);
                             emailService.Send(emailContent);
                             // Checked after each send, so at least one e-mail goes out even when
                             // cancellation was already requested.

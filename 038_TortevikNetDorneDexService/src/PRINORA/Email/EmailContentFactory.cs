@@ -55,11 +55,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
 
             // SQL Server reads as "on"/"running" in the text. Other server types read as
             // "connection on"/"connection".
-            string relativeServerTypeString = (stateDbmsInfo.ServerType == Tortevik.SqlServerMeta.ServerType.SqlServer ? "on" : "connection on");
-            string relativeServerTypeString2 = (stateDbmsInfo.ServerType == Tortevik.SqlServerMeta.ServerType.SqlServer ? "running" : "connection");
+            string relativeServerTypeString = (stateDbmsInfo.ServerType == Tortevik.SqlServerMeta.ServerType.LocalSqlServer ? "on" : "connection on");
+            string relativeServerTypeString2 = (stateDbmsInfo.ServerType == Tortevik.SqlServerMeta.ServerType.LocalSqlServer ? "running" : "connection");
 
             // Only the Crash state counts as offline. Every other state is reported as online.
-            string statusLower = (stateDbmsInfo.StateActivityDbms == StateActivityDbms.Crash ? LocalStrings.M_Offline : LocalStrings.M_Online);
+            string statusLower = (stateDbmsInfo.StateActivityDbms == StateActivityDbms.NotAvailable ? LocalStrings.M_Offline : LocalStrings.M_Online);
 
             SqlDownAlertModel model = new SqlDownAlertModel
                                           {
@@ -67,7 +67,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
                                               DateTo = stateDbmsInfo.StateDate.ToLocalTime(),
                                               DateFrom = stateDbmsInfo.TimePreviosStateChange.ToLocalTime(),
                                               Hours = (int)(stateDbmsInfo.StateDate - stateDbmsInfo.TimePreviosStateChange).TotalHours,
-                                              Offline = stateDbmsInfo.StateActivityDbms == StateActivityDbms.Crash,
+                                              Offline = stateDbmsInfo.StateActivityDbms == StateActivityDbms.NotAvailable,
                                               SiteName = productProvider.ProductInfo.ServiceName,
                                               AppName = productProvider.ProductInfo.ProductName,
                                               AllowUnsubscribed = allowUnsubscribe,
@@ -84,7 +84,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
             model.AgentName = Environment.MachineName;
 
             // The rename applies to SQL Server names only. Null or empty names are left unchanged.
-            if (stateDbmsInfo.ServerType == Tortevik.SqlServerMeta.ServerType.SqlServer && !string.IsNullOrEmpty(model.SqlServerName))
+            if (stateDbmsInfo.ServerType == Tortevik.SqlServerMeta.ServerType.LocalSqlServer && !string.IsNullOrEmpty(model.SqlServerName))
             {
                 // A name of "." (surrounding spaces ignored) is shown as "(default)".
                 if (".".Equals(model.SqlServerName.Trim()))

@@ -25,6 +25,7 @@ using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.State.States;
 using DorneDex.Destination.Provider.Data;
 using Net.Tortevik.DorneDex.Job.Cli.Business.Ext;
+using EmailInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
 {

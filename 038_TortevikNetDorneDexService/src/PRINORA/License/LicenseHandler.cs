@@ -18,6 +18,7 @@ using Net.Tortevik.DorneDex.Tools.OS;
 using Net.Tortevik.DorneDex.Web.Client;
 using Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
 using ApplicationType = Net.Tortevik.PRINORA.Defs.Def.ApplicationType;
+using LicenseType = Net.Tortevik.PRINORA.Defs.Lic.LicenseType;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.License
 {

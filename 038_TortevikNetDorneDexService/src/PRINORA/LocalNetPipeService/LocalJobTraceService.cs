@@ -59,6 +59,12 @@ using Net.Tortevik.DorneDex.Web.Client.Model.Ext;
 using JobRunParameters = Net.Tortevik.DorneDex.Log.Trace.JobRunParameters;
 using ObjectType = Net.Tortevik.DorneDex.Log.Backup.ObjectType;
 using ApplicationType = Net.Tortevik.PRINORA.Defs.Def.ApplicationType;
+using BackupMailLogInfo = Net.Tortevik.DorneDex.Log.Trace.BackupMailLogInfo;
+using SmtpInfo = Net.Tortevik.DorneDex.Log.Trace.SmtpInfo;
+using Severity = Net.Tortevik.DorneDex.Log.Trace.Severity;
+using BackupObjectStatus = Net.Tortevik.DorneDex.Log.Trace.BackupObjectStatus;
+using LicenseType = Net.Tortevik.PRINORA.Defs.Lic.LicenseType;
+using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
 {
@@ -336,7 +342,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
                         log.Debug("{0}. EmailAddress: \"{1}\"; State: \"{2}\"; Reason: \"{3}\".", nameof(ValidateEmailAddresses), info1.EmailAddress, info1.State, info1.Reason);
                         // The Unsubribled state is shown to the caller as the fixed reason
                         // "Unsubscribed", replacing the reason the server sent.
-                        return new ValidateResultInfo { EmailAddress = info1.EmailAddress, Reason = info1.State == EmailState.Unsubribled ? "Unsubscribed" : info1.Reason };
+                        return new ValidateResultInfo { EmailAddress = info1.EmailAddress, Reason = info1.State == EmailState.Unsubscribed ? "Unsubscribed" : info1.Reason };
                     }).ToArray();
                 }
             }
@@ -366,8 +372,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
             }
 
             // The desktop app is told the final status only after the end record is stored.
-            Context.DesktopCallback?.UpdateJobStatus(endInfo.JobId.LocalId, endInfo.IsSuccess ? JobStatus.JobFinishedSuccess : JobStatus.JobFinishedFail, null);
-            var result = new JobEndResult(JobEndStatusResult.OK);
+            Context.DesktopCallback?.UpdateJobStatus(endInfo.JobId.LocalId, endInfo.IsSuccess ? JobStatus.Success : JobStatus.Fail, null);
+            var result = new JobEndResult(JobEndStatusResult.Success);
             logger.Debug("{0}. Return: \"{1}\".", nameof(EndJob), result);
             return result;
         }
@@ -993,9 +999,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
         {
             switch (sourceType)
             {
-                case SourceType.Databases:
+                case SourceType.Database:
                     return Strings.Ws_DatabaseBackupInProgressError2;
-                case SourceType.Files:
+                case SourceType.Folder:
                     return Strings.Ws_FolderBackupInProgressError2;
                 default:
                     return Strings.Ws_ObjectBackupInProgressError2;

@@ -60,18 +60,18 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
             ActionResult result;
             switch (endInfo.Status)
             {
-                case RestoreStatus.Success:
+                case RestoreStatus.Restored:
                     {
                         result = ActionResult.Success;
                         break;
                     }
-                case RestoreStatus.Error:
+                case RestoreStatus.Failed:
                     {
                         result = ActionResult.Error;
                         break;
                     }
                 // A rolled-back restore reaches the desktop as a user cancel, not as an error.
-                case RestoreStatus.Rollbacked:
+                case RestoreStatus.Cancelled:
                     {
                         result = ActionResult.UserCancel;
                         break;

@@ -16,6 +16,7 @@ using Net.Tortevik.DorneDex.Web.Client.Logging;
 using Net.Tortevik.DorneDex.Web.Client.Model;
 using Net.Tortevik.DorneDex.Web.Client.PrinoraAppError;
 using Net.Tortevik.DorneDex.Defs.Native;
+using LogInfo = Net.Tortevik.DorneDex.Web.Client.PrinoraAppError.LogInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
 {

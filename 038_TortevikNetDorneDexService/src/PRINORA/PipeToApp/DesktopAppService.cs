@@ -152,6 +152,12 @@ using DorneDex.Job.PostgreSql.Impl;
 using DorneDex.Job.PostgreSql.Impl.Operations;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.Sql.Impl.Operations;
+using LogOnType = PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.LogOnType;
+using ProductInfo = Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using AgentRegistrationInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentRegistrationInfo;
+using LicenseType = PRINORA.Channel.Contract.DataContract.Enum.LicenseType;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 {
@@ -785,13 +791,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
         public ResponseInfo<int> SaveBackupJobInfo(int? jobId, BackupJobInfo jobInfo)
         {
-            ServerType serverType = jobInfo.JobCredentialsInfo?.ServerType ?? ServerType.Unknown;
+            ServerType serverType = jobInfo.JobCredentialsInfo?.ServerType ?? ServerType.Undefined;
 
             Log.Debug("{0}. Begin. JobId: \"{1}\"; ServerType: \"{2}\".", nameof(this.SaveBackupJobInfo), jobId, serverType);
 
             try
             {
-                if (serverType == ServerType.Unknown)
+                if (serverType == ServerType.Undefined)
                 {
                     if (jobId.HasValue)
                     {
@@ -810,7 +816,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                         }
                     }
 
-                    if (serverType == ServerType.Unknown)
+                    if (serverType == ServerType.Undefined)
                     {
                         using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
                         {
@@ -826,9 +832,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                             }
                         }
 
-                        if (serverType == ServerType.Unknown)
+                        if (serverType == ServerType.Undefined)
                         {
-                            serverType = ServerType.MSSQL;
+                            serverType = ServerType.LocalSqlServer;
                         }
                     }
                 }
@@ -1279,11 +1285,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 .ToArray();
 
                 var windowsCredentials = SqlEnvironment.GetSqlServers()
-                    .Where(x => !elements.Any(x1 => x1.ServerType == ServerType.MSSQL && (x1.Name ?? string.Empty).Equals(x)))
+                    .Where(x => !elements.Any(x1 => x1.ServerType == ServerType.LocalSqlServer && (x1.Name ?? string.Empty).Equals(x)))
                     .Select(x => new CredentialsShortInfo
                     {
                         Name = x,
-                        ServerType = ServerType.MSSQL
+                        ServerType = ServerType.LocalSqlServer
                     });
 
                 var result = new ResponseInfo<CredentialsShortInfo[]>(elements.Union(windowsCredentials).ToArray());
@@ -1323,7 +1329,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 // The condition is true when serverTypes is null or contains Local. A null filter
                 // therefore means every server type, and local instances are added in that case
                 // too.
-                if (serverTypes?.Contains(ServerType.Local) != false)
+                if (serverTypes?.Contains(ServerType.LocalSqlServer) != false)
                 {
                     // Null entries are dropped only for the duplicate check. The list that is
                     // merged and returned still comes from the original array.
@@ -1332,7 +1338,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     // Local under the same name, gets a default integrated-security entry. Names
                     // are compared with ordinal, case-sensitive Equals, and a null stored name
                     // counts as empty. So a stored "PC\SQL" does not hide a discovered "pc\sql".
-                    var addCredentials = SqlEnvironment.GetSqlServers().Where(x => !notNullCredentials.Any(x1 => x1.ServerType.EvaluateServerType(x1.Name) == ServerType.Local && (x1.Name ?? string.Empty).Equals(x)))
+                    var addCredentials = SqlEnvironment.GetSqlServers().Where(x => !notNullCredentials.Any(x1 => x1.ServerType.EvaluateServerType(x1.Name) == ServerType.LocalSqlServer && (x1.Name ?? string.Empty).Equals(x)))
                         .Select(x => new LocalSqlJobCredentialsInfo { Name = x, IsIntegratedSecurity = true });
                     // Union also removes duplicates inside the stored list, using the types' own
                     // equality.
@@ -3765,12 +3771,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 {
                     using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
                     {
-                        serverType = handler.Jobs.LoadJobShortInfo(new JobId((int)jobId))?.ServerType ?? ServerType.SqlServer;
+                        serverType = handler.Jobs.LoadJobShortInfo(new JobId((int)jobId))?.ServerType ?? ServerType.LocalSqlServer;
                     }
                 }
                 else
                 {
-                    serverType = ServerType.SqlServer;
+                    serverType = ServerType.LocalSqlServer;
                 }
 
                 using ( var xDataSerializer = new XDataSerializer(useMasterKey: true) )
@@ -3908,19 +3914,19 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 // turn off column statistics in the generated SQL.
                 switch ( serverType )
                 {
-                    case ServerType.SqlAzure:
+                    case ServerType.AzureSqlServer:
                         options = new AzureBackupOptions();
                         break;
 
-                    case ServerType.AmazonRds:
+                    case ServerType.AmazonRdsSqlServer:
                         options = new AmazonRdsBackupOptions();
                         break;
 
-                    case ServerType.MySql:
+                    case ServerType.MySqlServer:
                         options = new MySqlBackupOptions { SqlColumnStatistics = false };
                         break;
 
-                    case ServerType.PhpMyAdmin:
+                    case ServerType.PhpMyAdminServer:
                         options = new PhpMyAdminBackupOptions();
                         break;
 
@@ -3928,7 +3934,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                         options = new PostgreSqlBackupOptions();
                         break;
 
-                    case ServerType.Scripting:
+                    case ServerType.RemoteSqlServer:
                         options = new ScriptingBackupOptions();
                         break;
 

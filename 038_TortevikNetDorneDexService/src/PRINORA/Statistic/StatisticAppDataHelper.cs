@@ -44,6 +44,9 @@ using DorneDex.Job.PostgreSql.Impl.Connection;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
+using SslMode = DorneDex.Job.PostgreSql.Business.SslMode;
+using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
+using EmailInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
 {
@@ -248,7 +251,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                         node.Add(new XAttribute("ServerType", jobCredentials.ServerType));
                         switch (jobCredentials.ServerType)
                         {
-                            case Tortevik.SqlServerMeta.ServerType.Local:
+                            case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
                                 try
                                 {
                                     // Only the parsed connection info is kept; the first out value
@@ -272,7 +275,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.Azure:
+                            case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                                 try
                                 {
                                     node.Add(new XElement("AzureSqlConnectionSettings"));
@@ -282,7 +285,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.Remote:
+                            case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
                                 try
                                 {
                                     node.Add(new XElement("RemoteSqlConnectionSettings"));
@@ -292,7 +295,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.MySQL:
+                            case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                                 try
                                 {
                                     jobCredentials.ExtractExt(out _, out var tempDatabaseConnectionInfo);
@@ -308,7 +311,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.PhpMyAdmin:
+                            case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                                 try
                                 {
                                     node.Add(new XElement("PhpMyAdminConnectionSettings"));
@@ -318,7 +321,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     sqlConnectionsNode.Add(GetErrorNode(exception, jobCredentials.ServerType));
                                 }
                                 break;
-                            case Tortevik.SqlServerMeta.ServerType.PostgreSQL:
+                            case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                                 try
                                 {
                                     jobCredentials.ExtractExt(out _, out var tempDatabaseConnectionInfo);
@@ -794,18 +797,18 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                         AddSqlBackupOptionsMySql(backupOptionNode, mmJobInfo);
                         break;
                     case JobInfo j2JobInfo:
-                        if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.Local)
+                        if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.LocalSqlServer)
                         {
                             AddSqlBackupOptions(backupOptionNode, j2JobInfo);
                         }
-                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.Remote)
+                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.RemoteSqlServer)
                         {
                         }
-                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.Azure)
+                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.AzureSqlServer)
                         {
                             AddSqlBackupOptionsAzure(backupOptionNode, j2JobInfo);
                         }
-                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.SqlAmazonRDS)
+                        else if (jobDataInfo.ServerType == Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer)
                         {
                             AddSqlBackupOptions_Amazon_Rds(backupOptionNode, j2JobInfo);
                         }

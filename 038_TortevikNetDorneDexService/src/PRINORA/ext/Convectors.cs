@@ -133,6 +133,10 @@ using DorneDex.Job.PostgreSql.Impl.Local;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
+using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
+using SmtpInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.SmtpInfo;
+using BackupObjectStatus = PRINORA.Channel.Contract.DataContract.Enum.BackupObjectStatus;
+using SshHostKeyAlgorithm = Rebex.Net.SshHostKeyAlgorithm;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {
@@ -1119,8 +1123,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             // outcome of a failed check: ERROR when ErrorOnFileValidation is set, otherwise
             // WARNING.
             x.VerificationAfterUploading = y.ErrorOnFileValidation
-                ? (IVerificationAction)new VerificationAction(true, Severity.ERROR)
-                : new VerificationAction(true, Severity.WARNING);
+                ? (IVerificationAction)new VerificationAction(true, Severity.Error)
+                : new VerificationAction(true, Severity.Warning);
             x.UseCleanupScanMode = y.UseCleanupScanMode;
             x.SearchInSubfolders = y.SearchInSubfolders;
             x.IsUploadSpeedLimitEnabled = y.IsUploadSpeedLimitEnabled;
@@ -1283,30 +1287,30 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             IDatabaseBackupOptions databaseBackupOptions;
             switch (serverType)
             {
-                case Tortevik.SqlServerMeta.ServerType.Local:
+                case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
                     databaseBackupOptions = new DatabaseBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.Script:
+                case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
                     databaseBackupOptions = new ScriptingBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.Azure:
+                case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                     databaseBackupOptions = new AzureBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.AmazonRDS:
+                case Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer:
                     databaseBackupOptions = new AmazonRdsBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySql:
+                case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                     databaseBackupOptions =
                         new Tortevik.NET.DorneDex.Job.MySql.impl.MySqlBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PhpMyAdmin:
+                case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                     databaseBackupOptions = new Tortevik.NET.DorneDex.Job.PhpMySql.Impl
                         .PhpMyAdminBackupOptions();
                     break;
                 case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                     databaseBackupOptions = new PostgreSqlBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PostgreSqlLocal:
+                case Tortevik.SqlServerMeta.ServerType.LocalPostgreSql:
                     databaseBackupOptions = new LocalPostgreSqlBackupOptions();
                     break;
                 default:
@@ -2219,22 +2223,22 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             switch (serverType)
             {
                 // All four SQL Server variants share one job class.
-                case Tortevik.SqlServerMeta.ServerType.MSSQLServer:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLExpress:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLLocalDB:
-                case Tortevik.SqlServerMeta.ServerType.SqlAzure:
+                case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                     serviceMaintenanceJobInfo = new JobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySqlPhpMyAdmin:
+                case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                     serviceMaintenanceJobInfo = new PhpMyAdminJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySql:
+                case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                     serviceMaintenanceJobInfo = new MySqlJobInfo();
                     break;
                 case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                     serviceMaintenanceJobInfo = new PostgreSqlJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PostgreSqlLocal:
+                case Tortevik.SqlServerMeta.ServerType.LocalPostgreSql:
                     serviceMaintenanceJobInfo = new LocalPostgreSqlJobInfo();
                     break;
                 default:
@@ -2261,22 +2265,22 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
             switch (serverType)
             {
-                case Tortevik.SqlServerMeta.ServerType.MSSQLServer:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLExpress:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLLocalDB:
-                case Tortevik.SqlServerMeta.ServerType.SqlAzure:
+                case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                     serviceJobInfo = new JobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySqlPhpMyAdmin:
+                case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                     serviceJobInfo = new PhpMyAdminJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySql:
+                case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                     serviceJobInfo = new MySqlJobInfo();
                     break;
                 case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                     serviceJobInfo = new PostgreSqlJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PostgreSqlLocal:
+                case Tortevik.SqlServerMeta.ServerType.LocalPostgreSql:
                     serviceJobInfo = new LocalPostgreSqlJobInfo();
                     break;
                 default:

@@ -19,6 +19,7 @@ using DorneDex.Job.PostgreSql.Impl;
 using DorneDex.Job.PostgreSql.Impl.Local;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
+using ServerType = Tortevik.SqlServerMeta.ServerType;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {

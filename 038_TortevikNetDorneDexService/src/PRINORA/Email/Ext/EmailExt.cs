@@ -30,7 +30,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Ext
 					return EmailResultType.FailedRetry;
 				case SendEmailListStatus.SendingGatewayLimitationFailed:
 					return EmailResultType.Failed;
-				case SendEmailListStatus.Ok:
+				case SendEmailListStatus.Success:
 					return EmailResultType.Success;
 				// For an unmapped status, any non-empty message counts as failure and an empty or
 				// null message as success.

@@ -1,3 +1,4 @@
+using ProductInfo = Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler
 {
 	using System;
