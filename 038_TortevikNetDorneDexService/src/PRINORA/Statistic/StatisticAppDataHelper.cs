@@ -44,6 +44,9 @@ using DorneDex.Job.PostgreSql.Impl.Connection;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
+using SslMode = DorneDex.Job.PostgreSql.Business.SslMode;
+using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
+using EmailInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
 {
