@@ -18,6 +18,9 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Job.Ext;
 using Net.Tortevik.DorneDex.Messages.Data.Destination;
 using DorneDex.Destination.Provider.Data;
+using Net.Tortevik.Client.Box;
+using Net.Tortevik.Client.Box.Business.Auth;
+using Net.Tortevik.Client.Box.Core.Provider;
 using DestinationType = PRINORA.Channel.Contract.DataContract.Enum.DestinationType;
 #endregion
 
@@ -212,7 +215,7 @@ int destinationId,
                             },
                             JobDestination = new JobDestinationShortInfo {
                                 Path = jobDestination.JobDestinationSettings.Path,
-                                IsEmergency = jobDestination.JobDestinationSettings.JobDestinationType == JobDestinationType.EmergencyCopies
+                                IsEmergency = jobDestination.JobDestinationSettings.JobDestinationType == JobDestinationType.Emergency
                             }
                         });
                     }
