@@ -1,17 +1,74 @@
+using System.Linq;
+using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms;
+using PRINORA.Channel.Contract.DataContract.JobInfo;
+using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 {
-	/// <summary>What a backup job backs up (its databases), as the user edits it.</summary>
-	public class BackupJobInfoModel : ModelBase
+	/// <summary>
+	/// What a backup job backs up (its databases) and with which options, as the user edits it.
+	/// What the page does not edit (compression, folders, scripts...) is kept as the service
+	/// gave it and sent back unchanged.
+	/// </summary>
+	public class BackupJobInfoModel : JobInfoModel
 	{
 		private DatabaseItemsModel _databaseItems = new DatabaseItemsModel();
+		private BackupJobInfo _loaded = new BackupJobInfo();
+
+		public BackupJobInfoModel(DesktopChannelHandler channel = null)
+			: base(channel)
+		{
+		}
 
 		public DatabaseItemsModel DatabaseItems
 		{
 			get { return _databaseItems; }
 			set { SetField(ref _databaseItems, value ?? new DatabaseItemsModel()); }
+		}
+
+		/// <summary>Takes the job's info as the service gave it.</summary>
+		public void Load(BackupJobInfo info)
+		{
+			_loaded = info ?? new BackupJobInfo();
+			var data = _loaded.DataBackupInfo;
+			var databases = new DatabaseItemsModel { CredentialsId = DatabaseItems.CredentialsId, AllNonSystemDatabases = data?.AllNonSystemDatabases ?? false };
+			foreach (var db in data?.DataBases ?? new DbInfo[0])
+			{
+				databases.Databases.Add(new DatabaseModel(db.Name, db.IsSystem) { IsSelected = true });
+			}
+			DatabaseItems = databases;
+			BackupOptions = BaseBackupOptionsModel.FromContract(_loaded.BackupOptionsInfo);
+		}
+
+		/// <summary>The job's info as the service takes it: the databases chosen and the options.</summary>
+		public BackupJobInfo ToContract()
+		{
+			var items = DatabaseItems;
+			var data = _loaded.DataBackupInfo ?? new DataBackupInfo();
+			return new BackupJobInfo
+			{
+				EmailInfo = _loaded.EmailInfo,
+				CompressionInfo = _loaded.CompressionInfo,
+				FolderBackupInfo = _loaded.FolderBackupInfo,
+				CommonBackupOptionsInfo = _loaded.CommonBackupOptionsInfo,
+				ScriptsInfo = _loaded.ScriptsInfo,
+				BackupOptionsInfo = BackupOptions?.ToContract() ?? _loaded.BackupOptionsInfo,
+				DataBackupInfo = new DataBackupInfo
+				{
+					AllNonSystemDatabases = items.AllNonSystemDatabases,
+					ExcludeDatabases = data.ExcludeDatabases,
+					DataBases = items.Databases.Where(x => x.IsSelected).Select(x => new DbInfo { Name = x.Name, IsSystem = x.IsSystem }).ToArray()
+				}
+			};
+		}
+
+		protected override int Save(DesktopChannelHandler channel, int jobId)
+		{
+			var info = ToContract();
+			return channel.RunF(s => s.SaveBackupJobInfo(jobId, info)).GetValueOrThrow();
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Destination;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo;
+using Net.Tortevik.PRINORA.Context.Model.JobCredentials;
 using PRINORA.Channel.Contract.DataContract.Enum;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Job
@@ -11,9 +12,28 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 		public BackupJobSettingsModel(int? jobId = null, DesktopChannelHandler channel = null, JobType jobType = Job.JobType.SqlBakup)
 			: base(jobType, jobId, channel)
 		{
+			JobInfo = new BackupJobInfoModel(channel) { JobId = jobId };
+			_systemCredentials = new SystemCredentialsModel(channel);
 		}
 
-		public BackupJobInfoModel JobInfo { get; } = new BackupJobInfoModel();
+		private SystemCredentialsModel _systemCredentials;
+
+		public BackupJobInfoModel JobInfo { get; }
+
+		/// <summary>The Windows account the job runs under.</summary>
+		public SystemCredentialsModel SystemCredentials
+		{
+			get { return _systemCredentials; }
+			set { SetField(ref _systemCredentials, value ?? new SystemCredentialsModel()); }
+		}
+
+		protected override void OnJobIdChanged(int? jobId)
+		{
+			if (JobInfo != null)
+			{
+				JobInfo.JobId = jobId;
+			}
+		}
 
 		public JobDestinationItemsModel DestinationItems { get; } = new JobDestinationItemsModel();
 

@@ -43,6 +43,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 				if (SetField(ref _jobId, value))
 				{
 					ScheduleInfo.JobId = value;
+					OnJobIdChanged(value);
 				}
 			}
 		}
@@ -96,6 +97,11 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 					? "The job's name can't hold characters that a file name can't."
 					: null;
 			}
+		}
+
+		/// <summary>Gives the job's new id to the parts that save through it.</summary>
+		protected virtual void OnJobIdChanged(int? jobId)
+		{
 		}
 
 		/// <summary>What the job lacks to run (nothing: OK).</summary>
