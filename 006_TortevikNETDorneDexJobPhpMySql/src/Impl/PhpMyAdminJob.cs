@@ -43,7 +43,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Impl
             return
                 exception is DorneDexException ex ?
                     ex.Info :
-                    Net.Tortevik.DorneDex.Defs.Messages.MessageResource.CreateJobExceptionInfo(2001, 1);
+                    global::Net.Tortevik.DorneDex.Defs.Messages.MessageResource.CreateJobExceptionInfo(2001, 1);
         }
 
         protected override IScriptExecutor DoCreateScriptExecutor()
@@ -57,7 +57,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Impl
         /// </summary>
         protected override IScheduleInfo DoLoadSchedule()
         {
-            return Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo.LoadSchedule(((IBaseJobInfo)JobInfo).Id);
+            return global::Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo.LoadSchedule(((IBaseJobInfo)JobInfo).Id);
         }
     }
 }

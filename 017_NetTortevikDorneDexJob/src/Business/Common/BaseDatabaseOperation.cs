@@ -70,13 +70,13 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common
     {
       // Retries File.Exists under the parent identity only when the first check returns false,
       // since a denied directory also reads as missing. A true result is kept without a retry.
-      var exists = TaskTools.TryWithParentImpersonalization(
+      var exists = TaskTools.TryWithSystemImpersonalization(
         () => File.Exists(path),
         x => !x);
 
       // No media info is built when the file is not found, so callers get null together with a
       // false return.
-      backupInfo = exists ? new SqlDatabaseBackupMediaInfo(new DbSqlServerType(DatabaseConnectionInfo.ServerType), databaseName, path, detailedInfo) : null;
+      backupInfo = exists ? new SqlDatabaseBackupMediaInfo(new DbSqlServerType(DatabaseConnectionInfo.ServerType), databaseName, path, false, detailedInfo, null, null) : null;
 
       return exists;
     }
@@ -90,7 +90,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common
     {
       // Only an UnauthorizedAccessException triggers the retry under the parent identity; other
       // exceptions propagate to the caller.
-      TaskTools.TryWithParentImpersonalization(() => File.Delete(backupInfo.BackupPath), typeof(UnauthorizedAccessException));
+      TaskTools.TryWithSystemImpersonalization(() => File.Delete(backupInfo.BackupPath), typeof(UnauthorizedAccessException));
     }
 
     public abstract void VerifyBackupFile(string pathToBackup, out string[] warningList, out string[] errorList, IDatabaseBackupOptions databaseBackupOptions, System.Threading.CancellationToken cancellationToken);

@@ -1,6 +1,7 @@
 using NLog;
 using Net.Tortevik.DorneDex.Job.Business.Common.Archive;
 using Net.Tortevik.DorneDex.Job.Compression;
+using Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.OS;
@@ -157,13 +158,13 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
                             sourceFile.FullName,
                             new CompressionInfo
                             {
-                                Method = ArchiveMethod.Compression,
-                                Priority = CompressionPriority.Minor,
-                                Engine = ArchiveEngine.RegularPack
+                                Method = ArchiveMethod.MZip,
+                                Priority = CompressionPriority.BelowNormal,
+                                Engine = ArchiveEngine.EInternal
                             },
                             Path.Combine(sourceFile.Directory.FullName, Path.GetFileNameWithoutExtension(sourceFile.Name) + RestoreCompressZipPostfix),
-                            archiveAbout: null,
-                            cancellationToken: cancellationToken);
+                            null,
+                            cancellationToken);
 
                 Log.Debug("{0}. ZippedFile.Length: \"{1}\".", nameof(CompressForPhpMyAdmin), zippedFiles?.Length);
 
