@@ -17,6 +17,7 @@ namespace Net.Tortevik.DorneDex.Log.ClientContent
     [KnownType(typeof(LocalMySqlJobCredentialsInfo))]
     [KnownType(typeof(PhpMyAdminJobCredentialsInfo))]
     [KnownType(typeof(PostgresqlJobCredentialsInfo))]
+    [KnownType(typeof(LocalPostgreSqlJobCredentialsInfo))]
     public class JobCredentialsShortInfo
     {
         [DataMember]

@@ -45,6 +45,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
         private volatile List<IRestoreJobItemInfo> _retoreJobInfo;
         private volatile IRestoreSingleInfo _restoreSignleInfo;
         private volatile IDecryptionInfo _decryptionInfo;
+        private volatile Net.Tortevik.DorneDex.Job.Core.Scripting.IJobScripts _jobScripts;
         private RestoreOperationType? _restoreOperationType;
         /// <summary>
         /// One lock guards the lazy creation of every child settings object of this job.
@@ -193,6 +194,37 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
                 {
                     _emailInfo = value;
                     RaisePropertyChanged("EmailInfo");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Scripts run before and after the restore; created empty on first read, like EmailInfo.
+        /// </summary>
+        [XmlElement("JobScripts")]
+        [XmlDataType(typeof(Net.Tortevik.DorneDex.Job.Business.Common.JobScripting.JobScripts))]
+        public Net.Tortevik.DorneDex.Job.Core.Scripting.IJobScripts JobScripts
+        {
+            get
+            {
+                if (_jobScripts == null)
+                {
+                    lock (_syncRoot)
+                    {
+                        if (_jobScripts == null)
+                        {
+                            _jobScripts = new Net.Tortevik.DorneDex.Job.Business.Common.JobScripting.JobScripts();
+                        }
+                    }
+                }
+                return _jobScripts;
+            }
+            set
+            {
+                if (!ReferenceEquals(_jobScripts, value))
+                {
+                    _jobScripts = value;
+                    RaisePropertyChanged("JobScripts");
                 }
             }
         }

@@ -122,6 +122,9 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data.Ext
 				case ServerType.PostgreSql:
 					jobCredentialsShortInfo = CreatePostgresqlJobCredentialsInfo(serverType);
 					break;
+				case ServerType.LocalPostgreSql:
+					jobCredentialsShortInfo = CreateLocalPostgreSqlJobCredentialsInfo(serverType);
+					break;
 				default:
 					throw new InvalidOperationException($"Unsupported server type: \"{serverType}\".");
 				}
@@ -285,6 +288,23 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data.Ext
 			};
 			SetId(info);
 			PostgresqlJobCredentialsInfo.Extract(info.SqlConnection, out var userName);
+			info.UserName = userName;
+			return info;
+		}
+
+		private LocalPostgreSqlJobCredentialsInfo CreateLocalPostgreSqlJobCredentialsInfo(ServerType serverType)
+		{
+			LocalPostgreSqlJobCredentialsInfo info = new LocalPostgreSqlJobCredentialsInfo
+			{
+				Name = (_reader.IsDBNull(_readerFields.NameField) ? null : _reader.GetString(_readerFields.NameField)),
+				ServerType = serverType,
+				Version = (_reader.IsDBNull(_readerFields.VersionField) ? 0 : _reader.GetInt32(_readerFields.VersionField)),
+				JobCredentials = (_reader.IsDBNull(_readerFields.JobCredentialsField) ? null : _reader.GetString(_readerFields.JobCredentialsField)),
+				SqlConnection = (_reader.IsDBNull(_readerFields.SqlConnectionField) ? null : _reader.GetString(_readerFields.SqlConnectionField)),
+				Oid = (_reader.IsDBNull(_readerFields.OidField) ? string.Empty : _reader.GetString(_readerFields.OidField))
+			};
+			SetId(info);
+			LocalPostgreSqlJobCredentialsInfo.Extract(info.SqlConnection, out var userName);
 			info.UserName = userName;
 			return info;
 		}
