@@ -2,7 +2,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Net.Tortevik.DorneDex.Destination.Folder;
+using Net.Tortevik.DorneDex.Job.Business.Common.Destination;
+using Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using Net.Tortevik.DorneDex.Job.Business.Interface.Restore;
+using Net.Tortevik.DorneDex.Job.Business.Internal;
+using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Tortevik.NET.DorneDex.Job.MySql.impl;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
@@ -68,6 +73,62 @@ namespace Tests.MySql
 			finally
 			{
 				File.Delete(file);
+			}
+		}
+
+		/// <summary>
+		/// A MySqlJob's backup of one database as its backup step makes it once the service has
+		/// traced the run's start (the step's own service calls stop at the signature check, see
+		/// Tests.Job.JobRunTests): the dump by the job's connection, zipped by the job's archiver,
+		/// stored by the job's destination handler in the job's folder destination.
+		/// </summary>
+		[MariaDbFact]
+		public void MySqlJob_StoresTheZippedDumpInItsFolderDestination()
+		{
+			_server.Sql("CREATE DATABASE crm; CREATE TABLE crm.clients (id INT PRIMARY KEY, name VARCHAR(40)); INSERT INTO crm.clients VALUES (1, 'Ann');");
+			var root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dornedex-job-" + System.Guid.NewGuid().ToString("N")));
+			var jobInfo = new MySqlJobInfo { Name = "crm" };
+			var backupInfo = (MySqlDatabaseBackupInfo)jobInfo.DatabaseBackupInfo;
+			backupInfo.ConnectionInfo = new MySqlConnectionInfo
+			{
+				ServerHost = "127.0.0.1", ServerPort = _server.Port, Username = MariaDbServer.User,
+				Password = MariaDbServer.Password, PathToBinFolder = _server.Tools, JobCredentialsId = 1
+			};
+			var target = Path.Combine(root.FullName, "target");
+			jobInfo.Destinations.Add(new JobDestinationData
+			{
+				Configuration = new FolderConfiguration { Path = target, Name = "Backups" },
+				JobDestinationInfo = new FolderJobDestinationInfo { Path = string.Empty }
+			});
+			try
+			{
+				using (var job = new MySqlJob(jobInfo))
+				using (var destination = new DestinationBackupHelper(jobInfo.Destinations.First()))
+				{
+					var runInfo = new JobRunInfo(RunMode.Manually, new DbSqlBackupType(SqlBackupType.Full), null, false, false, null, null);
+					var dump = Path.Combine(root.FullName, job.DatabaseHandler.GetBackupName("crm", System.DateTime.Now, runInfo.BackupType));
+					var media = backupInfo.ConnectionInfo.DatabaseOperations.BackupDatabase(jobInfo, "crm", dump, ObjectType.DatabaseFullBackup, CancellationToken.None);
+					var zipped = job.CreateArchiverHandler().Compress(runInfo, dump, jobInfo.CompressionInfo, Path.ChangeExtension(dump, ".zip"), null);
+
+					var sent = job.DestinationHandler.SendToDestinations(Net.Tortevik.PRINORA.Defs.Def.ApplicationType.DorneDexAgent, "crm", "crm", 'F',
+						(byte)ObjectType.DatabaseFullBackup, new FileInfo(dump).Length, zipped[0].Length, media.DatabaseHash, media.LastBinLog,
+						new[] { destination.Destination }, zipped, runInfo, new JobRunValues(), new JobRunReport(), f => f.Name, n => n, null);
+
+					Assert.Single(Assert.Single(sent).Files);
+					var zip = Assert.Single(Directory.GetFiles(target));
+					Assert.Equal(zipped[0].Name, Path.GetFileName(zip));
+					using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+					using (var reader = new StreamReader(Assert.Single(archive.Entries).Open()))
+					{
+						var text = reader.ReadToEnd();
+						Assert.Contains("CREATE TABLE `clients`", text);
+						Assert.Contains("(1,'Ann')", text);
+					}
+				}
+			}
+			finally
+			{
+				root.Delete(true);
 			}
 		}
 
