@@ -13,6 +13,16 @@ namespace Net.Tortevik.DorneDex.Tools
         /// <summary>
         /// The application is Prinora.
         /// </summary>
-        Prinora
+        Prinora,
+
+        /// <summary>
+        /// The desktop application (the apps that sign the user in to a cloud destination).
+        /// </summary>
+        Desktop,
+
+        /// <summary>
+        /// The service's registration with cloud services (SQLBackupAndFTP's app).
+        /// </summary>
+        SQLBackupAndFtp
     }
 }

@@ -19,8 +19,8 @@ namespace DorneDex.Destination.Dropbox.Business
 		{
 			Root = root;
 			var authenticator = new OAuth2AuthorizationRequestHeaderAuthenticator(accessToken, "Bearer");
-			Client = new RestClient(Setting(ApiUrlVariable, "https://api.dropbox.com/1")) { Authenticator = authenticator };
-			ContentClient = new RestClient(Setting(ContentUrlVariable, "https://api-content.dropbox.com/1")) { Authenticator = authenticator };
+			Client = new RestClient(Setting(ApiUrlVariable, "https://api.dropbox.com")) { Authenticator = authenticator };
+			ContentClient = new RestClient(Setting(ContentUrlVariable, "https://api-content.dropbox.com")) { Authenticator = authenticator };
 		}
 
 		/// <summary>The root the paths are under ("auto", "dropbox" or "sandbox").</summary>

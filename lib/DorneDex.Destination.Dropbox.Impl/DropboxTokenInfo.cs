@@ -7,8 +7,8 @@ namespace DorneDex.Destination.Dropbox.Impl
 {
 	/// <summary>
 	/// The Dropbox account's OAuth token as the destination's access info stores it (the access and
-	/// refresh tokens encrypted): the account's uid and the token secret of the older API are kept
-	/// beside it.
+	/// refresh tokens encrypted): the account's uid and display name (the name the apps show for the
+	/// destination) are kept beside it.
 	/// </summary>
 	public class DropboxTokenInfo : ITokenInfo, ICloneable
 	{
@@ -17,13 +17,13 @@ namespace DorneDex.Destination.Dropbox.Impl
 			CreatedAt = DateTime.UtcNow;
 		}
 
-		public DropboxTokenInfo(string accessToken, string tokenType, string uid, string secret, string refreshToken, DateTime? expiresAt)
+		public DropboxTokenInfo(string accessToken, string tokenType, string uid, string displayName, string refreshToken, DateTime? expiresAt)
 			: this()
 		{
 			AccessToken = accessToken;
 			TokenType = tokenType;
 			Uid = uid;
-			Secret = secret;
+			DisplayName = displayName;
 			RefreshToken = refreshToken;
 			ExpiresAt = expiresAt;
 		}
@@ -38,9 +38,8 @@ namespace DorneDex.Destination.Dropbox.Impl
 		[XmlAttribute("Uid")]
 		public string Uid { get; set; }
 
-		[XmlAttribute("Secret")]
-		[XmlEncryption("Secret")]
-		public string Secret { get; set; }
+		[XmlAttribute("DisplayName")]
+		public string DisplayName { get; set; }
 
 		[XmlAttribute("RefreshToken")]
 		[XmlEncryption("RefreshToken")]
@@ -58,13 +57,13 @@ namespace DorneDex.Destination.Dropbox.Impl
 
 		public object Clone()
 		{
-			return new DropboxTokenInfo(AccessToken, TokenType, Uid, Secret, RefreshToken, ExpiresAt) { CreatedAt = CreatedAt };
+			return new DropboxTokenInfo(AccessToken, TokenType, Uid, DisplayName, RefreshToken, ExpiresAt) { CreatedAt = CreatedAt };
 		}
 
 		public override string ToString()
 		{
 			// Lengths only, never the token text.
-			return $"{nameof(AccessToken)}.Length:{AccessToken?.Length}; {nameof(TokenType)}:{TokenType}; {nameof(Uid)}:{Uid}; " +
+			return $"{nameof(AccessToken)}.Length:{AccessToken?.Length}; {nameof(TokenType)}:{TokenType}; {nameof(Uid)}:{Uid}; {nameof(DisplayName)}:{DisplayName}; " +
 				$"{nameof(CreatedAt)}:{CreatedAt}; {nameof(ExpiresAt)}:{ExpiresAt}; {nameof(RefreshToken)}.Length:{RefreshToken?.Length}";
 		}
 	}

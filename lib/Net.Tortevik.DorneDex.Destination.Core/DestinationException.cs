@@ -11,6 +11,12 @@ namespace Net.Tortevik.DorneDex.Destination.Core
     [Serializable]
     public class DestinationException : DorneDexException
     {
+        /// <summary>An error that no message code identifies (e.g. a setting the user got wrong).</summary>
+        public DestinationException(string message)
+            : this(ExceptionInfo.GetEmpty(), message, null, false)
+        {
+        }
+
         public DestinationException(ExceptionInfo exceptionInfo, string message)
             : this(exceptionInfo, message, null, false)
         {

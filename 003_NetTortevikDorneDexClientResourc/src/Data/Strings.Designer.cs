@@ -2374,6 +2374,78 @@ namespace Net.Tortevik.DorneDex.Client.Resources.Data {
             }
         }
         
+        public static string Dst_AccountInfoGetError3 {
+            get {
+                return ResourceManager.GetString("Dst_AccountInfoGetError3", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FileDeleteError4 {
+            get {
+                return ResourceManager.GetString("Dst_FileDeleteError4", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FileDownloadError4 {
+            get {
+                return ResourceManager.GetString("Dst_FileDownloadError4", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FileDownloadedIsNullError {
+            get {
+                return ResourceManager.GetString("Dst_FileDownloadedIsNullError", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FileGetMetadataError4 {
+            get {
+                return ResourceManager.GetString("Dst_FileGetMetadataError4", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FileSearchError5 {
+            get {
+                return ResourceManager.GetString("Dst_FileSearchError5", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FileUploadEmptyDataError1 {
+            get {
+                return ResourceManager.GetString("Dst_FileUploadEmptyDataError1", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FileUploadEmptyIdError1 {
+            get {
+                return ResourceManager.GetString("Dst_FileUploadEmptyIdError1", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FileUploadError4 {
+            get {
+                return ResourceManager.GetString("Dst_FileUploadError4", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FolderCreateError4 {
+            get {
+                return ResourceManager.GetString("Dst_FolderCreateError4", resourceCulture);
+            }
+        }
+        
+        public static string Dst_FolderGetMetadataError4 {
+            get {
+                return ResourceManager.GetString("Dst_FolderGetMetadataError4", resourceCulture);
+            }
+        }
+        
+        public static string EmptyString {
+            get {
+                return ResourceManager.GetString("EmptyString", resourceCulture);
+            }
+        }
+        
         public static string Ws_PlinkError {
             get {
                 return ResourceManager.GetString("Ws_PlinkError", resourceCulture);

@@ -1,12 +1,12 @@
 using System;
-using Net.Tortevik.Client.GoogleDrive.Business.Model;
+using DriveFile = Net.Tortevik.Client.GoogleDrive.Business.Model.DriveFileInfo;
 using Net.Tortevik.DorneDex.Destination.Core;
 
 namespace DorneDex.Destination.GoogleDrive.Impl
 {
     public class DriveFileAttributes : IDestinationFileAttributes
     {
-        public DriveFileAttributes(DriveFileInfo fileInfo)
+        public DriveFileAttributes(DriveFile fileInfo)
         {
             // Missing dates become DateTime.MinValue, so callers test for MinValue instead of
             // null.

@@ -12,7 +12,6 @@ using Net.Tortevik.Client.GoogleDrive.Business;
 using Net.Tortevik.Client.GoogleDrive.Business.Interaction;
 using Net.Tortevik.Client.GoogleDrive.Business.Model;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
-using Net.Tortevik.DorneDex.Defs.Destination;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Destination.Core.Upload;
 using Net.Tortevik.DorneDex.Destination.Ext;
@@ -20,6 +19,7 @@ using DorneDex.Destination.GoogleDrive.Business;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.CheckSumm;
 using Net.Tortevik.DorneDex.Tools.Task;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
 
 namespace DorneDex.Destination.GoogleDrive.Impl
 {
