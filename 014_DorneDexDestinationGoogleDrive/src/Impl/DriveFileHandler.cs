@@ -42,7 +42,7 @@ namespace DorneDex.Destination.GoogleDrive.Impl
 			public DateTime? TimeStamp { get; set; }
 			protected string FileId { get; set; }
 			public string Md5Hash { get; set; }
-			public string DownloadUrl => $"https://www.googleapis.com/drive/v2/files/{FileId}?alt=media";
+			public string DownloadUrl => $"{DriveClient.ApiUrl.TrimEnd(PathSeparator)}/drive/v2/files/{FileId}?alt=media";
 			public string AuthorizationToken { get; set; }
 
 			public FileDownloadInfo Clone()
