@@ -21,6 +21,12 @@ namespace DorneDex.Destination.Dropbox.Business
 			var authenticator = new OAuth2AuthorizationRequestHeaderAuthenticator(accessToken, "Bearer");
 			Client = new RestClient(Setting(ApiUrlVariable, "https://api.dropbox.com")) { Authenticator = authenticator };
 			ContentClient = new RestClient(Setting(ContentUrlVariable, "https://api-content.dropbox.com")) { Authenticator = authenticator };
+			// The answers are read by the fields their classes name (XmlName).
+			foreach (var client in new[] { Client, ContentClient })
+			{
+				client.AddHandler("application/json", () => new XmlNameJsonDeserializer());
+				client.AddHandler("text/javascript", () => new XmlNameJsonDeserializer());
+			}
 		}
 
 		/// <summary>The root the paths are under ("auto", "dropbox" or "sandbox").</summary>

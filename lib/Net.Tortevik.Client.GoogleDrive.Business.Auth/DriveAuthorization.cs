@@ -9,17 +9,49 @@ using Newtonsoft.Json.Linq;
 namespace Net.Tortevik.Client.GoogleDrive.Business.Auth
 {
 	/// <summary>
-	/// Google's OAuth 2 token endpoint for an application (its id and secret in the auth data):
-	/// renews an access token from the refresh token. The endpoint is
-	/// <see cref="DriveClient.TokenUrl"/>.
+	/// Google's OAuth 2 for an application (its id, secret, return address and scope in the auth
+	/// data): the page where the user lets the application in, the exchange of the code it gives
+	/// for a token, and the renewal of an access token from the refresh token. The token endpoint
+	/// is <see cref="DriveClient.TokenUrl"/>.
 	/// </summary>
 	public class DriveAuthorization
 	{
+		public const string AuthorizeUrl = "https://accounts.google.com/o/oauth2/v2/auth";
+
 		private readonly IAuthData _authData;
 
 		public DriveAuthorization(IAuthData authData)
 		{
 			_authData = authData ?? throw new ArgumentNullException(nameof(authData));
+		}
+
+		/// <summary>
+		/// The sign-in page (code flow); offline access with consent, so the code gives a refresh
+		/// token as well.
+		/// </summary>
+		public Uri GetAuthorizationUri(string state)
+		{
+			string query = string.Join("&",
+				"client_id=" + Uri.EscapeDataString(_authData.ClientId),
+				"redirect_uri=" + Uri.EscapeDataString(_authData.RedirectUri),
+				"scope=" + Uri.EscapeDataString(_authData.Scope),
+				"response_type=code",
+				"access_type=offline",
+				"prompt=consent");
+			if (!string.IsNullOrEmpty(state)) query += "&state=" + Uri.EscapeDataString(state);
+			return new Uri(AuthorizeUrl + "?" + query);
+		}
+
+		/// <summary>The token for the code the sign-in page gave.</summary>
+		public DriveResponse<DriveTokenInfo> ConfirmAuthorization(string code)
+		{
+			if (string.IsNullOrEmpty(code)) throw new ArgumentException("The authorization code is empty.", nameof(code));
+			return RequestToken(new Dictionary<string, string>
+			{
+				["code"] = code,
+				["redirect_uri"] = _authData.RedirectUri,
+				["grant_type"] = "authorization_code"
+			}, null);
 		}
 
 		/// <summary>
@@ -31,13 +63,17 @@ namespace Net.Tortevik.Client.GoogleDrive.Business.Auth
 		{
 			if (string.IsNullOrEmpty(tokenInfo?.RefreshToken)) throw new ArgumentException("A refresh token is needed.", nameof(tokenInfo));
 
-			var form = new Dictionary<string, string>
+			return RequestToken(new Dictionary<string, string>
 			{
-				["client_id"] = _authData.ClientId,
-				["client_secret"] = _authData.ClientSecret,
 				["refresh_token"] = tokenInfo.RefreshToken,
 				["grant_type"] = "refresh_token"
-			};
+			}, tokenInfo.RefreshToken);
+		}
+
+		private DriveResponse<DriveTokenInfo> RequestToken(Dictionary<string, string> form, string refreshToken)
+		{
+			form["client_id"] = _authData.ClientId;
+			form["client_secret"] = _authData.ClientSecret;
 			DateTime now = DateTime.UtcNow;
 			using (var client = new HttpClient())
 			using (var content = new FormUrlEncodedContent(form))
@@ -59,7 +95,7 @@ namespace Net.Tortevik.Client.GoogleDrive.Business.Auth
 					TokenType = (string)answer["token_type"] ?? "Bearer",
 					CreatedAt = now,
 					ExpiresAt = expiresIn.HasValue ? now.AddSeconds(expiresIn.Value) : (DateTime?)null,
-					RefreshToken = (string)answer["refresh_token"] ?? tokenInfo.RefreshToken
+					RefreshToken = (string)answer["refresh_token"] ?? refreshToken
 				});
 			}
 		}

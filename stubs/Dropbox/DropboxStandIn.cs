@@ -1,7 +1,9 @@
 // Stand-in for the Dropbox service (API v2), which can't be had here: an HttpListener on 127.0.0.1
 // that keeps folders and files in memory and answers the calls the Dropbox destination makes
 // (metadata, folders, simple and session uploads, listing, search, space usage, download with
-// ranges, delete). It knows the tokens it issued (IssueToken); ExpireTokens() makes them expire.
+// ranges, delete), and the calls of its older request classes to the core API v1 (account info,
+// metadata with folder listing, create folder, delete, chunked upload and commit, download, search)
+// on the same files. It knows the tokens it issued (IssueToken); ExpireTokens() makes them expire.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -103,6 +105,11 @@ namespace DorneDex.Stubs.Dropbox
 				Json(response, 401, new JObject { ["error_summary"] = "expired_access_token/", ["error"] = new JObject { [".tag"] = "expired_access_token" } });
 				return;
 			}
+			if (request.Url.AbsolutePath.StartsWith("/1/"))
+			{
+				HandleV1(request, response, request.Url.AbsolutePath.Substring("/1/".Length));
+				return;
+			}
 			var route = request.Url.AbsolutePath.Substring("/2/".Length);
 			var header = request.Headers["Dropbox-API-Arg"];
 			var body = new MemoryStream();
@@ -195,6 +202,101 @@ namespace DorneDex.Stubs.Dropbox
 					Json(response, 404, new JObject { ["error_summary"] = "unknown route " + route });
 					break;
 			}
+		}
+
+		/// <summary>The core API v1 of the older request classes (root "auto"; form or query arguments).</summary>
+		private void HandleV1(HttpListenerRequest request, HttpListenerResponse response, string route)
+		{
+			var body = new MemoryStream();
+			request.InputStream.CopyTo(body);
+			var form = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			foreach (string key in request.QueryString.AllKeys.Where(k => k != null)) form[key] = request.QueryString[key];
+			if ((request.ContentType ?? string.Empty).StartsWith("application/x-www-form-urlencoded"))
+			{
+				foreach (var pair in Encoding.UTF8.GetString(body.ToArray()).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(new[] { '=' }, 2)))
+					form[Uri.UnescapeDataString(pair[0].Replace('+', ' '))] = pair.Length > 1 ? Uri.UnescapeDataString(pair[1].Replace('+', ' ')) : string.Empty;
+			}
+			string verb = route.Split('/')[0];
+			string path = Normalize(Uri.UnescapeDataString(route.Contains("/auto") ? route.Substring(route.IndexOf("/auto", StringComparison.Ordinal) + 5) : form.TryGetValue("path", out var p1) ? p1 : string.Empty).TrimStart('/'));
+			switch (verb)
+			{
+				case "account":
+					Json(response, 200, new JObject { ["uid"] = "12345", ["display_name"] = "Backup Account", ["country"] = "US", ["referral_link"] = Url,
+						["quota_info"] = new JObject { ["quota"] = 2L << 30, ["normal"] = _files.Values.Sum(f => (long)f.Length), ["shared"] = 0 } });
+					return;
+				case "metadata":
+					var described = DescribeV1(path, !form.TryGetValue("list", out var list) || list != "False" && list != "false");
+					if (described == null) Json(response, 404, new JObject { ["error"] = "Path '" + path + "' not found" });
+					else Json(response, 200, described);
+					return;
+				case "fileops":
+					if (route == "fileops/create_folder")
+					{
+						if (Describe(path) != null) { Json(response, 403, new JObject { ["error"] = " at path '" + path + "' already exists" }); return; }
+						for (var p = path; p.Length > 0; p = Parent(p)) { _folders.Add(p); if (!_display.ContainsKey(p)) _display[p] = p; }
+						Json(response, 200, DescribeV1(path, false));
+					}
+					else
+					{
+						var gone = DescribeV1(path, false);
+						if (gone == null) { Json(response, 404, new JObject { ["error"] = "Path '" + path + "' not found" }); return; }
+						_files.Remove(path);
+						_folders.Remove(path);
+						foreach (var child in _files.Keys.Concat(_folders).Where(k => k.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase)).ToList()) { _files.Remove(child); _folders.Remove(child); }
+						gone["is_deleted"] = true;
+						Json(response, 200, gone);
+					}
+					return;
+				case "chunked_upload":
+					string id = form.TryGetValue("upload_id", out var given) ? given : "upload" + (++_next);
+					if (!_sessions.TryGetValue(id, out var session)) _sessions[id] = session = new MemoryStream();
+					long offset = form.TryGetValue("offset", out var o) ? long.Parse(o) : 0;
+					bool atEnd = offset == session.Length;
+					if (atEnd) body.WriteTo(session);
+					Json(response, atEnd ? 200 : 400, new JObject { ["upload_id"] = id, ["offset"] = session.Length, ["expires"] = DateTime.UtcNow.AddDays(1).ToString("r") });
+					return;
+				case "commit_chunked_upload":
+					if (!_sessions.TryGetValue(form["upload_id"], out var done)) { Json(response, 400, new JObject { ["error"] = "Invalid upload_id" }); return; }
+					_sessions.Remove(form["upload_id"]);
+					Store(path, done.ToArray());
+					Json(response, 200, DescribeV1(path, false));
+					return;
+				case "files":
+					if (!_files.TryGetValue(path, out var content)) { Json(response, 404, new JObject { ["error"] = "File not found" }); return; }
+					response.Headers["x-dropbox-metadata"] = DescribeV1(path, false).ToString(Formatting.None);
+					response.ContentLength64 = content.Length;
+					response.OutputStream.Write(content, 0, content.Length);
+					return;
+				case "search":
+					var words = (form.TryGetValue("query", out var q) ? q : string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					var found = _files.Keys.Concat(_folders).Where(k => k.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase) && words.All(w => Name(k).IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0));
+					var array = new JArray(found.OrderBy(k => k).Select(k => DescribeV1(k, false)));
+					var bytes = Encoding.UTF8.GetBytes(array.ToString(Formatting.None));
+					response.ContentType = "application/json";
+					response.ContentLength64 = bytes.Length;
+					response.OutputStream.Write(bytes, 0, bytes.Length);
+					return;
+				default:
+					Json(response, 404, new JObject { ["error"] = "Unknown call " + route });
+					return;
+			}
+		}
+
+		private JObject DescribeV1(string path, bool list)
+		{
+			var key = Normalize(path);
+			bool folder = key.Length == 0 || _folders.Contains(key);
+			if (!folder && !_files.ContainsKey(key)) return null;
+			long bytes = folder ? 0 : _files[key].Length;
+			var json = new JObject
+			{
+				["size"] = bytes + " bytes", ["bytes"] = bytes, ["path"] = _display.TryGetValue(key, out var shown) ? shown : key, ["is_dir"] = folder,
+				["rev"] = "1", ["revision"] = 1, ["root"] = "dropbox", ["icon"] = folder ? "folder" : "page_white", ["thumb_exists"] = false,
+				["modified"] = DateTime.UtcNow.ToString("r")
+			};
+			if (!folder) json["mime_type"] = "application/octet-stream";
+			if (folder && list) json["contents"] = new JArray(Children(key).Select(k => DescribeV1(k, false)));
+			return json;
 		}
 
 		private JObject Store(string path, byte[] content)
