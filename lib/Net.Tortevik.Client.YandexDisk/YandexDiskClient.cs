@@ -27,13 +27,15 @@ namespace Net.Tortevik.Client.YandexDisk
 		private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromHours(2) };
 
 		private readonly Func<bool, ITokenShortInfo> _getToken;
+		private readonly object _syncRoot = new object();
+		private ITokenShortInfo _token;
 
 		public YandexDiskClient(string accessToken, string tokenType)
 			: this(_ => new SimpleTokenInfo { AccessToken = accessToken, TokenType = tokenType })
 		{
 		}
 
-		/// <summary>The token comes from getToken; its argument is true when the last one was refused.</summary>
+		/// <summary>The token comes from getToken, once, and is kept until refused; getToken's argument is then true.</summary>
 		public YandexDiskClient(Func<bool, ITokenShortInfo> getToken)
 		{
 			_getToken = getToken ?? throw new ArgumentNullException(nameof(getToken));
@@ -151,7 +153,13 @@ namespace Net.Tortevik.Client.YandexDisk
 			{
 				using (var request = new HttpRequestMessage(method, url))
 				{
-					var token = _getToken(attempt > 0);
+					ITokenShortInfo token;
+					lock (_syncRoot)
+					{
+						if (_token == null || attempt > 0)
+							_token = _getToken(attempt > 0);
+						token = _token;
+					}
 					if (string.IsNullOrEmpty(token?.AccessToken))
 						throw new InvalidOperationException("There is no Yandex Disk access token: the destination must be authorized.");
 					// The API's own scheme is "OAuth"; a token typed "bearer" goes under it.

@@ -1,0 +1,78 @@
+using System;
+using DorneDex.Stubs.Box;
+using Net.Tortevik.Client.Box;
+using Net.Tortevik.Client.Common.Auth;
+using Net.Tortevik.DorneDex.Destination.Box.Impl;
+using Net.Tortevik.DorneDex.Destination.Core;
+using Net.Tortevik.DorneDex.Destination.OAuth2;
+using Tests.Destinations;
+using Xunit;
+
+namespace Tests.Box
+{
+	/// <summary>
+	/// The Box destination (type 7) against the Box stand-in on loopback, with its access info as the
+	/// service saves it (SingleToken): tokens come from the common token source.
+	/// </summary>
+	[Collection("CommonTokenSource")]
+	public sealed class BoxDestinationTests : IDisposable
+	{
+		private readonly BoxStandIn _service = new BoxStandIn();
+		private int _tokensRequested;
+
+		public BoxDestinationTests()
+		{
+			Environment.SetEnvironmentVariable(BoxClient.ApiUrlVariable, _service.Url);
+			Environment.SetEnvironmentVariable(BoxClient.UploadUrlVariable, _service.Url + "/api");
+		}
+
+		public void Dispose()
+		{
+			CommonTokenSource.RequestToken = null;
+			CommonTokenSource.RequestResetToken = null;
+			Environment.SetEnvironmentVariable(BoxClient.ApiUrlVariable, null);
+			Environment.SetEnvironmentVariable(BoxClient.UploadUrlVariable, null);
+			_service.Dispose();
+		}
+
+		private IDestination Create(Func<string> token)
+		{
+			CommonTokenSource.RequestToken = config =>
+			{
+				_tokensRequested++;
+				return new SimpleTokenInfo { AccessToken = token(), TokenType = "Bearer", CreatedAt = DateTime.UtcNow };
+			};
+			var access = new BoxAccessInfo { SingleToken = true, TokenInfo = new BoxTokenInfo("saved", "Bearer", DateTime.UtcNow, null, "refresh") };
+			var destination = DestinationRoundTrip.Create(7, new BoxConfiguration(), access);
+			destination.JobDestinationInfo = new BoxJobDestinationInfo { Path = "Backups/SQL" };
+			return destination;
+		}
+
+		[Fact]
+		public void Destination_MakesJobFolder_StoresListsReadsDeletes()
+		{
+			using (var destination = Create(_service.IssueToken))
+			{
+				DestinationRoundTrip.Run(destination);
+			}
+			Assert.Equal(new[] { "Backups", "Backups/SQL" }, _service.Paths);
+		}
+
+		[Fact]
+		public void Token_RefusedIsResetAndAskedOnce_ThenStops()
+		{
+			using (var destination = Create(_service.IssueToken))
+			{
+				destination.Connection.Open();
+				_service.ExpireTokens();
+				Assert.Empty(destination.FileHandler.Search("*", DestinationItemType.File));
+				Assert.Equal(2, _tokensRequested);
+			}
+			using (var destination = Create(() => "refused"))
+			{
+				var error = Assert.Throws<DestinationException>(() => destination.Connection.Open());
+				Assert.Equal(System.Net.HttpStatusCode.Unauthorized, Assert.IsType<BoxServiceException>(error.InnerException).StatusCode);
+			}
+		}
+	}
+}
