@@ -4,7 +4,9 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Net.Tortevik.Client.Box.Business.Auth;
 using Net.Tortevik.Client.Box.Core.Provider.Model;
 using Newtonsoft.Json;
@@ -14,7 +16,8 @@ namespace Net.Tortevik.Client.Box
 {
 	/// <summary>
 	/// A client of the Box content API (2.0) for one signed-in account: folder listing, folder
-	/// creation, upload (a new version when the name is taken), download and deletion. Requests are
+	/// creation, upload (a new version when the name is taken; large files in parts), download and
+	/// deletion. Requests are
 	/// authorized by the authenticator; a 401 asks it once for a fresh token and sends again. The
 	/// addresses: the API's as given (by default <see cref="DefaultApiUrl"/>, setting
 	/// DORNEDEX_BOX_API_URL) and the upload one (setting DORNEDEX_BOX_UPLOAD_URL).
@@ -26,6 +29,9 @@ namespace Net.Tortevik.Client.Box
 
 		/// <summary>The id Box gives every account's root folder.</summary>
 		public const string RootFolderId = "0";
+
+		/// <summary>The largest file Box takes in one request; larger ones go in parts.</summary>
+		public const long ChunkedUploadMinSize = 50L * 1024 * 1024;
 
 		private const int PageSize = 1000;
 		private const string ItemFields = "type,id,name,size,sha1,created_at,modified_at";
@@ -92,10 +98,19 @@ namespace Net.Tortevik.Client.Box
 		}
 
 		/// <summary>
-		/// Uploads the content as a file of that name in the folder; if the name is taken by a file,
-		/// the content becomes that file's new version.
+		/// Uploads the local file as a file of that name in the folder; if the name is taken by a file,
+		/// the content becomes that file's new version. Files over <see cref="ChunkedUploadMinSize"/>
+		/// go in parts through an upload session, as Box takes no larger file in one request.
 		/// </summary>
-		public BoxItem UploadFile(string folderId, string name, Func<Stream> openContent)
+		public BoxItem UploadFile(string folderId, string name, string localPath)
+		{
+			var length = new FileInfo(localPath).Length;
+			return length > ChunkedUploadMinSize
+				? UploadInParts(folderId, name, localPath, length)
+				: UploadWhole(folderId, name, () => File.OpenRead(localPath));
+		}
+
+		private BoxItem UploadWhole(string folderId, string name, Func<Stream> openContent)
 		{
 			var attributes = new JObject { ["name"] = name, ["parent"] = new JObject { ["id"] = folderId } };
 			JToken answer;
@@ -109,6 +124,96 @@ namespace Net.Tortevik.Client.Box
 				answer = Send(HttpMethod.Post, $"{UploadUrl}/2.0/files/{Uri.EscapeDataString(existing)}/content?fields={ItemFields}",
 					() => Multipart(new JObject { ["name"] = name }, name, openContent));
 			}
+			return FirstEntry(answer);
+		}
+
+		/// <summary>
+		/// An upload session (for a new file, or a new version when the name is taken): the parts of
+		/// the session's size, each with its SHA-1 digest, then the commit with the whole file's
+		/// digest; a session that fails is aborted.
+		/// </summary>
+		private BoxItem UploadInParts(string folderId, string name, string localPath, long length)
+		{
+			JToken session;
+			try
+			{
+				var body = new JObject { ["folder_id"] = folderId, ["file_size"] = length, ["file_name"] = name };
+				session = Send(HttpMethod.Post, $"{UploadUrl}/2.0/files/upload_sessions", () => Json(body));
+			}
+			catch (BoxServiceException e) when (e.StatusCode == HttpStatusCode.Conflict && ConflictId(e) != null)
+			{
+				var body = new JObject { ["file_size"] = length, ["file_name"] = name };
+				session = Send(HttpMethod.Post, $"{UploadUrl}/2.0/files/{Uri.EscapeDataString(ConflictId(e))}/upload_sessions", () => Json(body));
+			}
+			var partUrl = (string)session["session_endpoints"]["upload_part"];
+			var commitUrl = (string)session["session_endpoints"]["commit"];
+			var partSize = (int)(long)session["part_size"];
+			try
+			{
+				var parts = new JArray();
+				using (var whole = SHA1.Create())
+				using (var file = File.OpenRead(localPath))
+				{
+					var buffer = new byte[partSize];
+					for (long offset = 0; offset < length; offset += partSize)
+					{
+						int count = 0, read;
+						while (count < partSize && (read = file.Read(buffer, count, partSize - count)) > 0)
+							count += read;
+						whole.TransformBlock(buffer, 0, count, null, 0);
+						var digest = Digest(buffer, count);
+						long from = offset;
+						var part = Send(HttpMethod.Put, partUrl, () =>
+						{
+							var content = new ByteArrayContent(buffer, 0, count);
+							content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+							content.Headers.ContentRange = new ContentRangeHeaderValue(from, from + count - 1, length);
+							return content;
+						}, request => request.Headers.TryAddWithoutValidation("Digest", digest));
+						parts.Add(part["part"]);
+					}
+					whole.TransformFinalBlock(new byte[0], 0, 0);
+					var fileDigest = "sha=" + Convert.ToBase64String(whole.Hash);
+					var commit = new JObject { ["parts"] = parts };
+					// Box may answer 202 while it joins the parts: the commit is sent again after the wait it names.
+					for (int attempt = 0; ; attempt++)
+					{
+						using (var response = Send(HttpMethod.Post, commitUrl, () => Json(commit), HttpCompletionOption.ResponseContentRead,
+							request => request.Headers.TryAddWithoutValidation("Digest", fileDigest)))
+						{
+							var text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+							if (response.StatusCode != HttpStatusCode.Accepted || attempt >= 60)
+								return FirstEntry(JToken.Parse(text));
+							var wait = response.Headers.RetryAfter?.Delta ?? TimeSpan.FromSeconds(1);
+							Thread.Sleep(wait);
+						}
+					}
+				}
+			}
+			catch (Exception)
+			{
+				try
+				{
+					Send(HttpMethod.Delete, partUrl, null);
+				}
+				catch (Exception)
+				{
+					// The session expires by itself; the upload's own error is the one to report.
+				}
+				throw;
+			}
+		}
+
+		private static string Digest(byte[] buffer, int count)
+		{
+			using (var sha1 = SHA1.Create())
+			{
+				return "sha=" + Convert.ToBase64String(sha1.ComputeHash(buffer, 0, count));
+			}
+		}
+
+		private static BoxItem FirstEntry(JToken answer)
+		{
 			return answer["entries"]?[0]?.ToObject<BoxItem>() ?? throw new BoxServiceException("bad_response", "The upload answer names no file.", HttpStatusCode.OK, answer.ToString());
 		}
 
@@ -137,16 +242,16 @@ namespace Net.Tortevik.Client.Box
 		}
 
 		/// <summary>Sends a request and reads its JSON answer (an empty answer reads as {}).</summary>
-		internal JToken Send(HttpMethod method, string url, Func<HttpContent> content)
+		internal JToken Send(HttpMethod method, string url, Func<HttpContent> content, Action<HttpRequestMessage> headers = null)
 		{
-			using (var response = Send(method, url, content, HttpCompletionOption.ResponseContentRead))
+			using (var response = Send(method, url, content, HttpCompletionOption.ResponseContentRead, headers))
 			{
 				var text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
 				return string.IsNullOrWhiteSpace(text) ? new JObject() : JToken.Parse(text);
 			}
 		}
 
-		private HttpResponseMessage Send(HttpMethod method, string url, Func<HttpContent> content, HttpCompletionOption completion)
+		private HttpResponseMessage Send(HttpMethod method, string url, Func<HttpContent> content, HttpCompletionOption completion, Action<HttpRequestMessage> headers = null)
 		{
 			for (int attempt = 0; ; attempt++)
 			{
@@ -154,6 +259,7 @@ namespace Net.Tortevik.Client.Box
 				{
 					_authenticator.Authenticate(request, attempt > 0);
 					request.Content = content?.Invoke();
+					headers?.Invoke(request);
 					var response = Http.SendAsync(request, completion).GetAwaiter().GetResult();
 					if (response.IsSuccessStatusCode)
 						return response;

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -73,7 +72,7 @@ namespace Net.Tortevik.DorneDex.Destination.Box.Impl
 		{
 			var boxFolder = (BoxFolderInfo)folder;
 			Log.Debug("{0}. Folder: \"{1}\"; Local: \"{2}\"; Remote: \"{3}\".", nameof(DoUploadFile), boxFolder, fileInfo.FileInfo.FullName, remoteFileName);
-			var item = Run(() => Client.UploadFile(boxFolder.Id, remoteFileName, () => File.OpenRead(fileInfo.FileInfo.FullName)));
+			var item = Run(() => Client.UploadFile(boxFolder.Id, remoteFileName, fileInfo.FileInfo.FullName));
 			return new BoxFileInfo(item);
 		}
 

@@ -1,7 +1,8 @@
 // Stand-in for the Box cloud service (content API 2.0 and OAuth2 token endpoint), which can't be had
 // here: an HttpListener on 127.0.0.1 that keeps folders and files in memory and answers the calls the
 // Box destination and its client make: token (code or refresh token), users/me, folder items, folder
-// creation, upload (multipart, a new version on a taken name), file info, content, deletion. Only the
+// creation, upload (multipart, a new version on a taken name; upload sessions in parts with their
+// digests), file info, content, deletion. Only the
 // tokens it issued pass; ExpireTokens() makes every token given so far expire.
 using System;
 using System.Collections.Generic;
@@ -25,11 +26,23 @@ namespace DorneDex.Stubs.Box
 			public DateTime Created, Modified;
 		}
 
+		/// <summary>A chunked upload under way: where the file goes, its size, and the parts received.</summary>
+		private sealed class Session
+		{
+			public string ParentId, FileId, Name;
+			public long Size;
+			public SortedDictionary<long, byte[]> Parts = new SortedDictionary<long, byte[]>();
+		}
+
+		/// <summary>The part size the service asks of an upload session, as Box does for files of this size.</summary>
+		public const int PartSize = 8 * 1024 * 1024;
+
 		private readonly HttpListener _listener = new HttpListener();
 		private readonly object _sync = new object();
 		private readonly Dictionary<string, Item> _items = new Dictionary<string, Item>();
 		private readonly HashSet<string> _tokens = new HashSet<string>();
 		private readonly HashSet<string> _refreshTokens = new HashSet<string>();
+		private readonly Dictionary<string, Session> _sessions = new Dictionary<string, Session>();
 		private int _next = 100;
 
 		public BoxStandIn(string userName = "Backup Operator", string login = "backup@example.com")
@@ -138,6 +151,8 @@ namespace DorneDex.Stubs.Box
 				ListFolder(parts[2], request, response);
 			else if (method == "POST" && path == "/2.0/folders")
 				CreateFolder(JObject.Parse(Encoding.UTF8.GetString(body)), response);
+			else if (path.StartsWith("/api/2.0/files/") && (path.EndsWith("/upload_sessions") || path.Contains("/upload_sessions/")))
+				UploadSession(method, parts, request, body, response);
 			else if (method == "POST" && (path == "/api/2.0/files/content" || (parts.Length == 5 && parts[0] == "api" && parts[4] == "content")))
 				Upload(parts.Length == 5 ? parts[3] : null, request.ContentType, body, response);
 			else if (parts.Length >= 3 && parts[1] == "files")
@@ -214,11 +229,87 @@ namespace DorneDex.Stubs.Box
 			}
 			file.Content = content;
 			file.Modified = DateTime.UtcNow;
+			file.Sha1 = string.Concat(Sha1(content).Select(b => b.ToString("x2")));
+			Json(response, 201, new JObject { ["total_count"] = 1, ["entries"] = new JArray(Describe(file)) });
+		}
+
+		/// <summary>Sessions: create (for a new file or a version), part (PUT, Content-Range and Digest checked), commit (whole Digest checked), abort.</summary>
+		private void UploadSession(string method, string[] parts, HttpListenerRequest request, byte[] body, HttpListenerResponse response)
+		{
+			if (method == "POST" && parts[parts.Length - 1] == "upload_sessions")
+			{
+				var args = JObject.Parse(Encoding.UTF8.GetString(body));
+				var session = new Session { Size = (long)args["file_size"], Name = (string)args["file_name"] };
+				if (parts.Length == 5)
+				{
+					session.FileId = parts[3];
+				}
+				else
+				{
+					session.ParentId = (string)args["folder_id"];
+					var taken = Find(session.ParentId, session.Name);
+					if (taken != null)
+					{
+						Error(response, 409, "item_name_in_use", "Item with the same name already exists", new JObject { ["conflicts"] = Describe(taken) });
+						return;
+					}
+				}
+				var id = "S" + (++_next);
+				_sessions[id] = session;
+				var endpoint = Url + "/api/2.0/files/upload_sessions/" + id;
+				Json(response, 201, new JObject
+				{
+					["id"] = id, ["type"] = "upload_session", ["part_size"] = PartSize, ["total_parts"] = (session.Size + PartSize - 1) / PartSize,
+					["session_endpoints"] = new JObject { ["upload_part"] = endpoint, ["commit"] = endpoint + "/commit", ["abort"] = endpoint }
+				});
+				return;
+			}
+			if (!_sessions.TryGetValue(parts[4], out var current))
+			{
+				Error(response, 404, "not_found", "Upload session not found");
+				return;
+			}
+			if (method == "PUT")
+			{
+				var range = request.Headers["Content-Range"] ?? string.Empty;
+				var offset = long.Parse(range.Substring(6).Split('-')[0]);
+				if (request.Headers["Digest"] != "sha=" + Convert.ToBase64String(Sha1(body)) || !range.EndsWith("/" + current.Size))
+				{
+					Error(response, 412, "precondition_failed", "The digest or range does not match the part");
+					return;
+				}
+				current.Parts[offset] = body;
+				Json(response, 200, new JObject { ["part"] = new JObject { ["part_id"] = "P" + offset, ["offset"] = offset, ["size"] = body.Length, ["sha1"] = string.Concat(Sha1(body).Select(b => b.ToString("x2"))) } });
+			}
+			else if (method == "DELETE")
+			{
+				_sessions.Remove(parts[4]);
+				response.StatusCode = 204;
+			}
+			else
+			{
+				var content = current.Parts.Values.SelectMany(x => x).ToArray();
+				var listed = (JArray)JObject.Parse(Encoding.UTF8.GetString(body))["parts"];
+				if (content.Length != current.Size || listed.Count != current.Parts.Count || request.Headers["Digest"] != "sha=" + Convert.ToBase64String(Sha1(content)))
+				{
+					Error(response, 412, "precondition_failed", "The parts do not make the file");
+					return;
+				}
+				_sessions.Remove(parts[4]);
+				var file = current.FileId != null ? _items[current.FileId] : Add(new Item { Name = current.Name, ParentId = current.ParentId, Type = "file" });
+				file.Content = content;
+				file.Modified = DateTime.UtcNow;
+				file.Sha1 = string.Concat(Sha1(content).Select(b => b.ToString("x2")));
+				Json(response, 201, new JObject { ["total_count"] = 1, ["entries"] = new JArray(Describe(file)) });
+			}
+		}
+
+		private static byte[] Sha1(byte[] data)
+		{
 			using (var sha1 = SHA1.Create())
 			{
-				file.Sha1 = string.Concat(sha1.ComputeHash(content).Select(b => b.ToString("x2")));
+				return sha1.ComputeHash(data);
 			}
-			Json(response, 201, new JObject { ["total_count"] = 1, ["entries"] = new JArray(Describe(file)) });
 		}
 
 		private void File(string method, string fileId, bool content, HttpListenerResponse response)

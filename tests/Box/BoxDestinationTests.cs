@@ -1,6 +1,10 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
 using DorneDex.Stubs.Box;
 using Net.Tortevik.Client.Box;
+using Net.Tortevik.Client.Box.Business.Auth;
 using Net.Tortevik.Client.Common.Auth;
 using Net.Tortevik.DorneDex.Destination.Box.Impl;
 using Net.Tortevik.DorneDex.Destination.Core;
@@ -56,6 +60,33 @@ namespace Tests.Box
 				DestinationRoundTrip.Run(destination);
 			}
 			Assert.Equal(new[] { "Backups", "Backups/SQL" }, _service.Paths);
+		}
+
+		[Fact]
+		public void Upload_OverFiftyMegabytesGoesInParts_ATakenNameGetsANewVersion()
+		{
+			var local = new FileInfo(Path.GetTempFileName());
+			try
+			{
+				var data = new byte[BoxClient.ChunkedUploadMinSize + 1];
+				new Random(7).NextBytes(data);
+				File.WriteAllBytes(local.FullName, data);
+				string sha1;
+				using (var hash = SHA1.Create())
+					sha1 = string.Concat(hash.ComputeHash(data).Select(b => b.ToString("x2")));
+				var token = _service.IssueToken();
+				var client = new BoxClient(new BoxAuthenticator(_ => new SimpleTokenInfo { AccessToken = token }), _service.Url, _service.Url + "/api");
+				var first = client.UploadFile(BoxClient.RootFolderId, "big.bak", local.FullName);
+				var second = client.UploadFile(BoxClient.RootFolderId, "big.bak", local.FullName);
+				Assert.Equal(first.Id, second.Id);
+				Assert.Equal(data.Length, second.Size);
+				Assert.Equal(sha1, second.Sha1);
+				Assert.Equal(new[] { "big.bak" }, _service.Paths);
+			}
+			finally
+			{
+				local.Delete();
+			}
 		}
 
 		[Fact]
