@@ -59,7 +59,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
             string relativeServerTypeString2 = (stateDbmsInfo.ServerType == Tortevik.SqlServerMeta.ServerType.LocalSqlServer ? "running" : "connection");
 
             // Only the Crash state counts as offline. Every other state is reported as online.
-            string statusLower = (stateDbmsInfo.StateActivityDbms == StateActivityDbms.Crash ? LocalStrings.M_Offline : LocalStrings.M_Online);
+            string statusLower = (stateDbmsInfo.StateActivityDbms == StateActivityDbms.NotAvailable ? LocalStrings.M_Offline : LocalStrings.M_Online);
 
             SqlDownAlertModel model = new SqlDownAlertModel
                                           {
@@ -67,7 +67,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
                                               DateTo = stateDbmsInfo.StateDate.ToLocalTime(),
                                               DateFrom = stateDbmsInfo.TimePreviosStateChange.ToLocalTime(),
                                               Hours = (int)(stateDbmsInfo.StateDate - stateDbmsInfo.TimePreviosStateChange).TotalHours,
-                                              Offline = stateDbmsInfo.StateActivityDbms == StateActivityDbms.Crash,
+                                              Offline = stateDbmsInfo.StateActivityDbms == StateActivityDbms.NotAvailable,
                                               SiteName = productProvider.ProductInfo.ServiceName,
                                               AppName = productProvider.ProductInfo.ProductName,
                                               AllowUnsubscribed = allowUnsubscribe,

@@ -152,6 +152,12 @@ using DorneDex.Job.PostgreSql.Impl;
 using DorneDex.Job.PostgreSql.Impl.Operations;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.Sql.Impl.Operations;
+using LogOnType = PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.LogOnType;
+using ProductInfo = Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using AgentRegistrationInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentRegistrationInfo;
+using LicenseType = PRINORA.Channel.Contract.DataContract.Enum.LicenseType;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 {

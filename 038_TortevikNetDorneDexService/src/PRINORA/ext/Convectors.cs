@@ -133,6 +133,10 @@ using DorneDex.Job.PostgreSql.Impl.Local;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
+using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
+using SmtpInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.SmtpInfo;
+using BackupObjectStatus = PRINORA.Channel.Contract.DataContract.Enum.BackupObjectStatus;
+using SshHostKeyAlgorithm = Rebex.Net.SshHostKeyAlgorithm;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {
@@ -175,7 +179,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
     using ServiceFolderInfo = global::Net.Tortevik.DorneDex.Job.Business.Common.Folder.FolderSource;
     using Dropbox = global::PRINORA.Channel.Contract.DataContract.Destination.Dropbox;
     using FtpProtocol = global::PRINORA.Channel.Contract.DataContract.Destination.Ftp.FtpProtocol;
-    using FtpSslMode = global::Net.Tortevik.DorneDex.Destination.Ftp.Impl.FtpSslMode;
+    using FtpSslMode = global::Rebex.Net.FtpSslMode;
     public static partial class Convectors
     {
         public const string BearerTokenType = "Bearer";
@@ -1119,8 +1123,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             // outcome of a failed check: ERROR when ErrorOnFileValidation is set, otherwise
             // WARNING.
             x.VerificationAfterUploading = y.ErrorOnFileValidation
-                ? (IVerificationAction)new VerificationAction(true, Severity.ERROR)
-                : new VerificationAction(true, Severity.WARNING);
+                ? (IVerificationAction)new VerificationAction(true, Severity.Error)
+                : new VerificationAction(true, Severity.Warning);
             x.UseCleanupScanMode = y.UseCleanupScanMode;
             x.SearchInSubfolders = y.SearchInSubfolders;
             x.IsUploadSpeedLimitEnabled = y.IsUploadSpeedLimitEnabled;
