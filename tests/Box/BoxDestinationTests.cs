@@ -57,8 +57,12 @@ namespace Tests.Box
 		{
 			using (var destination = Create(_service.IssueToken))
 			{
+				var stored = (BoxAccessInfo)destination.Configuration.AccessInfo;
+				Assert.True(stored.SingleToken);
+				Assert.Equal("saved", stored.TokenInfo.AccessToken);
 				DestinationRoundTrip.Run(destination);
 			}
+			Assert.Equal(1, _tokensRequested);
 			Assert.Equal(new[] { "Backups", "Backups/SQL" }, _service.Paths);
 		}
 
