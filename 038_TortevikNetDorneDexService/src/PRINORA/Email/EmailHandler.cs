@@ -26,6 +26,7 @@ using Tortevik.Net.DorneDex.Service.State.States;
 using DorneDex.Destination.Provider.Data;
 using Net.Tortevik.DorneDex.Job.Cli.Business.Ext;
 using EmailInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailInfo;
+using Def = Net.Tortevik.PRINORA.Defs.Def;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
 {
@@ -366,7 +367,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
 
             bool isAllowed;
 
-            if (Def.AboutApp.GetAppStage(Def.ApplicationType.SQLBackupAndFTP) == Def.Stage.RELEASE_NET_PHP ||
+            if (Def.AboutApp.GetAppStage(Def.ApplicationType.SqlBackupAndFtp) == Def.Stage.RELEASE_NET_PHP ||
                 emailType != EmailType.DorneDex)
             {
                 isAllowed = true;

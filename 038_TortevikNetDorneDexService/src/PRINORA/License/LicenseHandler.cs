@@ -102,7 +102,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.License
                                                                                                                                                     AgentKey    = agentIdentificator.AgentKey,
                                                                                                                                                     AccessToken = Cryptography.Sign( agentIdentificator.AgentKey, osSignature ),
                                                                                                                                                     OsSignature = osSignature,
-                                                                                                                                                    Stage       = AboutApp.GetAppStage( ApplicationType.ServiceApp )
+                                                                                                                                                    Stage       = (PrinoraApplicationStage) AboutApp.GetAppStage( ApplicationType.ServiceApp )
                                                                                                                                                 } ) );
                 log.Debug( "{0}. Response. IsSuccess: \"{1}\"; LicenseType; \"{2}\"; StopTrialDate: \"{3}\"; ErrorMessage: \"{4}\".",
                            nameof( UpdateLicense ), response.IsSuccess, response.LicenseType, response.StopTrialDate, response.ErrorMessage );

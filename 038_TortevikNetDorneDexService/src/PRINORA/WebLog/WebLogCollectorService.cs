@@ -1,3 +1,4 @@
+using Def = Net.Tortevik.PRINORA.Defs.Def;
 namespace Tortevik.Net.DorneDex.Service.PRINORA.WebLog
 {
     using System;

@@ -44,7 +44,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
                 switch (jobCredentialsInfo.ServerType)
                 {
-                    case ServerType.SqlServer:
+                    case ServerType.LocalSqlServer:
                         // An empty or null stored connection gives a null connection instead of a
                         // Load call on an empty string. Callers must handle a null sqlConnection.
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<DatabaseConnectionInfo>(jobCredentialsInfo.SqlConnection);
@@ -52,16 +52,16 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     case ServerType.RemoteSqlServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<RemoteDatabaseConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
-                    case ServerType.AzureSql:
+                    case ServerType.AzureSqlServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<AzureDatabaseConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
                     case ServerType.AmazonRdsSqlServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<AmazonRdsDatabaseConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
-                    case ServerType.MySql:
+                    case ServerType.MySqlServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<MySqlConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
-                    case ServerType.PhpMyAdmin:
+                    case ServerType.PhpMyAdminServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<PhpMyAdminConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
                     case ServerType.PostgreSql:
@@ -226,7 +226,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 UserName = mySqlConnectionInfo.Username,
                 Password = mySqlConnectionInfo.Password,
                 MySqlPort = mySqlConnectionInfo.ServerPort,
-                ServerType = ServerType.MySql,
+                ServerType = ServerType.MySqlServer,
                 
                 PathToBinFolder = mySqlConnectionInfo.PathToBinFolder,
                 Timeout = mySqlConnectionInfo.Timeout,
@@ -289,7 +289,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 HostName = sqlConnection.MyAdminEndPoint,
                 UserName = sqlConnection.Login,
                 Password = sqlConnection.Password,
-                ServerType = ServerType.PhpMyAdmin,
+                ServerType = ServerType.PhpMyAdminServer,
                 MySqlInstanceName = sqlConnection.MySqlInstanceName,
             };
             return result;
