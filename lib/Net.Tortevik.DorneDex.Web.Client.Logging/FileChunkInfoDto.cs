@@ -22,5 +22,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.Logging
 
 		[System.Runtime.Serialization.DataMember]
 		public bool IsLastChunk { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string SessionId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public byte[] ChunkContent { get; set; }
 	}
 }

@@ -22,5 +22,23 @@ namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
 
 		[System.Runtime.Serialization.DataMember]
 		public System.DateTime CreatedAt { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string ErrorTemplate { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string ErrorTemplateHash { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string StackTraceHash { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string ErrorMessage { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Guid InstallationKey { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public Net.Tortevik.DorneDex.Web.Client.AccountContent.AppVersionDataInfo AppVersionDataInfo { get; set; }
 	}
 }

@@ -13,5 +13,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
 
 		[System.Runtime.Serialization.DataMember]
 		public string[] ErrorHashes { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Guid InstallationKey { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public ErrorHashSyncDto[] Errors { get; set; }
 	}
 }

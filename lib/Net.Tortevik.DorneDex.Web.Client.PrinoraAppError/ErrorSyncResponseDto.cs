@@ -10,5 +10,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
 
 		[System.Runtime.Serialization.DataMember]
 		public string[] KnownErrorHashes { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public ErrorHashSyncDto[] Errors { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool IsInstallationLogEnabled { get; set; }
 	}
 }

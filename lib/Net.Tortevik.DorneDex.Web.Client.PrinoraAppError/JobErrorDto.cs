@@ -12,7 +12,7 @@ namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
 		public System.Guid InstallationId { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
-		public int JobId { get; set; }
+		public System.Guid JobId { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
 		public string Message { get; set; }
@@ -22,5 +22,26 @@ namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
 
 		[System.Runtime.Serialization.DataMember]
 		public System.DateTime CreatedAt { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string ErrorTemplate { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string ErrorTemplateHash { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string StackTraceHash { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string ErrorMessage { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Guid InstallationKey { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public Net.Tortevik.DorneDex.Web.Client.AccountContent.AppVersionDataInfo AppVersionDataInfo { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string StackTrace { get; set; }
 	}
 }

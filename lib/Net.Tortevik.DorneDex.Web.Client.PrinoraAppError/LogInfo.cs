@@ -19,5 +19,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
 
 		[System.Runtime.Serialization.DataMember]
 		public bool IsLastChunk { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string SessionId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public byte[] FileStream { get; set; }
 	}
 }

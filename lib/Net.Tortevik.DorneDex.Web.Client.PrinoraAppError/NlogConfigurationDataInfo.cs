@@ -13,5 +13,17 @@ namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
 
 		[System.Runtime.Serialization.DataMember]
 		public bool IsEnabled { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool Active { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int NlogIntervalUpdate { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int? TraceErrorInterval { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string NlogConfig { get; set; }
 	}
 }

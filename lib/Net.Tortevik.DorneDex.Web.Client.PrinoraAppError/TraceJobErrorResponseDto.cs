@@ -13,5 +13,14 @@ namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
 
 		[System.Runtime.Serialization.DataMember]
 		public long ErrorId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool IsNeedFullInfo { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool IsLogEnabled { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool IsInstallationLogEnabled { get; set; }
 	}
 }

@@ -15,6 +15,7 @@ using Net.Tortevik.DorneDex.Web.Client.Model;
 using Net.Tortevik.DorneDex.Web.Client.PrinoraAppError;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.State.States;
+using AppVersionDataInfo = Net.Tortevik.DorneDex.Web.Client.AccountContent.AppVersionDataInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.SilentPrinoraLog
 {
