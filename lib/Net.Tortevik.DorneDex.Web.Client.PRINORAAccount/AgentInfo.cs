@@ -31,5 +31,8 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public AgentProfile Profile { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public LicenseResponseDataInfo LicenseResponseDataInfo { get; set; }
 	}
 }

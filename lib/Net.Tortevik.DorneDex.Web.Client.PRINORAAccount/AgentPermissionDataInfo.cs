@@ -10,5 +10,14 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public PrinoraFeatureDataInfo[] Features { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string AccessToken { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool CanRun { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string Detail { get; set; }
 	}
 }

@@ -8,5 +8,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 	{
 		[System.Runtime.Serialization.DataMember]
 		public string SettingsJson { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string DownAlertEmailTo { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool IsActiveDownAlert { get; set; }
 	}
 }

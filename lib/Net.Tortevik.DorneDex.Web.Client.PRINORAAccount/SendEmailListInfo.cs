@@ -17,5 +17,14 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public string Body { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string From { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string[] To { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public AttachmentDto[] Attachments { get; set; }
 	}
 }

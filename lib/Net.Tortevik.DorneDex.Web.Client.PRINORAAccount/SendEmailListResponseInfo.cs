@@ -13,5 +13,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public SendEmailListStatus Status { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string EmailAddress { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string MessageText { get; set; }
 	}
 }

@@ -13,5 +13,14 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAds
 
 		[System.Runtime.Serialization.DataMember]
 		public string NavigateUrl { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool IsVisible { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int Height { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.TimeSpan? RequestInterval { get; set; }
 	}
 }

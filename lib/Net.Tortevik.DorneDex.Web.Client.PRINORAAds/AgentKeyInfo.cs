@@ -13,5 +13,8 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAds
 
 		[System.Runtime.Serialization.DataMember]
 		public System.Guid InstallationId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Guid InstallationKey { get; set; }
 	}
 }
