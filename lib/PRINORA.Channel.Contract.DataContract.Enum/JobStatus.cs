@@ -4,7 +4,8 @@ namespace PRINORA.Channel.Contract.DataContract.Enum
 {
 	/// <summary>
 	/// The state of a job's last run as the desktop apps show it: not known (never run), running,
-	/// or ended well or badly.
+	/// ended well or badly, or idle (a run that had
+	/// nothing to do).
 	/// </summary>
 	[DataContract]
 	public enum JobStatus : byte
@@ -19,6 +20,10 @@ namespace PRINORA.Channel.Contract.DataContract.Enum
 		Success = 2,
 
 		[EnumMember]
-		Fail = 3
+		Fail = 3,
+
+		/// <summary>A run was asked for but has nothing to do (no database or no destination): the job waits.</summary>
+		[EnumMember]
+		Idle = 4
 	}
 }

@@ -33,6 +33,8 @@ namespace PRINORA.Channel.Contract.DataContract.JobInfo.Compression
 		[EnumMember]
 		Lzma2 = 7,
 
-		XceedZip = Zip
+		/// <summary>Zip by the Xceed engine, which the desktop may still send; taken as Zip.</summary>
+		[EnumMember]
+		XceedZip = 8
 	}
 }

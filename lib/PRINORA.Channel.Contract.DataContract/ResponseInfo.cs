@@ -43,6 +43,29 @@ namespace PRINORA.Channel.Contract.DataContract
 		[DataMember]
 		public string ErrorType { get; set; }
 
+		/// <summary>The failure as one object (null on success): its message and exception class.</summary>
+		[IgnoreDataMember]
+		public ResponseError Error
+		{
+			get { return IsSuccess ? null : new ResponseError(Message, ErrorType); }
+		}
+
+		/// <summary>Turns the answer into a failure with the exception's message and class.</summary>
+		public void SetError(Exception exception)
+		{
+			IsSuccess = false;
+			Message = exception?.Message;
+			ErrorType = exception?.GetType().FullName;
+		}
+
+		/// <summary>Turns the answer into a failure with a message only.</summary>
+		public void SetError(string message)
+		{
+			IsSuccess = false;
+			Message = message;
+			ErrorType = null;
+		}
+
 		public override string ToString()
 		{
 			return IsSuccess

@@ -1212,7 +1212,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     return (0, JobStatus.Unknown);
                 }
 
-                var result = (backupHeader.LocalId, backupHeader.EndTime == null ? JobStatus.Active : backupHeader.IsSuccess ? JobStatus.Success : JobStatus.Fail);
+                var result = (backupHeader.LocalId, backupHeader.EndTime == null ? JobStatus.Running : backupHeader.IsSuccess ? JobStatus.Success : JobStatus.Fail);
 
                 Log.Debug("{0}. Return. JobId: \"{1}\"; JobStatus: \"{2}\".", nameof(this.GetBackupStatus), result.LocalId, result.Item2);
 
@@ -1631,8 +1631,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 							Log.Debug("{0}. JobType: \"{1}\".", nameof(LoadJobLogDetail), jobType);
 							switch (jobType)
 							{
-								case JobType.BaseJob:
-								case JobType.GroupChildBaseJob:
+								case JobType.Backup:
+								case JobType.Maintenance:
 									resultInfo = new JobLogDetail.BackupLogDetailsInfo
 									{
 										JobId = backupStatus.Id,
@@ -1650,7 +1650,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 										                          .ToArray()
 									};
 									break;
-								case JobType.RestoreJob:
+								case JobType.Restore:
 									var res = new JobLogDetail.RestoreLogDetailsInfo
 									{
 										JobId = backupStatus.Id,
@@ -1817,13 +1817,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 						// above.
 						switch ((JobType)jobShortInfo.JobType)
 						{
-							case JobType.BaseJob:
+							case JobType.Backup:
 								resultInfo.JobObjectInfos = dbHandler.LoadBackupObjectInfos(backupId, false)
 								                                     .Select(x => x.ToDesktopData(contextHandler))
 								                                     .ToArray();
 
 								break;
-							case JobType.RestoreJob:
+							case JobType.Restore:
 								resultInfo.JobObjectInfos = dbHandler.LoadRestoreOjbects(backupId)
 								                                     .Select(x => x.ToDesktopData(contextHandler, dbHandler))
 								                                     .ToArray();
@@ -1962,7 +1962,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 			{
 				// All three conditions must hold. Other process types, and other actions on the
 				// same backup object, are left running.
-				ServiceProcess.CloseProcesses((ICommandProcess x) => x.ProcessType == ProcessType.JobRestoreSql2 && (x.ProcessAction == ProcessAction.JobRestore || x.ProcessAction == ProcessAction.JobRestorePreparing) && x.BackupObjectId == backupObjectId);
+				ServiceProcess.CloseProcesses((ICommandProcess x) => x.ProcessType == ProcessType.CliProcess && (x.ProcessAction == ProcessAction.RestoreJob || x.ProcessAction == ProcessAction.RestoreDatabase) && x.BackupObjectId == backupObjectId);
 				responseInfo = new ResponseInfo<bool>(true);
 			}
 			catch (Exception ex)
@@ -3065,7 +3065,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 {
                     LastAllowedVersion = new VersionInfo(updateInfo.LastVersion.MajorVersion, updateInfo.LastVersion.MinorVersion, updateInfo.LastVersion.PatchVersion, updateInfo.LastVersion.RevisionVersion ?? int.MaxValue),
                     MaxVersion = new VersionInfo(updateInfo.MaxAllowedVersion.MajorVersion, updateInfo.MaxAllowedVersion.MinorVersion, updateInfo.MaxAllowedVersion.PatchVersion, updateInfo.MaxAllowedVersion.RevisionVersion ?? int.MaxValue),
-                    ExistRunningJob = UpdateHelper.IsAnyProcessRunning(ServiceContext, ProcessType.Backup),
+                    ExistRunningJob = UpdateHelper.IsAnyProcessRunning(ServiceContext, ProcessType.CliProcess),
                     Message = updateInfo.Message
                 });
             }
@@ -3342,24 +3342,24 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 // Missing web or FTP sections get a System connection type before they are filled
                 // in, so the later property assignments always have an object to write into.
                 if (settings.WebConnection == null)
-                    settings.WebConnection = new WebConnectionSettings { WebConnectionType = ConnectionType.System };
+                    settings.WebConnection = new WebConnectionSettings { WebConnectionType = ConnectionType.Default };
 
                 settings.WebConnection.WebProxySettings = proxySettingsInfo.WebProxySettingsInfo.ToWebProxySettings();
                 // The web proxy settings are always replaced. Only the Enabled flag decides
                 // between a custom proxy and the system one.
                 settings.WebConnection.WebConnectionType = proxySettingsInfo.WebProxySettingsInfo.Enabled
-                    ? ConnectionType.Custom
-                    : ConnectionType.System;
+                    ? ConnectionType.Proxy
+                    : ConnectionType.Default;
 
                 if (settings.FtpConnection == null)
-                    settings.FtpConnection = new FtpConnectionSettings { FtpConnectionType = ConnectionType.System };
+                    settings.FtpConnection = new FtpConnectionSettings { FtpConnectionType = ConnectionType.Default };
 
                 if (proxySettingsInfo.FtpProxySettingsInfo.Enabled)
                 {
                     settings.FtpConnection.FtpProxySettings = new FtpProxySettings
                     {
                         Host = proxySettingsInfo.FtpProxySettingsInfo.Address,
-                        AuthenticationMethod = FtpProxyAuthentication.Manual,
+                        AuthenticationMethod = FtpProxyAuthentication.Basic,
                         Credentials = new UserCredentials
                         {
                             UserName = proxySettingsInfo.FtpProxySettingsInfo.UserName,
@@ -3369,7 +3369,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                         ProxyType = proxySettingsInfo.FtpProxySettingsInfo.FtpProxyType,
                         Port = proxySettingsInfo.FtpProxySettingsInfo.Port
                     };
-                    settings.FtpConnection.FtpConnectionType = ConnectionType.Custom;
+                    settings.FtpConnection.FtpConnectionType = ConnectionType.Proxy;
                 }
                 else
                 {
@@ -3382,7 +3382,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 {
                     settings.SocketConnection = new SocketConnectionSettings
                     {
-                        SocketConnectionType = ConnectionType.Custom,
+                        SocketConnectionType = ConnectionType.Proxy,
                         SocketProxySettings = new SocketProxySettings
                         {
                             LocalPortRange = new PortRange
@@ -3393,7 +3393,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                                 PortMin = proxySettingsInfo.SftpProxySettingsInfo.MinPort
                             },
                             Host = proxySettingsInfo.SftpProxySettingsInfo.Address,
-                            AuthenticationMethod = SocketProxyAuthentication.Manual,
+                            AuthenticationMethod = SocketProxyAuthentication.Basic,
                             Credentials = new UserCredentials
                             {
                                 UserName = proxySettingsInfo.SftpProxySettingsInfo.UserName,
@@ -3471,8 +3471,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     // probe runs as a direct connection instead of a proxied one with empty
                     // settings.
                     currentConnectionSettings.WebConnection.WebConnectionType = currentConnectionSettings.WebConnection.WebProxySettings == null
-                                                                                    ? ConnectionType.DirectConnection
-                                                                                    : ConnectionType.WithProxy;
+                                                                                    ? ConnectionType.Default
+                                                                                    : ConnectionType.Proxy;
                     currentConnectionSettings.WebConnection.Initialize(null);
                     // The account content service is closed and reopened so that it picks up the
                     // connection just initialized. Without this, the permission call below could
@@ -3789,7 +3789,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     resultJobId = handler.Jobs.SaveJobInfo(jobId == null
                                                                ? null
                                                                : new JobId((int)jobId),
-                                                           strJobInfo, JobType.Maintain);
+                                                           strJobInfo, JobType.Maintenance);
                 }
 
                 // As with restore jobs, tokens are applied after the save so that the final job id
@@ -3832,7 +3832,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 }
                 // The job is reloaded from the database so that the schedule-change event carries
                 // its current stored state. The event is raised with an Update action.
-                ServiceContext.Handler.RaiseJobScheduleChanged(shortInfo, EntityAction.Update);
+                ServiceContext.Handler.RaiseJobScheduleChanged(shortInfo, EntityAction.Updated);
                 result = new ResponseInfo<bool>(true);
             }
             catch ( Exception ex )
@@ -4118,7 +4118,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 // error, so the desktop side gets results with no objects.
                 response.Value.JobObjects = ((JobType)jobData.JobType) switch
                 {
-                    JobType.Backup or JobType.MultiDatabase =>
+                    JobType.Backup or JobType.Maintenance =>
                         dbHandler.LoadBackupObjectInfos(backupId: backupId, fullLoad: false).Select(x => x.ToDesktopData(contextDbHandler)).ToArray(),
                     JobType.Restore =>
                         dbHandler.LoadRestoreObjectInfos(backupId: backupId, fullLoad: false).Select(x => x.ToDesktopData(contextDbHandler, dbHandler)).ToArray(),

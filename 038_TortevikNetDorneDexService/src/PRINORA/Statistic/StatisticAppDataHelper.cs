@@ -903,7 +903,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                     jobNode.Add(new XAttribute("RestoreJobType", restoreJobInfo.RestoreJobOptions.RestoreJobType));
                     // Every restore type other than Schedule is reported with log shipping
                     // options.
-                    if (restoreJobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.Schedule)
+                    if (restoreJobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.LogShipping)
                     {
                         jobNode.Add(new XElement("ScheduleRestoreOptions",
                                                  new XAttribute("KeepFilesLocal", restoreJobInfo.RestoreJobOptions.RestoreJobScheduleOptions.KeepFilesLocal)));
@@ -944,7 +944,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                     }
                     switch ((JobType)jobInfo.JobType)
                     {
-                        case JobType.None:
+                        case JobType.Unknown:
                             break;
                         case JobType.Maintenance:
                             break;

@@ -98,7 +98,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.WebLog
                             {
                                 //do not sent web log if job is active
                                 if (backupItem.LocalBackupId != null
-                                    && DesktopAppHandler.GetJobStatus(serviceContext, new JobId(backupItem.JobId), databaseHandler) != _PrinoraEnums.JobStatus.Active)
+                                    && DesktopAppHandler.GetJobStatus(serviceContext, new JobId(backupItem.JobId), databaseHandler) != _PrinoraEnums.JobStatus.Running)
                                     localBackupForSending.Add(backupItem.LocalBackupId.Value);
                             }
                         }

@@ -274,7 +274,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             if (backupItemInfo.RestoreRunType.HasValue)
                 job.RestoreType = (Tortevik.SqlServerMeta.Restore.RestoreType)backupItemInfo.RestoreRunType.Value;
             else
-                job.RestoreType = jobSettingsInfo.RestoreJobInfo.RestoreOptions.RestoreJobType == SqlServerMeta.Restore.RestoreJobType.Default ? SqlServerMeta.Restore.RestoreType.Default : SqlServerMeta.Restore.RestoreType.Recovery;
+                job.RestoreType = jobSettingsInfo.RestoreJobInfo.RestoreOptions.RestoreJobType == SqlServerMeta.Restore.RestoreJobType.Restore ? SqlServerMeta.Restore.RestoreType.Restore : SqlServerMeta.Restore.RestoreType.LogShipping;
             return job;
         }
 
@@ -469,25 +469,25 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 {
                     Enabled = true,
                     Interval = 1 * 1440 * 60,
-                    ScheduleType = ScheduleType.Interval
+                    ScheduleType = ScheduleType.Direct
                 },
                 DiffBackup = new BackupInfo
                 {
                     Enabled = false,
                     Interval = 12 * 60 * 60,
-                    ScheduleType = ScheduleType.Interval
+                    ScheduleType = ScheduleType.Direct
                 },
                 LogTranBackup = new BackupInfo
                 {
                     Enabled = false,
                     Interval = 60 * 60,
-                    ScheduleType = ScheduleType.Interval
+                    ScheduleType = ScheduleType.Direct
                 },
                 IncBackup = new BackupInfo
                 {
                     Enabled = false,
                     Interval = 60 * 60,
-                    ScheduleType = ScheduleType.Interval
+                    ScheduleType = ScheduleType.Direct
                 }
             };
         }
@@ -617,19 +617,19 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         {
             switch (archiveMethod)
             {
-                case ArchiveMethod.XceedZip:
+                case ArchiveMethod.MZip:
                     switch (engine)
                     {
-                        case ArchiveEngine.Tortevik:
+                        case ArchiveEngine.EInternal:
                             return CompressionMethod.Tortevik;
-                        case ArchiveEngine.StandardZip:
+                        case ArchiveEngine.E7Zip:
                             return CompressionMethod.StandardZip;
                         default:
                             // An unknown engine under XceedZip throws, as does an unknown archive
                             // method below.
                             throw new InvalidOperationException("Invalid engine archive engine.");
                     }
-                case ArchiveMethod.CommandLineProgram:
+                case ArchiveMethod.M7Zip:
                     return CompressionMethod.Program;
                 default:
                     throw new InvalidOperationException("Invalid archiveMethod archive metho.");
@@ -646,7 +646,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     return CompressionPriority.BelowNormal;
                 case global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Idle:
                     return CompressionPriority.Idle;
-                case global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.RealTime:
+                case global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.AboveNormal:
                     return CompressionPriority.RealTime;
                 case global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Normal:
                     return CompressionPriority.Normal;
@@ -1341,7 +1341,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     // different conditions object yields false rather than an exception.
                     bool ignoreDatabases = databaseBackupConditions is DatabaseBackupConditions
                                            && localConditions.DatabaseStateBackupAction.DatabaseStates
-                                               .Any(x => x == DatabaseState.OFFLINE);
+                                               .Any(x => x == DatabaseState.Offline);
                     result = new LocalSqlBackupOptionsInfo
                     {
                         CopyOnly = databaseBackupOptions1.CopyOnly.GetValueOrDefault(),
@@ -1566,11 +1566,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             switch (compressionMethod)
             {
                 case CompressionMethod.Deflate:
-                    result = ArchiveEngine.Xceed;
+                    result = ArchiveEngine.EInternal;
                     break;
                 case CompressionMethod.Lzma:
                 case CompressionMethod.Lzma2:
-                    result = ArchiveEngine.SevenZip;
+                    result = ArchiveEngine.E7Zip;
                     break;
                 default:
                     throw new InvalidEnumArgumentException(string.Format(
@@ -1597,9 +1597,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 // apart is chosen separately by ToArchiveEngine.
                 case CompressionMethod.Zip:
                 case CompressionMethod.XceedZip:
-                    return ArchiveMethod.Zip;
+                    return ArchiveMethod.MZip;
                 case CompressionMethod.SevenZip:
-                    return ArchiveMethod.SevenZip;
+                    return ArchiveMethod.M7Zip;
             }
 
             // Any other value, including an undefined number cast to the enum, ends here.
@@ -1623,15 +1623,15 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             switch (compressionPriority)
             {
                 case CompressionPriority.Ultra:
-                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Ultra;
+                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.High;
                 case CompressionPriority.VeryHigh:
-                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.VeryHigh;
+                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.AboveNormal;
                 case CompressionPriority.High:
                     return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.High;
                 case CompressionPriority.Normal:
                     return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Normal;
                 case CompressionPriority.Low:
-                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Low;
+                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.BelowNormal;
             }
 
             throw new InvalidOperationException(string.Format("The compression priority {0} is not suppoted.", compressionPriority));
@@ -1759,11 +1759,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                                         new ObservableCollection<DatabaseState>(
                                             new List<DatabaseState>
                                                 {
-                                                    DatabaseState.Online, DatabaseState.Emergency, DatabaseState.CopyingOrConverting, DatabaseState.EmergencyReadOnly, DatabaseState.EmergencyUserAccess, DatabaseState.Standby, DatabaseState.RestoringOnline
+                                                    DatabaseState.Online, DatabaseState.Emergency, DatabaseState.Copying, DatabaseState.Emergency, DatabaseState.Emergency, DatabaseState.Restoring, DatabaseState.Restoring
                                                 }),
-                                    BackupCommand = ObjectBackupCommand.Skip
+                                    BackupCommand = ObjectBackupCommand.SkipWarning
                                 },
-                            RecoveryModelNotSupportedBackupCommand = ObjectBackupCommand.Skip
+                            RecoveryModelNotSupportedBackupCommand = ObjectBackupCommand.SkipWarning
                         };
                     }
                     else
@@ -1802,7 +1802,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             ScriptPermissions = backupOptions.ScriptPermissions,
                             ScriptFullTextCatalogs = backupOptions.ScriptFullTextCatalogs,
                             ScriptXmlSchemaCollections = backupOptions.ScriptXmlSchemaCollections,
-                            ScriptingType = ScriptingType.Normal,
+                            ScriptingType = ScriptingType.ByScripter,
                             IncludeIfNotExists = backupOptions.IncludeIfNotExists,
                             ContinueScriptingOnError = backupOptions.ContinueScriptingOnError,
                             TargetVersion = backupOptions.TargetVersion,
@@ -1889,7 +1889,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         SqlIfNotExists = backupOptions.SqlIfNotExists,
                         SqlData = backupOptions.SqlData,
                         SqlType = backupOptions.SqlType,
-                        ServerCompression = backupOptions.ServerCompression ? ServerCompression.On : ServerCompression.Off
+                        ServerCompression = backupOptions.ServerCompression ? ServerCompression.Gzipped : ServerCompression.None
                     };
 
                     return sqlInfo;
@@ -2041,20 +2041,20 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     // A full backup type also turns on its FNp counterpart, so one incoming FN
                     // setting yields two service entries; callers that count results should expect
                     // more items than inputs.
-                    case BackupType.FN:
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.FN);
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.FNp);
+                    case BackupType.Full:
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.Full);
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.FullCopy);
                         break;
-                    case BackupType.DF:
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.DF);
+                    case BackupType.Diff:
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.Diff);
                         break;
                     // Transaction log types expand the same way: TR yields both TR and TRp.
-                    case BackupType.TR:
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.TR);
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.TRp);
+                    case BackupType.LogTran:
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.LogTran);
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.LogTranCopy);
                         break;
-                    case BackupType.IN:
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.IN);
+                    case BackupType.Inc:
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.Incremental);
                         break;
                 }
             }
@@ -2088,7 +2088,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
             if (backupItems.Tran)
             {
-                failureBackupTypes.Add(new DbSqlBackupType(JobBackupType.Trans));
+                failureBackupTypes.Add(new DbSqlBackupType(JobBackupType.LogTran));
             }
 
             if (backupItems.Inc)
@@ -2195,10 +2195,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 RestoreJobOptions = new global::Net.Tortevik.DorneDex.Job.Core.RestoreJob.RestoreJobOption.RestoreJobOptions()
                 {
                     // A missing restore option falls back to the Default restore type.
-                    RestoreJobType = (Tortevik.SqlServerMeta.Restore.RestoreJobType)(jobInfo.RestoreOptions?.RestoreJobType ?? Tortevik.SqlServerMeta.Restore.RestoreJobType.Default),
+                    RestoreJobType = (Tortevik.SqlServerMeta.Restore.RestoreJobType)(jobInfo.RestoreOptions?.RestoreJobType ?? Tortevik.SqlServerMeta.Restore.RestoreJobType.Restore),
                     RestoreJobLogShippingOptions = new global::Net.Tortevik.DorneDex.Job.Core.RestoreJob.RestoreJobOption.RestoreJobLogShippingOptionsInfo
                     {
-                        LogShippingType = jobInfo.RestoreOptions?.RestoreJobLogShippingOptionsInfo?.LogShippingType  ?? Tortevik.SqlServerMeta.Restore.LogShippingType.Default,
+                        LogShippingType = jobInfo.RestoreOptions?.RestoreJobLogShippingOptionsInfo?.LogShippingType  ?? Tortevik.SqlServerMeta.Restore.LogShippingType.NoRecovery,
                         NotifyMe = jobInfo.RestoreOptions?.RestoreJobLogShippingOptionsInfo?.NotifyMe ?? false,
                         NotifyMeInterval = jobInfo.RestoreOptions?.RestoreJobLogShippingOptionsInfo?.NotifyMeInterval ?? TimeSpan.FromMinutes(30)
                     },
@@ -2860,7 +2860,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             return new FtpProxySettings
             {
                 Host = ftpProxySettings.Address,
-                AuthenticationMethod = FtpProxyAuthentication.OpenSite,
+                AuthenticationMethod = FtpProxyAuthentication.Basic,
                 Port = ftpProxySettings.Port,
                 Credentials = new UserCredentials
                 {
@@ -2882,7 +2882,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             return new SocketProxySettings
             {
                 Host = sftpProxySettings.Address,
-                AuthenticationMethod = SocketProxyAuthentication.Socket5,
+                AuthenticationMethod = SocketProxyAuthentication.Basic,
                 Port = sftpProxySettings.Port,
                 Credentials = new UserCredentials
                 {
