@@ -109,7 +109,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                             {
                                 jobDestinationFtpInfo.FtpAccessInfo = new FtpAccessDataInfo
                                 {
-                                    AuthenticationMethod = ftpAccessInfo.SFtpAuthenticationMethod,
+                                    AuthenticationMethod = (global::PRINORA.Channel.Contract.DataContract.Network.AuthenticationMethod)ftpAccessInfo.SFtpAuthenticationMethod,
                                     Login = ftpAccessInfo.UserName,
                                     Password = ftpAccessInfo.Password,
                                     SshPrivateKey = ftpAccessInfo.SshPrivateKey
@@ -264,7 +264,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                         string serialized = serializer.Serialize(jobDestinationFtpInfo.ToFtpConfigurtion());
                         string accessInfo = serializer.Serialize(new FtpAccessInfo
                         {
-                            SFtpAuthenticationMethod = jobDestinationFtpInfo.FtpAccessInfo.AuthenticationMethod,
+                            SFtpAuthenticationMethod = (global::Net.Tortevik.DorneDex.Destination.Ftp.Impl.SFtpAuthenticationMethod)jobDestinationFtpInfo.FtpAccessInfo.AuthenticationMethod,
                             Password = jobDestinationFtpInfo.FtpAccessInfo.Password,
                             UserName = jobDestinationFtpInfo.FtpAccessInfo.Login,
                             SshPrivateKey = jobDestinationFtpInfo.FtpAccessInfo.SshPrivateKey
@@ -333,7 +333,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                     string serialized = serializer.Serialize(jobDestinationFtpInfo.ToFtpConfigurtion());
                     string accessInfo = serializer.Serialize(new FtpAccessInfo
                     {
-                        SFtpAuthenticationMethod = jobDestinationFtpInfo.FtpAccessInfo.AuthenticationMethod,
+                        SFtpAuthenticationMethod = (global::Net.Tortevik.DorneDex.Destination.Ftp.Impl.SFtpAuthenticationMethod)jobDestinationFtpInfo.FtpAccessInfo.AuthenticationMethod,
                         Password = jobDestinationFtpInfo.FtpAccessInfo.Password,
                         UserName = jobDestinationFtpInfo.FtpAccessInfo.Login,
                         SshPrivateKey = jobDestinationFtpInfo.FtpAccessInfo.SshPrivateKey

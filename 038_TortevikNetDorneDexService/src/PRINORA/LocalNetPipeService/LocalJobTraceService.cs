@@ -1068,14 +1068,14 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
                     IsSupported = true,
                     WebLogFeature = new WebLogFeature
                     {
-                        Behavior = state.WebLogFeature.SubscriptionFeatureBehavior,
+                        Behavior = (global::Net.Tortevik.DorneDex.Log.Trace.SubscriptionFeatureBehavior)state.WebLogFeature.SubscriptionFeatureBehavior,
                         ErrorMessage = state.WebLogFeature.PrinoraLogMessage,
                         Allow = state.WebLogFeature.PrinoraSubscriptionFeatureState != PrinoraSubscriptionFeatureState.ForbiddenAll,
                         EndPoint = WebLogHandler.GetWebLogEndPointForJob(Context, jobId).AbsoluteUri
                     },
                     EmailNotificationFeature = new SubscriptionFeature
                     {
-                        Behavior = state.EmailNotificationFeature.SubscriptionFeatureBehavior,
+                        Behavior = (global::Net.Tortevik.DorneDex.Log.Trace.SubscriptionFeatureBehavior)state.EmailNotificationFeature.SubscriptionFeatureBehavior,
                         ErrorMessage = state.EmailNotificationFeature.PrinoraLogMessage,
                         Allow = state.EmailNotificationFeature.PrinoraSubscriptionFeatureState != PrinoraSubscriptionFeatureState.ForbiddenAll
                     }

@@ -741,7 +741,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             try
             {
                 int id;
-                JobType jobType = jobMetaInfo.JobType;
+                JobType jobType = (global::Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType)jobMetaInfo.JobType;
                 using (var handler = new ContextDatabaseHandler(ServiceContext.Handler))
                 {
                     JobId newJobId = jobId == null ? null : new JobId(jobId.Value);

@@ -409,7 +409,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         /// </summary>
         public static global::PRINORA.Channel.Contract.DataContract.Enum.JobType ToDesktopData(this global::Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType jobType)
         {
-            return jobType;
+            return (global::PRINORA.Channel.Contract.DataContract.Enum.JobType)jobType;
         }
 
         /// <summary>
@@ -723,7 +723,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         {
             return new EmailAdvancedSettings
             {
-                EmailType = emailAdvancedSettings.EmailType,
+                EmailType = (global::Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType)emailAdvancedSettings.EmailType,
                 Password = emailAdvancedSettings.Password,
                 FromEmail = emailAdvancedSettings.FromEmail,
                 UserName = emailAdvancedSettings.UserName,
@@ -783,7 +783,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     UserName = specificEmailInfo.EmailAdvancedSetting.UserName,
                     EnableSsl = specificEmailInfo.EmailAdvancedSetting.EnableSsl,
                     FromEmail = specificEmailInfo.EmailAdvancedSetting.FromEmail,
-                    EmailType = specificEmailInfo.EmailAdvancedSetting.EmailType,
+                    EmailType = (global::PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailType)specificEmailInfo.EmailAdvancedSetting.EmailType,
                     IsActiveAuth = specificEmailInfo.EmailAdvancedSetting.IsActiveAuth,
                     PortMailServer = specificEmailInfo.EmailAdvancedSetting.PortMailServer,
                     SmtpMailServer = specificEmailInfo.EmailAdvancedSetting.SmtpMailServer
@@ -853,7 +853,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             using var serializer = new global::DorneDex.Destination.Provider.Data.XDataSerializer(true);
             switch (type)
             {
-                case global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.Discord:
+                case (global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType)global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.Discord:
                     // This is the only branch that reads WebhookUrl without a null check on the
                     // loaded settings. The other channel types pass a null URL through when
                     // nothing is loaded.
@@ -863,21 +863,21 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         WebhookUrl = discordSettings.WebhookUrl
                     };
                     break;
-                case global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.Slack:
+                case (global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType)global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.Slack:
                     var slackSettings = serializer.Load<SlackSettings>(value.NotificationSettings);
                     notificationChannelInfo = new SlackNotificationChannelInfo
                     {
                         WebhookUrl = slackSettings?.WebhookUrl
                     };
                     break;
-                case global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.MsTeams:
+                case (global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType)global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.MsTeams:
                     var msTeamsSettings = serializer.Load<MsTeamsSettings>(value.NotificationSettings);
                     notificationChannelInfo = new MsTeamsNotificationChannelInfo
                     {
                         WebhookUrl = msTeamsSettings?.WebhookUrl
                     };
                     break;
-                case global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.CustomWebhook:
+                case (global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType)global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.CustomWebhook:
                     var customWebhookSettings = serializer.Load<CustomWebhookSettings>(value.NotificationSettings);
                     notificationChannelInfo = new CustomWebhookNotificationChannelInfo()
                     {
@@ -988,7 +988,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 {
                     Id = value.NotificationChannelId,
                     Name = notificationChannelDataInfo.Name,
-                    NotificationChannelType = notificationChannelDataInfo.NotificationType
+                    NotificationChannelType = (global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType)notificationChannelDataInfo.NotificationType
                 }
             };
 
@@ -1128,7 +1128,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             x.UseCleanupScanMode = y.UseCleanupScanMode;
             x.SearchInSubfolders = y.SearchInSubfolders;
             x.IsUploadSpeedLimitEnabled = y.IsUploadSpeedLimitEnabled;
-            x.MaxUploadSpeedKilobytesPerSecond = y.MaxUploadSpeedKilobytesPerSecond;
+            x.MaxUploadSpeedKilobytesPerSecond = (int)y.MaxUploadSpeedKilobytesPerSecond;
         }
 
         public static DriveJobDestinationInfo ToJobDestinationService(
@@ -1173,7 +1173,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             var result = new S3JobDestinationInfo
             {
                 MaxConcurrentUploads =
-                    x.AmazonSettingsInfo.MultipleParallelThread
+                    (byte?)x.AmazonSettingsInfo.MultipleParallelThread
             };
             result.AddBaseSettings(x.JobDestinationSettings);
             return result;
@@ -1210,7 +1210,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             this JobDestinationAzureInfo x)
         {
             var result = new StorageJobDestinationInfo
-                {MaxConcurrentUploads = x.AzureSettingsInfo.MaxConcurrentUploads};
+                {MaxConcurrentUploads = (byte)x.AzureSettingsInfo.MaxConcurrentUploads};
             result.AddBaseSettings(x.JobDestinationSettings);
             return result;
         }
@@ -1487,7 +1487,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         Oids = postgreSqlBackupOptions.Oids,
                         Schema = postgreSqlBackupOptions.SchemaOnly,
                         CustomArgument = postgreSqlBackupOptions.CustomArguments,
-                        FileFormat = postgreSqlBackupOptions.FileFormat
+                        FileFormat = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.PostgreSqlFileFormat)postgreSqlBackupOptions.FileFormat
                     };
                     break;
                 case LocalPostgreSqlBackupOptions localPostgreSqlBackupOptions:
@@ -1912,7 +1912,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         Clean = backupOptions.Clean,
                         NoOwner = backupOptions.NoOwner,
                         IfExists = backupOptions.IfExists,
-                        FileFormat = backupOptions.FileFormat
+                        FileFormat = (global::DorneDex.Job.PostgreSql.Business.PgDumpFileFormat)backupOptions.FileFormat
                     };
 
                     return postgreSqlInfo;
@@ -1991,7 +1991,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     PortMailServer = emailSettings.PortMailServer,
                     SmtpMailServer = emailSettings.SmtpMailServer,
                     IsActiveAuth = emailSettings.IsActiveAuth,
-                    EmailType = emailSettings.EmailType
+                    EmailType = (global::Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType)emailSettings.EmailType
                 };
             }
 
@@ -2576,7 +2576,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 PresetType = (S3PresetType) x.S3SettingsInfo.PresetType,
                 SignatureVersion = x.S3SettingsInfo.SignatureVersion,
                 DisableUploadPayloadSigning = x.S3SettingsInfo.DisableUploadPayloadSigning,
-                AddressingMode = x.S3SettingsInfo.AddressingMode
+                AddressingMode = (global::Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl.S3Compatible.S3AddressingMode)x.S3SettingsInfo.AddressingMode
             };
 
             return result;
@@ -2608,7 +2608,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 SignatureVersion = x.SignatureVersion,
                 DisableUploadPayloadSigning = x.DisableUploadPayloadSigning,
                 PresetType = (byte) x.PresetType,
-                AddressingMode = x.AddressingMode
+                AddressingMode = (global::PRINORA.Channel.Contract.DataContract.Destination.S3Compatible.S3AddressingMode)x.AddressingMode
             };
         }
 

@@ -236,7 +236,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 SshPort = mySqlConnectionInfo.SshPort,
                 SshMappedPort = mySqlConnectionInfo.SshMappedPort,
                 SshUserName = mySqlConnectionInfo.SshUsername,
-                SshAuthenticationMethod = mySqlConnectionInfo.SshAuthenticationMethod,
+                SshAuthenticationMethod = (global::PRINORA.Channel.Contract.DataContract.Network.AuthenticationMethod)mySqlConnectionInfo.SshAuthenticationMethod,
                 SshPassword = mySqlConnectionInfo.SshPassword,
                 SshPrivateKey = mySqlConnectionInfo.SshPrivateKey
             };
@@ -260,16 +260,16 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 ServerType = ServerType.PostgreSql,
                 
                 Port = sqlConnection.Port,
-                SslMode = sqlConnection.SslMode,
+                SslMode = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.SslMode)sqlConnection.SslMode,
                 PathToBinFolder = sqlConnection.PathToBinFolder,
-                PasswordSetterType = sqlConnection.PasswordSetterType,
+                PasswordSetterType = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.PostgresqlPasswordSetterType)sqlConnection.PasswordSetterType,
                 
                 UseSsh = sqlConnection.UseSsh,
                 SshHostName = sqlConnection.SshHost,
                 SshPort = sqlConnection.SshPort,
                 SshMappedPort = sqlConnection.SshMappedPort,
                 SshUserName = sqlConnection.SshUsername,
-                SshAuthenticationMethod = sqlConnection.SshAuthenticationMethod,
+                SshAuthenticationMethod = (global::PRINORA.Channel.Contract.DataContract.Network.AuthenticationMethod)sqlConnection.SshAuthenticationMethod,
                 SshPassword = sqlConnection.SshPassword,
                 SshPrivateKey = sqlConnection.SshPrivateKey
             };
@@ -312,9 +312,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 ServerType = ServerType.LocalPostgreSql,
                 
                 Port = sqlConnection.Port,
-                SslMode = sqlConnection.SslMode,
+                SslMode = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.SslMode)sqlConnection.SslMode,
                 PathToBinFolder = sqlConnection.PathToBinFolder,
-                PasswordSetterType = sqlConnection.PasswordSetterType,
+                PasswordSetterType = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.PostgresqlPasswordSetterType)sqlConnection.PasswordSetterType,
             };
             return result;
         }
@@ -337,7 +337,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
         public static global::PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.LogOnType ToDesktopData(this global::Net.Tortevik.DorneDex.Job.Business.Common.Job.LogOnType value)
         {
-            return value;
+            return (global::PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.LogOnType)value;
         }
      
         /// <summary>
@@ -562,18 +562,18 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             {
                 Username = value.UserName,
                 Password = value.Password,
-                ServerPort = value.MySqlPort,
+                ServerPort = (ushort)value.MySqlPort,
                 ServerHost = value.HostName,
                 PathToBinFolder = value.PathToBinFolder,
                 Timeout = value.Timeout,
                 
                 UseSsh = value.UseSsh,
                 SshHost = value.SshHostName,
-                SshPort = value.SshPort,
-                SshMappedPort = value.SshMappedPort,
+                SshPort = (ushort)value.SshPort,
+                SshMappedPort = (ushort)value.SshMappedPort,
                 SshUsername = value.SshUserName,
                 SshPassword = value.SshPassword,
-                SshAuthenticationMethod = value.SshAuthenticationMethod,
+                SshAuthenticationMethod = (global::Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod)value.SshAuthenticationMethod,
                 SshPrivateKey = value.SshPrivateKey,
             };
             
@@ -605,9 +605,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 DefaultDatabaseName = value.DefaultDatabaseName,
                 
                 Port = value.Port,
-                SslMode = value.SslMode,
+                SslMode = (global::DorneDex.Job.PostgreSql.Business.SslMode)value.SslMode,
                 PathToBinFolder = value.PathToBinFolder,
-                PasswordSetterType = value.PasswordSetterType,
+                PasswordSetterType = (global::DorneDex.Job.PostgreSql.Business.PasswordSetterType)value.PasswordSetterType,
                 
                 UseSsh = value.UseSsh,
                 SshHost = value.SshHostName,
@@ -615,7 +615,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 SshMappedPort = value.SshMappedPort,
                 SshUsername = value.SshUserName,
                 SshPassword = value.SshPassword,
-                SshAuthenticationMethod = value.SshAuthenticationMethod,
+                SshAuthenticationMethod = (global::Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod)value.SshAuthenticationMethod,
                 SshPrivateKey = value.SshPrivateKey,
             };
             
@@ -673,9 +673,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 Password = value.Password,
                 DefaultDatabaseName = value.DefaultDatabaseName,
                 Port = value.Port,
-                SslMode = value.SslMode,
+                SslMode = (global::DorneDex.Job.PostgreSql.Business.SslMode)value.SslMode,
                 PathToBinFolder = value.PathToBinFolder,
-                PasswordSetterType = value.PasswordSetterType
+                PasswordSetterType = (global::DorneDex.Job.PostgreSql.Business.PasswordSetterType)value.PasswordSetterType
             };
             
             using (var ds = new XDataSerializer(true))
