@@ -36,7 +36,10 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 
 		public void Execute(object parameter)
 		{
-			BeforeExecute?.Invoke(this, new CommandEventArgs(parameter));
+			// A listener may hand the work another parameter (e.g. the arguments a progress window follows).
+			var before = new CommandEventArgs(parameter);
+			BeforeExecute?.Invoke(this, before);
+			parameter = before.Parameter;
 			Exception error = null;
 			try
 			{

@@ -11,7 +11,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 			Error = error;
 		}
 
-		public object Parameter { get; }
+		public object Parameter { get; set; }
 
 		public Exception Error { get; }
 	}

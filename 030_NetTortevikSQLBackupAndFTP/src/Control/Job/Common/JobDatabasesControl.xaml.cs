@@ -29,7 +29,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Common
 				// applying the selection is left to DatabaseItemsSelected handlers.
 				var databaseItems = model.DatabaseItems.Clone((DatabaseModel x) => new DatabaseModel(x.Name, x.IsSystem, x.IsSelected, x.Status, x.SourceDatabaseName));
 
-				var window = new SelectDatabasesWindow1
+				var window = new SelectDatabasesWindow
 				{
 					Owner = Window.GetWindow(this),
 					DataContext = databaseItems

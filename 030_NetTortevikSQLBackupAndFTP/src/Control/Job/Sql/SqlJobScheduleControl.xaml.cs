@@ -35,7 +35,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Sql
             // dialog returns true; a cancel leaves the original schedule unchanged.
             ScheduleInfoModel scheduleSettings = (ScheduleInfoModel)model.ScheduleInfo.Clone();
 
-            bool? mr = new ScheduleWindow1(){ DataContext = scheduleSettings, Owner = Window.GetWindow(this)}.ShowDialog();
+            bool? mr = new BackupScheduleWindow(){ DataContext = scheduleSettings, Owner = Window.GetWindow(this)}.ShowDialog();
 
             if (mr == true)
             {

@@ -4,7 +4,7 @@ using System.Windows.Data;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Control.Common
 {
-	public static class PasswordBoxValidationExt
+	public static class PasswordBoxExt
 	{
 		/// <summary>
 		/// Shows on the box the error its data context (an IDataErrorInfo) gives for the property:
