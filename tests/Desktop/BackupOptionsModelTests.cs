@@ -8,6 +8,8 @@ using PRINORA.Channel.Contract.DataContract.JobInfo;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
 using PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials;
+using PRINORA.Channel.Contract.DataContract.JobInfo.Scripts;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Scripts;
 using Xunit;
 using ContractSqlType = Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export.ExportOptions.SqlType;
 using SqlType = Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption.Enum.SqlType;
@@ -77,6 +79,28 @@ namespace Tests.Desktop
 			Assert.Equal(expectedDomain, info.DomainName);
 			Assert.Equal(expected, info.UserName);
 			Assert.Equal(custom ? "pw" : null, info.Password);
+		}
+	
+		[Fact]
+		public void AJobsScriptsGoOutInOrderWithoutEmptyOnes()
+		{
+			var job = new BackupJobSettingsModel();
+			job.JobInfo.Load(new BackupJobInfo { ScriptsInfo = new ScriptsInfo { IsEnabled = true, Before = new[] { new ScriptInfo { Script = "b", Order = 2 }, new ScriptInfo { Script = "a", Order = 1 } } } });
+			var scripts = job.JobInfo.ScriptsInfo;
+			Assert.Same(job, scripts.JobInfo.JobSettings);
+			Assert.Equal("a", scripts.Before[0].Script);
+
+			// The script window edits a copy, which then takes the first one's place.
+			var copy = (ScriptInfoModel)scripts.Before[1].Clone();
+			copy.Script = "  ";
+			Assert.Equal("b", scripts.Before[1].Script);
+			scripts.Replace(copy);
+			scripts.Add(ScriptExecType.AfterExecution, "c");
+
+			var info = job.JobInfo.ToContract().ScriptsInfo;
+			Assert.True(info.IsEnabled);
+			Assert.Equal(new[] { "a" }, info.Before.Select(x => x.Script));
+			Assert.Equal(new[] { "c" }, info.After.Select(x => x.Script));
 		}
 	}
 }

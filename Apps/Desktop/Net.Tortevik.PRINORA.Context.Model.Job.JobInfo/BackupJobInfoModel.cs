@@ -3,6 +3,7 @@ using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Scripts;
 using PRINORA.Channel.Contract.DataContract.JobInfo;
 using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
 
@@ -21,6 +22,16 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 		public BackupJobInfoModel(DesktopChannelHandler channel = null)
 			: base(channel)
 		{
+			_scriptsInfo = new ScriptsInfoModel(this);
+		}
+
+		private ScriptsInfoModel _scriptsInfo;
+
+		/// <summary>The scripts the job runs before and after its backup.</summary>
+		public ScriptsInfoModel ScriptsInfo
+		{
+			get { return _scriptsInfo; }
+			set { SetField(ref _scriptsInfo, value ?? new ScriptsInfoModel(this)); }
 		}
 
 		public DatabaseItemsModel DatabaseItems
@@ -41,6 +52,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			}
 			DatabaseItems = databases;
 			BackupOptions = BaseBackupOptionsModel.FromContract(_loaded.BackupOptionsInfo);
+			ScriptsInfo = ScriptsInfoModel.FromContract(_loaded.ScriptsInfo, this);
 		}
 
 		/// <summary>The job's info as the service takes it: the databases chosen and the options.</summary>
@@ -54,7 +66,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 				CompressionInfo = _loaded.CompressionInfo,
 				FolderBackupInfo = _loaded.FolderBackupInfo,
 				CommonBackupOptionsInfo = _loaded.CommonBackupOptionsInfo,
-				ScriptsInfo = _loaded.ScriptsInfo,
+				ScriptsInfo = ScriptsInfo.ToContract(),
 				BackupOptionsInfo = BackupOptions?.ToContract() ?? _loaded.BackupOptionsInfo,
 				DataBackupInfo = new DataBackupInfo
 				{

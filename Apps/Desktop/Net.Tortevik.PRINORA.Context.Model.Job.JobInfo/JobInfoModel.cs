@@ -20,6 +20,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			SaveJobInfoCommand = CommandFactory.Create(p => SaveJobInfo());
 		}
 
+		/// <summary>The settings of the job this info belongs to (null: none); they set it.</summary>
+		public BaseJobSettingsModel JobSettings { get; set; }
+
 		/// <summary>The job's id (null until the job is first saved); its settings model sets it.</summary>
 		public int? JobId { get; set; }
 

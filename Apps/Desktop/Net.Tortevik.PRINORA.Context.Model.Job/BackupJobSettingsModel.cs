@@ -12,7 +12,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 		public BackupJobSettingsModel(int? jobId = null, DesktopChannelHandler channel = null, JobType jobType = Job.JobType.SqlBakup)
 			: base(jobType, jobId, channel)
 		{
-			JobInfo = new BackupJobInfoModel(channel) { JobId = jobId };
+			JobInfo = new BackupJobInfoModel(channel) { JobId = jobId, JobSettings = this };
 			_systemCredentials = new SystemCredentialsModel(channel);
 		}
 

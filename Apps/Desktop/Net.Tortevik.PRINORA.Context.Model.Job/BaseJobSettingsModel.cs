@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Job.Schedule;
+using Net.Tortevik.PRINORA.Context.Model.JobCredentials;
 using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.Enum;
 using ContractJobType = PRINORA.Channel.Contract.DataContract.Enum.JobType;
@@ -31,6 +32,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 			_jobId = jobId;
 			_channel = channel;
 			_scheduleInfo = ScheduleInfoModel.FromContract(jobId, null, channel);
+			JobCredentials = new JobCredentialsModel(this, channel);
 			SaveJobMetaInfoCommand = CommandFactory.Create(p => SaveJobMetaInfo());
 			RunJobCommand = CommandFactory.Create(p => Run(p is BackupType type ? type : BackupType.Full), p => JobId != null);
 		}
@@ -55,6 +57,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 		}
 
 		public EnumModel<JobType> JobType { get; }
+
+		/// <summary>The connection the job backs up through.</summary>
+		public JobCredentialsModel JobCredentials { get; }
 
 		public EnumModel<SaveJobState> SaveJobStatus
 		{
