@@ -44,11 +44,17 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms
 
 		public object Clone()
 		{
+			return Clone(x => new DatabaseModel(x.Name, x.IsSystem, x.IsSelected, x.Status, x.SourceDatabaseName));
+		}
+
+		/// <summary>A copy whose databases are made by <paramref name="copy"/> (the database window edits it).</summary>
+		public DatabaseItemsModel Clone(Func<DatabaseModel, DatabaseModel> copy)
+		{
 			return new DatabaseItemsModel(_channel)
 			{
 				CredentialsId = CredentialsId,
 				AllNonSystemDatabases = AllNonSystemDatabases,
-				Databases = new ObservableCollection<DatabaseModel>(Databases.Select(x => new DatabaseModel(x.Name, x.IsSystem) { IsSelected = x.IsSelected }))
+				Databases = new ObservableCollection<DatabaseModel>(Databases.Select(copy))
 			};
 		}
 	}

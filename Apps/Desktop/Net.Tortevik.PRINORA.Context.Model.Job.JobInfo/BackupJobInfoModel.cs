@@ -14,7 +14,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 	/// What the page does not edit (compression, folders, scripts...) is kept as the service
 	/// gave it and sent back unchanged.
 	/// </summary>
-	public class BackupJobInfoModel : JobInfoModel
+	public class BackupJobInfoModel : JobInfoModel, IWithDatabaseItems
 	{
 		private DatabaseItemsModel _databaseItems = new DatabaseItemsModel();
 		private BackupJobInfo _loaded = new BackupJobInfo();
