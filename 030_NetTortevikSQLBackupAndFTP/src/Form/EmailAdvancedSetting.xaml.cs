@@ -180,7 +180,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form
             EnumSelectModel<BackupType> enumModel = e.Item as EnumSelectModel<BackupType>;
             // Lists only values above BackupType.None. None, anything ordered below it, and items
             // that are not EnumSelectModel<BackupType> are filtered out.
-            e.Accepted = enumModel != null && enumModel.Value > BackupType.None;
+            e.Accepted = enumModel != null && enumModel.Value > BackupType.Unknown;
         }
 
         public void Dispose()

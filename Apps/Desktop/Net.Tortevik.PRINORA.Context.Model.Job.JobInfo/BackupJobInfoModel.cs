@@ -3,6 +3,7 @@ using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Email;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Scripts;
 using PRINORA.Channel.Contract.DataContract.JobInfo;
 using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
@@ -23,6 +24,29 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			: base(channel)
 		{
 			_scriptsInfo = new ScriptsInfoModel(this);
+			_emailInfo = new EmailInfoModel(channel);
+		}
+
+		private EmailInfoModel _emailInfo;
+
+		/// <summary>The job's mail.</summary>
+		public EmailInfoModel EmailInfo
+		{
+			get { return _emailInfo; }
+			set
+			{
+				var emailInfo = value ?? new EmailInfoModel();
+				emailInfo.JobId = JobId;
+				SetField(ref _emailInfo, emailInfo);
+			}
+		}
+
+		protected override void OnJobIdChanged(int? jobId)
+		{
+			if (_emailInfo != null)
+			{
+				_emailInfo.JobId = jobId;
+			}
 		}
 
 		private ScriptsInfoModel _scriptsInfo;
@@ -53,6 +77,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			DatabaseItems = databases;
 			BackupOptions = BaseBackupOptionsModel.FromContract(_loaded.BackupOptionsInfo);
 			ScriptsInfo = ScriptsInfoModel.FromContract(_loaded.ScriptsInfo, this);
+			EmailInfo = EmailInfoModel.FromContract(_loaded.EmailInfo, JobId);
 		}
 
 		/// <summary>The job's info as the service takes it: the databases chosen and the options.</summary>
@@ -62,7 +87,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			var data = _loaded.DataBackupInfo ?? new DataBackupInfo();
 			return new BackupJobInfo
 			{
-				EmailInfo = _loaded.EmailInfo,
+				EmailInfo = EmailInfo.ToContract(),
 				CompressionInfo = _loaded.CompressionInfo,
 				FolderBackupInfo = _loaded.FolderBackupInfo,
 				CommonBackupOptionsInfo = _loaded.CommonBackupOptionsInfo,

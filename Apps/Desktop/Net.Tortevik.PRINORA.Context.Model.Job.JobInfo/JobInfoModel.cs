@@ -24,7 +24,23 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 		public BaseJobSettingsModel JobSettings { get; set; }
 
 		/// <summary>The job's id (null until the job is first saved); its settings model sets it.</summary>
-		public int? JobId { get; set; }
+		public int? JobId
+		{
+			get { return _jobId; }
+			set
+			{
+				if (SetField(ref _jobId, value))
+				{
+					OnJobIdChanged(value);
+				}
+			}
+		}
+
+		private int? _jobId;
+
+		protected virtual void OnJobIdChanged(int? jobId)
+		{
+		}
 
 		public BaseBackupOptionsModel BackupOptions
 		{

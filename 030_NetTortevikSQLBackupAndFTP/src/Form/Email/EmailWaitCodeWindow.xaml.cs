@@ -5,7 +5,6 @@ using Net.Tortevik.PRINORA.Context.Model.Destination;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Email;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Email.Command;
 using Net.Tortevik.SQLBackupAndFTP.Form.Tools;
-using Net.Tortevik.SQLBackupAndFTP.Localization;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Form.Email
 {
