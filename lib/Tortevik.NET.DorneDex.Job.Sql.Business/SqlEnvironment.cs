@@ -5,7 +5,10 @@ using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Linq;
 using NLog;
+using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
+using Tortevik.NET.DorneDex.Job.Sql.Impl.Ext;
+using Tortevik.SqlServerMeta;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Business
 {
@@ -37,14 +40,14 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 		/// DATABASEPROPERTYEX values named in <paramref name="properties"/>. Stops (with what it has)
 		/// once <paramref name="isCancelled"/> says so.
 		/// </summary>
-		public static Dictionary<string, DatabaseProperties> GetDatabases(DatabaseConnectionInfo connectionInfo, string[] properties = null, Func<bool> isCancelled = null)
+		public static Dictionary<string, DatabaseProperties> GetDatabases(IDatabaseConnectionInfo connectionInfo, string[] properties = null, Func<bool> isCancelled = null)
 		{
 			properties = properties ?? new string[0];
 			var result = new Dictionary<string, DatabaseProperties>(StringComparer.OrdinalIgnoreCase);
-			using (var connection = new SqlConnection(CreateConnectionString(connectionInfo, connectionInfo.Server)))
+			using (var connection = new SqlConnection(connectionInfo.GetConnectionString("master")))
 			using (var command = connection.CreateCommand())
 			{
-				command.CommandTimeout = connectionInfo.Timeout;
+				command.CommandTimeout = (connectionInfo as DatabaseConnectionInfo)?.Timeout ?? (connectionInfo as RemoteDatabaseConnectionInfo)?.Timeout ?? ConnectionDefs.LocalSqlShortTimeout;
 				command.CommandText = "SELECT name" + string.Concat(properties.Select((p, i) => ", DATABASEPROPERTYEX(name, @p" + i + ")")) + " FROM sys.databases ORDER BY name";
 				for (var i = 0; i < properties.Length; i++)
 					command.Parameters.AddWithValue("@p" + i, properties[i]);
@@ -82,7 +85,9 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 					IntegratedSecurity = connectionInfo.IntegratedSecurity,
 					UserName = connectionInfo.UserName,
 					Password = connectionInfo.Password,
-					Timeout = connectionInfo.Timeout
+					Timeout = connectionInfo.Timeout,
+					Encrypt = connectionInfo.Encrypt,
+					TrustServerCertificate = connectionInfo.TrustServerCertificate
 				};
 				try
 				{
@@ -99,19 +104,21 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 
 		internal static string CreateConnectionString(DatabaseConnectionInfo connectionInfo, string server)
 		{
-			var builder = new SqlConnectionStringBuilder
-			{
-				DataSource = server,
-				InitialCatalog = "master",
-				IntegratedSecurity = connectionInfo.IntegratedSecurity,
-				ConnectTimeout = connectionInfo.Timeout
-			};
-			if (!connectionInfo.IntegratedSecurity)
-			{
-				builder.UserID = connectionInfo.UserName ?? string.Empty;
-				builder.Password = connectionInfo.Password ?? string.Empty;
-			}
-			return builder.ConnectionString;
+			return DatabaseConnectionInfoExt.CreateConnectionString(server, connectionInfo.IntegratedSecurity, connectionInfo.UserName, connectionInfo.Password,
+				connectionInfo.Timeout, connectionInfo.Encrypt, connectionInfo.TrustServerCertificate, "master");
+		}
+
+		/// <summary>
+		/// The system databases of a server type (Amazon RDS adds its rdsadmin database).
+		/// </summary>
+		public static IEnumerable<string> GetSystemDatabases(ServerType serverType = ServerType.LocalSqlServer)
+		{
+			yield return "master";
+			yield return "model";
+			yield return "msdb";
+			yield return "tempdb";
+			if (serverType == ServerType.AmazonRdsSqlServer)
+				yield return "rdsadmin";
 		}
 	}
 }

@@ -48,16 +48,16 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
             string sqlScriptFormat;
             switch (this.DatabaseConnectionInfo.ServerType)
             {
-                case ServerType.MsSql:
-                case ServerType.MsSqlXe:
+                case ServerType.LocalSqlServer:
+                case ServerType.RemoteSqlServer:
                     // Forces the database into single-user mode first and rolls back open
                     // transactions so that DROP is not blocked by other connections.
                     sqlScriptFormat = "ALTER DATABASE [{0}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE; DROP DATABASE [{0}]";
                     break;
-                case ServerType.MsSqlExpress:
+                case ServerType.AzureSqlServer:
                     sqlScriptFormat = "DROP DATABASE [{0}]";
                     break;
-                case ServerType.MsSqlRds:
+                case ServerType.AmazonRdsSqlServer:
                     // Unlike the other cases, the name is passed to the RDS procedure as a
                     // bracketed identifier.
                     sqlScriptFormat = "EXEC [msdb].[dbo].[rds_drop_database] @db_name = [{0}]";
@@ -81,7 +81,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
             string newValue;
             // On RDS the names go into string literals, so single quotes are doubled instead of
             // brackets.
-            if (this.DatabaseConnectionInfo.ServerType == ServerType.MsSqlRds)
+            if (this.DatabaseConnectionInfo.ServerType == ServerType.AmazonRdsSqlServer)
             {
                 sql = " EXEC [rdsadmin].[dbo].[rds_modify_db_name] @old_db_name = '{0}', @new_db_name = '{1}'";
                 oldValue = oldName?.Replace("'", "''");

@@ -252,7 +252,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
                 log.Debug("{0}. Getting the default backup folder...", "GetBackupFolder");
 
                 // subFolder is used only on this path; the WorkingDir path ignores it.
-                backBaseDir = Net.Tortevik.DorneDex.Job.Business.Common.Job.WorkingFolders.GetCommonBackupFolder(subFolder);
+                backBaseDir = global::Net.Tortevik.DorneDex.Job.Business.Common.Job.WorkingFolders.GetCommonBackupFolder(subFolder);
             }
             else
             {
@@ -304,7 +304,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
         {
             get
             {
-                return ServerType.Remote;
+                return ServerType.RemoteSqlServer;
             }
         }
 

@@ -21,11 +21,16 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
     {
         private static Logger Log => LogManager.GetCurrentClassLogger();
 
+        protected override bool CanExecute(ICommandScript commandScript)
+        {
+            return commandScript?.Text != null && commandScript.Text.Any(x => !string.IsNullOrWhiteSpace(x));
+        }
+
         protected override void DoRunSqlScript(ScriptRunInfo scriptRunInfo)
         {
             Logger log = Log;
 
-            IDatabaseConnectionInfo databaseConnectionInfo = scriptRunInfo.Job.JobInfo.DatabaseBackupInfo.GetConnectionInfo();
+            IDatabaseConnectionInfo databaseConnectionInfo = scriptRunInfo.Job.JobInfo.DatabaseBackupInfo.ConnectionInfo;
 
             // Re-sent with every batch because T-SQL variables do not survive past a GO separator.
             List<string> declarationLines = new List<string>()

@@ -17,12 +17,12 @@ using System.Xml.Serialization;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 {
-    using Job = Net.Tortevik.DorneDex.Job.Business.Common.Job;
+    using Job = global::Net.Tortevik.DorneDex.Job.Business.Common.Job;
 
     /// <summary>
     /// Represents Sql Server related job.
     /// </summary>
-    public class SqlJob : Net.Tortevik.DorneDex.Job.Business.Base.JobBase
+    public class SqlJob : global::Net.Tortevik.DorneDex.Job.Business.Base.JobBase
     {
         #region Constants
 
@@ -77,7 +77,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 
         protected override IDestinationHandler DoCreateDestinationHandler()
         {
-            return new Net.Tortevik.DorneDex.Job.Core.DestinationHandler();
+            return new global::Net.Tortevik.DorneDex.Job.Core.DestinationHandler();
         }
 
         protected override IScheduleInfo DoLoadSchedule()
@@ -85,7 +85,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
             return ScheduleInfo.LoadSchedule(JobInfo.Id);
         }
 
-        protected override Net.Tortevik.DorneDex.Job.Core.Scripting.IScriptExecutor DoCreateScriptExecutor()
+        protected override global::Net.Tortevik.DorneDex.Job.Core.Scripting.IScriptExecutor DoCreateScriptExecutor()
         {
             return new ScriptExecutor();
         }
@@ -172,7 +172,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
     /// <summary>
     /// Represents database related job information.
     /// </summary>
-    public class JobInfo : Net.Tortevik.DorneDex.Job.Business.Base.JobInfoBase
+    public class JobInfo : global::Net.Tortevik.DorneDex.Job.Business.Base.JobInfoBase
     {
         #region Fields
 

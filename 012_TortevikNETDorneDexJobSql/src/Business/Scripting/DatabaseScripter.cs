@@ -20,6 +20,7 @@ using NLog;
 using AppException = Net.Tortevik.DorneDex.Defs.Messages.DorneDexException;
 using ScriptingBackupOptions = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
 using JobRunInfo = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobRunInfo;
+using JobCancelledException = Net.Tortevik.DorneDex.Job.Core.JobCancelledException;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
 {
@@ -144,7 +145,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                                 Options =
                                 {
                                     TargetDatabaseEngineType = SqlServerScripter.EvaluteEngineType(server, options),
-                                    TargetServerVersion = SqlServerScripter.EvaluteTargetServerVersion(server, options),
+                                    TargetServerVersion = SqlServerScripter.EvaluteTargetServerVersion(server, options).ToSmo(),
                                     AnsiPadding = false,
 
                                     IncludeIfNotExists = options.IncludeIfNotExists,
@@ -189,9 +190,9 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                                 CopyAllStoredProcedures = options.ScriptUserDefinedFunctionsAndProcedures,
                                 CopyAllFullTextCatalogs = options.ScriptFullTextCatalogs,
                                 CopyAllUserDefinedDataTypes = options.ScriptUserDefinedTypes,
-                                CopyAllTables = options.ScriptTables,
+                                CopyAllTables = options.ScriptTabes,
                                 CopyAllViews = options.ScriptViews,
-                                CopyAllXmlSchemaCollections = options.ScriptXmlSchemaCollections,
+                                CopyAllXmlSchemaCollections = options.ScriptXmlSchemeCollection,
                                 CopyAllFullTextStopLists = options.ScriptFullTextCatalogs,
                                 BulkCopyTimeout = connectionInfo.Timeout,
                                 SourceTranslateChar = true
@@ -204,7 +205,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                             {
                                 transferTask.ScriptingError += (sender, args) =>
                                 {
-                                    runInfo.Logger.LogWarning(nameof(Strings.Sql_ScriptingWarning1), "Error", args.InnerException.GetFullMessage());
+                                    runInfo.Logger.LogWarning(nameof(LogStrings.Sql_ScriptingWarning1), "Error", args.InnerException.GetFullMessage());
                                 };
                             }
 

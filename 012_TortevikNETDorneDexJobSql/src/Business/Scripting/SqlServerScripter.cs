@@ -22,6 +22,8 @@ using Net.Tortevik.DorneDex.Client.Resources.Data;
 using SqlServerVersion = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.SqlServerVersion;
 using ScriptingBackupOptions = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
 using JobRunInfo = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobRunInfo;
+using JobCancelledException = Net.Tortevik.DorneDex.Job.Core.JobCancelledException;
+using Index = Microsoft.SqlServer.Management.Smo.Index;
 
 // ReSharper disable once CheckNamespace
 namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
@@ -151,13 +153,13 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                         ScriptExecHeaders(server, database, file, scripter, runInfo);
                     }
 
-                    if (options?.ScriptXmlSchemaCollections ?? true)
+                    if (options?.ScriptXmlSchemeCollection ?? true)
                     {
                         file.Append(new[] { "-- XML Schema Collections" });
                         ScriptXmlSchema(server, database, file, scripter, runInfo, options);
                     }
 
-                    if (options?.ScriptTables ?? true)
+                    if (options?.ScriptTabes ?? true)
                     {
                         file.Append(new[] { "-- Tables" });
                         ScriptTables(server, database, file, scripter, runInfo, options);
@@ -257,7 +259,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                                          Permissions = (scriptOptions?.ScriptPermissions ?? true) && (scriptOptions?.ScriptRolesAndUsers ?? true),
                                          IncludeScriptingParametersHeader = true,
                                          TargetDatabaseEngineType = EvaluteEngineType(server, scriptOptions),
-                                         TargetServerVersion = EvaluteTargetServerVersion(server, scriptOptions)
+                                         TargetServerVersion = EvaluteTargetServerVersion(server, scriptOptions).ToSmo()
                                      };
 
                 scripter.Options = monitorOptions;
@@ -1521,7 +1523,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
             logger.Debug("{0}. Begin. DatabaseName: \"{1}\"; SqlServer: \"{2}\"; BackupPointsLength: \"{3}\".",
                          nameof(RestoreDatabaseSql), databaseName, connectionInfo.Server, backupPoints.Length);
 
-            var environmentAccessor = Net.Tortevik.DorneDex.Provider.Context.ProductInfo.ProductProvider.EnvironmentInfo;
+            var environmentAccessor = global::Net.Tortevik.DorneDex.Provider.Context.ProductInfo.ProductProvider.EnvironmentInfo;
             var helper = new CustomTimeoutsHelper(environmentAccessor.GetSettingsPath());
 
             // The Short timeout from the settings file takes precedence. The connection's own

@@ -15,6 +15,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting
 		Version120,
 		Version130,
 		Version140,
-		Version150
+		Version150,
+		Version160
 	}
 }
