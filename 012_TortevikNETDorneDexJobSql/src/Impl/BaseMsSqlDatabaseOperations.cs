@@ -49,13 +49,9 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
             switch (this.DatabaseConnectionInfo.ServerType)
             {
                 case ServerType.LocalSqlServer:
-                case ServerType.RemoteSqlServer:
                     // Forces the database into single-user mode first and rolls back open
                     // transactions so that DROP is not blocked by other connections.
                     sqlScriptFormat = "ALTER DATABASE [{0}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE; DROP DATABASE [{0}]";
-                    break;
-                case ServerType.AzureSqlServer:
-                    sqlScriptFormat = "DROP DATABASE [{0}]";
                     break;
                 case ServerType.AmazonRdsSqlServer:
                     // Unlike the other cases, the name is passed to the RDS procedure as a
