@@ -187,7 +187,6 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 
         public JobInfo()
         {
-            SyncRoot = new object();
         }
 
         #endregion
