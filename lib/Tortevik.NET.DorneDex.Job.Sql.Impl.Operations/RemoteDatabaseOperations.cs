@@ -37,9 +37,21 @@ END";
 		{
 			var options = jobInfo?.DatabaseBackupInfo?.BackupOptions as ScriptingBackupOptions;
 			var runInfo = new JobRunInfo(RunMode.Manually, new DbSqlBackupType(SqlBackupType.Full), new[] { databaseName }, true, false, null, null);
+			// Azure SQL and Amazon RDS jobs can have the database read-only while it is scripted.
+			var makeReadonly = (options as AzureBackupOptions)?.MakeReadonly == true || (options as AmazonRdsBackupOptions)?.MakeReadonly == true;
 			using (cancellationToken.Register(() => runInfo.Cancel(ProcessCloseCode.ProcessCancel)))
 			{
-				SqlServerScripter.ScriptDatabase((RemoteDatabaseConnectionInfo)DatabaseConnectionInfo, databaseName, outFileName, runInfo, options);
+				if (makeReadonly)
+					SetReadOnlyMode(databaseName, cancellationToken);
+				try
+				{
+					SqlServerScripter.ScriptDatabase((RemoteDatabaseConnectionInfo)DatabaseConnectionInfo, databaseName, outFileName, runInfo, options);
+				}
+				finally
+				{
+					if (makeReadonly)
+						SetReadWriteMode(databaseName, CancellationToken.None);
+				}
 			}
 
 			return new SqlDatabaseBackupMediaInfo(new DbSqlServerType(DatabaseConnectionInfo.ServerType), databaseName, outFileName, true, null, null, null);

@@ -12,17 +12,27 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 	/// <summary>
 	/// Which databases of a SQL Server a job backs up (all non-system ones, less the excluded
 	/// patterns, plus system ones picked by name; or the listed ones), its connection (native:
-	/// DatabaseConnectionInfo; remote: RemoteDatabaseConnectionInfo, by the stored credentials'
-	/// server type), the backup options and conditions.
+	/// DatabaseConnectionInfo; remote, Azure SQL, Amazon RDS: the RemoteDatabaseConnectionInfo kinds, by
+	/// the stored credentials' server type), the backup options and conditions.
 	/// </summary>
 	public class DatabaseBackupInfo : DatabaseBackupInfoBase
 	{
 		protected override IDatabaseConnectionInfo DoLoadConnectionInfo(IJobInfo jobInfo)
 		{
 			return SimpleLoadConnection<IDatabaseConnectionInfo>(jobInfo, () => new DatabaseConnectionInfo(), raw =>
-				raw.ServerType == ServerType.RemoteSqlServer
-					? (IDatabaseConnectionInfo)XDataSerializer.LoadInstance<RemoteDatabaseConnectionInfo>(raw.SqlConnection, true)
-					: XDataSerializer.LoadInstance<DatabaseConnectionInfo>(raw.SqlConnection, true));
+			{
+				switch (raw.ServerType)
+				{
+					case ServerType.RemoteSqlServer:
+						return XDataSerializer.LoadInstance<RemoteDatabaseConnectionInfo>(raw.SqlConnection, true);
+					case ServerType.AzureSqlServer:
+						return XDataSerializer.LoadInstance<AzureDatabaseConnectionInfo>(raw.SqlConnection, true);
+					case ServerType.AmazonRdsSqlServer:
+						return XDataSerializer.LoadInstance<AmazonRdsDatabaseConnectionInfo>(raw.SqlConnection, true);
+					default:
+						return XDataSerializer.LoadInstance<DatabaseConnectionInfo>(raw.SqlConnection, true);
+				}
+			});
 		}
 
 		[XmlElement("DatabaseBackupConditions"), XmlDataType(typeof(DatabaseBackupConditions))]

@@ -1,0 +1,26 @@
+using System.Xml.Serialization;
+using ScriptingBackupOption = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
+
+namespace Tortevik.NET.DorneDex.Job.Sql.Impl
+{
+	/// <summary>
+	/// The options of an Azure SQL Database backup: a script of the database (ScriptingBackupOption,
+	/// optionally from a snapshot), with the database read-only while it is scripted.
+	/// </summary>
+	public class AzureBackupOptions : ScriptingBackupOption
+	{
+		private bool _makeReadonly;
+
+		[XmlAttribute("MakeReadonly")]
+		public bool MakeReadonly
+		{
+			get => _makeReadonly;
+			set
+			{
+				if (_makeReadonly == value) return;
+				_makeReadonly = value;
+				RaisePropertyChanged(nameof(MakeReadonly));
+			}
+		}
+	}
+}
