@@ -19,7 +19,7 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph
     /// </summary>
     public class OneDriveGraphConnection: ConnectionBase
     {
-        private const string ApiEndPoint = "https://graph.microsoft.com/v1.0";
+        private static string ApiEndPoint => Net.Tortevik.Client.OneDrive.OneDriveClient.GraphApiUrl;
 
         /// <summary>
         /// volatile so readers of GraphServiceClient outside the lock see the latest client or null

@@ -53,7 +53,7 @@ namespace Net.Tortevik.Client.OneDrive4Business.Business.Auth
 
 			String responseTypeStr = responseType.GetStringValue();
 
-			RestRequest request =
+			IRestRequest request =
 				new RestRequest(ServiceDefs.Auth.AuthorizationResource)
 					.AddParameter(ServiceDefs.Auth.ClientIdParameterName, authData.ClientId, ParameterType.QueryString)
 					.AddParameter(ServiceDefs.Auth.ResponseTypeParameterName, responseTypeStr, ParameterType.QueryString)
@@ -98,9 +98,9 @@ namespace Net.Tortevik.Client.OneDrive4Business.Business.Auth
 
 			// The form body is built by hand and values are not URL-encoded, so a redirect address
 			// or code holding '&' or '=' would split into extra fields.
-			RestRequest request =
+			IRestRequest request =
 				new RestRequest(ServiceDefs.Auth.TokenResource, Method.POST)
-					.AddParameter(new Parameter
+					.AddParameter(new Parameter(null, null, ParameterType.RequestBody)
 									{
 										Type = ParameterType.RequestBody,
 										Name = "application/x-www-form-urlencoded",
@@ -155,7 +155,7 @@ namespace Net.Tortevik.Client.OneDrive4Business.Business.Auth
 
 			String grantTypeStr = DriveGrantType.RefreshToken.GetStringValue();
 
-			RestRequest request =
+			IRestRequest request =
 				new RestRequest(ServiceDefs.Auth.TokenResource, Method.POST)
 					.AddParameter("application/x-www-form-urlencoded",
 									String.Format("{0}={1}&{2}={3}&{4}={5}&{6}={7}&{8}={9}",

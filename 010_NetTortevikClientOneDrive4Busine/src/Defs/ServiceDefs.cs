@@ -12,7 +12,7 @@ namespace Net.Tortevik.Client.OneDrive4Business.Business.Defs
 			/// Base address with no path; every resource below starts with "common/", so adding it
 			/// here as well would double the segment.
 			/// </summary>
-			public const string OAuthLocation = "https://login.microsoftonline.com";
+			public static string OAuthLocation => Net.Tortevik.Client.OneDrive.OneDriveClient.MicrosoftLoginUrl;
 
 			public const string AuthorizationResource = "common/oauth2/authorize";
 			public const string TokenResource = "common/oauth2/token";

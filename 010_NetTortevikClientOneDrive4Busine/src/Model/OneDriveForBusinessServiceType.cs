@@ -14,5 +14,8 @@ namespace Net.Tortevik.Client.OneDrive4Business.Business.Model
 		Graph,
 		[EnumMember]
 		Graph2,
+		Business = Live,
+		Enterprise = Graph,
+		Edu = Graph2,
 	}
 }

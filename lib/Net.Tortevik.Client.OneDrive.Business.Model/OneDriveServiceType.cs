@@ -1,0 +1,25 @@
+using System.Runtime.Serialization;
+
+namespace Net.Tortevik.Client.OneDrive.Business.Model
+{
+	/// <summary>
+	/// Which service issued a personal OneDrive token, and so which sign-in renews it and which API
+	/// the destination talks to: Live Connect (Default), Microsoft Graph with the confidential
+	/// client (Graph) or with the public client (GraphUser). The second names are those of the
+	/// sign-in data.
+	/// </summary>
+	[DataContract]
+	public enum OneDriveServiceType : byte
+	{
+		[EnumMember]
+		Default = 0,
+		[EnumMember]
+		Graph = 1,
+		[EnumMember]
+		GraphUser = 2,
+
+		LiveConnect = Default,
+		AzureActiveDirectory = Graph,
+		OneDriveForBusiness = GraphUser
+	}
+}
