@@ -31,6 +31,10 @@ namespace Net.Tortevik.Client.OneDrive.Business.Model
 		[JsonProperty("updated_time")]
 		public DateTime UpdatedTime { get; set; }
 
+		/// <summary>The item's path from the drive's root, when the service gave it (Graph).</summary>
+		[JsonIgnore]
+		public string Path { get; set; }
+
 		public override string ToString()
 		{
 			return $"{Type} \"{Name}\" ({Id})";
