@@ -47,14 +47,22 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		/// <summary>
 		/// The starts kept for a job in a run mode, of the backup types given (null: of all), by type.
 		/// </summary>
-		public LastBackupStartInfo[] LoadLastBackupStartInfos(JobId jobId, byte runMode, char[] backupTypes)
+		public LastBackupStartInfo[] LoadLastBackupStartInfos(JobId jobId, byte runMode, char[] backupTypes) =>
+			LoadLastBackupStartInfos(jobId, (byte?)runMode, backupTypes);
+
+		/// <summary>
+		/// The starts kept for a job, of every run mode and backup type.
+		/// </summary>
+		public LastBackupStartInfo[] LoadLastBackupStartInfos(JobId jobId) => LoadLastBackupStartInfos(jobId, null, null);
+
+		private LastBackupStartInfo[] LoadLastBackupStartInfos(JobId jobId, byte? runMode, char[] backupTypes)
 		{
 			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
 			var result = new List<LastBackupStartInfo>();
 			using (var connection = DatabaseHandler.CreateDbConnection())
 			using (var command = connection.CreateCommand())
 			{
-				var sql = "select [BackupType], [StartDate], [IsStarted] from [LastBackup] where [JobId] = @JobId and [RunMode] = @RunMode";
+				var sql = "select [BackupType], [StartDate], [IsStarted], [RunMode] from [LastBackup] where [JobId] = @JobId and (@RunMode is null or [RunMode] = @RunMode)";
 				if (backupTypes != null)
 				{
 					var names = backupTypes.Select((x, i) => "@Type" + i).ToArray();
@@ -62,9 +70,9 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 						command.Parameters.Add(new SQLiteParameter(names[i], DbType.String) { Value = backupTypes[i].ToString() });
 					sql += names.Length == 0 ? " and 0 = 1" : $" and [BackupType] in ({string.Join(", ", names)})";
 				}
-				command.CommandText = sql + " order by [BackupType]";
+				command.CommandText = sql + " order by [RunMode], [BackupType]";
 				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
-				command.Parameters.Add(new SQLiteParameter("@RunMode", DbType.Byte) { Value = runMode });
+				command.Parameters.Add(new SQLiteParameter("@RunMode", DbType.Byte) { Value = (object)runMode ?? DBNull.Value });
 				using (var reader = command.ExecuteReader())
 				{
 					while (reader.Read())
@@ -72,7 +80,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 						result.Add(new LastBackupStartInfo
 						{
 							JobId = jobId,
-							RunMode = runMode,
+							RunMode = Convert.ToByte(reader.GetValue(3)),
 							BackupType = reader.GetString(0)[0],
 							StartDate = reader.IsDBNull(1) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(1), DateTimeKind.Utc),
 							IsStarted = reader.IsDBNull(2) ? (bool?)null : reader.GetBoolean(2),

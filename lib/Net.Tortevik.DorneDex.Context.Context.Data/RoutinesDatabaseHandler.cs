@@ -166,7 +166,7 @@ select last_insert_rowid();";
 
 		/// <summary>
 		/// The runs that match the request, newest first: running or ended (IsRun), of the statuses
-		/// asked (a run still running has no status and matches only AllBackupStatuses or no status
+		/// asked (a run still running has no status, which counts as Unknown, and matches AllBackupStatuses, Unknown or no status
 		/// list), started within the interval, sent or not, at most Limit of them.
 		/// </summary>
 		public BackupItemInfo[] GetBackupItems(BackupListRequest request)
@@ -187,7 +187,7 @@ select last_insert_rowid();";
 					names.Add("@Status" + i);
 					parameters.Add(new SQLiteParameter("@Status" + i, DbType.Byte) { Value = (byte)request.BackupStatuses[i] });
 				}
-				predicates.Add(names.Count == 0 ? "0 = 1" : $"b.[Status] in ({string.Join(", ", names)})");
+				predicates.Add(names.Count == 0 ? "0 = 1" : $"coalesce(b.[Status], 0) in ({string.Join(", ", names)})");
 			}
 			if (request.StartTimeInterval?.MinValue != null)
 			{

@@ -342,7 +342,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
                                     .StartNew(() =>
                                     {
                                         Log.Debug("{0}. Register the prinora app.", nameof(Start));
-                                        var resultInfo = PrinoraAgentKeyHandler.RegisterAndCheckPrinoraClient(this, willNeedAgentInfo: true);
+                                        var resultInfo = PrinoraAgentKeyHandler.RegisterAndCheckPrinoraClient(this);
 
                                         if (resultInfo != null && resultInfo.Identificator?.AgentKey != AgentIdentificator?.AgentKey)
                                         {

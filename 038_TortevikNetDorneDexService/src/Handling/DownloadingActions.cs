@@ -6,6 +6,7 @@ using Net.Tortevik.DorneDex.Context.Context.Data;
 using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Job;
+using JobShortInfo = Net.Tortevik.DorneDex.Log.Job.JobShortInfo;
 using Net.Tortevik.DorneDex.Messages.Core;
 using Net.Tortevik.DorneDex.Messages.Data.Common;
 using Net.Tortevik.DorneDex.Messages.Data.Download;
@@ -158,7 +159,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
 					{
 						// Stops after the first channel that closes without error; earlier
 						// failures are then forgotten.
-						keyValuePair.Value.Channel.Close(ProcessCloseCode.Success);
+						keyValuePair.Value.Channel.Close(ProcessCloseCode.ProcessCancel);
 
 						cancelException = null;
 

@@ -34,7 +34,6 @@ using NLog;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Tortevik.Net.DorneDex.Service.Account.Content.Ext;
 using Tortevik.Net.DorneDex.Service.Context;
-using Tortevik.Net.DorneDex.Service.Data;
 using Tortevik.Net.DorneDex.Service.PRINORA.ext;
 using Tortevik.Net.DorneDex.Service.Shell;
 using Tortevik.SqlServerMeta;
@@ -42,6 +41,8 @@ using AgentSettings = Net.Tortevik.DorneDex.Defs.AccountContent.AgentSettings;
 using FeatureInfo = Net.Tortevik.DorneDex.Defs.Model.FeatureInfo;
 using SqlDatabaseInfo = Tortevik.NET.DorneDex.Job.Sql.Business.DatabaseInfo;
 using WinEventLogEntryType = Net.Tortevik.DorneDex.Defs.Model.WinEventLogEntryType;
+using ServerType = Tortevik.SqlServerMeta.ServerType;
+using UpdateMode = Tortevik.Net.DorneDex.Service.Context.UpdateMode;
 
 namespace Tortevik.Net.DorneDex.Service.Handling
 {
@@ -90,7 +91,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                     {
                         switch (credentialsInfo.ServerType)
                         {
-                            case ServerType.MsSqlServer:
+                            case ServerType.LocalSqlServer:
                                 {
                                     var databases = connectionInfo.DatabaseOperations.GetDatabases(new[] { "Status" })
                                         .Select(p => new DatabaseInfo(p.Key, p.Value.First().Value)).ToList();
@@ -308,7 +309,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
 
                 switch (serviceControlInfo.Action)
                 {
-                    case ServiceControlAction.StartDorneDex:
+                    case ServiceControlAction.Restart:
                         {
                             try
                             {
@@ -345,7 +346,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                                 .ToString();
                         }
                         break;
-                    case ServiceControlAction.RestartDorneDex:
+                    case ServiceControlAction.Stop:
                         commandText = new StringBuilder()
                             .AppendFormat("net stop \"{0}\" /Y", watchdogServiceName).AppendLine()
                             .AppendFormat("net stop \"{0}\" /Y", serviceName)
@@ -459,10 +460,10 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                 FeatureInfo[] features;
                 switch (info.FetchMethod)
                 {
-                    case DataFetchMethod.local:
+                    case DataFetchMethod.FromMessage:
                         features = info.Features?.Select(x => x.ToLocalData()).ToArray();
                         break;
-                    case DataFetchMethod.remote:
+                    case DataFetchMethod.FromServer:
                         features = WcfExtensions.UsingF(
                                 ServiceProvider.CreateAccountContentClient,
                                 client => client.GetFeatures(context.AgentIdentificator.AgentKey))

@@ -162,7 +162,7 @@ namespace Tortevik.Net.DorneDex.Service.Logging
         {
             try
             {
-                var archiveHandler = BaseArchiverHandler.CreateInstance(ArchiveEngine.XceedZip);
+                var archiveHandler = BaseArchiverHandler.CreateInstance(ArchiveEngine.EInternal);
                 var sessionFolder = Path.Combine(GetTemporyFolder(), sessionId);
                 if (!Directory.Exists(sessionFolder))
                 {
@@ -170,9 +170,9 @@ namespace Tortevik.Net.DorneDex.Service.Logging
                 }
                 return archiveHandler.Compress(pathOfLog, new CompressionInfo
                 {
-                    Method = ArchiveMethod.GZip,
+                    Method = ArchiveMethod.MZip,
                     Priority = CompressionPriority.Normal,
-                    Engine = ArchiveEngine.XceedZip
+                    Engine = ArchiveEngine.EInternal
                 }, Path.Combine(sessionFolder, GetArchiveFileName(pathOfLog)), ChunkSize,
                     CancellationTokenSource.CreateLinkedTokenSource(CancellationToken.None), null, null, null);
             }

@@ -40,7 +40,7 @@ namespace Tortevik.Net.DorneDex.Service.Restore
 		{
 			// Every status other than Interrupted, including failures, is reported to the desktop
 			// as Finished; only the message carries the difference.
-			ActionResult actionResult = endInfo.Status == RestoreStatus.Interrupted ? ActionResult.InterruptedByUser : ActionResult.Finished;
+			ActionResult actionResult = endInfo.Status == RestoreStatus.Cancelled ? ActionResult.UserCancel : ActionResult.Success;
 
 			// The desktop is notified before the handler, so a failure in the handler still leaves
 			// the desktop showing the restore as ended.

@@ -20,6 +20,7 @@ using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Cli.Business.Ext;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
+using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Log.Utils;
@@ -812,7 +813,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
             IMutableTrigger trigger;
             switch (scheduleBackupOptions.ScheduleType)
             {
-                case ScheduleType.Interval:
+                case ScheduleType.Direct:
                     trigger = new TimeZoneIntervalScheduleBuilder
                     {
                         RepeatInterval = TimeSpan.FromMinutes(scheduleBackupOptions.Interval),

@@ -91,7 +91,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace {
 				else {
 					request = new BackupListRequest {
 						AllBackupStatuses = false,
-						BackupStatuses = new BackupStatus[] { BackupStatus.Pending },
+						BackupStatuses = new BackupStatus[] { BackupStatus.Unknown },
 						IsSent = false
 					};
 				}
@@ -151,7 +151,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace {
 							var trace = currentServiceContext.JobTraceSerivce;
 							trace.TraceBackupLog( new BackupLogInfo( StringTools.GenerateRandomString() ) {
 								BackupId = backupItemInfo.BackupId,
-								Severity = Severity.Critical,
+								Severity = global::Net.Tortevik.DorneDex.Log.Trace.Severity.Error,
 								ActionType = "Job_LostError2",
 								CreatedAt = DateTime.UtcNow,
 								Parameters = new[]
@@ -174,7 +174,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace {
 							var x = new SystemEventLog();
 							// Attaches recent Windows error entries to the warning as context.
 							var bufferRecordEventLogData = SystemEventLog.LoadErrorsFromWindowsLog( 8 );
-							x.WriteWarningWithDetails( 1052, string.Format( Strings.Job_UnexpectedInterraptedError4, backupHeader.LocalId, backupHeader.StartTime, backupHeader.BackupStatus.GetName(), backupHeader.EndTime ), bufferRecordEventLogData );
+							x.WriteWarningWithDetails( 1052, string.Format( Strings.Job_UnexpectedInterraptedError4, backupHeader.LocalId, backupHeader.StartTime, ((BackupStatus?)backupHeader.BackupStatus)?.GetName(), backupHeader.EndTime ), bufferRecordEventLogData );
 						}
 					}
 

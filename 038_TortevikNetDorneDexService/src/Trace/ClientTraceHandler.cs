@@ -55,8 +55,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace {
 						}
 					}
 					else {
-						if ( logRecord.LogEntryType == WinEventLogEntryType.Critical ||
-							logRecord.LogEntryType == WinEventLogEntryType.Error ) {
+						if ( logRecord.LogEntryType == WinEventLogEntryType.Error ) {
 							// post
 							WcfExtensions.UsingA(
 								CreateTraceClient,

@@ -148,7 +148,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
             // The server is skipped only when all three conditions hold: no forced notice, the
             // listener is not in Service mode, and no message id is present. The run is then
             // local-only, with a null remote BackupId, and is uploaded later.
-            if (!forceNotifyServer && messageListenerMode != ListenerMode.Service && beginInfo.MessageId == null)
+            if (!forceNotifyServer && messageListenerMode != ListenerMode.Intensive && beginInfo.MessageId == null)
             {
                 result = new JobRunParameters(beginInfo.BackupKey, null, localBackupId);
             }
@@ -523,7 +523,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                         logInfo.BackupId = backupId;
                     }
 
-                    if (logInfo.BackupId != null && Context.MessagesHandler.MessageListenerMode == ListenerMode.Service)
+                    if (logInfo.BackupId != null && Context.MessagesHandler.MessageListenerMode == ListenerMode.Intensive)
                     {
                         long? remoteId;
                         try
@@ -685,7 +685,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
         /// <param name="backupId">Код выполнения резервного копирования</param>
         private bool SyncBackupWithCommunicationStatus(string agentKey, BackupLogInfo logInfo, out long? backupId)
         {
-            if (Context.MessagesHandler.MessageListenerMode == ListenerMode.Service)
+            if (Context.MessagesHandler.MessageListenerMode == ListenerMode.Intensive)
             {
                 // The sync runs only in Service mode, for a run that has a local id but no remote
                 // one. The returned true then means the caller takes backupId even if it is null.

@@ -75,7 +75,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
 
             // IsQuiet is set before the handler call so the recorded run carries the listener mode
             // current at start time.
-            beginInfo.IsQuiet = Context.MessagesHandler.MessageListenerMode == ListenerMode.QuietMode;
+            beginInfo.IsQuiet = Context.MessagesHandler.MessageListenerMode == ListenerMode.Quiet;
 
             JobRunParameters result;
             // With no backup key, nothing is recorded and the desktop is not notified. The caller

@@ -102,6 +102,22 @@ namespace Net.Tortevik.DorneDex.Tools.DynamicLog
                 nameof(DetachConfiguration));
         }
 
+        /// <summary>
+        /// Detaches every configuration file attached so far, leaving the main configuration.
+        /// </summary>
+        public static void RemoveConfiguration()
+        {
+            string[] paths;
+            lock (Configurations)
+            {
+                paths = Configurations.Keys.ToArray();
+            }
+            foreach (var path in paths)
+            {
+                DetachConfiguration(path);
+            }
+        }
+
         public static void AttachConfiguration(string configurationFilePath)
         {
             var logger = Log;

@@ -336,7 +336,7 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                     if (_currentErrorMessage != null)
                     {
                         _currentErrorMessage = null;
-                        new SystemEventLog(true).WriteInformation(5, Strings.Ws_MessageListenerFixedMessage, null);
+                        new SystemEventLog(true).WriteInformation(5, Strings.Ws_MessageListenerFixedMessage);
                     }
                 }
                 catch (Exception e1)
@@ -385,7 +385,7 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                     Worker.Interval = DefaultInterval;
                 }
 
-                Mode = ListenerMode.Normal;
+                Mode = ListenerMode.Quiet;
             }
             else
             {
@@ -401,7 +401,7 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                     {
                         Worker.Interval = requestInterval;
                     }
-                    Mode = ListenerMode.KeepAlive;
+                    Mode = ListenerMode.Intensive;
 
                     return;
                 }
@@ -411,14 +411,14 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                 // 5.
                 if (requestInterval0 == null || requestInterval0 != requestInterval)
                 {
-                    new SystemEventLog(true).WriteInformation(3, string.Format(Strings.Ws_EventLogIntensiveModeBeginMessage, requestInterval / 1000), null);
+                    new SystemEventLog(true).WriteInformation(3, string.Format(Strings.Ws_EventLogIntensiveModeBeginMessage, requestInterval / 1000));
                 }
 
                 // The interval is set first, because its setter pushes the value to the worker.
                 // Mode is set last, so listeners see the new interval already in place.
                 RequestInterval = requestInterval;
                 RequestExpiration = expireAt;
-                Mode = ListenerMode.KeepAlive;
+                Mode = ListenerMode.Intensive;
             }
         }
 
@@ -434,16 +434,16 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                 // nothing to remove
                 Worker?.SetDefaultInterval();
 
-                Mode = ListenerMode.Normal;
+                Mode = ListenerMode.Quiet;
 
                 return;
             }
 
-            new SystemEventLog(true).WriteInformation(4, Strings.Ws_EventLogIntensiveModeEndMessage, null);
+            new SystemEventLog(true).WriteInformation(4, Strings.Ws_EventLogIntensiveModeEndMessage);
 
             RequestInterval = null;
             RequestExpiration = null;
-            Mode = ListenerMode.Normal;
+            Mode = ListenerMode.Quiet;
         }
 
         public ListenerMode Mode
@@ -474,7 +474,7 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                 // Manager processes are excluded. The list is snapshotted so that changes to the
                 // process table during notification do not break the loop.
                 var channels =
-                    ServiceProcess.Processes.Where(x => x.Value.ProcessType != ProcessType.Manager)
+                    ServiceProcess.Processes.Where(x => x.Value.ProcessType != ProcessType.ConfigProcess)
                     .Select(x => x.Value.Channel)
                     .ToArray();
                 foreach (var channel in channels)

@@ -325,7 +325,7 @@ namespace Tortevik.Net.DorneDex.Service.Client.Content
             // caller.
             if (!serviceContext.Handler.ImpersonateAsJob(jobId.LocalId, () =>
             {
-                path = WorkingFolders.GetCommonBackupFolder(workingDir: workingDir).CreateJobSubFolder(jobOid, connectionInfo).FullName;
+                path = WorkingFolders.GetCommonBackupFolder(null, workingDir: workingDir).CreateJobSubFolder(jobOid, connectionInfo).FullName;
             }, out var exception))
             {
                 throw exception;

@@ -104,16 +104,16 @@ namespace Tortevik.Net.DorneDex.Service.Download.Ext
         {
             switch (status)
             {
-                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.None:
-                    return DownloadStatus.None;
-                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.Success:
-                    return DownloadStatus.Success;
-                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.Failure:
-                    return DownloadStatus.Failure;
-                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.Cancelled:
-                    return DownloadStatus.Cancelled;
-                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.FileCorrupted:
-                    return DownloadStatus.FileCorrupted;
+                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.Created:
+                    return DownloadStatus.Created;
+                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.InProgress:
+                    return DownloadStatus.InProgress;
+                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.Completed:
+                    return DownloadStatus.Completed;
+                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.Error:
+                    return DownloadStatus.Error;
+                case global::Net.Tortevik.DorneDex.Log.Download.DownloadStatus.Canceled:
+                    return DownloadStatus.Canceled;
                 default:
                     throw new InvalidOperationException("Unknows download status conversion");
             }

@@ -111,7 +111,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
             // For a local context nothing is requested, confirmed, deleted or vacuumed.
             if (!_serviceContext.IsLocal)
             {
-                var request = new ReceiverClient();
+                var request = global::Net.Tortevik.DorneDex.Web.Client.Model.ServiceProvider.CreateReceiverClient();
                 var requestTag = MessageClient.GenerateRequestTag();
                 var agentKey = agentIdentificator.AgentKey;
                 var head = request.Get(agentKey, requestTag);

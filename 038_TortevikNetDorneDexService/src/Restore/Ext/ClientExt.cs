@@ -140,9 +140,9 @@ namespace Tortevik.Net.DorneDex.Service.Restore.Ext
 		{
 			switch (status)
 			{
-				case RestoreBackupStatus.NotStarted: return Web.Client.RestoreTrace.RestoreBackupStatus.NotStarted;
-				case RestoreBackupStatus.InProgress: return Web.Client.RestoreTrace.RestoreBackupStatus.InProgress;
-				case RestoreBackupStatus.Success: return Web.Client.RestoreTrace.RestoreBackupStatus.Success;
+				case RestoreBackupStatus.Created: return Web.Client.RestoreTrace.RestoreBackupStatus.Created;
+				case RestoreBackupStatus.Downloading: return Web.Client.RestoreTrace.RestoreBackupStatus.Downloading;
+				case RestoreBackupStatus.Downloaded: return Web.Client.RestoreTrace.RestoreBackupStatus.Downloaded;
 				case RestoreBackupStatus.Failed: return Web.Client.RestoreTrace.RestoreBackupStatus.Failed;
 				default: throw new InvalidOperationException($@"Cannot convert {status} restore backup status to web data");
 			}

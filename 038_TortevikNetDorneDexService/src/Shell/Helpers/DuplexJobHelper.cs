@@ -29,7 +29,7 @@ namespace Tortevik.Net.DorneDex.Service.Shell.Helpers
             // Entries with a null JobId are skipped before the equality test, so a null jobId
             // argument never matches.
             var result = ServiceProcess.FirstOrDefault(x =>
-                x.ProcessAction == ProcessAction.RunJob && x.ProcessType == ProcessType.DuplexProcess &&
+                x.ProcessAction == ProcessAction.RunJob && x.ProcessType == ProcessType.CliProcess &&
                 x.JobId != null && Equals(x.JobId, jobId));
 
             return (result != null)
@@ -82,7 +82,7 @@ namespace Tortevik.Net.DorneDex.Service.Shell.Helpers
                             // The exception is built only to write the warning to the event log;
                             // it is not thrown or returned.
                             new DorneDexException(MessageResource.CreateJobExceptionInfo(2005, 60),
-                                string.Format(Strings.Ws_JobScheduleAlreadyRunningError2, job.Name, jobDuplexProcess.DuplexProcess.CreatedAt)).WriteWarningToEventLog(1002);
+                                string.Format(Strings.Ws_JobScheduleAlreadyRunningError2, job.Name, jobDuplexProcess.DuplexProcess.CreatedAt)).WriteWarningToEventLog(1002, null);
                         }
 
                         result = true;
@@ -121,7 +121,7 @@ namespace Tortevik.Net.DorneDex.Service.Shell.Helpers
             {
                 if (backupType.BackupType == SqlBackupType.Diff || backupType.BackupType == SqlBackupType.LogTran)
                 {
-                    var handler = new LastJobBackupDatabaseHanlder(new RoutinesDatabaseHandler(serviceContext.Handler));
+                    var handler = new LastJobBackupHandler(new RoutinesDatabaseHandler(serviceContext.Handler));
                     // Starts without a date are ignored; with no dated start, FirstOrDefault
                     // yields default(DateTime) and the check passes.
                     var lastLogInfo = handler.LoadLastBackupStartInfos(jobId).Where(x => x.StartDate != null).Select(x => x.StartDate.Value).OrderByDescending(x => x).FirstOrDefault();

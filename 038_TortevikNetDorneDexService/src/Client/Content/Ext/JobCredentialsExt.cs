@@ -185,8 +185,8 @@ namespace Tortevik.Net.DorneDex.Service.Client.Content.Ext
                 // A non-empty working folder in the agent profile overrides the default layout. A
                 // null profile falls back to the defaults.
                 WorkingFolders jobWorkingfolders = !string.IsNullOrEmpty(agentProfile?.WorkingDir) // user working folders ?
-                   ? UserWorkingFolders.GetWorkingFolders(databaseConnection, agentProfile?.WorkingDir)
-                   : UserWorkingFolders.GetWorkingFolders(databaseConnection);
+                   ? UserWorkingFolders.GetWorkingFolders(databaseConnection, agentProfile?.WorkingDir, null)
+                   : UserWorkingFolders.GetWorkingFolders(databaseConnection, null);
 
                 // The backup folder is only checked for being set, not tested. This happens before
                 // str is assigned.
