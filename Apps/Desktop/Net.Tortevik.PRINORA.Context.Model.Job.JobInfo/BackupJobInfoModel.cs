@@ -3,6 +3,8 @@ using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Email;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Scripts;
 using PRINORA.Channel.Contract.DataContract.JobInfo;
 using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
 
@@ -13,7 +15,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 	/// What the page does not edit (compression, folders, scripts...) is kept as the service
 	/// gave it and sent back unchanged.
 	/// </summary>
-	public class BackupJobInfoModel : JobInfoModel
+	public class BackupJobInfoModel : JobInfoModel, IWithDatabaseItems
 	{
 		private DatabaseItemsModel _databaseItems = new DatabaseItemsModel();
 		private BackupJobInfo _loaded = new BackupJobInfo();
@@ -21,6 +23,39 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 		public BackupJobInfoModel(DesktopChannelHandler channel = null)
 			: base(channel)
 		{
+			_scriptsInfo = new ScriptsInfoModel(this);
+			_emailInfo = new EmailInfoModel(channel);
+		}
+
+		private EmailInfoModel _emailInfo;
+
+		/// <summary>The job's mail.</summary>
+		public EmailInfoModel EmailInfo
+		{
+			get { return _emailInfo; }
+			set
+			{
+				var emailInfo = value ?? new EmailInfoModel();
+				emailInfo.JobId = JobId;
+				SetField(ref _emailInfo, emailInfo);
+			}
+		}
+
+		protected override void OnJobIdChanged(int? jobId)
+		{
+			if (_emailInfo != null)
+			{
+				_emailInfo.JobId = jobId;
+			}
+		}
+
+		private ScriptsInfoModel _scriptsInfo;
+
+		/// <summary>The scripts the job runs before and after its backup.</summary>
+		public ScriptsInfoModel ScriptsInfo
+		{
+			get { return _scriptsInfo; }
+			set { SetField(ref _scriptsInfo, value ?? new ScriptsInfoModel(this)); }
 		}
 
 		public DatabaseItemsModel DatabaseItems
@@ -41,6 +76,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			}
 			DatabaseItems = databases;
 			BackupOptions = BaseBackupOptionsModel.FromContract(_loaded.BackupOptionsInfo);
+			ScriptsInfo = ScriptsInfoModel.FromContract(_loaded.ScriptsInfo, this);
+			EmailInfo = EmailInfoModel.FromContract(_loaded.EmailInfo, JobId);
 		}
 
 		/// <summary>The job's info as the service takes it: the databases chosen and the options.</summary>
@@ -50,11 +87,11 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			var data = _loaded.DataBackupInfo ?? new DataBackupInfo();
 			return new BackupJobInfo
 			{
-				EmailInfo = _loaded.EmailInfo,
+				EmailInfo = EmailInfo.ToContract(),
 				CompressionInfo = _loaded.CompressionInfo,
 				FolderBackupInfo = _loaded.FolderBackupInfo,
 				CommonBackupOptionsInfo = _loaded.CommonBackupOptionsInfo,
-				ScriptsInfo = _loaded.ScriptsInfo,
+				ScriptsInfo = ScriptsInfo.ToContract(),
 				BackupOptionsInfo = BackupOptions?.ToContract() ?? _loaded.BackupOptionsInfo,
 				DataBackupInfo = new DataBackupInfo
 				{
