@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using ScriptingBackupOption = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
 
 namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 {
@@ -7,7 +6,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 	/// The options of an Azure SQL Database backup: a script of the database (ScriptingBackupOption,
 	/// optionally from a snapshot), with the database read-only while it is scripted.
 	/// </summary>
-	public class AzureBackupOptions : ScriptingBackupOption
+	public class AzureBackupOptions : Scripting.ScriptingBackupOption
 	{
 		private bool _makeReadonly;
 
