@@ -62,6 +62,10 @@ namespace Tests.GoogleDrive
 			{
 				DestinationRoundTrip.Run(destination);
 				Assert.Equal("/Backups/Daily", ((DriveFolderInfo)destination.FileHandler.CurrentFolder).Path);
+				// The apps name the destination after the account, and a job checks the largest file
+				// the drive takes.
+				Assert.Equal("Stand-in User", destination.Configuration.ConfigurationPresenter.CreateName());
+				Assert.Equal(5242880000000, destination.Configuration.ConfigurationInfo.MaxFileSize);
 			}
 			Assert.Equal(new[] { "Backups" }, _service.Children(_service.RootFolderId));
 		}
