@@ -5,10 +5,10 @@ using DorneDex.Stubs.GoogleDrive;
 using Net.Tortevik.Client.Common.Auth;
 using Net.Tortevik.Client.Common.Business;
 using Net.Tortevik.Client.GoogleDrive.Business;
-using Net.Tortevik.Client.GoogleDrive.Business.Auth;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Destination.OAuth2;
 using Tests.Destinations;
+using Tortevik.Net.DorneDex.Service.OAuth2;
 using Xunit;
 
 namespace Tests.GoogleDrive
@@ -21,15 +21,6 @@ namespace Tests.GoogleDrive
 	[Collection("CommonTokenSource")]
 	public sealed class GoogleDriveDestinationTests : IDisposable
 	{
-		private sealed class App : IAuthData
-		{
-			public string ClientId => "client";
-			public string ClientSecret => "secret";
-			public string RedirectUri => "urn:ietf:wg:oauth:2.0:oob";
-			public string Scope => "https://www.googleapis.com/auth/drive.file";
-			public string EndPointResource => string.Empty;
-		}
-
 		private readonly DriveStandIn _service = new DriveStandIn();
 
 		public GoogleDriveDestinationTests()
@@ -74,14 +65,14 @@ namespace Tests.GoogleDrive
 		public void Token_ExpiredIsRenewed_RefusedStops()
 		{
 			// The service's token has expired: Drive refuses it, the destination has it reset and
-			// asks again, and the service renews it from the refresh token.
+			// asks again, and the service renews it from the refresh token (its OAuth2 handler).
 			string refresh = _service.IssueRefreshToken(), stale = _service.IssueToken();
 			_service.ExpireTokens();
 			int resets = 0;
 			CommonTokenSource.RequestResetToken = config => resets++;
 			CommonTokenSource.RequestToken = config => resets == 0
 				? new SimpleTokenInfo { AccessToken = stale, TokenType = "Bearer" }
-				: (ITokenInfo)new DriveAuthorization(new App()).RefreshToken(new SimpleTokenInfo { RefreshToken = refresh }).Data;
+				: (ITokenInfo)OAuth2LocalHandler.RefreshGoogleDriveToken(new TokenInfo(stale, "Bearer", DateTime.UtcNow, null, refresh) { Version = 3 });
 			using (var destination = Create(stale, refresh, singleToken: true))
 			{
 				destination.Connection.Open();
@@ -98,7 +89,7 @@ namespace Tests.GoogleDrive
 			}
 
 			// A refresh token that Google revoked gets no new token.
-			var refused = Assert.Throws<InteractionException>(() => new DriveAuthorization(new App()).RefreshToken(new SimpleTokenInfo { RefreshToken = "revoked" }));
+			var refused = Assert.Throws<InteractionException>(() => OAuth2LocalHandler.RefreshGoogleDriveToken(new TokenInfo(stale, "Bearer", DateTime.UtcNow, null, "revoked") { Version = 3 }));
 			Assert.Equal(System.Net.HttpStatusCode.BadRequest, refused.StatusCode);
 		}
 
