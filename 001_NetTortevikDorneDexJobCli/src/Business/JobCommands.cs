@@ -13,6 +13,7 @@ using Net.Tortevik.DorneDex.Job.Core.Ext;
 using Net.Tortevik.DorneDex.Job.Ext;
 using Net.Tortevik.DorneDex.Log.Communication;
 using Net.Tortevik.DorneDex.Log.Core;
+using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
 using Net.Tortevik.DorneDex.Log.Core.Ext;
 using Net.Tortevik.DorneDex.Log.Trace;
 using Net.Tortevik.DorneDex.Log.Utils;
@@ -152,7 +153,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                 string message;
                 switch (runMode)
                 {
-                    case RunMode.Manual: message = string.Format(Strings.Ws_MsgSqlJobStartMessage2, jobInfo.Name, runInfo.BackupType.Name); break;
+                    case RunMode.Manually: message = string.Format(Strings.Ws_MsgSqlJobStartMessage2, jobInfo.Name, runInfo.BackupType.Name); break;
                     case RunMode.Schedule: message = string.Format(Strings.Ws_JobStartSceduleMessage2, jobInfo.Name, runInfo.BackupType.Name); break;
                     case RunMode.Cli: message = string.Format(Strings.Ws_JobStartCliMessage2, jobInfo.Name, runInfo.BackupType.Name); break;
                     // An unknown run mode throws inside the try block, so it ends up in the catch
@@ -180,7 +181,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                         Console.Out.WriteLine(message);
                         localEventLog.WriteInformation(1050, message);
                         break;
-                    case JobRunStatus.Failure:
+                    case JobRunStatus.Failed:
                         message = string.Format(Strings.Job_EndFailedLogMessage1, jobInfo.Name);
                         Console.Out.WriteLine(message);
                         // An exit code that is already non-zero is kept. Otherwise 1 marks a job

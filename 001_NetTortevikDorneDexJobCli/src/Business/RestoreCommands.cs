@@ -30,6 +30,7 @@ using Net.Tortevik.DorneDex.Log.Utils;
 using Net.Tortevik.DorneDex.Messages.Data.Restore;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Task;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using DorneDex.Destination.Provider.Data;
 
@@ -109,12 +110,12 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                         }
 
                         var isAnyDbmsScripts =
-                            scriptsBefore.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.DbmsScript).Any() ||
-                            scriptsAfter.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.DbmsScript).Any();
+                            scriptsBefore.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.Sql).Any() ||
+                            scriptsAfter.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.Sql).Any();
 
                         var isAnyCommandLineScripts =
-                            scriptsBefore.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.CommandLineScript).Any() ||
-                            scriptsAfter.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.CommandLineScript).Any();
+                            scriptsBefore.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.CommandLine).Any() ||
+                            scriptsAfter.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.CommandLine).Any();
 
                         if (isAnyDbmsScripts || isAnyCommandLineScripts)
                         {
@@ -184,12 +185,12 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                             BackupObjectId = backupObjectId,
                             RestoreId = runParameters.RestoreId,
                             Message = beginInfo.Message,
-                            Status = (beginMessage == null) ? RestoreStatus.None : RestoreStatus.Error,
+                            Status = (beginMessage == null) ? RestoreStatus.Created : RestoreStatus.Failed,
                         };
 
                         // Anything recorded in beginMessage skips the whole download and restore;
                         // only BeginRestore and EndRestore are sent.
-                        if (endInfo.Status == RestoreStatus.None)
+                        if (endInfo.Status == RestoreStatus.Created)
                         {
                             List<BackupFileInfo> backupFiles = null;
 
@@ -197,7 +198,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                             {
                                 RestoreId = runParameters.RestoreId,
                                 BackupObjectId = backupObjectId,
-                                Status = RestoreStatus.Received,
+                                Status = RestoreStatus.Downloading,
                                 Backups = new List<RestoreBackupInfo>()
                             };
 
@@ -284,7 +285,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                     {
                                         RestoreId = runParameters.RestoreId,
                                         BackupObjectId = backupObjectId,
-                                        FileType = LocalBackupFileType.Encrypted,
+                                        FileType = LocalBackupFileType.ArchiveFile,
                                         FilePath = x.FullName
                                     }).ToArray()));
 
@@ -296,7 +297,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                 passwords = passwords.Distinct().ToArray();
 
                                 log.Debug("{0}. Uncompressing backups...", nameof(RestoreDatabase));
-                                progressInfo.Status = RestoreStatus.Uncompress;
+                                progressInfo.Status = RestoreStatus.Uncompressing;
 
                                 // Get server type.
                                 // It does not matter which server type should be used for uncompression because the uncompression does not depend
@@ -331,7 +332,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                     {
                                         RestoreId = runParameters.RestoreId,
                                         BackupObjectId = backupObjectId,
-                                        FileType = LocalBackupFileType.Decrypted,
+                                        FileType = LocalBackupFileType.BackupFile,
                                         FilePath = x.FullName
                                     }).ToArray();
 
@@ -364,7 +365,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                     // distinct message, and the restore is then not attempted.
                                     if (scriptsBefore.Any())
                                     {
-                                        progressInfo.Status = RestoreStatus.BeforeRestorationScriptsExecution;
+                                        progressInfo.Status = RestoreStatus.BeforeRestoreScriptsExecuting;
                                         RestoreExt.TraceRestore(progressInfo);
 
                                         try
@@ -477,7 +478,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                                 {
                                                     RestoreId = runParameters.RestoreId,
                                                     BackupObjectId = backupObjectId,
-                                                    FileType = LocalBackupFileType.Decrypted,
+                                                    FileType = LocalBackupFileType.BackupFile,
                                                     FilePath = x.BackupFile.FullName
                                                 }).ToArray()));
 
@@ -597,7 +598,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                 // Execute after restore scripts.
                                 if (scriptsAfter.Any())
                                 {
-                                    progressInfo.Status = RestoreStatus.AfterRestorationScriptsExecution;
+                                    progressInfo.Status = RestoreStatus.AfterRestoreScriptsExecuting;
                                     RestoreExt.TraceRestore(progressInfo);
                                     try
                                     {
@@ -634,7 +635,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                 }
 
                                 // Update the current restore task.
-                                var status = (error == null) ? RestoreStatus.Completed : (tokenSource.IsCancellationRequested) ? RestoreStatus.UserCanceled : RestoreStatus.Error;
+                                var status = (error == null) ? RestoreStatus.Restored : (tokenSource.IsCancellationRequested) ? RestoreStatus.Cancelled : RestoreStatus.Failed;
 
                                 progressInfo.Status = status;
                                 endInfo.Message = error?.GetFullMessage();
@@ -763,7 +764,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                     BackupObjectId = backupObjectId,
                     ObjectName = folderPath,
                     ConnectionInfo = destinationConnectionInfo,
-                    Status = (error != null) ? RestoreStatus.Error : RestoreStatus.None,
+                    Status = (error != null) ? RestoreStatus.Failed : RestoreStatus.Created,
                     Message = error?.GetFullMessage(),
                     MessageId = messageId
                 };
@@ -784,7 +785,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                 {
                     RestoreId = runParameters.RestoreId,
                     BackupObjectId = backupObjectId,
-                    Status = RestoreStatus.Received,
+                    Status = RestoreStatus.Downloading,
                     Backups = new List<RestoreBackupInfo>()
                 };
 
@@ -794,7 +795,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                     {
                         // Only a restore without a setup error downloads and uncompresses;
                         // otherwise it ends with the status set in BeginInfo.
-                        if (beginInfo.Status == RestoreStatus.None)
+                        if (beginInfo.Status == RestoreStatus.Created)
                         {
                             commandProcess.BackupObjectId = currentBackupObject.BackupObjectId;
 
@@ -825,7 +826,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                 {
                                     RestoreId = runParameters.RestoreId,
                                     BackupObjectId = backupObjectId,
-                                    FileType = LocalBackupFileType.Encrypted,
+                                    FileType = LocalBackupFileType.ArchiveFile,
                                     FilePath = x.FullName
                                 }).ToArray()));
 
@@ -848,7 +849,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                             // not used for a folder.
                             RestoreExt.UncompressBackups(backupFiles, ServerType.LocalSqlServer, folderPath, progressInfo, passwords, false, tokenSource.Token);
 
-                            endInfo.Status = RestoreStatus.Completed;
+                            endInfo.Status = RestoreStatus.Restored;
                         }
                     }
                 }
@@ -860,7 +861,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                     error = new InvalidOperationException(string.Format(Client.Resources.Data.Strings.Cli_FolderRestoreError2, folderName, progressInfo.Status), ex);
 
                     endInfo.Message = error.GetFullMessage();
-                    progressInfo.Status = endInfo.Status = (tokenSource.IsCancellationRequested) ? RestoreStatus.UserCanceled : RestoreStatus.Error;
+                    progressInfo.Status = endInfo.Status = (tokenSource.IsCancellationRequested) ? RestoreStatus.Cancelled : RestoreStatus.Failed;
                 }
                 finally
                 {
@@ -921,11 +922,11 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                     {
                         switch (script.ScriptType)
                         {
-                            case RestoreDataInfo.CustomScriptTypeEnum.DbmsScript:
+                            case RestoreDataInfo.CustomScriptTypeEnum.Sql:
 
                                 databaseConnectionInfo.DatabaseOperations.ExecuteScript(String.Join(Environment.NewLine, script.Text), preDefinedValiables, tokenSource.Token, timeout: timeout);
                                 break;
-                            case RestoreDataInfo.CustomScriptTypeEnum.CommandLineScript:
+                            case RestoreDataInfo.CustomScriptTypeEnum.CommandLine:
 
                                 var errorLines = new List<string>();
                                 var exitCode = CommandLineHelper.ExecuteScript(script.Text, preDefinedValiables, timeout, null, null, null, errorLine => errorLines.Add(errorLine), tokenSource.Token);
