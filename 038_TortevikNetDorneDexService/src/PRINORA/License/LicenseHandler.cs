@@ -18,6 +18,7 @@ using Net.Tortevik.DorneDex.Tools.OS;
 using Net.Tortevik.DorneDex.Web.Client;
 using Net.Tortevik.DorneDex.Web.Client.PRINORAAccount;
 using ApplicationType = Net.Tortevik.PRINORA.Defs.Def.ApplicationType;
+using LicenseType = Net.Tortevik.PRINORA.Defs.Lic.LicenseType;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.License
 {
@@ -101,7 +102,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.License
                                                                                                                                                     AgentKey    = agentIdentificator.AgentKey,
                                                                                                                                                     AccessToken = Cryptography.Sign( agentIdentificator.AgentKey, osSignature ),
                                                                                                                                                     OsSignature = osSignature,
-                                                                                                                                                    Stage       = AboutApp.GetAppStage( ApplicationType.ServiceApp )
+                                                                                                                                                    Stage       = (PrinoraApplicationStage) AboutApp.GetAppStage( ApplicationType.ServiceApp )
                                                                                                                                                 } ) );
                 log.Debug( "{0}. Response. IsSuccess: \"{1}\"; LicenseType; \"{2}\"; StopTrialDate: \"{3}\"; ErrorMessage: \"{4}\".",
                            nameof( UpdateLicense ), response.IsSuccess, response.LicenseType, response.StopTrialDate, response.ErrorMessage );

@@ -44,6 +44,9 @@ using DorneDex.Job.PostgreSql.Impl.Connection;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
+using SslMode = DorneDex.Job.PostgreSql.Business.SslMode;
+using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
+using EmailInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
 {
@@ -900,7 +903,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                     jobNode.Add(new XAttribute("RestoreJobType", restoreJobInfo.RestoreJobOptions.RestoreJobType));
                     // Every restore type other than Schedule is reported with log shipping
                     // options.
-                    if (restoreJobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.Schedule)
+                    if (restoreJobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.LogShipping)
                     {
                         jobNode.Add(new XElement("ScheduleRestoreOptions",
                                                  new XAttribute("KeepFilesLocal", restoreJobInfo.RestoreJobOptions.RestoreJobScheduleOptions.KeepFilesLocal)));
@@ -941,7 +944,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                     }
                     switch ((JobType)jobInfo.JobType)
                     {
-                        case JobType.None:
+                        case JobType.Unknown:
                             break;
                         case JobType.Maintenance:
                             break;
