@@ -347,7 +347,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                     {
                                         Tag = backupFile,
                                         BackupAt = backupFile.BackupObject.BackupAt.Value,
-                                        BackupType = new DbSqlBackupType(backupFile.BackupObject.ObjectType),
+                                        BackupType = new DbSqlBackupType(backupFile.BackupObject.ObjectType, false),
                                         BackupFile = x
                                     });
 
@@ -357,7 +357,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                 try
                                 {
                                     // Restore the database.
-                                    IDictionary<FileInfo, ObjectType> backupFileInfo;
+                                    Dictionary<FileInfo, ObjectType> backupFileInfo;
 
                                     tokenSource.Token.ThrowIfCancellationRequested();
 

@@ -5,6 +5,7 @@ using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Job.Core.Ext;
 using DorneDex.Destination.Provider.Data;
 using Tortevik.SqlServerMeta;
+using ServerType = Tortevik.SqlServerMeta.ServerType;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Net.Tortevik.DorneDex.Log.ClientContent.Credentials;
 

@@ -1,6 +1,7 @@
 using System;
 using Net.Tortevik.DorneDex.Messages.Data.Job;
 using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
+using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Ext;
 using Tortevik.SqlServerMeta;
