@@ -35,15 +35,21 @@ namespace Tests.SqlServer
 			return port;
 		}
 
-		// A native backup job's run goes as far as connecting to the server its settings name.
+		// A native SQL Server job (its JobInfo and backup settings as the service holds them once the
+		// connection is loaded) goes as far as connecting to the server its settings name.
 		[Fact]
-		public void BackupRunStopsAtTheServerOfTheSettings()
+		public void SqlJobStopsAtTheServerOfItsSettings()
 		{
-			var connection = new DatabaseConnectionInfo { Server = "127.0.0.1," + ClosedLoopbackPort(), UserName = "sa", Password = "x", Timeout = 5 };
-			var file = Path.Combine(Path.GetTempPath(), "sqltest", "Sales.bak");
+			var jobInfo = new JobInfo { Name = "Nightly" };
+			var backupInfo = (DatabaseBackupInfo)jobInfo.DatabaseBackupInfo;
+			backupInfo.AllNonSystemDatabases = true;
+			backupInfo.ConnectionInfo = new DatabaseConnectionInfo { Server = "127.0.0.1," + ClosedLoopbackPort(), UserName = "sa", Password = "x", Timeout = 5, JobCredentialsId = 1 };
+			((DatabaseBackupOptions)backupInfo.BackupOptions).EnableCheckSum = true;
+			var file = Path.Combine(Path.GetTempPath(), "dornedex-sql", "Sales.bak");
 
-			Assert.ThrowsAny<SqlException>(() => connection.DatabaseOperations.BackupDatabase(null, "Sales", file, ObjectType.DatabaseFullBackup, CancellationToken.None));
-			Assert.False(connection.DatabaseOperations.CheckConnection(out var error));
+			Assert.ThrowsAny<SqlException>(() => backupInfo.GetDatabasesForBackup());
+			Assert.ThrowsAny<SqlException>(() => backupInfo.ConnectionInfo.DatabaseOperations.BackupDatabase(jobInfo, "Sales", file, ObjectType.DatabaseFullBackup, CancellationToken.None));
+			Assert.False(backupInfo.ConnectionInfo.CheckConnection(out var error));
 			Assert.NotEmpty(error);
 		}
 
