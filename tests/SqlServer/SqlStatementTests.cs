@@ -53,6 +53,32 @@ namespace Tests.SqlServer
 			Assert.NotEmpty(error);
 		}
 
+		// A SQL job's backup settings as the service stores them: the options' and conditions' kinds
+		// and values come back.
+		[Fact]
+		public void JobSettingsKeepTheirOptionsAndConditions()
+		{
+			var jobInfo = new JobInfo { Name = "Nightly" };
+			jobInfo.DatabaseBackupInfo.BackupOptions = new DatabaseBackupOptions { CopyOnly = true, BlockSize = BlockSize.Bytes8192, BrokenChainBehavior = BrokenChainBehavior.MakeFull };
+			jobInfo.DatabaseBackupInfo.DatabaseBackupConditions = new DatabaseBackupConditions
+			{
+				DatabaseStateBackupAction = new DatabaseStateBackupAction { DatabaseStates = { DatabaseState.Online }, BackupCommand = ObjectBackupCommand.SkipWarning }
+			};
+			var azure = new JobInfo();
+			azure.DatabaseBackupInfo.BackupOptions = new AzureBackupOptions { MakeReadonly = true, CreateSnapshot = true };
+
+			var loaded = global::DorneDex.Destination.Provider.Data.XDataSerializer.LoadInstance<JobInfo>(global::DorneDex.Destination.Provider.Data.XDataSerializer.SerializeInstance(jobInfo));
+			var loadedAzure = global::DorneDex.Destination.Provider.Data.XDataSerializer.LoadInstance<JobInfo>(global::DorneDex.Destination.Provider.Data.XDataSerializer.SerializeInstance(azure));
+
+			var options = Assert.IsType<DatabaseBackupOptions>(loaded.DatabaseBackupInfo.BackupOptions);
+			Assert.Equal((true, BlockSize.Bytes8192, BrokenChainBehavior.MakeFull), (options.CopyOnly.Value, options.BlockSize, options.BrokenChainBehavior));
+			var conditions = Assert.IsType<DatabaseBackupConditions>(loaded.DatabaseBackupInfo.DatabaseBackupConditions);
+			Assert.Equal(new[] { DatabaseState.Online }, conditions.DatabaseStateBackupAction.DatabaseStates.ToArray());
+			Assert.Equal(ObjectBackupCommand.SkipWarning, conditions.DatabaseStateBackupAction.BackupCommand);
+			var azureOptions = Assert.IsType<AzureBackupOptions>(loadedAzure.DatabaseBackupInfo.BackupOptions);
+			Assert.True(azureOptions.MakeReadonly && azureOptions.CreateSnapshot);
+		}
+
 		[Theory]
 		[InlineData(SqlBackupType.Full, false, "BACKUP DATABASE @database TO DISK = @file WITH INIT, NAME = @name, STATS = 10")]
 		[InlineData(SqlBackupType.Full, true, "BACKUP DATABASE @database TO DISK = @file WITH INIT, COPY_ONLY, NAME = @name, STATS = 10")]
