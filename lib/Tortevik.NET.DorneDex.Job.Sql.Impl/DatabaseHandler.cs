@@ -16,8 +16,9 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 	/// <summary>
 	/// Backs up a SQL job's databases (the base runs each through the connection's operations:
 	/// native BACKUP to ".bak" files, or scripts to ".sql" files for a remote server). Before a
-	/// differential or log backup it checks that no other tool broke the server's backup chain,
-	/// and then does what the job's options say.
+	/// backup it asks the job's conditions (state, recovery model) whether the database is backed
+	/// up, and before a differential or log backup it checks that no other tool broke the server's
+	/// backup chain, and then does what the job's options say.
 	/// </summary>
 	public class DatabaseHandler : BaseDatabaseHandler
 	{
@@ -41,6 +42,10 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 		public override (IDbBackupType backupType, ObjectBackupAction action) EvaluateBackupType(JobId jobId, IJobInfo jobInfo, IJobRunInfo jobRunInfo, string objectName, IDbBackupType jobBackupType, IScheduleInfo scheduleInfo = null, DateTime? jobLastBackupAt = null)
 		{
 			var result = base.EvaluateBackupType(jobId, jobInfo, jobRunInfo, objectName, jobBackupType, scheduleInfo, jobLastBackupAt);
+			var conditionsAction = CanBackup(jobInfo.DatabaseBackupInfo.ConnectionInfo, result.backupType, objectName, out _);
+			if (conditionsAction != ObjectBackupAction.Backup)
+				return (result.backupType, conditionsAction);
+
 			var backupInfo = jobInfo.DatabaseBackupInfo as DatabaseBackupInfo;
 			var options = backupInfo?.BackupOptions as DatabaseBackupOptions;
 			var chainType = ToChainBackupType((result.backupType as DbSqlBackupType)?.BackupType ?? SqlBackupType.None);
@@ -53,6 +58,17 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 
 			Log.Warn("{0}. The backup chain is broken by another tool. Database: \"{1}\"; PreviousBackupType: \"{2}\"; Behavior: \"{3}\".", nameof(EvaluateBackupType), objectName, previousBackupType, options.BrokenChainBehavior);
 			return ChooseOnBrokenChain(options.BrokenChainBehavior, result.backupType);
+		}
+
+		/// <summary>
+		/// The job's backup conditions decide (the database's state and recovery model).
+		/// </summary>
+		public override ObjectBackupAction CanBackup(IDatabaseConnectionInfo databaseConnection, IDbBackupType backupType, string database, out Exception exception)
+		{
+			var conditions = Job.JobInfo.DatabaseBackupInfo.DatabaseBackupConditions;
+			return conditions == null
+				? base.CanBackup(databaseConnection, backupType, database, out exception)
+				: conditions.CanBackup(databaseConnection, backupType, database, out exception);
 		}
 
 		/// <summary>
