@@ -48,6 +48,8 @@ namespace Tests.SqlServer
 			var file = Path.Combine(Path.GetTempPath(), "dornedex-sql", "Sales.bak");
 
 			Assert.ThrowsAny<SqlException>(() => backupInfo.GetDatabasesForBackup());
+			var handler = new SqlJob(jobInfo).DatabaseHandler;
+			Assert.ThrowsAny<SqlException>(() => handler.EvaluateBackupType(null, jobInfo, null, "Sales", new DbSqlBackupType(SqlBackupType.Diff)));
 			Assert.ThrowsAny<SqlException>(() => backupInfo.ConnectionInfo.DatabaseOperations.BackupDatabase(jobInfo, "Sales", file, ObjectType.DatabaseFullBackup, CancellationToken.None));
 			Assert.False(backupInfo.ConnectionInfo.CheckConnection(out var error));
 			Assert.NotEmpty(error);
