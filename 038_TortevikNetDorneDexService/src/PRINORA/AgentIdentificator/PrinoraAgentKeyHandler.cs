@@ -103,7 +103,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.AgentIdentificator
                 {
                     AgentName = string.IsNullOrEmpty(name) ? Environment.MachineName : name,
                     AgentVersion = ConfigService.GetStaticProductVersion().ToServiceModel(),
-                    ApplicationType = ApplicationType.PRINORAService,
+                    ApplicationType = ApplicationType.Prinora,
                     AccessToken = key == null ? null : Cryptography.Sign(key),
                     AgentKey = key
                 };

@@ -231,7 +231,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
             {
               AccessInfo = accessInfoData,
               DestinationId = new DestinationId(destinationId),
-              DestinationType = (short)global::Net.Tortevik.DorneDex.Destination.Core.DestinationType.OneDrive,
+              DestinationType = (short)global::PRINORA.Channel.Contract.DataContract.Enum.DestinationType.OneDrive,
               DestinationSettings = configurationData,
               DestinationName = jobDestinationOneDriveInfo.OneDriveAccessInfo?.DislayName ?? destinationDataInfo?.DestinationName,
               DestinationVersion = (destinationDataInfo?.DestinationVersion ?? 0) + 1
@@ -354,9 +354,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
           {
             DestinationId = jobDestinationInfo.DestinationId is null ? null : new DestinationId(jobDestinationInfo.DestinationId.Value),
             AccessInfo = accessData,
-            DestinationType = (short)global::Net.Tortevik.DorneDex.Destination.Core.DestinationType.OneDrive,
+            DestinationType = (short)global::PRINORA.Channel.Contract.DataContract.Enum.DestinationType.OneDrive,
             DestinationSettings = configurationData,
-            DestinationName = string.Format("{0}: {1}", global::Net.Tortevik.DorneDex.Destination.Core.DestinationType.OneDrive, jobDestinationInfo.JobDestinationSettings.Path)
+            DestinationName = string.Format("{0}: {1}", global::PRINORA.Channel.Contract.DataContract.Enum.DestinationType.OneDrive, jobDestinationInfo.JobDestinationSettings.Path)
           };
 
           configuration = destinationDataInfo.ToConfiguration(dataSerializer);

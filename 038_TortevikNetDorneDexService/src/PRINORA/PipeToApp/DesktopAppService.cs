@@ -2854,7 +2854,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     AgentKey = key,
                     AgentName = string.IsNullOrEmpty(trimmedName) ? Environment.MachineName : trimmedName,
                     AgentVersion = version,
-                    ApplicationType = global::Net.Tortevik.DorneDex.Tools.ApplicationType.Desktop,
+                    ApplicationType = global::Net.Tortevik.DorneDex.Tools.ApplicationType.DorneDex,
                     AccessToken = key == null ? null : Cryptography.Sign(key)
                 };
 

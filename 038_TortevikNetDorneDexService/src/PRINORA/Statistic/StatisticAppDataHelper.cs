@@ -390,7 +390,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                         destinationNode.Add(new XAttribute("Oid", destinationDataInfo.Oid));
                         switch (type)
                         {
-                            case DestinationType.FolderFtp:
+                            case DestinationType.Ftp:
                                 using (var serializer = new XDataSerializer(true))
                                 {
                                     // Each branch deserialises the full destination and checks the
@@ -421,7 +421,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     }
                                 }
                                 break;
-                            case DestinationType.FolderAmazonS3:
+                            case DestinationType.AmazonS3:
                                 using (var serializer = new XDataSerializer(true))
                                 {
                                     if (serializer.ReadDestination(
@@ -440,7 +440,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                     }
                                 }
                                 break;
-                            case DestinationType.FolderS3Compatible:
+                            case DestinationType.S3Compatible:
                                 using (var serializer = new XDataSerializer(true))
                                 {
                                     if (serializer.ReadDestination(
@@ -503,7 +503,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                                              new XAttribute("IsUsed", true)));
                         }
                         destinationNode.Add(backupTypesNode);
-                        if ((ushort)destination.DestinationType == (ushort)DestinationType.FolderAmazonS3)
+                        if ((ushort)destination.DestinationType == (ushort)DestinationType.AmazonS3)
                         {
                             var awsFolderNode = new XElement("AmazonS3Setting");
                             // An unset upload limit is written as the text "null", which keeps it
@@ -594,8 +594,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                                                                new XAttribute("Type", emailInfo.EmailAdvancedSetting.EmailType),
                                                                new XAttribute("SendOnSuccess", !string.IsNullOrEmpty(emailInfo.SuccessMail.AddressTo)),
                                                                new XAttribute("SendOnFailed", !string.IsNullOrEmpty(emailInfo.FailureMail.AddressTo)),
-                                                               new XAttribute("DoNotSendDiff", emailInfo.SuccessBackupTypes.Any(type => type.ObjectType == (int)Tortevik.SqlServerMeta.BackupType.Differential)),
-                                                                new XAttribute("DoNotSendTranLog", emailInfo.SuccessBackupTypes.Any(type => type.ObjectType == (int)Tortevik.SqlServerMeta.BackupType.TransactionLog))
+                                                               new XAttribute("DoNotSendDiff", emailInfo.SuccessBackupTypes.Any(type => type.ObjectType == (int)Tortevik.SqlServerMeta.BackupType.Diff)),
+                                                                new XAttribute("DoNotSendTranLog", emailInfo.SuccessBackupTypes.Any(type => type.ObjectType == (int)Tortevik.SqlServerMeta.BackupType.TranLog))
                                                         ));
                 }
             }

@@ -1,4 +1,3 @@
-using ProductInfo = Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler
 {
 	using System;
@@ -22,6 +21,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler
 	using Tortevik.Net.DorneDex.Service.Context;
 
 	using global::DorneDex.Destination.Provider.Data;
+	using ProductInfo = global::Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+	using BackupObjectType = global::Net.Tortevik.DorneDex.Log.Backup.BackupObjectType;
 
 	public static class CleanupOldBackupHandler
 	{
