@@ -371,7 +371,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             {
                 // Any failure, including one thrown by ServiceProcess.CloseProcess, is returned to
                 // the caller inside the response instead of faulting the channel.
-                result = new ResponseInfo<bool>(ServiceProcess.CloseProcess(processId));
+                result = new ResponseInfo<bool>(ServiceProcess.CloseProcess(processId, ProcessCloseCode.ProcessCancel));
             }
             catch (Exception e)
             {
@@ -1887,7 +1887,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 					var backup = dbHandler.LoadJobBackupHeaderRecord(backupId);
 					// Every service process started for this backup's local id is closed. A backup
 					// with no running process is still reported as cancelled.
-					ServiceProcess.CloseProcesses(x => x.LocalBackupId == backup.LocalBackupId);
+					ServiceProcess.CloseProcesses(x => x.LocalBackupId == backup.LocalBackupId, ProcessCloseCode.ProcessCancel);
 				}
 				result = new ResponseInfo<bool>(true);
 			}
@@ -1931,7 +1931,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 			{
 				// Downloads are cancelled by closing processes tagged with this backup object id.
 				// Returning true does not mean any process was found.
-				ServiceProcess.CloseProcesses(x => x.BackupObjectId == backupObjectId);
+				ServiceProcess.CloseProcesses(x => x.BackupObjectId == backupObjectId, ProcessCloseCode.ProcessCancel);
 				result = new ResponseInfo<bool>(true);
 			}
 			catch (Exception ex)
@@ -1962,7 +1962,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 			{
 				// All three conditions must hold. Other process types, and other actions on the
 				// same backup object, are left running.
-				ServiceProcess.CloseProcesses((ICommandProcess x) => x.ProcessType == ProcessType.CliProcess && (x.ProcessAction == ProcessAction.RestoreJob || x.ProcessAction == ProcessAction.RestoreDatabase) && x.BackupObjectId == backupObjectId);
+				ServiceProcess.CloseProcesses((ICommandProcess x) => x.ProcessType == ProcessType.CliProcess && (x.ProcessAction == ProcessAction.RestoreJob || x.ProcessAction == ProcessAction.RestoreDatabase) && x.BackupObjectId == backupObjectId, ProcessCloseCode.ProcessCancel);
 				responseInfo = new ResponseInfo<bool>(true);
 			}
 			catch (Exception ex)
@@ -2477,7 +2477,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 				{
 					// The meta record is created first because every later save is keyed by this
 					// job id.
-					var celarJobId = new SyncToGlobalDB.JobId(context.Jobs.SaveJobMetaInfo(null, jobMetaInfo.Name, jobMetaInfo.JobType));
+					var celarJobId = new JobId(context.Jobs.SaveJobMetaInfo(null, jobMetaInfo.Name, (global::Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType)jobMetaInfo.JobType));
 					jobId = celarJobId.LocalId;
 
 					//Save credentials

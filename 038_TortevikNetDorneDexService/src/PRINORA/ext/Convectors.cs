@@ -1436,7 +1436,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         SqlUseTransaction = phpMyAdminBackupOptions.SqlUseTransaction,
                         SqlType = phpMyAdminBackupOptions.SqlType,
                         ServerCompression = phpMyAdminBackupOptions.ServerCompression !=
-                                            MySqlCompression.None
+                                            ServerCompression.None
                     };
                     break;
                 case Tortevik.NET.DorneDex.Job.MySql.impl.MySqlBackupOptions mySqlBackupOptions:
