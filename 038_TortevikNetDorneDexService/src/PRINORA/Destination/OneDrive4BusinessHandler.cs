@@ -30,6 +30,7 @@ using DorneDex.Destination.Provider.Data;
 using Net.Tortevik.Client.OneDrive4Business.Business.Auth.Graph;
 using Net.Tortevik.Client.OneDrive4Business.Business.Interaction;
 using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
+using Net.Tortevik.DorneDex.Destination.OneDrive4Business.Impl;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 {

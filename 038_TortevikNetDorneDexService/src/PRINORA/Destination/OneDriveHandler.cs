@@ -28,6 +28,10 @@ using Net.Tortevik.DorneDex.Context.Context.Data.Validation;
 using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
 using Net.Tortevik.Client.OneDrive.Business.Auth;
 using Net.Tortevik.Client.OneDrive.Business.Model;
+using Net.Tortevik.DorneDex.Destination.OneDrive.Impl;
+using Net.Tortevik.Client.OneDrive;
+using Net.Tortevik.Client.OneDrive.Business.Interaction;
+using Net.Tortevik.Client.OneDrive.Business.Auth.Graph;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 {

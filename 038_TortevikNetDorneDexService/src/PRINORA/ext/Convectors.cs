@@ -83,7 +83,6 @@ using PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials;
 using PRINORA.Channel.Contract.DataContract.Proxy;
 using global::Net.Tortevik.Client.Box.Core.Provider.Model;
 using global::Net.Tortevik.Client.Common.SyncToGlobalDB;
-using global::Net.Tortevik.Client.Dropbox.Model;
 using global::Net.Tortevik.Client.GoogleDrive.Business.Model;
 using global::Net.Tortevik.Client.OneDrive.Business.Model;
 using global::Net.Tortevik.Client.OneDrive4Business.Business.Model;
