@@ -58,7 +58,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
 
                     // With watchFileChanges the file is reloaded on edit, yet targets already
                     // merged stay as they were.
-                    _configuration = new NLog.Config.XmlLoggingConfiguration(PathOfConfguration, watchFileChanges: true);
+                    _configuration = new NLog.Config.XmlLoggingConfiguration(PathOfConfguration) { AutoReload = true };
 
                     try
                     {
@@ -83,7 +83,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
                                 {
                                     var dirName = new FileInfo(PathLog).Directory;
                                     if (dirName != null)
-                                        FileMovedHandler.GrantAccess(dirName.FullName);
+                                        global::Net.Tortevik.DorneDex.Defs.Native.Win32.SetFullControlPermissionsToEveryone(dirName.FullName);
                                 }
                                 catch 
                                 {

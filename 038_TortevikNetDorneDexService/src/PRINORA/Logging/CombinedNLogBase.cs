@@ -9,6 +9,7 @@ using NLog.Targets;
 using NLog.Targets.Wrappers;
 using Net.Tortevik.DorneDex.Defs.Native;
 using Tortevik.Net.DorneDex.Service.Context;
+using Win32 = Net.Tortevik.DorneDex.Defs.Native.Win32;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
 {

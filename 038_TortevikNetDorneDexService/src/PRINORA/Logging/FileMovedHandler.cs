@@ -17,6 +17,7 @@ using Net.Tortevik.DorneDex.Web.Client.Model;
 using Net.Tortevik.DorneDex.Web.Client.PrinoraAppError;
 using Net.Tortevik.DorneDex.Defs.Native;
 using LogInfo = Net.Tortevik.DorneDex.Web.Client.PrinoraAppError.LogInfo;
+using CompressionInfo = Net.Tortevik.DorneDex.Job.Business.Common.Job.CompressionInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
 {
