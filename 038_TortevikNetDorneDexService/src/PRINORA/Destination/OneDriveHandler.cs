@@ -403,7 +403,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
         };
         // Refreshes first, then asks for the user info with the new token so the returned display
         // name matches the refreshed account.
-        var newToken = token.RefreshOneDriveToken((OneDriveServiceType)tokenInfo.ApiServiceType);
+        var newToken = OAuth2LocalHandler.RefreshOneDriveToken(token, (OneDriveServiceType)tokenInfo.ApiServiceType);
 
         var userInfoResponse = new OneDriveUserInfoRequest().Execute(new OneDriveClient(new OneDriveAuthenticator(b => newToken)));
 

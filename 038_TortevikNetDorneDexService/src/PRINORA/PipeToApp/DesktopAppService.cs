@@ -1457,7 +1457,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             // test then runs under the service's own account.
             WindowsImpersonationContextFacade Impersonate(SystemCredentials sc, bool isIntegratedSecurity)
             {
-                if (sc != null && !isIntegratedSecurity && sc.LogOnType != global::Net.Tortevik.DorneDex.Job.Business.Common.Job.LogOnType.None && (!string.IsNullOrEmpty(sc.UserName) || !string.IsNullOrEmpty(sc.Password)))
+                if (sc != null && !isIntegratedSecurity && sc.LogOnType != global::Net.Tortevik.DorneDex.Job.Business.Common.Job.LogOnType.Service && (!string.IsNullOrEmpty(sc.UserName) || !string.IsNullOrEmpty(sc.Password)))
                     return new global::Net.Tortevik.DorneDex.Defs.Native.WindowsImpersonationContextFacade(sc.Domain, sc.UserName, sc.Password);
 
                 return null;
@@ -1552,7 +1552,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 {
                     // Job type 3 reads restore runs. Every other type reads backup runs, so a new
                     // job type falls into the backup branch.
-                    if (jobInfo.JobType == 3)
+                    if ((int)jobInfo.JobType == 3)
                     {
                         // The settings are loaded once and shared by every row. The as cast yields
                         // null when the stored settings are not restore settings.
