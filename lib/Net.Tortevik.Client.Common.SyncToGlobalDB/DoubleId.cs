@@ -60,6 +60,12 @@ namespace Net.Tortevik.Client.Common.SyncToGlobalDB
 			get { return null; }
 		}
 
+		/// <summary>True when the global id (the web service's) is set.</summary>
+		public bool ExistGlobalId
+		{
+			get { return !IsDefault(globalId); }
+		}
+
 		/// <summary>True when neither id is set.</summary>
 		public bool IsEmpty
 		{

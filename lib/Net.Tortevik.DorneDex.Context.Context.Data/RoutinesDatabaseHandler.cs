@@ -243,6 +243,65 @@ select last_insert_rowid();";
 		}
 
 		/// <summary>
+		/// The successful runs of a job that backed up an object with a backup type, started from
+		/// <paramref name="leftDate"/> (inclusive) to before <paramref name="rightDate"/>: the
+		/// <paramref name="limit"/> latest of them, returned oldest first (the order a restore
+		/// applies them in), each with the objects it backed up.
+		/// </summary>
+		public BackupInfo[] FindBackupItem(int jobId, global::Net.Tortevik.DorneDex.Job.Business.Common.Job.DbSqlBackupType backupType, string objectName, DateTime leftDate, DateTime rightDate, int limit)
+		{
+			if (backupType == null) throw new ArgumentNullException(nameof(backupType));
+			var ids = Query(@"select b.[Id] from [Backup] b
+where b.[JobId] = @JobId and b.[IsSuccess] = 1 and b.[StartTime] >= @Left and b.[StartTime] < @Right
+and exists (select 1 from [BackupObject] o where o.[BackupId] = b.[Id] and o.[ObjectType] = @ObjectType and coalesce(o.[OriginalObjectName], o.[ObjectName]) = @Name)
+order by b.[StartTime] desc, b.[Id] desc limit @Limit",
+				reader => reader.GetInt64(0),
+				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId },
+				new SQLiteParameter("@Left", DbType.DateTime) { Value = ToUtc(leftDate) },
+				new SQLiteParameter("@Right", DbType.DateTime) { Value = ToUtc(rightDate) },
+				new SQLiteParameter("@ObjectType", DbType.Byte) { Value = backupType.ObjectType },
+				new SQLiteParameter("@Name", DbType.String) { Value = (object)objectName ?? DBNull.Value },
+				new SQLiteParameter("@Limit", DbType.Int32) { Value = Math.Max(0, limit) }).ToList();
+			ids.Reverse();
+			return ids.Select(GetBackupItem).Where(x => x != null).ToArray();
+		}
+
+		/// <summary>
+		/// The state of a database server (by its credentials) kept at the last check, with the time
+		/// the state last changed; null when the server was never checked.
+		/// </summary>
+		public global::Net.Tortevik.DorneDex.Log.StateDbms.StateDbmsInfo GetPreviosDbmsState(JobCredentialsId jobCredentialsId)
+		{
+			if (jobCredentialsId == null) throw new ArgumentNullException(nameof(jobCredentialsId));
+			return Query("select [State], [ChangeState] from [DbmsState] where [JobCredentialsId] = @Id",
+				reader =>
+				{
+					var changedAt = reader.IsDBNull(1) ? DateTime.UtcNow : DateTime.SpecifyKind(reader.GetDateTime(1), DateTimeKind.Utc);
+					return new global::Net.Tortevik.DorneDex.Log.StateDbms.StateDbmsInfo
+					{
+						StateActivityDbms = (global::Net.Tortevik.DorneDex.Log.StateDbms.StateActivityDbms)Convert.ToByte(reader.GetValue(0)),
+						TimePreviosStateChange = changedAt,
+						StateDate = changedAt
+					};
+				},
+				new SQLiteParameter("@Id", DbType.Int64) { Value = jobCredentialsId.LocalId }).FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Keeps the state of a database server (by its credentials) and the time it last changed,
+		/// replacing the one kept before.
+		/// </summary>
+		public void SaveDbmsState(JobCredentialsId jobCredentialsId, global::Net.Tortevik.DorneDex.Log.StateDbms.StateDbmsInfo stateInfo)
+		{
+			if (jobCredentialsId == null) throw new ArgumentNullException(nameof(jobCredentialsId));
+			if (stateInfo == null) throw new ArgumentNullException(nameof(stateInfo));
+			Execute("insert or replace into [DbmsState] ([JobCredentialsId], [State], [ChangeState]) values (@Id, @State, @ChangeState)",
+				new SQLiteParameter("@Id", DbType.Int64) { Value = jobCredentialsId.LocalId },
+				new SQLiteParameter("@State", DbType.Byte) { Value = (byte)stateInfo.StateActivityDbms },
+				new SQLiteParameter("@ChangeState", DbType.DateTime) { Value = ToUtc(stateInfo.TimePreviosStateChange) });
+		}
+
+		/// <summary>
 		/// Marks a run as run in quiet mode (or not).
 		/// </summary>
 		public void SetIsQuietBackup(long localBackupId, bool isQuiet)

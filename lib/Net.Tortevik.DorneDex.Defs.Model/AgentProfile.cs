@@ -35,7 +35,7 @@ namespace Net.Tortevik.DorneDex.Defs.Model
 		public bool IsActiveMonitoringFolder { get; set; }
 
 		[DataMember]
-		public bool IsActiveMonitoringConnection { get; set; }
+		public bool? IsActiveMonitoringConnection { get; set; }
 
 		[DataMember]
 		public bool CollectDataOnlyForDatabasesFromBackupJobs { get; set; }

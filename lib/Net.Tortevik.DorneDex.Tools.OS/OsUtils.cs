@@ -41,6 +41,48 @@ namespace Net.Tortevik.DorneDex.Tools.OS
 		}
 
 		/// <summary>
+		/// What the web service keeps about the machine an application runs on: a SystemInfo element
+		/// with the OS (version, service pack, platform, 64 bits), the machine (name, processors,
+		/// CLR version, free space of each ready drive) and the product (name, producer, update
+		/// folder, service name) as given by the caller.
+		/// </summary>
+		public static System.Xml.XmlElement GetSystemInfo(string productName, string producerName, string softwareUpdateFolder, string serviceName)
+		{
+			GetOSVersion(out var osVersion, out var spVersion);
+			var document = new System.Xml.XmlDocument();
+			var root = document.CreateElement("SystemInfo");
+			document.AppendChild(root);
+			void Add(System.Xml.XmlElement parent, string name, object value)
+			{
+				var element = document.CreateElement(name);
+				element.InnerText = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty;
+				parent.AppendChild(element);
+			}
+
+			Add(root, "OsVersion", osVersion);
+			Add(root, "ServicePack", spVersion);
+			Add(root, "Platform", Environment.OSVersion.Platform);
+			Add(root, "Is64BitOperatingSystem", Environment.Is64BitOperatingSystem);
+			Add(root, "MachineName", Environment.MachineName);
+			Add(root, "ProcessorCount", Environment.ProcessorCount);
+			Add(root, "ClrVersion", Environment.Version);
+			Add(root, "ProductName", productName);
+			Add(root, "ProducerName", producerName);
+			Add(root, "SoftwareUpdateFolder", softwareUpdateFolder);
+			Add(root, "ServiceName", serviceName);
+			var drives = document.CreateElement("Drives");
+			root.AppendChild(drives);
+			foreach (var (name, availableFreeSpace) in GetDiskSpace())
+			{
+				var drive = document.CreateElement("Drive");
+				drive.SetAttribute("Name", name);
+				drive.SetAttribute("AvailableFreeSpace", availableFreeSpace.ToString(System.Globalization.CultureInfo.InvariantCulture));
+				drives.AppendChild(drive);
+			}
+			return root;
+		}
+
+		/// <summary>
 		/// A stable text that tells this machine's OS installation apart from others: Base64 of a
 		/// SHA-256 over the machine name, the OS version and the machine id where the OS has one.
 		/// </summary>

@@ -22,5 +22,20 @@ namespace Net.Tortevik.DorneDex.Web.Client.AccountContent
 
 		[System.Runtime.Serialization.DataMember]
 		public bool? CollectDataOnlyForDatabasesFromBackupJobs { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int AgentId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public WinEventLogEntryType[] EventLogEntryTypes { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public FeatureInfo[] Features { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public PlanInfo Plan { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool WriteLogsInSilentMode { get; set; }
 	}
 }

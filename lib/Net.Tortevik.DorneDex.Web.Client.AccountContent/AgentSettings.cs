@@ -10,5 +10,14 @@ namespace Net.Tortevik.DorneDex.Web.Client.AccountContent
 
 		[System.Runtime.Serialization.DataMember]
 		public string AgentName { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int AgentId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool AllowAddIndexToName { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string WorkingDirectory { get; set; }
 	}
 }

@@ -31,5 +31,14 @@ namespace Net.Tortevik.DorneDex.Web.Client.AccountContent
 
 		[System.Runtime.Serialization.DataMember]
 		public int RevisionVersion { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public ApplicationType ApplicationType { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Guid? SessionId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Xml.XmlElement SystemInfo { get; set; }
 	}
 }

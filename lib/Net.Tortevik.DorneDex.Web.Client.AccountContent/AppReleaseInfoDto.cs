@@ -12,7 +12,7 @@ namespace Net.Tortevik.DorneDex.Web.Client.AccountContent
 		public string DownloadUrl { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
-		public string SHA256 { get; set; }
+		public byte[] SHA256 { get; set; }
 
 		[System.Runtime.Serialization.DataMember]
 		public long Size { get; set; }

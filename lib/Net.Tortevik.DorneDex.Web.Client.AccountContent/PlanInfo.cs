@@ -10,5 +10,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.AccountContent
 
 		[System.Runtime.Serialization.DataMember]
 		public string PlanData { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool AllowMonitoring { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public int CheckTimeout { get; set; }
 	}
 }

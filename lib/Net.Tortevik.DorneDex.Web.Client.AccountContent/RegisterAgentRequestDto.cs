@@ -16,5 +16,8 @@ namespace Net.Tortevik.DorneDex.Web.Client.AccountContent
 
 		[System.Runtime.Serialization.DataMember]
 		public ApplicationType ApplicationType { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public bool AllowAddIndexToName { get; set; }
 	}
 }

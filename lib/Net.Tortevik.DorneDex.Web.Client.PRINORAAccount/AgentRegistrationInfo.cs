@@ -23,5 +23,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public int RevisionVersion { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public AgentVersion AgentVersion { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public PrinoraApplicationStage Stage { get; set; }
 	}
 }

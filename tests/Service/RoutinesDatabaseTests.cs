@@ -376,6 +376,55 @@ namespace DorneDex.Tests.Service
 		}
 
 		[Fact]
+		public void TheStartsOfAllRunModesOfAJobAreLoadedTogether()
+		{
+			_db.LastJobBackup.SaveLastBackup(new LastBackupStartInfo { JobId = new JobId(1), RunMode = 0, BackupType = 'F', StartDate = T0 });
+			_db.LastJobBackup.SaveLastBackup(new LastBackupStartInfo { JobId = new JobId(1), RunMode = 1, BackupType = 'L', StartDate = T0 });
+			_db.LastJobBackup.SaveLastBackup(new LastBackupStartInfo { JobId = new JobId(2), RunMode = 0, BackupType = 'D', StartDate = T0 });
+
+			var starts = _db.LastJobBackup.LoadLastBackupStartInfos(new JobId(1));
+
+			Assert.Equal("0F,1L", string.Join(",", starts.Select(x => x.RunMode + x.BackupType.ToString())));
+		}
+
+		[Theory]
+		[InlineData(1, 0, 30, 1, "r2")]
+		[InlineData(1, 0, 30, 9, "r1,r2")]
+		[InlineData(3, 0, 30, 9, "r4")]
+		[InlineData(1, 0, 20, 9, "r1")]
+		public void BackupsARestoreBuildsOnAreTheLatestOfTheTypeAndObject_OldestFirst(byte objectType, int fromHour, int toHour, int limit, string expected)
+		{
+			void Run(string key, int hour, ObjectType type, string name, bool success)
+			{
+				var run = Begin(1, key, T0.AddHours(hour));
+				_db.TraceBackupObject(new BackupObjectInfo { LocalBackupId = run, ObjectType = (byte)type, ObjectName = name, BackupAt = T0.AddHours(hour), IsSuccess = true });
+				_db.TraceEndJob(new JobEndInfo { LocalBackupId = run, IsSuccess = success, Status = success ? BackupStatus.Success : BackupStatus.Failed, EndAt = T0.AddHours(hour) });
+			}
+			Run("r1", 10, ObjectType.DatabaseFullBackup, "db1", true);
+			Run("r2", 24, ObjectType.DatabaseFullBackup, "db1", true);
+			Run("r3", 25, ObjectType.DatabaseFullBackup, "db1", false);
+			Run("r4", 26, ObjectType.DatabaseTransactionLogBackup, "db1", true);
+			Run("r5", 27, ObjectType.DatabaseFullBackup, "db2", true);
+
+			var type = new Net.Tortevik.DorneDex.Job.Business.Common.Job.DbSqlBackupType(objectType, false);
+			var found = _db.FindBackupItem(1, type, "db1", T0.AddHours(fromHour), T0.AddHours(toHour), limit);
+
+			Assert.Equal(expected, string.Join(",", found.Select(x => x.BackupKey)));
+		}
+
+		[Fact]
+		public void TheStateOfADatabaseServerIsKeptPerCredentials()
+		{
+			Assert.Null(_db.GetPreviosDbmsState(new JobCredentialsId(5)));
+			_db.SaveDbmsState(new JobCredentialsId(5), new Net.Tortevik.DorneDex.Log.StateDbms.StateDbmsInfo { StateActivityDbms = Net.Tortevik.DorneDex.Log.StateDbms.StateActivityDbms.NotAvailable, TimePreviosStateChange = T0 });
+
+			var state = _db.GetPreviosDbmsState(new JobCredentialsId(5));
+
+			Assert.Equal(Net.Tortevik.DorneDex.Log.StateDbms.StateActivityDbms.NotAvailable, state.StateActivityDbms);
+			Assert.Equal(T0, state.TimePreviosStateChange);
+		}
+
+		[Fact]
 		public void FilesOfARestoreAreKeptUntilItsCleanup()
 		{
 			var ids = _db.SaveLocalRestoreFiles(new[]

@@ -174,7 +174,7 @@ namespace Tortevik.Net.DorneDex.Service.Logging
                     Priority = CompressionPriority.Normal,
                     Engine = ArchiveEngine.EInternal
                 }, Path.Combine(sessionFolder, GetArchiveFileName(pathOfLog)), ChunkSize,
-                    CancellationTokenSource.CreateLinkedTokenSource(CancellationToken.None), null, null, null);
+                    CancellationTokenSource.CreateLinkedTokenSource(CancellationToken.None).Token, null, null, null);
             }
             catch (Exception ex)
             {

@@ -128,8 +128,8 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 						using WindowsImpersonationContextFacade? context = (databaseConnectionInfo as IWithCredentials)?.LogIn(jobCredentials);
 						StateActivityDbms dbmsStateStatus =
 							databaseConnectionInfo.DatabaseOperations.CheckConnection(out string? dbmsConnectionFailedInfo)
-								? StateActivityDbms.Success
-								: StateActivityDbms.Failed;
+								? StateActivityDbms.Available
+								: StateActivityDbms.NotAvailable;
 						result = new CurrentDbmsStateInfo {
 							State = dbmsStateStatus,
 							ErrorDetails = dbmsConnectionFailedInfo
@@ -137,13 +137,13 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 
 						// Only success ends the loop early. After the last failed attempt, the
 						// result of that attempt, with its error details, is kept.
-						if (dbmsStateStatus == StateActivityDbms.Success) {
+						if (dbmsStateStatus == StateActivityDbms.Available) {
 							break;
 						}
 					}
 					catch (Exception exception) {
 						result = new CurrentDbmsStateInfo {
-							State = StateActivityDbms.Failed,
+							State = StateActivityDbms.NotAvailable,
 							ErrorDetails = exception.GetFullMessage()
 						};
 					}
@@ -155,7 +155,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 			else {
 				log.Warn("{0}. Database connection info is null.", nameof(GetCurrentDbmsStateInfosAsync));
 				result = new CurrentDbmsStateInfo {
-					State = StateActivityDbms.NotDefined
+					State = StateActivityDbms.NotSet
 				};
 			}
 
@@ -273,10 +273,10 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 				bool needChange = false;
 				// With no usable saved state, the first defined state is only stored and no
 				// notification is sent. A NotDefined current state is never stored.
-				if ((savedDbmsStateInfo == null) || (savedDbmsStateInfo.State == StateActivityDbms.NotDefined)) {
-					needChange = currentDbmsStateInfo.State != StateActivityDbms.NotDefined;
+				if ((savedDbmsStateInfo == null) || (savedDbmsStateInfo.State == StateActivityDbms.NotSet)) {
+					needChange = currentDbmsStateInfo.State != StateActivityDbms.NotSet;
 				}
-				else if ((currentDbmsStateInfo.State != StateActivityDbms.NotDefined) && (currentDbmsStateInfo.State != savedDbmsStateInfo.State)) {
+				else if ((currentDbmsStateInfo.State != StateActivityDbms.NotSet) && (currentDbmsStateInfo.State != savedDbmsStateInfo.State)) {
 					needChange = true;
 					StateDbmsInfo stateDbms = new() {
 						ServerType = jobCredentialInfo.ServerType,

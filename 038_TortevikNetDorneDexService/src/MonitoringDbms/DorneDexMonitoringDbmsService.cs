@@ -25,7 +25,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms {
                 using(ContextDatabaseHandler databaseHandler = new ContextDatabaseHandler(ServiceContext.Handler)) {
                     // When no algorithm id is stored, 2 is assumed, so profiles without one still
                     // follow the case-2 rules.
-                    short algorithmId = databaseHandler.Profile.LoadAlgorithmId(2) ?? 2;
+                    short algorithmId = (short)(databaseHandler.Profile.LoadAlgorithmId(2) ?? 2);
                     switch(algorithmId) {
                     case 2:
                         AgentProfile p = databaseHandler.Profile.LoadAgentProfile();

@@ -19,6 +19,7 @@ using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Net.Tortevik.DorneDex.Web.Client.Model;
 using StateDbmsInfo = Net.Tortevik.DorneDex.Log.StateDbms.StateDbmsInfo;
+using StateActivityDbms = Net.Tortevik.DorneDex.Log.StateDbms.StateActivityDbms;
 
 #endregion
 
@@ -65,7 +66,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringStateDbms
                 {
                     stateInfo = new StateDbmsInfo
                         {
-                            StateActivityDbms = StateActivityDbms.Unknown,
+                            StateActivityDbms = StateActivityDbms.NotSet,
                             TimePreviosStateChange = DateTime.UtcNow,
                             StateDate = DateTime.UtcNow
                         };
@@ -129,8 +130,8 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringStateDbms
                         info = new StateDbmsInfo
                         {
                             StateActivityDbms = databaseConnectionInfo.DatabaseOperations.CheckConnection(out message)
-                                ? StateActivityDbms.Success
-                                : StateActivityDbms.Error,
+                                ? StateActivityDbms.Available
+                                : StateActivityDbms.NotAvailable,
                             ErrorDetail = message
                         };
                     }
@@ -141,11 +142,11 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringStateDbms
                     // error detail.
                     info = new StateDbmsInfo
                     {
-                        StateActivityDbms = StateActivityDbms.Error,
+                        StateActivityDbms = StateActivityDbms.NotAvailable,
                         ErrorDetail = ex.GetFullMessage()
                     };
                 }
-                if (info.StateActivityDbms == StateActivityDbms.Success) break;
+                if (info.StateActivityDbms == StateActivityDbms.Available) break;
                 Thread.Sleep(500 * new Random().Next(3));
             }
 
@@ -212,16 +213,16 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringStateDbms
                                 //    The state error --> success
                                 //    State success --> error
 
-                                var isChange = previosInfo.StateActivityDbms == StateActivityDbms.Unknown
-                                               || info.StateActivityDbms == StateActivityDbms.Error
-                                               && previosInfo.StateActivityDbms == StateActivityDbms.Success
-                                               || (info.StateActivityDbms == StateActivityDbms.Success &&
-                                                   previosInfo.StateActivityDbms == StateActivityDbms.Error);
+                                var isChange = previosInfo.StateActivityDbms == StateActivityDbms.NotSet
+                                               || info.StateActivityDbms == StateActivityDbms.NotAvailable
+                                               && previosInfo.StateActivityDbms == StateActivityDbms.Available
+                                               || (info.StateActivityDbms == StateActivityDbms.Available &&
+                                                   previosInfo.StateActivityDbms == StateActivityDbms.NotAvailable);
 
                                 // A first check that succeeds is saved but not reported. Among
                                 // first checks, only Unknown --> Error reaches the callback.
-                                if (previosInfo.StateActivityDbms == StateActivityDbms.Unknown &&
-                                    info.StateActivityDbms == StateActivityDbms.Success)
+                                if (previosInfo.StateActivityDbms == StateActivityDbms.NotSet &&
+                                    info.StateActivityDbms == StateActivityDbms.Available)
                                 {
                                     SaveState(jobCredentialsShortInfo1.Id, (StateDbmsInfo)info.Clone(), true);
                                     info = null;

@@ -34,7 +34,7 @@ namespace Tortevik.Net.DorneDex.Service.Restore
 				// Falls back to lookup by an id pair with zero as its first part when no object
 				// matched the plain id.
 				if (!objects.Any())
-					objects = dbHandler.LoadBackupObjectInfos(new Client.Common.SyncToGlobalDB.BackupObjectId(0, backupObjectId));
+					objects = dbHandler.LoadBackupObjectInfos(new global::Net.Tortevik.Client.Common.SyncToGlobalDB.BackupObjectId(0, backupObjectId));
 
 				var backupObject = objects.FirstOrDefault();
 
@@ -56,8 +56,7 @@ namespace Tortevik.Net.DorneDex.Service.Restore
 					switch (backupType)
 					{
 						case SqlBackupType.Full:
-						case SqlBackupType.Y2019Full:
-						case SqlBackupType.FullMsSqlFromRDS:
+						case SqlBackupType.FullCopy:
 
 							enumerable = EnumerateForFullBackup(backup);
 
@@ -69,14 +68,14 @@ namespace Tortevik.Net.DorneDex.Service.Restore
 
 							break;
 
-						case SqlBackupType.Log:
-						case SqlBackupType.Y2019Log:
+						case SqlBackupType.LogTran:
+						case SqlBackupType.LogTranCopy:
 
 							enumerable = EnumerateForLogTranBackup(dbHandler, backup, objectName);
 
 							break;
 
-						case SqlBackupType.MySqlINC:
+						case SqlBackupType.Incremental:
 
 							enumerable = EnumerateForIncBackup(dbHandler, backup, objectName);
 
@@ -148,7 +147,7 @@ namespace Tortevik.Net.DorneDex.Service.Restore
 			// 09:00, so logs 06:00 to 09:00 are taken.
 			var tranLogStartTime = diffBackup?.EndTime ?? fullBackup.EndTime;
 
-			var tranLogBackups = dbHandler.FindBackupItem(backup.JobId, new DbSqlBackupType(SqlBackupType.Log), objectName, tranLogStartTime, backup.StartTime, int.MaxValue);
+			var tranLogBackups = dbHandler.FindBackupItem(backup.JobId, new DbSqlBackupType(SqlBackupType.LogTran), objectName, tranLogStartTime, backup.StartTime, int.MaxValue);
 
 			// Order matters: full, then differential, then logs, then the selected backup last.
 			yield return fullBackup;
@@ -168,7 +167,7 @@ namespace Tortevik.Net.DorneDex.Service.Restore
 
 			// Incrementals are searched from the full backup's start, not its end, unlike the log
 			// chain above.
-			var incBackups = dbHandler.FindBackupItem(backup.JobId, new DbSqlBackupType(SqlBackupType.MySqlINC), objectName, fullBackup.StartTime, backup.StartTime, int.MaxValue);
+			var incBackups = dbHandler.FindBackupItem(backup.JobId, new DbSqlBackupType(SqlBackupType.Incremental), objectName, fullBackup.StartTime, backup.StartTime, int.MaxValue);
 
 			yield return fullBackup;
 

@@ -361,7 +361,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                         result = WcfExtensions.UsingF(CreateClient, client => client.EndJob(agentKey, endInfo.ToWebData()), WithAttempts)
                             ?.ToServiceData();
 
-                        if (endInfo.LocalBackupId != null && result != null && result.StatusResult != JobEndStatusResult.BackupIdAwaiting)
+                        if (endInfo.LocalBackupId != null && result != null && result.StatusResult != JobEndStatusResult.Unknown)
                         {
                             if (!KeepLogLocal)
                             {
@@ -379,7 +379,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                         e.WriteErrorToEventLog(1, string.Format(Strings.Job_EventTraceError1, "EndJob"), ExceptionInfo.GetEmpty());
                         // A failed post is logged and reported to the caller as NextAction, so the
                         // job flow continues without the server.
-                        result = new JobEndResult(JobEndStatusResult.NextAction);
+                        result = new JobEndResult(JobEndStatusResult.Success);
                     }
                 }
                 else
@@ -389,7 +389,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
 
                     // The result is always NextAction here. A server response, if any, is handled
                     // inside UploadJobBackupX.
-                    result = new JobEndResult(JobEndStatusResult.NextAction);
+                    result = new JobEndResult(JobEndStatusResult.Success);
                 }
             }
             catch (Exception e)
@@ -467,7 +467,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
 
                     break;
 
-                case ApplicationType.DorneDexCliService:
+                case ApplicationType.DorneDexAgent:
 
                     using (var dbHandler = new RoutinesDatabaseHandler(Context.Handler))
                     {
@@ -639,7 +639,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
 
                 // Repeat results are not recorded as the last backup result, so a retry does not
                 // replace the final outcome.
-                if (resultInfo.Status != BackupObjectStatus.Repeat)
+                if (resultInfo.Status != BackupObjectStatus.Unknown)
                 {
                     using (var dbHandler = new ContextDatabaseHandler(Context.Handler))
                     {
@@ -925,7 +925,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                                 // and the second value carries that backup's type. A null
                                 // IsStarted counts as started.
                                 var lastFullBackup = lastBackupStarts
-                                    .Where(x => x.StartDate.HasValue && x.BackupType == BackupDataDefs.BackupFull)
+                                    .Where(x => x.StartDate.HasValue && x.BackupType == BackupDataDefs.FullBackupType)
                                     .OrderByDescending(x => x.StartDate.Value).FirstOrDefault();
 
                                 if (lastFullBackup != null)
@@ -945,7 +945,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                                 // checked. If it was recorded but never started, its type replaces
                                 // the requested one and is also returned as the second value.
                                 var lastRegularBackup = lastBackupStarts
-                                    .Where(x => x.StartDate.HasValue && x.BackupType != BackupDataDefs.BackupCopyOnlyFull)
+                                    .Where(x => x.StartDate.HasValue && x.BackupType != BackupDataDefs.FullCopyBackupType)
                                     .OrderByDescending(x => x.StartDate.Value).FirstOrDefault();
 
                                 if (lastRegularBackup != null)
@@ -1349,7 +1349,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                         // The log counts as posted only when the server returned a result that is
                         // not BackupIdAwaiting. Only then, or when the job no longer exists
                         // locally, is the local copy removed or marked as sent.
-                        remoteLogPosted = result != null && result.StatusResult != JobEndStatusResult.BackupIdAwaiting;
+                        remoteLogPosted = result != null && result.StatusResult != JobEndStatusResult.Unknown;
                     }
                     catch (Exception e)
                     {

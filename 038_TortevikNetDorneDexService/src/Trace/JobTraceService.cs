@@ -113,7 +113,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                 {
                     Context.DesktopCallback?.NotifyJobStartedManually(beginInfo.PrinoraKey, beginInfo.JobId.LocalId,
                                                                      result.LocalBackupId,
-                                                                     JobStartManuallyResultState.Success);
+                                                                     JobStartManuallyResultState.OK);
                 }
             }
 
@@ -174,7 +174,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
 
                 if (result != null)
                 {
-                    if (result.StatusResult == JobEndStatusResult.Error &&
+                    if (result.StatusResult == JobEndStatusResult.Failed &&
                         !string.IsNullOrEmpty(result.ExceptionMessage))
                     {
                         throw new InvalidOperationException(result.ExceptionMessage);
@@ -188,7 +188,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                 // leaves the Running state.
                 Context.DesktopCallback?.UpdateJobStatus(
                     endInfo.JobId.LocalId,
-                    endInfo.IsSuccess ? JobStatus.Success : JobStatus.Failed,
+                    endInfo.IsSuccess ? JobStatus.Success : JobStatus.Fail,
                     null);
                 }
 
@@ -254,7 +254,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                          MethodBase.GetCurrentMethod().Name, jobId, backupType, objectInfo);
 
             long? result = Handler.TraceBackupObject(Context.AgentIdentificator.AgentKey, jobId, backupType, objectInfo,
-                                                     ApplicationType.Windows);
+                                                     ApplicationType.DorneDex);
 
             logger.Debug("{0}. Return: \"{1}\".", MethodBase.GetCurrentMethod().Name, result);
             return result;
@@ -878,7 +878,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
             return new LicenseInfo()
             {
                 StopTrialDate = DateTime.MaxValue,
-                LicenseType = global::Net.Tortevik.PRINORA.Defs.Lic.LicenseType.Paid,
+                LicenseType = global::Net.Tortevik.PRINORA.Defs.Lic.LicenseType.Free,
                 IsSupported = false
             };
         }

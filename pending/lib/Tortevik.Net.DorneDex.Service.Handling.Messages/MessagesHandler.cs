@@ -31,6 +31,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
         /// <summary>
         /// The mode of the message listener.
         /// </summary>
-        public ListenerMode MessageListenerMode => MessageClient.ListenerClient.Mode;
+        public global::Net.Tortevik.DorneDex.Context.Context.Process.ListenerMode MessageListenerMode =>
+            (global::Net.Tortevik.DorneDex.Context.Context.Process.ListenerMode)MessageClient.ListenerClient.Mode;
     }
 }

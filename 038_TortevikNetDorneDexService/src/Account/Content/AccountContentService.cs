@@ -184,7 +184,7 @@ namespace Tortevik.Net.DorneDex.Service.Account.Content
                     else
                     {
                         // Return the request cancelled error
-                        var code = string.IsNullOrEmpty(password) ? ResponseCode.ProtectionPasswordRequired : ResponseCode.ProtectionPasswordMissMatch;
+                        var code = string.IsNullOrEmpty(password) ? ResponseCode.PasswordNeeded : ResponseCode.InvalidPassword;
                         result = new ResponseInfo<AgentInfo>(null, code);
                     }
                 }
@@ -487,13 +487,13 @@ namespace Tortevik.Net.DorneDex.Service.Account.Content
 
                     var requestInfo = new CheckUpdateRequestInfo()
                     {
-                        Mode = AccountContentExt.GetUpdateMode(mode)
+                        UpdateMode = AccountContentExt.GetUpdateMode(mode)
                     };
 
                     var response = WcfExtensions.UsingF(CreateClient, client => client.CheckUpdateStatus2(agentKey, requestInfo));
 
                     var currentVersion = ConfigService.GetStaticProductVersion();
-                    var currentSqlakVersion = currentVersion.ToVersion(false);
+                    var currentSqlakVersion = global::Net.Tortevik.DorneDex.Web.Client.Model.Ext.ProductVersionExt.ToVersion(currentVersion, false);
                     var webSqlakVersion = response.MaxVersion.ToVersion(0);
 
                     // An update is offered only when the server's maximum version is strictly

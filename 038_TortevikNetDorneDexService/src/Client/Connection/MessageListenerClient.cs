@@ -481,7 +481,7 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                 {
                     try
                     {
-                        channel.NotifyClientListenerModeChanged(newMode);
+                        channel.NotifyClientListenerModeChanged((global::Net.Tortevik.DorneDex.Context.Context.Process.ListenerMode)newMode);
                     }
                     catch (Exception e1)
                     {

@@ -140,7 +140,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
                     }
                     // Confirm is sent only for pending messages that are already in
                     // DisposedMessage.
-                    if(messageIds.Count > 0) request.Confirm(agentKey, messageIds);
+                    if(messageIds.Count > 0) request.Confirm(agentKey, messageIds.ToArray());
                     using (var transaction = DbHandler.UseTransaction(connection))
                     {
                         using (var command = connection.CreateCommand())

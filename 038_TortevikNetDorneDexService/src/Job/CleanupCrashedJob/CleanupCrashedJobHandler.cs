@@ -64,11 +64,11 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
 										LocalBackupId = runningBackup.LocalBackupId,
 										BackupLogKey = StringTools.GenerateRandomString(),
 										CreatedAt = lastJobLog,
-										Severity = Severity.Critical,
+										Severity = Severity.Error,
 										ActionType = Strings.Ws_BackupJobUnexpectedClosedError
 									}, true);
 									log.Debug("{0}. Update status of job", "Cleanup");
-									serviceContext.DesktopCallback.UpdateJobStatus(jobId.LocalId, global::PRINORA.Channel.Contract.DataContract.Enum.JobStatus.Stop, null);
+									serviceContext.DesktopCallback.UpdateJobStatus(jobId.LocalId, global::PRINORA.Channel.Contract.DataContract.Enum.JobStatus.Fail, null);
 									// Records the run as failed with zero sizes; the end time
 									// reuses the last log time rather than the cleanup time.
 									routinesDatabaseHandler.TraceEndJob(new JobEndInfo
@@ -80,7 +80,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
 										JobId = jobId,
 										Size = 0,
 										JobName = string.Empty,
-										Status = BackupStatus.Failure,
+										Status = BackupStatus.Failed,
 										EndAt = lastJobLog,
 										LocalBackupId = runningBackup.LocalBackupId
 									});
@@ -127,9 +127,9 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
 						{
 							// Only a backup whose web log state was never set is moved on; any
 							// other state stays as it is.
-							if (runningBackup.WebLogState == WebLogState.None)
+							if (runningBackup.WebLogState == WebLogState.Unknow)
 							{
-								routinesDatabaseHandler.SetBackupWebLogState(runningBackup.LocalBackupId.Value, WebLogState.ForbiddenBySubscription);
+								routinesDatabaseHandler.SetBackupWebLogState(runningBackup.LocalBackupId.Value, WebLogState.Forbidden);
 							}
 						}
 					}
@@ -154,7 +154,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
 				var job = jobData.ToJobInfo<ScheduleInfo>(() => new JobInfo(), false) as JobInfo;
 				if (job != null && job.EmailInfo.Enabled)
 				{
-					foreach (SendEmailResultInfo emailResultInfo in EmailHandler.SendReportEmail(serviceContext, jobId, runningBackup.LocalBackupId.Value, nextJobExecutionList, ParserHelper.ParseEmailAddreses(job.EmailInfo.FailureMail.AddressTo)))
+					foreach (SendEmailResultInfo emailResultInfo in EmailHandler.SendReportEmail(serviceContext, jobId, runningBackup.LocalBackupId.Value, nextJobExecutionList, ParserHelper.ParseEmailAddresses(job.EmailInfo.FailureMail.AddressTo)))
 					{
 						// Only failed sends marked as retryable are queued for another attempt,
 						// one entry per recipient.

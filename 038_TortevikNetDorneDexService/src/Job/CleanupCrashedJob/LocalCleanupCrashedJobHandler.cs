@@ -23,6 +23,7 @@ using NLog;
 using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.PRINORA.Email;
 using Net.Tortevik.DorneDex.Job.Business.Base;
+using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
 
 namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
 {
@@ -84,7 +85,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
                                     // record is written. Size 0 and an empty job name are written
                                     // in the end record because a crashed run has no result to
                                     // report.
-                                    serviceContext.DesktopCallback.UpdateJobStatus(jId.LocalId, global::PRINORA.Channel.Contract.DataContract.Enum.JobStatus.Failed, null);
+                                    serviceContext.DesktopCallback.UpdateJobStatus(jId.LocalId, global::PRINORA.Channel.Contract.DataContract.Enum.JobStatus.Fail, null);
 
                                     dh.TraceEndJob(new JobEndInfo
                                     {
@@ -108,7 +109,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
                                         // already finished keep their state.
                                         foreach (RestoreObjectInfo restoreObject in dh.LoadRestoreOjbects(runningBackup.LocalBackupId.Value))
                                         {
-                                            if (restoreObject.RestoreStatus == RestoreObjectState.Run)
+                                            if (restoreObject.RestoreStatus == RestoreObjectState.Pending)
                                             {
                                                 restoreObject.RestoreStatus = RestoreObjectState.Failed;
                                                 dh.TraceRestoreObjectInfo(restoreObject);
@@ -157,7 +158,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
                             {
                                 // Only a web report still InProgress is switched to failed;
                                 // reports in any other state are left untouched.
-                                if (runningBackup.WebLogState == WebLogState.InProgress)
+                                if (runningBackup.WebLogState == WebLogState.NeedToSend)
                                 {
                                     databaseHandler1.SetBackupWebLogFailedState(runningBackup.LocalBackupId.Value);
                                 }
@@ -174,7 +175,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
 
             log.Debug("SendEmails");
 
-            List<BackupSchedulePointInfo> bSPInfos = BackupJob.GetNextJobExecutionList(serviceContext.Scheduler.Scheduler, jobId, null, null);
+            List<BackupSchedulePointInfo> bSPInfos = BackupJob.GetNextJobExecutionList(serviceContext.Scheduler.Scheduler, jobId, null, null).ToList();
 
             // Picks the earliest upcoming schedule point for the report. It is null when the job
             // has no future runs.

@@ -106,12 +106,12 @@ namespace Tortevik.Net.DorneDex.Service.Account.Content.Ext
             var result = new WebPrinora.AgentRegistrationInfo
             {
                 AgentVersion = value.AgentVersion.ToWebPrinoraData(systemInfo),
-                ApplicationType = value.ApplicationType,
+                ApplicationType = (WebContent.ApplicationType)value.ApplicationType,
                 AgentName = value.AgentName,
                 AccessToken = Cryptography.Sign(value.AgentKey, osSignature),
                 AgentKey = value.AgentKey,
                 OsSignature = osSignature,
-                Stage = AboutApp.GetAppStage(ApplicationType.Prinora)
+                Stage = (WebPrinora.PrinoraApplicationStage)AboutApp.GetAppStage(ApplicationType.Prinora)
             };
 
             return result;
@@ -220,12 +220,12 @@ namespace Tortevik.Net.DorneDex.Service.Account.Content.Ext
 
         public static LocalModel.WinEventLogEntryType ToLocalData(this WebPrinora.WinEventLogEntryType value)
         {
-            return value;
+            return (LocalModel.WinEventLogEntryType)value;
         }
 
         public static LocalModel.WinEventLogEntryType ToLocalData(this WebContent.WinEventLogEntryType value)
         {
-            return value;
+            return (LocalModel.WinEventLogEntryType)value;
         }
 
         public static LocalModel.FeatureInfo ToLocalData(this WebContent.FeatureInfo value)
