@@ -133,6 +133,10 @@ using DorneDex.Job.PostgreSql.Impl.Local;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl.Connection;
+using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
+using SmtpInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.SmtpInfo;
+using BackupObjectStatus = PRINORA.Channel.Contract.DataContract.Enum.BackupObjectStatus;
+using SshHostKeyAlgorithm = Rebex.Net.SshHostKeyAlgorithm;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {
@@ -175,7 +179,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
     using ServiceFolderInfo = global::Net.Tortevik.DorneDex.Job.Business.Common.Folder.FolderSource;
     using Dropbox = global::PRINORA.Channel.Contract.DataContract.Destination.Dropbox;
     using FtpProtocol = global::PRINORA.Channel.Contract.DataContract.Destination.Ftp.FtpProtocol;
-    using FtpSslMode = global::Net.Tortevik.DorneDex.Destination.Ftp.Impl.FtpSslMode;
+    using FtpSslMode = global::Rebex.Net.FtpSslMode;
     public static partial class Convectors
     {
         public const string BearerTokenType = "Bearer";
@@ -270,7 +274,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             if (backupItemInfo.RestoreRunType.HasValue)
                 job.RestoreType = (Tortevik.SqlServerMeta.Restore.RestoreType)backupItemInfo.RestoreRunType.Value;
             else
-                job.RestoreType = jobSettingsInfo.RestoreJobInfo.RestoreOptions.RestoreJobType == SqlServerMeta.Restore.RestoreJobType.Default ? SqlServerMeta.Restore.RestoreType.Default : SqlServerMeta.Restore.RestoreType.Recovery;
+                job.RestoreType = jobSettingsInfo.RestoreJobInfo.RestoreOptions.RestoreJobType == SqlServerMeta.Restore.RestoreJobType.Restore ? SqlServerMeta.Restore.RestoreType.Restore : SqlServerMeta.Restore.RestoreType.LogShipping;
             return job;
         }
 
@@ -405,7 +409,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         /// </summary>
         public static global::PRINORA.Channel.Contract.DataContract.Enum.JobType ToDesktopData(this global::Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType jobType)
         {
-            return jobType;
+            return (global::PRINORA.Channel.Contract.DataContract.Enum.JobType)jobType;
         }
 
         /// <summary>
@@ -465,25 +469,25 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 {
                     Enabled = true,
                     Interval = 1 * 1440 * 60,
-                    ScheduleType = ScheduleType.Interval
+                    ScheduleType = ScheduleType.Direct
                 },
                 DiffBackup = new BackupInfo
                 {
                     Enabled = false,
                     Interval = 12 * 60 * 60,
-                    ScheduleType = ScheduleType.Interval
+                    ScheduleType = ScheduleType.Direct
                 },
                 LogTranBackup = new BackupInfo
                 {
                     Enabled = false,
                     Interval = 60 * 60,
-                    ScheduleType = ScheduleType.Interval
+                    ScheduleType = ScheduleType.Direct
                 },
                 IncBackup = new BackupInfo
                 {
                     Enabled = false,
                     Interval = 60 * 60,
-                    ScheduleType = ScheduleType.Interval
+                    ScheduleType = ScheduleType.Direct
                 }
             };
         }
@@ -613,19 +617,19 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         {
             switch (archiveMethod)
             {
-                case ArchiveMethod.XceedZip:
+                case ArchiveMethod.MZip:
                     switch (engine)
                     {
-                        case ArchiveEngine.Tortevik:
+                        case ArchiveEngine.EInternal:
                             return CompressionMethod.Tortevik;
-                        case ArchiveEngine.StandardZip:
+                        case ArchiveEngine.E7Zip:
                             return CompressionMethod.StandardZip;
                         default:
                             // An unknown engine under XceedZip throws, as does an unknown archive
                             // method below.
                             throw new InvalidOperationException("Invalid engine archive engine.");
                     }
-                case ArchiveMethod.CommandLineProgram:
+                case ArchiveMethod.M7Zip:
                     return CompressionMethod.Program;
                 default:
                     throw new InvalidOperationException("Invalid archiveMethod archive metho.");
@@ -642,7 +646,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     return CompressionPriority.BelowNormal;
                 case global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Idle:
                     return CompressionPriority.Idle;
-                case global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.RealTime:
+                case global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.AboveNormal:
                     return CompressionPriority.RealTime;
                 case global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Normal:
                     return CompressionPriority.Normal;
@@ -719,7 +723,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         {
             return new EmailAdvancedSettings
             {
-                EmailType = emailAdvancedSettings.EmailType,
+                EmailType = (global::Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType)emailAdvancedSettings.EmailType,
                 Password = emailAdvancedSettings.Password,
                 FromEmail = emailAdvancedSettings.FromEmail,
                 UserName = emailAdvancedSettings.UserName,
@@ -779,7 +783,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     UserName = specificEmailInfo.EmailAdvancedSetting.UserName,
                     EnableSsl = specificEmailInfo.EmailAdvancedSetting.EnableSsl,
                     FromEmail = specificEmailInfo.EmailAdvancedSetting.FromEmail,
-                    EmailType = specificEmailInfo.EmailAdvancedSetting.EmailType,
+                    EmailType = (global::PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailType)specificEmailInfo.EmailAdvancedSetting.EmailType,
                     IsActiveAuth = specificEmailInfo.EmailAdvancedSetting.IsActiveAuth,
                     PortMailServer = specificEmailInfo.EmailAdvancedSetting.PortMailServer,
                     SmtpMailServer = specificEmailInfo.EmailAdvancedSetting.SmtpMailServer
@@ -849,7 +853,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             using var serializer = new global::DorneDex.Destination.Provider.Data.XDataSerializer(true);
             switch (type)
             {
-                case global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.Discord:
+                case (global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType)global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.Discord:
                     // This is the only branch that reads WebhookUrl without a null check on the
                     // loaded settings. The other channel types pass a null URL through when
                     // nothing is loaded.
@@ -859,21 +863,21 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         WebhookUrl = discordSettings.WebhookUrl
                     };
                     break;
-                case global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.Slack:
+                case (global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType)global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.Slack:
                     var slackSettings = serializer.Load<SlackSettings>(value.NotificationSettings);
                     notificationChannelInfo = new SlackNotificationChannelInfo
                     {
                         WebhookUrl = slackSettings?.WebhookUrl
                     };
                     break;
-                case global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.MsTeams:
+                case (global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType)global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.MsTeams:
                     var msTeamsSettings = serializer.Load<MsTeamsSettings>(value.NotificationSettings);
                     notificationChannelInfo = new MsTeamsNotificationChannelInfo
                     {
                         WebhookUrl = msTeamsSettings?.WebhookUrl
                     };
                     break;
-                case global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.CustomWebhook:
+                case (global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelType)global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType.CustomWebhook:
                     var customWebhookSettings = serializer.Load<CustomWebhookSettings>(value.NotificationSettings);
                     notificationChannelInfo = new CustomWebhookNotificationChannelInfo()
                     {
@@ -984,7 +988,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 {
                     Id = value.NotificationChannelId,
                     Name = notificationChannelDataInfo.Name,
-                    NotificationChannelType = notificationChannelDataInfo.NotificationType
+                    NotificationChannelType = (global::PRINORA.Channel.Contract.DataContract.Notification.NotificationChannelType)notificationChannelDataInfo.NotificationType
                 }
             };
 
@@ -1119,12 +1123,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             // outcome of a failed check: ERROR when ErrorOnFileValidation is set, otherwise
             // WARNING.
             x.VerificationAfterUploading = y.ErrorOnFileValidation
-                ? (IVerificationAction)new VerificationAction(true, Severity.ERROR)
-                : new VerificationAction(true, Severity.WARNING);
+                ? (IVerificationAction)new VerificationAction(true, Severity.Error)
+                : new VerificationAction(true, Severity.Warning);
             x.UseCleanupScanMode = y.UseCleanupScanMode;
             x.SearchInSubfolders = y.SearchInSubfolders;
             x.IsUploadSpeedLimitEnabled = y.IsUploadSpeedLimitEnabled;
-            x.MaxUploadSpeedKilobytesPerSecond = y.MaxUploadSpeedKilobytesPerSecond;
+            x.MaxUploadSpeedKilobytesPerSecond = (int)y.MaxUploadSpeedKilobytesPerSecond;
         }
 
         public static DriveJobDestinationInfo ToJobDestinationService(
@@ -1169,7 +1173,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             var result = new S3JobDestinationInfo
             {
                 MaxConcurrentUploads =
-                    x.AmazonSettingsInfo.MultipleParallelThread
+                    (byte?)x.AmazonSettingsInfo.MultipleParallelThread
             };
             result.AddBaseSettings(x.JobDestinationSettings);
             return result;
@@ -1206,7 +1210,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             this JobDestinationAzureInfo x)
         {
             var result = new StorageJobDestinationInfo
-                {MaxConcurrentUploads = x.AzureSettingsInfo.MaxConcurrentUploads};
+                {MaxConcurrentUploads = (byte)x.AzureSettingsInfo.MaxConcurrentUploads};
             result.AddBaseSettings(x.JobDestinationSettings);
             return result;
         }
@@ -1283,30 +1287,30 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             IDatabaseBackupOptions databaseBackupOptions;
             switch (serverType)
             {
-                case Tortevik.SqlServerMeta.ServerType.Local:
+                case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
                     databaseBackupOptions = new DatabaseBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.Script:
+                case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
                     databaseBackupOptions = new ScriptingBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.Azure:
+                case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                     databaseBackupOptions = new AzureBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.AmazonRDS:
+                case Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer:
                     databaseBackupOptions = new AmazonRdsBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySql:
+                case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                     databaseBackupOptions =
                         new Tortevik.NET.DorneDex.Job.MySql.impl.MySqlBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PhpMyAdmin:
+                case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                     databaseBackupOptions = new Tortevik.NET.DorneDex.Job.PhpMySql.Impl
                         .PhpMyAdminBackupOptions();
                     break;
                 case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                     databaseBackupOptions = new PostgreSqlBackupOptions();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PostgreSqlLocal:
+                case Tortevik.SqlServerMeta.ServerType.LocalPostgreSql:
                     databaseBackupOptions = new LocalPostgreSqlBackupOptions();
                     break;
                 default:
@@ -1337,7 +1341,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     // different conditions object yields false rather than an exception.
                     bool ignoreDatabases = databaseBackupConditions is DatabaseBackupConditions
                                            && localConditions.DatabaseStateBackupAction.DatabaseStates
-                                               .Any(x => x == DatabaseState.OFFLINE);
+                                               .Any(x => x == DatabaseState.Offline);
                     result = new LocalSqlBackupOptionsInfo
                     {
                         CopyOnly = databaseBackupOptions1.CopyOnly.GetValueOrDefault(),
@@ -1483,7 +1487,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         Oids = postgreSqlBackupOptions.Oids,
                         Schema = postgreSqlBackupOptions.SchemaOnly,
                         CustomArgument = postgreSqlBackupOptions.CustomArguments,
-                        FileFormat = postgreSqlBackupOptions.FileFormat
+                        FileFormat = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.PostgreSqlFileFormat)postgreSqlBackupOptions.FileFormat
                     };
                     break;
                 case LocalPostgreSqlBackupOptions localPostgreSqlBackupOptions:
@@ -1562,11 +1566,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             switch (compressionMethod)
             {
                 case CompressionMethod.Deflate:
-                    result = ArchiveEngine.Xceed;
+                    result = ArchiveEngine.EInternal;
                     break;
                 case CompressionMethod.Lzma:
                 case CompressionMethod.Lzma2:
-                    result = ArchiveEngine.SevenZip;
+                    result = ArchiveEngine.E7Zip;
                     break;
                 default:
                     throw new InvalidEnumArgumentException(string.Format(
@@ -1593,9 +1597,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 // apart is chosen separately by ToArchiveEngine.
                 case CompressionMethod.Zip:
                 case CompressionMethod.XceedZip:
-                    return ArchiveMethod.Zip;
+                    return ArchiveMethod.MZip;
                 case CompressionMethod.SevenZip:
-                    return ArchiveMethod.SevenZip;
+                    return ArchiveMethod.M7Zip;
             }
 
             // Any other value, including an undefined number cast to the enum, ends here.
@@ -1619,15 +1623,15 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             switch (compressionPriority)
             {
                 case CompressionPriority.Ultra:
-                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Ultra;
+                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.High;
                 case CompressionPriority.VeryHigh:
-                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.VeryHigh;
+                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.AboveNormal;
                 case CompressionPriority.High:
                     return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.High;
                 case CompressionPriority.Normal:
                     return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Normal;
                 case CompressionPriority.Low:
-                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Low;
+                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.BelowNormal;
             }
 
             throw new InvalidOperationException(string.Format("The compression priority {0} is not suppoted.", compressionPriority));
@@ -1755,11 +1759,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                                         new ObservableCollection<DatabaseState>(
                                             new List<DatabaseState>
                                                 {
-                                                    DatabaseState.Online, DatabaseState.Emergency, DatabaseState.CopyingOrConverting, DatabaseState.EmergencyReadOnly, DatabaseState.EmergencyUserAccess, DatabaseState.Standby, DatabaseState.RestoringOnline
+                                                    DatabaseState.Online, DatabaseState.Emergency, DatabaseState.Copying, DatabaseState.Emergency, DatabaseState.Emergency, DatabaseState.Restoring, DatabaseState.Restoring
                                                 }),
-                                    BackupCommand = ObjectBackupCommand.Skip
+                                    BackupCommand = ObjectBackupCommand.SkipWarning
                                 },
-                            RecoveryModelNotSupportedBackupCommand = ObjectBackupCommand.Skip
+                            RecoveryModelNotSupportedBackupCommand = ObjectBackupCommand.SkipWarning
                         };
                     }
                     else
@@ -1798,7 +1802,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             ScriptPermissions = backupOptions.ScriptPermissions,
                             ScriptFullTextCatalogs = backupOptions.ScriptFullTextCatalogs,
                             ScriptXmlSchemaCollections = backupOptions.ScriptXmlSchemaCollections,
-                            ScriptingType = ScriptingType.Normal,
+                            ScriptingType = ScriptingType.ByScripter,
                             IncludeIfNotExists = backupOptions.IncludeIfNotExists,
                             ContinueScriptingOnError = backupOptions.ContinueScriptingOnError,
                             TargetVersion = backupOptions.TargetVersion,
@@ -1885,7 +1889,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         SqlIfNotExists = backupOptions.SqlIfNotExists,
                         SqlData = backupOptions.SqlData,
                         SqlType = backupOptions.SqlType,
-                        ServerCompression = backupOptions.ServerCompression ? ServerCompression.On : ServerCompression.Off
+                        ServerCompression = backupOptions.ServerCompression ? ServerCompression.Gzipped : ServerCompression.None
                     };
 
                     return sqlInfo;
@@ -1908,7 +1912,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         Clean = backupOptions.Clean,
                         NoOwner = backupOptions.NoOwner,
                         IfExists = backupOptions.IfExists,
-                        FileFormat = backupOptions.FileFormat
+                        FileFormat = (global::DorneDex.Job.PostgreSql.Business.PgDumpFileFormat)backupOptions.FileFormat
                     };
 
                     return postgreSqlInfo;
@@ -1987,7 +1991,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     PortMailServer = emailSettings.PortMailServer,
                     SmtpMailServer = emailSettings.SmtpMailServer,
                     IsActiveAuth = emailSettings.IsActiveAuth,
-                    EmailType = emailSettings.EmailType
+                    EmailType = (global::Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType)emailSettings.EmailType
                 };
             }
 
@@ -2037,20 +2041,20 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     // A full backup type also turns on its FNp counterpart, so one incoming FN
                     // setting yields two service entries; callers that count results should expect
                     // more items than inputs.
-                    case BackupType.FN:
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.FN);
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.FNp);
+                    case BackupType.Full:
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.Full);
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.FullCopy);
                         break;
-                    case BackupType.DF:
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.DF);
+                    case BackupType.Diff:
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.Diff);
                         break;
                     // Transaction log types expand the same way: TR yields both TR and TRp.
-                    case BackupType.TR:
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.TR);
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.TRp);
+                    case BackupType.LogTran:
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.LogTran);
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.LogTranCopy);
                         break;
-                    case BackupType.IN:
-                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.IN);
+                    case BackupType.Inc:
+                        yield return new DbSqlBackupType(global::Net.Tortevik.DorneDex.Job.Business.Common.Job.SqlBackupType.Incremental);
                         break;
                 }
             }
@@ -2084,7 +2088,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
             if (backupItems.Tran)
             {
-                failureBackupTypes.Add(new DbSqlBackupType(JobBackupType.Trans));
+                failureBackupTypes.Add(new DbSqlBackupType(JobBackupType.LogTran));
             }
 
             if (backupItems.Inc)
@@ -2191,10 +2195,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 RestoreJobOptions = new global::Net.Tortevik.DorneDex.Job.Core.RestoreJob.RestoreJobOption.RestoreJobOptions()
                 {
                     // A missing restore option falls back to the Default restore type.
-                    RestoreJobType = (Tortevik.SqlServerMeta.Restore.RestoreJobType)(jobInfo.RestoreOptions?.RestoreJobType ?? Tortevik.SqlServerMeta.Restore.RestoreJobType.Default),
+                    RestoreJobType = (Tortevik.SqlServerMeta.Restore.RestoreJobType)(jobInfo.RestoreOptions?.RestoreJobType ?? Tortevik.SqlServerMeta.Restore.RestoreJobType.Restore),
                     RestoreJobLogShippingOptions = new global::Net.Tortevik.DorneDex.Job.Core.RestoreJob.RestoreJobOption.RestoreJobLogShippingOptionsInfo
                     {
-                        LogShippingType = jobInfo.RestoreOptions?.RestoreJobLogShippingOptionsInfo?.LogShippingType  ?? Tortevik.SqlServerMeta.Restore.LogShippingType.Default,
+                        LogShippingType = jobInfo.RestoreOptions?.RestoreJobLogShippingOptionsInfo?.LogShippingType  ?? Tortevik.SqlServerMeta.Restore.LogShippingType.NoRecovery,
                         NotifyMe = jobInfo.RestoreOptions?.RestoreJobLogShippingOptionsInfo?.NotifyMe ?? false,
                         NotifyMeInterval = jobInfo.RestoreOptions?.RestoreJobLogShippingOptionsInfo?.NotifyMeInterval ?? TimeSpan.FromMinutes(30)
                     },
@@ -2219,22 +2223,22 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             switch (serverType)
             {
                 // All four SQL Server variants share one job class.
-                case Tortevik.SqlServerMeta.ServerType.MSSQLServer:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLExpress:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLLocalDB:
-                case Tortevik.SqlServerMeta.ServerType.SqlAzure:
+                case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                     serviceMaintenanceJobInfo = new JobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySqlPhpMyAdmin:
+                case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                     serviceMaintenanceJobInfo = new PhpMyAdminJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySql:
+                case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                     serviceMaintenanceJobInfo = new MySqlJobInfo();
                     break;
                 case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                     serviceMaintenanceJobInfo = new PostgreSqlJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PostgreSqlLocal:
+                case Tortevik.SqlServerMeta.ServerType.LocalPostgreSql:
                     serviceMaintenanceJobInfo = new LocalPostgreSqlJobInfo();
                     break;
                 default:
@@ -2261,22 +2265,22 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
             switch (serverType)
             {
-                case Tortevik.SqlServerMeta.ServerType.MSSQLServer:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLExpress:
-                case Tortevik.SqlServerMeta.ServerType.MSSQLLocalDB:
-                case Tortevik.SqlServerMeta.ServerType.SqlAzure:
+                case Tortevik.SqlServerMeta.ServerType.LocalSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.RemoteSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AmazonRdsSqlServer:
+                case Tortevik.SqlServerMeta.ServerType.AzureSqlServer:
                     serviceJobInfo = new JobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySqlPhpMyAdmin:
+                case Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
                     serviceJobInfo = new PhpMyAdminJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.MySql:
+                case Tortevik.SqlServerMeta.ServerType.MySqlServer:
                     serviceJobInfo = new MySqlJobInfo();
                     break;
                 case Tortevik.SqlServerMeta.ServerType.PostgreSql:
                     serviceJobInfo = new PostgreSqlJobInfo();
                     break;
-                case Tortevik.SqlServerMeta.ServerType.PostgreSqlLocal:
+                case Tortevik.SqlServerMeta.ServerType.LocalPostgreSql:
                     serviceJobInfo = new LocalPostgreSqlJobInfo();
                     break;
                 default:
@@ -2572,7 +2576,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 PresetType = (S3PresetType) x.S3SettingsInfo.PresetType,
                 SignatureVersion = x.S3SettingsInfo.SignatureVersion,
                 DisableUploadPayloadSigning = x.S3SettingsInfo.DisableUploadPayloadSigning,
-                AddressingMode = x.S3SettingsInfo.AddressingMode
+                AddressingMode = (global::Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl.S3Compatible.S3AddressingMode)x.S3SettingsInfo.AddressingMode
             };
 
             return result;
@@ -2604,7 +2608,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 SignatureVersion = x.SignatureVersion,
                 DisableUploadPayloadSigning = x.DisableUploadPayloadSigning,
                 PresetType = (byte) x.PresetType,
-                AddressingMode = x.AddressingMode
+                AddressingMode = (global::PRINORA.Channel.Contract.DataContract.Destination.S3Compatible.S3AddressingMode)x.AddressingMode
             };
         }
 
@@ -2856,7 +2860,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             return new FtpProxySettings
             {
                 Host = ftpProxySettings.Address,
-                AuthenticationMethod = FtpProxyAuthentication.OpenSite,
+                AuthenticationMethod = FtpProxyAuthentication.Basic,
                 Port = ftpProxySettings.Port,
                 Credentials = new UserCredentials
                 {
@@ -2878,7 +2882,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             return new SocketProxySettings
             {
                 Host = sftpProxySettings.Address,
-                AuthenticationMethod = SocketProxyAuthentication.Socket5,
+                AuthenticationMethod = SocketProxyAuthentication.Basic,
                 Port = sftpProxySettings.Port,
                 Credentials = new UserCredentials
                 {
