@@ -18,7 +18,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 	/// handler's version by running the update scripts one version after another; the DbVersion
 	/// table holds the version of the schema and the version of the data of the process.
 	/// </summary>
-	public abstract class DatabaseHandler
+	public abstract class DatabaseHandler : IDisposable
 	{
 		public const string DbVersionTableName = "DbVersion";
 
@@ -100,6 +100,40 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		#endregion
 
 		#region Connections and transactions
+
+		/// <summary>
+		/// Runs a command text on the database, as the service's support command asks: the rows it
+		/// reads, one line each with the column names first and the values tab-separated, or the
+		/// number of records it changed when it reads none.
+		/// </summary>
+		public string ExecuteCommandText(string commandText)
+		{
+			if (string.IsNullOrWhiteSpace(commandText)) throw new ArgumentException("The command text is empty.", nameof(commandText));
+			using (var connection = CreateDbConnection())
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = commandText;
+				using (var reader = command.ExecuteReader())
+				{
+					if (reader.FieldCount == 0)
+						return reader.RecordsAffected.ToString(System.Globalization.CultureInfo.InvariantCulture);
+					var text = new System.Text.StringBuilder();
+					text.AppendLine(string.Join("\t", Enumerable.Range(0, reader.FieldCount).Select(reader.GetName)));
+					while (reader.Read())
+						text.AppendLine(string.Join("\t", Enumerable.Range(0, reader.FieldCount)
+							.Select(i => reader.IsDBNull(i) ? "NULL" : Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture))));
+					return text.ToString();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Handlers that hold nothing open have nothing to release; those that do implement
+		/// IDisposable again with their own Dispose.
+		/// </summary>
+		void IDisposable.Dispose()
+		{
+		}
 
 		public DbConnection CreateDbConnection()
 		{

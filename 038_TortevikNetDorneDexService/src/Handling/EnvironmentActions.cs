@@ -41,6 +41,7 @@ using AgentSettings = Net.Tortevik.DorneDex.Defs.AccountContent.AgentSettings;
 using FeatureInfo = Net.Tortevik.DorneDex.Defs.Model.FeatureInfo;
 using SqlDatabaseInfo = Tortevik.NET.DorneDex.Job.Sql.Business.DatabaseInfo;
 using WinEventLogEntryType = Net.Tortevik.DorneDex.Defs.Model.WinEventLogEntryType;
+using DatabaseHandler = Net.Tortevik.DorneDex.Context.Context.Data.DatabaseHandler;
 using ServerType = Tortevik.SqlServerMeta.ServerType;
 using UpdateMode = Tortevik.Net.DorneDex.Service.Context.UpdateMode;
 

@@ -63,7 +63,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase
                 WcfExtensions.UsingA(
                     ServiceProvider.CreateMonitoringDataBaseClient,
                     (client) => { client.PutStatisicDataBase(_context.AgentIdentificator.AgentKey, xml); },
-                    keepAlive: true
+                    withAttempts: true
                 );
             }
             catch (Exception ex)

@@ -18,7 +18,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase {
     using System.Collections.Generic;
 
 
-    public class MonitoringDataBaseSourceHandler {
+    public partial class MonitoringDataBaseSourceHandler {
 
         public void SendMonitoringInfo(string agentKey, string dataInformation) {
             var log = Log;
@@ -161,7 +161,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase {
                                         p.DbName,
                                         DbItem = new DataBaseInfo {
                                             Name = p.DbName,
-                                            DataBaseFileInfo = new FileInfo {
+                                            DataFileInfo = new FileInfo {
                                                 TotalSize = 0,
                                                 UsedSize = 0
                                             },
@@ -203,13 +203,13 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase {
                                         // given file type report 0 instead of leaving the value
                                         // unset; Sum over an empty decimal sequence would also
                                         // give 0, so the call mainly states intent.
-                                        item.DbItem.DataBaseFileInfo.TotalSize = Math.Round(info.Where(p => p.FileType == DatabaseFileInfo.FILE_TYPE_DATA).Select(p => p.TotalSize).DefaultIfEmpty(0).Sum(), 4);
-                                        item.DbItem.DataBaseFileInfo.UsedSize = Math.Round(info.Where(p => p.FileType == DatabaseFileInfo.FILE_TYPE_DATA).Select(p => p.UsedSize).DefaultIfEmpty(0).Sum(), 4);
+                                        item.DbItem.DataFileInfo.TotalSize = Math.Round(info.Where(p => p.FileType == DatabaseFileInfo.FILE_TYPE_DATA).Select(p => p.TotalSize).DefaultIfEmpty(0).Sum(), 4);
+                                        item.DbItem.DataFileInfo.UsedSize = Math.Round(info.Where(p => p.FileType == DatabaseFileInfo.FILE_TYPE_DATA).Select(p => p.UsedSize).DefaultIfEmpty(0).Sum(), 4);
 
                                         item.DbItem.LogFileInfo.TotalSize = Math.Round(info.Where(p => p.FileType == DatabaseFileInfo.FILE_TYPE_LOG).Select(p => p.TotalSize).DefaultIfEmpty(0).Sum(), 4);
                                         item.DbItem.LogFileInfo.UsedSize = Math.Round(info.Where(p => p.FileType == DatabaseFileInfo.FILE_TYPE_LOG).Select(p => p.UsedSize).DefaultIfEmpty(0).Sum(), 4);
                                     } catch(Exception e) {
-                                        item.DbItem.DataBaseFileInfo.ErrorMessage = e.Message;
+                                        item.DbItem.DataFileInfo.ErrorMessage = e.Message;
                                         item.DbItem.LogFileInfo.ErrorMessage = e.Message;
                                     }
                                 }

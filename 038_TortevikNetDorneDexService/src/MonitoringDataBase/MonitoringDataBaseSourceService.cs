@@ -126,7 +126,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase
 
         private void SendMonitoringInfoToService(MonitoringInfo monitoringInfo)
         {
-            using (XDataSerializer serializer = new XDataSerializer(support_legacy: true))
+            using (XDataSerializer serializer = new XDataSerializer(true))
             {
                 var jobMonitoringInfo = serializer.Serialize<MonitoringInfo>(monitoringInfo);
 
@@ -152,8 +152,8 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase
             var driveInfoList = Handler.GetDriveInfos().ToList();
             return new MonitoringInfo
             {
-                DBSMInfo = dbmsInfoList,
-                Drives = driveInfoList
+                DbServerInfos = dbmsInfoList,
+                DriveInfos = driveInfoList
             };
         }
     }

@@ -331,11 +331,11 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 
 			foreach (JobDataInfo jobData in jobDatas) {
 				IJobInfo jobInfo = jobData.ToJobInfo(null, null);
-				switch (jobInfo.JobType) {
+				switch (jobData.ServerType) {
 					// Every MySQL-type backup job has its connection checked, whatever databases
 					// it names.
-					case JobType.BackupPhpMySql:
-					case JobType.BackupMySql: {
+					case global::Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
+					case global::Tortevik.SqlServerMeta.ServerType.MySqlServer: {
 						jobCredentialsLocalIds = addJobCredentialsLocalId(jobCredentialsLocalIds, jobData.JobCredentialsId);
 						break;
 					}
@@ -351,7 +351,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 
 						// Restore triggers name their connection by global id, so those ids are
 						// collected separately from the local ids.
-						JobTriggerDataInfo[] triggersData = jobDb.LoadJobTriggers(jobData.JobId)!;
+						JobTriggerDataInfo[] triggersData = jobDb.LoadJobTriggers(jobData.JobId, null)!;
 						if ((triggersData != null) && triggersData.Any()) {
 							global::Net.Tortevik.DorneDex.Job.Core.Triggers.IJobTriggersFactory jobTriggerFactory = jobInfo.CreateJobTriggersFactory();
 							global::Net.Tortevik.DorneDex.Job.Core.Triggers.SqlDatabaseRestoreTrigger[] sqlDatabaseRestoreTriggers =
@@ -370,7 +370,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 
 			// A connection is checked if its local id comes from a job or its global id comes from
 			// a restore trigger.
-			JobCredentialsShortInfo[] result = clientContentDb.LoadAllJobCredentialsInfo(false)
+			JobCredentialsShortInfo[] result = clientContentDb.LoadAllJobCredentialsInfo(false, null)
 				.Where(
 					p => jobCredentialsLocalIds.Contains(p.Id.LocalId)
 						|| jobCredentialsGlobalIds.Contains(p.Id.GlobalId))

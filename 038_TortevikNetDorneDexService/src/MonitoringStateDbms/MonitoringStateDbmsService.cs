@@ -146,7 +146,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringStateDbms
                             log.Debug("{0}. The sign IsActiveMonitoring does not exist. Loading the sign...", nameof(IsActiveMonitoring));
 
                             // load active sign from cloud
-                            isActive = ServiceProvider.CreateMonitoringDataBaseClient().UsingF(client =>
+                            isActive = WcfExtensions.UsingF(ServiceProvider.CreateMonitoringDataBaseClient, client =>
                                                              client.GetSignOfNotifyAboutBadConnectionWithDbms(ServiceContext.AgentIdentificator.AgentKey),
                                                              true);
 

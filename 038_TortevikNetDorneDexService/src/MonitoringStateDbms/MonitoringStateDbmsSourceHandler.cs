@@ -20,6 +20,7 @@ using Net.Tortevik.DorneDex.Tools.Wcf;
 using Net.Tortevik.DorneDex.Web.Client.Model;
 using StateDbmsInfo = Net.Tortevik.DorneDex.Log.StateDbms.StateDbmsInfo;
 using StateActivityDbms = Net.Tortevik.DorneDex.Log.StateDbms.StateActivityDbms;
+using Tortevik.Net.DorneDex.Service.MonitoringDbms.Ext;
 
 #endregion
 
@@ -165,11 +166,11 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringStateDbms
             try
             {
                 // All changed states go to the cloud service in one call, keyed by this agent.
-                ServiceProvider.CreateMonitoringDataBaseClient().UsingA(client =>
+                WcfExtensions.UsingA(ServiceProvider.CreateMonitoringDataBaseClient, client =>
                                         {
                                             client.NotifyAboutBadConnectionWithDbms(
                                                 Context.AgentIdentificator.AgentKey,
-                                                stateDbmsInfos.ToArray());
+                                                stateDbmsInfos.Select(x => x.ToWebData()).ToArray());
                                         },
                                             true);
             }
@@ -189,7 +190,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringStateDbms
                 JobCredentialsShortInfo[] errJobCredentialsShortInfos;
                 using (var handlerDb = new ContextDatabaseHandler(Context.Handler))
                 {
-                    errJobCredentialsShortInfos = handlerDb.ClientContent.LoadAllJobCredentialsInfo();
+                    errJobCredentialsShortInfos = handlerDb.ClientContent.LoadAllJobCredentialsInfo(false, null);
                 }
                 // With no credentials, nothing is checked and the callback is not called.
                 if (errJobCredentialsShortInfos.Length > 0)

@@ -40,6 +40,18 @@ namespace Tortevik.Net.DorneDex.Service.Properties {
             }
         }
 
+        internal static string DefaultNLogConfiguration {
+            get {
+                return ResourceManager.GetString("DefaultNLogConfiguration", resourceCulture);
+            }
+        }
+
+        internal static string GetInfOfDBMS {
+            get {
+                return ResourceManager.GetString("GetInfOfDBMS", resourceCulture);
+            }
+        }
+
         internal static string ClearMessagesDatabase {
             get {
                 return ResourceManager.GetString("ClearMessagesDatabase", resourceCulture);

@@ -326,6 +326,14 @@ namespace Net.Tortevik.DorneDex.Tools.Wcf
 		}
 
 		/// <summary>
+		/// Calls the WCF method, waiting <paramref name="attemptPause"/> milliseconds between attempts.
+		/// </summary>
+		public static void UsingA<T>(Func<T> createClient, Action<T> action, bool withAttempts, int attemptsCount, int attemptPause) where T : ICommunicationObject
+		{
+			UsingInternal(createClient, action, CancellationToken.None, withAttempts, attemptsCount, (attemptNo, exception) => attemptPause, true);
+		}
+
+		/// <summary>
 		/// Calls the WCF method.
 		/// </summary>
 		/// <typeparam name="T">The type of the WCF client.</typeparam>

@@ -144,8 +144,8 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupKeepedFiles
                                             // databases still listed in the job survive. Example:
                                             // if the job lists A and B and the folder holds A, B
                                             // and C, only C is deleted.
-                                            if (restoreJobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.Single && restoreJobInfo.RestoreJobOptions.RestoreJobScheduleOptions.KeepFilesLocal &&
-                                                restoreJobInfo.RestoreOperationType == RestoreOperationType.OnlyRestore)
+                                            if (restoreJobInfo.RestoreJobOptions.RestoreJobType == RestoreJobType.Restore && restoreJobInfo.RestoreJobOptions.RestoreJobScheduleOptions.KeepFilesLocal &&
+                                                restoreJobInfo.RestoreOperationType == RestoreOperationType.ByDestination)
                                             {
                                                 var dbKeepedPaths = Directory.GetDirectories(jobSubfolder).ToDictionary(x => Path.Combine(jobSubfolder, x), y => false);
 

@@ -27,7 +27,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase.Ext
         /// </summary>
         public static void Extract<TDatabaseConnectionInfo>(this LocalSqlJobCredentialsInfo jobCredentialsInfo, out JobCredentials jobCredentials, out TDatabaseConnectionInfo sqlConnection) where TDatabaseConnectionInfo : IDatabaseConnectionInfo
         {
-            using (var serializer = new XDataSerializer(support_legacy: true))
+            using (var serializer = new XDataSerializer(true))
             {
                 jobCredentials = string.IsNullOrEmpty(jobCredentialsInfo.JobCredentials) ? null : serializer.Load<JobCredentials>(jobCredentialsInfo.JobCredentials);
                 sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection) ? default(TDatabaseConnectionInfo) : serializer.Load<TDatabaseConnectionInfo>(jobCredentialsInfo.SqlConnection);
@@ -84,7 +84,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase.Ext
                     {
                         Name = infoOfFileDb.DbName,
                         ErrorMessage = infoOfFileDb.ErrorMessage,
-                        DataBaseFileInfo = null,
+                        DataFileInfo = null,
                         LogFileInfo = null
                     });
                 }
@@ -113,18 +113,18 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase.Ext
                 {
                     //More than one file
 
-                    if (dataBaseInfos[infoOfFileDb.DbName].DataBaseFileInfo != null)
+                    if (dataBaseInfos[infoOfFileDb.DbName].DataFileInfo != null)
                     {
-                        dataBaseInfos[infoOfFileDb.DbName].DataBaseFileInfo.TotalSize += infoOfFileDb.TotalSize;
-                        dataBaseInfos[infoOfFileDb.DbName].DataBaseFileInfo.UsedSize += infoOfFileDb.UsedSize;
-                        dataBaseInfos[infoOfFileDb.DbName].DataBaseFileInfo.ErrorMessage += " "
+                        dataBaseInfos[infoOfFileDb.DbName].DataFileInfo.TotalSize += infoOfFileDb.TotalSize;
+                        dataBaseInfos[infoOfFileDb.DbName].DataFileInfo.UsedSize += infoOfFileDb.UsedSize;
+                        dataBaseInfos[infoOfFileDb.DbName].DataFileInfo.ErrorMessage += " "
                             + infoOfFileDb.TotalSizeErrorMessage + " " + infoOfFileDb.UsedSizeErrorMesssage;
                     }
                     else
                     {
                         // Index fragmentation is taken only from the first data file row of a
                         // database; later data files add size only.
-                        dataBaseInfos[infoOfFileDb.DbName].DataBaseFileInfo = new FileInfo
+                        dataBaseInfos[infoOfFileDb.DbName].DataFileInfo = new FileInfo
                         {
                             UsedSize = infoOfFileDb.UsedSize,
                             TotalSize = infoOfFileDb.TotalSize,
