@@ -128,8 +128,8 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 						using WindowsImpersonationContextFacade? context = (databaseConnectionInfo as IWithCredentials)?.LogIn(jobCredentials);
 						StateActivityDbms dbmsStateStatus =
 							databaseConnectionInfo.DatabaseOperations.CheckConnection(out string? dbmsConnectionFailedInfo)
-								? StateActivityDbms.Success
-								: StateActivityDbms.Failed;
+								? StateActivityDbms.Available
+								: StateActivityDbms.NotAvailable;
 						result = new CurrentDbmsStateInfo {
 							State = dbmsStateStatus,
 							ErrorDetails = dbmsConnectionFailedInfo
@@ -137,13 +137,13 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 
 						// Only success ends the loop early. After the last failed attempt, the
 						// result of that attempt, with its error details, is kept.
-						if (dbmsStateStatus == StateActivityDbms.Success) {
+						if (dbmsStateStatus == StateActivityDbms.Available) {
 							break;
 						}
 					}
 					catch (Exception exception) {
 						result = new CurrentDbmsStateInfo {
-							State = StateActivityDbms.Failed,
+							State = StateActivityDbms.NotAvailable,
 							ErrorDetails = exception.GetFullMessage()
 						};
 					}
@@ -155,7 +155,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 			else {
 				log.Warn("{0}. Database connection info is null.", nameof(GetCurrentDbmsStateInfosAsync));
 				result = new CurrentDbmsStateInfo {
-					State = StateActivityDbms.NotDefined
+					State = StateActivityDbms.NotSet
 				};
 			}
 
@@ -273,10 +273,10 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 				bool needChange = false;
 				// With no usable saved state, the first defined state is only stored and no
 				// notification is sent. A NotDefined current state is never stored.
-				if ((savedDbmsStateInfo == null) || (savedDbmsStateInfo.State == StateActivityDbms.NotDefined)) {
-					needChange = currentDbmsStateInfo.State != StateActivityDbms.NotDefined;
+				if ((savedDbmsStateInfo == null) || (savedDbmsStateInfo.State == StateActivityDbms.NotSet)) {
+					needChange = currentDbmsStateInfo.State != StateActivityDbms.NotSet;
 				}
-				else if ((currentDbmsStateInfo.State != StateActivityDbms.NotDefined) && (currentDbmsStateInfo.State != savedDbmsStateInfo.State)) {
+				else if ((currentDbmsStateInfo.State != StateActivityDbms.NotSet) && (currentDbmsStateInfo.State != savedDbmsStateInfo.State)) {
 					needChange = true;
 					StateDbmsInfo stateDbms = new() {
 						ServerType = jobCredentialInfo.ServerType,
@@ -331,11 +331,11 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 
 			foreach (JobDataInfo jobData in jobDatas) {
 				IJobInfo jobInfo = jobData.ToJobInfo(null, null);
-				switch (jobInfo.JobType) {
+				switch (jobData.ServerType) {
 					// Every MySQL-type backup job has its connection checked, whatever databases
 					// it names.
-					case JobType.BackupPhpMySql:
-					case JobType.BackupMySql: {
+					case global::Tortevik.SqlServerMeta.ServerType.PhpMyAdminServer:
+					case global::Tortevik.SqlServerMeta.ServerType.MySqlServer: {
 						jobCredentialsLocalIds = addJobCredentialsLocalId(jobCredentialsLocalIds, jobData.JobCredentialsId);
 						break;
 					}
@@ -351,7 +351,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 
 						// Restore triggers name their connection by global id, so those ids are
 						// collected separately from the local ids.
-						JobTriggerDataInfo[] triggersData = jobDb.LoadJobTriggers(jobData.JobId)!;
+						JobTriggerDataInfo[] triggersData = jobDb.LoadJobTriggers(jobData.JobId, null)!;
 						if ((triggersData != null) && triggersData.Any()) {
 							global::Net.Tortevik.DorneDex.Job.Core.Triggers.IJobTriggersFactory jobTriggerFactory = jobInfo.CreateJobTriggersFactory();
 							global::Net.Tortevik.DorneDex.Job.Core.Triggers.SqlDatabaseRestoreTrigger[] sqlDatabaseRestoreTriggers =
@@ -370,7 +370,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 
 			// A connection is checked if its local id comes from a job or its global id comes from
 			// a restore trigger.
-			JobCredentialsShortInfo[] result = clientContentDb.LoadAllJobCredentialsInfo(false)
+			JobCredentialsShortInfo[] result = clientContentDb.LoadAllJobCredentialsInfo(false, null)
 				.Where(
 					p => jobCredentialsLocalIds.Contains(p.Id.LocalId)
 						|| jobCredentialsGlobalIds.Contains(p.Id.GlobalId))
