@@ -2,6 +2,7 @@ using System;
 using System.Security;
 using Net.Tortevik.PRINORA.Context.Model.Ads;
 using Net.Tortevik.PRINORA.Context.Model.Common;
+using Net.Tortevik.PRINORA.Context.Model.Job;
 
 namespace Net.Tortevik.PRINORA.Context.Model
 {
@@ -18,6 +19,7 @@ namespace Net.Tortevik.PRINORA.Context.Model
 		{
 			AppController = appController ?? throw new ArgumentNullException(nameof(appController));
 			Ads = new AdsModel(appController);
+			JobItems = new JobItemsModel(appController.ChannelHandler);
 		}
 
 		public static AppModel Instance => LazyInstance.Value;
@@ -28,6 +30,9 @@ namespace Net.Tortevik.PRINORA.Context.Model
 		public AppController AppController { get; }
 
 		public AdsModel Ads { get; }
+
+		/// <summary>The job list.</summary>
+		public JobItemsModel JobItems { get; }
 
 		/// <summary>The app's password the user entered in this session (the service asks for it to show protected jobs).</summary>
 		public SecureString AppPassword { get; set; }
