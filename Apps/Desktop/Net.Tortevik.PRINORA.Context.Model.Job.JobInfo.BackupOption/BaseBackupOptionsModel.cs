@@ -6,6 +6,7 @@ using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PhpMyAdmin;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Sql;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption
 {
@@ -45,6 +46,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption
 					return new PostgreSqlBackupOptionsModel(postgreSql);
 				case PhpMyAdminBackupOptionsInfo phpMyAdmin:
 					return new PhpMyAdminBackupOptionsModel(phpMyAdmin);
+				case LocalSqlBackupOptionsInfo localSql:
+					return new LocalSqlBackupOptionsModel(localSql);
 				default:
 					return null;
 			}
