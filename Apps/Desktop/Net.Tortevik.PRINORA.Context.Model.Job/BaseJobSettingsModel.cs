@@ -58,6 +58,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 
 		public EnumModel<JobType> JobType { get; }
 
+		/// <summary>The job list the job was opened from (null: none).</summary>
+		public JobItemsModel JobItems { get; set; }
+
 		/// <summary>The connection the job backs up through.</summary>
 		public JobCredentialsModel JobCredentials { get; }
 
