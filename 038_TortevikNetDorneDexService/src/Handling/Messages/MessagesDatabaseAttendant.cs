@@ -111,7 +111,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
             // For a local context nothing is requested, confirmed, deleted or vacuumed.
             if (!_serviceContext.IsLocal)
             {
-                var request = new ReceiverClient();
+                var request = global::Net.Tortevik.DorneDex.Web.Client.Model.ServiceProvider.CreateReceiverClient();
                 var requestTag = MessageClient.GenerateRequestTag();
                 var agentKey = agentIdentificator.AgentKey;
                 var head = request.Get(agentKey, requestTag);
@@ -140,7 +140,7 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
                     }
                     // Confirm is sent only for pending messages that are already in
                     // DisposedMessage.
-                    if(messageIds.Count > 0) request.Confirm(agentKey, messageIds);
+                    if(messageIds.Count > 0) request.Confirm(agentKey, messageIds.ToArray());
                     using (var transaction = DbHandler.UseTransaction(connection))
                     {
                         using (var command = connection.CreateCommand())

@@ -28,6 +28,10 @@ using Net.Tortevik.DorneDex.Context.Context.Data.Validation;
 using Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph;
 using Net.Tortevik.Client.OneDrive.Business.Auth;
 using Net.Tortevik.Client.OneDrive.Business.Model;
+using Net.Tortevik.DorneDex.Destination.OneDrive.Impl;
+using Net.Tortevik.Client.OneDrive;
+using Net.Tortevik.Client.OneDrive.Business.Interaction;
+using Net.Tortevik.Client.OneDrive.Business.Auth.Graph;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 {
@@ -231,7 +235,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
             {
               AccessInfo = accessInfoData,
               DestinationId = new DestinationId(destinationId),
-              DestinationType = (short)global::Net.Tortevik.DorneDex.Destination.Core.DestinationType.OneDrive,
+              DestinationType = (short)global::PRINORA.Channel.Contract.DataContract.Enum.DestinationType.OneDrive,
               DestinationSettings = configurationData,
               DestinationName = jobDestinationOneDriveInfo.OneDriveAccessInfo?.DislayName ?? destinationDataInfo?.DestinationName,
               DestinationVersion = (destinationDataInfo?.DestinationVersion ?? 0) + 1
@@ -354,9 +358,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
           {
             DestinationId = jobDestinationInfo.DestinationId is null ? null : new DestinationId(jobDestinationInfo.DestinationId.Value),
             AccessInfo = accessData,
-            DestinationType = (short)global::Net.Tortevik.DorneDex.Destination.Core.DestinationType.OneDrive,
+            DestinationType = (short)global::PRINORA.Channel.Contract.DataContract.Enum.DestinationType.OneDrive,
             DestinationSettings = configurationData,
-            DestinationName = string.Format("{0}: {1}", global::Net.Tortevik.DorneDex.Destination.Core.DestinationType.OneDrive, jobDestinationInfo.JobDestinationSettings.Path)
+            DestinationName = string.Format("{0}: {1}", global::PRINORA.Channel.Contract.DataContract.Enum.DestinationType.OneDrive, jobDestinationInfo.JobDestinationSettings.Path)
           };
 
           configuration = destinationDataInfo.ToConfiguration(dataSerializer);
@@ -399,7 +403,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
         };
         // Refreshes first, then asks for the user info with the new token so the returned display
         // name matches the refreshed account.
-        var newToken = token.RefreshOneDriveToken((OneDriveServiceType)tokenInfo.ApiServiceType);
+        var newToken = OAuth2LocalHandler.RefreshOneDriveToken(token, (OneDriveServiceType)tokenInfo.ApiServiceType);
 
         var userInfoResponse = new OneDriveUserInfoRequest().Execute(new OneDriveClient(new OneDriveAuthenticator(b => newToken)));
 
