@@ -1,8 +1,6 @@
 using System;
-using System.Data.SqlClient;
 using DorneDex.Destination.Provider.Data;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
-using Tortevik.NET.DorneDex.Job.Sql.Business;
 
 namespace Net.Tortevik.DorneDex.Job.Cli.Business.Ext
 {
@@ -29,12 +27,6 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Ext
 				error = (error == null) ? ex : new AggregateException(error, ex);
 				return null;
 			}
-		}
-
-		/// <summary>A connection to the SQL Server, in the given database (empty: the login's default).</summary>
-		public static SqlConnection CreateSqlConnection(this IDatabaseConnectionInfo connectionInfo, string initialDatabase)
-		{
-			return SqlServerHelper.CreateSqlConnection(connectionInfo, initialDatabase);
 		}
 
 		/// <summary>The server's folder for backup files.</summary>
