@@ -1,4 +1,5 @@
 using System;
+using Net.Tortevik.Client.Common.Auth;
 using Net.Tortevik.Client.OneDrive;
 using Net.Tortevik.Client.OneDrive.Business.Auth;
 using Net.Tortevik.DorneDex.Destination.Core;
@@ -14,6 +15,7 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive.Business
 	public class OneDriveConnection : ConnectionBase
 	{
 		private readonly object _syncRoot = new object();
+		private ITokenInfo _token;
 
 		public OneDriveConnection(IDestination destination)
 			: base(destination)
@@ -33,7 +35,7 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive.Business
 				var destination = Destination;
 				lock (_syncRoot)
 				{
-					Client = new OneDriveClient(new OneDriveAuthenticator(renew => GraphTokenSource.GetToken(destination.Configuration, renew)));
+					Client = new OneDriveClient(new OneDriveAuthenticator(GetToken));
 					RootFolderInfo = OneDriveHelper.GetRootFolder(Client);
 				}
 
@@ -52,10 +54,27 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive.Business
 			log.Debug("{0}. Return.", nameof(DoOpenConnection));
 		}
 
+		/// <summary>
+		/// The token of the connection's requests: the one taken last, until the service refuses it
+		/// (renew), then a renewed one.
+		/// </summary>
+		private ITokenInfo GetToken(bool renew)
+		{
+			lock (_syncRoot)
+			{
+				if (renew || _token == null)
+				{
+					_token = GraphTokenSource.GetToken(Destination.Configuration, renew);
+				}
+				return _token;
+			}
+		}
+
 		protected override void DoCloseConnection(bool dispose)
 		{
 			lock (_syncRoot)
 			{
+				_token = null;
 				Client = null;
 				RootFolderInfo = null;
 			}

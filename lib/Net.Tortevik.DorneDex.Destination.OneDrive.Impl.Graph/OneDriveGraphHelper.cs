@@ -94,10 +94,11 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph
 		public static OneDriveFileItemInfo Upload(GraphServiceClient client, string folderId, string name, Stream stream, Action<long> progress)
 		{
 			var target = ItemUrl(folderId) + ":/" + Uri.EscapeDataString(name) + ":";
-			if (stream.Length <= SimpleUploadLimit)
+			var total = stream.Length;
+			if (total <= SimpleUploadLimit)
 			{
 				var item = SendJson(client, HttpMethod.Put, target + "/content", new StreamContent(stream));
-				progress?.Invoke(stream.Length);
+				progress?.Invoke(total);
 				return ToItemInfo(item);
 			}
 
@@ -105,7 +106,6 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph
 			var session = SendJson(client, HttpMethod.Post, target + "/createUploadSession",
 				new StringContent(sessionBody.ToString(), Encoding.UTF8, "application/json"));
 			var uploadUrl = (string)session["uploadUrl"];
-			var total = stream.Length;
 			var buffer = new byte[UploadSliceSize];
 			long position = 0;
 			while (true)

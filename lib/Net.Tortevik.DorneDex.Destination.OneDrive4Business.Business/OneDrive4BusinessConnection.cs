@@ -1,4 +1,5 @@
 using System;
+using Net.Tortevik.Client.Common.Auth;
 using Net.Tortevik.Client.OneDrive4Business.Business;
 using Net.Tortevik.Client.OneDrive4Business.Business.Auth;
 using Net.Tortevik.DorneDex.Destination.Core;
@@ -17,6 +18,7 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive4Business.Business
 	public class OneDrive4BusinessConnection : ConnectionBase
 	{
 		private readonly object _syncRoot = new object();
+		private ITokenInfo _token;
 
 		public OneDrive4BusinessConnection(IDestination destination)
 			: base(destination)
@@ -37,7 +39,7 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive4Business.Business
 				var endPoint = (destination.Configuration as OneDrive4BusinessConfiguration)?.EndPoint;
 				lock (_syncRoot)
 				{
-					Client = new OneDrive4BusinessClient(new DriveAuthenticator(renew => GraphTokenSource.GetToken(destination.Configuration, renew)), endPoint);
+					Client = new OneDrive4BusinessClient(new DriveAuthenticator(GetToken), endPoint);
 					RootFolderInfo = OneDrive4BusinessHelper.GetRootFolder(Client);
 				}
 
@@ -56,10 +58,27 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive4Business.Business
 			log.Debug("{0}. Return.", nameof(DoOpenConnection));
 		}
 
+		/// <summary>
+		/// The token of the connection's requests: the one taken last, until the service refuses it
+		/// (renew), then a renewed one.
+		/// </summary>
+		private ITokenInfo GetToken(bool renew)
+		{
+			lock (_syncRoot)
+			{
+				if (renew || _token == null)
+				{
+					_token = GraphTokenSource.GetToken(Destination.Configuration, renew);
+				}
+				return _token;
+			}
+		}
+
 		protected override void DoCloseConnection(bool dispose)
 		{
 			lock (_syncRoot)
 			{
+				_token = null;
 				Client = null;
 				RootFolderInfo = null;
 			}
