@@ -12,7 +12,6 @@ using Net.Tortevik.Client.GoogleDrive.Business;
 using Net.Tortevik.Client.GoogleDrive.Business.Interaction;
 using Net.Tortevik.Client.GoogleDrive.Business.Model;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
-using Net.Tortevik.DorneDex.Defs.Destination;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Destination.Core.Upload;
 using Net.Tortevik.DorneDex.Destination.Ext;
@@ -20,6 +19,7 @@ using DorneDex.Destination.GoogleDrive.Business;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.CheckSumm;
 using Net.Tortevik.DorneDex.Tools.Task;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
 
 namespace DorneDex.Destination.GoogleDrive.Impl
 {
@@ -42,7 +42,7 @@ namespace DorneDex.Destination.GoogleDrive.Impl
 			public DateTime? TimeStamp { get; set; }
 			protected string FileId { get; set; }
 			public string Md5Hash { get; set; }
-			public string DownloadUrl => $"https://www.googleapis.com/drive/v2/files/{FileId}?alt=media";
+			public string DownloadUrl => $"{DriveClient.ApiUrl.TrimEnd(PathSeparator)}/drive/v2/files/{FileId}?alt=media";
 			public string AuthorizationToken { get; set; }
 
 			public FileDownloadInfo Clone()

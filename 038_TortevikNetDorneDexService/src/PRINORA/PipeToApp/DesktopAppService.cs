@@ -152,6 +152,12 @@ using DorneDex.Job.PostgreSql.Impl;
 using DorneDex.Job.PostgreSql.Impl.Operations;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.Sql.Impl.Operations;
+using LogOnType = PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.LogOnType;
+using ProductInfo = Net.Tortevik.DorneDex.Provider.Context.ProductInfo;
+using AgentRegistrationInfo = Net.Tortevik.DorneDex.Defs.AccountContent.AgentRegistrationInfo;
+using LicenseType = PRINORA.Channel.Contract.DataContract.Enum.LicenseType;
+using TaskTools = Net.Tortevik.DorneDex.Tools.Task.TaskTools;
+using AgentProfile = Net.Tortevik.DorneDex.Defs.Model.AgentProfile;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 {
@@ -735,7 +741,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             try
             {
                 int id;
-                JobType jobType = jobMetaInfo.JobType;
+                JobType jobType = (global::Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType)jobMetaInfo.JobType;
                 using (var handler = new ContextDatabaseHandler(ServiceContext.Handler))
                 {
                     JobId newJobId = jobId == null ? null : new JobId(jobId.Value);
@@ -785,13 +791,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
         public ResponseInfo<int> SaveBackupJobInfo(int? jobId, BackupJobInfo jobInfo)
         {
-            ServerType serverType = jobInfo.JobCredentialsInfo?.ServerType ?? ServerType.Unknown;
+            ServerType serverType = jobInfo.JobCredentialsInfo?.ServerType ?? ServerType.Undefined;
 
             Log.Debug("{0}. Begin. JobId: \"{1}\"; ServerType: \"{2}\".", nameof(this.SaveBackupJobInfo), jobId, serverType);
 
             try
             {
-                if (serverType == ServerType.Unknown)
+                if (serverType == ServerType.Undefined)
                 {
                     if (jobId.HasValue)
                     {
@@ -810,7 +816,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                         }
                     }
 
-                    if (serverType == ServerType.Unknown)
+                    if (serverType == ServerType.Undefined)
                     {
                         using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
                         {
@@ -826,9 +832,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                             }
                         }
 
-                        if (serverType == ServerType.Unknown)
+                        if (serverType == ServerType.Undefined)
                         {
-                            serverType = ServerType.MSSQL;
+                            serverType = ServerType.LocalSqlServer;
                         }
                     }
                 }
@@ -1206,7 +1212,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     return (0, JobStatus.Unknown);
                 }
 
-                var result = (backupHeader.LocalId, backupHeader.EndTime == null ? JobStatus.Active : backupHeader.IsSuccess ? JobStatus.Success : JobStatus.Fail);
+                var result = (backupHeader.LocalId, backupHeader.EndTime == null ? JobStatus.Running : backupHeader.IsSuccess ? JobStatus.Success : JobStatus.Fail);
 
                 Log.Debug("{0}. Return. JobId: \"{1}\"; JobStatus: \"{2}\".", nameof(this.GetBackupStatus), result.LocalId, result.Item2);
 
@@ -1279,11 +1285,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 .ToArray();
 
                 var windowsCredentials = SqlEnvironment.GetSqlServers()
-                    .Where(x => !elements.Any(x1 => x1.ServerType == ServerType.MSSQL && (x1.Name ?? string.Empty).Equals(x)))
+                    .Where(x => !elements.Any(x1 => x1.ServerType == ServerType.LocalSqlServer && (x1.Name ?? string.Empty).Equals(x)))
                     .Select(x => new CredentialsShortInfo
                     {
                         Name = x,
-                        ServerType = ServerType.MSSQL
+                        ServerType = ServerType.LocalSqlServer
                     });
 
                 var result = new ResponseInfo<CredentialsShortInfo[]>(elements.Union(windowsCredentials).ToArray());
@@ -1323,7 +1329,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 // The condition is true when serverTypes is null or contains Local. A null filter
                 // therefore means every server type, and local instances are added in that case
                 // too.
-                if (serverTypes?.Contains(ServerType.Local) != false)
+                if (serverTypes?.Contains(ServerType.LocalSqlServer) != false)
                 {
                     // Null entries are dropped only for the duplicate check. The list that is
                     // merged and returned still comes from the original array.
@@ -1332,7 +1338,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     // Local under the same name, gets a default integrated-security entry. Names
                     // are compared with ordinal, case-sensitive Equals, and a null stored name
                     // counts as empty. So a stored "PC\SQL" does not hide a discovered "pc\sql".
-                    var addCredentials = SqlEnvironment.GetSqlServers().Where(x => !notNullCredentials.Any(x1 => x1.ServerType.EvaluateServerType(x1.Name) == ServerType.Local && (x1.Name ?? string.Empty).Equals(x)))
+                    var addCredentials = SqlEnvironment.GetSqlServers().Where(x => !notNullCredentials.Any(x1 => x1.ServerType.EvaluateServerType(x1.Name) == ServerType.LocalSqlServer && (x1.Name ?? string.Empty).Equals(x)))
                         .Select(x => new LocalSqlJobCredentialsInfo { Name = x, IsIntegratedSecurity = true });
                     // Union also removes duplicates inside the stored list, using the types' own
                     // equality.
@@ -1625,8 +1631,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 							Log.Debug("{0}. JobType: \"{1}\".", nameof(LoadJobLogDetail), jobType);
 							switch (jobType)
 							{
-								case JobType.BaseJob:
-								case JobType.GroupChildBaseJob:
+								case JobType.Backup:
+								case JobType.Maintenance:
 									resultInfo = new JobLogDetail.BackupLogDetailsInfo
 									{
 										JobId = backupStatus.Id,
@@ -1644,7 +1650,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 										                          .ToArray()
 									};
 									break;
-								case JobType.RestoreJob:
+								case JobType.Restore:
 									var res = new JobLogDetail.RestoreLogDetailsInfo
 									{
 										JobId = backupStatus.Id,
@@ -1811,13 +1817,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 						// above.
 						switch ((JobType)jobShortInfo.JobType)
 						{
-							case JobType.BaseJob:
+							case JobType.Backup:
 								resultInfo.JobObjectInfos = dbHandler.LoadBackupObjectInfos(backupId, false)
 								                                     .Select(x => x.ToDesktopData(contextHandler))
 								                                     .ToArray();
 
 								break;
-							case JobType.RestoreJob:
+							case JobType.Restore:
 								resultInfo.JobObjectInfos = dbHandler.LoadRestoreOjbects(backupId)
 								                                     .Select(x => x.ToDesktopData(contextHandler, dbHandler))
 								                                     .ToArray();
@@ -1956,7 +1962,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 			{
 				// All three conditions must hold. Other process types, and other actions on the
 				// same backup object, are left running.
-				ServiceProcess.CloseProcesses((ICommandProcess x) => x.ProcessType == ProcessType.JobRestoreSql2 && (x.ProcessAction == ProcessAction.JobRestore || x.ProcessAction == ProcessAction.JobRestorePreparing) && x.BackupObjectId == backupObjectId);
+				ServiceProcess.CloseProcesses((ICommandProcess x) => x.ProcessType == ProcessType.CliProcess && (x.ProcessAction == ProcessAction.RestoreJob || x.ProcessAction == ProcessAction.RestoreDatabase) && x.BackupObjectId == backupObjectId);
 				responseInfo = new ResponseInfo<bool>(true);
 			}
 			catch (Exception ex)
@@ -3059,7 +3065,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 {
                     LastAllowedVersion = new VersionInfo(updateInfo.LastVersion.MajorVersion, updateInfo.LastVersion.MinorVersion, updateInfo.LastVersion.PatchVersion, updateInfo.LastVersion.RevisionVersion ?? int.MaxValue),
                     MaxVersion = new VersionInfo(updateInfo.MaxAllowedVersion.MajorVersion, updateInfo.MaxAllowedVersion.MinorVersion, updateInfo.MaxAllowedVersion.PatchVersion, updateInfo.MaxAllowedVersion.RevisionVersion ?? int.MaxValue),
-                    ExistRunningJob = UpdateHelper.IsAnyProcessRunning(ServiceContext, ProcessType.Backup),
+                    ExistRunningJob = UpdateHelper.IsAnyProcessRunning(ServiceContext, ProcessType.CliProcess),
                     Message = updateInfo.Message
                 });
             }
@@ -3336,24 +3342,24 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 // Missing web or FTP sections get a System connection type before they are filled
                 // in, so the later property assignments always have an object to write into.
                 if (settings.WebConnection == null)
-                    settings.WebConnection = new WebConnectionSettings { WebConnectionType = ConnectionType.System };
+                    settings.WebConnection = new WebConnectionSettings { WebConnectionType = ConnectionType.Default };
 
                 settings.WebConnection.WebProxySettings = proxySettingsInfo.WebProxySettingsInfo.ToWebProxySettings();
                 // The web proxy settings are always replaced. Only the Enabled flag decides
                 // between a custom proxy and the system one.
                 settings.WebConnection.WebConnectionType = proxySettingsInfo.WebProxySettingsInfo.Enabled
-                    ? ConnectionType.Custom
-                    : ConnectionType.System;
+                    ? ConnectionType.Proxy
+                    : ConnectionType.Default;
 
                 if (settings.FtpConnection == null)
-                    settings.FtpConnection = new FtpConnectionSettings { FtpConnectionType = ConnectionType.System };
+                    settings.FtpConnection = new FtpConnectionSettings { FtpConnectionType = ConnectionType.Default };
 
                 if (proxySettingsInfo.FtpProxySettingsInfo.Enabled)
                 {
                     settings.FtpConnection.FtpProxySettings = new FtpProxySettings
                     {
                         Host = proxySettingsInfo.FtpProxySettingsInfo.Address,
-                        AuthenticationMethod = FtpProxyAuthentication.Manual,
+                        AuthenticationMethod = FtpProxyAuthentication.Basic,
                         Credentials = new UserCredentials
                         {
                             UserName = proxySettingsInfo.FtpProxySettingsInfo.UserName,
@@ -3363,7 +3369,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                         ProxyType = proxySettingsInfo.FtpProxySettingsInfo.FtpProxyType,
                         Port = proxySettingsInfo.FtpProxySettingsInfo.Port
                     };
-                    settings.FtpConnection.FtpConnectionType = ConnectionType.Custom;
+                    settings.FtpConnection.FtpConnectionType = ConnectionType.Proxy;
                 }
                 else
                 {
@@ -3376,7 +3382,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 {
                     settings.SocketConnection = new SocketConnectionSettings
                     {
-                        SocketConnectionType = ConnectionType.Custom,
+                        SocketConnectionType = ConnectionType.Proxy,
                         SocketProxySettings = new SocketProxySettings
                         {
                             LocalPortRange = new PortRange
@@ -3387,7 +3393,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                                 PortMin = proxySettingsInfo.SftpProxySettingsInfo.MinPort
                             },
                             Host = proxySettingsInfo.SftpProxySettingsInfo.Address,
-                            AuthenticationMethod = SocketProxyAuthentication.Manual,
+                            AuthenticationMethod = SocketProxyAuthentication.Basic,
                             Credentials = new UserCredentials
                             {
                                 UserName = proxySettingsInfo.SftpProxySettingsInfo.UserName,
@@ -3465,8 +3471,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     // probe runs as a direct connection instead of a proxied one with empty
                     // settings.
                     currentConnectionSettings.WebConnection.WebConnectionType = currentConnectionSettings.WebConnection.WebProxySettings == null
-                                                                                    ? ConnectionType.DirectConnection
-                                                                                    : ConnectionType.WithProxy;
+                                                                                    ? ConnectionType.Default
+                                                                                    : ConnectionType.Proxy;
                     currentConnectionSettings.WebConnection.Initialize(null);
                     // The account content service is closed and reopened so that it picks up the
                     // connection just initialized. Without this, the permission call below could
@@ -3765,12 +3771,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 {
                     using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
                     {
-                        serverType = handler.Jobs.LoadJobShortInfo(new JobId((int)jobId))?.ServerType ?? ServerType.SqlServer;
+                        serverType = handler.Jobs.LoadJobShortInfo(new JobId((int)jobId))?.ServerType ?? ServerType.LocalSqlServer;
                     }
                 }
                 else
                 {
-                    serverType = ServerType.SqlServer;
+                    serverType = ServerType.LocalSqlServer;
                 }
 
                 using ( var xDataSerializer = new XDataSerializer(useMasterKey: true) )
@@ -3783,7 +3789,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     resultJobId = handler.Jobs.SaveJobInfo(jobId == null
                                                                ? null
                                                                : new JobId((int)jobId),
-                                                           strJobInfo, JobType.Maintain);
+                                                           strJobInfo, JobType.Maintenance);
                 }
 
                 // As with restore jobs, tokens are applied after the save so that the final job id
@@ -3826,7 +3832,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 }
                 // The job is reloaded from the database so that the schedule-change event carries
                 // its current stored state. The event is raised with an Update action.
-                ServiceContext.Handler.RaiseJobScheduleChanged(shortInfo, EntityAction.Update);
+                ServiceContext.Handler.RaiseJobScheduleChanged(shortInfo, EntityAction.Updated);
                 result = new ResponseInfo<bool>(true);
             }
             catch ( Exception ex )
@@ -3908,19 +3914,19 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 // turn off column statistics in the generated SQL.
                 switch ( serverType )
                 {
-                    case ServerType.SqlAzure:
+                    case ServerType.AzureSqlServer:
                         options = new AzureBackupOptions();
                         break;
 
-                    case ServerType.AmazonRds:
+                    case ServerType.AmazonRdsSqlServer:
                         options = new AmazonRdsBackupOptions();
                         break;
 
-                    case ServerType.MySql:
+                    case ServerType.MySqlServer:
                         options = new MySqlBackupOptions { SqlColumnStatistics = false };
                         break;
 
-                    case ServerType.PhpMyAdmin:
+                    case ServerType.PhpMyAdminServer:
                         options = new PhpMyAdminBackupOptions();
                         break;
 
@@ -3928,7 +3934,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                         options = new PostgreSqlBackupOptions();
                         break;
 
-                    case ServerType.Scripting:
+                    case ServerType.RemoteSqlServer:
                         options = new ScriptingBackupOptions();
                         break;
 
@@ -4112,7 +4118,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 // error, so the desktop side gets results with no objects.
                 response.Value.JobObjects = ((JobType)jobData.JobType) switch
                 {
-                    JobType.Backup or JobType.MultiDatabase =>
+                    JobType.Backup or JobType.Maintenance =>
                         dbHandler.LoadBackupObjectInfos(backupId: backupId, fullLoad: false).Select(x => x.ToDesktopData(contextDbHandler)).ToArray(),
                     JobType.Restore =>
                         dbHandler.LoadRestoreObjectInfos(backupId: backupId, fullLoad: false).Select(x => x.ToDesktopData(contextDbHandler, dbHandler)).ToArray(),

@@ -19,6 +19,7 @@ using DorneDex.Job.PostgreSql.Impl;
 using DorneDex.Job.PostgreSql.Impl.Local;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
+using ServerType = Tortevik.SqlServerMeta.ServerType;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {
@@ -43,7 +44,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
                 switch (jobCredentialsInfo.ServerType)
                 {
-                    case ServerType.SqlServer:
+                    case ServerType.LocalSqlServer:
                         // An empty or null stored connection gives a null connection instead of a
                         // Load call on an empty string. Callers must handle a null sqlConnection.
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<DatabaseConnectionInfo>(jobCredentialsInfo.SqlConnection);
@@ -51,16 +52,16 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     case ServerType.RemoteSqlServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<RemoteDatabaseConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
-                    case ServerType.AzureSql:
+                    case ServerType.AzureSqlServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<AzureDatabaseConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
                     case ServerType.AmazonRdsSqlServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<AmazonRdsDatabaseConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
-                    case ServerType.MySql:
+                    case ServerType.MySqlServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<MySqlConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
-                    case ServerType.PhpMyAdmin:
+                    case ServerType.PhpMyAdminServer:
                         sqlConnection = string.IsNullOrEmpty(jobCredentialsInfo.SqlConnection)? null : ds.Load<PhpMyAdminConnectionInfo>(jobCredentialsInfo.SqlConnection);
                         break;
                     case ServerType.PostgreSql:
@@ -225,7 +226,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 UserName = mySqlConnectionInfo.Username,
                 Password = mySqlConnectionInfo.Password,
                 MySqlPort = mySqlConnectionInfo.ServerPort,
-                ServerType = ServerType.MySql,
+                ServerType = ServerType.MySqlServer,
                 
                 PathToBinFolder = mySqlConnectionInfo.PathToBinFolder,
                 Timeout = mySqlConnectionInfo.Timeout,
@@ -235,7 +236,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 SshPort = mySqlConnectionInfo.SshPort,
                 SshMappedPort = mySqlConnectionInfo.SshMappedPort,
                 SshUserName = mySqlConnectionInfo.SshUsername,
-                SshAuthenticationMethod = mySqlConnectionInfo.SshAuthenticationMethod,
+                SshAuthenticationMethod = (global::PRINORA.Channel.Contract.DataContract.Network.AuthenticationMethod)mySqlConnectionInfo.SshAuthenticationMethod,
                 SshPassword = mySqlConnectionInfo.SshPassword,
                 SshPrivateKey = mySqlConnectionInfo.SshPrivateKey
             };
@@ -259,16 +260,16 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 ServerType = ServerType.PostgreSql,
                 
                 Port = sqlConnection.Port,
-                SslMode = sqlConnection.SslMode,
+                SslMode = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.SslMode)sqlConnection.SslMode,
                 PathToBinFolder = sqlConnection.PathToBinFolder,
-                PasswordSetterType = sqlConnection.PasswordSetterType,
+                PasswordSetterType = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.PostgresqlPasswordSetterType)sqlConnection.PasswordSetterType,
                 
                 UseSsh = sqlConnection.UseSsh,
                 SshHostName = sqlConnection.SshHost,
                 SshPort = sqlConnection.SshPort,
                 SshMappedPort = sqlConnection.SshMappedPort,
                 SshUserName = sqlConnection.SshUsername,
-                SshAuthenticationMethod = sqlConnection.SshAuthenticationMethod,
+                SshAuthenticationMethod = (global::PRINORA.Channel.Contract.DataContract.Network.AuthenticationMethod)sqlConnection.SshAuthenticationMethod,
                 SshPassword = sqlConnection.SshPassword,
                 SshPrivateKey = sqlConnection.SshPrivateKey
             };
@@ -288,7 +289,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 HostName = sqlConnection.MyAdminEndPoint,
                 UserName = sqlConnection.Login,
                 Password = sqlConnection.Password,
-                ServerType = ServerType.PhpMyAdmin,
+                ServerType = ServerType.PhpMyAdminServer,
                 MySqlInstanceName = sqlConnection.MySqlInstanceName,
             };
             return result;
@@ -311,9 +312,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 ServerType = ServerType.LocalPostgreSql,
                 
                 Port = sqlConnection.Port,
-                SslMode = sqlConnection.SslMode,
+                SslMode = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.SslMode)sqlConnection.SslMode,
                 PathToBinFolder = sqlConnection.PathToBinFolder,
-                PasswordSetterType = sqlConnection.PasswordSetterType,
+                PasswordSetterType = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql.PostgresqlPasswordSetterType)sqlConnection.PasswordSetterType,
             };
             return result;
         }
@@ -336,7 +337,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
         public static global::PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.LogOnType ToDesktopData(this global::Net.Tortevik.DorneDex.Job.Business.Common.Job.LogOnType value)
         {
-            return value;
+            return (global::PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.LogOnType)value;
         }
      
         /// <summary>
@@ -561,18 +562,18 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             {
                 Username = value.UserName,
                 Password = value.Password,
-                ServerPort = value.MySqlPort,
+                ServerPort = (ushort)value.MySqlPort,
                 ServerHost = value.HostName,
                 PathToBinFolder = value.PathToBinFolder,
                 Timeout = value.Timeout,
                 
                 UseSsh = value.UseSsh,
                 SshHost = value.SshHostName,
-                SshPort = value.SshPort,
-                SshMappedPort = value.SshMappedPort,
+                SshPort = (ushort)value.SshPort,
+                SshMappedPort = (ushort)value.SshMappedPort,
                 SshUsername = value.SshUserName,
                 SshPassword = value.SshPassword,
-                SshAuthenticationMethod = value.SshAuthenticationMethod,
+                SshAuthenticationMethod = (global::Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod)value.SshAuthenticationMethod,
                 SshPrivateKey = value.SshPrivateKey,
             };
             
@@ -604,9 +605,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 DefaultDatabaseName = value.DefaultDatabaseName,
                 
                 Port = value.Port,
-                SslMode = value.SslMode,
+                SslMode = (global::DorneDex.Job.PostgreSql.Business.SslMode)value.SslMode,
                 PathToBinFolder = value.PathToBinFolder,
-                PasswordSetterType = value.PasswordSetterType,
+                PasswordSetterType = (global::DorneDex.Job.PostgreSql.Business.PasswordSetterType)value.PasswordSetterType,
                 
                 UseSsh = value.UseSsh,
                 SshHost = value.SshHostName,
@@ -614,7 +615,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 SshMappedPort = value.SshMappedPort,
                 SshUsername = value.SshUserName,
                 SshPassword = value.SshPassword,
-                SshAuthenticationMethod = value.SshAuthenticationMethod,
+                SshAuthenticationMethod = (global::Net.Tortevik.DorneDex.Defs.Communication.SshAuthenticationMethod)value.SshAuthenticationMethod,
                 SshPrivateKey = value.SshPrivateKey,
             };
             
@@ -672,9 +673,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 Password = value.Password,
                 DefaultDatabaseName = value.DefaultDatabaseName,
                 Port = value.Port,
-                SslMode = value.SslMode,
+                SslMode = (global::DorneDex.Job.PostgreSql.Business.SslMode)value.SslMode,
                 PathToBinFolder = value.PathToBinFolder,
-                PasswordSetterType = value.PasswordSetterType
+                PasswordSetterType = (global::DorneDex.Job.PostgreSql.Business.PasswordSetterType)value.PasswordSetterType
             };
             
             using (var ds = new XDataSerializer(true))
