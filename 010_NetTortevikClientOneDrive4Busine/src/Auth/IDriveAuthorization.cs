@@ -15,7 +15,7 @@ namespace Net.Tortevik.Client.OneDrive4Business.Business.Auth
 	{
 		#region Methods
 
-		Uri GetAuthorizationUri(String state, DriveResponseType responseType = DriveResponseType.Code, DriveDisplayType? displayType = null, String locale = null);
+		Uri GetAuthorizationUri(String state = null, DriveResponseType responseType = DriveResponseType.Code, DriveDisplayType? displayType = null, String locale = null);
 
 		OneDrive4BusinessResponse<DriveTokenInfo> ConfirmAuthorization(String code);
 
