@@ -8,7 +8,7 @@ using RestSharp;
 namespace Net.Tortevik.Client.OneDrive.Business.Interaction
 {
 	/// <summary>
-	/// PUT {folderId}/files/{name}?overwrite=true with the stream as body, then reads the stored
+	/// PUT {folderId}/files/{name}?overwrite=true with the stream as body (streamed), then reads the stored
 	/// file's description back (the upload's reply carries only its id).
 	/// </summary>
 	public class OneDriveFileUploadRequest : IOneDriveRequest<OneDriveFileItemInfo>
@@ -32,12 +32,11 @@ namespace Net.Tortevik.Client.OneDrive.Business.Interaction
 
 		public OneDriveResponse<OneDriveFileItemInfo> Execute(OneDriveClient client)
 		{
-			var body = RequestHandler.ReadBody(Stream, p => UploadProgress?.Invoke(this, new OneDriveUploadProgressEventArgs(p)), CancellationPending);
 			var request = new RestRequest(Uri.EscapeDataString(FolderId) + "/files/" + Uri.EscapeDataString(FileName), Method.PUT)
-				.AddParameter("overwrite", "true", ParameterType.QueryString)
-				.AddParameter("application/octet-stream", body, ParameterType.RequestBody);
-			var stored = RequestHandler.Request<OneDriveFileItemInfo>(client.RestClient, request, client.Authenticator.GetToken,
-				HttpStatusCode.OK, HttpStatusCode.Created).Data;
+				.AddParameter("overwrite", "true", ParameterType.QueryString);
+			var stored = RequestHandler.Upload<OneDriveFileItemInfo>(client.RestClient, request, Stream, Stream.Length - Stream.Position,
+				client.Authenticator.GetToken, p => UploadProgress?.Invoke(this, new OneDriveUploadProgressEventArgs(p)), CancellationPending, null,
+				HttpStatusCode.OK, HttpStatusCode.Created);
 			return client.Execute(new OneDriveItemInfoRequest(stored.Id));
 		}
 	}

@@ -37,22 +37,100 @@ namespace Net.Tortevik.Client.OneDrive.Business.Service
 		}
 
 		/// <summary>
-		/// Reads a file's stream whole for the request body, raising progress as it goes and
-		/// stopping when cancellation is asked.
+		/// Sends the stream (from its current position to its end) as the body of the request,
+		/// streamed in chunks, raising progress (bytes sent) and stopping when cancellation is
+		/// asked; the reply is read into T. A refused token is renewed once when the stream can be
+		/// sent again. <paramref name="tokenSource"/> null sends no token (an upload address that
+		/// carries its own authorization); <paramref name="contentRange"/> adds that header.
 		/// </summary>
-		public static byte[] ReadBody(Stream stream, Action<long> progress, Func<bool> cancellationPending)
+		public static T Upload<T>(IRestClient client, IRestRequest request, Stream body, long length, Func<bool, ITokenInfo> tokenSource,
+			Action<long> progress, Func<bool> cancellationPending, string contentRange, params HttpStatusCode[] expected)
 		{
-			using (var memory = new MemoryStream())
+			var uri = client.BuildUri(request);
+			var start = body.CanSeek ? body.Position : 0;
+			for (var attempt = 0; ; attempt++)
 			{
-				var buffer = new byte[ChunkSize];
-				int read;
-				while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+				var web = WebRequest.CreateHttp(uri);
+				web.Method = request.Method.ToString();
+				web.ContentType = "application/octet-stream";
+				web.ContentLength = length;
+				web.AllowWriteStreamBuffering = false;
+				web.UserAgent = client.UserAgent;
+				web.Timeout = web.ReadWriteTimeout = (int)TimeSpan.FromMinutes(10).TotalMilliseconds;
+				if (contentRange != null)
 				{
-					ThrowIfCancelled(cancellationPending);
-					memory.Write(buffer, 0, read);
-					progress?.Invoke(memory.Length);
+					web.Headers["Content-Range"] = contentRange;
 				}
-				return memory.ToArray();
+				if (tokenSource != null)
+				{
+					var token = tokenSource(attempt > 0);
+					if (string.IsNullOrEmpty(token?.AccessToken))
+					{
+						throw new InvalidOperationException("Access token is null.");
+					}
+					web.Headers[HttpRequestHeader.Authorization] = "Bearer " + token.AccessToken;
+				}
+				if (attempt > 0)
+				{
+					body.Position = start;
+				}
+
+				using (var target = web.GetRequestStream())
+				{
+					var buffer = new byte[ChunkSize];
+					long sent = 0;
+					while (sent < length)
+					{
+						ThrowIfCancelled(cancellationPending);
+						var read = body.Read(buffer, 0, (int)Math.Min(buffer.Length, length - sent));
+						if (read <= 0)
+						{
+							throw new EndOfStreamException("The file ended before its length.");
+						}
+						target.Write(buffer, 0, read);
+						sent += read;
+						progress?.Invoke(sent);
+					}
+				}
+
+				HttpStatusCode status;
+				string content;
+				HttpWebResponse response = null;
+				try
+				{
+					try
+					{
+						response = (HttpWebResponse)web.GetResponse();
+					}
+					catch (WebException ex) when (ex.Response is HttpWebResponse errorResponse)
+					{
+						response = errorResponse;
+					}
+					catch (WebException ex)
+					{
+						throw new InteractionException(ex.Message, null, null, ex);
+					}
+					status = response.StatusCode;
+					using (var reader = new StreamReader(response.GetResponseStream()))
+					{
+						content = reader.ReadToEnd();
+					}
+				}
+				finally
+				{
+					response?.Close();
+				}
+
+				if (status == HttpStatusCode.Unauthorized && tokenSource != null && attempt == 0 && body.CanSeek)
+				{
+					Log.Debug("{0}. The token was refused; asking for a renewed one.", nameof(Upload));
+					continue;
+				}
+				if (!expected.Contains(status))
+				{
+					throw new InteractionException($"{(int)status} {status}: {ErrorText(content)}", status, content);
+				}
+				return string.IsNullOrWhiteSpace(content) ? default(T) : JsonConvert.DeserializeObject<T>(content);
 			}
 		}
 

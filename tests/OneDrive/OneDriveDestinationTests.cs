@@ -82,6 +82,41 @@ namespace Tests.OneDrive
 			Assert.Equal(0, _tokensRequested);
 		}
 
+		/// <summary>A file over the simple upload's limit goes through an upload session, slice by slice.</summary>
+		[Theory]
+		[InlineData(true, 0)] // the business site's drive API
+		[InlineData(false, 2)] // Graph
+		public void LargeFile_GoesInSlicesAndReadsBack(bool business, byte apiType)
+		{
+			var work = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DorneDexOd_" + Guid.NewGuid().ToString("N")));
+			try
+			{
+				var content = new byte[5 * 1024 * 1024 + 123];
+				new Random(7).NextBytes(content);
+				var local = new System.IO.FileInfo(System.IO.Path.Combine(work.FullName, "big.bak"));
+				System.IO.File.WriteAllBytes(local.FullName, content);
+				using (var destination = Create(business, apiType, _service.IssueToken(), _service.IssueToken))
+				{
+					destination.Connection.Open();
+					var handler = destination.FileHandler;
+					long progress = 0;
+					handler.FileUploadProgress += (sender, args) => progress = Math.Max(progress, args.Position);
+					Assert.Equal(content.LongLength, handler.UploadFile(new LocalFileInfo(local), "big.bak").Length);
+					Assert.Equal(content.LongLength, progress);
+					var back = work.CreateSubdirectory("back");
+					using (var download = new FileDownloadToFolderHandler(handler.GetFile(handler.CurrentFolder, "big.bak"), back))
+					{
+						handler.DownloadFile(download);
+					}
+					Assert.Equal(content, System.IO.File.ReadAllBytes(System.IO.Path.Combine(back.FullName, "big.bak")));
+				}
+			}
+			finally
+			{
+				work.Delete(true);
+			}
+		}
+
 		[Theory]
 		[InlineData(false, 0)]
 		[InlineData(false, 2)]
