@@ -1,7 +1,7 @@
 using NLog;
 using Net.Tortevik.DorneDex.Job.Business.Common.Archive;
 using Net.Tortevik.DorneDex.Job.Compression;
-using Net.Tortevik.DorneDex.Job.Business.Common.Job;
+using CompressionInfo = Net.Tortevik.DorneDex.Job.Business.Common.Job.CompressionInfo;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.DorneDex.Tools.OS;
