@@ -13,5 +13,11 @@ namespace Net.Tortevik.PRINORA.Defs.Def
 		{
 			return Stage.Release;
 		}
+
+		/// <summary>
+		/// Whether the application publishes its jobs' logs to the web service (the web log). It
+		/// does; whether a job may is the web log subscription feature's decision.
+		/// </summary>
+		public static bool IsWebLogEnabled => true;
 	}
 }

@@ -15,6 +15,12 @@ namespace Net.Tortevik.PRINORA.Defs.Def
 		Release = 3,
 
 		/// <summary>A build that is being developed; it is never shipped.</summary>
-		InDevelopment = 4
+		InDevelopment = 4,
+
+		/// <summary>
+		/// The release of another edition of the product, under which the service's mail goes out
+		/// without a licence check; no application of this build is at this stage.
+		/// </summary>
+		RELEASE_NET_PHP = 5
 	}
 }
