@@ -1,10 +1,16 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using DorneDex.Job.PostgreSql.Business;
 using DorneDex.Job.PostgreSql.Impl;
+using Net.Tortevik.DorneDex.Destination.Folder;
+using Net.Tortevik.DorneDex.Job.Business.Common.Destination;
+using Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
+using Net.Tortevik.DorneDex.Job.Business.Internal;
+using Net.Tortevik.DorneDex.Job.Core;
 using Net.Tortevik.DorneDex.Job.Business.Interface.Restore;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Xunit;
@@ -65,6 +71,54 @@ namespace Tests.PostgreSql
 			finally
 			{
 				File.Delete(file);
+			}
+		}
+
+		/// <summary>
+		/// A PostgreSqlJob's backup of one database as its backup step makes it once the service has
+		/// traced the run's start (see MySqlJob's): pg_dump by the job's connection, named by the
+		/// job's database handler, zipped by the job's archiver, stored in the job's folder destination.
+		/// </summary>
+		[PostgreSqlFact]
+		public void PostgreSqlJob_StoresTheZippedDumpInItsFolderDestination()
+		{
+			_server.Sql("CREATE DATABASE crm;");
+			_server.Sql("CREATE TABLE clients (id int PRIMARY KEY, name text); INSERT INTO clients VALUES (1, 'Ann');", "crm");
+			var root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dornedex-pgjob-" + System.Guid.NewGuid().ToString("N")));
+			var jobInfo = NewJob(PgDumpFileFormat.Plain);
+			var target = Path.Combine(root.FullName, "target");
+			jobInfo.Destinations.Add(new JobDestinationData
+			{
+				Configuration = new FolderConfiguration { Path = target, Name = "Backups" },
+				JobDestinationInfo = new FolderJobDestinationInfo { Path = string.Empty }
+			});
+			try
+			{
+				using (var job = new PostgreSqlJob(jobInfo))
+				using (var destination = new DestinationBackupHelper(jobInfo.Destinations.First()))
+				{
+					var runInfo = new JobRunInfo(RunMode.Manually, new DbSqlBackupType(SqlBackupType.Full), null, false, false, null, null);
+					var dump = Path.Combine(root.FullName, job.DatabaseHandler.GetBackupName("crm", System.DateTime.Now, runInfo.BackupType));
+					var media = jobInfo.DatabaseBackupInfo.ConnectionInfo.DatabaseOperations.BackupDatabase(jobInfo, "crm", dump, ObjectType.DatabaseFullBackup, CancellationToken.None);
+					var zipped = job.CreateArchiverHandler().Compress(runInfo, dump, jobInfo.CompressionInfo, Path.ChangeExtension(dump, ".zip"), null);
+
+					job.DestinationHandler.SendToDestinations(Net.Tortevik.PRINORA.Defs.Def.ApplicationType.DorneDexAgent, "crm", "crm", 'F',
+						(byte)ObjectType.DatabaseFullBackup, new FileInfo(dump).Length, zipped[0].Length, media.DatabaseHash, media.LastBinLog,
+						new[] { destination.Destination }, zipped, runInfo, new JobRunValues(), new JobRunReport(), f => f.Name, n => n, null);
+
+					var zip = Assert.Single(Directory.GetFiles(target));
+					using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+					using (var reader = new StreamReader(Assert.Single(archive.Entries).Open()))
+					{
+						var text = reader.ReadToEnd();
+						Assert.Contains("CREATE TABLE public.clients", text);
+						Assert.Contains("1\tAnn", text);
+					}
+				}
+			}
+			finally
+			{
+				root.Delete(true);
 			}
 		}
 
