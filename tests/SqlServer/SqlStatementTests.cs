@@ -200,6 +200,12 @@ namespace Tests.SqlServer
 			Assert.Equal(new int?[] { 6, null }, rows.Select(x => x.State));
 			Assert.Equal(new[] { DbRecoveryModel.Simple, DbRecoveryModel.Full }, rows.Select(x => x.RecoveryModel).ToArray());
 
+			var header = new DataTable();
+			foreach (var column in new[] { "BackupName", "SoftwareVersionMajor", "SoftwareVersionMinor", "SoftwareVersionBuild" })
+				header.Columns.Add(column, column == "BackupName" ? typeof(string) : typeof(int));
+			header.Rows.Add("Sales", 15, 0, 2000);
+			Assert.Equal(new Version(15, 0, 2000), SqlConnectionExt.ReadBackupSoftwareVersion(header.CreateDataReader()));
+			Assert.Null(SqlConnectionExt.ReadBackupSoftwareVersion(new DataTable().CreateDataReader()));
 		}
 
 		// Which databases a job backs up: by state and by what the recovery model allows.
