@@ -6,8 +6,14 @@ using System.Threading;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Context.Context.Process;
 using Net.Tortevik.DorneDex.Job.Cli.Business;
+using Net.Tortevik.Client.Common.SyncToGlobalDB;
+using Net.Tortevik.DorneDex.Job.Business.Common.Job;
+using Net.Tortevik.DorneDex.Job.Business.Interface.Restore;
 using Net.Tortevik.DorneDex.Log.Core;
+using Net.Tortevik.DorneDex.Messages.Data.Restore;
+using Net.Tortevik.DorneDex.Tools.Encryption;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
+using ServerType = Tortevik.SqlServerMeta.ServerType;
 
 namespace Net.Tortevik.DorneDex.Job.Cli
 {
@@ -54,6 +60,9 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 			{ @"-downloadDatabaseBackup", new ProcessActionDef(ProcessAction.DownloadDatabaseBackup, DownloadBackup) },
 			{ @"-downloadFolderBackup", new ProcessActionDef(ProcessAction.DownloadFolderBackup, DownloadBackup) },
 			{ @"-configuration", new ProcessActionDef(ProcessAction.Configuration, (p, args) => EnvironmentCommands.ConfigureClient(GetBoolArgument(args, @"-keepLogLocal"), GetBoolArgument(args, @"-isServiceLocal"))) },
+			{ @"-runJob", new ProcessActionDef(ProcessAction.RunJob, RunJob) },
+			{ @"-restoreDatabase", new ProcessActionDef(ProcessAction.RestoreDatabase, RestoreDatabase) },
+			{ @"-restoreFolder", new ProcessActionDef(ProcessAction.RestoreFolder, RestoreFolder) },
 		};
 
 		/// <summary>The command keys, in the order of the table.</summary>
@@ -123,6 +132,61 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 			}
 		}
 
+		/// <summary>
+		/// -jobId N | -jobName NAME [-runMode Manually|Schedule|Cli] [-backupType Full|Diff|LogTran|...]
+		/// [-databases a,b] [-databasesOnly] [-sendLogs] [-applicationKey K]: runs the job in this process
+		/// (a run typed by a user is a Cli run of a full backup); its log goes to the console and the exit
+		/// code tells how it ended.
+		/// </summary>
+		private static void RunJob(CommandProcess process, string[] args)
+		{
+			var jobId = GetLongArgument(args, @"-jobId");
+			var jobStartArgs = new JobStartArgs
+			{
+				JobId = jobId.HasValue ? new JobId((int)jobId.Value) : null,
+				JobName = GetStringArgument(args, @"-jobName")
+			};
+			if (jobStartArgs.JobId == null && string.IsNullOrEmpty(jobStartArgs.JobName))
+				throw new ArgumentException(string.Format(Strings.Cli_RequiredArgumentError1, @"-jobId"));
+			JobCommands.RunJob(process, jobStartArgs,
+				GetEnumArgument(args, @"-runMode", RunMode.Cli),
+				GetEnumArgument(args, @"-backupType", SqlBackupType.Full),
+				GetStringArgument(args, @"-databases")?.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries),
+				GetBoolArgument(args, @"-databasesOnly") ?? false,
+				GetBoolArgument(args, @"-sendLogs") ?? false,
+				process.MessageId,
+				GetStringArgument(args, @"-applicationKey"));
+		}
+
+		/// <summary>
+		/// -backupObjectId N -serverType NAME -data D: restores a database from a backup object as the
+		/// restore message D asks (see EncodeData): the connection, the database's name, the archives'
+		/// password, the scripts before and after and the files' places.
+		/// </summary>
+		private static void RestoreDatabase(CommandProcess process, string[] args)
+		{
+			var data = DecodeRestoreData(process, args);
+			RestoreCommands.RestoreDatabase(GetEnumArgument(args, @"-serverType", ServerType.Undefined), data.JobCredentialsId, data.ConnectionInfo, data.ObjectName,
+				data.ArchivesPassword, process, process.MessageId,
+				new CommonRestoreOptions { CustomScripts = data.Scripts, LocalSqlServerSettings = data.LocalSqlServerSettings });
+		}
+
+		/// <summary>-backupObjectId N -folderName X -folderPath P [-data D]: restores a folder's backup object into P.</summary>
+		private static void RestoreFolder(CommandProcess process, string[] args)
+		{
+			var data = DecodeRestoreData(process, args);
+			RestoreCommands.RestoreFolder(process.BackupObjectId.Value, GetStringArgument(args, @"-folderName") ?? data.ObjectName, GetRequiredArgument(args, @"-folderPath"),
+				data.ArchivesPassword, process.MessageId, process);
+		}
+
+		private static RestoreDataInfo DecodeRestoreData(CommandProcess process, string[] args)
+		{
+			process.BackupObjectId = GetLongArgument(args, @"-backupObjectId")
+			                         ?? throw new ArgumentException(string.Format(Strings.Cli_BackupObjectNotPassError1, @"-backupObjectId"));
+			var data = GetStringArgument(args, DataOption);
+			return string.IsNullOrEmpty(data) ? new RestoreDataInfo { BackupObjectId = process.BackupObjectId.Value } : RestoreDataInfo.CreateInstance(data.DecryptString());
+		}
+
 		/// <summary>-code N: the name of close code N, the request the service sends a process to end it.</summary>
 		private static void DecodeSignal(string[] args)
 		{
@@ -187,6 +251,14 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 		{
 			var value = GetRequiredArgument(args, name);
 			return int.TryParse(value, out var result) ? result : throw new ArgumentException(string.Format(Strings.Cli_CastArgError3, name, value, typeof(int).Name));
+		}
+
+		internal static T GetEnumArgument<T>(string[] args, string name, T defaultValue) where T : struct
+		{
+			var value = GetStringArgument(args, name);
+			if (value == null)
+				return defaultValue;
+			return Enum.TryParse(value, true, out T result) ? result : throw new ArgumentException(string.Format(Strings.Cli_CastArgError3, name, value, typeof(T).Name));
 		}
 
 		internal static long? GetLongArgument(string[] args, string name)
