@@ -826,10 +826,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 // default(BackupType) instead of throwing.
                 yield return backupType.BackupType switch
                 {
-                    SqlBackupType.FullBackup or SqlBackupType.FullCopyOnlyBackup => BackupType.Full,
-                    SqlBackupType.DifferentialBackup => BackupType.Diff,
-                    SqlBackupType.TransactionLogBackup or(SqlBackupType.TruncateLogHint) => BackupType.Log,
-                    SqlBackupType.FileGroupOrFileBackup => BackupType.File,
+                    SqlBackupType.Full or SqlBackupType.FullCopy => BackupType.Full,
+                    SqlBackupType.Diff => BackupType.Diff,
+                    SqlBackupType.LogTran or(SqlBackupType.LogTranCopy) => BackupType.LogTran,
+                    SqlBackupType.Folder => BackupType.File,
                     _ => default(BackupType)
                 };
             }
@@ -1518,7 +1518,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             {
                 BackupFileFormat = jobInfo.OutputFileNameFormat,
                 IsBackuptoSubFolder = jobInfo.IsBackupToSubFolders,
-                LocalStorageMethod = jobInfo.LocalStorageMethod,
+                LocalStorageMethod = (global::PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.LocalStorageMethod)jobInfo.LocalStorageMethod,
                 PublishWebLog = jobInfo.IsPublishWebLog ??
                                 serviceContext.ServiceStates.PrinoraLicenseStateManager
                                     .StateObject?.WebLogFeature
@@ -2313,7 +2313,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             // both must be non-null.
             serviceJobInfo.DatabaseBackupInfo = jobInfo.DataBackupInfo.ToServiceData(jobInfo.BackupOptionsInfo);
             serviceJobInfo.FolderBackupInfo = jobInfo.FolderBackupInfo.ToServiceData();
-            serviceJobInfo.LocalStorageMethod = jobInfo.CommonBackupOptionsInfo.LocalStorageMethod;
+            serviceJobInfo.LocalStorageMethod = (global::Net.Tortevik.DorneDex.Job.Business.Common.Job.LocalStorageMethod)jobInfo.CommonBackupOptionsInfo.LocalStorageMethod;
             serviceJobInfo.IsBackupToSubFolders = jobInfo.CommonBackupOptionsInfo.IsBackuptoSubFolder;
             // PublishWebLog is passed on only when the application has the web log enabled.
             // Otherwise it is null, which is distinct from false.
