@@ -13,5 +13,17 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public string DownloadUrl { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public AgentVersion LastVersion { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public AgentVersion MaxAllowedVersion { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string Message { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public AppReleaseInfoDto ReleaseInfo { get; set; }
 	}
 }

@@ -2500,7 +2500,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 						serializedJobMedatadata = serializer.Serialize(jobInfo.ToServiceData(credentialsInfo.ServerType));
 						serializedSchedule = serializer.Serialize(scheduleInfo.ToServiceData());
 					}
-					context.Jobs.SaveJobInfo(celarJobId, serializedJobMedatadata, jobMetaInfo.JobType);
+					context.Jobs.SaveJobInfo(celarJobId, serializedJobMedatadata, (global::Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType)jobMetaInfo.JobType);
 					context.Jobs.SaveScheduleInfo(celarJobId, serializedSchedule, scheduleInfo.Enabled);
 
 					//Save destination info
@@ -2666,7 +2666,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 					// apps are still closed but will not come back.
 					if (string.IsNullOrEmpty(commandFile))
 					{
-						Log.Warn("{0}. {1} is empty.", nameof(KillAllApps), nameof(EnvironmentInfo.MainApplicationFileName));
+						Log.Warn("{0}. {1} is empty.", nameof(KillAllApps), nameof(global::Net.Tortevik.DorneDex.Provider.Business.IEnvironmentInfo.MainApplicationFileName));
 					}
 					else
 					{
