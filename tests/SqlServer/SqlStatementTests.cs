@@ -35,16 +35,50 @@ namespace Tests.SqlServer
 			return port;
 		}
 
-		// A native backup job's run goes as far as connecting to the server its settings name.
+		// A native SQL Server job (its JobInfo and backup settings as the service holds them once the
+		// connection is loaded) goes as far as connecting to the server its settings name.
 		[Fact]
-		public void BackupRunStopsAtTheServerOfTheSettings()
+		public void SqlJobStopsAtTheServerOfItsSettings()
 		{
-			var connection = new DatabaseConnectionInfo { Server = "127.0.0.1," + ClosedLoopbackPort(), UserName = "sa", Password = "x", Timeout = 5 };
-			var file = Path.Combine(Path.GetTempPath(), "sqltest", "Sales.bak");
+			var jobInfo = new JobInfo { Name = "Nightly" };
+			var backupInfo = (DatabaseBackupInfo)jobInfo.DatabaseBackupInfo;
+			backupInfo.AllNonSystemDatabases = true;
+			backupInfo.ConnectionInfo = new DatabaseConnectionInfo { Server = "127.0.0.1," + ClosedLoopbackPort(), UserName = "sa", Password = "x", Timeout = 5, JobCredentialsId = 1 };
+			((DatabaseBackupOptions)backupInfo.BackupOptions).EnableCheckSum = true;
+			var file = Path.Combine(Path.GetTempPath(), "dornedex-sql", "Sales.bak");
 
-			Assert.ThrowsAny<SqlException>(() => connection.DatabaseOperations.BackupDatabase(null, "Sales", file, ObjectType.DatabaseFullBackup, CancellationToken.None));
-			Assert.False(connection.DatabaseOperations.CheckConnection(out var error));
+			Assert.ThrowsAny<SqlException>(() => backupInfo.GetDatabasesForBackup());
+			var handler = new SqlJob(jobInfo).DatabaseHandler;
+			Assert.ThrowsAny<SqlException>(() => handler.EvaluateBackupType(null, jobInfo, null, "Sales", new DbSqlBackupType(SqlBackupType.Diff)));
+			Assert.ThrowsAny<SqlException>(() => backupInfo.ConnectionInfo.DatabaseOperations.BackupDatabase(jobInfo, "Sales", file, ObjectType.DatabaseFullBackup, CancellationToken.None));
+			Assert.False(backupInfo.ConnectionInfo.CheckConnection(out var error));
 			Assert.NotEmpty(error);
+		}
+
+		// A SQL job's backup settings as the service stores them: the options' and conditions' kinds
+		// and values come back.
+		[Fact]
+		public void JobSettingsKeepTheirOptionsAndConditions()
+		{
+			var jobInfo = new JobInfo { Name = "Nightly" };
+			jobInfo.DatabaseBackupInfo.BackupOptions = new DatabaseBackupOptions { CopyOnly = true, BlockSize = BlockSize.Bytes8192, BrokenChainBehavior = BrokenChainBehavior.MakeFull };
+			jobInfo.DatabaseBackupInfo.DatabaseBackupConditions = new DatabaseBackupConditions
+			{
+				DatabaseStateBackupAction = new DatabaseStateBackupAction { DatabaseStates = { DatabaseState.Online }, BackupCommand = ObjectBackupCommand.SkipWarning }
+			};
+			var azure = new JobInfo();
+			azure.DatabaseBackupInfo.BackupOptions = new AzureBackupOptions { MakeReadonly = true, CreateSnapshot = true };
+
+			var loaded = global::DorneDex.Destination.Provider.Data.XDataSerializer.LoadInstance<JobInfo>(global::DorneDex.Destination.Provider.Data.XDataSerializer.SerializeInstance(jobInfo));
+			var loadedAzure = global::DorneDex.Destination.Provider.Data.XDataSerializer.LoadInstance<JobInfo>(global::DorneDex.Destination.Provider.Data.XDataSerializer.SerializeInstance(azure));
+
+			var options = Assert.IsType<DatabaseBackupOptions>(loaded.DatabaseBackupInfo.BackupOptions);
+			Assert.Equal((true, BlockSize.Bytes8192, BrokenChainBehavior.MakeFull), (options.CopyOnly.Value, options.BlockSize, options.BrokenChainBehavior));
+			var conditions = Assert.IsType<DatabaseBackupConditions>(loaded.DatabaseBackupInfo.DatabaseBackupConditions);
+			Assert.Equal(new[] { DatabaseState.Online }, conditions.DatabaseStateBackupAction.DatabaseStates.ToArray());
+			Assert.Equal(ObjectBackupCommand.SkipWarning, conditions.DatabaseStateBackupAction.BackupCommand);
+			var azureOptions = Assert.IsType<AzureBackupOptions>(loadedAzure.DatabaseBackupInfo.BackupOptions);
+			Assert.True(azureOptions.MakeReadonly && azureOptions.CreateSnapshot);
 		}
 
 		[Theory]
@@ -165,6 +199,13 @@ namespace Tests.SqlServer
 			Assert.Equal(new[] { "Sales", "Hr" }, rows.Select(x => x.Name));
 			Assert.Equal(new int?[] { 6, null }, rows.Select(x => x.State));
 			Assert.Equal(new[] { DbRecoveryModel.Simple, DbRecoveryModel.Full }, rows.Select(x => x.RecoveryModel).ToArray());
+
+			var header = new DataTable();
+			foreach (var column in new[] { "BackupName", "SoftwareVersionMajor", "SoftwareVersionMinor", "SoftwareVersionBuild" })
+				header.Columns.Add(column, column == "BackupName" ? typeof(string) : typeof(int));
+			header.Rows.Add("Sales", 15, 0, 2000);
+			Assert.Equal(new Version(15, 0, 2000), SqlConnectionExt.ReadBackupSoftwareVersion(header.CreateDataReader()));
+			Assert.Null(SqlConnectionExt.ReadBackupSoftwareVersion(new DataTable().CreateDataReader()));
 		}
 
 		// Which databases a job backs up: by state and by what the recovery model allows.
