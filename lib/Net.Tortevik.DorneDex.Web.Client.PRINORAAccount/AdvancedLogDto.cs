@@ -14,5 +14,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public byte[] LogData { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Guid SessionId { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.Xml.XmlElement SystemInfo { get; set; }
 	}
 }

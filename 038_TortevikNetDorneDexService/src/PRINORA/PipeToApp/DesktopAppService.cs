@@ -1190,7 +1190,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             }
         }
 
-        private (int backupId, JobStatus jobStatus) GetBackupStatus(long backupId, RoutinesDatabaseHandler handler = null)
+        private (int Id, JobStatus Status) GetBackupStatus(long backupId, RoutinesDatabaseHandler handler = null)
         {
             Log.Debug("{0}. Begin. BackupId: \"{1}\"; Handler: \"{2}\".", nameof(this.GetBackupStatus), backupId, handler);
 
