@@ -1269,7 +1269,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
                 using (var handler = new ContextDatabaseHandler(this.ServiceContext.Handler))
                 {
-                    credentials = handler.ClientContent.LoadAllJobCredentialsShortInfo();
+                    credentials = handler.ClientContent.LoadAllJobCredentialsShortInfo(null);
                 }
 
                 var elements = credentials.Select(x => new CredentialsShortInfo

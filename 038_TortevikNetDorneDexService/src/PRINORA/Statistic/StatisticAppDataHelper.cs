@@ -234,7 +234,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
             var sqlConnectionsNode = new XElement("SqlConnections");
             try
             {
-                foreach (var jobCredentials in contextDbHandler.ClientContent.LoadAllJobCredentialsInfo())
+                foreach (var jobCredentials in contextDbHandler.ClientContent.LoadAllJobCredentialsInfo(false, null))
                 {
                     var node = new XElement("SqlConnection");
                     try
