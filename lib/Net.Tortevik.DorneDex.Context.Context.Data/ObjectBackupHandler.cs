@@ -27,6 +27,24 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		public ContextDatabaseHandler DatabaseHandler { get; }
 
 		/// <summary>
+		/// Takes a job run's begin into the settings before the run is traced: the job id it names
+		/// gets the half it lacks (the local id of a job known by the web service's id, or the
+		/// reverse), so the job and its credentials can be found by it.
+		/// </summary>
+		public void TraceBeginJob(JobBeginInfo beginInfo)
+		{
+			if (beginInfo == null) throw new ArgumentNullException(nameof(beginInfo));
+			if (beginInfo.JobId == null)
+				return;
+			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var transaction = DatabaseHandler.UseTransaction(connection))
+			{
+				beginInfo.JobId.SyncToLocalDb(DatabaseHandler, connection, transaction);
+				transaction?.Commit();
+			}
+		}
+
+		/// <summary>
 		/// When an object of the job was last backed up, or null when never.
 		/// </summary>
 		public DateTime? LastBackupAt(int localJobId)

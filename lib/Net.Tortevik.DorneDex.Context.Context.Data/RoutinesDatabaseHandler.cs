@@ -301,6 +301,247 @@ order by b.[StartTime] desc, b.[Id] desc limit @Limit",
 				new SQLiteParameter("@ChangeState", DbType.DateTime) { Value = ToUtc(stateInfo.TimePreviosStateChange) });
 		}
 
+		#region Upload of a run to the web service
+
+		private const string HeaderColumns = "b.[Id], b.[BackupId], b.[JobId], b.[BackupType], b.[IsSuccess], b.[Size], b.[ArchiveSize], b.[StartTime], b.[EndTime], b.[MessageId], b.[Status], b.[BackupKey], b.[IsQuiet]";
+
+		private static JobBackupHeaderRecord ReadHeader(DbDataReader reader, JobBackupHeaderRecord record)
+		{
+			record.LocalBackupId = reader.GetInt64(0);
+			record.BackupId = reader.IsDBNull(1) ? (long?)null : reader.GetInt64(1);
+			record.LocalId = reader.GetInt32(2);
+			record.BackupType = reader.GetString(3)[0];
+			record.IsSuccess = !reader.IsDBNull(4) && reader.GetBoolean(4);
+			record.Size = reader.GetInt64(5);
+			record.ArchiveSize = reader.GetInt64(6);
+			record.StartTime = DateTime.SpecifyKind(reader.GetDateTime(7), DateTimeKind.Utc);
+			record.EndTime = reader.IsDBNull(8) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(8), DateTimeKind.Utc);
+			record.MessageId = reader.IsDBNull(9) ? (long?)null : reader.GetInt64(9);
+			record.BackupStatus = reader.IsDBNull(10) ? (byte?)null : Convert.ToByte(reader.GetValue(10));
+			record.BackupKey = reader.IsDBNull(11) ? null : reader.GetString(11);
+			record.IsQuiet = reader.GetBoolean(12);
+			return record;
+		}
+
+		/// <summary>
+		/// The header of a run (its job, type, result, sizes and times), with the web service's ids of
+		/// its job and of the job's credentials from the settings; null when there is no such run.
+		/// </summary>
+		public JobBackupHeaderRecord LoadJobBackupHeaderRecord(long localBackupId)
+		{
+			var record = Query("select " + HeaderColumns + " from [Backup] b where b.[Id] = @Id",
+				reader => ReadHeader(reader, new JobBackupHeaderRecord()),
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId }).FirstOrDefault();
+			if (record != null)
+				FillJobIds(record, null);
+			return record;
+		}
+
+		private void FillJobIds(JobBackupHeaderRecord record, JobId jobId)
+		{
+			using (var context = new ContextDatabaseHandler(Handler))
+			{
+				var jobData = context.Jobs.LoadJobDataInfo(jobId != null && jobId.LocalId == record.LocalId ? jobId : new JobId(record.LocalId), false);
+				record.GlobalId = jobData?.JobId?.GlobalId ?? jobId?.GlobalId ?? 0;
+				var credentialsId = jobData?.JobCredentialsId;
+				record.JobCredentialsId = credentialsId != null && credentialsId.ExistGlobalId ? credentialsId.GlobalId : (long?)null;
+			}
+		}
+
+		/// <summary>
+		/// Writes back what a header carries about the end of a run (the web service's id, result,
+		/// status, sizes and end time).
+		/// </summary>
+		public void SaveBackupHeaderRecord(JobBackupHeaderRecord record)
+		{
+			if (record == null) throw new ArgumentNullException(nameof(record));
+			Execute(@"update [Backup] set [BackupId] = @BackupId, [IsSuccess] = @IsSuccess, [Status] = @Status, [Size] = @Size,
+[ArchiveSize] = @ArchiveSize, [EndTime] = @EndTime where [Id] = @Id",
+				new SQLiteParameter("@BackupId", DbType.Int64) { Value = (object)record.BackupId ?? DBNull.Value },
+				new SQLiteParameter("@IsSuccess", DbType.Boolean) { Value = record.IsSuccess },
+				new SQLiteParameter("@Status", DbType.Byte) { Value = (object)record.BackupStatus ?? DBNull.Value },
+				new SQLiteParameter("@Size", DbType.Int64) { Value = record.Size },
+				new SQLiteParameter("@ArchiveSize", DbType.Int64) { Value = record.ArchiveSize },
+				new SQLiteParameter("@EndTime", DbType.DateTime) { Value = record.EndTime != null ? (object)ToUtc(record.EndTime.Value) : DBNull.Value },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = record.LocalBackupId });
+		}
+
+		/// <summary>
+		/// Adds what a running backup has grown by to the sizes of its run.
+		/// </summary>
+		public void SaveBackupDeltaRecord(long localBackupId, BackupRecordDeltaInfo delta)
+		{
+			if (delta == null) throw new ArgumentNullException(nameof(delta));
+			Execute("update [Backup] set [Size] = [Size] + @Size, [ArchiveSize] = [ArchiveSize] + @ArchiveSize where [Id] = @Id",
+				new SQLiteParameter("@Size", DbType.Int64) { Value = delta.Size },
+				new SQLiteParameter("@ArchiveSize", DbType.Int64) { Value = delta.ArchiveSize },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
+		}
+
+		/// <summary>
+		/// A run as the web service takes it: its header with the object results, backed up objects
+		/// (with their files) and log records, oldest first, at most <paramref name="limit"/> of each;
+		/// only those the web service has no id for unless <paramref name="includeSent"/>, and only
+		/// the kinds <paramref name="content"/> names (all when null). Null when there is no such run.
+		/// </summary>
+		public JobBackupRecord LoadJobBackupRecord(JobId jobId, long localBackupId, bool includeSent, int limit, JobBackupContentInfo content = null)
+		{
+			var record = Query("select " + HeaderColumns + " from [Backup] b where b.[Id] = @Id",
+				reader => (JobBackupRecord)ReadHeader(reader, new JobBackupRecord()),
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId }).FirstOrDefault();
+			if (record == null)
+				return null;
+			FillJobIds(record, jobId);
+
+			var run = new SQLiteParameter("@Run", DbType.Int64) { Value = localBackupId };
+			var top = new SQLiteParameter("@Limit", DbType.Int32) { Value = Math.Max(0, limit) };
+
+			record.BackupObjectResultRecords = content != null && !content.HasBackupObjectResult
+				? new JobBackupObjectResultRecord[0]
+				: Query(@"select [Id], [ObjectType], coalesce([OriginalObjectName], [ObjectName]), [FullObjectName], [BackupAt], [IsSuccess], [Status], [BackupObjectResultKey], [DetailInfo]
+from [BackupObjectResult] where [BackupId] = @Run" + (includeSent ? string.Empty : " and [RemoteId] is null") + " order by [BackupAt], [Id] limit @Limit",
+					reader => new JobBackupObjectResultRecord
+					{
+						BackupObjectResultId = reader.GetInt64(0),
+						ObjectType = Convert.ToByte(reader.GetValue(1)),
+						ObjectName = reader.IsDBNull(2) ? null : reader.GetString(2),
+						FullObjectName = reader.IsDBNull(3) ? null : reader.GetString(3),
+						BackupTime = DateTime.SpecifyKind(reader.GetDateTime(4), DateTimeKind.Utc),
+						IsSuccess = reader.GetBoolean(5),
+						ObjectStatus = Convert.ToByte(reader.GetValue(6)),
+						BackupObjectResultKey = reader.IsDBNull(7) ? null : reader.GetString(7),
+						DetailInfo = reader.IsDBNull(8) ? null : reader.GetString(8),
+					}, run, top).ToArray();
+
+			record.BackupObjectRecords = content != null && !content.HasBackupObject
+				? new JobBackupObjectRecord[0]
+				: Query(@"select [BackupObjectId], coalesce([DestinationId], 0), [ObjectType], coalesce([OriginalObjectName], [ObjectName]), [BackupAt], [IsSuccess], [Folder], [Size], [ArchiveSize], [BackupObjectKey]
+from [BackupObject] where [BackupId] = @Run" + (includeSent ? string.Empty : " and [BackupObjectGlobalId] = 0") + " order by [BackupAt], [BackupObjectId] limit @Limit",
+					reader => new KeyValuePair<long, JobBackupObjectRecord>(reader.GetInt64(0), new JobBackupObjectRecord
+					{
+						DestinationLocalId = reader.GetInt32(1),
+						ObjectType = Convert.ToByte(reader.GetValue(2)),
+						ObjectName = reader.IsDBNull(3) ? null : reader.GetString(3),
+						BackupTime = DateTime.SpecifyKind(reader.GetDateTime(4), DateTimeKind.Utc),
+						IsSuccess = reader.GetBoolean(5),
+						Folder = reader.IsDBNull(6) ? null : reader.GetString(6),
+						Size = reader.GetInt64(7),
+						ArchiveSize = reader.GetInt64(8),
+						BackupObjectKey = reader.IsDBNull(9) ? null : reader.GetString(9),
+					}), run, top)
+					.Select(x =>
+					{
+						x.Value.BackupObjectFileRecords = LoadObjectFile(x.Key).Select(f => new JobBackupObjectFileRecord
+						{
+							FileName = f.FileName,
+							Exist = f.Exist ?? true,
+							FileSize = f.FileSize,
+							OutId = f.OutId
+						}).ToArray();
+						return x.Value;
+					}).ToArray();
+			if (record.BackupObjectRecords.Length > 0)
+			{
+				using (var context = new ContextDatabaseHandler(Handler))
+					foreach (var item in record.BackupObjectRecords.Where(x => x.DestinationLocalId != 0))
+						item.DestinationId = (int)(context.Destinations.LoadDestinationDataInfo(new DestinationId(item.DestinationLocalId))?.DestinationId?.GlobalId ?? 0);
+			}
+
+			record.BackupLogRecords = content != null && !content.HasLog
+				? new JobBackupLogRecord[0]
+				: Query(@"select [Id], [ActionType], [Parameters], [CreatedAt], [Severity], [BackupLogKey]
+from [BackupLog] where [BackupId] = @Run" + (includeSent ? string.Empty : " and [RemoteId] is null") + " order by [CreatedAt], [Id] limit @Limit",
+					reader => new JobBackupLogRecord
+					{
+						LocalId = reader.GetInt64(0),
+						ActionType = reader.IsDBNull(1) ? null : reader.GetString(1),
+						BackupLogParamRecords = (ReadParameters(reader.IsDBNull(2) ? null : reader.GetString(2)) ?? new BackupLogParameter[0])
+							.Select(x => new JobBackupLogParamRecord { ParamName = x.Name, ParamValue = x.Value }).ToList(),
+						CreatedTime = DateTime.SpecifyKind(reader.GetDateTime(3), DateTimeKind.Utc),
+						Severity = Convert.ToByte(reader.GetValue(4)),
+						BackupLogKey = reader.IsDBNull(5) ? null : reader.GetString(5),
+					}, run, top).ToArray();
+			return record;
+		}
+
+		/// <summary>
+		/// Keeps the web service's ids of what it took (the run, its object results, objects and log
+		/// records, each found by its key), so the next load leaves them out.
+		/// </summary>
+		public void ApplyJobBackupResponse(JobBackupResponse response)
+		{
+			if (response == null) throw new ArgumentNullException(nameof(response));
+			using (var connection = CreateDbConnection())
+			using (var transaction = UseTransaction(connection))
+			{
+				void Run(string sql, params SQLiteParameter[] parameters)
+				{
+					using (var command = connection.CreateCommand())
+					{
+						command.CommandText = sql;
+						command.Parameters.AddRange(parameters);
+						command.ExecuteNonQuery();
+					}
+				}
+
+				if (!string.IsNullOrEmpty(response.BackupKey) && response.BackupId != 0)
+					Run("update [Backup] set [BackupId] = @BackupId where [BackupKey] = @Key",
+						new SQLiteParameter("@BackupId", DbType.Int64) { Value = response.BackupId },
+						new SQLiteParameter("@Key", DbType.String) { Value = response.BackupKey });
+				foreach (var item in response.BackupObjectResultResponses ?? new List<JobBackupObjectResultResponse>())
+					Run("update [BackupObjectResult] set [RemoteId] = @RemoteId where [BackupObjectResultKey] = @Key",
+						new SQLiteParameter("@RemoteId", DbType.Int64) { Value = item.BackupObjectResultId },
+						new SQLiteParameter("@Key", DbType.String) { Value = (object)item.BackupObjectResultKey ?? DBNull.Value });
+				foreach (var item in response.BackupObjectResponses ?? new List<JobBackupObjectResponse>())
+					Run("update [BackupObject] set [BackupObjectGlobalId] = @RemoteId where [BackupObjectKey] = @Key",
+						new SQLiteParameter("@RemoteId", DbType.Int64) { Value = item.BackupObjectId },
+						new SQLiteParameter("@Key", DbType.String) { Value = (object)item.BackupObjectKey ?? DBNull.Value });
+				foreach (var item in response.BackupLogResponses ?? new List<JobBackupLogResponse>())
+					Run("update [BackupLog] set [RemoteId] = @RemoteId where [BackupLogKey] = @Key",
+						new SQLiteParameter("@RemoteId", DbType.Int64) { Value = item.BackupLogId },
+						new SQLiteParameter("@Key", DbType.String) { Value = (object)item.BackupLogKey ?? DBNull.Value });
+				transaction?.Commit();
+			}
+		}
+
+		/// <summary>
+		/// Deletes the log records of a run that the filter names: of its run, of a severity, of a
+		/// key, and with the action types listed under "KeepActions" kept.
+		/// </summary>
+		public int DeleteBackupLogRecords(BackupLogRecordsFilter filter)
+		{
+			if (filter == null) throw new ArgumentNullException(nameof(filter));
+			var predicates = new List<string>();
+			var parameters = new List<SQLiteParameter>();
+			if (filter.BackupId != null)
+			{
+				predicates.Add("[BackupId] = @BackupId");
+				parameters.Add(new SQLiteParameter("@BackupId", DbType.Int64) { Value = filter.BackupId.Value });
+			}
+			if (filter.Severity != null)
+			{
+				predicates.Add("[Severity] = @Severity");
+				parameters.Add(new SQLiteParameter("@Severity", DbType.Byte) { Value = filter.Severity.Value });
+			}
+			if (filter.BackupLogKey != null)
+			{
+				predicates.Add("[BackupLogKey] = @Key");
+				parameters.Add(new SQLiteParameter("@Key", DbType.String) { Value = filter.BackupLogKey });
+			}
+			if (filter.ActionTypes != null && filter.ActionTypes.TryGetValue("KeepActions", out var keep) && keep != null && keep.Length > 0)
+			{
+				var names = keep.Select((x, i) => "@Keep" + i).ToArray();
+				for (int i = 0; i < keep.Length; i++)
+					parameters.Add(new SQLiteParameter(names[i], DbType.String) { Value = keep[i] });
+				predicates.Add($"coalesce([ActionType], '') not in ({string.Join(", ", names)})");
+			}
+			if (predicates.Count == 0)
+				throw new ArgumentException("The filter names no log records.", nameof(filter));
+			return Execute("delete from [BackupLog] where " + string.Join(" and ", predicates), parameters.ToArray());
+		}
+
+		#endregion
+
 		/// <summary>
 		/// Marks a run as run in quiet mode (or not).
 		/// </summary>

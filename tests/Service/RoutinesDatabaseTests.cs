@@ -425,6 +425,50 @@ namespace DorneDex.Tests.Service
 		}
 
 		[Fact]
+		public void ARunIsUploadedInPackagesOfWhatTheWebServiceHasNoIdFor()
+		{
+			var id = Begin(4, "up", T0);
+			for (var i = 0; i < 3; i++)
+				_db.TraceBackupLog(new BackupLogInfo { LocalBackupId = id, BackupLogKey = "log" + i, ActionType = "Job_Start3", CreatedAt = T0.AddSeconds(i),
+					Parameters = new[] { new BackupLogParameter("n", i.ToString()) } });
+			_db.TraceBackupObject(new BackupObjectInfo { LocalBackupId = id, ObjectType = (byte)ObjectType.DatabaseFullBackup, ObjectName = "db1", BackupObjectKey = "obj", BackupAt = T0, IsSuccess = true });
+			_db.TraceEndJob(new JobEndInfo { LocalBackupId = id, IsSuccess = true, Status = BackupStatus.Success, Size = 10, EndAt = T0.AddMinutes(1) });
+
+			var first = _db.LoadJobBackupRecord(null, id, false, 2);
+			Assert.Equal(new[] { "log0", "log1" }, first.BackupLogRecords.Select(x => x.BackupLogKey));
+			Assert.Equal("1", first.BackupLogRecords[1].BackupLogParamRecords.Single().ParamValue);
+			Assert.Equal("obj", first.BackupObjectRecords.Single().BackupObjectKey);
+			Assert.True(first.IsSuccess);
+			Assert.Equal(4, first.LocalId);
+
+			_db.ApplyJobBackupResponse(new JobBackupResponse
+			{
+				BackupKey = "up", BackupId = 77,
+				BackupObjectResponses = new System.Collections.Generic.List<JobBackupObjectResponse> { new JobBackupObjectResponse { BackupObjectKey = "obj", BackupObjectId = 5 } },
+				BackupLogResponses = first.BackupLogRecords.Select((x, i) => new JobBackupLogResponse { BackupLogKey = x.BackupLogKey, BackupLogId = 100 + i }).ToList()
+			});
+			var second = _db.LoadJobBackupRecord(null, id, false, 2);
+
+			Assert.Equal(77, second.BackupId);
+			Assert.Equal("log2", second.BackupLogRecords.Single().BackupLogKey);
+			Assert.Empty(second.BackupObjectRecords);
+			Assert.Equal(3, _db.LoadJobBackupRecord(null, id, true, 9).BackupLogRecords.Length);
+			Assert.Null(_db.LoadJobBackupRecord(null, id + 1, false, 2));
+		}
+
+		[Fact]
+		public void LogRecordsOfAQuietRunArePrunedButTheKeptActions()
+		{
+			var id = Begin(4, "q", T0);
+			foreach (var action in new[] { "Job_Start3", "Backup of db1", "Job_FinishedSuccessfully1" })
+				_db.TraceBackupLog(new BackupLogInfo { LocalBackupId = id, ActionType = action, CreatedAt = T0 });
+
+			_db.DeleteBackupLogRecords(new BackupLogRecordsFilter { BackupId = id, ActionTypes = new System.Collections.Generic.Dictionary<string, string[]> { { "KeepActions", new[] { "Job_Start3", "Job_FinishedSuccessfully1" } } } });
+
+			Assert.Equal("Job_Start3,Job_FinishedSuccessfully1", string.Join(",", _db.LoadBackupLogRecords(id).Select(x => x.ActionType)));
+		}
+
+		[Fact]
 		public void FilesOfARestoreAreKeptUntilItsCleanup()
 		{
 			var ids = _db.SaveLocalRestoreFiles(new[]

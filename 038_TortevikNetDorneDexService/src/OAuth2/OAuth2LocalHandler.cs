@@ -430,7 +430,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
                             }
                             break;
 
-                        case DestinationType.OneDriveForBusiness:
+                        case DestinationType.OneDrive4Business:
                             tokenInfo = RefreshOneDriveForBusinessToken(dbHandler.Destinations.LoadDestinationDataInfo(destinationId), dbHandler);
                             break;
 

@@ -1065,7 +1065,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                     {
                         if (endInfo.IsSuccess != jobBackupHeaderRecord.IsSuccess)
                         {
-                            new SystemEventLog().Write(EventLogEntryType.Error, 1,
+                            new SystemEventLog().WriteError(1,
                                 string.Format(Strings.Ws_BackupFinishStatusOutOfSyncError3,
                                     jobBackupHeaderRecord.IsSuccess, endInfo.IsSuccess, jobBackupHeaderRecord.BackupKey));
                         }
@@ -1369,7 +1369,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                                     // only flagged as sent and not deleted.
                                     if (KeepLogLocal)
                                     {
-                                        dbHandler.WriteJobLogIsSent(localBackupId, true);
+                                        dbHandler.SetBackupIsSent(localBackupId, true);
                                     }
                                     else
                                     {
