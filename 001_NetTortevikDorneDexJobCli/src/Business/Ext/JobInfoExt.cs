@@ -11,7 +11,6 @@ using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using DorneDex.Job.PostgreSql.Impl;
 using DorneDex.Destination.Provider.Data;
 using BusinessJobType = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
-using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
 
 namespace Net.Tortevik.DorneDex.Job.Cli.Business.Ext
 {
