@@ -1542,7 +1542,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             try
             {
                 JobExecInfo[] jobExecs;
-                JobShortInfo jobInfo;
+                global::Net.Tortevik.DorneDex.Log.Core.JobShortInfo jobInfo;
                 // The job type must be known before the history database is opened. It comes from
                 // the context database, a separate handler closed before the routines query.
                 using (ContextDatabaseHandler contextDb = new ContextDatabaseHandler(ServiceContext.Handler))
@@ -1997,7 +1997,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 				{
 					// The stored integer is cast straight to DestinationType, so a value with no
 					// handler fails in CreateInstanse and is caught below.
-					ResponseInfo<BaseJobDestintionInfo> responseInfo2 = BaseDestinationHandler.CreateInstanse((DestinationType)destinationDataInfo.DestinationType, ServiceContext).LoadDestinationSettings(null, destinationDataInfo.DestinationId.LocalId);
+					ResponseInfo<BaseJobDestintionInfo> responseInfo2 = BaseDestinationHandler.CreateInstanse((DestinationType)destinationDataInfo.DestinationType, ServiceContext).LoadDestinationSettings(null, destinationDataInfo.DestinationId.LocalId, null);
 					// The first failure stops the loop and sets the error. Value is still assigned
 					// afterwards, so the response carries the error together with the destinations
 					// gathered before it. For example, if the third of five fails, the response
@@ -3747,7 +3747,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             {
                 using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
                 {
-                    handler.Jobs.SaveEmailOauthToken(new JobId(localId), emailOauthInfo.ToTokenInfo(), emailType.Value);
+                    handler.Jobs.SaveEmailOauthToken(new JobId(localId), emailOauthInfo.ToTokenInfo(), (global::Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType)emailType.Value);
                 }
             }
         }
@@ -3825,7 +3825,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
             try
             {
-                JobShortInfo shortInfo;
+                global::Net.Tortevik.DorneDex.Log.Core.JobShortInfo shortInfo;
                 using ( var handler = new ContextDatabaseHandler(ServiceContext.Handler) )
                 {
                     shortInfo = handler.Jobs.LoadJobShortInfo(new JobId(jobId));
@@ -4281,7 +4281,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             {
                 // Passes false for the last argument, the same value used when listing all
                 // destinations.
-                res = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).LoadDestinationSetting(jobId, destinationId, false);
+                res = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).LoadDestinationSettings(jobId, destinationId, null, false);
             }
             catch (Exception ex)
             {
