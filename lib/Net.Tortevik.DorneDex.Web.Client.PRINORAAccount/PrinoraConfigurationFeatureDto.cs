@@ -11,5 +11,8 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public bool IsUsed { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public string Configuration { get; set; }
 	}
 }

@@ -84,7 +84,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.WebLog
             {
                 // Does nothing unless the web log feature state is Allowed; a missing state object
                 // counts as not allowed.
-                if (serviceContext.ServiceStates.PrinoraLicenseStateManager.StateObject?.WebLogFeature.PrinoraSubscriptionFeatureState == _PrinoraEnums.PrinoraSubscriptionFeatureState.Allowed)
+                if (serviceContext.ServiceStates.PrinoraLicenseStateManager.StateObject?.WebLogFeature.PrinoraSubscriptionFeatureState == global::Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.PrinoraSubscriptionFeatureState.Allow)
                 {
                     // Ids are gathered first so the database handler is released before the slow
                     // sending loop.
