@@ -48,7 +48,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.WebLog
                                 $"FROM [Backup] \r\n" +
                                 $"WHERE [EndTime] IS NOT NULL\r\n" +
                                 $"    AND [WebLogState] IN ({string.Join(", ", WebLogHandler.WebLogStatesForSend.Select(p => $"{p:d}"))})\r\n" +
-                                $"    AND (([WebLogState] <> {WebLogState.Failed:d}) \r\n" +
+                                $"    AND (([WebLogState] <> {(global::Net.Tortevik.DorneDex.Log.Prinora.WebLogState.Failed):d}) \r\n" +
                                 $"        OR ([WebLogSendFailedCount] < {WebLogSendFailedMaxRetries:d})\r\n" +
                                 $"    )\r\n" +
                                 $"ORDER BY 1";

@@ -94,7 +94,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.WebLog
                         var report = databaseHandler.LoadAllBakups();
                         foreach (var backupItem in report)
                         {
-                            if (backupItem.WebLogState == WebLogState.NotSent)
+                            if (backupItem.WebLogState == global::Net.Tortevik.DorneDex.Log.Prinora.WebLogState.NeedToSend)
                             {
                                 //do not sent web log if job is active
                                 if (backupItem.LocalBackupId != null
