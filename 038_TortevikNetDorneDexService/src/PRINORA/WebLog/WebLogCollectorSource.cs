@@ -84,7 +84,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.WebLog
             {
                 // Does nothing unless the web log feature state is Allowed; a missing state object
                 // counts as not allowed.
-                if (serviceContext.ServiceStates.PrinoraLicenseStateManager.StateObject?.WebLogFeature.PrinoraSubscriptionFeatureState == _PrinoraEnums.PrinoraSubscriptionFeatureState.Allowed)
+                if (serviceContext.ServiceStates.PrinoraLicenseStateManager.StateObject?.WebLogFeature.PrinoraSubscriptionFeatureState == global::Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.PrinoraSubscriptionFeatureState.Allow)
                 {
                     // Ids are gathered first so the database handler is released before the slow
                     // sending loop.
@@ -94,7 +94,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.WebLog
                         var report = databaseHandler.LoadAllBakups();
                         foreach (var backupItem in report)
                         {
-                            if (backupItem.WebLogState == WebLogState.NotSent)
+                            if (backupItem.WebLogState == global::Net.Tortevik.DorneDex.Log.Prinora.WebLogState.NeedToSend)
                             {
                                 //do not sent web log if job is active
                                 if (backupItem.LocalBackupId != null
