@@ -1,6 +1,7 @@
 using System;
 using Net.Tortevik.DorneDex.Messages.Data.Job;
 using Net.Tortevik.DorneDex.Job.Business.Common.Scheduler;
+using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 using Net.Tortevik.DorneDex.Job.Ext;
 using Tortevik.SqlServerMeta;
@@ -10,7 +11,6 @@ using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using DorneDex.Job.PostgreSql.Impl;
 using DorneDex.Destination.Provider.Data;
 using BusinessJobType = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
-using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
 
 namespace Net.Tortevik.DorneDex.Job.Cli.Business.Ext
 {

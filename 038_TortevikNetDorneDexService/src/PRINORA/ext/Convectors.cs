@@ -83,7 +83,6 @@ using PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials;
 using PRINORA.Channel.Contract.DataContract.Proxy;
 using global::Net.Tortevik.Client.Box.Core.Provider.Model;
 using global::Net.Tortevik.Client.Common.SyncToGlobalDB;
-using global::Net.Tortevik.Client.Dropbox.Model;
 using global::Net.Tortevik.Client.GoogleDrive.Business.Model;
 using global::Net.Tortevik.Client.OneDrive.Business.Model;
 using global::Net.Tortevik.Client.OneDrive4Business.Business.Model;
@@ -1436,7 +1435,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         SqlUseTransaction = phpMyAdminBackupOptions.SqlUseTransaction,
                         SqlType = phpMyAdminBackupOptions.SqlType,
                         ServerCompression = phpMyAdminBackupOptions.ServerCompression !=
-                                            MySqlCompression.None
+                                            ServerCompression.None
                     };
                     break;
                 case Tortevik.NET.DorneDex.Job.MySql.impl.MySqlBackupOptions mySqlBackupOptions:
