@@ -384,7 +384,7 @@ order by b.[StartTime] desc, b.[Id] desc limit @Limit",
 		/// only those the web service has no id for unless <paramref name="includeSent"/>, and only
 		/// the kinds <paramref name="content"/> names (all when null). Null when there is no such run.
 		/// </summary>
-		public JobBackupRecord LoadJobBackupRecord(JobId jobId, long localBackupId, bool includeSent, int limit, JobBackupContentInfo content = null)
+		public JobBackupRecord LoadJobBackupRecord(JobId jobId, long localBackupId, bool includeSent, int limit = int.MaxValue, JobBackupContentInfo content = null)
 		{
 			var record = Query("select " + HeaderColumns + " from [Backup] b where b.[Id] = @Id",
 				reader => (JobBackupRecord)ReadHeader(reader, new JobBackupRecord()),
@@ -398,20 +398,8 @@ order by b.[StartTime] desc, b.[Id] desc limit @Limit",
 
 			record.BackupObjectResultRecords = content != null && !content.HasBackupObjectResult
 				? new JobBackupObjectResultRecord[0]
-				: Query(@"select [Id], [ObjectType], coalesce([OriginalObjectName], [ObjectName]), [FullObjectName], [BackupAt], [IsSuccess], [Status], [BackupObjectResultKey], [DetailInfo]
-from [BackupObjectResult] where [BackupId] = @Run" + (includeSent ? string.Empty : " and [RemoteId] is null") + " order by [BackupAt], [Id] limit @Limit",
-					reader => new JobBackupObjectResultRecord
-					{
-						BackupObjectResultId = reader.GetInt64(0),
-						ObjectType = Convert.ToByte(reader.GetValue(1)),
-						ObjectName = reader.IsDBNull(2) ? null : reader.GetString(2),
-						FullObjectName = reader.IsDBNull(3) ? null : reader.GetString(3),
-						BackupTime = DateTime.SpecifyKind(reader.GetDateTime(4), DateTimeKind.Utc),
-						IsSuccess = reader.GetBoolean(5),
-						ObjectStatus = Convert.ToByte(reader.GetValue(6)),
-						BackupObjectResultKey = reader.IsDBNull(7) ? null : reader.GetString(7),
-						DetailInfo = reader.IsDBNull(8) ? null : reader.GetString(8),
-					}, run, top).ToArray();
+				: Query(ObjectResultRecordSelect + " where [BackupId] = @Run" + (includeSent ? string.Empty : " and [RemoteId] is null") + " order by [BackupAt], [Id] limit @Limit",
+					ReadObjectResultRecord, run, top).ToArray();
 
 			record.BackupObjectRecords = content != null && !content.HasBackupObject
 				? new JobBackupObjectRecord[0]
@@ -449,20 +437,134 @@ from [BackupObject] where [BackupId] = @Run" + (includeSent ? string.Empty : " a
 
 			record.BackupLogRecords = content != null && !content.HasLog
 				? new JobBackupLogRecord[0]
-				: Query(@"select [Id], [ActionType], [Parameters], [CreatedAt], [Severity], [BackupLogKey]
-from [BackupLog] where [BackupId] = @Run" + (includeSent ? string.Empty : " and [RemoteId] is null") + " order by [CreatedAt], [Id] limit @Limit",
-					reader => new JobBackupLogRecord
-					{
-						LocalId = reader.GetInt64(0),
-						ActionType = reader.IsDBNull(1) ? null : reader.GetString(1),
-						BackupLogParamRecords = (ReadParameters(reader.IsDBNull(2) ? null : reader.GetString(2)) ?? new BackupLogParameter[0])
-							.Select(x => new JobBackupLogParamRecord { ParamName = x.Name, ParamValue = x.Value }).ToList(),
-						CreatedTime = DateTime.SpecifyKind(reader.GetDateTime(3), DateTimeKind.Utc),
-						Severity = Convert.ToByte(reader.GetValue(4)),
-						BackupLogKey = reader.IsDBNull(5) ? null : reader.GetString(5),
-					}, run, top).ToArray();
+				: Query(LogRecordSelect + " where [BackupId] = @Run" + (includeSent ? string.Empty : " and [RemoteId] is null") + " order by [CreatedAt], [Id] limit @Limit",
+					ReadLogRecord, run, top).ToArray();
 			return record;
 		}
+
+		private const string ObjectResultRecordSelect = "select [Id], [ObjectType], coalesce([OriginalObjectName], [ObjectName]), [FullObjectName], [BackupAt], [IsSuccess], [Status], [BackupObjectResultKey], [DetailInfo] from [BackupObjectResult]";
+
+		private static JobBackupObjectResultRecord ReadObjectResultRecord(DbDataReader reader) => new JobBackupObjectResultRecord
+		{
+			BackupObjectResultId = reader.GetInt64(0),
+			ObjectType = Convert.ToByte(reader.GetValue(1)),
+			ObjectName = reader.IsDBNull(2) ? null : reader.GetString(2),
+			FullObjectName = reader.IsDBNull(3) ? null : reader.GetString(3),
+			BackupTime = DateTime.SpecifyKind(reader.GetDateTime(4), DateTimeKind.Utc),
+			IsSuccess = reader.GetBoolean(5),
+			ObjectStatus = Convert.ToByte(reader.GetValue(6)),
+			BackupObjectResultKey = reader.IsDBNull(7) ? null : reader.GetString(7),
+			DetailInfo = reader.IsDBNull(8) ? null : reader.GetString(8),
+		};
+
+		private const string LogRecordSelect = "select [Id], [ActionType], [Parameters], [CreatedAt], [Severity], [BackupLogKey] from [BackupLog]";
+
+		private static JobBackupLogRecord ReadLogRecord(DbDataReader reader) => new JobBackupLogRecord
+		{
+			LocalId = reader.GetInt64(0),
+			ActionType = reader.IsDBNull(1) ? null : reader.GetString(1),
+			BackupLogParamRecords = (ReadParameters(reader.IsDBNull(2) ? null : reader.GetString(2)) ?? new BackupLogParameter[0])
+				.Select(x => new JobBackupLogParamRecord { ParamName = x.Name, ParamValue = x.Value }).ToList(),
+			CreatedTime = DateTime.SpecifyKind(reader.GetDateTime(3), DateTimeKind.Utc),
+			Severity = Convert.ToByte(reader.GetValue(4)),
+			BackupLogKey = reader.IsDBNull(5) ? null : reader.GetString(5),
+		};
+
+		/// <summary>
+		/// The results of backing up each object in a run, in the order they came.
+		/// </summary>
+		public JobBackupObjectResultRecord[] LoadJobBackupObjectResultRecords(long backupId) =>
+			LoadJobBackupObjectResultRecords(backupId, true, null, int.MaxValue);
+
+		/// <summary>
+		/// The results of backing up each object in a run, in the order they came, after the result
+		/// <paramref name="parentJobBackupObjectResultRecordId"/> (from the first when null): up to
+		/// the end of the run when <paramref name="loadEnd"/>, else at most <paramref name="rowLimit"/>.
+		/// </summary>
+		public JobBackupObjectResultRecord[] LoadJobBackupObjectResultRecords(long parentJobBackupRecordId, bool loadEnd, long? parentJobBackupObjectResultRecordId, int rowLimit)
+		{
+			return Query(ObjectResultRecordSelect + " where [BackupId] = @Run and (@After is null or [Id] > @After) order by [BackupAt], [Id] limit @Limit",
+				ReadObjectResultRecord,
+				new SQLiteParameter("@Run", DbType.Int64) { Value = parentJobBackupRecordId },
+				new SQLiteParameter("@After", DbType.Int64) { Value = (object)parentJobBackupObjectResultRecordId ?? DBNull.Value },
+				new SQLiteParameter("@Limit", DbType.Int32) { Value = loadEnd ? int.MaxValue : Math.Max(0, rowLimit) }).ToArray();
+		}
+
+		/// <summary>
+		/// The log records of a run, oldest first.
+		/// </summary>
+		public JobBackupLogRecord[] LoadJobBackupLogRecords(long localBackupId) => LoadJobBackupLogRecords(localBackupId, true);
+
+		/// <summary>
+		/// The log records of a run, oldest first: of one message type (its severity; all for 0 or
+		/// null), after the record <paramref name="fromId"/>, skipping <paramref name="offset"/>, at
+		/// most <paramref name="limit"/>. Parameters are kept as stored (their full text up to the
+		/// stored length), whatever <paramref name="fullTextMessage"/> says.
+		/// </summary>
+		public JobBackupLogRecord[] LoadJobBackupLogRecords(long backupId, bool fullTextMessage = true, long? fromId = null, int limit = int.MaxValue, int? offset = null, byte? messageType = null)
+		{
+			return Query(LogRecordSelect + @" where [BackupId] = @Run and (@From is null or [Id] > @From) and (@Severity is null or [Severity] = @Severity)
+order by [CreatedAt], [Id] limit @Limit offset @Offset",
+				ReadLogRecord,
+				new SQLiteParameter("@Run", DbType.Int64) { Value = backupId },
+				new SQLiteParameter("@From", DbType.Int64) { Value = (object)fromId ?? DBNull.Value },
+				new SQLiteParameter("@Severity", DbType.Byte) { Value = messageType == null || messageType == 0 ? (object)DBNull.Value : messageType.Value },
+				new SQLiteParameter("@Limit", DbType.Int32) { Value = Math.Max(0, limit) },
+				new SQLiteParameter("@Offset", DbType.Int32) { Value = Math.Max(0, offset ?? 0) }).ToArray();
+		}
+
+		/// <summary>
+		/// How many log records of a message type (all for 0) a run has.
+		/// </summary>
+		public int GetCountRecordsOfJobBackupLog(long backupId, byte messageType)
+		{
+			return Query("select count(*) from [BackupLog] where [BackupId] = @Run and (@Severity is null or [Severity] = @Severity)",
+				reader => Convert.ToInt32(reader.GetValue(0)),
+				new SQLiteParameter("@Run", DbType.Int64) { Value = backupId },
+				new SQLiteParameter("@Severity", DbType.Byte) { Value = messageType == 0 ? (object)DBNull.Value : messageType }).Single();
+		}
+
+		/// <summary>
+		/// The runs (of one job, or of all), newest first, skipping <paramref name="offset"/>, at most
+		/// <paramref name="limit"/>.
+		/// </summary>
+		public BackupItemInfo[] LoadAllBakups(int offset = 0, int limit = int.MaxValue, int? jobId = null)
+		{
+			return Query("select " + BackupItemColumns + " from [Backup] b where (@JobId is null or b.[JobId] = @JobId) order by b.[StartTime] desc, b.[Id] desc limit @Limit offset @Offset",
+				ReadBackupItem,
+				new SQLiteParameter("@JobId", DbType.Int32) { Value = (object)jobId ?? DBNull.Value },
+				new SQLiteParameter("@Limit", DbType.Int32) { Value = Math.Max(0, limit) },
+				new SQLiteParameter("@Offset", DbType.Int32) { Value = Math.Max(0, offset) }).ToArray();
+		}
+
+		/// <summary>
+		/// The runs of a restore job (kept as runs like a backup job's), newest first.
+		/// </summary>
+		public BackupItemInfo[] LoadAllRunsRestore(int offset, int limit, int jobId) => LoadAllBakups(offset, limit, jobId);
+
+		/// <summary>
+		/// How many runs a job has.
+		/// </summary>
+		public int GetCountHistoryJob(int jobId)
+		{
+			return Query("select count(*) from [Backup] where [JobId] = @JobId", reader => Convert.ToInt32(reader.GetValue(0)),
+				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId }).Single();
+		}
+
+		/// <summary>
+		/// What a run has grown to so far (its sizes) and its job; null when there is no such run.
+		/// </summary>
+		public BackupRecordDeltaInfo GetBackupDeltaRecord(long backupId)
+		{
+			return Query("select [Size], [ArchiveSize], [JobId] from [Backup] where [Id] = @Id",
+				reader => new BackupRecordDeltaInfo { Size = reader.GetInt64(0), ArchiveSize = reader.GetInt64(1), JobId = new JobId(reader.GetInt32(2)) },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = backupId }).FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Forgets a run and everything recorded with it, as DeleteBackup does.
+		/// </summary>
+		public int CleanBackupRecord(long backupId) => DeleteBackup(new DeleteBackupRequest { LocalBackupId = backupId });
 
 		/// <summary>
 		/// Keeps the web service's ids of what it took (the run, its object results, objects and log
@@ -1372,6 +1474,12 @@ select [Id] from [RestoreRun] where [BackupId] = @BackupId;";
 				new object[] { info.BackupId, info.SourceObjectName, info.TargetObjectName, info.Path, Convert.ToInt32(info.RunType), ToUtc(info.StartTime), Utc(info.EndTime), Convert.ToInt32(info.RestoreStatus) },
 				id => info.Id = id);
 		}
+
+		/// <summary>
+		/// The objects a restore run restored (as LoadRestoreOjbects gives them; an object holds no
+		/// more than its row, so <paramref name="fullLoad"/> changes nothing).
+		/// </summary>
+		public RestoreObjectInfo[] LoadRestoreObjectInfos(long backupId, bool fullLoad = true) => LoadRestoreOjbects(backupId);
 
 		/// <summary>
 		/// The objects a restore run restores, in the order recorded.

@@ -456,6 +456,23 @@ namespace DorneDex.Tests.Service
 			Assert.Null(_db.LoadJobBackupRecord(null, id + 1, false, 2));
 		}
 
+		[Theory]
+		[InlineData(null, 0, null, 9, "i0,w1,e2,i3")]
+		[InlineData((byte)4, 0, null, 9, "e2")]
+		[InlineData(null, 1, null, 2, "w1,e2")]
+		[InlineData(null, 0, 1, 9, "e2,i3")]
+		public void TheDesktopPagesThroughTheLogOfARun(byte? messageType, int offset, int? afterIndex, int limit, string expected)
+		{
+			var id = Begin(6, "d", T0);
+			var severities = new[] { Severity.Info, Severity.Warning, Severity.Error, Severity.Info };
+			var ids = severities.Select((x, i) => _db.TraceBackupLog(new BackupLogInfo { LocalBackupId = id, ActionType = x.ToString().Substring(0, 1).ToLower() + i, Severity = x, CreatedAt = T0.AddSeconds(i) }).Value).ToArray();
+
+			var records = _db.LoadJobBackupLogRecords(id, true, afterIndex == null ? (long?)null : ids[afterIndex.Value], limit, offset, messageType);
+
+			Assert.Equal(expected, string.Join(",", records.Select(x => x.ActionType)));
+			Assert.Equal(messageType == null ? 4 : 1, _db.GetCountRecordsOfJobBackupLog(id, messageType ?? 0));
+		}
+
 		[Fact]
 		public void LogRecordsOfAQuietRunArePrunedButTheKeptActions()
 		{
