@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using PRINORA.Channel.Contract.DataContract.Enum;
 
 namespace PRINORA.Channel.Contract.DataContract
 {
@@ -42,6 +43,10 @@ namespace PRINORA.Channel.Contract.DataContract
 		/// <summary>The full name of the exception's class on failure.</summary>
 		[DataMember]
 		public string ErrorType { get; set; }
+
+		/// <summary>On success, why the value holds less than was asked (EmptyError: nothing kept back).</summary>
+		[DataMember]
+		public ResponseCode Code { get; set; }
 
 		/// <summary>The failure as one object (null on success): its message and exception class.</summary>
 		[IgnoreDataMember]
