@@ -24,8 +24,20 @@ namespace Net.Tortevik.PRINORA.Context.Model.Ads
 		public AdsInfo Info
 		{
 			get { return _info; }
-			private set { SetField(ref _info, value); }
+			private set
+			{
+				if (SetField(ref _info, value))
+				{
+					OnPropertyChanged(nameof(Content));
+				}
+			}
 		}
+
+		/// <summary>The offer's XAML to show (empty: nothing to show).</summary>
+		public string Content => Info != null && Info.IsVisible ? Info.Content : null;
+
+		/// <summary>The main window's name for <see cref="LoadCommand"/>.</summary>
+		public DelegateCommand RequestAdsCommand => LoadCommand;
 
 		/// <summary>Opens the page (a Uri parameter) in the browser.</summary>
 		public DelegateCommand RequestNavigateCommand { get; }

@@ -16,7 +16,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 	/// the name and kind (a new job gets its id so); <see cref="RunJobCommand"/> has the service
 	/// run it now, once <see cref="CheckBeforeRun"/> finds nothing missing.
 	/// </summary>
-	public abstract class BaseJobSettingsModel : ModelBase, IDataErrorInfo
+	public abstract class BaseJobSettingsModel : ModelBase, IDataErrorInfo, IWithJobCredentials
 	{
 		public const int MaxJobNameLength = 128;
 

@@ -54,6 +54,15 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 
 		public DelegateCommand RunJobCommand { get; }
 
+		/// <summary>The service no longer holds the job (found when opening it).</summary>
+		public bool IsDeleted
+		{
+			get { return _isDeleted; }
+			set { SetField(ref _isDeleted, value); }
+		}
+
+		private bool _isDeleted;
+
 		/// <summary>Takes the name, state and next start the service tells.</summary>
 		public void Update(JobShortInfo info)
 		{

@@ -4,6 +4,10 @@ using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using PRINORA.Channel.Contract.DataContract;
+using PRINORA.Channel.Contract.DataContract.Enum;
+using PRINORA.Channel.Contract.DataContract.Restore;
+using Net.Tortevik.PRINORA.Context.Model.Destination;
+using Net.Tortevik.PRINORA.Context.Model.JobCredentials;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Job
 {
@@ -19,11 +23,14 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 		private JobItemModel _selectedItem;
 		private BaseJobSettingsModel _selectedJob;
 		private BaseJobSettingsModel _openedJob;
+		private ResponseCode _responseCode;
 
 		public JobItemsModel(DesktopChannelHandler channel = null)
 		{
 			_channel = channel;
 			LoadJobItemsCommand = CommandFactory.Create(p => Load());
+			LoadJobSettingsCommand = CommandFactory.Create(p => LoadJobSettings(p as JobItemModel), p => p is JobItemModel);
+			CreateBackupJobCommand = CommandFactory.Create(p => CreateBackupJob(p as string));
 		}
 
 		public ObservableCollection<JobItemModel> Jobs
@@ -54,12 +61,27 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 
 		public DelegateCommand LoadJobItemsCommand { get; }
 
+		/// <summary>Opens the job given as parameter (a <see cref="JobItemModel"/>): reads its settings from the service.</summary>
+		public DelegateCommand LoadJobSettingsCommand { get; }
+
+		/// <summary>Creates a backup job (the parameter, if any, is its name), stores it and opens it.</summary>
+		public DelegateCommand CreateBackupJobCommand { get; }
+
+		/// <summary>Why the last job list holds less than asked (a protected app without its password).</summary>
+		public ResponseCode ResponseCode
+		{
+			get { return _responseCode; }
+			set { SetField(ref _responseCode, value); }
+		}
+
 		private DesktopChannelHandler Channel => _channel ?? AppModel.Instance.AppController.ChannelHandler;
 
 		private void Load()
 		{
 			var password = AppModel.Instance.AppPassword?.ToPlainString();
-			var infos = Channel.RunF(s => s.GetAllJobs(password)).GetValueOrThrow() ?? new JobShortInfo[0];
+			var response = Channel.RunF(s => s.GetAllJobs(password));
+			var infos = response.GetValueOrThrow() ?? new JobShortInfo[0];
+			ResponseCode = response.Code;
 			var old = Jobs.ToDictionary(x => x.JobId);
 			var jobs = new ObservableCollection<JobItemModel>();
 			foreach (var info in infos)
@@ -79,6 +101,61 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 			{
 				SelectedItem = null;
 			}
+		}
+	
+		private void LoadJobSettings(JobItemModel item)
+		{
+			var info = Channel.RunF(s => s.LoadJobSettings(item.JobId)).GetValueOrThrow();
+			if (info == null || !info.HasValue)
+			{
+				item.IsDeleted = true;
+				return;
+			}
+			var job = ToModel(item, info, Channel);
+			job.JobItems = this;
+			SelectedItem = item;
+			SelectedJob = job;
+			OpenedJob = job;
+		}
+
+		/// <summary>The page's model of a job from its settings as the service gave them.</summary>
+		public static BaseJobSettingsModel ToModel(JobItemModel item, BaseJobSettingsInfo info, DesktopChannelHandler channel)
+		{
+			if (info is RestoreJobSettingsInfo restore)
+			{
+				return new RestoreJobSettingsModel(item.JobId, channel) { JobName = item.JobName, RestoreJobInfo = restore.RestoreJobInfo };
+			}
+			var settings = info as JobSettingInfo ?? new JobSettingInfo();
+			BaseJobSettingsModel job;
+			if (item.JobType.Value == JobType.Maintenance)
+			{
+				job = new MaintenanceJobSettingsModel(item.JobId, channel);
+			}
+			else
+			{
+				var backup = new BackupJobSettingsModel(item.JobId, channel, item.JobType.Value);
+				backup.JobInfo.Load(settings.JobInfo);
+				backup.SystemCredentials = SystemCredentialsModel.FromContract(settings.SystemCredentials, channel);
+				foreach (var link in (settings.Destinations ?? new JobLinkDestinationShortInfo[0]).Where(x => x.Destination != null).OrderBy(x => x.Ord))
+				{
+					backup.DestinationItems.JobDestinationItems.Add(new JobDestinationItemModel(link.Destination.Id, link.Destination.Name, link.Destination.DestinationType));
+				}
+				job = backup;
+			}
+			job.JobName = settings.JobMetaInfo?.Name ?? item.JobName;
+			job.ScheduleInfo = Schedule.ScheduleInfoModel.FromContract(item.JobId, settings.ScheduleInfo, channel);
+			job.JobCredentials.Load(settings.Credentials);
+			return job;
+		}
+
+		private void CreateBackupJob(string name)
+		{
+			var job = new BackupJobSettingsModel(null, _channel) { JobName = string.IsNullOrWhiteSpace(name) ? "New job" : name, JobItems = this };
+			job.SaveJobMetaInfoCommand.Execute();
+			Load();
+			SelectedItem = Jobs.FirstOrDefault(x => x.JobId == job.JobId);
+			SelectedJob = job;
+			OpenedJob = job;
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.ChannelToService.OperationHandlers.DbmsBinPathResolver.MySql;
+using Net.Tortevik.PRINORA.Context.Model.Job.Controllers;
 
 namespace Net.Tortevik.PRINORA.Context.Model
 {
@@ -19,7 +20,17 @@ namespace Net.Tortevik.PRINORA.Context.Model
 		{
 			ChannelHandler = channelHandler ?? throw new ArgumentNullException(nameof(channelHandler));
 			MySqlBinFilesDownloadController = new MySqlBinFilesDownloadController(channelHandler.Callback);
+			JobsController = new JobsController(channelHandler);
+			UpdateController = new UpdateController(channelHandler);
+			LongRequestChannelHandler = new DesktopChannelHandler(channelHandler.Callback);
 		}
+
+		public JobsController JobsController { get; }
+
+		public UpdateController UpdateController { get; }
+
+		/// <summary>A second channel to the service, for calls that take long (the main channel stays free meanwhile).</summary>
+		public DesktopChannelHandler LongRequestChannelHandler { get; }
 
 		public MySqlBinFilesDownloadController MySqlBinFilesDownloadController { get; }
 
@@ -28,6 +39,7 @@ namespace Net.Tortevik.PRINORA.Context.Model
 		public void Dispose()
 		{
 			ChannelHandler.Dispose();
+			LongRequestChannelHandler.Dispose();
 		}
 	}
 }

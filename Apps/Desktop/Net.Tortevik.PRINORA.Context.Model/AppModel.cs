@@ -1,8 +1,12 @@
 using System;
 using System.Security;
 using Net.Tortevik.PRINORA.Context.Model.Ads;
+using Net.Tortevik.PRINORA.Context.Model.CommonSettings;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Job;
+using Net.Tortevik.PRINORA.Context.Model.Job.Common;
+using Net.Tortevik.PRINORA.Context.Model.Tools.Service;
+using System.Windows;
 
 namespace Net.Tortevik.PRINORA.Context.Model
 {
@@ -20,6 +24,45 @@ namespace Net.Tortevik.PRINORA.Context.Model
 			AppController = appController ?? throw new ArgumentNullException(nameof(appController));
 			Ads = new AdsModel(appController);
 			JobItems = new JobItemsModel(appController.ChannelHandler);
+			LicenseState = new LicenseStateModel(appController.ChannelHandler);
+			JobCommonSettings = new JobCommonSettingsModel(appController.ChannelHandler);
+			DownAlert = new DownAlertModel(appController.ChannelHandler);
+			ServiceMonitor = new ServiceMonitorModel();
+			UpdateCheck = new UpdateCheckModel(appController.UpdateController, appController.ChannelHandler);
+			appController.ChannelHandler.Callback.Notified += (s, e) =>
+			{
+				switch (e.Name)
+				{
+					case "UpdateLicense":
+						LicenseState.Take(e.Args[0] as global::PRINORA.Channel.Contract.DataContract.License.LicenseInfo);
+						break;
+					case "ErrorChangeDownAlertState":
+						DownAlert.Take(new global::PRINORA.Channel.Contract.DataContract.DownAlert.DownAlertInfo { IsActiveDownAlert = (bool)e.Args[1], DownAlertEmailList = e.Args[2] as string });
+						ShowUserMessage(e.Args[0] as string, MessageBoxImage.Warning);
+						break;
+				}
+			};
+		}
+
+		/// <summary>A message for the user (the main window shows it).</summary>
+		public event EventHandler<UserMessageEventArgs> OnUserMessage;
+
+		public LicenseStateModel LicenseState { get; }
+
+		public JobCommonSettingsModel JobCommonSettings { get; }
+
+		public DownAlertModel DownAlert { get; }
+
+		public ServiceMonitorModel ServiceMonitor { get; }
+
+		public UpdateCheckModel UpdateCheck { get; }
+
+		public void ShowUserMessage(string message, MessageBoxImage image)
+		{
+			if (!string.IsNullOrEmpty(message))
+			{
+				OnUserMessage?.Invoke(this, new UserMessageEventArgs(message, image));
+			}
 		}
 
 		public static AppModel Instance => LazyInstance.Value;

@@ -40,6 +40,9 @@ namespace PRINORA.Channel.Contract.Tools
 			}
 		}
 
+		/// <summary>The open channel itself (opened if needed), for a caller that handles a failure alone.</summary>
+		public TService ClientService => GetChannel();
+
 		public TResult RunF<TResult>(Func<TService, TResult> call)
 		{
 			var channel = GetChannel();
