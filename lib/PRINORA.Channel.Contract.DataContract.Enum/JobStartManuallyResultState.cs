@@ -19,6 +19,11 @@ namespace PRINORA.Channel.Contract.DataContract.Enum
 		DestinationListEmpty = 2,
 
 		[EnumMember]
-		OK = 4
+		OK = 4,
+		// The desktop app's names for the same states (not members of the contract: the
+		// service sends the flags above).
+		StartListNull = DbListEmpty,
+		DestinationListNull = DestinationListEmpty,
+		DestinationAndDestinationListNull = DbListEmpty | DestinationListEmpty
 	}
 }

@@ -39,6 +39,8 @@ using Net.Tortevik.SQLBackupAndFTP.Properties;
 using Net.Tortevik.DorneDex.Defs.Common;
 using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.DorneDex.Tools;
+using JobType = Net.Tortevik.PRINORA.Context.Model.Job.JobType;
+using ResponseCode = PRINORA.Channel.Contract.DataContract.Enum.ResponseCode;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Form
 {

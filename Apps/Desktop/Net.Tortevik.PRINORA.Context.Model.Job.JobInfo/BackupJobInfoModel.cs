@@ -78,7 +78,17 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			BackupOptions = BaseBackupOptionsModel.FromContract(_loaded.BackupOptionsInfo);
 			ScriptsInfo = ScriptsInfoModel.FromContract(_loaded.ScriptsInfo, this);
 			EmailInfo = EmailInfoModel.FromContract(_loaded.EmailInfo, JobId);
+			CompressionInfo = Compression.CompressionInfoModel.FromContract(_loaded.CompressionInfo);
 		}
+
+		/// <summary>The job's compression as loaded (saved back as it was loaded).</summary>
+		public Compression.CompressionInfoModel CompressionInfo
+		{
+			get { return _compressionInfo; }
+			private set { SetField(ref _compressionInfo, value); }
+		}
+
+		private Compression.CompressionInfoModel _compressionInfo = new Compression.CompressionInfoModel();
 
 		/// <summary>The job's info as the service takes it: the databases chosen and the options.</summary>
 		public BackupJobInfo ToContract()

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace Net.Tortevik.SQLBackupAndFTP.Form
+{
+	public partial class WaitStartUpdateWindow : Window
+	{
+		public WaitStartUpdateWindow()
+		{
+			InitializeComponent();
+		}
+	}
+}
