@@ -7,15 +7,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace DorneDex.Stubs.BackBlaze
 {
-	public sealed class B2StandIn : IDisposable
+	public sealed class B2StandIn : LoopbackStandIn
 	{
 		private sealed class StoredFile
 		{
@@ -24,9 +21,7 @@ namespace DorneDex.Stubs.BackBlaze
 			public long Uploaded;
 		}
 
-		private readonly HttpListener _listener = new HttpListener();
 		private readonly string _accountId, _applicationKey;
-		private readonly object _sync = new object();
 		private readonly Dictionary<string, string> _buckets = new Dictionary<string, string>(); // id -> name
 		private readonly List<StoredFile> _files = new List<StoredFile>();
 		private readonly HashSet<string> _tokens = new HashSet<string>();
@@ -37,68 +32,28 @@ namespace DorneDex.Stubs.BackBlaze
 		{
 			_accountId = accountId;
 			_applicationKey = applicationKey;
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
-			_listener.Prefixes.Add(Url + "/");
-			_listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
+			Start();
 		}
-
-		public string Url { get; }
 
 		/// <summary>How many times an account was authorized.</summary>
 		public int Authorizations { get; private set; }
 
-		public IEnumerable<string> BucketNames { get { lock (_sync) return _buckets.Values.ToArray(); } }
+		public IEnumerable<string> BucketNames { get { lock (Sync) return _buckets.Values.ToArray(); } }
 
 		public void ExpireTokens()
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				_expired.UnionWith(_tokens);
 			}
 		}
 
-		public void Dispose()
+		protected override void Fail(HttpListenerResponse response, Exception error)
 		{
-			_listener.Close();
+			Json(response, 500, new JObject { ["status"] = 500, ["code"] = "internal_error", ["message"] = error.Message });
 		}
 
-		private void Serve()
-		{
-			while (_listener.IsListening)
-			{
-				HttpListenerContext context;
-				try { context = _listener.GetContext(); }
-				catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
-			}
-		}
-
-		private void Answer(HttpListenerContext context)
-		{
-			var response = context.Response;
-			try
-			{
-				lock (_sync)
-				{
-					Handle(context.Request, response);
-				}
-			}
-			catch (Exception ex)
-			{
-				Json(response, 500, new JObject { ["status"] = 500, ["code"] = "internal_error", ["message"] = ex.Message });
-			}
-			finally
-			{
-				try { response.Close(); } catch (Exception) { }
-			}
-		}
-
-		private void Handle(HttpListenerRequest request, HttpListenerResponse response)
+		protected override void Handle(HttpListenerRequest request, HttpListenerResponse response)
 		{
 			string path = request.Url.AbsolutePath;
 			if (path == "/b2api/v1/b2_authorize_account")
@@ -191,11 +146,7 @@ namespace DorneDex.Stubs.BackBlaze
 		{
 			var content = new MemoryStream();
 			request.InputStream.CopyTo(content);
-			string sha1;
-			using (var hash = SHA1.Create())
-			{
-				sha1 = string.Concat(hash.ComputeHash(content.ToArray()).Select(b => b.ToString("x2")));
-			}
+			string sha1 = Hex(Sha1(content.ToArray()));
 			if (sha1 != request.Headers["X-Bz-Content-Sha1"])
 			{
 				Error(response, 400, "bad_request", "Sha1 did not match data received");
@@ -270,15 +221,6 @@ namespace DorneDex.Stubs.BackBlaze
 		private static void Error(HttpListenerResponse response, int status, string code, string message)
 		{
 			Json(response, status, new JObject { ["status"] = status, ["code"] = code, ["message"] = message });
-		}
-
-		private static void Json(HttpListenerResponse response, int status, JObject body)
-		{
-			var bytes = Encoding.UTF8.GetBytes(body.ToString());
-			response.StatusCode = status;
-			response.ContentType = "application/json";
-			response.ContentLength64 = bytes.Length;
-			response.OutputStream.Write(bytes, 0, bytes.Length);
 		}
 	}
 }

@@ -9,15 +9,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace DorneDex.Stubs.Box
 {
-	public sealed class BoxStandIn : IDisposable
+	public sealed class BoxStandIn : LoopbackStandIn
 	{
 		private sealed class Item
 		{
@@ -37,8 +34,6 @@ namespace DorneDex.Stubs.Box
 		/// <summary>The part size the service asks of an upload session, as Box does for files of this size.</summary>
 		public const int PartSize = 8 * 1024 * 1024;
 
-		private readonly HttpListener _listener = new HttpListener();
-		private readonly object _sync = new object();
 		private readonly Dictionary<string, Item> _items = new Dictionary<string, Item>();
 		private readonly HashSet<string> _tokens = new HashSet<string>();
 		private readonly HashSet<string> _refreshTokens = new HashSet<string>();
@@ -49,18 +44,10 @@ namespace DorneDex.Stubs.Box
 		{
 			UserName = userName;
 			Login = login;
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
-			_listener.Prefixes.Add(Url + "/");
-			_listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
+			Start();
 		}
 
-		/// <summary>The API's address (api.box.com); uploads go to Url + "/api" (upload.box.com/api).</summary>
-		public string Url { get; }
+		// Url is the API's address (api.box.com); uploads go to Url + "/api" (upload.box.com/api).
 
 		public string UserName { get; }
 
@@ -69,7 +56,7 @@ namespace DorneDex.Stubs.Box
 		/// <summary>An access token as the sign-in would give, and the refresh token that renews it.</summary>
 		public string IssueToken(out string refreshToken)
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				refreshToken = "refresh" + (++_next);
 				_refreshTokens.Add(refreshToken);
@@ -83,52 +70,21 @@ namespace DorneDex.Stubs.Box
 
 		public void ExpireTokens()
 		{
-			lock (_sync) _tokens.Clear();
+			lock (Sync) _tokens.Clear();
 		}
 
 		/// <summary>The paths of every item kept ("Backups", "Backups/db.bak").</summary>
 		public IEnumerable<string> Paths
 		{
-			get { lock (_sync) return _items.Values.Select(PathOf).OrderBy(x => x).ToArray(); }
+			get { lock (Sync) return _items.Values.Select(PathOf).OrderBy(x => x).ToArray(); }
 		}
 
-		public void Dispose()
+		protected override void Fail(HttpListenerResponse response, Exception error)
 		{
-			_listener.Close();
+			Error(response, 500, "internal_server_error", error.Message);
 		}
 
-		private void Serve()
-		{
-			while (_listener.IsListening)
-			{
-				HttpListenerContext context;
-				try { context = _listener.GetContext(); }
-				catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
-			}
-		}
-
-		private void Answer(HttpListenerContext context)
-		{
-			var response = context.Response;
-			try
-			{
-				lock (_sync)
-				{
-					Handle(context.Request, response);
-				}
-			}
-			catch (Exception ex)
-			{
-				Error(response, 500, "internal_server_error", ex.Message);
-			}
-			finally
-			{
-				try { response.Close(); } catch (Exception) { }
-			}
-		}
-
-		private void Handle(HttpListenerRequest request, HttpListenerResponse response)
+		protected override void Handle(HttpListenerRequest request, HttpListenerResponse response)
 		{
 			var path = request.Url.AbsolutePath.TrimEnd('/');
 			var body = ReadAll(request.InputStream);
@@ -229,7 +185,7 @@ namespace DorneDex.Stubs.Box
 			}
 			file.Content = content;
 			file.Modified = DateTime.UtcNow;
-			file.Sha1 = string.Concat(Sha1(content).Select(b => b.ToString("x2")));
+			file.Sha1 = Hex(Sha1(content));
 			Json(response, 201, new JObject { ["total_count"] = 1, ["entries"] = new JArray(Describe(file)) });
 		}
 
@@ -279,7 +235,7 @@ namespace DorneDex.Stubs.Box
 					return;
 				}
 				current.Parts[offset] = body;
-				Json(response, 200, new JObject { ["part"] = new JObject { ["part_id"] = "P" + offset, ["offset"] = offset, ["size"] = body.Length, ["sha1"] = string.Concat(Sha1(body).Select(b => b.ToString("x2"))) } });
+				Json(response, 200, new JObject { ["part"] = new JObject { ["part_id"] = "P" + offset, ["offset"] = offset, ["size"] = body.Length, ["sha1"] = Hex(Sha1(body)) } });
 			}
 			else if (method == "DELETE")
 			{
@@ -299,16 +255,8 @@ namespace DorneDex.Stubs.Box
 				var file = current.FileId != null ? _items[current.FileId] : Add(new Item { Name = current.Name, ParentId = current.ParentId, Type = "file" });
 				file.Content = content;
 				file.Modified = DateTime.UtcNow;
-				file.Sha1 = string.Concat(Sha1(content).Select(b => b.ToString("x2")));
+				file.Sha1 = Hex(Sha1(content));
 				Json(response, 201, new JObject { ["total_count"] = 1, ["entries"] = new JArray(Describe(file)) });
-			}
-		}
-
-		private static byte[] Sha1(byte[] data)
-		{
-			using (var sha1 = SHA1.Create())
-			{
-				return sha1.ComputeHash(data);
 			}
 		}
 
@@ -404,36 +352,11 @@ namespace DorneDex.Stubs.Box
 			return -1;
 		}
 
-		/// <summary>The fields of an application/x-www-form-urlencoded body.</summary>
-		private static Dictionary<string, string> Form(string body)
-		{
-			return body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Split(new[] { '=' }, 2))
-				.ToDictionary(x => Uri.UnescapeDataString(x[0].Replace('+', ' ')), x => x.Length > 1 ? Uri.UnescapeDataString(x[1].Replace('+', ' ')) : string.Empty);
-		}
-
-		private static byte[] ReadAll(Stream stream)
-		{
-			using (var memory = new MemoryStream())
-			{
-				stream.CopyTo(memory);
-				return memory.ToArray();
-			}
-		}
-
 		private static void Error(HttpListenerResponse response, int status, string code, string message, JObject context = null)
 		{
 			var body = new JObject { ["type"] = "error", ["status"] = status, ["code"] = code, ["message"] = message };
 			if (context != null) body["context_info"] = context;
 			Json(response, status, body);
-		}
-
-		private static void Json(HttpListenerResponse response, int status, JToken body)
-		{
-			var bytes = Encoding.UTF8.GetBytes(body.ToString());
-			response.StatusCode = status;
-			response.ContentType = "application/json";
-			response.ContentLength64 = bytes.Length;
-			response.OutputStream.Write(bytes, 0, bytes.Length);
 		}
 	}
 }

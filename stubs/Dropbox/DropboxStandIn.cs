@@ -9,19 +9,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace DorneDex.Stubs.Dropbox
 {
-	public sealed class DropboxStandIn : IDisposable
+	public sealed class DropboxStandIn : LoopbackStandIn
 	{
-		private readonly HttpListener _listener = new HttpListener();
-		private readonly object _sync = new object();
 		private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
 		private readonly Dictionary<string, string> _display = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		private readonly HashSet<string> _folders = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -32,21 +28,12 @@ namespace DorneDex.Stubs.Dropbox
 
 		public DropboxStandIn()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
-			_listener.Prefixes.Add(Url + "/");
-			_listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
+			Start();
 		}
-
-		public string Url { get; }
 
 		public string IssueToken()
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				var token = "dbx" + (++_next);
 				_tokens.Add(token);
@@ -56,42 +43,15 @@ namespace DorneDex.Stubs.Dropbox
 
 		public void ExpireTokens()
 		{
-			lock (_sync) _expired.UnionWith(_tokens);
+			lock (Sync) _expired.UnionWith(_tokens);
 		}
 
-		public void Dispose()
+		protected override void Fail(HttpListenerResponse response, Exception error)
 		{
-			_listener.Close();
+			Json(response, 500, new JObject { ["error_summary"] = error.Message });
 		}
 
-		private void Serve()
-		{
-			while (_listener.IsListening)
-			{
-				HttpListenerContext context;
-				try { context = _listener.GetContext(); }
-				catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
-			}
-		}
-
-		private void Answer(HttpListenerContext context)
-		{
-			try
-			{
-				lock (_sync) Handle(context.Request, context.Response);
-			}
-			catch (Exception ex)
-			{
-				try { Json(context.Response, 500, new JObject { ["error_summary"] = ex.Message }); } catch (Exception) { }
-			}
-			finally
-			{
-				try { context.Response.Close(); } catch (Exception) { }
-			}
-		}
-
-		private void Handle(HttpListenerRequest request, HttpListenerResponse response)
+		protected override void Handle(HttpListenerRequest request, HttpListenerResponse response)
 		{
 			var auth = request.Headers["Authorization"] ?? string.Empty;
 			var token = auth.StartsWith("Bearer ") ? auth.Substring(7) : null;
@@ -346,7 +306,7 @@ namespace DorneDex.Stubs.Dropbox
 					var hash = sha.ComputeHash(content, offset, Math.Min(4 * 1024 * 1024, content.Length - offset));
 					blocks.Write(hash, 0, hash.Length);
 				}
-				return string.Concat(sha.ComputeHash(blocks.ToArray()).Select(b => b.ToString("x2")));
+				return Hex(sha.ComputeHash(blocks.ToArray()));
 			}
 		}
 
@@ -370,15 +330,6 @@ namespace DorneDex.Stubs.Dropbox
 		private static void NotFound(HttpListenerResponse response, string tag)
 		{
 			Json(response, 409, new JObject { ["error_summary"] = tag + "/not_found/", ["error"] = new JObject { [".tag"] = tag, [tag] = new JObject { [".tag"] = "not_found" } } });
-		}
-
-		private static void Json(HttpListenerResponse response, int status, JObject body)
-		{
-			var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
-			response.StatusCode = status;
-			response.ContentType = "application/json";
-			response.ContentLength64 = bytes.Length;
-			response.OutputStream.Write(bytes, 0, bytes.Length);
 		}
 	}
 }

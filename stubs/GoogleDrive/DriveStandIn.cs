@@ -9,16 +9,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace DorneDex.Stubs.GoogleDrive
 {
-	public sealed class DriveStandIn : IDisposable
+	public sealed class DriveStandIn : LoopbackStandIn
 	{
 		public const string FolderMimeType = "application/vnd.google-apps.folder";
 
@@ -39,8 +37,6 @@ namespace DorneDex.Stubs.GoogleDrive
 			public MemoryStream Data = new MemoryStream();
 		}
 
-		private readonly HttpListener _listener = new HttpListener();
-		private readonly object _sync = new object();
 		private readonly Dictionary<string, Item> _items = new Dictionary<string, Item>();
 		private readonly Dictionary<string, Session> _sessions = new Dictionary<string, Session>();
 		private readonly HashSet<string> _tokens = new HashSet<string>();
@@ -50,19 +46,11 @@ namespace DorneDex.Stubs.GoogleDrive
 
 		public DriveStandIn()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
 			_items[RootFolderId] = new Item { Id = RootFolderId, Title = "My Drive", MimeType = FolderMimeType, Created = DateTime.UtcNow, Modified = DateTime.UtcNow };
-			_listener.Prefixes.Add(Url + "/");
-			_listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
+			Start();
 		}
 
-		/// <summary>The API's address (setting DORNEDEX_GOOGLEDRIVE_API_URL).</summary>
-		public string Url { get; }
+		// Url is the API's address (setting DORNEDEX_GOOGLEDRIVE_API_URL).
 
 		/// <summary>The token endpoint's address (setting DORNEDEX_GOOGLE_TOKEN_URL).</summary>
 		public string TokenUrl => Url + "/token";
@@ -76,12 +64,12 @@ namespace DorneDex.Stubs.GoogleDrive
 
 		public string IssueToken()
 		{
-			lock (_sync) return NewToken();
+			lock (Sync) return NewToken();
 		}
 
 		public string IssueRefreshToken()
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				var token = "refresh" + (++_next);
 				_refreshTokens.Add(token);
@@ -91,13 +79,13 @@ namespace DorneDex.Stubs.GoogleDrive
 
 		public void ExpireTokens()
 		{
-			lock (_sync) _expired.UnionWith(_tokens);
+			lock (Sync) _expired.UnionWith(_tokens);
 		}
 
 		/// <summary>A folder made by the account's owner (e.g. one shared by its link); its id.</summary>
 		public string AddFolder(string title, string parentId)
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				var folder = new Item { Id = "id" + (++_next), Title = title, MimeType = FolderMimeType, Parents = { parentId }, Created = DateTime.UtcNow, Modified = DateTime.UtcNow };
 				_items[folder.Id] = folder;
@@ -108,46 +96,15 @@ namespace DorneDex.Stubs.GoogleDrive
 		/// <summary>The titles of the items a folder holds (not trashed).</summary>
 		public string[] Children(string folderId)
 		{
-			lock (_sync) return _items.Values.Where(i => !i.Trashed && i.Parents.Contains(folderId)).Select(i => i.Title).ToArray();
+			lock (Sync) return _items.Values.Where(i => !i.Trashed && i.Parents.Contains(folderId)).Select(i => i.Title).ToArray();
 		}
 
-		public void Dispose()
+		protected override void Fail(HttpListenerResponse response, Exception error)
 		{
-			_listener.Close();
+			Error(response, 500, error.Message);
 		}
 
-		private void Serve()
-		{
-			while (_listener.IsListening)
-			{
-				HttpListenerContext context;
-				try { context = _listener.GetContext(); }
-				catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
-			}
-		}
-
-		private void Answer(HttpListenerContext context)
-		{
-			var response = context.Response;
-			try
-			{
-				lock (_sync)
-				{
-					Handle(context.Request, response);
-				}
-			}
-			catch (Exception ex)
-			{
-				Error(response, 500, ex.Message);
-			}
-			finally
-			{
-				try { response.Close(); } catch (Exception) { }
-			}
-		}
-
-		private void Handle(HttpListenerRequest request, HttpListenerResponse response)
+		protected override void Handle(HttpListenerRequest request, HttpListenerResponse response)
 		{
 			string path = request.Url.AbsolutePath;
 			if (path == "/token" && request.HttpMethod == "POST")
@@ -286,7 +243,7 @@ namespace DorneDex.Stubs.GoogleDrive
 			if (item.MimeType != FolderMimeType)
 			{
 				item.Content = content ?? new byte[0];
-				using (var md5 = MD5.Create()) item.Md5 = string.Concat(md5.ComputeHash(item.Content).Select(b => b.ToString("x2")));
+				using (var md5 = MD5.Create()) item.Md5 = Hex(md5.ComputeHash(item.Content));
 			}
 			_items[item.Id] = item;
 			Json(response, 200, Describe(item));
@@ -434,11 +391,7 @@ namespace DorneDex.Stubs.GoogleDrive
 
 		private static void Json(HttpListenerResponse response, int status, JObject body)
 		{
-			var bytes = Encoding.UTF8.GetBytes(body.ToString());
-			response.StatusCode = status;
-			response.ContentType = "application/json; charset=UTF-8";
-			response.ContentLength64 = bytes.Length;
-			response.OutputStream.Write(bytes, 0, bytes.Length);
+			Json(response, status, body, "application/json; charset=UTF-8");
 		}
 	}
 }

@@ -14,16 +14,14 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Web;
 using Newtonsoft.Json.Linq;
 
 namespace DorneDex.Stubs.OneDrive
 {
-	public sealed class OneDriveStandIn : IDisposable
+	public sealed class OneDriveStandIn : LoopbackStandIn
 	{
 		private const string RootId = "folder.root";
 
@@ -41,8 +39,6 @@ namespace DorneDex.Stubs.OneDrive
 			public MemoryStream Data = new MemoryStream();
 		}
 
-		private readonly HttpListener _listener = new HttpListener();
-		private readonly object _sync = new object();
 		private readonly Dictionary<string, Item> _items = new Dictionary<string, Item>();
 		private readonly Dictionary<string, UploadSession> _sessions = new Dictionary<string, UploadSession>();
 		private readonly HashSet<string> _tokens = new HashSet<string>();
@@ -54,19 +50,10 @@ namespace DorneDex.Stubs.OneDrive
 		public OneDriveStandIn(string userName = "Test User")
 		{
 			UserName = userName;
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
 			var now = DateTime.UtcNow;
 			_items[RootId] = new Item { Id = RootId, Name = "root", IsFolder = true, Created = now, Modified = now };
-			_listener.Prefixes.Add(Url + "/");
-			_listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
+			Start();
 		}
-
-		public string Url { get; }
 
 		public string UserName { get; }
 
@@ -75,7 +62,7 @@ namespace DorneDex.Stubs.OneDrive
 
 		public string IssueToken()
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				var token = "at" + (++_next) + Guid.NewGuid().ToString("N");
 				_tokens.Add(token);
@@ -85,7 +72,7 @@ namespace DorneDex.Stubs.OneDrive
 
 		public string IssueRefreshToken()
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				var token = "rt" + (++_next) + Guid.NewGuid().ToString("N");
 				_refreshTokens.Add(token);
@@ -95,7 +82,7 @@ namespace DorneDex.Stubs.OneDrive
 
 		public string IssueCode()
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				var code = "code" + (++_next);
 				_codes.Add(code);
@@ -105,7 +92,7 @@ namespace DorneDex.Stubs.OneDrive
 
 		public void ExpireTokens()
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				_expired.UnionWith(_tokens);
 			}
@@ -114,49 +101,17 @@ namespace DorneDex.Stubs.OneDrive
 		/// <summary>The stored files' paths from the root ("a/b/file").</summary>
 		public IEnumerable<string> FilePaths
 		{
-			get { lock (_sync) return _items.Values.Where(x => !x.IsFolder).Select(PathOf).ToArray(); }
+			get { lock (Sync) return _items.Values.Where(x => !x.IsFolder).Select(PathOf).ToArray(); }
 		}
 
-		public void Dispose()
+		protected override void Fail(HttpListenerResponse response, Exception error)
 		{
-			_listener.Close();
+			Json(response, 500, Error("internalServerError", error.Message));
 		}
 
-		private void Serve()
+		protected override void Handle(HttpListenerRequest request, HttpListenerResponse response)
 		{
-			while (_listener.IsListening)
-			{
-				HttpListenerContext context;
-				try { context = _listener.GetContext(); }
-				catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
-			}
-		}
-
-		private void Answer(HttpListenerContext context)
-		{
-			var response = context.Response;
-			try
-			{
-				byte[] body;
-				using (var memory = new MemoryStream())
-				{
-					context.Request.InputStream.CopyTo(memory);
-					body = memory.ToArray();
-				}
-				lock (_sync)
-				{
-					Handle(context.Request, body, response);
-				}
-			}
-			catch (Exception ex)
-			{
-				Json(response, 500, Error("internalServerError", ex.Message));
-			}
-			finally
-			{
-				try { response.Close(); } catch (Exception) { }
-			}
+			Handle(request, ReadAll(request.InputStream), response);
 		}
 
 		private void Handle(HttpListenerRequest request, byte[] body, HttpListenerResponse response)
@@ -491,15 +446,6 @@ namespace DorneDex.Stubs.OneDrive
 		private static JObject Error(string code, string message)
 		{
 			return new JObject { ["error"] = new JObject { ["code"] = code, ["message"] = message } };
-		}
-
-		private static void Json(HttpListenerResponse response, int status, JObject json)
-		{
-			var bytes = Encoding.UTF8.GetBytes(json.ToString());
-			response.StatusCode = status;
-			response.ContentType = "application/json";
-			response.ContentLength64 = bytes.Length;
-			response.OutputStream.Write(bytes, 0, bytes.Length);
 		}
 
 		private static void Bytes(HttpListenerResponse response, byte[] bytes)

@@ -9,15 +9,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace DorneDex.Stubs.YandexDisk
 {
-	public sealed class YandexDiskStandIn : IDisposable
+	public sealed class YandexDiskStandIn : LoopbackStandIn
 	{
 		private sealed class Resource
 		{
@@ -28,8 +26,6 @@ namespace DorneDex.Stubs.YandexDisk
 
 		private const string Root = "disk:";
 
-		private readonly HttpListener _listener = new HttpListener();
-		private readonly object _sync = new object();
 		private readonly Dictionary<string, Resource> _resources = new Dictionary<string, Resource>(StringComparer.Ordinal);
 		private readonly Dictionary<string, string> _uploads = new Dictionary<string, string>();
 		private readonly HashSet<string> _tokens = new HashSet<string>();
@@ -41,18 +37,10 @@ namespace DorneDex.Stubs.YandexDisk
 			Login = login;
 			DisplayName = displayName;
 			_resources[Root] = new Resource { IsDir = true, Created = DateTime.UtcNow, Modified = DateTime.UtcNow };
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
-			_listener.Prefixes.Add(Url + "/");
-			_listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
+			Start();
 		}
 
-		/// <summary>The address of both the API (cloud-api.yandex.net) and the token endpoint (oauth.yandex.ru).</summary>
-		public string Url { get; }
+		// Url is the address of both the API (cloud-api.yandex.net) and the token endpoint (oauth.yandex.ru).
 
 		public string Login { get; }
 
@@ -60,7 +48,7 @@ namespace DorneDex.Stubs.YandexDisk
 
 		public string IssueToken(out string refreshToken)
 		{
-			lock (_sync)
+			lock (Sync)
 			{
 				refreshToken = "refresh" + (++_next);
 				_refreshTokens.Add(refreshToken);
@@ -74,52 +62,21 @@ namespace DorneDex.Stubs.YandexDisk
 
 		public void ExpireTokens()
 		{
-			lock (_sync) _tokens.Clear();
+			lock (Sync) _tokens.Clear();
 		}
 
 		/// <summary>The disk's paths ("disk:/Backups", "disk:/Backups/db.bak"), the root left out.</summary>
 		public IEnumerable<string> Paths
 		{
-			get { lock (_sync) return _resources.Keys.Where(x => x != Root).OrderBy(x => x).ToArray(); }
+			get { lock (Sync) return _resources.Keys.Where(x => x != Root).OrderBy(x => x).ToArray(); }
 		}
 
-		public void Dispose()
+		protected override void Fail(HttpListenerResponse response, Exception error)
 		{
-			_listener.Close();
+			Error(response, 500, "InternalServerError", error.Message);
 		}
 
-		private void Serve()
-		{
-			while (_listener.IsListening)
-			{
-				HttpListenerContext context;
-				try { context = _listener.GetContext(); }
-				catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
-			}
-		}
-
-		private void Answer(HttpListenerContext context)
-		{
-			var response = context.Response;
-			try
-			{
-				lock (_sync)
-				{
-					Handle(context.Request, response);
-				}
-			}
-			catch (Exception ex)
-			{
-				Error(response, 500, "InternalServerError", ex.Message);
-			}
-			finally
-			{
-				try { response.Close(); } catch (Exception) { }
-			}
-		}
-
-		private void Handle(HttpListenerRequest request, HttpListenerResponse response)
+		protected override void Handle(HttpListenerRequest request, HttpListenerResponse response)
 		{
 			var path = request.Url.AbsolutePath.TrimEnd('/');
 			var method = request.HttpMethod;
@@ -260,39 +217,15 @@ namespace DorneDex.Stubs.YandexDisk
 				result["size"] = resource.Content.Length;
 				using (var md5 = MD5.Create())
 				{
-					result["md5"] = string.Concat(md5.ComputeHash(resource.Content).Select(b => b.ToString("x2")));
+					result["md5"] = Hex(md5.ComputeHash(resource.Content));
 				}
 			}
 			return result;
 		}
 
-		private static Dictionary<string, string> Form(string body)
-		{
-			return body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Split(new[] { '=' }, 2))
-				.ToDictionary(x => Uri.UnescapeDataString(x[0].Replace('+', ' ')), x => x.Length > 1 ? Uri.UnescapeDataString(x[1].Replace('+', ' ')) : string.Empty);
-		}
-
-		private static byte[] ReadAll(Stream stream)
-		{
-			using (var memory = new MemoryStream())
-			{
-				stream.CopyTo(memory);
-				return memory.ToArray();
-			}
-		}
-
 		private static void Error(HttpListenerResponse response, int status, string error, string description)
 		{
 			Json(response, status, new JObject { ["message"] = description, ["description"] = description, ["error"] = error });
-		}
-
-		private static void Json(HttpListenerResponse response, int status, JToken body)
-		{
-			var bytes = Encoding.UTF8.GetBytes(body.ToString());
-			response.StatusCode = status;
-			response.ContentType = "application/json";
-			response.ContentLength64 = bytes.Length;
-			response.OutputStream.Write(bytes, 0, bytes.Length);
 		}
 	}
 }
