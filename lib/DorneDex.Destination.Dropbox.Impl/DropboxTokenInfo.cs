@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Net.Tortevik.BackupCore.XSerialization;
 using Net.Tortevik.Client.Common.Auth;
 
 namespace DorneDex.Destination.Dropbox.Impl
@@ -10,7 +9,7 @@ namespace DorneDex.Destination.Dropbox.Impl
 	/// refresh tokens encrypted): the account's uid and display name (the name the apps show for the
 	/// destination) are kept beside it.
 	/// </summary>
-	public class DropboxTokenInfo : ITokenInfo, ICloneable
+	public class DropboxTokenInfo : StoredTokenInfo
 	{
 		public DropboxTokenInfo()
 		{
@@ -28,37 +27,15 @@ namespace DorneDex.Destination.Dropbox.Impl
 			ExpiresAt = expiresAt;
 		}
 
-		[XmlAttribute("AccessToken")]
-		[XmlEncryption("AccessToken")]
-		public string AccessToken { get; set; }
-
-		[XmlAttribute("TokenType")]
-		public string TokenType { get; set; }
-
 		[XmlAttribute("Uid")]
 		public string Uid { get; set; }
 
 		[XmlAttribute("DisplayName")]
 		public string DisplayName { get; set; }
 
-		[XmlAttribute("RefreshToken")]
-		[XmlEncryption("RefreshToken")]
-		public string RefreshToken { get; set; }
-
-		[XmlAttribute("CreatedAt")]
-		public DateTime CreatedAt { get; set; }
-
-		[XmlAttribute("ExpiresAt")]
-		public DateTime? ExpiresAt { get; set; }
-
 		/// <summary>Whether an access token is there.</summary>
 		[XmlIgnore]
 		public bool IsSet => !string.IsNullOrEmpty(AccessToken);
-
-		public object Clone()
-		{
-			return new DropboxTokenInfo(AccessToken, TokenType, Uid, DisplayName, RefreshToken, ExpiresAt) { CreatedAt = CreatedAt };
-		}
 
 		public override string ToString()
 		{
