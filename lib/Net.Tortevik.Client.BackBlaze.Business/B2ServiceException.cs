@@ -10,26 +10,16 @@ namespace Net.Tortevik.Client.BackBlaze.Business
 	/// of the JSON error body.
 	/// </summary>
 	[Serializable]
-	public class B2ServiceException : InteractionException
+	public class B2ServiceException : ServiceErrorException
 	{
 		public B2ServiceException(string code, string message, HttpStatusCode statusCode, string responseContent)
-			: base(string.Format("B2 request failed ({0} {1}): {2}", (int)statusCode, code, message), statusCode, responseContent)
+			: base("B2", code, message, statusCode, responseContent)
 		{
-			Code = code;
 		}
 
 		protected B2ServiceException(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
-			Code = info.GetString(nameof(Code));
-		}
-
-		public string Code { get; }
-
-		public override void GetObjectData(SerializationInfo info, StreamingContext context)
-		{
-			base.GetObjectData(info, context);
-			info.AddValue(nameof(Code), Code);
 		}
 	}
 }

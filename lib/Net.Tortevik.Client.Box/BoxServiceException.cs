@@ -10,26 +10,16 @@ namespace Net.Tortevik.Client.Box
 	/// of the JSON error body ("item_name_in_use", "not_found", "invalid_grant"...).
 	/// </summary>
 	[Serializable]
-	public class BoxServiceException : InteractionException
+	public class BoxServiceException : ServiceErrorException
 	{
 		public BoxServiceException(string code, string message, HttpStatusCode statusCode, string responseContent)
-			: base(string.Format("Box request failed ({0} {1}): {2}", (int)statusCode, code, message), statusCode, responseContent)
+			: base("Box", code, message, statusCode, responseContent)
 		{
-			Code = code;
 		}
 
 		protected BoxServiceException(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
-			Code = info.GetString(nameof(Code));
-		}
-
-		public string Code { get; }
-
-		public override void GetObjectData(SerializationInfo info, StreamingContext context)
-		{
-			base.GetObjectData(info, context);
-			info.AddValue(nameof(Code), Code);
 		}
 	}
 }

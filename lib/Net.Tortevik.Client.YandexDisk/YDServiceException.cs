@@ -10,26 +10,16 @@ namespace Net.Tortevik.Client.YandexDisk
 	/// of the JSON error body ("DiskNotFoundError", "UnauthorizedError", "invalid_grant"...).
 	/// </summary>
 	[Serializable]
-	public class YDServiceException : InteractionException
+	public class YDServiceException : ServiceErrorException
 	{
 		public YDServiceException(string code, string message, HttpStatusCode statusCode, string responseContent)
-			: base(string.Format("Yandex Disk request failed ({0} {1}): {2}", (int)statusCode, code, message), statusCode, responseContent)
+			: base("Yandex Disk", code, message, statusCode, responseContent)
 		{
-			Code = code;
 		}
 
 		protected YDServiceException(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
-			Code = info.GetString(nameof(Code));
-		}
-
-		public string Code { get; }
-
-		public override void GetObjectData(SerializationInfo info, StreamingContext context)
-		{
-			base.GetObjectData(info, context);
-			info.AddValue(nameof(Code), Code);
 		}
 	}
 }
