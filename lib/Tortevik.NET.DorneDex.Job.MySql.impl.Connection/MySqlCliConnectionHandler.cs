@@ -46,13 +46,13 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
 		protected override string GetArgumentUnformatedResult(string query)
 		{
 			return MySqlCliArgsHelper.GetMySqlCommandWithoutQueryTemplate(_connectionInfo, _dbName, _passwordInEnv)
-				.Replace(SqlStatementPlaceholder, EscapeQuoted(query)) + DatabaseArgument;
+				.Replace(SqlStatementPlaceholder, MySqlCliArgsHelper.EscapeQuoted(query)) + DatabaseArgument;
 		}
 
 		protected override string GetCliArgumentString(string query)
 		{
 			return MySqlCliArgsHelper.GetMySqlCommandQueryTemplate(_connectionInfo, _dbName, _passwordInEnv)
-				.Replace(SqlStatementPlaceholder, EscapeQuoted(query)) + DatabaseArgument;
+				.Replace(SqlStatementPlaceholder, MySqlCliArgsHelper.EscapeQuoted(query)) + DatabaseArgument;
 		}
 
 		/// <summary>The import template reads the script by shell redirection: here the script is written to the client's input instead.</summary>
@@ -73,7 +73,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
 		}
 
 		/// <summary>The default database of a query (the query and plain templates leave it out).</summary>
-		private string DatabaseArgument => string.IsNullOrEmpty(_dbName) ? string.Empty : " \"" + EscapeQuoted(_dbName) + "\"";
+		private string DatabaseArgument => string.IsNullOrEmpty(_dbName) ? string.Empty : " \"" + MySqlCliArgsHelper.EscapeQuoted(_dbName) + "\"";
 
 		/// <summary>
 		/// The error of a mysql tool that failed: the tool's own message ("ERROR 1045 (28000): Access
@@ -129,40 +129,6 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
 
 			var match = Regex.Match(output, @"(?:ERROR|Got error:|error:)\s*(\d{4,5})\b", RegexOptions.IgnoreCase);
 			return match.Success ? int.Parse(match.Groups[1].Value) : (int?)null;
-		}
-
-		/// <summary>Escapes a value for a double-quoted argument (backslashes before a quote or the end doubled, quotes escaped).</summary>
-		private static string EscapeQuoted(string value)
-		{
-			if (string.IsNullOrEmpty(value))
-			{
-				return value;
-			}
-
-			var result = new StringBuilder();
-			var backslashes = 0;
-			foreach (var c in value)
-			{
-				if (c == '\\')
-				{
-					backslashes++;
-					continue;
-				}
-
-				if (c == '"')
-				{
-					result.Append('\\', backslashes * 2 + 1).Append('"');
-				}
-				else
-				{
-					result.Append('\\', backslashes).Append(c);
-				}
-
-				backslashes = 0;
-			}
-
-			result.Append('\\', backslashes * 2);
-			return result.ToString();
 		}
 	}
 }

@@ -24,7 +24,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Connection
         /// when they come before a quote or the end of the string. Example: a"b becomes a\"b, and
         /// c:\x\ becomes c:\x\\. Null and empty are returned unchanged.
         /// </summary>
-        private static string EscapeQuoted(string value)
+        internal static string EscapeQuoted(string value)
         {
             if (string.IsNullOrEmpty(value))
             {
