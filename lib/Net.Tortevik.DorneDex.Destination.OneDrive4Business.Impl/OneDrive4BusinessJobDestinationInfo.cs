@@ -1,25 +1,9 @@
-using System.Xml.Serialization;
 using Net.Tortevik.DorneDex.Destination.Core;
 
 namespace Net.Tortevik.DorneDex.Destination.OneDrive4Business.Impl
 {
 	/// <summary>What a job stores of its business OneDrive destination: the folder path from the drive's root.</summary>
-	public class OneDrive4BusinessJobDestinationInfo : JobDestinationInfoBase
+	public class OneDrive4BusinessJobDestinationInfo : PathJobDestinationInfoBase
 	{
-		private string _path;
-
-		[XmlAttribute("Path")]
-		public override string Path
-		{
-			get => _path;
-			set
-			{
-				if (_path != value)
-				{
-					_path = value;
-					RaisePropertyChanged(nameof(Path));
-				}
-			}
-		}
 	}
 }
