@@ -1,15 +1,27 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace Tests
 {
 	/// <summary>
-	/// Under Mono a loopback port that a closed host leaves in TIME_WAIT cannot be listened on again at
+	/// Loopback ports for the tests' own servers (FreePort). Under Mono a loopback port that a closed host leaves in TIME_WAIT cannot be listened on again at
 	/// once: each test that opens a host moves the net.pipe stand-in to ports of its own.
 	/// </summary>
 	internal static class LocalPorts
 	{
 		private static int _next;
+
+		/// <summary>A loopback TCP port that was free a moment ago (the system's pick).</summary>
+		public static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
 
 		public static void UseFreshPorts()
 		{

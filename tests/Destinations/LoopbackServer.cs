@@ -37,7 +37,7 @@ namespace Tests.Destinations
 
 		public LoopbackServer(string program, Func<int, string> arguments, IDictionary<string, string> environment = null, int port = 0)
 		{
-			Port = port == 0 ? FreePort() : port;
+			Port = port == 0 ? LocalPorts.FreePort() : port;
 			var info = new ProcessStartInfo(Find(program) ?? program, arguments(Port))
 			{
 				UseShellExecute = false,
@@ -63,15 +63,6 @@ namespace Tests.Destinations
 			var dirs = (Environment.GetEnvironmentVariable("PATH") ?? string.Empty).Split(':')
 				.Concat(new[] { "/usr/sbin", "/usr/local/bin", "/root/.pyenv/shims" });
 			return dirs.Select(d => Path.Combine(d, program)).FirstOrDefault(File.Exists);
-		}
-
-		public static int FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 
 		private void WaitForPort(int port)

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -52,7 +50,7 @@ namespace Tests.MySql
 
 			var data = Path.Combine(_root, "data");
 			Run("mariadb-install-db", $"--no-defaults --datadir=\"{data}\" --user=root --auth-root-authentication-method=normal --skip-test-db");
-			Port = FreePort();
+			Port = (ushort)LocalPorts.FreePort();
 			_server = Process.Start(new ProcessStartInfo(Server,
 				$"--no-defaults --datadir=\"{data}\" --socket=\"{_root}/sock\" --port={Port} --bind-address=127.0.0.1 --user=root " +
 				$"--log-bin=\"{data}/binlog\" --server-id=1 --pid-file=\"{_root}/pid\" --skip-name-resolve")
@@ -110,15 +108,6 @@ namespace Tests.MySql
 
 				return output.Result;
 			}
-		}
-
-		internal static ushort FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return (ushort)port;
 		}
 
 		public void Dispose()

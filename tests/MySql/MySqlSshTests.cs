@@ -31,7 +31,7 @@ namespace Tests.MySql
 			Run("ssh-keygen", $"-q -t ed25519 -N \"\" -f {_root}/host_key");
 			Run("ssh-keygen", $"-q -t rsa -b 2048 -m PEM -N \"\" -f {_root}/id");
 			File.Copy($"{_root}/id.pub", $"{_root}/authorized_keys");
-			var port = MariaDbServer.FreePort();
+			var port = (ushort)LocalPorts.FreePort();
 			File.WriteAllText($"{_root}/config", $"Port {port}\nListenAddress 127.0.0.1\nHostKey {_root}/host_key\nPidFile {_root}/pid\n" +
 				$"AuthorizedKeysFile {_root}/authorized_keys\nPermitRootLogin prohibit-password\nStrictModes no\nPasswordAuthentication no\nUsePAM no\nAllowTcpForwarding yes\n");
 			_sshd = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", $"-D -e -f {_root}/config") { UseShellExecute = false, RedirectStandardError = true });
@@ -80,7 +80,7 @@ namespace Tests.MySql
 				SshUsername = Environment.UserName,
 				SshAuthenticationMethod = SshAuthenticationMethod.ByPrivateKey,
 				SshPrivateKey = File.ReadAllText($"{_root}/id"),
-				SshMappedPort = MariaDbServer.FreePort()
+				SshMappedPort = (ushort)LocalPorts.FreePort()
 			};
 
 			var databases = connection.DatabaseOperations.GetDatabases();

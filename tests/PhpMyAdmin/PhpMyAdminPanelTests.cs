@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping;
@@ -19,10 +18,7 @@ namespace Tests.PhpMyAdmin
 		[Fact]
 		public void ScraperLogsInAndListsTheDatabases()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			var port = LocalPorts.FreePort();
 
 			var prefix = $"http://127.0.0.1:{port}/pma/";
 			using (var listener = new HttpListener())

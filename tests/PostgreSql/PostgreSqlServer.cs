@@ -72,7 +72,7 @@ namespace Tests.PostgreSql
 			}
 
 			AsPostgres(Path.Combine(bin, "initdb"), $"-D \"{_data}\" -U postgres -A scram-sha-256 --pwfile=\"{pwFile}\"");
-			Port = MariaDbServer.FreePort();
+			Port = (ushort)LocalPorts.FreePort();
 			AsPostgres(Path.Combine(bin, "pg_ctl"), $"-D \"{_data}\" -o \"-p {Port} -k {_root} -c listen_addresses=127.0.0.1\" -l \"{_root}/log\" -w start");
 		}
 

@@ -4,8 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Net.Tortevik.DorneDex.Job.Business.Common.Job;
 using Net.Tortevik.DorneDex.Job.Business.Interface.Restore;
@@ -26,15 +24,6 @@ namespace Tests.SqlServer
 {
 	public class SqlStatementTests
 	{
-		private static int ClosedLoopbackPort()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
-		}
-
 		// A native SQL Server job (its JobInfo and backup settings as the service holds them once the
 		// connection is loaded) goes as far as connecting to the server its settings name.
 		[Fact]
@@ -43,7 +32,7 @@ namespace Tests.SqlServer
 			var jobInfo = new JobInfo { Name = "Nightly" };
 			var backupInfo = (DatabaseBackupInfo)jobInfo.DatabaseBackupInfo;
 			backupInfo.AllNonSystemDatabases = true;
-			backupInfo.ConnectionInfo = new DatabaseConnectionInfo { Server = "127.0.0.1," + ClosedLoopbackPort(), UserName = "sa", Password = "x", Timeout = 5, JobCredentialsId = 1 };
+			backupInfo.ConnectionInfo = new DatabaseConnectionInfo { Server = "127.0.0.1," + LocalPorts.FreePort(), UserName = "sa", Password = "x", Timeout = 5, JobCredentialsId = 1 };
 			((DatabaseBackupOptions)backupInfo.BackupOptions).EnableCheckSum = true;
 			var file = Path.Combine(Path.GetTempPath(), "dornedex-sql", "Sales.bak");
 
