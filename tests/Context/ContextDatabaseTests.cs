@@ -25,24 +25,20 @@ namespace Tests.Context
 	[Collection("SettingsDatabase")]
 	public class ContextDatabaseTests : IDisposable
 	{
-		private readonly string _folder;
+		private readonly SettingsDatabaseFolder _settings = new SettingsDatabaseFolder("context");
 		private readonly ContextHandler _handler;
 
 		public ContextDatabaseTests()
 		{
-			_folder = Path.Combine(Path.GetTempPath(), "dornedex-context-" + Guid.NewGuid().ToString("N"));
-			DatabaseHandler.DatabaseFolder = _folder;
 			_handler = new ContextHandler(null, () => null);
 		}
 
 		public void Dispose()
 		{
-			DatabaseHandler.DatabaseFolder = null;
-			SQLiteConnection.ClearAllPools();
-			try { Directory.Delete(_folder, true); } catch (IOException) { }
+			_settings.Dispose();
 		}
 
-		private string DatabaseFile => Path.Combine(_folder, ContextDatabaseHandler.ContextDatabaseFileName);
+		private string DatabaseFile => Path.Combine(_settings.Path, ContextDatabaseHandler.ContextDatabaseFileName);
 
 		private void Execute(string sql)
 		{
@@ -101,7 +97,7 @@ namespace Tests.Context
 		[InlineData(40, false)]
 		public void OpeningAnExistingDatabase_RaisesAnOlderVersion_AndRefusesANewerOne(int storedVersion, bool opens)
 		{
-			Directory.CreateDirectory(_folder);
+			Directory.CreateDirectory(_settings.Path);
 			Execute("create table [DbVersion] ([Id] integer not null primary key, [Version] integer not null, [ProcessVersion] integer not null);" +
 				$"insert into [DbVersion] values (1, {storedVersion}, 5)");
 
@@ -204,12 +200,12 @@ namespace Tests.Context
 			using (var db = new ContextDatabaseHandler(_handler))
 			{
 				Assert.Null(db.Profile.LoadAgentProfile());
-				db.Profile.SaveAgentProfile(new AgentProfile { Version = 2, WorkingDir = _folder, KeepLogLocal = true });
-				db.Profile.SaveAgentProfile(new AgentProfile { Version = 3, WorkingDir = _folder, KeepLogLocal = true });
+				db.Profile.SaveAgentProfile(new AgentProfile { Version = 2, WorkingDir = _settings.Path, KeepLogLocal = true });
+				db.Profile.SaveAgentProfile(new AgentProfile { Version = 3, WorkingDir = _settings.Path, KeepLogLocal = true });
 				db.Profile.SaveFeatures(new[] { new FeatureInfo { FeatureId = 2, AlgorithmId = 5 } });
 
 				var profile = db.Profile.LoadAgentProfile();
-				Assert.Equal(_folder, profile.WorkingDir);
+				Assert.Equal(_settings.Path, profile.WorkingDir);
 				Assert.True(profile.KeepLogLocal);
 				Assert.Equal(5, db.Profile.LoadAlgorithmId(2));
 				Assert.Null(db.Profile.LoadAlgorithmId(3));

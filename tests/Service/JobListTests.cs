@@ -1,6 +1,5 @@
 using System;
 using System.Data.SQLite;
-using System.IO;
 using System.Linq;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using DorneDex.Destination.Provider.Data;
@@ -21,12 +20,11 @@ namespace DorneDex.Tests.Service
 	[Collection("SettingsDatabase")]
 	public class JobListTests : IDisposable
 	{
-		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dornedex-jobs-" + Guid.NewGuid().ToString("N"));
+		private readonly global::Tests.SettingsDatabaseFolder _settings = new global::Tests.SettingsDatabaseFolder("jobs");
 		private readonly ContextHandler _handler;
 
 		public JobListTests()
 		{
-			DatabaseHandler.DatabaseFolder = _folder;
 			_handler = new ContextHandler(null, () => null);
 			using (var db = new ContextDatabaseHandler(_handler))
 			using (var connection = db.CreateDbConnection())
@@ -43,9 +41,7 @@ namespace DorneDex.Tests.Service
 
 		public void Dispose()
 		{
-			DatabaseHandler.DatabaseFolder = null;
-			SQLiteConnection.ClearAllPools();
-			try { Directory.Delete(_folder, true); } catch (IOException) { }
+			_settings.Dispose();
 		}
 
 		[Fact]

@@ -1,6 +1,4 @@
 using System;
-using System.Data.SQLite;
-using System.IO;
 using System.Linq;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Data;
@@ -17,23 +15,20 @@ namespace DorneDex.Tests.Service
 	[Collection("SettingsDatabase")]
 	public class LastBackupResultTests : IDisposable
 	{
-		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dornedex-last-" + Guid.NewGuid().ToString("N"));
+		private readonly global::Tests.SettingsDatabaseFolder _settings = new global::Tests.SettingsDatabaseFolder("last");
 		private readonly ContextDatabaseHandler _db;
 		private static readonly DateTime T0 = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
 		private static readonly JobId Job = new JobId(1);
 
 		public LastBackupResultTests()
 		{
-			DatabaseHandler.DatabaseFolder = _folder;
 			_db = new ContextDatabaseHandler(new ContextHandler(null, () => null));
 		}
 
 		public void Dispose()
 		{
 			_db.Dispose();
-			DatabaseHandler.DatabaseFolder = null;
-			SQLiteConnection.ClearAllPools();
-			try { Directory.Delete(_folder, true); } catch (IOException) { }
+			_settings.Dispose();
 		}
 
 		private void Result(string name, char type, bool success, int hour, string binLog = null, string hash = null) =>

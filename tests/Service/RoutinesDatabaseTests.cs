@@ -1,6 +1,5 @@
 using System;
 using System.Data.SQLite;
-using System.IO;
 using System.Linq;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Data;
@@ -27,21 +26,18 @@ namespace DorneDex.Tests.Service
 	[Collection("SettingsDatabase")]
 	public class RoutinesDatabaseTests : IDisposable
 	{
-		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dornedex-routines-" + Guid.NewGuid().ToString("N"));
+		private readonly global::Tests.SettingsDatabaseFolder _settings = new global::Tests.SettingsDatabaseFolder("routines");
 		private readonly RoutinesDatabaseHandler _db;
 
 		public RoutinesDatabaseTests()
 		{
-			DatabaseHandler.DatabaseFolder = _folder;
 			_db = new RoutinesDatabaseHandler(new ContextHandler(null, () => null));
 		}
 
 		public void Dispose()
 		{
 			_db.Dispose();
-			DatabaseHandler.DatabaseFolder = null;
-			SQLiteConnection.ClearAllPools();
-			try { Directory.Delete(_folder, true); } catch (IOException) { }
+			_settings.Dispose();
 		}
 
 		private long Begin(int jobId, string key, DateTime at) =>
