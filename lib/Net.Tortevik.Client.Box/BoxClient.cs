@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using Net.Tortevik.Client.Box.Business.Auth;
 using Net.Tortevik.Client.Box.Core.Provider.Model;
+using Net.Tortevik.Client.Common.Business;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -223,16 +224,7 @@ namespace Net.Tortevik.Client.Box
 			using (var response = Send(HttpMethod.Get, $"{ApiUrl}/2.0/files/{Uri.EscapeDataString(fileId)}/content", null, HttpCompletionOption.ResponseHeadersRead))
 			using (var stream = response.Content.ReadAsStreamAsync().GetAwaiter().GetResult())
 			{
-				var buffer = new byte[1024 * 1024];
-				long position = 0;
-				int read;
-				while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-				{
-					var chunk = new byte[read];
-					Buffer.BlockCopy(buffer, 0, chunk, 0, read);
-					write(position, chunk);
-					position += read;
-				}
+				StreamChunks.Read(stream, 1024 * 1024, write);
 			}
 		}
 

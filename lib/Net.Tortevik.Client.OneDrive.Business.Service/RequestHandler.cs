@@ -152,17 +152,7 @@ namespace Net.Tortevik.Client.OneDrive.Business.Service
 					}
 					return;
 				}
-				var buffer = new byte[ChunkSize];
-				long position = 0;
-				int read;
-				while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-				{
-					ThrowIfCancelled(cancellationPending);
-					var chunk = new byte[read];
-					Buffer.BlockCopy(buffer, 0, chunk, 0, read);
-					writeChunk(position, chunk);
-					position += read;
-				}
+				StreamChunks.Read(stream, ChunkSize, writeChunk, () => ThrowIfCancelled(cancellationPending));
 			};
 			return Send(client, request, tokenSource, new[] { HttpStatusCode.OK }, () =>
 			{

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using Net.Tortevik.Client.Common.Auth;
+using Net.Tortevik.Client.Common.Business;
 using Net.Tortevik.Client.YandexDisk.Business.Interaction;
 using Net.Tortevik.Client.YandexDisk.Business.Model;
 using Newtonsoft.Json;
@@ -114,16 +115,7 @@ namespace Net.Tortevik.Client.YandexDisk
 					throw ToError(response.StatusCode, response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
 				using (var stream = response.Content.ReadAsStreamAsync().GetAwaiter().GetResult())
 				{
-					var buffer = new byte[1024 * 1024];
-					long position = 0;
-					int read;
-					while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-					{
-						var chunk = new byte[read];
-						Buffer.BlockCopy(buffer, 0, chunk, 0, read);
-						write(position, chunk);
-						position += read;
-					}
+					StreamChunks.Read(stream, 1024 * 1024, write);
 				}
 			}
 		}

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using Microsoft.Graph;
+using Net.Tortevik.Client.Common.Business;
 using Net.Tortevik.DorneDex.Destination.Core;
 using Net.Tortevik.DorneDex.Destination.Core.Upload;
 using Net.Tortevik.DorneDex.Destination.OAuth2;
@@ -124,20 +125,13 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive.Impl.Graph
 			{
 				using (var stream = OneDriveGraphHelper.Download(client, id))
 				{
-					var buffer = new byte[320 * 1024];
-					long position = 0;
-					int read;
-					while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+					StreamChunks.Read(stream, 320 * 1024, fileDownloadHandler.WriteChunk, () =>
 					{
 						if (jobContext?.ProcessCloseCode.HasValue == true)
 						{
 							throw new OperationCanceledException("The download was cancelled.");
 						}
-						var chunk = new byte[read];
-						Buffer.BlockCopy(buffer, 0, chunk, 0, read);
-						fileDownloadHandler.WriteChunk(position, chunk);
-						position += read;
-					}
+					});
 				}
 				return true;
 			});
