@@ -11,7 +11,7 @@ namespace PRINORA.Channel.Contract.DataContract.Ads
 		public string Content { get; set; }
 
 		[DataMember]
-		public int Height { get; set; }
+		public int? Height { get; set; }
 
 		[DataMember]
 		public bool IsVisible { get; set; }

@@ -2326,6 +2326,12 @@ namespace Net.Tortevik.DorneDex.Client.Resources.Data {
             }
         }
         
+        public static string Ws_NotificationTestMessageFormat {
+            get {
+                return ResourceManager.GetString("Ws_NotificationTestMessageFormat", resourceCulture);
+            }
+        }
+        
         public static string Ws_ObjectBackupInProgressError2 {
             get {
                 return ResourceManager.GetString("Ws_ObjectBackupInProgressError2", resourceCulture);

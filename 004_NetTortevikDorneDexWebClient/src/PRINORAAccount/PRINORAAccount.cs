@@ -205,6 +205,22 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount {
         /// <remarks/>
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Disabled = 4,
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        EmailAddressValidationFailedHard = 5,
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SendClientValidationFailedHard = 6,
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SendClientTooMuchLetters = 7,
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SendingGatewayLimitationFailed = 8,
     }
     
     /// <remarks/>

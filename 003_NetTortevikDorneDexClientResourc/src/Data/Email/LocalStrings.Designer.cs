@@ -349,6 +349,12 @@ namespace Net.Tortevik.DorneDex.Client.Resources.Data.Email {
             }
         }
         
+        public static string M_IncBackupShort {
+            get {
+                return ResourceManager.GetString("M_IncBackupShort", resourceCulture);
+            }
+        }
+        
         public static string M_InToday {
             get {
                 return ResourceManager.GetString("M_InToday", resourceCulture);

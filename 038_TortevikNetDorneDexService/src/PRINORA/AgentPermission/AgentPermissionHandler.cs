@@ -123,7 +123,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.AgentPermission
                         OsSignature = osSignature
                     };
                     return client.GetAgentPermissions(request);
-                }, true, 3, 1000);
+                }, true, 3);
                 // A reply whose token does not verify against this agent's key is thrown as an
                 // error, so it is handled exactly like a failed call.
                 if (!Cryptography.ValidSign(agentSourceConfigurationDataInfo.AccessToken, serviceContext.AgentIdentificator.AgentKey))

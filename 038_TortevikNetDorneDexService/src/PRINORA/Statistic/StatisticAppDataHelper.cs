@@ -490,7 +490,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                     {
                         var amazonS3JobDestinationInfo = serializer.Load<S3JobDestinationInfo>(jobDesintation.Configuration);
                         // IsEmergency is true only for the Fallback destination type.
-                        destinationNode.Add(new XAttribute("IsEmergency", amazonS3JobDestinationInfo.JobDestinationType == JobDestinationType.Fallback));
+                        destinationNode.Add(new XAttribute("IsEmergency", amazonS3JobDestinationInfo.JobDestinationType == global::PRINORA.Channel.Contract.DataContract.Destination.JobDestinationType.Emergency));
                         destinationNode.Add(new XAttribute("Oid", destination.Oid));
                         // Retention is written in whole minutes, with fractions truncated. For
                         // example, 1.5 days gives 2160, and no retention set gives 0.
