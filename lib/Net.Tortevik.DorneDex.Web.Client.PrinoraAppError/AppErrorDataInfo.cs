@@ -19,5 +19,11 @@ namespace Net.Tortevik.DorneDex.Web.Client.PrinoraAppError
 
 		[System.Runtime.Serialization.DataMember]
 		public System.DateTime CreatedAt { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public System.DateTime TimeStamp { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public AppVersionDataInfo AppVersionDataInfo { get; set; }
 	}
 }

@@ -93,5 +93,23 @@ namespace Tortevik.Net.DorneDex.Service.Properties {
                 return ResourceManager.GetString("DorneDexSilentLoggerConfiguration", resourceCulture);
             }
         }
+        
+        internal static string NlogConfiguration {
+            get {
+                return ResourceManager.GetString("NlogConfiguration", resourceCulture);
+            }
+        }
+        
+        internal static string NlogConfigurationDebug {
+            get {
+                return ResourceManager.GetString("NlogConfigurationDebug", resourceCulture);
+            }
+        }
+        
+        internal static string NlogConfigurationTrace {
+            get {
+                return ResourceManager.GetString("NlogConfigurationTrace", resourceCulture);
+            }
+        }
     }
 }

@@ -227,6 +227,26 @@ namespace Net.Tortevik.DorneDex.Tools.DynamicLog
         }
 
         /// <summary>
+        /// Writes the configuration text to the file (creating its folder) and attaches it anew,
+        /// so a file attached before is detached first and its new targets and rules take effect.
+        /// </summary>
+        public static void UpdateConfiguration(string configurationFilePath, string configuration)
+        {
+            Log.Debug("{0}. Begin. Configuration path: \"{1}\".", nameof(UpdateConfiguration), configurationFilePath);
+
+            DetachConfiguration(configurationFilePath);
+
+            var folder = System.IO.Path.GetDirectoryName(configurationFilePath);
+            if (!string.IsNullOrEmpty(folder))
+                System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(configurationFilePath, configuration ?? string.Empty);
+
+            AttachConfiguration(configurationFilePath);
+
+            Log.Debug("{0}. Return.", nameof(UpdateConfiguration));
+        }
+
+        /// <summary>
         /// The log file that an NLog configuration file writes to: the file name of its first file
         /// target (wrapped targets included), rendered for a message of no logger; null when the
         /// configuration has no file target.

@@ -260,6 +260,26 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
 
         #endregion
 
+        #region CompressAndUpload
+
+        /// <summary>
+        /// Compresses the folder into the upload session's folder, sends the volumes to the web
+        /// service under the session id, and always removes the session's folder afterwards.
+        /// </summary>
+        public static void CompressAndUpload(ServiceContext serviceContext, string pathToFile, string sessionId)
+        {
+            try
+            {
+                UploadFilesToServer(serviceContext, Compress(pathToFile, sessionId), sessionId);
+            }
+            finally
+            {
+                DeleteUploadSessionFolder(sessionId);
+            }
+        }
+
+        #endregion
+
         #region Log
 
         private static Logger Log { get { return LogManager.GetCurrentClassLogger(); } }

@@ -25,7 +25,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.Loggers
 			var uploadSessionId = Guid.NewGuid().ToString();
 			try
 			{
-				string logDirectoryPath = Path.GetDirectoryName(_serviceContext.Loggers.DorneDexSilentLogger.PathLog);
+				string logDirectoryPath = Path.GetDirectoryName(_serviceContext.Loggers.DorneDexSilentLogger.LogFileFullName);
 				if (string.IsNullOrEmpty(logDirectoryPath))
 				{
 					throw new InvalidOperationException("NLog is not available.");
@@ -52,7 +52,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.Loggers
 			{
 				// Each chunk opens its own logging client; the trailing arguments ask for retries
 				// with a delay, and a chunk that still fails stops the remaining chunks.
-				WcfExtensions.UsingA<LoggingClient>(ServiceProvider.CreateLoggingClient, client => client.UploadLogChunk(context.AgentIdentificator.AgentKey, new LogInfo
+				WcfExtensions.UsingA<LoggingClient>(ServiceProvider.CreateLoggingClient, client => client.UploadLogChunk(context.AgentIdentificator.AgentKey, context.AgentIdentificator.AgentId.ToString(), new LogInfo
 				{
 					FileName = chunkFile.Name,
 					FileStream = File.ReadAllBytes(chunkFile.FullName),
@@ -65,7 +65,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.Loggers
 		{
 			get
 			{
-				return Tortevik.Net.DorneDex.Service.PRINORA.Logging.Def.LogDefs.DorneDexConfigurationPath;
+				return Tortevik.Net.DorneDex.Service.PRINORA.Logging.Def.LogDefs.DorneDexSilentLogConfigurationFullFileName;
 			}
 		}
 	}

@@ -29,13 +29,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.Loggers
     {
         private readonly ServiceContext _serviceContext;
 
-        public override string PathOfConfguration => LogDefs.AdvancedConfigPath;
+        public override string PathOfConfguration => LogDefs.AdvancedLogConfigurationFullFileName;
 
         /// <summary>
         /// Falls back to the path saved in the log state, so the path is still known after restart
         /// before Active runs again.
         /// </summary>
-        public override string PathLog => string.IsNullOrEmpty(base.PathLog) ? _serviceContext.ServiceStates.PrinoraLogStateManager.StateObject?.PathOfAdvancedLog ?? string.Empty : base.PathLog;
+        public override string PathLog => string.IsNullOrEmpty(base.PathLog) ? _serviceContext.ServiceStates.PrinoraLogStateManager.StateObject?.PathOfLog ?? string.Empty : base.PathLog;
 
         /// <summary>
         /// With no saved state the level is taken as Debug.
@@ -55,7 +55,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.Loggers
             _serviceContext.ServiceStates.PrinoraLogStateManager.EditState(state =>
             {
                 state = state ?? new Tortevik.Net.DorneDex.Service.State.States.PrinoraLogState();
-                state.PathOfAdvancedLog = this.PathLog;
+                state.PathOfLog = this.PathLog;
                 state.PrinoraAdvancedLogLevel = advancedLogLevel;
                 return state;
             });

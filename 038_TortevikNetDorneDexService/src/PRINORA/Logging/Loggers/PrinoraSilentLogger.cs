@@ -23,7 +23,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging.Loggers
             _serviceContext = serviceContext;
         }
 
-        public override string PathOfConfguration => LogDefs.SilentPrinoraConfigPath;
+        public override string PathOfConfguration => LogDefs.PrinoraSilentLogConfigurationFullFileName;
 
         /// <summary>
         /// Throws when the log path has no folder part; the generated id names the upload.
