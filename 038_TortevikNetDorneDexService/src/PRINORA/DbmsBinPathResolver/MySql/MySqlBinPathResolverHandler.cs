@@ -169,7 +169,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql
 
                 var downloader = new MySqlBinFilesArchiveDownloader();
                 downloader.ProgressChanged += percent =>
-                    NotifyProgress(serviceContext, downloadUrl, percent, MySqlBinFilesDownloadStage.Download);
+                    NotifyProgress(serviceContext, downloadUrl, percent, MySqlBinFilesDownloadStage.Downloading);
                 downloader.Download(downloadUrl, archiveFilePath, cts.Token);
 
                 // Cancellation is checked again after each step, in case the step returned without
@@ -178,7 +178,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql
 
                 var extractor = new MySqlBinFilesArchiveExtractor();
                 extractor.ProgressChanged += percent =>
-                    NotifyProgress(serviceContext, downloadUrl, percent, MySqlBinFilesDownloadStage.Extract);
+                    NotifyProgress(serviceContext, downloadUrl, percent, MySqlBinFilesDownloadStage.Extracting);
                 extractor.Extract(archiveFilePath, defaultUnpackDirectory, cts.Token);
 
                 cts.Token.ThrowIfCancellationRequested();
