@@ -49,5 +49,50 @@ namespace Net.Tortevik.DorneDex.Client.Resources.Properties
 }
 </body>
 </html>";
+
+		/// <summary>The report of a job's run. Model: JobReportModel.</summary>
+		public static string JobReport =>
+@"@model Tortevik.Net.DorneDex.Service.PRINORA.Email.Template.JobReportModel
+<html>
+<body style=""font-family: Arial, sans-serif; font-size: 14px;"">
+<p>The @Model.BackupTypeName backup of the job <b>@Model.JobName</b> (@Model.JobType) on <b>@Model.ComputerName</b>, started at @Model.StartTime, @(Model.IsSuccess ? ""succeeded"" : ""failed"") (@Model.Status).</p>
+@if (Model.BackupObjectInfos != null && Model.BackupObjectInfos.Count > 0)
+{
+<text><table border=""1"" cellpadding=""3"" style=""border-collapse: collapse;"">
+@foreach (var item in Model.BackupObjectInfos)
+{
+<tr><td>@item</td></tr>
+}
+</table>
+</text>
+}
+@if (Model.NextScheduledBackup != null)
+{
+<text><p>Next run: @Model.NextScheuleTypeName at @Model.NextScheduledBackup.</p>
+</text>
+}
+@if (Model.JobLogRecords != null && Model.JobLogRecords.Count > 0)
+{
+<text><pre style=""font-size: 12px;"">
+@foreach (var record in Model.JobLogRecords)
+{
+@record.TimeStamp<text> </text>@record.MessageType<text> </text>@record.MessageText<text>
+</text>
+}
+</pre>
+</text>
+}
+@if (Model.ExistAttachement)
+{
+<text><p>@Model.CountLostEmail more log records are in the attached log.zip.</p>
+</text>
+}
+@if (Model.AllowUnsubscribed)
+{
+<text><p style=""font-size: 11px;""><a href=""@Model.UnsubscribeString"">Unsubscribe</a></p>
+</text>
+}
+</body>
+</html>";
 	}
 }

@@ -158,6 +158,86 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
             return @"#(PRINORA:UNSUBSCRIBE)";
         }
 
+        /// <summary>
+        /// The report of one run: its result, objects and destinations, the next scheduled run and
+        /// its log (the first MaxLogRecordsInBody records in the body, the whole log as log.zip when
+        /// it is longer). Null when the run is not found.
+        /// </summary>
+        public static EmailContent CreateJobReportEmailContent(long backupId, string[] to, ServiceContext serviceContext, BackupSchedulePointInfo backupSchedulePointInfo, bool isTortevikEmailClient, JobType jobType, string jobName)
+        {
+            Logger logger = Log;
+
+            logger.Debug(@"{0}. Begin. BackupId: ""{1}""; JobName: ""{2}"".", "CreateJobReportEmailContent", backupId, jobName);
+
+            JobBackupRecord backupInfo;
+            using (RoutinesDatabaseHandler routineDbHandler = new RoutinesDatabaseHandler(serviceContext.Handler))
+                backupInfo = routineDbHandler.LoadJobBackupRecord(null, backupId, true);
+
+            if (backupInfo == null)
+            {
+                logger.Debug(@"{0}. Return: ""{1}"". Backup record not found.", "CreateJobReportEmailContent", (EmailContent)null);
+                return null;
+            }
+
+            List<JobLogRecord> logRecords = (backupInfo.BackupLogRecords ?? new JobBackupLogRecord[0])
+                .Select(p => global::Tortevik.Net.DorneDex.Service.PRINORA.ext.Convectors.ToDesktopData(p, false))
+                .ToList();
+
+            var licenseState = serviceContext.ServiceStates.PrinoraLicenseStateManager.StateObject;
+            int dayCount = licenseState?.StopTrialDate != null && licenseState.StopTrialDate.Value >= DateTime.UtcNow
+                ? (int)(licenseState.StopTrialDate.Value - DateTime.UtcNow).TotalDays
+                : -1;
+
+            JobReportModel jobReportModel = new JobReportModel
+                                                {
+                                                    Status = (BackupStatus)(backupInfo.BackupStatus ?? 0),
+                                                    JobName = jobName,
+                                                    StartTime = backupInfo.StartTime,
+                                                    JobType = jobType,
+                                                    BackupTypeName = Ext.EmailExt.GetTypeName(backupInfo.BackupType),
+                                                    ArchiveSize = backupInfo.ArchiveSize,
+                                                    BackupObjectInfos = GetBackupObjectsList(backupInfo, serviceContext),
+                                                    NextScheduledBackup = backupSchedulePointInfo?.BackupTime,
+                                                    NextScheuleTypeName = backupSchedulePointInfo != null ? Ext.EmailExt.GetTypeName(backupSchedulePointInfo.BackupType) : string.Empty,
+                                                    JobLogRecords = logRecords.Take(MaxLogRecordsInBody).ToList(),
+                                                    ComputerName = Environment.MachineName,
+                                                    AllowUnsubscribed = isTortevikEmailClient,
+                                                    IsSuccess = backupInfo.IsSuccess,
+                                                    UnsubscribeString = isTortevikEmailClient ? GetUnsubscribeString() : string.Empty,
+                                                    CountTrialDate = dayCount,
+                                                    CountLostEmail = Math.Max(0, logRecords.Count - MaxLogRecordsInBody),
+                                                    ExistAttachement = logRecords.Count > MaxLogRecordsInBody
+                                                };
+
+            string templateName = "PrinoraEmailJobReport";
+            Type modelType = typeof (JobReportModel);
+
+            if (!Engine.Razor.IsTemplateCached(templateName, modelType))
+            {
+                logger.Debug("{0}. Compiling email body...", "CreateJobReportEmailContent");
+
+                Engine.Razor.Compile(Resources.JobReport, templateName, modelType);
+            }
+
+            logger.Debug("{0}. Running email body...", "CreateJobReportEmailContent");
+
+            EmailContent result = new EmailContent
+                                      {
+                                          Subject = GetJobReportSubject(dayCount, jobReportModel),
+                                          To = to,
+                                          Body = Engine.Razor.Run(templateName, modelType, jobReportModel),
+                                          EmailType = EmailType.JobReport,
+                                          Attachements = jobReportModel.ExistAttachement ? new[] { GetAttachementFile(logRecords) } : null
+                                      };
+
+            logger.Debug(@"{0}. Return: ""{1}"".", "CreateJobReportEmailContent", result);
+
+            return result;
+        }
+
+        /// <summary>How many log records the report's body lists; a longer log goes as log.zip.</summary>
+        private const int MaxLogRecordsInBody = 100;
+
         public static EmailContent CreateJobRunsTooLongEmailContent(ServiceContext serviceContext, IEnumerable<string> to, SendJobRunsTooLongAlertRequest jobRunTimeoutInfo, IJobInfo jobInfo, bool isTortevikEmailClient)
         {
             Logger logger = Log;
