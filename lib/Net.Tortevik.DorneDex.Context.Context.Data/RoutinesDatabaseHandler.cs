@@ -1380,7 +1380,16 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
 		}
 
-		public void SetBackupWebLogFailedState(long localBackupId) => SetBackupWebLogState(localBackupId, WebLogState.Failed);
+		/// <summary>
+		/// Marks a failed send of a run's log and counts it (the web log collector retries a run
+		/// only while its count of failures is under its cap).
+		/// </summary>
+		public void SetBackupWebLogFailedState(long localBackupId)
+		{
+			Execute("update [Backup] set [WebLogState] = @State, [WebLogSendFailedCount] = [WebLogSendFailedCount] + 1 where [Id] = @Id",
+				new SQLiteParameter("@State", DbType.Byte) { Value = (byte)WebLogState.Failed },
+				new SQLiteParameter("@Id", DbType.Int64) { Value = localBackupId });
+		}
 
 		public void SetBackupWebLogForbiddenState(long localBackupId) => SetBackupWebLogState(localBackupId, WebLogState.Forbidden);
 

@@ -15,8 +15,14 @@ namespace Net.Tortevik.PRINORA.Defs.Def
 		}
 
 		/// <summary>
-		/// Whether the application publishes its jobs' logs to the web service (the web log). It
-		/// does; whether a job may is the web log subscription feature's decision.
+		/// Whether this build of the application has the web log at all (publishing its jobs' logs
+		/// to the web service). Its callers use it as a fact of the build, apart from the licence:
+		/// off, SendToWebLog answers IsSupported = false (not an error), the collector queries
+		/// nothing and the jobs' PublishWebLog option is null; on, the licence decides through
+		/// WebLogHandler.IsAllowed (the web log subscription feature), and the address follows the
+		/// licence or the ServiceHomePage setting. This build holds the whole web log path (the
+		/// collector, the licence's WebLogUri and feature, the job option whose default is on), so
+		/// it is on; being fixed, no setting or key can turn a licence check on or off through it.
 		/// </summary>
 		public static bool IsWebLogEnabled => true;
 	}
