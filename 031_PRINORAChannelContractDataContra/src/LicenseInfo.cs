@@ -21,5 +21,41 @@ namespace PRINORA.Channel.Contract.DataContract.License
         /// </summary>
         [DataMember]
         public string LicenseShortKey { get; set; }
+
+        [DataMember]
+        public string LicenseKey { get; set; }
+
+        [DataMember]
+        public VersionInfo MaxAllowedVersion { get; set; }
+
+        [DataMember]
+        public string BadRequestMessage { get; set; }
+
+        [DataMember]
+        public bool Alert { get; set; }
+
+        [DataMember]
+        public System.DateTime? StopTrialDate { get; set; }
+
+        [DataMember]
+        public string ApplicationKey { get; set; }
+
+        [DataMember]
+        public string ComputerName { get; set; }
+
+        [DataMember]
+        public System.DateTime StopSubscriptionDate { get; set; }
+
+        [DataMember]
+        public LicenseEndpointInfo LicenseEndpoint { get; set; }
+
+        [DataMember]
+        public SubscriptionFeatureInfo EmailNotificationFeature { get; set; }
+
+        [DataMember]
+        public SubscriptionFeatureInfo WebLogFeatureInfo { get; set; }
+
+        [DataMember]
+        public SubscriptionFeatureInfo DownAlertFeature { get; set; }
     }
 }

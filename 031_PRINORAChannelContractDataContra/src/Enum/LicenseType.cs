@@ -6,7 +6,7 @@ namespace PRINORA.Channel.Contract.DataContract.Enum
     /// License types
     /// </summary>
     [DataContract]
-    public enum LicenseType : byte
+    public enum LicenseType : sbyte
     {
         /// <summary>
         /// Free
@@ -31,5 +31,11 @@ namespace PRINORA.Channel.Contract.DataContract.Enum
         /// </summary>
         [EnumMember]
         Professional = 3,
+
+        /// <summary>
+        /// No licence state known (below every tier, so it passes no minimum-tier check)
+        /// </summary>
+        [EnumMember]
+        None = -1,
     }
 }

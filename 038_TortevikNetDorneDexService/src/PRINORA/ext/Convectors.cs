@@ -136,6 +136,8 @@ using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
 using SmtpInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.SmtpInfo;
 using BackupObjectStatus = PRINORA.Channel.Contract.DataContract.Enum.BackupObjectStatus;
 using SshHostKeyAlgorithm = Rebex.Net.SshHostKeyAlgorithm;
+using ScriptingBackupOptions = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
+using ExportOptions = Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export.ExportOptions;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {
@@ -303,7 +305,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             return new global::PRINORA.Channel.Contract.DataContract.JobLog.RestoreObjectInfo
             {
                 ObjectName = restoreObjectInfo.TargetObjectName,
-                BackupAt = backupAt,
+                BackupAt = backupAt.GetValueOrDefault(),
                 RunType = restoreObjectInfo.RunType,
                 ObjectState = restoreObjectInfo.RestoreStatus
             };
@@ -1367,7 +1369,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             scriptingBackupOptions.ScriptDatabaseHeader,
                         ScriptTriggers = scriptingBackupOptions.ScriptTriggers,
                         ScriptViews = scriptingBackupOptions.ScriptViews,
-                        ScriptTables = scriptingBackupOptions.ScriptTables,
+                        ScriptTables = scriptingBackupOptions.ScriptTabes,
                         ScriptIndexes = scriptingBackupOptions.ScriptIndexes,
                         ScriptRolesAndUsers =
                             scriptingBackupOptions.ScriptRolesAndUsers,
@@ -1383,7 +1385,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             scriptingBackupOptions.ScriptFullTextCatalogs,
                         ScriptPermissions = scriptingBackupOptions.ScriptPermissions,
                         ScriptXmlSchemaCollections =
-                            scriptingBackupOptions.ScriptXmlSchemaCollections,
+                            scriptingBackupOptions.ScriptXmlSchemeCollection,
                         TargetVersion = scriptingBackupOptions.TargetVersion,
                         TargetEngineType = scriptingBackupOptions.TargetEngineType,
                         IncludeIfNotExists =
@@ -1790,7 +1792,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             ScriptIndexes = backupOptions.ScriptIndexes,
                             ScriptRolesAndUsers = backupOptions.ScriptRolesAndUsers,
                             ScriptSchemas = backupOptions.ScriptSchemas,
-                            ScriptTables = backupOptions.ScriptTables,
+                            ScriptTabes = backupOptions.ScriptTables,
                             ScriptTriggers = backupOptions.ScriptTriggers,
                             ScriptUserDefinedAggregates = backupOptions.ScriptUserDefinedAggregates,
                             ScriptUserDefinedFunctionsAndProcedures = backupOptions.ScriptUserDefinedFunctionsAndProcedures,
@@ -1800,7 +1802,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             ScriptCheckConstraints = backupOptions.ScriptCheckConstraints,
                             ScriptPermissions = backupOptions.ScriptPermissions,
                             ScriptFullTextCatalogs = backupOptions.ScriptFullTextCatalogs,
-                            ScriptXmlSchemaCollections = backupOptions.ScriptXmlSchemaCollections,
+                            ScriptXmlSchemeCollection = backupOptions.ScriptXmlSchemaCollections,
                             ScriptingType = ScriptingType.ByScripter,
                             IncludeIfNotExists = backupOptions.IncludeIfNotExists,
                             ContinueScriptingOnError = backupOptions.ContinueScriptingOnError,
@@ -2288,7 +2290,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
             // The received compression object is also cast to EncryptionInfo. If it is not that
             // type at runtime, the cast throws InvalidCastException.
-            serviceJobInfo.CompressionInfo = new CompressionInfo
+            serviceJobInfo.CompressionInfo = new global::Net.Tortevik.DorneDex.Job.Business.Common.Job.CompressionInfo
             {
                 CompressionLevel = jobInfo.CompressionInfo.CompressionLevel.ToServiceData(),
                 Priority = jobInfo.CompressionInfo.CompressionPriority.ToServiceData(),
@@ -2979,7 +2981,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             {
                 Password = encryptionInfo.Password,
                 IsEncryptionEnabled = encryptionInfo.IsEncryptionEnabled,
-                EncryptionMethod = encryptionInfo.EncryptionMethod,
+                EncryptionMethod = encryptionInfo.EncryptionMethod.ToServiceData(),
                 EncryptionStrength = encryptionInfo.EncryptionStrength,
             };
         }

@@ -90,6 +90,30 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.JobScripting
 
     public static readonly TimeSpan DefaultTimeout = new TimeSpan(0, 15, 0);
 
+    /// <summary>
+    /// The script as one text, as the desktop app edits it: the lines of CommandScript joined by
+    /// new lines; setting it splits the text into those lines again.
+    /// </summary>
+    [XmlIgnore]
+    public string Script
+    {
+      get
+      {
+        return string.Join(Environment.NewLine, CommandScript.Text);
+      }
+      set
+      {
+        CommandScript.Text = new ObservableCollection<string>((value ?? string.Empty).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None));
+        RaisePropertyChanged("Script");
+      }
+    }
+
+    /// <summary>
+    /// Place of the script among the job's scripts on the same side (before or after).
+    /// </summary>
+    [XmlAttribute("Order")]
+    public int Order { get; set; }
+
     [XmlArray("BackupTypes")]
     [XmlDataType(typeof(ObservableCollection<IBackupObjectType>))]
     [XmlArrayItem("BackupType", typeof(BackupObjectType))]
