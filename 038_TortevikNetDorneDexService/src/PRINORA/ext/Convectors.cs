@@ -1357,7 +1357,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         BufferCount = databaseBackupOptions1.BufferCount
                     };
                     break;
-                case ScriptingBackupOptions scriptingBackupOptions:
+                case ScriptingBackupOptions scriptingBackupOptions when !(scriptingBackupOptions is AzureBackupOptions) && !(scriptingBackupOptions is AmazonRdsBackupOptions):
                     result = new RemoteSqlBackupOptionsInfo
                     {
                         ScriptUserDefinedTypes =
