@@ -13,15 +13,32 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
     public class MessagesLocalStorage
     {
         public MessagesLocalStorage(ServiceContext serviceContext)
+            : this(serviceContext?.AgentIdentificator, serviceContext)
+        {
+        }
+
+        /// <summary>
+        /// The storage whose attendant confirms the messages under the given agent's identity.
+        /// </summary>
+        public MessagesLocalStorage(global::Net.Tortevik.DorneDex.Defs.Model.AgentIdentificator agentIdentificator, ServiceContext serviceContext)
         {
             if (serviceContext == null) throw new ArgumentNullException(nameof(serviceContext));
             DbHandler = new MessagesDatabaseHandler();
-            DatabaseAttendant = new MessagesDatabaseAttendant(serviceContext.AgentIdentificator, DbHandler, serviceContext);
+            DatabaseAttendant = new MessagesDatabaseAttendant(agentIdentificator, DbHandler, serviceContext);
         }
 
         public MessagesDatabaseHandler DbHandler { get; }
 
         public MessagesDatabaseAttendant DatabaseAttendant { get; }
+
+        /// <summary>
+        /// Gives the stored messages new identities (the support command's reset); returns the
+        /// database's report or null.
+        /// </summary>
+        public string ResetEntities()
+        {
+            return DbHandler.ResetEntities();
+        }
 
         /// <summary>
         /// The ids as the list of an SQL "in (...)": numbers only, so no text of the caller's

@@ -121,7 +121,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
                     // Each entry marks its files as not existing and then clears the backup
                     // record, in that order.
                     databaseHandler.SetObjectFileNoExist(backupObjectInfo.Id.Value);
-                    databaseHandler.CleanBackupRecord(backupObjectInfo.BackupId);
+                    if (backupObjectInfo.BackupId.HasValue) databaseHandler.CleanBackupRecord(backupObjectInfo.BackupId.Value);
                 }
             }
         }

@@ -10,6 +10,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler
 	using global::Net.Tortevik.DorneDex.Destination.Core;
 	using global::Net.Tortevik.DorneDex.Job.Business.Common.Cleanup;
 	using global::Net.Tortevik.DorneDex.Log.Backup;
+	using global::Net.Tortevik.DorneDex.Log.Defs;
 	using global::Net.Tortevik.DorneDex.Log.Trace;
 	using global::Net.Tortevik.DorneDex.Messages.Data.Destination;
 	using global::Net.Tortevik.DorneDex.Messages.Data.Job;
@@ -126,8 +127,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler
 						IEnumerable<BackupObjectInfoCleanupItem> gfsCleanupItems = backupObjectInfos
 							.Select(info => new BackupObjectInfoCleanupItem(info));
 
-						backupObjectInfos = gfsCleanupItems
-							.ExceptProtected(gfsKeepInfo, DateTime.Now)
+						backupObjectInfos = GfsRetentionHelper
+							.ExceptProtected(gfsCleanupItems, gfsKeepInfo, DateTime.Now)
 							.Select(item => item.BackupObjectInfo)
 							.ToArray();
 					}
