@@ -501,7 +501,7 @@ from [BackupObject] where [BackupId] = @Run" + (includeSent ? string.Empty : " a
 		/// most <paramref name="limit"/>. Parameters are kept as stored (their full text up to the
 		/// stored length), whatever <paramref name="fullTextMessage"/> says.
 		/// </summary>
-		public JobBackupLogRecord[] LoadJobBackupLogRecords(long backupId, bool fullTextMessage = true, long? fromId = null, int limit = int.MaxValue, int? offset = null, byte? messageType = null)
+		public JobBackupLogRecord[] LoadJobBackupLogRecords(long backupId, bool fullTextMessage = true, long? fromId = null, int limit = int.MaxValue, long? offset = null, byte? messageType = null)
 		{
 			return Query(LogRecordSelect + @" where [BackupId] = @Run and (@From is null or [Id] > @From) and (@Severity is null or [Severity] = @Severity)
 order by [CreatedAt], [Id] limit @Limit offset @Offset",
@@ -510,7 +510,7 @@ order by [CreatedAt], [Id] limit @Limit offset @Offset",
 				new SQLiteParameter("@From", DbType.Int64) { Value = (object)fromId ?? DBNull.Value },
 				new SQLiteParameter("@Severity", DbType.Byte) { Value = messageType == null || messageType == 0 ? (object)DBNull.Value : messageType.Value },
 				new SQLiteParameter("@Limit", DbType.Int32) { Value = Math.Max(0, limit) },
-				new SQLiteParameter("@Offset", DbType.Int32) { Value = Math.Max(0, offset ?? 0) }).ToArray();
+				new SQLiteParameter("@Offset", DbType.Int64) { Value = Math.Max(0, offset ?? 0) }).ToArray();
 		}
 
 		/// <summary>
@@ -528,27 +528,27 @@ order by [CreatedAt], [Id] limit @Limit offset @Offset",
 		/// The runs (of one job, or of all), newest first, skipping <paramref name="offset"/>, at most
 		/// <paramref name="limit"/>.
 		/// </summary>
-		public BackupItemInfo[] LoadAllBakups(int offset = 0, int limit = int.MaxValue, int? jobId = null)
+		public BackupItemInfo[] LoadAllBakups(long offset = 0, int limit = int.MaxValue, int? jobId = null)
 		{
 			return Query("select " + BackupItemColumns + " from [Backup] b where (@JobId is null or b.[JobId] = @JobId) order by b.[StartTime] desc, b.[Id] desc limit @Limit offset @Offset",
 				ReadBackupItem,
 				new SQLiteParameter("@JobId", DbType.Int32) { Value = (object)jobId ?? DBNull.Value },
 				new SQLiteParameter("@Limit", DbType.Int32) { Value = Math.Max(0, limit) },
-				new SQLiteParameter("@Offset", DbType.Int32) { Value = Math.Max(0, offset) }).ToArray();
+				new SQLiteParameter("@Offset", DbType.Int64) { Value = Math.Max(0, offset) }).ToArray();
 		}
 
 		/// <summary>
 		/// The runs of a restore job (kept as runs like a backup job's), newest first.
 		/// </summary>
-		public BackupItemInfo[] LoadAllRunsRestore(int offset, int limit, int jobId) => LoadAllBakups(offset, limit, jobId);
+		public BackupItemInfo[] LoadAllRunsRestore(long offset, int limit, int jobId) => LoadAllBakups(offset, limit, jobId);
 
 		/// <summary>
 		/// How many runs a job has.
 		/// </summary>
-		public int GetCountHistoryJob(int jobId)
+		public int GetCountHistoryJob(long jobId)
 		{
 			return Query("select count(*) from [Backup] where [JobId] = @JobId", reader => Convert.ToInt32(reader.GetValue(0)),
-				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId }).Single();
+				new SQLiteParameter("@JobId", DbType.Int64) { Value = jobId }).Single();
 		}
 
 		/// <summary>
@@ -943,10 +943,19 @@ select last_insert_rowid();";
 		}
 
 		/// <summary>
+		/// The objects a run backed up (to every destination), each with its files, in the order
+		/// recorded; every object is read with its files, so <paramref name="fullLoad"/> changes nothing.
+		/// </summary>
+		public BackupObjectInfo[] LoadBackupObjectInfos(long backupId, bool fullLoad)
+		{
+			return LoadObjects("o.[BackupId] = @Run", new SQLiteParameter("@Run", DbType.Int64) { Value = backupId });
+		}
+
+		/// <summary>
 		/// A backed up object by its local id (<paramref name="isLocalId"/>) or by the web service's id,
 		/// with its files: an array of one, or empty.
 		/// </summary>
-		public BackupObjectInfo[] LoadBackupObjectInfos(long backupObjectId, bool isLocalId)
+		private BackupObjectInfo[] LoadBackupObjectInfosById(long backupObjectId, bool isLocalId)
 		{
 			return LoadObjects((isLocalId ? "o.[BackupObjectId]" : "o.[BackupObjectGlobalId]") + " = @Id",
 				new SQLiteParameter("@Id", DbType.Int64) { Value = backupObjectId });
@@ -960,8 +969,8 @@ select last_insert_rowid();";
 		{
 			if (backupObjectId == null) throw new ArgumentNullException(nameof(backupObjectId));
 			return backupObjectId.LocalId != 0
-				? LoadBackupObjectInfos(backupObjectId.LocalId, true)
-				: LoadBackupObjectInfos(backupObjectId.GlobalId, false);
+				? LoadBackupObjectInfosById(backupObjectId.LocalId, true)
+				: LoadBackupObjectInfosById(backupObjectId.GlobalId, false);
 		}
 
 		/// <summary>

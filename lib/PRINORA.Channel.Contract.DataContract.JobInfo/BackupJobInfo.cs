@@ -29,5 +29,9 @@ namespace PRINORA.Channel.Contract.DataContract.JobInfo
 
 		[DataMember]
 		public ScriptsInfo ScriptsInfo { get; set; }
+
+		/// <summary>The server credentials the job backs up with (their kind decides the job's kind).</summary>
+		[DataMember]
+		public JobCredentials.JobCredentialsInfo JobCredentialsInfo { get; set; }
 	}
 }

@@ -341,10 +341,11 @@ namespace DorneDex.Tests.Service
 			}).Value;
 			_db.SaveBackupObjectRemoteId(id, 5000);
 
-			var byLocal = _db.LoadBackupObjectInfos(id, true).Single();
-			Assert.Equal(id, _db.LoadBackupObjectInfos(5000, false).Single().Id);
+			var byLocal = _db.LoadBackupObjectInfos(new BackupObjectId(id, 0)).Single();
 			Assert.Equal(id, _db.LoadBackupObjectInfos(new BackupObjectId(0, 5000)).Single().Id);
-			Assert.Empty(_db.LoadBackupObjectInfos(id + 1, true));
+			Assert.Empty(_db.LoadBackupObjectInfos(new BackupObjectId(id + 1, 0)));
+			Assert.Equal(id, _db.LoadBackupObjectInfos(run, false).Single().Id);
+			Assert.Empty(_db.LoadBackupObjectInfos(run + 1, false));
 			Assert.Equal(5000, byLocal.BackupObjectId);
 			Assert.Equal(new[] { "db1_full.sql.zip", "db1_full.sql.z01" }, byLocal.ObjectFileInfos.Select(x => x.FileName));
 			Assert.All(byLocal.ObjectFileInfos, x => Assert.True(x.Exist));

@@ -30,7 +30,7 @@ namespace Tortevik.Net.DorneDex.Service.Restore
 
 			using (var dbHandler = new RoutinesDatabaseHandler(context.Handler))
 			{
-				var objects = dbHandler.LoadBackupObjectInfos(backupObjectId, true);
+				var objects = dbHandler.LoadBackupObjectInfos(new global::Net.Tortevik.Client.Common.SyncToGlobalDB.BackupObjectId(backupObjectId));
 				// Falls back to lookup by an id pair with zero as its first part when no object
 				// matched the plain id.
 				if (!objects.Any())

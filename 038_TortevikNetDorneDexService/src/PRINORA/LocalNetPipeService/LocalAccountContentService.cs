@@ -277,7 +277,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
                     // When the endpoint cannot be reached, a bad license state is recorded in
                     // offline mode before the pause or exit.
                     License.LicenseHandler.SaveBadState(ServiceContext,
-                        useOfflineMode: true, message: ex.GetFullMessage());
+                        errorMessage: ex.GetFullMessage());
             
                     Log.Error(ex, "{0}. Failed to invoke web API.", nameof(RegisterAnonymousAgent));
                     
@@ -309,7 +309,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
             // without retries, webInfo is null and nothing is saved.
             var licenseResponseData = webInfo?.LicenseResponseDataInfo;
             if (licenseResponseData != null)
-                License.LicenseHandler.SaveState(ServiceContext, licenseResponseData, useOfflineMode: true);
+                License.LicenseHandler.SaveState(ServiceContext, licenseResponseData);
 
             result = webInfo != null? webInfo.ToLocalData() : null;
 

@@ -87,7 +87,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
             BackupObjectInfo[] backupObjectInfos;
             using (var databaseHandler = new RoutinesDatabaseHandler(Context.Handler))
             {
-                backupObjectInfos = databaseHandler.LoadBackupObjectInfos(backupObjectId, true);
+                backupObjectInfos = databaseHandler.LoadBackupObjectInfos(new BackupObjectId(backupObjectId));
             }
             return backupObjectInfos;
         }

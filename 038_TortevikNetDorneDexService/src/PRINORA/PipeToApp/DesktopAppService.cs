@@ -104,6 +104,7 @@ using Tortevik.SqlServerMeta.ServerFeature;
 using Tortevik.NET.DorneDex.Job.MySql.impl;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting;
+using ScriptingBackupOptions = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
 using PRINORA.Channel.Contract.DataContract.DownAlert;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption;
 using PRINORA.Channel.Contract.DataContract.Maintenance;

@@ -144,6 +144,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
     using BackupInfo = global::PRINORA.Channel.Contract.DataContract.ScheduleInfo.BackupInfo;
     using BackupType = global::PRINORA.Channel.Contract.DataContract.BackupType;
     using CompressionInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionInfo;
+    using JobCredentialsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.JobCredentialsInfo;
     using CompressionLevel = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionLevel;
     using CompressionMethod = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionMethod;
     using CompressionPriority = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionPriority;
