@@ -136,12 +136,15 @@ using Severity = Net.Tortevik.DorneDex.Log.Core.Severity;
 using SmtpInfo = Net.Tortevik.DorneDex.Job.Business.Common.Email.SmtpInfo;
 using BackupObjectStatus = PRINORA.Channel.Contract.DataContract.Enum.BackupObjectStatus;
 using SshHostKeyAlgorithm = Rebex.Net.SshHostKeyAlgorithm;
+using ScriptingBackupOptions = Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
+using ExportOptions = Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export.ExportOptions;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {
     using BackupInfo = global::PRINORA.Channel.Contract.DataContract.ScheduleInfo.BackupInfo;
     using BackupType = global::PRINORA.Channel.Contract.DataContract.BackupType;
     using CompressionInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionInfo;
+    using JobCredentialsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.JobCredentialsInfo;
     using CompressionLevel = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionLevel;
     using CompressionMethod = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionMethod;
     using CompressionPriority = global::PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionPriority;
@@ -303,7 +306,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             return new global::PRINORA.Channel.Contract.DataContract.JobLog.RestoreObjectInfo
             {
                 ObjectName = restoreObjectInfo.TargetObjectName,
-                BackupAt = backupAt,
+                BackupAt = backupAt.GetValueOrDefault(),
                 RunType = restoreObjectInfo.RunType,
                 ObjectState = restoreObjectInfo.RestoreStatus
             };
@@ -1355,7 +1358,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                         BufferCount = databaseBackupOptions1.BufferCount
                     };
                     break;
-                case ScriptingBackupOptions scriptingBackupOptions:
+                case ScriptingBackupOptions scriptingBackupOptions when !(scriptingBackupOptions is AzureBackupOptions) && !(scriptingBackupOptions is AmazonRdsBackupOptions):
                     result = new RemoteSqlBackupOptionsInfo
                     {
                         ScriptUserDefinedTypes =
@@ -1367,7 +1370,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             scriptingBackupOptions.ScriptDatabaseHeader,
                         ScriptTriggers = scriptingBackupOptions.ScriptTriggers,
                         ScriptViews = scriptingBackupOptions.ScriptViews,
-                        ScriptTables = scriptingBackupOptions.ScriptTables,
+                        ScriptTables = scriptingBackupOptions.ScriptTabes,
                         ScriptIndexes = scriptingBackupOptions.ScriptIndexes,
                         ScriptRolesAndUsers =
                             scriptingBackupOptions.ScriptRolesAndUsers,
@@ -1383,7 +1386,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             scriptingBackupOptions.ScriptFullTextCatalogs,
                         ScriptPermissions = scriptingBackupOptions.ScriptPermissions,
                         ScriptXmlSchemaCollections =
-                            scriptingBackupOptions.ScriptXmlSchemaCollections,
+                            scriptingBackupOptions.ScriptXmlSchemeCollection,
                         TargetVersion = scriptingBackupOptions.TargetVersion,
                         TargetEngineType = scriptingBackupOptions.TargetEngineType,
                         IncludeIfNotExists =
@@ -1790,7 +1793,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             ScriptIndexes = backupOptions.ScriptIndexes,
                             ScriptRolesAndUsers = backupOptions.ScriptRolesAndUsers,
                             ScriptSchemas = backupOptions.ScriptSchemas,
-                            ScriptTables = backupOptions.ScriptTables,
+                            ScriptTabes = backupOptions.ScriptTables,
                             ScriptTriggers = backupOptions.ScriptTriggers,
                             ScriptUserDefinedAggregates = backupOptions.ScriptUserDefinedAggregates,
                             ScriptUserDefinedFunctionsAndProcedures = backupOptions.ScriptUserDefinedFunctionsAndProcedures,
@@ -1800,7 +1803,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                             ScriptCheckConstraints = backupOptions.ScriptCheckConstraints,
                             ScriptPermissions = backupOptions.ScriptPermissions,
                             ScriptFullTextCatalogs = backupOptions.ScriptFullTextCatalogs,
-                            ScriptXmlSchemaCollections = backupOptions.ScriptXmlSchemaCollections,
+                            ScriptXmlSchemeCollection = backupOptions.ScriptXmlSchemaCollections,
                             ScriptingType = ScriptingType.ByScripter,
                             IncludeIfNotExists = backupOptions.IncludeIfNotExists,
                             ContinueScriptingOnError = backupOptions.ContinueScriptingOnError,
@@ -2288,7 +2291,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 
             // The received compression object is also cast to EncryptionInfo. If it is not that
             // type at runtime, the cast throws InvalidCastException.
-            serviceJobInfo.CompressionInfo = new CompressionInfo
+            serviceJobInfo.CompressionInfo = new global::Net.Tortevik.DorneDex.Job.Business.Common.Job.CompressionInfo
             {
                 CompressionLevel = jobInfo.CompressionInfo.CompressionLevel.ToServiceData(),
                 Priority = jobInfo.CompressionInfo.CompressionPriority.ToServiceData(),
@@ -2979,7 +2982,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             {
                 Password = encryptionInfo.Password,
                 IsEncryptionEnabled = encryptionInfo.IsEncryptionEnabled,
-                EncryptionMethod = encryptionInfo.EncryptionMethod,
+                EncryptionMethod = encryptionInfo.EncryptionMethod.ToServiceData(),
                 EncryptionStrength = encryptionInfo.EncryptionStrength,
             };
         }
