@@ -20,5 +20,8 @@ namespace Net.Tortevik.DorneDex.Web.Client.PRINORAAccount
 
 		[System.Runtime.Serialization.DataMember]
 		public PrinoraApplicationStage Stage { get; set; }
+
+		[System.Runtime.Serialization.DataMember]
+		public UpdateMode Mode { get; set; }
 	}
 }

@@ -170,6 +170,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
     using Logger = global::NLog.Logger;
     using ScheduleInfo = global::PRINORA.Channel.Contract.DataContract.ScheduleInfo.ScheduleInfo;
     using ServerType = global::Tortevik.SqlServerMeta.ServerType;
+    using JobLogDetail = global::PRINORA.Channel.Contract.DataContract.JobLog.JobLogDetail;
+    using ResponseCode = global::PRINORA.Channel.Contract.DataContract.Enum.ResponseCode;
+    using JobCredentialsTestResult = global::Net.Tortevik.DorneDex.Log.ClientContent.JobCredentialsTestResult;
+    using UpdateMode = global::Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.UpdateMode;
 
     [ServiceBehavior(
         InstanceContextMode = InstanceContextMode.Single,
@@ -1862,7 +1866,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 				// caller's application key; success here means the launch call returned, not that
 				// the job finished.
 				AppLauncher.RunJob(ServiceContext, new global::Net.Tortevik.Client.Common.SyncToGlobalDB.JobId(jobId), global::Net.Tortevik.DorneDex.Job.Business.Common.Job.RunMode.Cli
-					, new global::Net.Tortevik.DorneDex.Job.Business.Common.Job.DbSqlBackupType(backupType), applicationKey: applicationKey);
+					, new global::Net.Tortevik.DorneDex.Job.Business.Common.Job.DbSqlBackupType(backupType switch { BackupType.CopyOnly => SqlBackupType.FullCopy, BackupType.Diff => SqlBackupType.Diff, BackupType.LogTran => SqlBackupType.LogTran, BackupType.Inc => SqlBackupType.Incremental, BackupType.File => SqlBackupType.Folder, _ => SqlBackupType.Full }), applicationKey: applicationKey);
 				result = new ResponseInfo<bool>(true);
 			}
 			catch (Exception ex)
@@ -2094,7 +2098,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 					else
 					{
 						JobDataInfo jobDataInfo = contextDatabaseHandler.Jobs.LoadJobDataInfo(jobKey);
-						if (jobDataInfo.JobType == JobType.Differential)
+						if (jobDataInfo.JobType == (byte)JobType.Restore)
 						{
 							// The destination being saved is excluded by its local id, so it is
 							// never removed by its own save.
@@ -3692,7 +3696,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
                 // Job data is serialized with the master key enabled, so that sensitive values in
                 // it are protected before being written to the database.
-                using ( var xDataSerializer = new XDataSerializer(useMasterKey: true) )
+                using ( var xDataSerializer = new XDataSerializer(encryptProtectedProperties: true) )
                 {
                     strJobInfo = xDataSerializer.Serialize(info.ToServiceData(), null);
                 }
@@ -3779,7 +3783,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     serverType = ServerType.LocalSqlServer;
                 }
 
-                using ( var xDataSerializer = new XDataSerializer(useMasterKey: true) )
+                using ( var xDataSerializer = new XDataSerializer(encryptProtectedProperties: true) )
                 {
                     strJobInfo = xDataSerializer.Serialize(maintenanceJobInfo.ToServiceData(serverType), null);
                 }

@@ -16,6 +16,39 @@ namespace Tortevik.Net.DorneDex.Service.State.States
         }
 
         /// <summary>
+        /// A copy of <paramref name="source"/> (the defaults when null) with the folder for
+        /// temporary files the app options set.
+        /// </summary>
+        public PrinoraAgentSettingsState(PrinoraAgentSettingsState source, string defaultTempFolder)
+            : this()
+        {
+            if (source != null)
+            {
+                foreach (var property in typeof(PrinoraAgentSettingsState).GetProperties())
+                {
+                    if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                        property.SetValue(this, property.GetValue(source));
+                }
+            }
+            DefaultTempFolder = defaultTempFolder;
+        }
+
+        private string _defaultTempFolder;
+        [XmlAttribute("DefaultTempFolder")]
+        public string DefaultTempFolder
+        {
+            get { return _defaultTempFolder; }
+            set
+            {
+                if (_defaultTempFolder != value)
+                {
+                    _defaultTempFolder = value;
+                    OnPropertyChanged(nameof(DefaultTempFolder));
+                }
+            }
+        }
+
+        /// <summary>
         /// The property and XML name keep the spelling SshTunelType, so renaming either would stop
         /// saved files from loading into it.
         /// </summary>

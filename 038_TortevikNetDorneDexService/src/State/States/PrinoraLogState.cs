@@ -11,6 +11,27 @@ namespace Tortevik.Net.DorneDex.Service.State.States
     /// </summary>
     public class PrinoraLogState : BaseState
     {
+        public PrinoraLogState()
+        {
+        }
+
+        /// <summary>
+        /// A copy of <paramref name="source"/> (the defaults when null) with the advanced log's
+        /// level the app set.
+        /// </summary>
+        public PrinoraLogState(PrinoraLogState source, PrinoraAdvancedLogLevel prinoraAdvancedLogLevel)
+        {
+            if (source != null)
+            {
+                foreach (var property in typeof(PrinoraLogState).GetProperties())
+                {
+                    if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                        property.SetValue(this, property.GetValue(source));
+                }
+            }
+            PrinoraAdvancedLogLevel = prinoraAdvancedLogLevel;
+        }
+
         #region Для входящей версии slq-bak
 
         /// <summary>
