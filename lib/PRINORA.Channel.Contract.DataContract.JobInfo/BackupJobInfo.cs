@@ -4,11 +4,12 @@ using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.Common;
 using PRINORA.Channel.Contract.DataContract.JobInfo.Compression;
 using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
 using PRINORA.Channel.Contract.DataContract.JobInfo.FolderBackup;
+using PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials;
 using PRINORA.Channel.Contract.DataContract.JobInfo.Scripts;
 
 namespace PRINORA.Channel.Contract.DataContract.JobInfo
 {
-	/// <summary>A backup job as the desktop apps edit it: how it packs its backups, which databases and folders it backs up and with which options, its scripts and its common options.</summary>
+	/// <summary>A backup job as the desktop apps edit it: how it packs its backups, which databases and folders it backs up and with which options, its scripts, its common options and its server connection.</summary>
 	[DataContract]
 	public class BackupJobInfo : BaseJobInfo
 	{
@@ -29,5 +30,9 @@ namespace PRINORA.Channel.Contract.DataContract.JobInfo
 
 		[DataMember]
 		public ScriptsInfo ScriptsInfo { get; set; }
+
+		/// <summary>The job's server connection when the app names it (the service then keeps the job for that kind of server).</summary>
+		[DataMember]
+		public JobCredentialsInfo JobCredentialsInfo { get; set; }
 	}
 }
