@@ -129,6 +129,69 @@ namespace Net.Tortevik.DorneDex.Destination.Ftp.Impl
 			}
 		}
 
+		/// <summary>
+		/// Checks FTP proxy settings: reaches the FTP server at host:port through the proxy (a SOCKS
+		/// or HTTP proxy tunnels to it; an FTP proxy is asked for it with SITE or OPEN, or by
+		/// USER user@host) and waits for its greeting. Throws when the server cannot be reached.
+		/// </summary>
+		public static void TestFtpProxy(string hostAddress, int port, Net.Tortevik.DorneDex.Defs.Communication.FtpProxySettings proxy)
+		{
+			var proxyType = (int)(proxy?.ProxyType ?? Net.Tortevik.DorneDex.Defs.Communication.FtpProxyType.None);
+			var ftpProxy = proxyType >= (int)Net.Tortevik.DorneDex.Defs.Communication.FtpProxyType.FtpSite;
+			using (var client = ftpProxy
+				? FtpProxyTunnel.Connect(proxy.Host, proxy.Port, null, 0, 0, null)
+				: FtpProxyTunnel.Connect(hostAddress, port, proxy?.Host, proxy?.Port ?? 0, proxyType, proxy?.Credentials))
+			{
+				var stream = client.GetStream();
+				var greeting = ReadFtpReply(stream);
+				if (!greeting.StartsWith("220", StringComparison.Ordinal))
+					throw new DestinationException(ExceptionInfo.GetEmpty(), $"The FTP server did not greet: \"{greeting}\".");
+				if (ftpProxy)
+				{
+					var target = port == 21 ? hostAddress : hostAddress + ":" + port;
+					string command;
+					switch (proxy.ProxyType)
+					{
+						case Net.Tortevik.DorneDex.Defs.Communication.FtpProxyType.FtpSite: command = "SITE " + target; break;
+						case Net.Tortevik.DorneDex.Defs.Communication.FtpProxyType.FtpOpen: command = "OPEN " + target; break;
+						default: command = "USER anonymous@" + target; break;
+					}
+					var data = System.Text.Encoding.ASCII.GetBytes(command + "\r\n");
+					stream.Write(data, 0, data.Length);
+					var reply = ReadFtpReply(stream);
+					if (reply.Length == 0 || (reply[0] != '2' && reply[0] != '3'))
+						throw new DestinationException(ExceptionInfo.GetEmpty(), $"The FTP proxy did not reach the server: \"{reply}\".");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Checks SFTP (socket) proxy settings: reaches the SSH server at host:port through the
+		/// SOCKS or HTTP proxy and waits for its "SSH-" greeting. Throws when it cannot be reached.
+		/// </summary>
+		public static void TestSFtpProxy(string hostAddress, int port, Net.Tortevik.DorneDex.Defs.Communication.SocketProxySettings proxy)
+		{
+			using (var client = FtpProxyTunnel.Connect(hostAddress, port, proxy?.Host, proxy?.Port ?? 0, (int)(proxy?.ProxyType ?? Net.Tortevik.DorneDex.Defs.Communication.SocketProxyType.None), proxy?.Credentials))
+			{
+				var greeting = FtpProxyTunnel.ReadLine(client.GetStream());
+				if (!greeting.StartsWith("SSH-", StringComparison.Ordinal))
+					throw new DestinationException(ExceptionInfo.GetEmpty(), $"The SSH server did not greet: \"{greeting}\".");
+			}
+		}
+
+		/// <summary>The last line of an FTP reply (a reply of several lines ends with "NNN ").</summary>
+		private static string ReadFtpReply(System.IO.Stream stream)
+		{
+			var line = FtpProxyTunnel.ReadLine(stream);
+			if (line.Length > 3 && line[3] == '-')
+			{
+				var code = line.Substring(0, 3) + " ";
+				while (!line.StartsWith(code, StringComparison.Ordinal))
+					line = FtpProxyTunnel.ReadLine(stream);
+			}
+			return line;
+		}
+
 		private static Logger Log => LogManager.GetCurrentClassLogger();
 	}
 }
