@@ -6,5 +6,8 @@ namespace PRINORA.Channel.Contract.DataContract.Restore
 	[DataContract]
 	public class RestoreItemsSourceInfo
 	{
+		/// <summary>Each backup found (its database or folder and when it was made), newest first.</summary>
+		[DataMember]
+		public RestoreItemInfo[] RestoreItemInfos { get; set; }
 	}
 }
