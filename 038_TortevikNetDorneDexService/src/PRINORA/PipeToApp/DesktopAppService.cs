@@ -174,6 +174,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
     using ResponseCode = global::PRINORA.Channel.Contract.DataContract.Enum.ResponseCode;
     using JobCredentialsTestResult = global::Net.Tortevik.DorneDex.Log.ClientContent.JobCredentialsTestResult;
     using UpdateMode = global::Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.UpdateMode;
+    using ScriptingBackupOptions = global::Tortevik.NET.DorneDex.Job.Sql.Impl.Scripting.ScriptingBackupOption;
 
     [ServiceBehavior(
         InstanceContextMode = InstanceContextMode.Single,
@@ -3189,7 +3190,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 if (advancedLogInfo.IsActive)
                 {
                     Log.Debug("{0}. Enable advanced logger.", nameof(SaveAdvancedLogInfo));
-                    logger.ActivateConfiguration();
+                    logger.ActivateConfiguration(null);
                 }
                 else
                 {
