@@ -249,6 +249,28 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		}
 
 		/// <summary>
+		/// The stored job's id, name, server type and connection, or null when the job is not stored.
+		/// </summary>
+		public JobInfoRecord LoadJobInfo(JobId jobId)
+		{
+			var data = LoadJobDataInfo(jobId, false);
+			if (data == null)
+				return null;
+
+			return new JobInfoRecord
+			{
+				JobId = data.JobId,
+				Name = data.JobName,
+				ServerType = data.ServerType,
+				Credentials = new JobInfoRecord.CredentialsRecord
+				{
+					Id = data.JobCredentialsId,
+					AuthInfo = new JobInfoRecord.AuthRecord { AuthenticationId = data.JobCredentialsId?.LocalId ?? 0 }
+				}
+			};
+		}
+
+		/// <summary>
 		/// Stores a job as a job data info carries it (its settings as serialized, schedule, name,
 		/// server type, credentials, version and open id, and the destinations it sends to, in
 		/// their order): a job already stored under its id (local, else global) is replaced, any

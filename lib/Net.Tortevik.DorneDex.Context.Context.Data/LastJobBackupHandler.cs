@@ -62,15 +62,18 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			using (var connection = DatabaseHandler.CreateDbConnection())
 			using (var command = connection.CreateCommand())
 			{
-				var sql = "select [BackupType], [StartDate], [IsStarted], [RunMode] from [LastBackup] where [JobId] = @JobId and (@RunMode is null or [RunMode] = @RunMode)";
+				// The run of a start: the job's first run of that backup type that began at or after it.
+				var sql = "select l.[BackupType], l.[StartDate], l.[IsStarted], l.[RunMode], r.[IsRun], r.[IsSuccess], r.[Status] from [LastBackup] l " +
+					"left join [Backup] r on r.[Id] = (select b.[Id] from [Backup] b where b.[JobId] = l.[JobId] and b.[BackupType] = l.[BackupType] and b.[StartTime] >= l.[StartDate] order by b.[StartTime] limit 1) " +
+					"where l.[JobId] = @JobId and (@RunMode is null or l.[RunMode] = @RunMode)";
 				if (backupTypes != null)
 				{
 					var names = backupTypes.Select((x, i) => "@Type" + i).ToArray();
 					for (int i = 0; i < backupTypes.Length; i++)
 						command.Parameters.Add(new SQLiteParameter(names[i], DbType.String) { Value = backupTypes[i].ToString() });
-					sql += names.Length == 0 ? " and 0 = 1" : $" and [BackupType] in ({string.Join(", ", names)})";
+					sql += names.Length == 0 ? " and 0 = 1" : $" and l.[BackupType] in ({string.Join(", ", names)})";
 				}
-				command.CommandText = sql + " order by [RunMode], [BackupType]";
+				command.CommandText = sql + " order by l.[RunMode], l.[BackupType]";
 				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 				command.Parameters.Add(new SQLiteParameter("@RunMode", DbType.Byte) { Value = (object)runMode ?? DBNull.Value });
 				using (var reader = command.ExecuteReader())
@@ -84,6 +87,11 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 							BackupType = reader.GetString(0)[0],
 							StartDate = reader.IsDBNull(1) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(1), DateTimeKind.Utc),
 							IsStarted = reader.IsDBNull(2) ? (bool?)null : reader.GetBoolean(2),
+							Result = reader.IsDBNull(4) || reader.GetBoolean(4) ? null : new QueueBackupDone
+							{
+								Result = !reader.IsDBNull(5) && reader.GetBoolean(5) ? QueueBackupDone.BackupResult.Done : QueueBackupDone.BackupResult.Failed,
+								ObjectState = reader.IsDBNull(6) ? (byte)0 : Convert.ToByte(reader.GetValue(6)),
+							},
 						});
 					}
 				}

@@ -82,6 +82,15 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			return feature?.AlgorithmId;
 		}
 
+		/// <summary>
+		/// Whether the agent sends its error reports: the profile's switch, on when none was set
+		/// (as the options screen shows it).
+		/// </summary>
+		public bool LoadSendErrorReportEnabled()
+		{
+			return LoadAgentProfile()?.IsSendErrorReportEnabled ?? true;
+		}
+
 		public WinEventLogEntryType[] LoadPostedLogEntryTypes()
 		{
 			using (var connection = DatabaseHandler.CreateDbConnection())

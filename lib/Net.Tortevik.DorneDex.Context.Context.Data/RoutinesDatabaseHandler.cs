@@ -1621,6 +1621,104 @@ select [Id] from [RestoreRun] where [BackupId] = @BackupId;";
 
 		#endregion
 
+		#region Error reports (ErrorReport)
+
+		private const string ErrorReportColumns = "[Id], [LogSource], [TemplateHash], [StackTraceHash], [LastSendAt], [IsLogEnabled], [LastSyncAt]";
+
+		private static Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportInfo ReadErrorReport(DbDataReader reader) => new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportInfo
+		{
+			Id = reader.GetInt64(0),
+			LogSource = (Net.Tortevik.DorneDex.Log.ClientContent.LogSource)reader.GetByte(1),
+			TemplateHash = reader.GetString(2),
+			StackTraceHash = reader.IsDBNull(3) ? null : reader.GetString(3),
+			LastSendAt = reader.IsDBNull(4) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(4), DateTimeKind.Utc),
+			IsLogEnabled = reader.GetBoolean(5),
+			LastSyncAt = reader.IsDBNull(6) ? (DateTime?)null : DateTime.SpecifyKind(reader.GetDateTime(6), DateTimeKind.Utc),
+		};
+
+		/// <summary>
+		/// The error reports that pass every filter of the request that is set (a null member filters
+		/// nothing; a date filter with IncludeEmpty also takes reports without that date), by Id.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportInfo[] LoadErrorReports(Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportsRequest request)
+		{
+			if (request == null) throw new ArgumentNullException(nameof(request));
+			var where = new List<string>();
+			var parameters = new List<SQLiteParameter>();
+			if (request.StartFromId.HasValue)
+			{
+				where.Add("[Id] > @StartFromId");
+				parameters.Add(new SQLiteParameter("@StartFromId", DbType.Int64) { Value = request.StartFromId.Value });
+			}
+			AddDateFilter(where, parameters, "LastSendAt", ">=", "@StartFromLastSendAt", request.StartFromLastSendAt);
+			AddDateFilter(where, parameters, "LastSyncAt", ">=", "@StartFromLastSyncAt", request.StartFromLastSyncAt);
+			AddDateFilter(where, parameters, "LastSyncAt", "<=", "@StopToLastSyncAt", request.StopToLastSyncAt);
+			if (request.IsLogEnabledField.HasValue)
+			{
+				where.Add("[IsLogEnabled] = @IsLogEnabled");
+				parameters.Add(new SQLiteParameter("@IsLogEnabled", DbType.Boolean) { Value = request.IsLogEnabledField.Value });
+			}
+			if (request.TemplateHash != null)
+			{
+				where.Add("[TemplateHash] = @TemplateHash");
+				parameters.Add(new SQLiteParameter("@TemplateHash", DbType.String) { Value = request.TemplateHash });
+			}
+			var sql = $"select {ErrorReportColumns} from [ErrorReport]" + (where.Count > 0 ? " where " + string.Join(" and ", where) : "") + " order by [Id]";
+			if (request.Limit.HasValue)
+			{
+				sql += " limit @Limit";
+				parameters.Add(new SQLiteParameter("@Limit", DbType.Int32) { Value = request.Limit.Value });
+			}
+			return Query(sql, ReadErrorReport, parameters.ToArray()).ToArray();
+		}
+
+		private static void AddDateFilter(List<string> where, List<SQLiteParameter> parameters, string column, string op, string name,
+			Net.Tortevik.DorneDex.Log.ClientContent.NullableParameter<DateTime> filter)
+		{
+			if (filter == null) return;
+			where.Add(filter.IncludeEmpty ? $"([{column}] is null or [{column}] {op} {name})" : $"[{column}] {op} {name}");
+			parameters.Add(new SQLiteParameter(name, DbType.DateTime) { Value = ToUtc(filter.Value) });
+		}
+
+		/// <summary>
+		/// The report of one error (its source, template hash and stack trace hash), or null when none is kept.
+		/// </summary>
+		public Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportInfo LoadErrorReport(Net.Tortevik.DorneDex.Log.ClientContent.LogSource logSource, string templateHash, string stackTraceHash)
+		{
+			return Query($"select {ErrorReportColumns} from [ErrorReport] where [LogSource] = @LogSource and [TemplateHash] = @TemplateHash and [StackTraceHash] is @StackTraceHash",
+				ReadErrorReport,
+				new SQLiteParameter("@LogSource", DbType.Byte) { Value = (byte)logSource },
+				new SQLiteParameter("@TemplateHash", DbType.String) { Value = templateHash ?? string.Empty },
+				new SQLiteParameter("@StackTraceHash", DbType.String) { Value = (object)stackTraceHash ?? DBNull.Value }).FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Stores a report: a new one (no Id) gets its Id, one with an Id is updated.
+		/// </summary>
+		public void SaveErrorReport(Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportInfo report)
+		{
+			if (report == null) throw new ArgumentNullException(nameof(report));
+			Func<SQLiteParameter[]> values = () => new[]
+			{
+				new SQLiteParameter("@LogSource", DbType.Byte) { Value = (byte)report.LogSource },
+				new SQLiteParameter("@TemplateHash", DbType.String) { Value = report.TemplateHash ?? string.Empty },
+				new SQLiteParameter("@StackTraceHash", DbType.String) { Value = (object)report.StackTraceHash ?? DBNull.Value },
+				new SQLiteParameter("@LastSendAt", DbType.DateTime) { Value = report.LastSendAt.HasValue ? (object)ToUtc(report.LastSendAt.Value) : DBNull.Value },
+				new SQLiteParameter("@IsLogEnabled", DbType.Boolean) { Value = report.IsLogEnabled },
+				new SQLiteParameter("@LastSyncAt", DbType.DateTime) { Value = report.LastSyncAt.HasValue ? (object)ToUtc(report.LastSyncAt.Value) : DBNull.Value },
+			};
+			if (report.Id.HasValue)
+			{
+				Execute("update [ErrorReport] set [LogSource] = @LogSource, [TemplateHash] = @TemplateHash, [StackTraceHash] = @StackTraceHash, [LastSendAt] = @LastSendAt, [IsLogEnabled] = @IsLogEnabled, [LastSyncAt] = @LastSyncAt where [Id] = @Id",
+					values().Concat(new[] { new SQLiteParameter("@Id", DbType.Int64) { Value = report.Id.Value } }).ToArray());
+				return;
+			}
+			report.Id = Query("insert or replace into [ErrorReport] ([LogSource], [TemplateHash], [StackTraceHash], [LastSendAt], [IsLogEnabled], [LastSyncAt]) values (@LogSource, @TemplateHash, @StackTraceHash, @LastSendAt, @IsLogEnabled, @LastSyncAt); select last_insert_rowid()",
+				reader => reader.GetInt64(0), values()).First();
+		}
+
+		#endregion
+
 		#region Maintenance
 
 		/// <summary>

@@ -387,6 +387,46 @@ namespace DorneDex.Tests.Service
 			Assert.Equal("0F,1L", string.Join(",", starts.Select(x => x.RunMode + x.BackupType.ToString())));
 		}
 
+		[Fact]
+		public void AStartCarriesHowItsRunEnded_NoneWhileItRuns()
+		{
+			_db.LastJobBackup.SaveLastBackup(new LastBackupStartInfo { JobId = new JobId(1), RunMode = 1, BackupType = 'L', StartDate = T0 });
+			var run = _db.TraceBeginJob(new JobBeginInfo { JobId = new JobId(1), BackupType = 'L', BeginAt = T0.AddSeconds(5) });
+			Assert.Null(_db.LastJobBackup.LoadLastBackupStartInfos(new JobId(1)).Single().Result);
+
+			_db.TraceEndJob(new JobEndInfo { LocalBackupId = run, IsSuccess = true, Status = BackupStatus.Success, EndAt = T0.AddMinutes(1) });
+
+			var start = _db.LastJobBackup.LoadLastBackupStartInfos(new JobId(1)).Single();
+			Assert.Equal(QueueBackupDone.BackupResult.Done, start.Result.Result);
+			Assert.Equal(1, start.BackupResult.ObjectState);
+		}
+
+		[Fact]
+		public void ErrorReportsAreKeptPerSourceAndHashes_AndFoundByTheSyncFilters()
+		{
+			var sent = new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportInfo { LogSource = Net.Tortevik.DorneDex.Log.ClientContent.LogSource.Application, TemplateHash = "t1", StackTraceHash = "s1", IsLogEnabled = true, LastSendAt = T0, LastSyncAt = T0 };
+			var never = new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportInfo { LogSource = Net.Tortevik.DorneDex.Log.ClientContent.LogSource.Job, TemplateHash = "t1", StackTraceHash = "s2" };
+			_db.SaveErrorReport(sent);
+			_db.SaveErrorReport(never);
+			Assert.NotNull(sent.Id);
+
+			var found = _db.LoadErrorReport(Net.Tortevik.DorneDex.Log.ClientContent.LogSource.Application, "t1", "s1");
+			Assert.Equal(T0, found.LastSendAt);
+			Assert.Null(_db.LoadErrorReport(Net.Tortevik.DorneDex.Log.ClientContent.LogSource.Application, "t1", "s2"));
+
+			found.IsLogEnabled = false;
+			_db.SaveErrorReport(found);
+			Assert.Equal(2, _db.LoadErrorReports(new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportsRequest { TemplateHash = "t1" }).Length);
+			var notSynced = _db.LoadErrorReports(new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportsRequest
+			{
+				StopToLastSyncAt = new Net.Tortevik.DorneDex.Log.ClientContent.NullableParameter<DateTime> { Value = T0.AddHours(-1), IncludeEmpty = true },
+				IsLogEnabledField = false,
+			});
+			Assert.Equal(never.Id, notSynced.Single().Id);
+			var page = _db.LoadErrorReports(new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportsRequest { StartFromId = sent.Id, Limit = 5 });
+			Assert.Equal(never.Id, page.Single().Id);
+		}
+
 		[Theory]
 		[InlineData(1, 0, 30, 1, "r2")]
 		[InlineData(1, 0, 30, 9, "r1,r2")]

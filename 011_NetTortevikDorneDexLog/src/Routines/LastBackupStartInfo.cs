@@ -47,5 +47,17 @@ namespace Net.Tortevik.DorneDex.Log.Routines
 
         [DataMember]
         public bool? IsStarted { get; set; }
+
+        /// <summary>
+        /// How the run of this start ended; null while it runs or when no run of it is kept.
+        /// </summary>
+        [DataMember]
+        public QueueBackupDone Result { get; set; }
+
+        /// <summary>
+        /// The same end of the run as Result, by the name the backup type rules read it.
+        /// </summary>
+        [IgnoreDataMember]
+        public QueueBackupDone BackupResult => Result;
     }
 }

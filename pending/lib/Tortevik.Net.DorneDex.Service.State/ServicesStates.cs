@@ -32,6 +32,7 @@ namespace Tortevik.Net.DorneDex.Service.State
             ProtectionState = Create<AppProtectionState>();
             SecurityState = Create<AppSecurityState>();
             GeneralState = Create<AppGeneralState>();
+            ServerAuthStateManager = new ServerAuthStateManager(Path.Combine(Folder, nameof(ServerAuthState) + ".xml"));
         }
 
         public ServiceContext ServiceContext { get; }
@@ -55,6 +56,8 @@ namespace Tortevik.Net.DorneDex.Service.State
         public StateManager<AppSecurityState> SecurityState { get; }
 
         public StateManager<AppGeneralState> GeneralState { get; }
+
+        public ServerAuthStateManager ServerAuthStateManager { get; }
 
         private StateManager<T> Create<T>() where T : BaseState => new StateManager<T>(Path.Combine(Folder, typeof(T).Name + ".xml"));
     }

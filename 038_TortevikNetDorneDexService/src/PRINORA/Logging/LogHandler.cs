@@ -55,7 +55,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
             if (data.Active)
             {
                 NLogHandler.RemoveConfiguration();
-                serviceContext.DesktopCallbak.DeactiveLog(configurationFile);
+                serviceContext.DesktopCallback.DeactiveLog(configurationFile);
                 if (lastActive == false || lastInterval != serviceContext.ServiceStates.PrinoraLogStateManager.StateObject.IntervalSendLog)
                 {
                     // если отправка была выключена или изменился интервал отправки, то перестраиваем расписание
@@ -63,7 +63,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
                     serviceContext.UploadLogSourceService.StartScheduler();
                 }
                 NLogHandler.UpdateConfiguration(configurationFile, data.NlogConfig);
-                serviceContext.DesktopCallbak.ActiveLog(configurationFile);
+                serviceContext.DesktopCallback.ActiveLog(configurationFile);
             }
             else
             {
@@ -71,7 +71,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
                 {
                     serviceContext.UploadLogSourceService.StopSсheduler();
                 }
-                serviceContext.DesktopCallbak.DeactiveLog(configurationFile);
+                serviceContext.DesktopCallback.DeactiveLog(configurationFile);
                 NLogHandler.RemoveConfiguration();
                 if (System.IO.File.Exists(configurationFile))
                 {
