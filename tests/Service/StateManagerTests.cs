@@ -58,6 +58,19 @@ namespace DorneDex.Tests.Service
 		}
 
 		[Fact]
+		public void LazyUpdateContainersAreKeptOncePerAuthenticationAndServerType()
+		{
+			var manager = new ServerAuthStateManager(Path.Combine(_folder, "ServerAuthState.xml"));
+			Assert.Null(manager.IsContainer(5, Tortevik.SqlServerMeta.ServerType.MySqlServer));
+
+			manager.EditState(state => { state.LazyUpdateAuthContainers.Add(new ServerAuthState.ServerAuthContainer { Id = 5, Type = Tortevik.SqlServerMeta.ServerType.MySqlServer }); return state; });
+
+			var reloaded = new ServerAuthStateManager(manager.FilePath);
+			Assert.NotNull(reloaded.IsContainer(5, Tortevik.SqlServerMeta.ServerType.MySqlServer));
+			Assert.Null(reloaded.IsContainer(5, Tortevik.SqlServerMeta.ServerType.PostgreSql));
+		}
+
+		[Fact]
 		public void ADamagedFileCountsAsNoState()
 		{
 			Directory.CreateDirectory(_folder);
