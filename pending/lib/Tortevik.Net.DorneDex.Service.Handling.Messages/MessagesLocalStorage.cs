@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Net.Tortevik.DorneDex.Defs.Model;
 using Tortevik.Net.DorneDex.Service.Context;
 
 namespace Tortevik.Net.DorneDex.Service.Handling.Messages
@@ -13,10 +14,26 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
     public class MessagesLocalStorage
     {
         public MessagesLocalStorage(ServiceContext serviceContext)
+            : this(serviceContext?.AgentIdentificator, serviceContext)
+        {
+        }
+
+        /// <summary>The storage of the messages of the agent <paramref name="agentIdentificator"/> names.</summary>
+        public MessagesLocalStorage(AgentIdentificator agentIdentificator, ServiceContext serviceContext)
         {
             if (serviceContext == null) throw new ArgumentNullException(nameof(serviceContext));
             DbHandler = new MessagesDatabaseHandler();
-            DatabaseAttendant = new MessagesDatabaseAttendant(serviceContext.AgentIdentificator, DbHandler, serviceContext);
+            DatabaseAttendant = new MessagesDatabaseAttendant(agentIdentificator, DbHandler, serviceContext);
+        }
+
+        /// <summary>
+        /// After the agent took a new identity: forgets the messages handled under the old one (they
+        /// were the web service's messages to that agent); returns what was done.
+        /// </summary>
+        public string ResetEntities()
+        {
+            DbHandler.ClearDatabase();
+            return "Messages: the handled messages are forgotten.";
         }
 
         public MessagesDatabaseHandler DbHandler { get; }
