@@ -1474,7 +1474,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 var systemCredentials = credentialsTestArgs.SystemCredentials?.ToServiceData(credentialsInfo.ProcessId);
 
                 Log.Debug("{0}. Running the test... Credentials: \"{1}\"; SysCredentials: \"{2}\".", nameof(TestJobCredentials), credentialsInfo, systemCredentials);
-                JobCredentialsTestResult testResult;
+                global::Net.Tortevik.DorneDex.Log.ClientContent.JobCredentialsTestResult testResult;
                 // The test runs inside the impersonated logon, so any Windows authentication it
                 // does uses those credentials. The logon ends before the result is converted.
                 using (Impersonate(systemCredentials, credentialsInfo.IsIntegratedSecurity))
