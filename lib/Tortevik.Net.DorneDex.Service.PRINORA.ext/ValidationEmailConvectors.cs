@@ -1,25 +1,13 @@
-using DesktopTestResult = PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.TestResult;
 using DesktopValidationEmailResultInfo = PRINORA.Channel.Contract.DataContract.JobInfo.Email.ValidationEmailResultInfo;
-using JobCredentialsTestResult = Net.Tortevik.DorneDex.Log.ClientContent.JobCredentialsTestResult;
 using WebValidationEmailResultInfo = Net.Tortevik.DorneDex.Web.Client.PRINORAAccount.ValidationEmailResultInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
 {
 	/// <summary>
-	/// Results the desktop app is given as they are: the test of a job's server credentials, and the
-	/// web service's check of the mail report addresses.
+	/// The web service's check of the mail report addresses, as the desktop app is given it.
 	/// </summary>
-	public static class ResultConvectors
+	public static class ValidationEmailConvectors
 	{
-		public static DesktopTestResult ToDesktopData(this JobCredentialsTestResult testResult)
-		{
-			return new DesktopTestResult
-			{
-				IsSuccess = testResult.IsSuccess,
-				ErrorMessage = testResult.ErrorMessage
-			};
-		}
-
 		/// <summary>
 		/// The address and the web service's reason, as the web service gave them.
 		/// </summary>
