@@ -337,10 +337,11 @@ namespace DorneDex.Tests.Service
 			}).Value;
 			_db.SaveBackupObjectRemoteId(id, 5000);
 
-			var byLocal = _db.LoadBackupObjectInfos(id, true).Single();
-			Assert.Equal(id, _db.LoadBackupObjectInfos(5000, false).Single().Id);
+			var byLocal = _db.LoadBackupObjectInfos(new BackupObjectId(id, 0)).Single();
 			Assert.Equal(id, _db.LoadBackupObjectInfos(new BackupObjectId(0, 5000)).Single().Id);
-			Assert.Empty(_db.LoadBackupObjectInfos(id + 1, true));
+			Assert.Empty(_db.LoadBackupObjectInfos(new BackupObjectId(id + 1, 0)));
+			Assert.Equal(id, _db.LoadBackupObjectInfos(run, false).Single().Id);
+			Assert.Empty(_db.LoadBackupObjectInfos(run + 1, false));
 			Assert.Equal(5000, byLocal.BackupObjectId);
 			Assert.Equal(new[] { "db1_full.sql.zip", "db1_full.sql.z01" }, byLocal.ObjectFileInfos.Select(x => x.FileName));
 			Assert.All(byLocal.ObjectFileInfos, x => Assert.True(x.Exist));
@@ -381,6 +382,46 @@ namespace DorneDex.Tests.Service
 			var starts = _db.LastJobBackup.LoadLastBackupStartInfos(new JobId(1));
 
 			Assert.Equal("0F,1L", string.Join(",", starts.Select(x => x.RunMode + x.BackupType.ToString())));
+		}
+
+		[Fact]
+		public void AStartCarriesHowItsRunEnded_NoneWhileItRuns()
+		{
+			_db.LastJobBackup.SaveLastBackup(new LastBackupStartInfo { JobId = new JobId(1), RunMode = 1, BackupType = 'L', StartDate = T0 });
+			var run = _db.TraceBeginJob(new JobBeginInfo { JobId = new JobId(1), BackupType = 'L', BeginAt = T0.AddSeconds(5) });
+			Assert.Null(_db.LastJobBackup.LoadLastBackupStartInfos(new JobId(1)).Single().Result);
+
+			_db.TraceEndJob(new JobEndInfo { LocalBackupId = run, IsSuccess = true, Status = BackupStatus.Success, EndAt = T0.AddMinutes(1) });
+
+			var start = _db.LastJobBackup.LoadLastBackupStartInfos(new JobId(1)).Single();
+			Assert.Equal(QueueBackupDone.BackupResult.Done, start.Result.Result);
+			Assert.Equal(1, start.BackupResult.ObjectState);
+		}
+
+		[Fact]
+		public void ErrorReportsAreKeptPerSourceAndHashes_AndFoundByTheSyncFilters()
+		{
+			var sent = new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportInfo { LogSource = Net.Tortevik.DorneDex.Log.ClientContent.LogSource.Application, TemplateHash = "t1", StackTraceHash = "s1", IsLogEnabled = true, LastSendAt = T0, LastSyncAt = T0 };
+			var never = new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportInfo { LogSource = Net.Tortevik.DorneDex.Log.ClientContent.LogSource.Job, TemplateHash = "t1", StackTraceHash = "s2" };
+			_db.SaveErrorReport(sent);
+			_db.SaveErrorReport(never);
+			Assert.NotNull(sent.Id);
+
+			var found = _db.LoadErrorReport(Net.Tortevik.DorneDex.Log.ClientContent.LogSource.Application, "t1", "s1");
+			Assert.Equal(T0, found.LastSendAt);
+			Assert.Null(_db.LoadErrorReport(Net.Tortevik.DorneDex.Log.ClientContent.LogSource.Application, "t1", "s2"));
+
+			found.IsLogEnabled = false;
+			_db.SaveErrorReport(found);
+			Assert.Equal(2, _db.LoadErrorReports(new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportsRequest { TemplateHash = "t1" }).Length);
+			var notSynced = _db.LoadErrorReports(new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportsRequest
+			{
+				StopToLastSyncAt = new Net.Tortevik.DorneDex.Log.ClientContent.NullableParameter<DateTime> { Value = T0.AddHours(-1), IncludeEmpty = true },
+				IsLogEnabledField = false,
+			});
+			Assert.Equal(never.Id, notSynced.Single().Id);
+			var page = _db.LoadErrorReports(new Net.Tortevik.DorneDex.Log.ClientContent.ErrorReportsRequest { StartFromId = sent.Id, Limit = 5 });
+			Assert.Equal(never.Id, page.Single().Id);
 		}
 
 		[Theory]
