@@ -28,16 +28,6 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
             DatabaseAttendant = new MessagesDatabaseAttendant(agentIdentificator, DbHandler, serviceContext);
         }
 
-        /// <summary>
-        /// After the agent took a new identity: forgets the messages handled under the old one (they
-        /// were the web service's messages to that agent); returns what was done.
-        /// </summary>
-        public string ResetEntities()
-        {
-            DbHandler.ClearDatabase();
-            return "Messages: the handled messages are forgotten.";
-        }
-
         public MessagesDatabaseHandler DbHandler { get; }
 
         public MessagesDatabaseAttendant DatabaseAttendant { get; }
