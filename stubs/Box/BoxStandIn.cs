@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 
 namespace DorneDex.Stubs.Box
 {
-	public sealed class BoxStandIn : LoopbackStandIn
+	public sealed class BoxStandIn : OAuthLoopbackStandIn
 	{
 		private sealed class Item
 		{
@@ -35,12 +35,10 @@ namespace DorneDex.Stubs.Box
 		public const int PartSize = 8 * 1024 * 1024;
 
 		private readonly Dictionary<string, Item> _items = new Dictionary<string, Item>();
-		private readonly HashSet<string> _tokens = new HashSet<string>();
-		private readonly HashSet<string> _refreshTokens = new HashSet<string>();
 		private readonly Dictionary<string, Session> _sessions = new Dictionary<string, Session>();
-		private int _next = 100;
 
 		public BoxStandIn(string userName = "Backup Operator", string login = "backup@example.com")
+			: base(100)
 		{
 			UserName = userName;
 			Login = login;
@@ -52,26 +50,6 @@ namespace DorneDex.Stubs.Box
 		public string UserName { get; }
 
 		public string Login { get; }
-
-		/// <summary>An access token as the sign-in would give, and the refresh token that renews it.</summary>
-		public string IssueToken(out string refreshToken)
-		{
-			lock (Sync)
-			{
-				refreshToken = "refresh" + (++_next);
-				_refreshTokens.Add(refreshToken);
-				var token = "token" + (++_next);
-				_tokens.Add(token);
-				return token;
-			}
-		}
-
-		public string IssueToken() => IssueToken(out _);
-
-		public void ExpireTokens()
-		{
-			lock (Sync) _tokens.Clear();
-		}
 
 		/// <summary>The paths of every item kept ("Backups", "Backups/db.bak").</summary>
 		public IEnumerable<string> Paths
@@ -94,7 +72,7 @@ namespace DorneDex.Stubs.Box
 				return;
 			}
 			var auth = request.Headers["Authorization"] ?? string.Empty;
-			if (!auth.StartsWith("Bearer ") || !_tokens.Contains(auth.Substring(7)))
+			if (!auth.StartsWith("Bearer ") || !IsIssued(auth.Substring(7)))
 			{
 				Error(response, 401, "unauthorized", "Invalid or expired access token");
 				return;
@@ -119,16 +97,12 @@ namespace DorneDex.Stubs.Box
 
 		private void Token(Dictionary<string, string> form, HttpListenerResponse response)
 		{
-			form.TryGetValue("grant_type", out var grant);
-			form.TryGetValue("code", out var code);
-			form.TryGetValue("refresh_token", out var refreshToken);
-			bool valid = grant == "authorization_code" ? code == "good-code" : grant == "refresh_token" && _refreshTokens.Remove(refreshToken ?? string.Empty);
-			if (!valid || !form.ContainsKey("client_id"))
+			var token = Grant(form, out var refresh);
+			if (token == null)
 			{
 				Json(response, 400, new JObject { ["error"] = "invalid_grant", ["error_description"] = "Invalid grant or refresh token" });
 				return;
 			}
-			var token = IssueToken(out var refresh);
 			Json(response, 200, new JObject { ["access_token"] = token, ["expires_in"] = 3600, ["token_type"] = "bearer", ["refresh_token"] = refresh });
 		}
 

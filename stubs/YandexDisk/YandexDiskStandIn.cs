@@ -15,7 +15,7 @@ using Newtonsoft.Json.Linq;
 
 namespace DorneDex.Stubs.YandexDisk
 {
-	public sealed class YandexDiskStandIn : LoopbackStandIn
+	public sealed class YandexDiskStandIn : OAuthLoopbackStandIn
 	{
 		private sealed class Resource
 		{
@@ -28,9 +28,6 @@ namespace DorneDex.Stubs.YandexDisk
 
 		private readonly Dictionary<string, Resource> _resources = new Dictionary<string, Resource>(StringComparer.Ordinal);
 		private readonly Dictionary<string, string> _uploads = new Dictionary<string, string>();
-		private readonly HashSet<string> _tokens = new HashSet<string>();
-		private readonly HashSet<string> _refreshTokens = new HashSet<string>();
-		private int _next;
 
 		public YandexDiskStandIn(string login = "backup.operator", string displayName = "Backup Operator")
 		{
@@ -45,25 +42,6 @@ namespace DorneDex.Stubs.YandexDisk
 		public string Login { get; }
 
 		public string DisplayName { get; }
-
-		public string IssueToken(out string refreshToken)
-		{
-			lock (Sync)
-			{
-				refreshToken = "refresh" + (++_next);
-				_refreshTokens.Add(refreshToken);
-				var token = "token" + (++_next);
-				_tokens.Add(token);
-				return token;
-			}
-		}
-
-		public string IssueToken() => IssueToken(out _);
-
-		public void ExpireTokens()
-		{
-			lock (Sync) _tokens.Clear();
-		}
 
 		/// <summary>The disk's paths ("disk:/Backups", "disk:/Backups/db.bak"), the root left out.</summary>
 		public IEnumerable<string> Paths
@@ -104,7 +82,7 @@ namespace DorneDex.Stubs.YandexDisk
 				return;
 			}
 			var auth = request.Headers["Authorization"] ?? string.Empty;
-			if (!auth.StartsWith("OAuth ") || !_tokens.Contains(auth.Substring(6)))
+			if (!auth.StartsWith("OAuth ") || !IsIssued(auth.Substring(6)))
 			{
 				Error(response, 401, "UnauthorizedError", "Unauthorized");
 				return;
@@ -166,16 +144,12 @@ namespace DorneDex.Stubs.YandexDisk
 
 		private void Token(Dictionary<string, string> form, HttpListenerResponse response)
 		{
-			form.TryGetValue("grant_type", out var grant);
-			form.TryGetValue("code", out var code);
-			form.TryGetValue("refresh_token", out var refreshToken);
-			bool valid = grant == "authorization_code" ? code == "good-code" : grant == "refresh_token" && _refreshTokens.Remove(refreshToken ?? string.Empty);
-			if (!valid || !form.ContainsKey("client_id"))
+			var token = Grant(form, out var refresh);
+			if (token == null)
 			{
 				Json(response, 400, new JObject { ["error"] = "invalid_grant", ["error_description"] = "Code has expired" });
 				return;
 			}
-			var token = IssueToken(out var refresh);
 			Json(response, 200, new JObject { ["token_type"] = "bearer", ["access_token"] = token, ["expires_in"] = 31536000, ["refresh_token"] = refresh });
 		}
 
