@@ -458,6 +458,22 @@ namespace DorneDex.Tests.Service
 		}
 
 		[Theory]
+		[InlineData(0, 9, null, "c,x,b,a")]
+		[InlineData(0, 9, 1, "c,b,a")]
+		[InlineData(1, 1, 1, "b")]
+		[InlineData(3, 9, 1, "")]
+		public void TheDesktopPagesThroughTheRunsOfAJob_NewestFirst(long offset, int limit, int? jobId, string expected)
+		{
+			Begin(1, "a", T0);
+			Begin(1, "b", T0.AddHours(1));
+			Begin(2, "x", T0.AddHours(2));
+			Begin(1, "c", T0.AddHours(3));
+
+			Assert.Equal(expected, string.Join(",", _db.LoadAllBakups(offset, limit, jobId).Select(x => x.BackupKey)));
+			Assert.Equal(3, _db.GetCountHistoryJob(1));
+		}
+
+		[Theory]
 		[InlineData(null, 0, null, 9, "i0,w1,e2,i3")]
 		[InlineData((byte)4, 0, null, 9, "e2")]
 		[InlineData(null, 1, null, 2, "w1,e2")]
