@@ -379,6 +379,23 @@ order by b.[StartTime] desc, b.[Id] desc limit @Limit",
 		}
 
 		/// <summary>
+		/// Only the asked <paramref name="columns"/> of a run's header (the run's own id always), without
+		/// its results, objects or log records; a run that has ended only when <paramref name="loadEnd"/>
+		/// (one in progress always). Null when there is no such run.
+		/// </summary>
+		public JobBackupHeaderRecord LoadJobBackupRecord(long backupId, bool loadEnd, GlobalJobBackupHeaderRecordColumns columns)
+		{
+			return Query("select b.[Id], b.[JobId] from [Backup] b where b.[Id] = @Id and (@LoadEnd = 1 or b.[EndTime] is null)",
+				reader => new JobBackupHeaderRecord
+				{
+					LocalBackupId = reader.GetInt64(0),
+					LocalId = (columns & GlobalJobBackupHeaderRecordColumns.LocalId) != 0 ? reader.GetInt32(1) : 0
+				},
+				new SQLiteParameter("@Id", DbType.Int64) { Value = backupId },
+				new SQLiteParameter("@LoadEnd", DbType.Boolean) { Value = loadEnd }).FirstOrDefault();
+		}
+
+		/// <summary>
 		/// A run as the web service takes it: its header with the object results, backed up objects
 		/// (with their files) and log records, oldest first, at most <paramref name="limit"/> of each;
 		/// only those the web service has no id for unless <paramref name="includeSent"/>, and only

@@ -58,11 +58,14 @@ namespace DorneDex.Tests.Service
 			Assert.Equal("k1", running.BackupKey);
 			Assert.Null(running.BackupStatus);
 			Assert.Equal(T0, running.StartTime);
+			Assert.Equal(7, _db.LoadJobBackupRecord(backupId: id, loadEnd: false, columns: GlobalJobBackupHeaderRecordColumns.LocalId).LocalId);
 
 			_db.SaveRemoteBackupId(id, 900);
 			Assert.True(_db.TraceEndJob(new JobEndInfo { LocalBackupId = id, IsSuccess = true, Status = BackupStatus.Success, Size = 100, ArchiveSize = 40, EndAt = T0.AddMinutes(3), JobName = "nightly" }));
 
 			Assert.Empty(_db.GetBackupItems(new BackupListRequest { IsRun = true }));
+			Assert.Equal(7, _db.LoadJobBackupRecord(backupId: id, loadEnd: true, columns: GlobalJobBackupHeaderRecordColumns.LocalId).LocalId);
+			Assert.Null(_db.LoadJobBackupRecord(backupId: id, loadEnd: false, columns: GlobalJobBackupHeaderRecordColumns.LocalId));
 			var ended = Item(id);
 			Assert.Equal(BackupStatus.Success, ended.BackupStatus);
 			Assert.Equal(true, ended.IsSuccess);

@@ -178,7 +178,6 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
     using FolderBackupInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.FolderBackup.FolderBackupInfo;
     using JobCredentialsTestResult = global::Net.Tortevik.DorneDex.Log.ClientContent.JobCredentialsTestResult;
     using TestResult = global::PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.TestResult;
-    using JobCredentialsInfo = global::PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials.JobCredentialsInfo;
     using ServiceFolderInfo = global::Net.Tortevik.DorneDex.Job.Business.Common.Folder.FolderSource;
     using Dropbox = global::PRINORA.Channel.Contract.DataContract.Destination.Dropbox;
     using FtpProtocol = global::PRINORA.Channel.Contract.DataContract.Destination.Ftp.FtpProtocol;
