@@ -33,6 +33,15 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
         public MessagesDatabaseAttendant DatabaseAttendant { get; }
 
         /// <summary>
+        /// Gives the stored messages new identities (the support command's reset); returns the
+        /// database's report or null.
+        /// </summary>
+        public string ResetEntities()
+        {
+            return DbHandler.ResetEntities();
+        }
+
+        /// <summary>
         /// The ids as the list of an SQL "in (...)": numbers only, so no text of the caller's
         /// reaches the SQL.
         /// </summary>
