@@ -64,8 +64,8 @@ using SmtpInfo = Net.Tortevik.DorneDex.Log.Trace.SmtpInfo;
 using Severity = Net.Tortevik.DorneDex.Log.Trace.Severity;
 using BackupObjectStatus = Net.Tortevik.DorneDex.Log.Trace.BackupObjectStatus;
 using LicenseType = Net.Tortevik.PRINORA.Defs.Lic.LicenseType;
-using UpdateMode = Tortevik.Net.DorneDex.Service.Context.UpdateMode;
 using ScheduleInfo = Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo;
+using UpdateMode = Tortevik.Net.DorneDex.Service.Context.UpdateMode;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
 {
