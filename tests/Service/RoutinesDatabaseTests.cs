@@ -58,11 +58,14 @@ namespace DorneDex.Tests.Service
 			Assert.Equal("k1", running.BackupKey);
 			Assert.Null(running.BackupStatus);
 			Assert.Equal(T0, running.StartTime);
+			Assert.Equal(7, _db.LoadJobBackupRecord(backupId: id, loadEnd: false, columns: GlobalJobBackupHeaderRecordColumns.LocalId).LocalId);
 
 			_db.SaveRemoteBackupId(id, 900);
 			Assert.True(_db.TraceEndJob(new JobEndInfo { LocalBackupId = id, IsSuccess = true, Status = BackupStatus.Success, Size = 100, ArchiveSize = 40, EndAt = T0.AddMinutes(3), JobName = "nightly" }));
 
 			Assert.Empty(_db.GetBackupItems(new BackupListRequest { IsRun = true }));
+			Assert.Equal(7, _db.LoadJobBackupRecord(backupId: id, loadEnd: true, columns: GlobalJobBackupHeaderRecordColumns.LocalId).LocalId);
+			Assert.Null(_db.LoadJobBackupRecord(backupId: id, loadEnd: false, columns: GlobalJobBackupHeaderRecordColumns.LocalId));
 			var ended = Item(id);
 			Assert.Equal(BackupStatus.Success, ended.BackupStatus);
 			Assert.Equal(true, ended.IsSuccess);
@@ -491,6 +494,22 @@ namespace DorneDex.Tests.Service
 			Assert.Empty(second.BackupObjectRecords);
 			Assert.Equal(3, _db.LoadJobBackupRecord(null, id, true, 9).BackupLogRecords.Length);
 			Assert.Null(_db.LoadJobBackupRecord(null, id + 1, false, 2));
+		}
+
+		[Theory]
+		[InlineData(0, 9, null, "c,x,b,a")]
+		[InlineData(0, 9, 1, "c,b,a")]
+		[InlineData(1, 1, 1, "b")]
+		[InlineData(3, 9, 1, "")]
+		public void TheDesktopPagesThroughTheRunsOfAJob_NewestFirst(long offset, int limit, int? jobId, string expected)
+		{
+			Begin(1, "a", T0);
+			Begin(1, "b", T0.AddHours(1));
+			Begin(2, "x", T0.AddHours(2));
+			Begin(1, "c", T0.AddHours(3));
+
+			Assert.Equal(expected, string.Join(",", _db.LoadAllBakups(offset, limit, jobId).Select(x => x.BackupKey)));
+			Assert.Equal(3, _db.GetCountHistoryJob(1));
 		}
 
 		[Theory]
