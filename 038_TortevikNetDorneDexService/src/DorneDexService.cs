@@ -365,6 +365,9 @@ namespace Tortevik.Net.DorneDex.Service
                 {
                     Console.WriteLine(@"Unknow command.");
                 }
+
+                // "stop" stops the service as the service manager does.
+                OnStop();
             }
         }
 

@@ -1216,12 +1216,11 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 
 		/// <summary>
 		/// The files a job's runs left on this machine (of one run when backupId is given), oldest run
-		/// first.
+		/// first; with no job, those of every job (the cleanup of all temporary files at start).
 		/// </summary>
 		public LocalBackupFileInfo[] LoadLocalBackupFiles(JobId jobId, long? backupId)
 		{
-			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
-			var sql = "select [JobId], [BackupId], [FileType], [FilePath] from [LocalBackupFile] where [JobId] = @JobId"
+			var sql = "select [JobId], [BackupId], [FileType], [FilePath] from [LocalBackupFile] where (@JobId is null or [JobId] = @JobId)"
 				+ (backupId != null ? " and [BackupId] = @BackupId" : string.Empty) + " order by [BackupId], [FilePath]";
 			return Query(sql, reader => new LocalBackupFileInfo
 				{
@@ -1230,7 +1229,7 @@ order by [Name]", reader => reader.GetString(0), parameters.ToArray()).ToArray()
 					FileType = (LocalBackupFileType)reader.GetByte(2),
 					FilePath = reader.GetString(3),
 				},
-				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId },
+				new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId != null ? (object)jobId.LocalId : DBNull.Value },
 				new SQLiteParameter("@BackupId", DbType.Int64) { Value = (object)backupId ?? DBNull.Value }).ToArray();
 		}
 

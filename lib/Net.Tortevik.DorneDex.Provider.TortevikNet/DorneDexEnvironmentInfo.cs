@@ -44,6 +44,16 @@ namespace Net.Tortevik.DorneDex.Provider.TortevikNet
 			get { return "SQLBackupAndFTP.exe"; }
 		}
 
+		/// <summary>
+		/// Whether the service works on its own, without the web service (setting IsServiceLocal,
+		/// "true" unless set otherwise): the service's console start takes no arguments, so this
+		/// is where a local or a network agent is chosen.
+		/// </summary>
+		public override bool IsServiceLocal
+		{
+			get { return !string.Equals(_settings.Get("IsServiceLocal", "true"), "false", StringComparison.OrdinalIgnoreCase); }
+		}
+
 		public override string EventLogSource
 		{
 			get { return "SQLBackupAndFTP"; }

@@ -616,6 +616,7 @@ namespace DorneDex.Tests.Service
 			Save(1, 10, "/kept/job1/a.zip", LocalBackupFileType.ArchiveFile);
 
 			Assert.Equal(4, _db.LoadLocalBackupFiles(new JobId(1), null).Length);
+			Assert.Equal(5, _db.LoadLocalBackupFiles(null, null).Length);
 			Assert.Equal(new[] { LocalBackupFileType.BackupFile, LocalBackupFileType.ArchiveFile },
 				_db.LoadLocalBackupFiles(new JobId(1), 10).OrderBy(x => x.FilePath).Select(x => x.FileType).ToArray());
 

@@ -83,11 +83,21 @@ namespace Tortevik.Net.DorneDex.Service.Data
             Log.Debug("{0}. Return.", nameof(WriteAgentIdentificator));
         }
 
+        /// <summary>
+        /// The stored profile. On the first start (a new settings database) an empty profile is
+        /// stored first: the service's parts read the agent's profile as always there.
+        /// </summary>
         public AgentProfile GetAgentProfile()
         {
             using (var dh = new ContextDatabaseHandler(ServiceContext.Handler))
             {
-                return dh.Profile.LoadAgentProfile();
+                var profile = dh.Profile.LoadAgentProfile();
+                if (profile == null)
+                {
+                    profile = new AgentProfile();
+                    dh.Profile.SaveAgentProfile(profile, false);
+                }
+                return profile;
             }
         }
 
