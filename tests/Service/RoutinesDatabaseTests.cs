@@ -1,6 +1,5 @@
 using System;
 using System.Data.SQLite;
-using System.IO;
 using System.Linq;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Data;
@@ -27,21 +26,18 @@ namespace DorneDex.Tests.Service
 	[Collection("SettingsDatabase")]
 	public class RoutinesDatabaseTests : IDisposable
 	{
-		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dornedex-routines-" + Guid.NewGuid().ToString("N"));
+		private readonly global::Tests.SettingsDatabaseFolder _settings = new global::Tests.SettingsDatabaseFolder("routines");
 		private readonly RoutinesDatabaseHandler _db;
 
 		public RoutinesDatabaseTests()
 		{
-			DatabaseHandler.DatabaseFolder = _folder;
 			_db = new RoutinesDatabaseHandler(new ContextHandler(null, () => null));
 		}
 
 		public void Dispose()
 		{
 			_db.Dispose();
-			DatabaseHandler.DatabaseFolder = null;
-			SQLiteConnection.ClearAllPools();
-			try { Directory.Delete(_folder, true); } catch (IOException) { }
+			_settings.Dispose();
 		}
 
 		private long Begin(int jobId, string key, DateTime at) =>
@@ -341,10 +337,11 @@ namespace DorneDex.Tests.Service
 			}).Value;
 			_db.SaveBackupObjectRemoteId(id, 5000);
 
-			var byLocal = _db.LoadBackupObjectInfos(id, true).Single();
-			Assert.Equal(id, _db.LoadBackupObjectInfos(5000, false).Single().Id);
+			var byLocal = _db.LoadBackupObjectInfos(new BackupObjectId(id, 0)).Single();
 			Assert.Equal(id, _db.LoadBackupObjectInfos(new BackupObjectId(0, 5000)).Single().Id);
-			Assert.Empty(_db.LoadBackupObjectInfos(id + 1, true));
+			Assert.Empty(_db.LoadBackupObjectInfos(new BackupObjectId(id + 1, 0)));
+			Assert.Equal(id, _db.LoadBackupObjectInfos(run, false).Single().Id);
+			Assert.Empty(_db.LoadBackupObjectInfos(run + 1, false));
 			Assert.Equal(5000, byLocal.BackupObjectId);
 			Assert.Equal(new[] { "db1_full.sql.zip", "db1_full.sql.z01" }, byLocal.ObjectFileInfos.Select(x => x.FileName));
 			Assert.All(byLocal.ObjectFileInfos, x => Assert.True(x.Exist));

@@ -18,27 +18,28 @@ namespace Tortevik.Net.DorneDex.Service.Handling.Messages
         {
         }
 
-        /// <summary>The storage of the messages of the agent <paramref name="agentIdentificator"/> names.</summary>
-        public MessagesLocalStorage(AgentIdentificator agentIdentificator, ServiceContext serviceContext)
+        /// <summary>
+        /// The storage whose attendant confirms the messages under the given agent's identity.
+        /// </summary>
+        public MessagesLocalStorage(global::Net.Tortevik.DorneDex.Defs.Model.AgentIdentificator agentIdentificator, ServiceContext serviceContext)
         {
             if (serviceContext == null) throw new ArgumentNullException(nameof(serviceContext));
             DbHandler = new MessagesDatabaseHandler();
             DatabaseAttendant = new MessagesDatabaseAttendant(agentIdentificator, DbHandler, serviceContext);
         }
 
-        /// <summary>
-        /// After the agent took a new identity: forgets the messages handled under the old one (they
-        /// were the web service's messages to that agent); returns what was done.
-        /// </summary>
-        public string ResetEntities()
-        {
-            DbHandler.ClearDatabase();
-            return "Messages: the handled messages are forgotten.";
-        }
-
         public MessagesDatabaseHandler DbHandler { get; }
 
         public MessagesDatabaseAttendant DatabaseAttendant { get; }
+
+        /// <summary>
+        /// Gives the stored messages new identities (the support command's reset); returns the
+        /// database's report or null.
+        /// </summary>
+        public string ResetEntities()
+        {
+            return DbHandler.ResetEntities();
+        }
 
         /// <summary>
         /// The ids as the list of an SQL "in (...)": numbers only, so no text of the caller's

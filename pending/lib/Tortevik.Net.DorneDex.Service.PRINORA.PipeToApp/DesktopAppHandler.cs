@@ -123,20 +123,36 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
         public static BaseJobSettingsInfo LoadBackupJobSettings(ServiceContext serviceContext, JobDataInfo jobDataInfo, ContextDatabaseHandler handler, JobId jobId)
         {
             var jobInfo = (JobInfoBase)ToJobInfo(handler, jobDataInfo);
-            var destinations = handler.Jobs.LoadAllDestination();
             var result = LoadCommonSettings(serviceContext, jobDataInfo, handler, jobId, jobInfo);
             result.JobInfo = jobInfo.ToDesktopData(serviceContext);
-            result.Destinations = (jobInfo.Destinations ?? new global::Net.Tortevik.DorneDex.Job.Business.Common.Destination.JobDestinationData[0])
-                .Where(x => x.Configuration != null && x.JobDestinationInfo != null)
-                .Select(x => x.ToShortInfo(destinations))
-                .ToArray();
+            result.Destinations = ToDestinations(handler, jobInfo);
             return result;
         }
 
-        /// <summary>A maintenance job: its name and type, schedule and connection (its scripts and e-mail stay in the job).</summary>
+        /// <summary>
+        /// A maintenance job: its name and type, schedule, connection and system account; its job
+        /// part (scripts, e-mail) as the backup job's contract carries it when the stored job has
+        /// the database part that contract needs, and its destinations when it has any.
+        /// </summary>
         public static BaseJobSettingsInfo LoadMaintenanceJobSettingsInfo(ServiceContext serviceContext, JobDataInfo jobDataInfo, ContextDatabaseHandler handler, JobId jobId)
         {
-            return LoadCommonSettings(serviceContext, jobDataInfo, handler, jobId, ToJobInfo(handler, jobDataInfo));
+            var jobInfo = ToJobInfo(handler, jobDataInfo);
+            var result = LoadCommonSettings(serviceContext, jobDataInfo, handler, jobId, jobInfo);
+            if (jobInfo is JobInfoBase jobInfoBase && jobInfoBase.DatabaseBackupInfo != null)
+                result.JobInfo = jobInfoBase.ToDesktopData(serviceContext);
+            result.Destinations = ToDestinations(handler, jobInfo);
+            return result;
+        }
+
+        private static JobLinkDestinationShortInfo[] ToDestinations(ContextDatabaseHandler handler, IJobInfo jobInfo)
+        {
+            var links = (jobInfo.Destinations ?? new global::Net.Tortevik.DorneDex.Job.Business.Common.Destination.JobDestinationData[0])
+                .Where(x => x.Configuration != null && x.JobDestinationInfo != null)
+                .ToArray();
+            if (links.Length == 0)
+                return new JobLinkDestinationShortInfo[0];
+            var destinations = handler.Jobs.LoadAllDestination();
+            return links.Select(x => x.ToShortInfo(destinations)).ToArray();
         }
 
         /// <summary>A restore job: what it restores, from which backups, with which options, scripts and e-mail.</summary>
