@@ -718,7 +718,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
         public void Stop()
         {
             Log.Debug("{0}. Begin.", nameof(Stop));
-            if (IsRunning)
+            // The state lock is taken first: a stop asked while the context starts (Start holds the
+            // lock) waits for the start, then stops what it opened.
             {
                 lock (_stateRoot)
                 {
@@ -748,10 +749,6 @@ namespace Tortevik.Net.DorneDex.Service.Context
                         Log.Debug("{0}. The service context is not running.", nameof(Stop));
                     }
                 }
-            }
-            else
-            {
-                Log.Debug("{0}. The service context is not running.", nameof(Stop));
             }
             Log.Debug("{0}. Return.", nameof(Stop));
         }
