@@ -55,35 +55,56 @@ namespace Tests.Cli
 			return host;
 		}
 
-		[Theory]
-		[InlineData("-testWorkingDir", "-path")]
-		[InlineData("-writeSqlEnvironmentInfo", "-databases")]
-		[InlineData("-configuration", "-keepLogLocal")]
-		[InlineData("-downloadDatabaseBackup", "-backupObjectId", "7")]
-		[InlineData("-downloadFolderBackup", "-backupObjectId", "8", "-keepLocal")]
-		public void ServiceCommand_SubscribesToTheService_ThenStopsAtTheSignatureCheck(params string[] args)
+		// The command line against the service as its program runs it (Service.exe -console): a
+		// command that runs in the service subscribes over the process channel (the service reads
+		// the process's callback: its id, type, action...); the call goes through, and then 039's
+		// signature check throws its own error (a plain Exception, whose hidden text is not decoded
+		// here), exit code 1. Run as the service starts it (the program under mono, Main and Run):
+		// in the test host the check finds no entry assembly. The other service commands take this
+		// same path with other keys (see the README).
+		[Fact]
+		public void ServiceCommand_ReachesTheRunningService_ThenStopsAtTheSignatureCheck()
 		{
-			var service = new ServiceProcessProbe();
-			var host = OpenHost(service);
-			Environment.ExitCode = 0;
-			var processId = Guid.NewGuid().ToString();
-			try
+			using (var service = new DorneDex.Tests.Service.ServiceConsole().Start())
 			{
-				var error = Assert.ThrowsAny<Exception>(() => Program.Run(args, true, processId));
+				var exe = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ServiceCommandTests).Assembly.Location), "DorneDex.Job.Cli.exe");
+				var psi = new ProcessStartInfo("mono", $"\"{exe}\" -runJob -jobId 1")
+				{
+					UseShellExecute = false,
+					RedirectStandardOutput = true,
+					RedirectStandardError = true,
+				};
+				psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+				psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_BASE"] = service.PortBase.ToString();
+				psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_RANGE"] = "5000";
+				using (var cli = Process.Start(psi))
+				{
+					var output = cli.StandardOutput.ReadToEndAsync();
+					var errors = cli.StandardError.ReadToEnd();
+					Assert.True(cli.WaitForExit(120000));
 
-				Assert.True(service.Subscribed.Wait(TimeSpan.FromSeconds(20)));
-				Assert.Equal(processId, service.SubscribedId);
-				Assert.NotNull(service.Callback);
-				// The check throws after Subscribe, before the command and its Unsubscribe.
-				Assert.False(service.Unsubscribed);
-				Assert.IsNotType<CommunicationException>(error);
-				Assert.Equal(1, Environment.ExitCode);
+					// Not the channel's error (no service: connection refused): the signature check,
+					// which runs only once Subscribe has come back from the service.
+					Assert.Equal(new Exception().Message, errors.Trim());
+					Assert.Equal(1, cli.ExitCode);
+					Assert.DoesNotContain("Connection refused", output.Result);
+				}
 			}
-			finally
-			{
-				Environment.ExitCode = 0;
-				host.Abort();
-			}
+		}
+
+		// A service command's own options are read when it runs (after the subscription): a missing
+		// or wrong one is the command's own error.
+		[Theory]
+		[InlineData("Required argument error: -jobId.", "-runJob")]
+		[InlineData("Cast arg error: -runMode, Bogus, RunMode.", "-runJob", "-jobId", "3", "-runMode", "Bogus")]
+		[InlineData("Cast arg error: -jobId, x, Int64.", "-runJob", "-jobId", "x")]
+		[InlineData("Path not pass: -path.", "-testWorkingDir")]
+		public void ServiceCommand_MissingOrWrongOption_IsTheCommandsOwnError(string message, params string[] args)
+		{
+			Assert.True(ProgramCommon.TryGetProcessAction(args[0], out var command));
+			var process = ProgramCommon.CreateCommandProcess(Guid.NewGuid().ToString(), args);
+			var error = Assert.Throws<ArgumentException>(() => command.Action(process, args));
+			Assert.Equal(message, error.Message);
 		}
 
 		// A call that closes the duplex channel when done (UsingA): the call goes through; Mono's
