@@ -4,7 +4,8 @@
 // DORNEDEX_SERVICE_EXE, else the appSetting "ServiceExe" of the calling program's config file (a relative
 // path is taken from the calling program's folder). It runs when a process of this machine runs that
 // program (its command line holds the program's full path, as `mono /.../Service.exe -console` does);
-// Start launches it in console mode: `mono PROGRAM -console` for a .NET program, else `PROGRAM -console`.
+// Start launches it in console mode: `mono PROGRAM -console` for a .NET program, else `PROGRAM -console`, with
+// its standard input read from the named pipe PROGRAM.stdin (made when missing), where `stop` stops it.
 using System;
 using System.Configuration;
 using System.Diagnostics;
@@ -64,10 +65,14 @@ namespace Stubs.ServiceProcess
 				throw new InvalidOperationException($"Cannot start service {_name}: it is already running.");
 			}
 			bool managed = exe.EndsWith(".exe", StringComparison.OrdinalIgnoreCase);
+			// A console service reads its commands ("stop") from standard input and ends at its end: its input is
+			// a named pipe that it holds open for reading and writing itself, so a read waits until a line is
+			// written there and never meets the end, whether or not the caller has a console or still runs.
+			string program = managed ? $"\"{Process.GetCurrentProcess().MainModule.FileName}\" \"{exe}\"" : $"\"{exe}\"";
 			var psi = new ProcessStartInfo
 			{
-				FileName = managed ? Process.GetCurrentProcess().MainModule.FileName : exe,
-				Arguments = managed ? $"\"{exe}\" -console" : "-console",
+				FileName = "/bin/sh",
+				Arguments = $"-c '[ -p \"$0\" ] || mkfifo \"$0\" && exec \"$@\" -console <>\"$0\"' \"{ConsoleInput(exe)}\" {program}",
 				WorkingDirectory = Path.GetDirectoryName(exe),
 				UseShellExecute = false
 			};
@@ -79,6 +84,12 @@ namespace Stubs.ServiceProcess
 		public void Dispose()
 		{
 			_windows?.Dispose();
+		}
+
+		/// <summary>The named pipe that a service started here reads as its standard input: `echo stop > PIPE` stops it.</summary>
+		public static string ConsoleInput(string exe)
+		{
+			return exe + ".stdin";
 		}
 
 		/// <summary>Full path of the service's program from the setting, or null when none is set or the file is missing.</summary>

@@ -92,6 +92,63 @@ namespace Tests.WatchDog
 			Assert.Equal(ServiceControllerStatus.Running, WatchDogHelper.GetStatusService());
 		});
 
+		private static int[] Running(string exe) => Process.GetProcesses().Select(p => p.Id).Where(pid =>
+		{
+			try { return File.ReadAllText($"/proc/{pid}/cmdline").Split('\0').Contains(exe); } catch { return false; }
+		}).ToArray();
+
+		[Fact]
+		public void Check_StartsTheRealServiceStopped_WhichRunsUntilStopOnItsInput()
+		{
+			string exe = Path.Combine(Path.GetDirectoryName(typeof(WatchDogTests).Assembly.Location), "Service.exe");
+			string company = "DorneDexWatchDog" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string[] folders = new[] { Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolder.LocalApplicationData }
+				.Select(x => Path.Combine(Environment.GetFolderPath(x), company)).ToArray();
+			// The service inherits these from the watchdog: its own folders, this machine's web service, ports of its own.
+			var settings = new[]
+			{
+				Tuple.Create(ServiceControllerStandIn.EnvironmentVariable, exe), Tuple.Create("MONO_IOMAP", "all"),
+				Tuple.Create("DORNEDEX_COMPANYNAME", company), Tuple.Create("DORNEDEX_APPNAME", "Service"),
+				Tuple.Create("DORNEDEX_SERVICEHOMEPAGE", "http://127.0.0.1:9"),
+				Tuple.Create("DORNEDEX_NETPIPE_PORT_BASE", (30000 + new Random().Next(0, 20000)).ToString()),
+				Tuple.Create("DORNEDEX_NETPIPE_PORT_RANGE", "5000")
+			};
+			var before = settings.Select(x => Environment.GetEnvironmentVariable(x.Item1)).ToArray();
+			try
+			{
+				foreach (var x in settings)
+					Environment.SetEnvironmentVariable(x.Item1, x.Item2);
+				Assert.Equal(ServiceControllerStatus.Stopped, WatchDogHelper.GetStatusService());
+				Run("Check");
+				for (int i = 0; i < 600 && !folders.Any(x => File.Exists(Path.Combine(x, "Service", "context.db"))); i++)
+					Thread.Sleep(100);
+				Assert.Contains(folders, x => File.Exists(Path.Combine(x, "Service", "context.db")));
+				// With nothing on its input it waits for a command, and the next check starts no other.
+				Thread.Sleep(1000);
+				Assert.Equal(ServiceControllerStatus.Running, WatchDogHelper.GetStatusService());
+				int service = Assert.Single(Running(exe));
+				Run("Check");
+				Thread.Sleep(1000);
+				Assert.Equal(service, Assert.Single(Running(exe)));
+
+				using (var input = new StreamWriter(new FileStream(ServiceControllerStandIn.ConsoleInput(exe), FileMode.Open, FileAccess.Write)))
+					input.WriteLine("stop");
+				for (int i = 0; i < 600 && WatchDogHelper.GetStatusService() == ServiceControllerStatus.Running; i++)
+					Thread.Sleep(100);
+				Assert.Equal(ServiceControllerStatus.Stopped, WatchDogHelper.GetStatusService());
+			}
+			finally
+			{
+				for (int i = 0; i < settings.Length; i++)
+					Environment.SetEnvironmentVariable(settings[i].Item1, before[i]);
+				foreach (int pid in Running(exe))
+					try { Process.GetProcessById(pid).Kill(); } catch { /* ended already */ }
+				File.Delete(ServiceControllerStandIn.ConsoleInput(exe));
+				foreach (string folder in folders.Where(Directory.Exists))
+					Directory.Delete(folder, true);
+			}
+		}
+
 		[Fact]
 		public void Check_WithTheServiceNotInstalled_TriesToCreateItAndGoesOn()
 		{
