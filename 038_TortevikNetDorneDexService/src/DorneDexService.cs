@@ -361,9 +361,17 @@ namespace Tortevik.Net.DorneDex.Service
             // other input only prints a notice.
             if (IsConsoleMode())
             {
-                while (!Console.ReadLine().Equals("stop", StringComparison.InvariantCulture))
+                string command;
+                while ((command = Console.ReadLine()) != null && !command.Equals("stop", StringComparison.InvariantCulture))
                 {
                     Console.WriteLine(@"Unknow command.");
+                }
+
+                // No input to read (started with no console, as the watchdog may start it): it runs
+                // until its process is ended.
+                if (command == null)
+                {
+                    Thread.Sleep(Timeout.Infinite);
                 }
 
                 // "stop" stops the service as the service manager does.
