@@ -7,14 +7,16 @@ namespace Tortevik.Net.DorneDex.Service {
 		/// Runs under the service control manager unless console mode is detected, in which case
 		/// startup is invoked directly on this thread.
 		/// </summary>
-		private static void Main() {
+		private static void Main( string[] args ) {
 			if ( !DorneDexService.IsConsoleMode() ) {
 				ServiceBase.Run( new ServiceBase[] { new DorneDexService() } );
 			}
 			else {
 				Console.WriteLine( "Starting..." );
 				var s = new DorneDexService();
-				s.DoOnStart( new string[ 0 ] );
+				// The console start takes the service's start parameters from its command line
+				// (-ConfigurePath, -isServiceLocal, -keepLogLocal), as the service manager gives them.
+				s.DoOnStart( args );
 			}
 		}
 	}
