@@ -28,7 +28,8 @@ namespace DorneDex.Tests.Service
 
 		public string Output { get { lock (_output) return _output.ToString(); } }
 
-		public ServiceConsole()
+		/// <param name="homePage">The web service's address (this machine's).</param>
+		public ServiceConsole(string homePage = "http://127.0.0.1:9")
 		{
 			var company = "DorneDexTests" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			Folders = new[] { Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolder.LocalApplicationData }
@@ -45,7 +46,7 @@ namespace DorneDex.Tests.Service
 			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
 			psi.EnvironmentVariables["DORNEDEX_COMPANYNAME"] = company;
 			psi.EnvironmentVariables["DORNEDEX_APPNAME"] = "Service";
-			psi.EnvironmentVariables["DORNEDEX_SERVICEHOMEPAGE"] = "http://127.0.0.1:9";
+			psi.EnvironmentVariables["DORNEDEX_SERVICEHOMEPAGE"] = homePage;
 			psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_BASE"] = PortBase.ToString();
 			psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_RANGE"] = "5000";
 			_process = new Process { StartInfo = psi };

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -23,11 +22,39 @@ namespace DorneDex.Tests.Service
 		[Fact]
 		public void ARefusedLicenceRequest_IsKeptAsTheLicenceStatesBadRequest()
 		{
-			var company = "DorneDexTests" + Guid.NewGuid().ToString("N").Substring(0, 8);
-			var folders = new[] { Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolder.LocalApplicationData }
-				.Select(x => Path.Combine(Environment.GetFolderPath(x), company)).ToArray();
-			var exe = Path.Combine(Path.GetDirectoryName(typeof(ServiceLicenceTests).Assembly.Location), "Service.exe");
 			var badRequestDate = DateTime.UtcNow.AddDays(-1).ToString("o");
+			using (var web = new WebServiceStandIn().Start())
+			{
+				using (var service = new ServiceConsole(web.BaseAddress.TrimEnd('/')))
+				{
+					var folders = service.Folders;
+					SeedBadRequest(folders, badRequestDate);
+					service.Start();
+
+					XElement state = null;
+					for (int i = 0; i < 900 && (string)state?.Attribute("Alert") != "true"; i++)
+					{
+						Thread.Sleep(100);
+						var file = folders.Select(x => Path.Combine(x, "Service", "States", "PrinoraLicenseState.xml")).FirstOrDefault(File.Exists);
+						try { state = file == null ? null : XElement.Load(file); }
+						catch (Exception) { state = null; } // being written
+					}
+
+					Assert.NotNull(state?.Attribute("BadRequestMessage"));
+					Assert.Contains("The licence request is refused.", (string)state.Attribute("BadRequestMessage"));
+					Assert.Equal(DateTime.Parse(badRequestDate).ToUniversalTime(), ((DateTime)state.Attribute("BadRequestDate")).ToUniversalTime());
+					Assert.Equal("Free", (string)state.Attribute("LicenseType"));
+					Assert.Null(state.Attribute("LicenseKey"));
+					Assert.Contains(web.Requests, x => x.Operation == "GetLicense");
+
+					service.Stop();
+				}
+			}
+		}
+
+		// The state file as an earlier failed request left it (in the first settings folder it can write).
+		private static void SeedBadRequest(string[] folders, string badRequestDate)
+		{
 			foreach (var folder in folders)
 			{
 				try
@@ -39,54 +66,6 @@ namespace DorneDex.Tests.Service
 				}
 				catch (UnauthorizedAccessException)
 				{
-				}
-			}
-			using (var web = new WebServiceStandIn().Start())
-			{
-				var psi = new ProcessStartInfo("mono", $"\"{exe}\" -console")
-				{
-					UseShellExecute = false,
-					RedirectStandardInput = true,
-					RedirectStandardOutput = true,
-					WorkingDirectory = Path.GetDirectoryName(exe),
-				};
-				psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-				psi.EnvironmentVariables["DORNEDEX_COMPANYNAME"] = company;
-				psi.EnvironmentVariables["DORNEDEX_APPNAME"] = "Service";
-				psi.EnvironmentVariables["DORNEDEX_SERVICEHOMEPAGE"] = web.BaseAddress.TrimEnd('/');
-				psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_BASE"] = (30000 + new Random().Next(0, 20000)).ToString();
-				psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_RANGE"] = "5000";
-
-				using (var process = Process.Start(psi))
-				{
-					process.BeginOutputReadLine();
-					try
-					{
-						XElement state = null;
-						for (int i = 0; i < 900 && (string)state?.Attribute("Alert") != "true"; i++)
-						{
-							Thread.Sleep(100);
-							var file = folders.Select(x => Path.Combine(x, "Service", "States", "PrinoraLicenseState.xml")).FirstOrDefault(File.Exists);
-							try { state = file == null ? null : XElement.Load(file); }
-							catch (Exception) { state = null; } // being written
-						}
-
-						Assert.NotNull(state?.Attribute("BadRequestMessage"));
-						Assert.Contains("The licence request is refused.", (string)state.Attribute("BadRequestMessage"));
-						Assert.Equal(DateTime.Parse(badRequestDate).ToUniversalTime(), ((DateTime)state.Attribute("BadRequestDate")).ToUniversalTime());
-						Assert.Equal("Free", (string)state.Attribute("LicenseType"));
-						Assert.Null(state.Attribute("LicenseKey"));
-						Assert.Contains(web.Requests, x => x.Operation == "GetLicense");
-
-						process.StandardInput.WriteLine("stop");
-						Assert.True(process.WaitForExit(60000), "Still running after \"stop\".");
-					}
-					finally
-					{
-						if (!process.HasExited) process.Kill();
-						foreach (var folder in folders.Where(Directory.Exists))
-							Directory.Delete(folder, true);
-					}
 				}
 			}
 		}
