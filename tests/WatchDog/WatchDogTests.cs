@@ -171,7 +171,7 @@ namespace Tests.WatchDog
 		[InlineData("key-1", true, null)]
 		public void CheckUpdate_RunsWyUpdateWithTheClientKeyOnlyWhileTheServiceIsStopped(string clientKey, bool running, string expectedArgs) => WithService((dir, starts, client) =>
 		{
-			// The app is not named SQLBackupAndFTP here, so the key goes as base64 of UTF-8 "key|FolderUpdate": "key-1|".
+			// The app is not the one the update check names specially here, so the key goes as base64 of UTF-8 "key|FolderUpdate": "key-1|".
 			if (clientKey != null)
 				File.WriteAllText(Path.Combine(client, "ClientKey"), clientKey);
 			if (running)
