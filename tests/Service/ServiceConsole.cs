@@ -29,13 +29,15 @@ namespace DorneDex.Tests.Service
 		public string Output { get { lock (_output) return _output.ToString(); } }
 
 		/// <param name="homePage">The web service's address (this machine's).</param>
-		public ServiceConsole(string homePage = "http://127.0.0.1:9")
+		/// <param name="behind">Start it behind the code-signature check (tests/Behind), as the tries do.</param>
+		public ServiceConsole(string homePage = "http://127.0.0.1:9", bool behind = false)
 		{
 			var company = "DorneDexTests" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			Folders = new[] { Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolder.LocalApplicationData }
 				.Select(x => Path.Combine(Environment.GetFolderPath(x), company)).ToArray();
 			var exe = Path.Combine(Path.GetDirectoryName(typeof(ServiceConsole).Assembly.Location), "Service.exe");
-			var psi = new ProcessStartInfo("mono", $"\"{exe}\" -console")
+			var behindExe = Path.Combine(Path.GetDirectoryName(exe), "Behind.exe");
+			var psi = new ProcessStartInfo("mono", (behind ? $"\"{behindExe}\" " : "") + $"\"{exe}\" -console")
 			{
 				UseShellExecute = false,
 				RedirectStandardInput = true,
