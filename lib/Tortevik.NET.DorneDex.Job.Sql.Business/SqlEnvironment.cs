@@ -21,11 +21,19 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 
 		/// <summary>
 		/// The SQL Server instances that answer the SQL Browser's broadcast: SERVER or
-		/// SERVER\INSTANCE.
+		/// SERVER\INSTANCE. Mono has no such lookup: there it finds none.
 		/// </summary>
 		public static IEnumerable<string> GetSqlServers()
 		{
-			var table = SqlDataSourceEnumerator.Instance.GetDataSources();
+			DataTable table;
+			try
+			{
+				table = SqlDataSourceEnumerator.Instance.GetDataSources();
+			}
+			catch (NotImplementedException)
+			{
+				return new string[0];
+			}
 			return table.Rows.Cast<DataRow>()
 			            .Select(row => row["InstanceName"] is string instance && instance.Length > 0
 				                           ? row["ServerName"] + "\\" + instance
