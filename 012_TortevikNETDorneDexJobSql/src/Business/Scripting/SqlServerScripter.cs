@@ -1497,19 +1497,15 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
         }
 
         /// <summary>
-        /// Opens and closes a connection to master and throws on failure.
+        /// Opens and closes a connection to master and throws on failure, through the client the
+        /// job's runs connect with (SqlServerHelper, System.Data.SqlClient): SMO's client needs its
+        /// native SNI library, which does not load under Mono.
         /// </summary>
         public static void TestConnection(RemoteDatabaseConnectionInfo connectionInfo)
         {
-            var connection = new ServerConnection(new SqlConnection(connectionInfo.GetConnectionString("master", true)));
-
-            try
+            using (var connection = SqlServerHelper.CreateSqlConnection(connectionInfo, "master"))
             {
-                connection.Connect();
-            }
-            finally
-            {
-                connection.Disconnect();
+                connection.Open();
             }
         }
 
