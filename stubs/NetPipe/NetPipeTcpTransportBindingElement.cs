@@ -1,5 +1,6 @@
 // Stand-in for the named-pipe transport under Mono: a transport element of scheme net.pipe that
-// hands every channel to the net.tcp transport at the loopback address NetPipeAddressMap gives.
+// hands every channel to the net.tcp transport at the loopback address NetPipeAddressMap gives
+// (the service's duplex session channels through NetPipeTcpChannelListener).
 using System;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -63,7 +64,9 @@ namespace DorneDex.Stubs.NetPipe
 			}
 			var binding = new CustomBinding(elements) { Name = context.Binding.Name, Namespace = context.Binding.Namespace };
 			var tcpContext = new BindingContext(binding, context.BindingParameters, NetPipeAddressMap.ToTcp(pipeUri), string.Empty, ListenUriMode.Explicit);
-			return _tcp.BuildChannelListener<TChannel>(tcpContext);
+			var listener = _tcp.BuildChannelListener<TChannel>(tcpContext);
+			var duplex = listener as IChannelListener<IDuplexSessionChannel>;
+			return duplex != null ? (IChannelListener<TChannel>)(object)new NetPipeTcpChannelListener(duplex, context.Binding) : listener;
 		}
 	}
 }
