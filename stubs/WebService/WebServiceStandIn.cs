@@ -1,7 +1,8 @@
 // Stand-in for the product's own web service (account, job/restore/download traces, logging,
 // listener, sender): it commands other machines and cannot be had here. This one answers the SOAP
 // calls of the web client on loopback: it registers agents, takes logs and traces, answers a
-// message check with "no messages", and refuses every licence request. Each call is recorded.
+// message check with "no messages", tells the silent log's state (off unless set), and refuses every
+// licence request. Each call is recorded.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -77,6 +78,9 @@ namespace DorneDex.Stubs.WebService
 		}
 
 		public int Port { get; }
+
+		/// <summary>Whether the answer to GetLogConfiguration turns the service's silent log on.</summary>
+		public bool SilentLogActive { get; set; }
 
 		/// <summary>Base address of the service, with a trailing slash.</summary>
 		public string BaseAddress { get; }
@@ -253,6 +257,13 @@ namespace DorneDex.Stubs.WebService
 						("HasMessages", "false"),
 						("RequestParameters", null),
 						("RequestTag", request.Value("requestTag")));
+				case "GetLogConfiguration":
+					// The silent log as the web service asks for it: off unless a try turns it on;
+					// no configuration of its own (the service's default one is used).
+					return Data(result, ContentNs,
+						("Active", SilentLogActive ? "true" : "false"),
+						("NlogConfig", null),
+						("NlogIntervalUpdate", "3600"));
 				case "GetSignOfNotifyAboutBadConnectionWithDbms":
 					return $"<{result}>false</{result}>";
 				default:
