@@ -1,3 +1,5 @@
+using System.Xml.Serialization;
+
 namespace Net.Tortevik.DorneDex.Log.Notification
 {
     /// <summary>
@@ -6,10 +8,13 @@ namespace Net.Tortevik.DorneDex.Log.Notification
     /// </summary>
     public class CustomWebhookSettings
     {
+        [XmlAttribute(nameof(WebhookUrl))]
         public string WebhookUrl { get; set; }
 
+        [XmlAttribute(nameof(ContentType))]
         public string ContentType { get; set; }
 
+        [XmlElement(nameof(Body))]
         public string Body { get; set; }
     }
 }

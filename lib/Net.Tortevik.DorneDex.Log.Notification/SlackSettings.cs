@@ -1,3 +1,5 @@
+using System.Xml.Serialization;
+
 namespace Net.Tortevik.DorneDex.Log.Notification
 {
     /// <summary>
@@ -5,6 +7,7 @@ namespace Net.Tortevik.DorneDex.Log.Notification
     /// </summary>
     public class SlackSettings
     {
+        [XmlAttribute(nameof(WebhookUrl))]
         public string WebhookUrl { get; set; }
     }
 }
