@@ -26,13 +26,13 @@ namespace Net.Tortevik.DorneDex.Client.Resources.Properties
 </body>
 </html>";
 
-		/// <summary>A test mail. {0}: the addresses, {1}: the machine, {2}: the unsubscribe link.</summary>
+		/// <summary>A test mail. {0}: the addresses' array (not written), {1}: the machine, {2}: the unsubscribe block (HTML) or "".</summary>
 		public static string TestEmail =>
 @"<html>
 <body style=""font-family: Arial, sans-serif; font-size: 14px;"">
-<p>This is a test message sent to {0} from {1}.</p>
+<p>This is a test message sent from {1}.</p>
 <p>If you received it, the mail settings work.</p>
-<p style=""font-size: 11px;""><a href=""{2}"">Unsubscribe</a></p>
+{2}
 </body>
 </html>";
 
