@@ -683,7 +683,8 @@ order by [CreatedAt], [Id] limit @Limit offset @Offset",
 
 		/// <summary>
 		/// Deletes the runs the request names, with their log records, object records and local files' records;
-		/// returns the number of runs deleted.
+		/// returns the number of runs deleted. When runs went, the routines database needs maintenance
+		/// (ContextHandler.NeedMaintenanse: MaintenanceAppDbService runs it on its next pass).
 		/// </summary>
 		public int DeleteBackup(DeleteBackupRequest request)
 		{
@@ -700,6 +701,8 @@ order by [CreatedAt], [Id] limit @Limit offset @Offset",
 					command.ExecuteNonQuery();
 				}
 				transaction?.Commit();
+				if (result > 0)
+					Handler?.RaiseNeedMaintenanse(AppDbType.Routines);
 				return result;
 			}
 		}
