@@ -3360,7 +3360,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 if (settings.FtpConnection == null)
                     settings.FtpConnection = new FtpConnectionSettings { FtpConnectionType = ConnectionType.Default };
 
-                if (proxySettingsInfo.FtpProxySettingsInfo.Enabled)
+                if (proxySettingsInfo.FtpProxySettingsInfo?.Enabled == true)
                 {
                     settings.FtpConnection.FtpProxySettings = new FtpProxySettings
                     {
@@ -3384,7 +3384,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     settings.FtpConnection.FtpProxySettings = null;
                 }
 
-                if (proxySettingsInfo.SftpProxySettingsInfo.Enabled)
+                if (proxySettingsInfo.SftpProxySettingsInfo?.Enabled == true)
                 {
                     settings.SocketConnection = new SocketConnectionSettings
                     {
