@@ -125,11 +125,11 @@ namespace Tortevik.Net.DorneDex.Service.MaintenanceAppDb
 					if (nextExecutionTime != null)
 					{
 						l.Debug($"{nameof(CheckAllowMaintenance)}. Next execution time: \"{nextExecutionTime}\"");
-						// Allowed when (time to next backup + 2 min) < previous duration. With an
-						// 8-minute duration: backup in 5 min gives 7 < 8, allowed; backup in 9 min
-						// gives 11, refused.
-						result = nextExecutionTime.Value - DateTime.UtcNow + AddededTime <
-								 (cleanupState?.PrevMaintenanceDuration ?? DefaultCleanupDurationSpan);
+						// Allowed when it ends (previous duration + 2 min) before the next backup.
+						// With an 8-minute duration: backup in 5 min, refused; backup in 11 min,
+						// allowed.
+						result = nextExecutionTime.Value - DateTime.UtcNow >
+								 (cleanupState?.PrevMaintenanceDuration ?? DefaultCleanupDurationSpan) + AddededTime;
 					}
 					else
 						result = true;
