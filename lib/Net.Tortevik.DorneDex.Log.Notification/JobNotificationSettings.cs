@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Tortevik.SqlServerMeta;
 
 namespace Net.Tortevik.DorneDex.Log.Notification
@@ -9,10 +10,14 @@ namespace Net.Tortevik.DorneDex.Log.Notification
     /// </summary>
     public class JobNotificationSettings
     {
+        [XmlAttribute(nameof(IsSuccessEnabled))]
         public bool IsSuccessEnabled { get; set; }
 
+        [XmlAttribute(nameof(IsFailureEnabled))]
         public bool IsFailureEnabled { get; set; }
 
+        [XmlArray(nameof(BackupTypes))]
+        [XmlArrayItem(nameof(BackupType))]
         public ICollection<BackupType> BackupTypes { get; set; }
     }
 }

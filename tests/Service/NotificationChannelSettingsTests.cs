@@ -45,5 +45,20 @@ namespace DorneDex.Tests.Service
 				}
 			}
 		}
+
+		// A job's link to a channel (SaveFullJob, SaveNotificationChannelSettings with a job): what the
+		// job reports there, read back as the job's run and LoadJobSettings read it.
+		[Fact]
+		public void JobLinkSettings_StoredAndReadBack_KeepWhatTheJobReports()
+		{
+			var stored = new JobNotificationChannelInfo { IsSuccessEnabled = false, IsFailureEnabled = true, BackupTypes = new byte[] { 1, 3 } }.ToJobNotificationSettingsString();
+
+			var loaded = new Net.Tortevik.DorneDex.Log.Notification.JobNotificationChannelDataInfo { NotificationChannelId = 4, JobNotificationSettings = stored }
+				.ToDesktopData(new Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo { Name = "slack" });
+
+			Assert.False(loaded.IsSuccessEnabled);
+			Assert.True(loaded.IsFailureEnabled);
+			Assert.Equal(new byte[] { 1, 3 }, loaded.BackupTypes);
+		}
 	}
 }
