@@ -4,6 +4,7 @@ using System.ServiceModel;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Core;
+using Net.Tortevik.DorneDex.Log.Notification;
 using Net.Tortevik.DorneDex.Log.Routines;
 using Net.Tortevik.DorneDex.Log.Prinora;
 using Net.Tortevik.DorneDex.Log.Prinora.License;
@@ -55,6 +56,15 @@ namespace Net.Tortevik.DorneDex.Log.Trace
 
         [OperationContract]
         void TraceFailSendEmail(long backupId, SendEmailResultInfo emailResultInfo);
+
+        [OperationContract]
+        JobNotificationChannelDataInfo[] GetJobNotificationChannels(JobId jobId);
+
+        [OperationContract]
+        NotificationChannelDataInfo GetNotificationChannelData(int notificationChannelId);
+
+        [OperationContract]
+        SendNotificationResultInfo SendNotification(JobEndInfo endInfo, int notificationChannelId);
 
         [OperationContract]
         SendWebLogResultInfo SendToWebLog(long backupId);

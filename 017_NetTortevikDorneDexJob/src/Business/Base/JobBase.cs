@@ -1,4 +1,5 @@
 using System;
+using Net.Tortevik.DorneDex.Job.Business.Common.Notification;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -303,6 +304,8 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
                     {
                         SendEmail(runInfo, args, parameters, ref successAll, subscriptionFeature);
                     }
+
+                    SendNotifications(runInfo, args, parameters);
 
                     if (JobInfo.IsPublishWebLog == true)
                     {
@@ -1212,6 +1215,8 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
                         SendEmail(runInfo, args, parameters, ref successAll, subscriptionFeature);
                     }
 
+                    SendNotifications(runInfo, args, parameters);
+
                     if (jobInfo.IsPublishWebLog == true)
                     {
                         ProcessWebLog(jobId, runInfo, parameters, ref successAll, subscriptionFeature);
@@ -1898,6 +1903,42 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
             var endInfo = jobEndRecord.ToServiceInfo(backupId, localBackupId, backupKey);
             var sendEmailResponse = WcfExtensions.UsingF(LocalChannels.CreateJobTraceChannelFactory(), f => f.SendEmail(endInfo, emailTo));
             return sendEmailResponse;
+        }
+
+        /// <summary>
+        /// Asks the service to post the run's report to each notification channel of the job that
+        /// wants it (successes of the listed backup types, failures); a failure is only logged.
+        /// </summary>
+        private void SendNotifications(IJobRunInfo runInfo, JobEndEventArgs args, JobRunParameters parameters)
+        {
+            try
+            {
+                var endInfo = args.JobEndRecord.ToServiceInfo(parameters.BackupId, parameters.LocalBackupId, args.BackupKey);
+                var backupType = runInfo.BackupType.BackupType switch
+                {
+                    SqlBackupType.Full or SqlBackupType.FullCopy or SqlBackupType.Folder => global::Tortevik.SqlServerMeta.BackupType.Full,
+                    SqlBackupType.Diff => global::Tortevik.SqlServerMeta.BackupType.Diff,
+                    SqlBackupType.LogTran or SqlBackupType.LogTranCopy => global::Tortevik.SqlServerMeta.BackupType.TranLog,
+                    SqlBackupType.Incremental => global::Tortevik.SqlServerMeta.BackupType.Inc,
+                    _ => global::Tortevik.SqlServerMeta.BackupType.Unknown
+                };
+                WcfExtensions.UsingF(LocalChannels.CreateJobTraceChannelFactory(), f =>
+                {
+                    foreach (var jobChannel in f.GetJobNotificationChannels(endInfo.JobId))
+                    {
+                        var channel = JobNotificationChannelItem.Create(jobChannel, f.GetNotificationChannelData(jobChannel.NotificationChannelId));
+                        if (channel.NotificationEnabled(backupType, args.JobEndRecord.IsSuccess))
+                        {
+                            f.SendNotification(endInfo, channel.NotificationChannelId);
+                        }
+                    }
+                    return true;
+                });
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "{0}. Failed to send the notifications.", nameof(SendNotifications));
+            }
         }
 
         private SendWebLogResultInfo SendToWebLog(long backupId)

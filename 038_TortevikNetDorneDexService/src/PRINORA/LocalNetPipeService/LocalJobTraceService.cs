@@ -1217,6 +1217,15 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
             }
         }
 
+        /// <summary>
+        /// Sends a run's report to one of its job's notification channels (the service posts it).
+        /// </summary>
+        public SendNotificationResultInfo SendNotification(JobEndInfo endInfo, int notificationChannelId)
+        {
+            global::Tortevik.Net.DorneDex.Service.PRINORA.Notification.NotificationHandler.SendJobNotification(Context, GetNotificationChannelData(notificationChannelId), endInfo);
+            return new SendNotificationResultInfo { IsSupported = true };
+        }
+
         public ImportJobResponse ImportJob(string secretKey, ImportJobRequest request)
         {
             throw new NotSupportedException();
