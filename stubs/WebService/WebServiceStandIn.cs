@@ -8,10 +8,12 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Mail;
 using System.Net.Sockets;
 using System.Security;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace DorneDex.Stubs.WebService
@@ -55,17 +57,22 @@ namespace DorneDex.Stubs.WebService
 	public sealed class WebServiceStandIn : IDisposable
 	{
 		private const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
-		private const string OperationNs = "http://tempuri.org/";
 		private const string ContractNs = "http://schemas.datacontract.org/2004/07/";
-		private const string ContentNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Content";
-		private const string BackupNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Backup";
-		private const string CoreNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Core";
-		private const string RestNs = ContractNs + "Net.Tortevik.DorneDex.Web.Messages.Client.Contract";
+		private static readonly XNamespace OperationNs = "http://tempuri.org/";
+		private static readonly XNamespace ContentNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Content";
+		private static readonly XNamespace BackupNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Backup";
+		private static readonly XNamespace UpdateNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Update";
+		private static readonly XNamespace CoreNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Core";
+		private static readonly XNamespace RestNs = ContractNs + "Net.Tortevik.DorneDex.Web.Messages.Client.Contract";
+		private static readonly XNamespace ArraysNs = "http://schemas.microsoft.com/2003/10/Serialization/Arrays";
+		private static readonly XNamespace Xsi = "http://www.w3.org/2001/XMLSchema-instance";
 
 		private readonly HttpListener _listener = new HttpListener();
 		private readonly List<WebServiceRequest> _requests = new List<WebServiceRequest>();
 		private readonly object _syncRoot = new object();
 		private Thread _thread;
+		private readonly Dictionary<string, Agent> _agents = new Dictionary<string, Agent>();
+		private readonly Dictionary<long, Connection> _connections = new Dictionary<long, Connection>();
 		private int _lastAgentId;
 		private long _lastId;
 
@@ -181,7 +188,7 @@ namespace DorneDex.Stubs.WebService
 				}
 				else
 				{
-					responseBody = Envelope($"<{operation}Response xmlns=\"{OperationNs}\">{Answer(request)}</{operation}Response>");
+					responseBody = Envelope($"<{operation}Response xmlns=\"{OperationNs.NamespaceName}\">{Answer(request)}</{operation}Response>");
 				}
 			}
 			catch (Exception exception)
@@ -206,93 +213,325 @@ namespace DorneDex.Stubs.WebService
 		}
 
 		/// <summary>
-		/// The result element of the operation; empty for the calls that return nothing (or null).
-		/// Members are written in the order the data contract serializer reads them (by name).
+		/// The result element of the operation; empty for the calls that return nothing.
 		/// </summary>
 		private string Answer(WebServiceRequest request)
 		{
-			var result = request.Operation + "Result";
-			switch (request.Operation)
+			var result = OperationNs + (request.Operation + "Result");
+			lock (_syncRoot)
 			{
-				case "RegisterAgent":
-				case "RegisterAnonymousAgent":
+				switch (request.Operation)
 				{
-					var agentId = Interlocked.Increment(ref _lastAgentId);
-					var agentName = request.Value("AgentName") ?? "Agent";
-					return Data(result, ContentNs,
-						("AgentGuid", Guid.NewGuid().ToString()),
-						("AgentId", agentId.ToString(CultureInfo.InvariantCulture)),
-						("AgentKey", Guid.NewGuid().ToString("N")),
-						("AgentName", agentName),
-						("IsActive", "true"));
-				}
-				case "BeginJob":
-					return Data(result, BackupNs,
-						("BackupId", NextId()),
-						("BackupKey", request.Value("BackupKey")));
-				case "EndJob":
-					return Data(result, BackupNs,
-						("ExceptionMessage", null),
-						("StatusResult", "Success"));
-				case "TraceBackupObject":
-				case "TraceBackupLog":
-				case "TraceBackupObjectResult":
-					return $"<{result}>{NextId()}</{result}>";
-				case "TraceBackupLogs":
-				{
-					var count = request.Body?.Descendants().Count(x => x.Name.LocalName == "BackupLogInfo") ?? 0;
-					var ids = string.Concat(Enumerable.Range(0, count).Select(_ => $"<a:long>{NextId()}</a:long>"));
-					return $"<{result} xmlns:a=\"http://schemas.microsoft.com/2003/10/Serialization/Arrays\">{ids}</{result}>";
-				}
-				case "Check":
-				case "Check2":
-				case "Check3":
-					return Data(result, CoreNs,
-						("AgentId", "0"),
-						("CreatedDateUtc", XmlDate(DateTime.UtcNow)),
-						("HasMessages", "false"),
-						("RequestParameters", null),
-						("RequestTag", request.Value("requestTag")));
-				case "GetSignOfNotifyAboutBadConnectionWithDbms":
-					return $"<{result}>false</{result}>";
-				default:
-					if (request.Operation.EndsWith("REST", StringComparison.Ordinal))
+					case "RegisterAgent":
+					case "RegisterAnonymousAgent":
 					{
-						return Data(result, RestNs, ("ErrorMessage", null), ("IsSuccess", "true"));
+						// A key the stand-in gave before is the same agent checking its registration.
+						var key = request.Value("AgentKey");
+						if (string.IsNullOrEmpty(key) || !_agents.TryGetValue(key, out var agent))
+							agent = NewAgent(request.Value("AgentName"), null);
+						agent.Version = VersionOf(request.Body, "AgentVersion") ?? agent.Version;
+						return Text(Member(result, Members(ContentNs,
+							("AccountName", agent.AccountName),
+							("AgentGuid", agent.Guid),
+							("AgentId", agent.Id),
+							("AgentKey", agent.Key),
+							("AgentName", agent.Name),
+							("IsActive", agent.IsActive))));
 					}
+					case "RegisterAgent2":
+					{
+						var secretKey = request.Value("secretKey");
+						if (string.IsNullOrEmpty(secretKey))
+							throw new InvalidOperationException("The secret key is empty.");
+						var agent = NewAgent(request.Value("AgentName"), secretKey);
+						agent.Version = VersionOf(request.Body, "AgentVersion");
+						return Text(Member(result, AgentInfo(agent)));
+					}
+					case "Get" when request.Contract == "IAccountContent":
+						return Text(Member(result, Find(request) is Agent found ? AgentInfo(found) : null));
+					case "GetEx":
+					{
+						var agent = Find(request);
+						return Text(Member(result, agent != null && agent.SecretKey == request.Value("secretKey") ? AgentInfo(agent) : null));
+					}
+					case "GetShort":
+					{
+						var agent = Find(request);
+						return Text(Member(result, agent == null ? null : Members(ContentNs,
+							("AgentId", agent.Id),
+							("AgentName", agent.Name),
+							("IsActive", agent.IsActive),
+							("IsDeleted", agent.IsDeleted))));
+					}
+					case "UpdateAgentSettings":
+					case "UpdateAgentSettings2":
+					{
+						var agent = Known(request);
+						agent.Name = request.Value("AgentName") ?? agent.Name;
+						agent.WorkingDirectory = request.Value("WorkingDirectory") ?? agent.WorkingDirectory;
+						agent.ProfileVersion++;
+						return request.Operation == "UpdateAgentSettings" ? string.Empty : Text(Member(result, AgentInfo(agent)));
+					}
+					case "UpdateAgent":
+						Known(request).Version = VersionOf(request.Body, "agentVersion");
+						return string.Empty;
+					case "GetIsActive":
+						return Text(Member(result, Find(request)?.IsActive ?? false));
+					case "SetIsActive":
+						Known(request).IsActive = request.Value("isActive") == "true";
+						return string.Empty;
+					case "RemoveAgent":
+					{
+						var agent = Known(request);
+						agent.IsDeleted = true;
+						agent.IsActive = false;
+						return string.Empty;
+					}
+					case "GetProfile":
+						return Text(Member(result, Profile(Known(request))));
+					case "GetFeatures":
+						Known(request);
+						return Text(Member(result, new object[0]));
+					case "CheckUpdateStatus2":
+					{
+						// No update: the newest version is the one the agent runs.
+						var version = Known(request).Version ?? new int[4];
+						return Text(Member(result, Members(UpdateNs, ("MaxVersion", Members(UpdateNs,
+							("MajorVersion", version[0]),
+							("MinorVersion", version[1]),
+							("PatchVersion", version[2]),
+							("RevisionVersion", version[3]))))));
+					}
+					case "GetUpdateInfo":
+					{
+						var version = Version(Known(request));
+						return Text(Member(result, Members(UpdateNs,
+							("IsUpdateAvailable", false),
+							("LastVersion", version),
+							("MaxAllowedVersion", version))));
+					}
+					case "ValidateEmails":
+					{
+						var addresses = request.Body.Elements().FirstOrDefault(x => x.Name.LocalName == "emailAddress" || x.Name.LocalName == "emailList")?.Elements().Select(x => x.Value) ?? Enumerable.Empty<string>();
+						return Text(Member(result, addresses.Select(x => Member(BackupNs + "ValidationEmailResultInfo", Members(BackupNs,
+							("EmailAddress", x),
+							("Reason", IsWellFormed(x) ? null : "The address is not well-formed."),
+							("State", IsWellFormed(x) ? "None" : "BadEmail")))).ToArray()));
+					}
+					case "SaveJobCredentials":
+					{
+						// A connection keeps the id it was given (also one the stand-in lost on a restart).
+						var agentKey = request.Value("agentKey");
+						var id = long.TryParse(request.Value("JobCredentialsId"), NumberStyles.Integer, CultureInfo.InvariantCulture, out var given) ? given : Interlocked.Increment(ref _lastId);
+						_connections[id] = new Connection(agentKey, request.Value("Name"), request.Value("ServerType"), request.Value("Version"));
+						return Text(Member(result, id));
+					}
+					case "DeleteJobCredentials":
+					{
+						var id = long.Parse(request.Value("jobCredentialsId"), CultureInfo.InvariantCulture);
+						if (!_connections.TryGetValue(id, out var connection) || connection.AgentKey != request.Value("agentKey"))
+							throw new InvalidOperationException("PSB:0009 The job credentials are not found.");
+						_connections.Remove(id);
+						return string.Empty;
+					}
+					case "BeginJob":
+						return Text(Member(result, Members(BackupNs,
+							("BackupId", NextId()),
+							("BackupKey", request.Value("BackupKey")))));
+					case "EndJob":
+						return Text(Member(result, Members(BackupNs,
+							("ExceptionMessage", null),
+							("StatusResult", "Success"))));
+					case "TraceBackupObject":
+					case "TraceBackupLog":
+					case "TraceBackupObjectResult":
+						return Text(Member(result, NextId()));
+					case "TraceBackupLogs":
+					{
+						var count = request.Body?.Descendants().Count(x => x.Name.LocalName == "BackupLogInfo") ?? 0;
+						return Text(Member(result, Enumerable.Range(0, count).Select(_ => Member(ArraysNs + "long", NextId())).ToArray()));
+					}
+					case "Check":
+					case "Check2":
+					case "Check3":
+						return Text(Member(result, Members(CoreNs,
+							("AgentId", 0),
+							("CreatedDateUtc", DateTime.UtcNow),
+							("HasMessages", false),
+							("RequestParameters", null),
+							("RequestTag", request.Value("requestTag")))));
+					case "GetSignOfNotifyAboutBadConnectionWithDbms":
+						return Text(Member(result, false));
+					default:
+						if (request.Operation.EndsWith("REST", StringComparison.Ordinal))
+						{
+							return Text(Member(result, Members(RestNs, ("ErrorMessage", null), ("IsSuccess", true))));
+						}
 
-					return string.Empty;
+						return string.Empty;
+				}
 			}
 		}
 
-		private string NextId()
+		private Agent NewAgent(string name, string secretKey)
 		{
-			return Interlocked.Increment(ref _lastId).ToString(CultureInfo.InvariantCulture);
-		}
-
-		private static string XmlDate(DateTime value)
-		{
-			return value.ToString("yyyy-MM-ddTHH:mm:ss.fffffffZ", CultureInfo.InvariantCulture);
-		}
-
-		private static string Data(string element, string ns, params (string Name, string Value)[] members)
-		{
-			var text = new StringBuilder();
-			text.Append('<').Append(element).Append(" xmlns:a=\"").Append(ns)
-				.Append("\" xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\">");
-			foreach (var (name, value) in members)
+			var agent = new Agent
 			{
-				if (value == null)
-				{
-					text.Append("<a:").Append(name).Append(" i:nil=\"true\"/>");
-				}
-				else
-				{
-					text.Append("<a:").Append(name).Append('>').Append(SecurityElement.Escape(value)).Append("</a:").Append(name).Append('>');
-				}
+				Id = ++_lastAgentId,
+				Key = Guid.NewGuid().ToString("N"),
+				Guid = Guid.NewGuid(),
+				Name = string.IsNullOrEmpty(name) ? "Agent" : name,
+				SecretKey = secretKey,
+			};
+			agent.AccountName = "Account " + (secretKey == null ? agent.Id : _agents.Values.Select(x => x.SecretKey).Where(x => x != null).Distinct().TakeWhile(x => x != secretKey).Count() + 1);
+			_agents.Add(agent.Key, agent);
+			return agent;
+		}
+
+		/// <summary>The agent of the call's agent key, or null.</summary>
+		private Agent Find(WebServiceRequest request)
+		{
+			var key = request.Value("agentKey") ?? request.Value("AgentKey");
+			return key != null && _agents.TryGetValue(key, out var agent) ? agent : null;
+		}
+
+		/// <summary>The agent of the call's agent key; a key the stand-in never gave is refused.</summary>
+		private Agent Known(WebServiceRequest request)
+		{
+			return Find(request) ?? throw new InvalidOperationException("The agent key is not known.");
+		}
+
+		private static object[] AgentInfo(Agent agent)
+		{
+			return Members(ContentNs,
+				("AccountName", agent.AccountName),
+				("AgentId", agent.Id),
+				("AgentKey", agent.Key),
+				("AgentName", agent.Name),
+				("IsActive", agent.IsActive),
+				("Profile", Profile(agent)));
+		}
+
+		private static object[] Profile(Agent agent)
+		{
+			return Members(ContentNs,
+				("AgentId", agent.Id),
+				("IsActiveMonitoring", false),
+				("IsActiveMonitoringConnection", false),
+				("Version", agent.ProfileVersion),
+				("WorkingDir", agent.WorkingDirectory),
+				("WriteLogsInSilentMode", false));
+		}
+
+		/// <summary>The agent's version as the account's AgentVersion contract.</summary>
+		private static object[] Version(Agent agent)
+		{
+			var version = agent.Version ?? new int[4];
+			return Members(ContentNs,
+				("MajorVersion", version[0]),
+				("MinorVersion", version[1]),
+				("PatchVersion", version[2]),
+				("RevisionVersion", version[3]));
+		}
+
+		/// <summary>Major, minor, patch and revision of the named version member, or null.</summary>
+		private static int[] VersionOf(XElement body, string member)
+		{
+			var version = body?.Descendants().FirstOrDefault(x => x.Name.LocalName == member);
+			if (version == null || version.Attribute(Xsi + "nil") != null)
+				return null;
+			return new[] { "MajorVersion", "MinorVersion", "PatchVersion", "RevisionVersion" }
+				.Select(x => int.TryParse(version.Elements().FirstOrDefault(e => e.Name.LocalName == x)?.Value, out var part) ? part : 0).ToArray();
+		}
+
+		private static bool IsWellFormed(string address)
+		{
+			try
+			{
+				return new MailAddress(address).Address == address.Trim();
+			}
+			catch (FormatException)
+			{
+				return false;
+			}
+		}
+
+		private long NextId()
+		{
+			return Interlocked.Increment(ref _lastId);
+		}
+
+		/// <summary>A data contract's members, in the order the serializer reads them (by ordinal name).</summary>
+		private static object[] Members(XNamespace ns, params (string Name, object Value)[] members)
+		{
+			return members.OrderBy(x => x.Name, StringComparer.Ordinal).Select(x => (object)Member(ns + x.Name, x.Value)).ToArray();
+		}
+
+		/// <summary>An element of the answer: nil for null, a contract's members, or a value as the serializer writes it.</summary>
+		private static XElement Member(XName name, object value)
+		{
+			var element = new XElement(name);
+			switch (value)
+			{
+				case null:
+					element.Add(new XAttribute(Xsi + "nil", "true"));
+					break;
+				case bool flag:
+					element.Value = flag ? "true" : "false";
+					break;
+				case DateTime date:
+					element.Value = XmlConvert.ToString(date, XmlDateTimeSerializationMode.Utc);
+					break;
+				case object[] members:
+					element.Add(members);
+					break;
+				default:
+					element.Value = Convert.ToString(value, CultureInfo.InvariantCulture);
+					break;
 			}
 
-			return text.Append("</").Append(element).Append('>').ToString();
+			return element;
+		}
+
+		private static string Text(XElement element)
+		{
+			return element.ToString(SaveOptions.DisableFormatting);
+		}
+
+		/// <summary>An agent the stand-in registered.</summary>
+		private sealed class Agent
+		{
+			public int Id;
+			public string Key;
+			public Guid Guid;
+			public string Name;
+			public string AccountName;
+			public string SecretKey;
+			public string WorkingDirectory;
+			public int ProfileVersion;
+			public int[] Version;
+			public bool IsActive = true;
+			public bool IsDeleted;
+		}
+
+		/// <summary>A saved connection (job credentials) of an agent: no secrets, only its name and kind.</summary>
+		private sealed class Connection
+		{
+			public Connection(string agentKey, string name, string serverType, string version)
+			{
+				AgentKey = agentKey;
+				Name = name;
+				ServerType = serverType;
+				Version = version;
+			}
+
+			public string AgentKey { get; }
+
+			public string Name { get; }
+
+			public string ServerType { get; }
+
+			public string Version { get; }
 		}
 
 		private static string Envelope(string body)
