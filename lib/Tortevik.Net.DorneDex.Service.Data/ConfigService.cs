@@ -78,8 +78,8 @@ namespace Tortevik.Net.DorneDex.Service.Data
         {
             if (agentIdentificator == null) throw new ArgumentNullException(nameof(agentIdentificator));
             Log.Debug("{0}. Begin. {1}; ToOriginalDb: \"{2}\"; Notify: \"{3}\".", nameof(WriteAgentIdentificator), agentIdentificator, toOriginalDb, notify);
-            agentIdentificator.Save();
             ServiceContext.SetAgentIdentificator(agentIdentificator, updateSiteInfo: notify);
+            agentIdentificator.Save();
             Log.Debug("{0}. Return.", nameof(WriteAgentIdentificator));
         }
 

@@ -176,6 +176,9 @@ namespace Tortevik.Net.DorneDex.Service.Context
 
         public void SetAgentIdentificator(AgentIdentificator agentIdentificator, bool updateSiteInfo = true)
         {
+            // A registration's answer carries no installation guid: the installation keeps its own.
+            if (agentIdentificator != null && agentIdentificator.AgentGuid == Guid.Empty && _agentIdentificator != null)
+                agentIdentificator.AgentGuid = _agentIdentificator.AgentGuid;
             if (!ReferenceEquals(_agentIdentificator, agentIdentificator))
             {
                 _agentIdentificator = agentIdentificator;
