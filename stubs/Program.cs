@@ -1,8 +1,8 @@
 // The stand-ins from the command line (mono DorneDex.Stubs.exe [Dropbox] [GoogleDrive] [OneDrive]
 // [Backblaze] [Box] [YandexDisk]): starts the web service's stand-in and the cloud services'
 // stand-ins named on 127.0.0.1, prints the DORNEDEX_* settings to export before starting the
-// service (with an access token or account of each cloud stand-in, as comments), and runs until
-// its process is ended (Ctrl+C).
+// service (with an access token or account of each cloud stand-in, as comments), tells each call
+// the web service's stand-in takes on standard error, and runs until its process is ended (Ctrl+C).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -88,7 +88,8 @@ namespace DorneDex.Stubs
 				Console.WriteLine("export " + setting);
 			foreach (var note in notes)
 				Console.WriteLine("# " + note);
-			Console.WriteLine("# Running; Ctrl+C stops the stand-ins.");
+			Console.WriteLine("# Running; Ctrl+C stops the stand-ins. Each call to the web service is told on standard error.");
+			web.Log = Console.Error;
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
 		}

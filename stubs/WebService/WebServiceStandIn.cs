@@ -151,10 +151,14 @@ namespace DorneDex.Stubs.WebService
 			}
 		}
 
+		/// <summary>Where each call is told with its outcome (none when null).</summary>
+		public TextWriter Log { get; set; }
+
 		private void Serve(HttpListenerContext context)
 		{
 			int status = 200;
 			string responseBody;
+			string call = context.Request.Url.AbsolutePath;
 			try
 			{
 				var action = (context.Request.Headers["SOAPAction"] ?? string.Empty).Trim('"');
@@ -175,6 +179,7 @@ namespace DorneDex.Stubs.WebService
 				}
 
 				var request = new WebServiceRequest(service, contract, operation, body);
+				call = service + "/" + operation;
 				lock (_syncRoot)
 				{
 					_requests.Add(request);
@@ -197,6 +202,7 @@ namespace DorneDex.Stubs.WebService
 				responseBody = Fault(exception.Message);
 			}
 
+			Log?.WriteLine(status == 200 ? call : call + ": refused");
 			try
 			{
 				var bytes = Encoding.UTF8.GetBytes(responseBody);
