@@ -73,6 +73,7 @@ namespace DorneDex.Stubs.WebService
 		private Thread _thread;
 		private readonly Dictionary<string, Agent> _agents = new Dictionary<string, Agent>();
 		private readonly Dictionary<long, Connection> _connections = new Dictionary<long, Connection>();
+		private readonly HashSet<string> _errorHashes = new HashSet<string>();
 		private int _lastAgentId;
 		private long _lastId;
 
@@ -340,6 +341,40 @@ namespace DorneDex.Stubs.WebService
 						_connections.Remove(id);
 						return string.Empty;
 					}
+					case "GetLogConfiguration":
+					case "UploadNlog":
+					case "TraceError":
+						// The stand-in collects no logs from the agents.
+						return Text(Member(result, Members(ContentNs,
+							("Active", false),
+							("IsEnabled", false),
+							("NlogIntervalUpdate", 60))));
+					case "TraceAppError":
+					case "TraceJobError":
+					{
+						// The full text is asked for once per error template.
+						var hash = request.Value("ErrorTemplateHash");
+						var known = hash == null || _errorHashes.Contains(hash);
+						if (request.Value("ErrorTemplate") is string template && template.Length > 0 && hash != null)
+							_errorHashes.Add(hash);
+						return Text(Member(result, Members(ContentNs,
+							("ErrorId", NextId()),
+							("IsInstallationLogEnabled", false),
+							("IsLogEnabled", false),
+							("IsNeedFullInfo", !known),
+							("IsSuccess", true))));
+					}
+					case "SyncErrorState":
+					{
+						var errors = request.Body.Descendants().Where(x => x.Name.LocalName == "ErrorHashSyncDto").Select(x => Member(ContentNs + "ErrorHashSyncDto", Members(ContentNs,
+							("ErrorHash", x.Elements().FirstOrDefault(e => e.Name.LocalName == "ErrorHash")?.Value),
+							("ErrorSource", x.Elements().FirstOrDefault(e => e.Name.LocalName == "ErrorSource")?.Value),
+							("IsLogEnabled", false))));
+						return Text(Member(result, Members(ContentNs,
+							("Errors", errors.ToArray()),
+							("IsInstallationLogEnabled", false),
+							("KnownErrorHashes", _errorHashes.Select(x => Member(ArraysNs + "string", x)).ToArray()))));
+					}
 					case "BeginJob":
 						return Text(Member(result, Members(BackupNs,
 							("BackupId", NextId()),
@@ -366,6 +401,16 @@ namespace DorneDex.Stubs.WebService
 							("HasMessages", false),
 							("RequestParameters", null),
 							("RequestTag", request.Value("requestTag")))));
+					case "Get" when request.Contract == "IReceiver":
+					case "GetSimple":
+					case "GetSingle":
+					case "GetMulti":
+						// No messages, as the message check says.
+						return Text(Member(result, Members(CoreNs,
+							("Messages", new object[0]),
+							("RequestTag", request.Value("requestTag")))));
+					case "GetMessage":
+						throw new InvalidOperationException("The message is not found.");
 					case "GetSignOfNotifyAboutBadConnectionWithDbms":
 						return Text(Member(result, false));
 					default:
