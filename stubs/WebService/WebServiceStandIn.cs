@@ -232,10 +232,11 @@ namespace DorneDex.Stubs.WebService
 					case "RegisterAgent":
 					case "RegisterAnonymousAgent":
 					{
-						// A key the stand-in gave before is the same agent checking its registration.
+						// The agent makes its key itself: a key known is the same agent checking its
+						// registration, another one a new agent under that key.
 						var key = request.Value("AgentKey");
 						if (string.IsNullOrEmpty(key) || !_agents.TryGetValue(key, out var agent))
-							agent = NewAgent(request.Value("AgentName"), null);
+							agent = NewAgent(request.Value("AgentName"), null, key);
 						agent.Version = VersionOf(request.Body, "AgentVersion") ?? agent.Version;
 						return Text(Member(result, Members(ContentNs,
 							("AccountName", agent.AccountName),
@@ -424,12 +425,12 @@ namespace DorneDex.Stubs.WebService
 			}
 		}
 
-		private Agent NewAgent(string name, string secretKey)
+		private Agent NewAgent(string name, string secretKey, string key = null)
 		{
 			var agent = new Agent
 			{
 				Id = ++_lastAgentId,
-				Key = Guid.NewGuid().ToString("N"),
+				Key = string.IsNullOrEmpty(key) ? Guid.NewGuid().ToString("N") : key,
 				Guid = Guid.NewGuid(),
 				Name = string.IsNullOrEmpty(name) ? "Agent" : name,
 				SecretKey = secretKey,

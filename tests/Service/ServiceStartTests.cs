@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using DorneDex.Stubs.WebService;
 using Xunit;
 
 namespace DorneDex.Tests.Service
@@ -29,6 +31,25 @@ namespace DorneDex.Tests.Service
 				service.Stop();
 				Assert.StartsWith("Starting...", service.Output);
 				Assert.Contains("Unknow command.", service.Output);
+			}
+		}
+
+		[Fact]
+		public void ALocalAgent_RegistersWithTheWebService_AndKeepsItsInstallationGuid()
+		{
+			using (var web = new WebServiceStandIn().Start())
+			using (var service = new ServiceConsole(web.BaseAddress.TrimEnd('/')).Start())
+			{
+				for (int i = 0; i < 300 && !web.Requests.Any(x => x.Operation == "RegisterAnonymousAgent"); i++)
+					Thread.Sleep(100);
+				var registered = web.Requests.First(x => x.Operation == "RegisterAnonymousAgent");
+				Thread.Sleep(2000);
+				service.Stop();
+
+				// The key the agent made and registered under, and its installation guid, are what it keeps.
+				var agent = service.Folders.Select(x => Path.Combine(x, "Service", "Agent")).Single(Directory.Exists);
+				Assert.Equal(registered.Value("AgentKey"), File.ReadAllText(Path.Combine(agent, "AgentKey")));
+				Assert.NotEqual(Guid.Empty, Guid.Parse(File.ReadAllText(Path.Combine(agent, "AgentGuid"))));
 			}
 		}
 	}
