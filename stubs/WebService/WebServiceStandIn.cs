@@ -1,7 +1,11 @@
-// Stand-in for the product's own web service (account, job/restore/download traces, logging,
-// listener, sender): it commands other machines and cannot be had here. This one answers the SOAP
-// calls of the web client on loopback: it registers agents, takes logs and traces, answers a
-// message check with "no messages", and refuses every licence request. Each call is recorded.
+// Stand-in for the product's own web service (account, client content, job/restore/download
+// traces, logging, listener, sender): it commands other machines and cannot be had here. This one
+// answers the SOAP calls of the web client on loopback as their callers read the answers, keeping
+// what it is given in memory: it registers agents (anonymously under the key the agent made, or
+// with a secret key) and keeps their settings, gives saved connections ids, validates e-mail
+// addresses, keeps the mail agents send through it, answers update checks with "no update" and a
+// message check with "no messages", takes logs and traces, and refuses every licence request.
+// Each call is recorded.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -62,6 +66,7 @@ namespace DorneDex.Stubs.WebService
 		private static readonly XNamespace ContentNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Content";
 		private static readonly XNamespace BackupNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Backup";
 		private static readonly XNamespace UpdateNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Update";
+		private static readonly XNamespace CommonNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Common";
 		private static readonly XNamespace CoreNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Core";
 		private static readonly XNamespace RestNs = ContractNs + "Net.Tortevik.DorneDex.Web.Messages.Client.Contract";
 		private static readonly XNamespace ArraysNs = "http://schemas.microsoft.com/2003/10/Serialization/Arrays";
@@ -74,6 +79,7 @@ namespace DorneDex.Stubs.WebService
 		private readonly Dictionary<string, Agent> _agents = new Dictionary<string, Agent>();
 		private readonly Dictionary<long, Connection> _connections = new Dictionary<long, Connection>();
 		private readonly HashSet<string> _errorHashes = new HashSet<string>();
+		private readonly List<XElement> _mails = new List<XElement>();
 		private int _lastAgentId;
 		private long _lastId;
 
@@ -92,6 +98,12 @@ namespace DorneDex.Stubs.WebService
 		public IReadOnlyList<WebServiceRequest> Requests
 		{
 			get { lock (_syncRoot) return _requests.ToArray(); }
+		}
+
+		/// <summary>The mails the agents had sent through the web service (the request's mail element).</summary>
+		public IReadOnlyList<XElement> Mails
+		{
+			get { lock (_syncRoot) return _mails.ToArray(); }
 		}
 
 		public WebServiceStandIn Start()
@@ -325,6 +337,27 @@ namespace DorneDex.Stubs.WebService
 							("EmailAddress", x),
 							("Reason", IsWellFormed(x) ? null : "The address is not well-formed."),
 							("State", IsWellFormed(x) ? "None" : "BadEmail")))).ToArray()));
+					}
+					case "SendEmailList":
+					{
+						// The mail is kept (no mail leaves this machine); each well-formed recipient has it.
+						var to = request.Body.Descendants().FirstOrDefault(x => x.Name.LocalName == "To")?.Elements().Select(x => x.Value).ToArray() ?? new string[0];
+						_mails.Add(request.Body);
+						return Text(Member(result, to.Select(x => Member(CommonNs + "SendEmailListResponseInfo", Members(CommonNs,
+							("EmailAddress", x),
+							("EmailTo", x),
+							("MessageText", IsWellFormed(x) ? null : "The address is not well-formed."),
+							("Status", IsWellFormed(x) ? "Success" : "Failed")))).ToArray()));
+					}
+					case "SendEmail" when request.Contract == "IPrinoraAccount":
+					{
+						var to = request.Value("EmailTo") ?? string.Empty;
+						var valid = to.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).All(x => IsWellFormed(x.Trim()));
+						if (valid)
+							_mails.Add(request.Body);
+						return Text(Member(result, Members(CommonNs,
+							("ErrorMessage", valid ? null : "The address is not well-formed."),
+							("IsSuccess", valid))));
 					}
 					case "SaveJobCredentials":
 					{
