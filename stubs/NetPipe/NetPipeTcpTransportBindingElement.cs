@@ -63,7 +63,7 @@ namespace DorneDex.Stubs.NetPipe
 			}
 			var binding = new CustomBinding(elements) { Name = context.Binding.Name, Namespace = context.Binding.Namespace };
 			var tcpContext = new BindingContext(binding, context.BindingParameters, NetPipeAddressMap.ToTcp(pipeUri), string.Empty, ListenUriMode.Explicit);
-			return _tcp.BuildChannelListener<TChannel>(tcpContext);
+			return new NetPipeTcpChannelListener<TChannel>(_tcp.BuildChannelListener<TChannel>(tcpContext));
 		}
 	}
 }

@@ -6,7 +6,10 @@ namespace Net.Tortevik.PRINORA.Context.ChannelToService.OperationHandlers.Servic
 {
 	public static class ServiceHandler
 	{
-		/// <summary>Whether the service answers on the desktop channel (any failure: no).</summary>
+		/// <summary>
+		/// Whether the service answers on the desktop channel: its Ping answers an empty success
+		/// (the call completing is the sign), so a success counts; any failure: no.
+		/// </summary>
 		public static bool PingService()
 		{
 			return PingService(AppModel.Instance.AppController.ChannelHandler);
@@ -17,7 +20,7 @@ namespace Net.Tortevik.PRINORA.Context.ChannelToService.OperationHandlers.Servic
 			try
 			{
 				var answer = channel.RunF(s => s.Ping());
-				return answer != null && answer.IsSuccess && answer.Value;
+				return answer != null && answer.IsSuccess;
 			}
 			catch (Exception e)
 			{
