@@ -800,7 +800,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
         #endregion
         #region CreateTrigger
         /// <summary>
-        /// Interval schedules repeat every Interval minutes. Cron schedules skip misfired runs
+        /// Interval schedules repeat every Interval seconds. Cron schedules skip misfired runs
         /// instead of catching up on them. Any other schedule type throws, and ScheduleBackupJob
         /// catches that error.
         /// </summary>
@@ -816,7 +816,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                 case ScheduleType.Direct:
                     trigger = new TimeZoneIntervalScheduleBuilder
                     {
-                        RepeatInterval = TimeSpan.FromMinutes(scheduleBackupOptions.Interval),
+                        RepeatInterval = TimeSpan.FromSeconds(scheduleBackupOptions.Interval),
                     }.Build();
                     break;
                 case ScheduleType.Cron:
