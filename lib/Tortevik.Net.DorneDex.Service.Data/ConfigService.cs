@@ -74,10 +74,30 @@ namespace Tortevik.Net.DorneDex.Service.Data
 
         public AgentIdentificator GetAgentIdentificator() => ServiceContext.AgentIdentificator;
 
+        /// <summary>
+        /// Stores the identity and makes it the service's. removeEncryptionPassword: the agent
+        /// leaves its account (App Config's Disconnect): it is written inactive, its key kept, so
+        /// a later registration with the account finds it and activates it again. toOriginalDb:
+        /// the web service's record of the agent, where the identity comes from, takes its active
+        /// state when that changes (not when the web service itself told the change).
+        /// </summary>
         public void WriteAgentIdentificator(AgentIdentificator agentIdentificator, bool toOriginalDb = true, bool notify = true, bool removeEncryptionPassword = false)
         {
             if (agentIdentificator == null) throw new ArgumentNullException(nameof(agentIdentificator));
-            Log.Debug("{0}. Begin. {1}; ToOriginalDb: \"{2}\"; Notify: \"{3}\".", nameof(WriteAgentIdentificator), agentIdentificator, toOriginalDb, notify);
+            Log.Debug("{0}. Begin. {1}; ToOriginalDb: \"{2}\"; Notify: \"{3}\"; RemoveEncryptionPassword: \"{4}\".", nameof(WriteAgentIdentificator), agentIdentificator, toOriginalDb, notify, removeEncryptionPassword);
+            var held = ServiceContext.AgentIdentificator;
+            var heldKey = held?.AgentKey;
+            var heldIsActive = held?.IsActive;
+            if (removeEncryptionPassword)
+            {
+                agentIdentificator.AccessToken = null;
+                agentIdentificator.IsActive = false;
+            }
+            if (toOriginalDb && !agentIdentificator.IsUnregistered
+                && (heldKey != agentIdentificator.AgentKey || heldIsActive != agentIdentificator.IsActive))
+            {
+                ServiceContext.AccountContentService.SetIsActive(agentIdentificator.AgentKey, agentIdentificator.IsActive);
+            }
             agentIdentificator.Save();
             ServiceContext.SetAgentIdentificator(agentIdentificator, updateSiteInfo: notify);
             Log.Debug("{0}. Return.", nameof(WriteAgentIdentificator));
@@ -207,13 +227,13 @@ namespace Tortevik.Net.DorneDex.Service.Data
         }
 
         /// <summary>
-        /// Stores what a registration brought: the identity (the old encryption password goes
-        /// when the encryption changed) and the profile.
+        /// Stores what a registration brought: the identity (active, replacing the one held, with
+        /// its key and token) and the profile.
         /// </summary>
         public void WriteAgentInfo(global::Net.Tortevik.DorneDex.Defs.Model.AgentInfo agentInfo, bool encryptionChanged = false)
         {
             if (agentInfo == null) throw new ArgumentNullException(nameof(agentInfo));
-            WriteAgentIdentificator(agentInfo.Identificator, true, true, encryptionChanged);
+            WriteAgentIdentificator(agentInfo.Identificator, true, true);
             if (agentInfo.Profile != null)
                 WriteAgentProfile(agentInfo.Profile, true);
         }
