@@ -4322,7 +4322,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
         {
           IsAutoUpdateEnabled = agentProfile.IsAutoUpdateEnabled ?? true,
           IsSendErrorReportEnabled = agentProfile.IsSendErrorReportEnabled ?? true,
-          IsUploadStatistic = ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject?.IsActiveUploadStatistic ?? true
+          IsUploadStatistic = ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject?.IsActiveUploadStatistic ?? true,
+          DefaultTempFolder = ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject?.DefaultTempFolder,
+          Language = ApplicationLanguageSettings.GetLanguageOrDefault()
         };
 
         result = new ResponseInfo<AppOptionsInfo>(value);
