@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using PRINORA.Channel.Contract.DataContract.Enum;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Destination
@@ -11,6 +12,23 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination
 			Name = name;
 			IsEnabled = isEnabled;
 		}
+
+		/// <summary>Every kind of destination, as the destination type popup lists them.</summary>
+		public static IList<DestinationTypeItemModel> All { get; } = new[]
+		{
+			new DestinationTypeItemModel(DestinationType.Folder, "Local or network folder"),
+			new DestinationTypeItemModel(DestinationType.Ftp, "FTP, FTPS or SFTP server"),
+			new DestinationTypeItemModel(DestinationType.AmazonS3, "Amazon S3"),
+			new DestinationTypeItemModel(DestinationType.S3Compatible, "S3-compatible storage"),
+			new DestinationTypeItemModel(DestinationType.Azure, "Azure Storage"),
+			new DestinationTypeItemModel(DestinationType.BackBlaze, "Backblaze B2"),
+			new DestinationTypeItemModel(DestinationType.Dropbox, "Dropbox"),
+			new DestinationTypeItemModel(DestinationType.GoogleDrive, "Google Drive"),
+			new DestinationTypeItemModel(DestinationType.OneDrive, "OneDrive"),
+			new DestinationTypeItemModel(DestinationType.OneDrive4Business, "OneDrive for Business"),
+			new DestinationTypeItemModel(DestinationType.Box, "Box"),
+			new DestinationTypeItemModel(DestinationType.YandexDisk, "Yandex Disk"),
+		};
 
 		public DestinationType DestinationType { get; }
 

@@ -6,13 +6,16 @@ using Net.Tortevik.PRINORA.Context.Model;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Destination;
 using Net.Tortevik.PRINORA.Context.Model.Job;
+using Net.Tortevik.SQLBackupAndFTP.Form.Destination;
+using PRINORA.Channel.Contract.DataContract;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Common
 {
 	/// <summary>
 	/// A backup job's destinations: Remove unlinks one from the job through the service; Add opens
-	/// the destination type popup (<see cref="PopupOpened"/>, <see cref="PopupClosed"/>) and tells
-	/// the type chosen (<see cref="AfterSelectDestinationType"/>: true, or null when none).
+	/// the destination type popup (<see cref="PopupOpened"/>, <see cref="PopupClosed"/>), tells
+	/// the type chosen (<see cref="AfterSelectDestinationType"/>: true, or null when none) and
+	/// opens the new destination's settings window.
 	/// </summary>
 	public partial class JobDestinationsControl : UserControl
 	{
@@ -24,7 +27,38 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Common
 				SelectDestonationPopup.IsOpen = false;
 				SelectedDestinationType = e.Value;
 				AfterSelectDestinationType?.Invoke(this, new Action1EventArgs<bool?>(e.Value != null ? true : (bool?)null));
+				if (e.Value != null)
+				{
+					OpenDestinationSettingsWindow(e.Value);
+				}
 			};
+		}
+
+		/// <summary>Raised when the settings window of a new destination is activated.</summary>
+		public event EventHandler DestinationSettingsWindowActivated;
+
+		/// <summary>
+		/// The settings window of a new destination of the kind chosen; one saved joins the job's list.
+		/// </summary>
+		private void OpenDestinationSettingsWindow(DestinationTypeItemModel destinationType)
+		{
+			if (!(DataContext is BackupJobSettingsModel job) || !(job.JobId is int jobId))
+			{
+				return;
+			}
+			try
+			{
+				var window = new DestinationSettingsWindow(jobId, destinationType) { Owner = Window.GetWindow(this) };
+				window.Activated += (s, e) => DestinationSettingsWindowActivated?.Invoke(this, e);
+				if (window.ShowDialog() == true && window.Saved?.Destination is DestinationShortInfo saved)
+				{
+					job.DestinationItems.JobDestinationItems.Add(new JobDestinationItemModel(saved.Id, saved.Name, saved.DestinationType));
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(Window.GetWindow(this), ex.Message, job.JobName, MessageBoxButton.OK, MessageBoxImage.Error);
+			}
 		}
 
 		public event EventHandler PopupOpened;
