@@ -190,7 +190,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		/// <summary>
 		/// What is stored of a job: its settings (JobInfo, ScheduleInfo as stored), version, type,
 		/// open id and times; with <paramref name="fullLoad"/> also the destinations it sends to (by
-		/// id, in their stored order). Null when the job is not stored.
+		/// id, in their stored order, with their settings), else none. Null when the job is not stored.
 		/// </summary>
 		public Net.Tortevik.DorneDex.Messages.Data.Job.JobDataInfo LoadJobDataInfo(JobId jobId, bool fullLoad = true)
 		{
@@ -241,7 +241,12 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 						}
 					}
 					result.JobDestinations = destinations.ToArray();
+					result.Destinations = destinations.Select(x => DatabaseHandler.Destinations.LoadDestinationDataInfo(x.DestinationId)).Where(x => x != null).ToArray();
 					result.JobTriggers = LoadJobTriggers(jobId, null);
+				}
+				else
+				{
+					result.JobDestinations = new Net.Tortevik.DorneDex.Messages.Data.Job.JobDestinationDataInfo[0];
 				}
 
 				return result;

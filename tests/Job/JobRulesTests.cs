@@ -102,5 +102,15 @@ namespace Tests.Job
 
 			Assert.Throws<InvalidOperationException>(() => jobInfo.ValidateJobLic(runInfo, LicenseType.Professional, out _));
 		}
+
+		[Fact]
+		public void AWorkingFolder_OnAMachineWithNoWindowsFolder_IsNoSystemFolder()
+		{
+			Assert.Equal("", Environment.GetFolderPath(Environment.SpecialFolder.Windows));
+
+			var folder = new Net.Tortevik.DorneDex.Job.Business.Common.Job.TempFolderInfo("/var/tmp");
+
+			Assert.Equal((false, "/var/tmp"), (folder.IsSystem, folder.GetTempPath()));
+		}
 	}
 }

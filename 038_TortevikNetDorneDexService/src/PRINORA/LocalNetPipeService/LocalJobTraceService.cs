@@ -183,9 +183,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
                     cred = ch.ClientContent.LoadJobCredentialsInfo(new JobCredentialsRequest { JobId = beginInfo.JobId });
                 }
 
-                // cred is dereferenced with no null check here, unlike GetJobDataInfo, so a job
-                // without credentials throws at this point.
-                beginInfo.JobCredentialsId = cred.Id;
+                // A job without credentials (a folder job) runs with none.
+                beginInfo.JobCredentialsId = cred?.Id;
 
                 using (var ch = new RoutinesDatabaseHandler(Context.Handler))
                 {

@@ -2476,9 +2476,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 			Log.Debug("{0}. Begin.", nameof(SaveFullJob));
 
 			ResponseInfo<int> responseInfo;
+			int jobId = -1;
 			try
 			{
-				int jobId;
 				using (ContextDatabaseHandler context = new ContextDatabaseHandler(ServiceContext.Handler))
 				{
 					// The meta record is created first because every later save is keyed by this
@@ -2590,11 +2590,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 				Log.Error(ex, nameof(SaveFullJob));
 				responseInfo = new ResponseInfo<int>(ex);
 
-				// The rollback runs only when the failed response still carries a non-negative
-				// value; the local job id assigned inside the try is not passed to it.
-				if (responseInfo.Value >= 0)
+				// The rollback deletes the job once its meta record was made.
+				if (jobId >= 0)
 				{
-					DeleteJob(responseInfo.Value);
+					DeleteJob(jobId);
 				}
 			}
 

@@ -1559,7 +1559,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         }
 
         /// <summary>
-        /// Chooses the archive engine from the compression method. Deflate goes to Xceed, and both
+        /// Chooses the archive engine from the compression method. Zip by the product's own engine
+        /// (and Deflate) goes to the internal engine; the standard zip, 7-Zip, the program and both
         /// LZMA variants go to 7-Zip. Any other method throws InvalidEnumArgumentException.
         /// </summary>
         public static ArchiveEngine ToArchiveEngine(this CompressionMethod compressionMethod)
@@ -1568,10 +1569,16 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
             switch (compressionMethod)
             {
                 case CompressionMethod.Deflate:
+                case CompressionMethod.Zip:
+                case CompressionMethod.XceedZip:
+                case CompressionMethod.Tortevik:
                     result = ArchiveEngine.EInternal;
                     break;
                 case CompressionMethod.Lzma:
                 case CompressionMethod.Lzma2:
+                case CompressionMethod.StandardZip:
+                case CompressionMethod.SevenZip:
+                case CompressionMethod.Program:
                     result = ArchiveEngine.E7Zip;
                     break;
                 default:
@@ -1595,12 +1602,18 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         {
             switch (archiveMethod)
             {
-                // Both Zip and XceedZip map to the same archive method; the engine that tells them
+                // The zip methods map to the same archive method; the engine that tells them
                 // apart is chosen separately by ToArchiveEngine.
                 case CompressionMethod.Zip:
                 case CompressionMethod.XceedZip:
+                case CompressionMethod.Tortevik:
+                case CompressionMethod.StandardZip:
+                case CompressionMethod.Deflate:
                     return ArchiveMethod.MZip;
                 case CompressionMethod.SevenZip:
+                case CompressionMethod.Program:
+                case CompressionMethod.Lzma:
+                case CompressionMethod.Lzma2:
                     return ArchiveMethod.M7Zip;
             }
 
@@ -1633,7 +1646,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                 case CompressionPriority.Normal:
                     return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Normal;
                 case CompressionPriority.Low:
+                case CompressionPriority.BelowNormal:
                     return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.BelowNormal;
+                case CompressionPriority.Idle:
+                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.Idle;
+                case CompressionPriority.RealTime:
+                case CompressionPriority.AboveNormal:
+                    return global::Net.Tortevik.DorneDex.Job.Business.Common.Archive.CompressionPriority.AboveNormal;
             }
 
             throw new InvalidOperationException(string.Format("The compression priority {0} is not suppoted.", compressionPriority));
@@ -1651,11 +1670,14 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         /// <exception cref="InvalidOperationException"></exception>
         public static Xceed.Zip.EncryptionMethod ToServiceData(this EncryptionMethod encryptionMethod)
         {
-            // Only AES 128 and AES 256 are mapped; every other value throws, even when encryption
-            // is disabled, because the method is converted unconditionally during compression
-            // mapping.
+            // Any other value throws, even when encryption is disabled, because the method is
+            // converted unconditionally during compression mapping.
             switch (encryptionMethod)
             {
+                case EncryptionMethod.StandardZip:
+                    return Xceed.Zip.EncryptionMethod.Compatible;
+                case EncryptionMethod.Aes:
+                    return Xceed.Zip.EncryptionMethod.WinZipAes;
                 case EncryptionMethod.Aes128:
                     return Xceed.Zip.EncryptionMethod.AES128;
                 case EncryptionMethod.Aes256:

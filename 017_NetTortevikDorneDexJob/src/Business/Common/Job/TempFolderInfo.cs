@@ -13,16 +13,17 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Job
 
         /// <summary>
         /// True when the full path starts with the Windows folder path. The comparison ignores case
-        /// and any trailing separator. A null or empty path gives false.
+        /// and any trailing separator. A null or empty path, or a machine with no Windows folder, gives false.
         /// </summary>
         private static bool EvaluateIsSystem(string path)
         {
-            if (string.IsNullOrEmpty(path))
+            var windows = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+            if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(windows))
             {
                 return false;
             }
 
-            var winDir = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Windows));
+            var winDir = new DirectoryInfo(windows);
             var isSystem = new DirectoryInfo(path).FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar)
                 .StartsWith(winDir.FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar), StringComparison.CurrentCultureIgnoreCase);
 
