@@ -134,9 +134,10 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 
 		/// <summary>
 		/// -jobId N | -jobName NAME [-runMode Manually|Schedule|Cli] [-backupType Full|Diff|LogTran|...]
-		/// [-databases a,b] [-databasesOnly] [-sendLogs] [-applicationKey K]: runs the job in this process
+		/// [-databases a,b] [-databasesOnly] [-sendLogs false] [-applicationKey K]: runs the job in this process
 		/// (a run typed by a user is a Cli run of a full backup); its log goes to the console and the exit
-		/// code tells how it ended.
+		/// code tells how it ended. Every run, the service's and one typed by a user, is recorded with the
+		/// service (its history, log and backup objects) unless -sendLogs false.
 		/// </summary>
 		private static void RunJob(CommandProcess process, string[] args)
 		{
@@ -153,7 +154,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 				GetEnumArgument(args, @"-backupType", SqlBackupType.Full),
 				GetStringArgument(args, @"-databases")?.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries),
 				GetBoolArgument(args, @"-databasesOnly") ?? false,
-				GetBoolArgument(args, @"-sendLogs") ?? false,
+				GetBoolArgument(args, @"-sendLogs") ?? true,
 				process.MessageId,
 				GetStringArgument(args, @"-applicationKey"));
 		}

@@ -413,9 +413,10 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
                 ((JobContext) JobContext).Cancel(args.Code);
             };
 
-            // When IsSendLogs is false, no handler is attached and parameters stays null for the
-            // whole run. Object tracing, e-mail, web log, the too-long alert and EndJob are then
-            // all skipped.
+            // When IsSendLogs is false, no trace handler is attached and parameters stays null for
+            // the whole run. Object tracing, e-mail, web log, the too-long alert and EndJob are then
+            // all skipped; the result still counts the run's errors.
+            runInfo.Logger.OnLog += logDbmsLogRecordHandler;
             if (runInfo.IsSendLogs)
             {
                 runInfo.Logger.OnJobBegin += logJobBeginHandler;
@@ -424,7 +425,6 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
                 runInfo.Logger.OnJobEnd += logJobEndHandler;
                 runInfo.Logger.OnBackupObject += logBackupObjectHandler;
                 runInfo.Logger.OnBackupObjectFinished += logBackupObjectFinishedHandler;
-                runInfo.Logger.OnLog += logDbmsLogRecordHandler;
                 runInfo.Logger.OnLog += logTraceHandler;
                 runInfo.Logger.OnCancelJob += onCancelJobEvent;
             }
@@ -902,6 +902,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
                         }
                     }
                     
+                    runInfo.Logger.OnLog -= logDbmsLogRecordHandler;
                     if (runInfo.IsSendLogs)
                     {
                         runInfo.Logger.OnJobBegin -= logJobBeginHandler;
@@ -910,7 +911,6 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
                         runInfo.Logger.OnJobEnd -= logJobEndHandler;
                         runInfo.Logger.OnBackupObject -= logBackupObjectHandler;
                         runInfo.Logger.OnBackupObjectFinished -= logBackupObjectFinishedHandler;
-                        runInfo.Logger.OnLog -= logDbmsLogRecordHandler;
                         runInfo.Logger.OnLog -= logTraceHandler;
                         runInfo.Logger.OnCancelJob -= onCancelJobEvent;
                     }
@@ -959,11 +959,12 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
             log.Debug("{0}. Begin. RunInfo: \"{1}\"; Parameters: \"{2}\".", "CleanupTemporaryFiles", runInfo, parameters);
 
             // Cleanup errors are logged to the run rather than thrown, so the end record is still
-            // written.
+            // written. A run that is not traced has recorded no local files.
             try
             {
                 runInfo.Logger.LogInfo("Job_DeleteTempFiles");
-                CleanupTemporaryLocalFilesHelper.CleanupTemporaryFiles(parameters.LocalBackupId);
+                if (parameters != null)
+                    CleanupTemporaryLocalFilesHelper.CleanupTemporaryFiles(parameters.LocalBackupId);
             }
             catch (Exception ex)
             {
