@@ -455,6 +455,9 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
                                 {
                                     cancellationToken.ThrowIfCancellationRequested();
                                 } while (!process.WaitForExit(1000));
+                                // Once it has ended, the wait without a timeout lets the output
+                                // read to its end, so the error text is complete.
+                                process.WaitForExit();
                             }
                             finally
                             {
