@@ -482,16 +482,26 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		}
 
 		/// <summary>
-		/// Links a stored job to a connection (its JobCredentials row); null unlinks it.
+		/// Links a stored job to a connection (its JobCredentials row), the job taking the
+		/// connection's server type; null unlinks it.
 		/// </summary>
 		public void SaveJobCredentials(JobId jobId, JobCredentialsId jobCredentialsId)
 		{
 			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			object serverType = null;
 			using (var connection = DatabaseHandler.CreateDbConnection())
+			using (var command = connection.CreateCommand())
 			{
 				jobCredentialsId?.SyncToLocalDb(DatabaseHandler, connection, null);
+				command.CommandText = "select [ServerType] from [JobCredentials] where [JobCredentialsId] = @JobCredentialsId";
+				command.Parameters.Add(new SQLiteParameter("@JobCredentialsId", DbType.Int64) { Value = jobCredentialsId?.LocalId ?? 0 });
+				serverType = command.ExecuteScalar();
 			}
-			SaveJobColumns(jobId, new[] { "JobCredentialsId" }, new object[] { jobCredentialsId == null || jobCredentialsId.LocalId == 0 ? null : (object)jobCredentialsId.LocalId }, mustExist: true);
+			var credentialsId = jobCredentialsId == null || jobCredentialsId.LocalId == 0 ? null : (object)jobCredentialsId.LocalId;
+			if (serverType == null || serverType == DBNull.Value)
+				SaveJobColumns(jobId, new[] { "JobCredentialsId" }, new object[] { credentialsId }, mustExist: true);
+			else
+				SaveJobColumns(jobId, new[] { "JobCredentialsId", "ServerType" }, new object[] { credentialsId, serverType }, mustExist: true);
 		}
 
 		/// <summary>The same as <see cref="SaveJobCredentials"/>, by the name the client content handler calls.</summary>
