@@ -61,7 +61,11 @@ namespace PRINORA.Channel.Contract.OperationContract
 		[OperationContract(IsOneWay = true)]
 		void StopService();
 
-		[OperationContract]
+		/// <summary>
+		/// Its action is not the desktop service's own Ping's (a callback's default action takes the
+		/// service contract's name), which Mono's duplex proxy would take for that call's answer.
+		/// </summary>
+		[OperationContract(Action = "http://tempuri.org/ICallbackDesktopAppService/Ping", ReplyAction = "http://tempuri.org/ICallbackDesktopAppService/PingResponse")]
 		void Ping();
 
 		[OperationContract(IsOneWay = true)]

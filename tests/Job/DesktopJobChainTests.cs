@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DorneDex.Stubs.WebService;
 using DorneDex.Tests.Service;
 using Ionic.Zip;
@@ -85,6 +86,11 @@ namespace Tests.Job
 					DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly);
 					using (var channel = new DesktopChannelHandler(new DesktopAppServiceCallback("chain")))
 					{
+						for (int i = 0; !channel.IsOpened; i++)
+						{
+							try { Assert.NotNull(channel.ClientService); } // the service opens its channels after its "Compleate."
+							catch (System.Net.Sockets.SocketException) when (i < 60) { Thread.Sleep(1000); }
+						}
 						var saved = channel.RunF(s => s.SaveCredentials(credentials)).GetValueOrThrow();
 						var job = channel.RunF(s => s.LoadLastJobInfo()).GetValueOrThrow();
 						job.BackupOptionsInfo = channel.RunF(s => s.GetDefaultBackupOptions(credentials.ServerType)).GetValueOrThrow();
