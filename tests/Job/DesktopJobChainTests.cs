@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using DorneDex.Stubs.WebService;
 using DorneDex.Tests.Service;
@@ -84,41 +85,50 @@ namespace Tests.Job
 					Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", service.PortBase.ToString());
 					Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE", "5000");
 					DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly);
-					using (var channel = new DesktopChannelHandler(new DesktopAppServiceCallback("chain")))
+					try
 					{
-						for (int i = 0; !channel.IsOpened; i++)
+						using (var channel = new DesktopChannelHandler(new DesktopAppServiceCallback("chain")))
 						{
-							try { Assert.NotNull(channel.ClientService); } // the service opens its channels after its "Compleate."
-							catch (System.Net.Sockets.SocketException) when (i < 60) { Thread.Sleep(1000); }
+							for (int i = 0; !channel.IsOpened; i++)
+							{
+								try { Assert.NotNull(channel.ClientService); } // the service opens its channels after its "Compleate."
+								catch (System.Net.Sockets.SocketException) when (i < 60) { Thread.Sleep(1000); }
+							}
+							var saved = channel.RunF(s => s.SaveCredentials(credentials)).GetValueOrThrow();
+							var job = channel.RunF(s => s.LoadLastJobInfo()).GetValueOrThrow();
+							job.BackupOptionsInfo = channel.RunF(s => s.GetDefaultBackupOptions(credentials.ServerType)).GetValueOrThrow();
+							if (job.BackupOptionsInfo is MySqlBackupOptionsInfo mySql)
+								mySql.SqlColumnStatistics = null; // MariaDB's mysqldump has no --column-statistics
+							job.DataBackupInfo = new DataBackupInfo { DataBases = new[] { new DbInfo { Name = database } } };
+							job.FolderBackupInfo.Enabled = true;
+							job.FolderBackupInfo.FolderInfos = new[] { new FolderInfo { Name = "docs", Path = docs } };
+							job.CompressionInfo.IsEncryptionEnabled = true;
+							job.CompressionInfo.Password = JobPassword;
+							var destination = (JobDestinationFolderInfo)channel.RunF(s => s.LoadDefaultDestinationSettings(0, DestinationType.Folder, null)).GetValueOrThrow();
+							destination.FolderDestinationSettingsInfo.Path = store;
+							var jobId = channel.RunF(s => s.SaveFullJob(new JobMetaInfo { Name = "Chain", JobType = JobType.Backup }, saved, job,
+								new ScheduleInfo { StartAt = DateTime.UtcNow }, new BaseJobDestintionInfo[] { destination }, null,
+								new JobCommonSettingsInfo { TempFolder = Path.Combine(root, "temp") })).GetValueOrThrow();
+							var loaded = (JobSettingInfo)channel.RunF(s => s.LoadJobSettings(jobId)).GetValueOrThrow();
+							channel.RunF(s => s.SaveBackupJobInfo(jobId, loaded.JobInfo)).GetValueOrThrow();
+
+							var run = RunJob(service, jobId);
+
+							Assert.True(run.Item1 == 0, run.Item2);
+							var archive = Directory.GetFiles(store, "*.zip", SearchOption.AllDirectories);
+							var texts = archive.SelectMany(ReadArchive).ToArray();
+							Assert.Contains(texts, x => x.Contains(dumpText));
+							Assert.Contains("beside the database", texts);
+							var history = Assert.Single(channel.RunF(s => s.LoadJobExecHistory(0, 10, jobId)).GetValueOrThrow());
+							Assert.Equal(JobStatus.Success, history.JobStatus);
+							Assert.NotEmpty(channel.RunF(s => s.LoadChunkJobLogDetail(history.Id, 0, 100, MessageType.All)).GetValueOrThrow());
 						}
-						var saved = channel.RunF(s => s.SaveCredentials(credentials)).GetValueOrThrow();
-						var job = channel.RunF(s => s.LoadLastJobInfo()).GetValueOrThrow();
-						job.BackupOptionsInfo = channel.RunF(s => s.GetDefaultBackupOptions(credentials.ServerType)).GetValueOrThrow();
-						if (job.BackupOptionsInfo is MySqlBackupOptionsInfo mySql)
-							mySql.SqlColumnStatistics = null; // MariaDB's mysqldump has no --column-statistics
-						job.DataBackupInfo = new DataBackupInfo { DataBases = new[] { new DbInfo { Name = database } } };
-						job.FolderBackupInfo.Enabled = true;
-						job.FolderBackupInfo.FolderInfos = new[] { new FolderInfo { Name = "docs", Path = docs } };
-						job.CompressionInfo.IsEncryptionEnabled = true;
-						job.CompressionInfo.Password = JobPassword;
-						var destination = (JobDestinationFolderInfo)channel.RunF(s => s.LoadDefaultDestinationSettings(0, DestinationType.Folder, null)).GetValueOrThrow();
-						destination.FolderDestinationSettingsInfo.Path = store;
-						var jobId = channel.RunF(s => s.SaveFullJob(new JobMetaInfo { Name = "Chain", JobType = JobType.Backup }, saved, job,
-							new ScheduleInfo { StartAt = DateTime.UtcNow }, new BaseJobDestintionInfo[] { destination }, null,
-							new JobCommonSettingsInfo { TempFolder = Path.Combine(root, "temp") })).GetValueOrThrow();
-						var loaded = (JobSettingInfo)channel.RunF(s => s.LoadJobSettings(jobId)).GetValueOrThrow();
-						channel.RunF(s => s.SaveBackupJobInfo(jobId, loaded.JobInfo)).GetValueOrThrow();
-
-						var run = RunJob(service, jobId);
-
-						Assert.True(run.Item1 == 0, run.Item2);
-						var archive = Directory.GetFiles(store, "*.zip", SearchOption.AllDirectories);
-						var texts = archive.SelectMany(ReadArchive).ToArray();
-						Assert.Contains(texts, x => x.Contains(dumpText));
-						Assert.Contains("beside the database", texts);
-						var history = Assert.Single(channel.RunF(s => s.LoadJobExecHistory(0, 10, jobId)).GetValueOrThrow());
-						Assert.Equal(JobStatus.Success, history.JobStatus);
-						Assert.NotEmpty(channel.RunF(s => s.LoadChunkJobLogDetail(history.Id, 0, 100, MessageType.All)).GetValueOrThrow());
+					}
+					finally
+					{
+						// The tests after this one meet the check as it is.
+						typeof(WcfExtensions).GetNestedType("SignatureChecker", BindingFlags.NonPublic)
+							.GetField("_isSignaturesValid", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 					}
 
 					service.Stop();
