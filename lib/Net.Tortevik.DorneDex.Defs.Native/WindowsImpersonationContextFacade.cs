@@ -10,7 +10,9 @@ namespace Net.Tortevik.DorneDex.Defs.Native
 	/// <summary>
 	/// Runs the code inside a using block under another Windows account until Dispose: an account
 	/// logged on with its password, or the account of a running process. Impersonation needs
-	/// Windows; elsewhere the constructor throws PlatformNotSupportedException.
+	/// Windows: elsewhere a process has no Windows account to take on, so the code runs as this
+	/// process's own user, while an account given by name and password throws
+	/// PlatformNotSupportedException.
 	/// </summary>
 	public sealed class WindowsImpersonationContextFacade : IDisposable
 	{
@@ -40,6 +42,7 @@ namespace Net.Tortevik.DorneDex.Defs.Native
 
 			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
 			{
+				if (processId != null) return;
 				throw new PlatformNotSupportedException("Impersonating a Windows account needs Windows.");
 			}
 
