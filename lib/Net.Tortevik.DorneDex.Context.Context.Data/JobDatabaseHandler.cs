@@ -477,16 +477,28 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		}
 
 		/// <summary>
-		/// Links a stored job to a connection (its JobCredentials row); null unlinks it.
+		/// Links a stored job to a connection (its JobCredentials row) and takes the connection's
+		/// server type as the job's; null unlinks it.
 		/// </summary>
 		public void SaveJobCredentials(JobId jobId, JobCredentialsId jobCredentialsId)
 		{
 			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
+			object serverType = null;
 			using (var connection = DatabaseHandler.CreateDbConnection())
 			{
 				jobCredentialsId?.SyncToLocalDb(DatabaseHandler, connection, null);
+				if (jobCredentialsId != null && jobCredentialsId.LocalId != 0)
+				{
+					using (var command = connection.CreateCommand())
+					{
+						command.CommandText = "select [ServerType] from [JobCredentials] where [JobCredentialsId] = @JobCredentialsId";
+						command.Parameters.Add(new SQLiteParameter("@JobCredentialsId", DbType.Int64) { Value = jobCredentialsId.LocalId });
+						serverType = command.ExecuteScalar();
+					}
+				}
 			}
-			SaveJobColumns(jobId, new[] { "JobCredentialsId" }, new object[] { jobCredentialsId == null || jobCredentialsId.LocalId == 0 ? null : (object)jobCredentialsId.LocalId }, mustExist: true);
+			var columns = serverType == null || serverType is DBNull ? new[] { "JobCredentialsId" } : new[] { "JobCredentialsId", "ServerType" };
+			SaveJobColumns(jobId, columns, new object[] { jobCredentialsId == null || jobCredentialsId.LocalId == 0 ? null : (object)jobCredentialsId.LocalId, serverType }, mustExist: true);
 		}
 
 		/// <summary>The same as <see cref="SaveJobCredentials"/>, by the name the client content handler calls.</summary>
