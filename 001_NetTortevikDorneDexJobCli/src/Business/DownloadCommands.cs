@@ -46,7 +46,8 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
 
         public static DownloadFilesInfo DownloadBackupObject(long backupObjectId, long? messageId, ICommandProcess commandProcess, CancellationToken cancellationToken, bool keepLocal = false, bool isRestoreProcess = false)
         {
-            var objectInfo = LocalChannels.CreateBackupLogChannelFactory().UsingF(c => c.GetBackupObjectInfo(backupObjectId), true, 3, 1000);
+            var objectInfo = LocalChannels.CreateBackupLogChannelFactory().UsingF(c => c.GetBackupObjectInfo(backupObjectId), true, 3, 1000)
+                             ?? throw new InvalidOperationException(string.Format(Strings.Cli_BackupInformationNullError1, backupObjectId));
             // Either id is enough to identify the object; BackupObjectId is preferred and Id is
             // used when it is missing.
             if (objectInfo.BackupObjectId == null)

@@ -11,6 +11,7 @@ using Tortevik.Net.DorneDex.Service.Context;
 using Tortevik.Net.DorneDex.Service.Restore;
 using Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler;
 using System;
+using System.Linq;
 using JobDestinationDataInfo = Net.Tortevik.DorneDex.Log.Trace.JobDestinationDataInfo;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
@@ -39,10 +40,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
                 // before any local lookup uses it.
                 var backupObjectDbId = new BackupObjectId(0, backupObjectId);
                 backupObjectDbId.SyncToLocalDb(databaseHandler);
-                // Takes the first match without checking; an empty result throws
-                // IndexOutOfRangeException, which reaches the client as a fault.
-                backupObjectInfo = databaseHandler.LoadBackupObjectInfos(backupObjectDbId)[0];
-                backupObjectInfo.ObjectFileInfos = databaseHandler.LoadObjectFile(backupObjectDbId.LocalId);
+                // The first match; null when the object is not stored, as the restores expect.
+                backupObjectInfo = databaseHandler.LoadBackupObjectInfos(backupObjectDbId).FirstOrDefault();
+                if (backupObjectInfo != null)
+                    backupObjectInfo.ObjectFileInfos = databaseHandler.LoadObjectFile(backupObjectDbId.LocalId);
             }
             return backupObjectInfo;
         }
