@@ -172,11 +172,14 @@ namespace Net.Tortevik.DorneDex.Job.Cli
 				new CommonRestoreOptions { CustomScripts = data.Scripts, LocalSqlServerSettings = data.LocalSqlServerSettings });
 		}
 
-		/// <summary>-backupObjectId N -folderName X -folderPath P [-data D]: restores a folder's backup object into P.</summary>
+		/// <summary>
+		/// -backupObjectId N [-folderName X] [-folderPath P] [-data D]: restores a folder's backup object into P,
+		/// by default into the folder it was backed up from.
+		/// </summary>
 		private static void RestoreFolder(CommandProcess process, string[] args)
 		{
 			var data = DecodeRestoreData(process, args);
-			RestoreCommands.RestoreFolder(process.BackupObjectId.Value, GetStringArgument(args, @"-folderName") ?? data.ObjectName, GetRequiredArgument(args, @"-folderPath"),
+			RestoreCommands.RestoreFolder(process.BackupObjectId.Value, GetStringArgument(args, @"-folderName") ?? data.ObjectName, GetStringArgument(args, @"-folderPath"),
 				data.ArchivesPassword, process.MessageId, process);
 		}
 

@@ -109,6 +109,12 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                             beginMessage = new InvalidOperationException(string.Format(Client.Resources.Data.Strings.Cli_BackupInformationNullError1, backupObjectId));
                         }
 
+                        // With no name given, the database is restored under the name it was backed up with.
+                        if (string.IsNullOrEmpty(databaseName))
+                        {
+                            databaseName = currentBackupObject?.OriginalObjectName;
+                        }
+
                         var isAnyDbmsScripts =
                             scriptsBefore.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.Sql).Any() ||
                             scriptsAfter.Where(p => p.ScriptType == RestoreDataInfo.CustomScriptTypeEnum.Sql).Any();
