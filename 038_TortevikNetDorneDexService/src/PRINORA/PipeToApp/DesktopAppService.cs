@@ -602,7 +602,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 using (var handler = new RoutinesDatabaseHandler(ServiceContext.Handler))
                 {
                     // Only the first matching backup object is used.
-                    var objInfo = handler.LoadBackupObjectInfos(new BackupObjectId(0, info.BackupObjectId)).FirstOrDefault();
+                    // The id is resolved as the backup log's GetBackupObjectInfo resolves it.
+                    var objectId = new BackupObjectId(0, info.BackupObjectId);
+                    global::Net.Tortevik.DorneDex.Context.Context.Ext.DoubleIdExt.SyncToLocalDb(objectId, handler);
+                    var objInfo = handler.LoadBackupObjectInfos(objectId).FirstOrDefault();
                     if (objInfo != null)
                     {
                         // An explicit destination name overrides the original database name.
@@ -682,7 +685,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 byte objectType;
                 using (var handler = new RoutinesDatabaseHandler(ServiceContext.Handler))
                 {
-                    var objInfo = handler.LoadBackupObjectInfos(new BackupObjectId(0, info.BackupObjectId)).FirstOrDefault();
+                    // The id is resolved as the backup log's GetBackupObjectInfo resolves it.
+                    var objectId = new BackupObjectId(0, info.BackupObjectId);
+                    global::Net.Tortevik.DorneDex.Context.Context.Ext.DoubleIdExt.SyncToLocalDb(objectId, handler);
+                    var objInfo = handler.LoadBackupObjectInfos(objectId).FirstOrDefault();
                     if (objInfo != null)
                     {
                         originalObjectName = objInfo.OriginalObjectName;
