@@ -144,6 +144,20 @@ namespace Tests.Context
 		}
 
 		[Fact]
+		public void AJobLinkedToAConnection_TakesTheConnectionsServerType()
+		{
+			using (var db = new ContextDatabaseHandler(_handler))
+			{
+				var connection = db.ClientContent.SaveJobCredentials(new LocalSqlJobCredentialsInfo { Name = "maria", ServerType = ServerType.MySqlServer, SqlConnection = "<ConnectionInfo />" });
+				var jobId = new JobId(db.Jobs.SaveJobMetaInfo(null, "shop", Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType.Backup));
+
+				db.Jobs.SaveJobCredentials(jobId, connection);
+
+				Assert.Equal(ServerType.MySqlServer, db.Jobs.LoadJobShortInfo(jobId).ServerType);
+			}
+		}
+
+		[Fact]
 		public void UpdateToProcessVersion34_GivesEveryRowWithoutOidItsOwn()
 		{
 			using (var db = new ContextDatabaseHandler(_handler))
