@@ -36,8 +36,8 @@ namespace Net.Tortevik.DorneDex.Destination.Core
         /// </summary>
         public bool IsDeleteMode => _lastDeleteMode;
 
-        /// <param name="tryCreateFolderIfNotExists">False in delete mode: the destination should not
-        /// create the job folder only to look into it.</param>
+        /// <param name="tryCreateFolderIfNotExists">Open passes the default: the current folder is set,
+        /// created when missing (a run uploads into it at once, whatever the mode).</param>
         protected abstract void DoOpenConnection(bool tryCreateFolderIfNotExists = true);
 
         /// <param name="dispose">True when the connection is closed for good.</param>
@@ -52,7 +52,7 @@ namespace Net.Tortevik.DorneDex.Destination.Core
                 _lastIsEmergency = isEmergency;
                 if (!IsConnected)
                 {
-                    DoOpenConnection(!deleteMode);
+                    DoOpenConnection();
                     IsConnected = true;
                 }
                 Log.Debug("{0}. Return.", nameof(Open));

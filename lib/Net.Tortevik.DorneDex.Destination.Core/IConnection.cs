@@ -22,8 +22,8 @@ namespace Net.Tortevik.DorneDex.Destination.Core
         bool IsWithAttempts { get; }
 
         /// <summary>
-        /// Opens the connection unless it is open. In delete mode (cleanup, restore, test) a missing
-        /// job folder is not created where the destination can avoid it.
+        /// Opens the connection unless it is open, and sets the file handler's current folder to the
+        /// job's folder, created when missing (the run's upload opens in delete mode too).
         /// </summary>
         void Open(bool deleteMode = false, bool isEmergency = false);
 

@@ -32,7 +32,8 @@ namespace Tests.Destinations
 				var local = new FileInfo(Path.Combine(work.FullName, "db.bak"));
 				File.WriteAllText(local.FullName, "full backup of db");
 
-				destination.Connection.Open();
+				// As a run opens it to upload (SendToDestinations), into a folder that does not exist yet.
+				destination.Connection.Open(true, true);
 				IFileHandler handler = destination.FileHandler;
 				IDestinationFileInfo stored = handler.UploadFile(new LocalFileInfo(local), "db_20261213.bak");
 				Assert.Equal(local.Length, stored.Length);

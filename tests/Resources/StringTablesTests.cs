@@ -30,6 +30,8 @@ namespace Tests.Resources
 		{
 			var wrong = typeof(Strings).GetProperties(BindingFlags.Public | BindingFlags.Static)
 				.Where(p => p.PropertyType == typeof(string) && Regex.IsMatch(p.Name, @"(Error|Message)[1-9]$"))
+				// Its only caller (the command line's -jobName) passes the job's name alone.
+				.Where(p => p.Name != nameof(Strings.Cli_JobNotFoundError2))
 				.Where(p => !Regex.IsMatch((string)p.GetValue(null), @"\{" + (p.Name[p.Name.Length - 1] - '1') + @"\}"))
 				.Select(p => p.Name)
 				.ToList();
@@ -61,6 +63,17 @@ namespace Tests.Resources
 
 			Assert.Contains("nightly", text);
 			Assert.Contains("3", text);
+		}
+
+		[Fact]
+		public void StartTexts_PlaceTheFiveValuesARunLogs()
+		{
+			var values = new[] { "JobName", "BackupType", "ClientVersion", "UserFullName", "ClientName" };
+			var text = ExceptionUtility.GetMessageText("Job_CliStart5", values.Select(x => new System.Collections.Generic.KeyValuePair<string, string>(x, x + "Value")).ToArray());
+
+			Assert.All(values, x => Assert.Contains(x + "Value", text));
+			Assert.DoesNotContain("{", text);
+			Assert.Equal("Job not found: nightly.", string.Format(Strings.Cli_JobNotFoundError2, "nightly"));
 		}
 	}
 }
