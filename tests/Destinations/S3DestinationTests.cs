@@ -95,6 +95,26 @@ namespace Tests.Destinations
 			}
 		}
 
+		/// <summary>An Amazon S3 destination (type 3) goes where the SDK's own AWS_ENDPOINT_URL_S3 points.</summary>
+		[ServerFact("moto_server", Install)]
+		public void AmazonS3_StoresInTheEndpointTheSdkVariableNames()
+		{
+			Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", _moto.OpenEndPoint);
+			try
+			{
+				var destination = DestinationRoundTrip.Create(3, new S3Configuration { BucketName = "amazon-backups", StorageClass = "Standard" }, new S3AccessInfo("key", "secret"));
+				destination.JobDestinationInfo = new S3JobDestinationInfo { Path = "server1" };
+				using (destination)
+				{
+					DestinationRoundTrip.Run(destination);
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", null);
+			}
+		}
+
 		[ServerFact("moto_server", Install)]
 		public void TestConnection_FailsForAWrongSecretKey()
 		{
