@@ -61,5 +61,13 @@ namespace Tests.Service.Desktop
 			Assert.Equal(nameof(S3PresetType.Wasabi), info.Tag);
 			Assert.Null(info.ElementInfo);
 		}
+
+		[Fact]
+		public void AnS3CompatibleDestination_IsSavedByItsOwnHandler()
+		{
+			var info = new PRINORA.Channel.Contract.DataContract.Destination.S3Compatible.JobDestinationS3CompatibleInfo();
+
+			Assert.Equal(DestinationType.S3Compatible, Tortevik.Net.DorneDex.Service.PRINORA.ext.Convectors.ToPrinoraDestinationType(info));
+		}
 	}
 }

@@ -201,6 +201,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     return DestinationType.Ftp;
                 case global::PRINORA.Channel.Contract.DataContract.Destination.AmazonS3.JobDestinationAmazonS3Info _:
                     return DestinationType.AmazonS3;
+                case global::PRINORA.Channel.Contract.DataContract.Destination.S3Compatible.JobDestinationS3CompatibleInfo _:
+                    return DestinationType.S3Compatible;
                 case global::PRINORA.Channel.Contract.DataContract.Destination.Azure.JobDestinationAzureInfo _:
                     return DestinationType.Azure;
                 case global::PRINORA.Channel.Contract.DataContract.Destination.Dropbox.JobDestinationDropboxInfo _:
