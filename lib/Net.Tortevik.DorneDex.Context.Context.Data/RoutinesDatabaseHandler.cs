@@ -579,9 +579,15 @@ order by [CreatedAt], [Id] limit @Limit offset @Offset",
 		}
 
 		/// <summary>
-		/// Forgets a run and everything recorded with it, as DeleteBackup does.
+		/// Forgets a run and everything recorded with it, as DeleteBackup does, once no file of its
+		/// objects is left (the cleanup of one destination leaves the run's objects on the others).
 		/// </summary>
-		public int CleanBackupRecord(long backupId) => DeleteBackup(new DeleteBackupRequest { LocalBackupId = backupId });
+		public int CleanBackupRecord(long backupId)
+		{
+			var left = Query("select count(*) from [ObjectFile] f inner join [BackupObject] o on o.[BackupObjectId] = f.[BackupObjectId] where o.[BackupId] = @Id and f.[Exist] <> 0",
+				reader => Convert.ToInt32(reader.GetValue(0)), new SQLiteParameter("@Id", DbType.Int64) { Value = backupId }).Single();
+			return left > 0 ? 0 : DeleteBackup(new DeleteBackupRequest { LocalBackupId = backupId });
+		}
 
 		/// <summary>
 		/// Keeps the web service's ids of what it took (the run, its object results, objects and log
@@ -1192,7 +1198,11 @@ order by r.[ObjectName], r.[ObjectType]",
 			var sql = "select " + BackupObjectColumns + @"
 from [BackupObject] o inner join [Backup] b on b.[Id] = o.[BackupId]
 where " + string.Join(" and ", predicates) + $" order by o.[BackupAt] {order}, o.[BackupObjectId] {order} limit " + Math.Max(0, limit).ToString(System.Globalization.CultureInfo.InvariantCulture);
-			return Query(sql, ReadBackupObject, parameters.ToArray()).ToArray();
+			var objects = Query(sql, ReadBackupObject, parameters.ToArray()).ToArray();
+			// With their files, which a cleanup deletes.
+			foreach (var item in objects)
+				item.ObjectFileInfos = LoadObjectFile(item.Id.Value);
+			return objects;
 		}
 
 		/// <summary>

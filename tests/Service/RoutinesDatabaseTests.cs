@@ -326,6 +326,8 @@ namespace DorneDex.Tests.Service
 				destination == null ? null : new DestinationId(destination.Value), name, name == null ? null : name + "-bin", limit, orderAsc, ignoreFull, databasesOnly, new byte[] { 0, 1 });
 
 			Assert.Equal(expected, string.Join(",", found.Select(x => x.ObjectName + "@" + (x.BackupAt.Value - T0).TotalHours)));
+			// With their files: the cleanup deletes them.
+			Assert.All(found, x => Assert.NotNull(x.ObjectFileInfos));
 		}
 
 		[Fact]
@@ -354,6 +356,27 @@ namespace DorneDex.Tests.Service
 
 			Assert.Equal(2, _db.SetObjectFileNoExist(id));
 			Assert.All(_db.LoadObjectFile(id), x => Assert.False(x.Exist));
+		}
+
+		[Fact]
+		public void ARunCleanedOnOneDestination_IsKeptWhileAnotherHoldsItsFiles()
+		{
+			var run = Begin(1, "r", T0);
+			long Object(int destination) => _db.TraceBackupObject(new BackupObjectInfo
+			{
+				LocalBackupId = run, ObjectType = (byte)ObjectType.FolderFullBackup, ObjectName = "docs", DestinationId = new DestinationId(destination),
+				BackupAt = T0, IsSuccess = true, ObjectFileInfos = new[] { new ObjectFileInfo { FileName = "docs.zip", FileSize = 4 } },
+			}).Value;
+			var onFolder = Object(1);
+			var onFtp = Object(2);
+
+			_db.SetObjectFileNoExist(onFolder);
+			Assert.Equal(0, _db.CleanBackupRecord(run));
+			Assert.Equal(onFtp, _db.LoadBackupObjectInfos(run, false).Last().Id);
+
+			_db.SetObjectFileNoExist(onFtp);
+			Assert.Equal(1, _db.CleanBackupRecord(run));
+			Assert.Empty(_db.LoadBackupObjectInfos(run, false));
 		}
 
 		[Theory]

@@ -419,14 +419,15 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                             {
                                 foreach (var jobBackup in jobBackupObjects)
                                 {
-                                    // Note: Don't delete backup if it was created in this run.
+                                    // Only objects backed up in this run are cleaned: an object whose backup failed
+                                    // keeps its older backups (the older handler's rule).
                                     var currentRunBackup = cleanupContext.RunReport.BackupResult.BackupResults
                                         .Where(br => br.Result == BackupResult.Success)
                                         .Where(br => ToBackupObjectType(br.ObjectType) == jobBackup.ItemType)
                                         .Where(br => br.OriginalObjectName == jobBackup.Name)
                                         .Where(br => br.DestinationId == destination.Configuration.Id)
                                         .FirstOrDefault();
-                                    if (currentRunBackup != null)
+                                    if (currentRunBackup == null)
                                     {
                                         Log.Debug("{0}. Skeep cleanup backups. ItemType: \"{1}\"; ItemName: \"{2}\"; NeedCleanup: \"{3}\".", nameof(CleanupDestination), jobBackup.ItemType, jobBackup.Name, needCleanup);
                                         continue;
