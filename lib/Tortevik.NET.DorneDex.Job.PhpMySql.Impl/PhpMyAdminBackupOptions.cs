@@ -124,8 +124,14 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Impl
 		public bool SqlProcedureFunction { get => _sqlProcedureFunction; set => Set(ref _sqlProcedureFunction, value); }
 
 		[PhpMyAdminParamName("sql_structure")]
+		[PhpMyAdminParamName("sql_create_table")]
 		[XmlAttribute("SqlStructure")]
 		public bool SqlStructure { get => _sqlStructure; set => Set(ref _sqlStructure, value); }
+
+		/// <summary>SqlStructure and SqlData as phpMyAdmin 3.4 and later take them, in one parameter.</summary>
+		[PhpMyAdminParamName("sql_structure_or_data")]
+		[XmlIgnore]
+		public string SqlStructureOrData => SqlStructure ? (SqlData ? "structure_and_data" : "structure") : "data";
 
 		[PhpMyAdminParamName("sql_use_transaction")]
 		[XmlAttribute("SqlUseTransaction")]

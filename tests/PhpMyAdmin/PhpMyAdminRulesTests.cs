@@ -19,6 +19,8 @@ namespace Tests.PhpMyAdmin
 			var query = ExportHelper.GetExporQuery(FileCharSet.utf_8, Compression.Gzipped, new PhpMyAdminBackupOptions(), "shop");
 			Assert.StartsWith("export_type=server&charset_of_file=utf-8&db_select[]=shop&", query);
 			Assert.Contains("&compression=gzip&", query);
+			// phpMyAdmin 5.2 fails an export without it.
+			Assert.Contains("&filename_template=", query);
 		}
 
 		[Theory]
@@ -27,6 +29,7 @@ namespace Tests.PhpMyAdmin
 		[InlineData(nameof(PhpMyAdminBackupOptions.SqlType), SqlType.REPLACE, "&sql_type=REPLACE")]
 		[InlineData(nameof(PhpMyAdminBackupOptions.SqlCompatibility), SqlCompatibility.ANSI, "&sql_compatibility=ANSI")]
 		[InlineData(nameof(PhpMyAdminBackupOptions.SqlMaxQuerySize), 1000, "&sql_max_query_size=1000")]
+		[InlineData(nameof(PhpMyAdminBackupOptions.SqlData), false, "&sql_structure_or_data=structure&")]
 		public void ExportQuerySendsEachMarkedOption(string property, object value, string expected)
 		{
 			var options = new PhpMyAdminBackupOptions();

@@ -41,7 +41,8 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
 				compression,
 				backupOptions);
 
-			// charset_of_file is sent twice, the chosen charset first and then a fixed utf-8.
+			// charset_of_file is sent twice, the chosen charset first and then a fixed utf-8; phpMyAdmin 5.2
+			// requires filename_template (older panels ignore it).
 			var arg = new StringBuilder(
 				$"export_type=server&"
 					+ $"charset_of_file={ExportOptions.FileCharSetExt.GetName(charSet)}&"
@@ -51,6 +52,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
 					+ $"what=sql&"
 					+ $"compression={compression.GetParamName()}&"
 					+ $"asfile=sendit&"
+					+ $"filename_template=@DATABASE@&"
 					+ $"codegen_structure_or_data=data&"
 					+ $"export_method=quick&"
 					+ $"quick_or_custom=custom&"
