@@ -11,11 +11,31 @@ namespace DorneDex.Tests
 {
 	public class Behind : MarshalByRefObject
 	{
-		/// <summary>Sets the check's cached result in the AppDomain that runs this (a test's own process too).</summary>
-		public static void PassSignatureCheck(Assembly library)
+		/// <summary>
+		/// Sets the check's cached result in the AppDomain that runs this (a test's own process too);
+		/// disposing the answer clears it, so the tests after meet the check as it is.
+		/// </summary>
+		public static IDisposable PassSignatureCheck(Assembly library)
 		{
 			var checker = library.GetType("Net.Tortevik.DorneDex.Tools.Wcf.WcfExtensions+SignatureChecker", true);
-			checker.GetField("_isSignaturesValid", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, (bool?)true);
+			var field = checker.GetField("_isSignaturesValid", BindingFlags.NonPublic | BindingFlags.Static);
+			field.SetValue(null, (bool?)true);
+			return new Cleared(field);
+		}
+
+		private sealed class Cleared : IDisposable
+		{
+			private readonly FieldInfo _field;
+
+			public Cleared(FieldInfo field)
+			{
+				_field = field;
+			}
+
+			public void Dispose()
+			{
+				_field.SetValue(null, null);
+			}
 		}
 
 		public void Pass(string libraryPath)

@@ -86,6 +86,7 @@ namespace Tests.Cli
 			private readonly Lazy<bool> _made;
 			private WebServiceStandIn _web;
 			private ServiceConsole _service;
+			private IDisposable _behind;
 
 			public StoredBackup()
 			{
@@ -140,7 +141,7 @@ namespace Tests.Cli
 				_service = new ServiceConsole(_web.BaseAddress.TrimEnd('/'), behind: true).Start();
 				Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", _service.PortBase.ToString());
 				Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE", "5000");
-				DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly);
+				_behind = DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly);
 
 				// Mono's duplex channel takes a callback that comes while a call waits for its answer
 				// (the service's GetIdentificator and ping after Subscribe) as the answer: the app's
@@ -195,6 +196,7 @@ namespace Tests.Cli
 
 			public void Dispose()
 			{
+				_behind?.Dispose();
 				_service?.Dispose();
 				_web?.Dispose();
 				Maria.Dispose();

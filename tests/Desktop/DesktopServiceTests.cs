@@ -20,11 +20,12 @@ namespace Tests.Desktop
 	{
 		private readonly string _portBase = Environment.GetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE");
 		private readonly string _portRange = Environment.GetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE");
+		private readonly IDisposable _behind;
 
 		public DesktopServiceFixture()
 		{
 			Service = new ServiceConsole(behind: true).Start();
-			DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly);
+			_behind = DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly);
 			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", Service.PortBase.ToString());
 			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE", "5000");
 			Channel = new DesktopChannelHandler(new DesktopAppServiceCallback(Guid.NewGuid().ToString("N")));
@@ -49,6 +50,7 @@ namespace Tests.Desktop
 		public void Dispose()
 		{
 			Channel.Dispose();
+			_behind.Dispose();
 			Service.Stop();
 			Service.Dispose();
 			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", _portBase);

@@ -84,8 +84,7 @@ namespace Tests.Job
 				{
 					Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", service.PortBase.ToString());
 					Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE", "5000");
-					DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly);
-					try
+					using (DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly))
 					{
 						using (var channel = new DesktopChannelHandler(new DesktopAppServiceCallback("chain")))
 						{
@@ -123,12 +122,6 @@ namespace Tests.Job
 							Assert.Equal(JobStatus.Success, history.JobStatus);
 							Assert.NotEmpty(channel.RunF(s => s.LoadChunkJobLogDetail(history.Id, 0, 100, MessageType.All)).GetValueOrThrow());
 						}
-					}
-					finally
-					{
-						// The tests after this one meet the check as it is.
-						typeof(WcfExtensions).GetNestedType("SignatureChecker", BindingFlags.NonPublic)
-							.GetField("_isSignaturesValid", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 					}
 
 					service.Stop();

@@ -3,6 +3,7 @@ using DorneDex.Stubs.WebService;
 using DorneDex.Tests.Service;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
+using Net.Tortevik.PRINORA.Context.ChannelToService.OperationHandlers.Service;
 using Net.Tortevik.PRINORA.Context.Model.JobCredentials;
 using PRINORA.Channel.Contract.DataContract;
 using Xunit;
@@ -31,9 +32,12 @@ namespace Tests.SqlServer
 				{
 					Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", service.PortBase.ToString());
 					Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE", "5000");
-					DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly);
+					using (DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly))
 					using (var channel = new DesktopChannelHandler(new DesktopAppServiceCallback("tests")))
 					{
+						// The service opens its desktop channel after its "Compleate.".
+						for (var i = 0; i < 60 && !ServiceHandler.PingService(channel); i++)
+							System.Threading.Thread.Sleep(1000);
 						var credentials = new CredentialsModel(null, channel);
 						var item = CredentialsItemModel.FromContract(new RemoteSqlCredentialsInfo { Name = server, ServerName = server, UserName = "sa", Password = "Pw-4e1b9", Timeout = 5 });
 						var args = new CredentialsTestArgsModel(item);
