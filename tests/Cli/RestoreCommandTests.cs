@@ -7,6 +7,7 @@ using DorneDex.Stubs.WebService;
 using DorneDex.Tests.Service;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
+using Net.Tortevik.PRINORA.Context.ChannelToService.OperationHandlers.Service;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.Destination;
@@ -164,6 +165,9 @@ namespace Tests.Cli
 				int jobId;
 				using (var channel = new DesktopChannelHandler(new DesktopAppServiceCallback("restore")))
 				{
+					// The service opens its desktop channel after its "Compleate.".
+					for (var i = 0; i < 60 && !ServiceHandler.PingService(channel); i++)
+						Thread.Sleep(1000);
 					var credentials = new LocalMySqlCredentialsInfo
 					{
 						Name = "MariaDB", ServerType = ServerType.MySqlServer, HostName = "127.0.0.1", MySqlPort = Maria.Port,
