@@ -1,7 +1,10 @@
 // Stand-in for the named-pipe transport under Mono: the service's side of the duplex session
 // channels. Hands each channel the net.tcp listener accepts on in a NetPipeTcpDuplexSessionChannel
-// that keeps a callback's answer apart from the app's requests (see there).
+// that keeps a callback's answer apart from the app's requests (see there), and keeps the
+// connections that Mono's listener accepts after one whose client has gone (see Wrap).
 using System;
+using System.Collections;
+using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
@@ -27,9 +30,17 @@ namespace DorneDex.Stubs.NetPipe
 			return _inner.GetProperty<T>() ?? base.GetProperty<T>();
 		}
 
+		// Mono's TCP listener keeps every channel it accepted until it closes, and before it hands on the
+		// next connection it reads the peer address of each: one whose client has gone (or the list
+		// changing meanwhile) throws there, and the new connection is dropped unanswered, its client
+		// waiting for ever for the preamble's answer. The dispatcher closes the channels itself, so
+		// none is kept in that list.
 		private IDuplexSessionChannel Wrap(IDuplexSessionChannel channel)
 		{
-			return channel == null ? null : new NetPipeTcpDuplexSessionChannel(this, channel, () => true, true);
+			if (channel == null)
+				return null;
+			(_inner.GetType().GetField("accepted_channels", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(_inner) as IList)?.Remove(channel);
+			return new NetPipeTcpDuplexSessionChannel(this, channel, () => true, true);
 		}
 
 		protected override IDuplexSessionChannel OnAcceptChannel(TimeSpan timeout) { return Wrap(_inner.AcceptChannel(timeout)); }
