@@ -989,11 +989,12 @@ select last_insert_rowid();";
 
 		/// <summary>
 		/// A backed up object by its ids (the local one when known, else the web service's one), with
-		/// its files: an array of one, or empty.
+		/// its files: an array of one, or empty (also when neither id is set: 0 is no object's id).
 		/// </summary>
 		public BackupObjectInfo[] LoadBackupObjectInfos(BackupObjectId backupObjectId)
 		{
 			if (backupObjectId == null) throw new ArgumentNullException(nameof(backupObjectId));
+			if (backupObjectId.IsEmpty) return new BackupObjectInfo[0];
 			return backupObjectId.LocalId != 0
 				? LoadBackupObjectInfosById(backupObjectId.LocalId, true)
 				: LoadBackupObjectInfosById(backupObjectId.GlobalId, false);

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using DorneDex.Stubs.WebService;
 using DorneDex.Tests.Service;
 using Net.Tortevik.DorneDex.Tools.Wcf;
@@ -36,20 +35,14 @@ namespace Tests.Cli
 		public RestoreCommandTests(StoredBackup backup)
 		{
 			_backup = backup;
+			// Made before a test reads the objects' ids or changes what it restores.
+			Assert.True(backup.Made);
 		}
 
 		[MariaDbFact]
 		public void DownloadDatabaseBackup_PrintsTheDownloadedArchive()
 		{
 			var run = _backup.Cli("-downloadDatabaseBackup", "-backupObjectId", _backup.DatabaseObjectId.ToString());
-			// Seen here, not explained: the first download right after the service's start and the
-			// job's run can find no file recorded for the object ("File not found on the
-			// destination."); asked again a moment later, the service answers with the file.
-			for (var i = 0; run.Item1 != 0 && i < 5; i++)
-			{
-				Thread.Sleep(3000);
-				run = _backup.Cli("-downloadDatabaseBackup", "-backupObjectId", _backup.DatabaseObjectId.ToString());
-			}
 
 			Assert.True(run.Item1 == 0, run.Item2);
 			var file = run.Item2.Split('\n').Select(x => x.Trim()).Single(x => x.EndsWith(".zip"));
@@ -101,10 +94,11 @@ namespace Tests.Cli
 
 			public long FolderObjectId { get; private set; }
 
+			public bool Made => _made.Value;
+
 			/// <summary>The command line behind the check, with the service's settings and ports: exit code and output.</summary>
 			public Tuple<int, string> Cli(params string[] args)
 			{
-				Assert.True(_made.Value);
 				return Run(args);
 			}
 
