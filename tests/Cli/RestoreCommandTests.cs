@@ -35,13 +35,13 @@ namespace Tests.Cli
 		public RestoreCommandTests(StoredBackup backup)
 		{
 			_backup = backup;
-			// Made before a test reads the objects' ids or changes what it restores.
-			Assert.True(backup.Made);
 		}
 
 		[MariaDbFact]
 		public void DownloadDatabaseBackup_PrintsTheDownloadedArchive()
 		{
+			// The backup is made before its object's id is read.
+			Assert.True(_backup.Made);
 			var run = _backup.Cli("-downloadDatabaseBackup", "-backupObjectId", _backup.DatabaseObjectId.ToString());
 
 			Assert.True(run.Item1 == 0, run.Item2);
@@ -99,6 +99,7 @@ namespace Tests.Cli
 			/// <summary>The command line behind the check, with the service's settings and ports: exit code and output.</summary>
 			public Tuple<int, string> Cli(params string[] args)
 			{
+				Assert.True(Made);
 				return Run(args);
 			}
 
