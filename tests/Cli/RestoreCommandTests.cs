@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Linq;
 using DorneDex.Stubs.WebService;
 using DorneDex.Tests.Service;
@@ -101,30 +102,7 @@ namespace Tests.Cli
 			public Tuple<int, string> Cli(params string[] args)
 			{
 				Assert.True(Made);
-				return Run(args);
-			}
-
-			private Tuple<int, string> Run(params string[] args)
-			{
-				var dir = Path.GetDirectoryName(typeof(ServiceConsole).Assembly.Location);
-				var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(dir, "Behind.exe")}\" \"{Path.Combine(dir, "DorneDex.Job.Cli.exe")}\" " + string.Join(" ", args))
-				{
-					UseShellExecute = false,
-					RedirectStandardOutput = true,
-					RedirectStandardError = true,
-					WorkingDirectory = dir,
-				};
-				psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-				psi.EnvironmentVariables["DORNEDEX_COMPANYNAME"] = Path.GetFileName(_service.Folders[0]);
-				psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_BASE"] = _service.PortBase.ToString();
-				psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_RANGE"] = "5000";
-				using (var process = Process.Start(psi))
-				{
-					var error = process.StandardError.ReadToEndAsync();
-					var output = process.StandardOutput.ReadToEnd();
-					Assert.True(process.WaitForExit(300000));
-					return Tuple.Create(process.ExitCode, output + error.Result);
-				}
+				return _service.RunCommandLine(args);
 			}
 
 			private bool Make()
@@ -183,7 +161,7 @@ namespace Tests.Cli
 						new ScheduleInfo { StartAt = DateTime.UtcNow }, new BaseJobDestintionInfo[] { destination }, null,
 						new JobCommonSettingsInfo { TempFolder = Path.Combine(_root, "temp") })).GetValueOrThrow();
 
-					var run = Run("-runJob", "-jobId", jobId.ToString());
+					var run = _service.RunCommandLine("-runJob", "-jobId", jobId.ToString());
 					Assert.True(run.Item1 == 0, run.Item2);
 
 					var history = channel.RunF(s => s.LoadJobExecHistory(0, 10, jobId)).GetValueOrThrow().Single();

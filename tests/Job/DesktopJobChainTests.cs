@@ -111,7 +111,7 @@ namespace Tests.Job
 							var loaded = (JobSettingInfo)channel.RunF(s => s.LoadJobSettings(jobId)).GetValueOrThrow();
 							channel.RunF(s => s.SaveBackupJobInfo(jobId, loaded.JobInfo)).GetValueOrThrow();
 
-							var run = RunJob(service, jobId);
+							var run = service.RunCommandLine("-runJob", "-jobId", jobId.ToString());
 
 							Assert.True(run.Item1 == 0, run.Item2);
 							var archive = Directory.GetFiles(store, "*.zip", SearchOption.AllDirectories);
@@ -130,32 +130,6 @@ namespace Tests.Job
 			finally
 			{
 				Directory.Delete(root, true);
-			}
-		}
-
-		// The command line's run as a user types it, behind the check, with the service's settings and ports.
-		private static Tuple<int, string> RunJob(ServiceConsole service, int jobId)
-		{
-			var dir = Path.GetDirectoryName(typeof(ServiceConsole).Assembly.Location);
-			var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(dir, "Behind.exe")}\" \"{Path.Combine(dir, "DorneDex.Job.Cli.exe")}\" -runJob -jobId {jobId}")
-			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				WorkingDirectory = dir,
-			};
-			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-			psi.EnvironmentVariables["DORNEDEX_COMPANYNAME"] = Path.GetFileName(service.Folders[0]);
-			psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_BASE"] = service.PortBase.ToString();
-			psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_RANGE"] = "5000";
-			using (var process = Process.Start(psi))
-			{
-				var error = process.StandardError.ReadToEndAsync();
-				var output = process.StandardOutput.ReadToEndAsync();
-				if (!process.WaitForExit(300000))
-					process.Kill();
-				process.WaitForExit();
-				return Tuple.Create(process.ExitCode, output.Result + error.Result);
 			}
 		}
 

@@ -77,6 +77,35 @@ namespace DorneDex.Tests.Service
 			_process.StandardInput.WriteLine(line);
 		}
 
+		/// <summary>
+		/// The command line (DorneDex.Job.Cli.exe) as a user types it, behind the signature check
+		/// (tests/Behind), with this service's settings and ports: its exit code and what it printed.
+		/// </summary>
+		public Tuple<int, string> RunCommandLine(params string[] args)
+		{
+			var dir = Path.GetDirectoryName(typeof(ServiceConsole).Assembly.Location);
+			var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(dir, "Behind.exe")}\" \"{Path.Combine(dir, "DorneDex.Job.Cli.exe")}\" " + string.Join(" ", args))
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+				WorkingDirectory = dir,
+			};
+			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			psi.EnvironmentVariables["DORNEDEX_COMPANYNAME"] = Path.GetFileName(Folders[0]);
+			psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_BASE"] = PortBase.ToString();
+			psi.EnvironmentVariables["DORNEDEX_NETPIPE_PORT_RANGE"] = "5000";
+			using (var process = Process.Start(psi))
+			{
+				var error = process.StandardError.ReadToEndAsync();
+				var output = process.StandardOutput.ReadToEndAsync();
+				if (!process.WaitForExit(300000))
+					process.Kill();
+				process.WaitForExit();
+				return Tuple.Create(process.ExitCode, output.Result + error.Result);
+			}
+		}
+
 		/// <summary>"stop", then waits for the service to end.</summary>
 		public void Stop()
 		{
