@@ -269,7 +269,18 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Operations
 				foreach (var file in files)
 				{
 					cancellationToken.ThrowIfCancellationRequested();
-					connection.MySqlCliConnectionHandler.ExecuteFile(file, cancellationToken);
+					// A dump made with --databases creates and selects the database it was made of: without
+					// those lines it runs into dbName, and a restore under another name leaves the original.
+					var script = new FileInfo(Path.GetTempFileName());
+					try
+					{
+						File.WriteAllLines(script.FullName, File.ReadLines(file.FullName).Where(x => !x.StartsWith("CREATE DATABASE ", StringComparison.Ordinal) && !x.StartsWith("USE `", StringComparison.Ordinal)));
+						connection.MySqlCliConnectionHandler.ExecuteFile(script, cancellationToken);
+					}
+					finally
+					{
+						script.Delete();
+					}
 				}
 			}
 

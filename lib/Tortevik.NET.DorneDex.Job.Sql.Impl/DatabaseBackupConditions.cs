@@ -25,12 +25,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 
 		private static Logger Log => LogManager.GetCurrentClassLogger();
 
-		/// <summary>The states backed up; null: every state.</summary>
+		/// <summary>The states backed up; none set: an empty list whose command (Backup) backs up every state.</summary>
 		[XmlElement("DatabaseStateBackupAction")]
 		[XmlDataType(typeof(DatabaseStateBackupAction))]
 		public DatabaseStateBackupAction DatabaseStateBackupAction
 		{
-			get => _databaseStateBackupAction;
+			get => _databaseStateBackupAction ?? (_databaseStateBackupAction = new DatabaseStateBackupAction());
 			set
 			{
 				if (_databaseStateBackupAction == value) return;

@@ -36,8 +36,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.CommonSettings
 			}
 		}
 
-		/// <summary>The service offers a version to update to.</summary>
-		public bool IsNewer => Info?.MaxVersion != null;
+		/// <summary>The service offers a version to update to, newer than the one running.</summary>
+		public bool IsNewer => Info?.MaxVersion != null && new System.Version(Info.MaxVersion.MajorVersion, Info.MaxVersion.MinorVersion, Info.MaxVersion.PatchVersion, Info.MaxVersion.RevisionVersion) > typeof(UpdateCheckModel).Assembly.GetName().Version;
 
 		public DelegateCommand CheckUpdateCommand { get; }
 

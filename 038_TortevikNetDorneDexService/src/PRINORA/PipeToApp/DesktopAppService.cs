@@ -3036,8 +3036,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 }
 
                 // A new settings state is built from the previous one with the default temp folder
-                // replaced.
-                ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.EditState(s => new PrinoraAgentSettingsState(s, value.DefaultTempFolder));
+                // and the statistics upload replaced.
+                ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.EditState(s => new PrinoraAgentSettingsState(s, value.DefaultTempFolder) { IsActiveUploadStatistic = value.IsUploadStatistic });
                 ApplicationLanguageSettings.SaveAndApplyLanguage(Log, nameof(SetAppOptions), value.Language);
 
                 result = new ResponseInfo<AppOptionsInfo>(value);

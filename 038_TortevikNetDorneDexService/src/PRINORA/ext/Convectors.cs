@@ -671,6 +671,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     return EncryptionMethod.StandardZip;
                 case Xceed.Zip.EncryptionMethod.WinZipAes:
                     return EncryptionMethod.Aes;
+                case Xceed.Zip.EncryptionMethod.AES128:
+                    return EncryptionMethod.Aes128;
+                case Xceed.Zip.EncryptionMethod.AES256:
+                    return EncryptionMethod.Aes256;
                 default:
                     return EncryptionMethod.StandardZip;
             }
