@@ -5,6 +5,8 @@ using System.Threading;
 using System.Linq;
 using DorneDex.Stubs.WebService;
 using DorneDex.Tests.Service;
+using Net.Tortevik.DorneDex.Job.Cli;
+using Net.Tortevik.DorneDex.Messages.Data.Restore;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.ChannelToService.OperationHandlers.Service;
@@ -28,7 +30,7 @@ namespace Tests.Cli
 	/// check: the service (behind the check, the web service at its stand-in), a MySQL job of one
 	/// database and a folder into a folder destination saved over the desktop channel, its run
 	/// (-runJob), the backup objects as the desktop app lists them (LoadJobObjects); then
-	/// -downloadDatabaseBackup, -restoreDatabase and -restoreFolder.
+	/// -downloadDatabaseBackup, -restoreDatabase (also under a new name) and -restoreFolder.
 	/// </summary>
 	public class RestoreCommandTests : IClassFixture<RestoreCommandTests.StoredBackup>
 	{
@@ -61,6 +63,21 @@ namespace Tests.Cli
 
 			Assert.True(run.Item1 == 0, run.Item2);
 			Assert.Equal("5\n", _backup.Maria.Sql("SELECT id FROM shop.extra;"));
+		}
+
+		[MariaDbFact]
+		public void RestoreDatabase_UnderANewName_LeavesTheOriginal()
+		{
+			Assert.True(_backup.Made);
+			_backup.Maria.Sql("INSERT INTO shop.items VALUES (2);");
+			// The data the service's StartDatabaseRestore gives the run for another database name.
+			var data = ProgramCommon.EncodeData(new RestoreDataInfo { BackupObjectId = _backup.DatabaseObjectId, ObjectName = "shop_new" });
+
+			var run = _backup.Cli("-restoreDatabase", "-backupObjectId", _backup.DatabaseObjectId.ToString(), ProgramCommon.DataOption, data);
+
+			Assert.True(run.Item1 == 0, run.Item2);
+			Assert.Equal("1\n", _backup.Maria.Sql("SELECT id FROM shop_new.items;"));
+			Assert.Equal("1\n2\n", _backup.Maria.Sql("SELECT id FROM shop.items ORDER BY id;"));
 		}
 
 		[MariaDbFact]

@@ -17,6 +17,8 @@ using PRINORA.Channel.Contract.DataContract.Destination.Folder;
 using PRINORA.Channel.Contract.DataContract.Enum;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
+using PRINORA.Channel.Contract.DataContract.JobInfo.Compression;
+using CompressionMethod = PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionMethod;
 using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
 using PRINORA.Channel.Contract.DataContract.JobInfo.FolderBackup;
 using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
@@ -31,9 +33,9 @@ namespace Tests.Job
 	/// A backup job as a new user makes and runs it: the service started (behind the signature
 	/// check) with the web service at its stand-in; over the desktop channel, as the desktop app's
 	/// models call it (Subscribe, SaveCredentials, a folder destination, SaveFullJob; the job's
-	/// settings loaded and saved back), a job of one database and a folder, encrypted; then the
-	/// command line's run (-runJob -jobId N) stores one
-	/// archive in the destination's folder that opens with the job's password and holds the dump and
+	/// settings loaded and saved back), a job of one database and a folder, encrypted with AES-256; then the
+	/// command line's run (-runJob -jobId N) stores one archive (the MySQL job's by the 7-Zip engine)
+	/// in the destination's folder that opens only with the job's password, still AES-256, and holds the dump and
 	/// the folder's file, and the run shows in the job's history with its log.
 	/// </summary>
 	public class DesktopJobChainTests : IClassFixture<MariaDbServer>, IClassFixture<PostgreSqlServer>
@@ -49,14 +51,14 @@ namespace Tests.Job
 		}
 
 		[MariaDbFact]
-		public void AMySqlJob_SavedOverTheDesktopChannel_RunsToAnEncryptedArchiveInItsFolder()
+		public void AMySqlJob_SavedOverTheDesktopChannel_RunsBy7ZipToAnEncryptedArchiveInItsFolder()
 		{
 			_maria.Sql("CREATE DATABASE chain; CREATE TABLE chain.items (id INT PRIMARY KEY); INSERT INTO chain.items VALUES (7);");
 			RunChain(new LocalMySqlCredentialsInfo
 			{
 				Name = "MariaDB", ServerType = ServerType.MySqlServer, HostName = "127.0.0.1", MySqlPort = _maria.Port,
 				UserName = MariaDbServer.User, Password = MariaDbServer.Password, PathToBinFolder = _maria.Tools, Timeout = 60
-			}, "chain", "CREATE TABLE `items`");
+			}, "chain", "CREATE TABLE `items`", CompressionMethod.StandardZip);
 		}
 
 		[PostgreSqlFact]
@@ -68,10 +70,10 @@ namespace Tests.Job
 			{
 				Name = "PostgreSQL", ServerName = "127.0.0.1", Port = _postgres.Port, UserName = "postgres", Password = PostgreSqlServer.Password,
 				DefaultDatabaseName = "postgres", SslMode = SslMode.Disable
-			}, "chain", "items");
+			}, "chain", "items", CompressionMethod.Tortevik);
 		}
 
-		private static void RunChain(CredentialsShortInfo credentials, string database, string dumpText)
+		private static void RunChain(CredentialsShortInfo credentials, string database, string dumpText, CompressionMethod method)
 		{
 			var root = Path.Combine(Path.GetTempPath(), "dornedex-chain-" + Guid.NewGuid().ToString("N").Substring(0, 8));
 			var docs = Directory.CreateDirectory(Path.Combine(root, "docs")).FullName;
@@ -103,12 +105,15 @@ namespace Tests.Job
 							job.FolderBackupInfo.FolderInfos = new[] { new FolderInfo { Name = "docs", Path = docs } };
 							job.CompressionInfo.IsEncryptionEnabled = true;
 							job.CompressionInfo.Password = JobPassword;
+							job.CompressionInfo.EncryptionMethod = EncryptionMethod.Aes256;
+							job.CompressionInfo.CompressionMethod = method;
 							var destination = (JobDestinationFolderInfo)channel.RunF(s => s.LoadDefaultDestinationSettings(0, DestinationType.Folder, null)).GetValueOrThrow();
 							destination.FolderDestinationSettingsInfo.Path = store;
 							var jobId = channel.RunF(s => s.SaveFullJob(new JobMetaInfo { Name = "Chain", JobType = JobType.Backup }, saved, job,
 								new ScheduleInfo { StartAt = DateTime.UtcNow }, new BaseJobDestintionInfo[] { destination }, null,
 								new JobCommonSettingsInfo { TempFolder = Path.Combine(root, "temp") })).GetValueOrThrow();
 							var loaded = (JobSettingInfo)channel.RunF(s => s.LoadJobSettings(jobId)).GetValueOrThrow();
+							Assert.Equal(EncryptionMethod.Aes256, loaded.JobInfo.CompressionInfo.EncryptionMethod);
 							channel.RunF(s => s.SaveBackupJobInfo(jobId, loaded.JobInfo)).GetValueOrThrow();
 
 							var run = service.RunCommandLine("-runJob", "-jobId", jobId.ToString());
@@ -139,6 +144,8 @@ namespace Tests.Job
 			{
 				return zip.Entries.Where(x => !x.IsDirectory).Select(x =>
 				{
+					Assert.Equal(EncryptionAlgorithm.WinZipAes256, x.Encryption);
+					Assert.ThrowsAny<Exception>(() => x.ExtractWithPassword(Stream.Null, "wrong"));
 					using (var stream = new MemoryStream())
 					{
 						x.ExtractWithPassword(stream, JobPassword);
