@@ -5,6 +5,7 @@ using Logger = NLog.Logger;
 using Net.Tortevik.DorneDex.Client.Resources.Data;
 using Net.Tortevik.DorneDex.Context.Communication;
 using Net.Tortevik.DorneDex.Context.Context.Process;
+using Net.Tortevik.DorneDex.Destination.OAuth2;
 using Net.Tortevik.DorneDex.Log.Core;
 using Net.Tortevik.DorneDex.Log.Utils;
 using Net.Tortevik.DorneDex.Tools;
@@ -38,6 +39,10 @@ namespace Net.Tortevik.DorneDex.Job.Cli
                 Rebex.Licensing.Key = CryptographyExt.DecryptString("Code:byR12u6Kp8deiniC685ApIKa6OGQt9ix5NX4RU4H40w3jvkWzqvlrAkD4i+D08J0DoyNhsyXLVCbRrdm9fBa+yuKnthAk+ZwYtUQPMxEtB0=", true);
                 Rebex.Security.Cryptography.AsymmetricKeyAlgorithm.Register(Rebex.Security.Cryptography.Ed25519.Create);
             }
+
+            // A run's cloud destinations take their tokens from the service's OAuth2 source, as the
+            // service's own do.
+            CommonTokenSource.InitializeSource();
 
             // Installed before any command runs, so every later Console.Error.WriteLine, including
             // the one in the catch block below, prints in red.
