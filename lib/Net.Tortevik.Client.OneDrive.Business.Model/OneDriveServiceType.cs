@@ -5,7 +5,7 @@ namespace Net.Tortevik.Client.OneDrive.Business.Model
 	/// <summary>
 	/// Which service issued a personal OneDrive token, and so which sign-in renews it and which API
 	/// the destination talks to: Live Connect (Default), Microsoft Graph with the confidential
-	/// client (Graph) or with the public client (GraphUser). The second names are those of the
+	/// client (Graph) or with the public client (Graph2). The second names are those of the
 	/// sign-in data.
 	/// </summary>
 	[DataContract]
@@ -16,10 +16,10 @@ namespace Net.Tortevik.Client.OneDrive.Business.Model
 		[EnumMember]
 		Graph = 1,
 		[EnumMember]
-		GraphUser = 2,
+		Graph2 = 2,
 
 		LiveConnect = Default,
 		AzureActiveDirectory = Graph,
-		OneDriveForBusiness = GraphUser
+		OneDriveForBusiness = Graph2
 	}
 }

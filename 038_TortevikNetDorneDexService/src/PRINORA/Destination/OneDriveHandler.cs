@@ -41,7 +41,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
   /// </summary>
   public class OneDriveHandler : BaseDestinationHandler
   {
-    private const OneDriveServiceType CurrentApiType = OneDriveServiceType.GraphUser;
+    private const OneDriveServiceType CurrentApiType = OneDriveServiceType.Graph2;
 
     public OneDriveHandler(Context.ServiceContext serviceContext)
       : base(serviceContext)
@@ -435,8 +435,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 
       try
       {
-        // New sign-ins always use GraphUser, whatever type a stored destination has.
-        result = new ResponseInfo<string>(GetOneDriveAuthorization(OneDriveServiceType.GraphUser)
+        // New sign-ins always use Graph2, whatever type a stored destination has.
+        result = new ResponseInfo<string>(GetOneDriveAuthorization(OneDriveServiceType.Graph2)
           .GetAuthorizationUri(string.Empty, OneDriveResponseType.Code)
           .AbsoluteUri);
       }
@@ -465,7 +465,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 
       try
       {
-        var response = GetOneDriveAuthorization(OneDriveServiceType.GraphUser)
+        var response = GetOneDriveAuthorization(OneDriveServiceType.Graph2)
           .ConfirmAuthorization(code);
 
         // A non-empty error from the token exchange becomes an exception whose message holds the
@@ -483,7 +483,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 
           // Matches the type used to build the authorization above. It is also returned as
           // ApiServiceType so later refreshes pick the same flow.
-          var serviceType = OneDriveServiceType.GraphUser;
+          var serviceType = OneDriveServiceType.Graph2;
 
           var accessInfo = new OneDriveAccessInfo(token)
           {
@@ -553,7 +553,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
           {
         return new OneDriveGraphAuthorization(authData);
       }
-        case OneDriveServiceType.GraphUser:
+        case OneDriveServiceType.Graph2:
           {
         return new OneDrivePublicGraphAuthorization(authData);
       }
