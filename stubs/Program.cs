@@ -32,7 +32,7 @@ namespace DorneDex.Stubs
 						var service = new DropboxStandIn();
 						settings.Add("DORNEDEX_DROPBOX_API_URL=" + service.Url);
 						settings.Add("DORNEDEX_DROPBOX_CONTENT_URL=" + service.Url);
-						notes.Add("Dropbox access token: " + service.IssueToken());
+						notes.Add("Dropbox access token: " + service.IssueToken() + ", refresh token (of an expiring token): " + service.IssueRefreshToken());
 						break;
 					}
 					case "googledrive":

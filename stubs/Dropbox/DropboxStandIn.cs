@@ -3,7 +3,9 @@
 // (metadata, folders, simple and session uploads, listing, search, space usage, download with
 // ranges, delete), and the calls of its older request classes to the core API v1 (account info,
 // metadata with folder listing, create folder, delete, chunked upload and commit, download, search)
-// on the same files. It knows the tokens it issued (IssueToken); ExpireTokens() makes them expire.
+// on the same files, and the OAuth 2 token endpoint's renewal of an access token from a refresh token
+// it issued (/oauth2/token). It knows the tokens it issued (IssueToken, IssueRefreshToken);
+// ExpireTokens() makes the access tokens expire.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +26,7 @@ namespace DorneDex.Stubs.Dropbox
 		private readonly Dictionary<string, MemoryStream> _sessions = new Dictionary<string, MemoryStream>();
 		private readonly HashSet<string> _tokens = new HashSet<string>();
 		private readonly HashSet<string> _expired = new HashSet<string>();
+		private readonly HashSet<string> _refreshTokens = new HashSet<string>();
 		private int _next;
 
 		public DropboxStandIn()
@@ -41,6 +44,17 @@ namespace DorneDex.Stubs.Dropbox
 			}
 		}
 
+		/// <summary>A refresh token, as the sign-in gives with an expiring (short-lived) access token.</summary>
+		public string IssueRefreshToken()
+		{
+			lock (Sync)
+			{
+				var token = "dbxrefresh" + (++_next);
+				_refreshTokens.Add(token);
+				return token;
+			}
+		}
+
 		public void ExpireTokens()
 		{
 			lock (Sync) _expired.UnionWith(_tokens);
@@ -53,6 +67,16 @@ namespace DorneDex.Stubs.Dropbox
 
 		protected override void Handle(HttpListenerRequest request, HttpListenerResponse response)
 		{
+			if (request.Url.AbsolutePath == "/oauth2/token")
+			{
+				var form = Form(Encoding.UTF8.GetString(ReadAll(request.InputStream)));
+				form.TryGetValue("refresh_token", out var refresh);
+				if (!form.TryGetValue("grant_type", out var grant) || grant != "refresh_token" || !_refreshTokens.Contains(refresh ?? string.Empty))
+					Json(response, 400, new JObject { ["error"] = "invalid_grant", ["error_description"] = "refresh token is invalid or revoked" });
+				else
+					Json(response, 200, new JObject { ["access_token"] = IssueToken(), ["token_type"] = "bearer", ["expires_in"] = 14400 });
+				return;
+			}
 			var auth = request.Headers["Authorization"] ?? string.Empty;
 			var token = auth.StartsWith("Bearer ") ? auth.Substring(7) : null;
 			if (token == null || !_tokens.Contains(token))
