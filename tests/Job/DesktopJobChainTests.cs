@@ -4,16 +4,20 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using DorneDex.Stubs.GoogleDrive;
 using DorneDex.Stubs.WebService;
 using DorneDex.Tests.Service;
 using Ionic.Zip;
+using Net.Tortevik.Client.GoogleDrive.Business;
 using Net.Tortevik.DorneDex.Tools.Wcf;
+using Newtonsoft.Json.Linq;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.Credentials;
 using PRINORA.Channel.Contract.DataContract.Destination;
 using PRINORA.Channel.Contract.DataContract.Destination.Folder;
+using PRINORA.Channel.Contract.DataContract.Destination.GoogleDrive;
 using PRINORA.Channel.Contract.DataContract.Enum;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
@@ -34,7 +38,10 @@ namespace Tests.Job
 	/// settings loaded and saved back), a job of one database and a folder, encrypted; then the
 	/// command line's run (-runJob -jobId N) stores one
 	/// archive in the destination's folder that opens with the job's password and holds the dump and
-	/// the folder's file, and the run shows in the job's history with its log.
+	/// the folder's file, and the run shows in the job's history with its log. Likewise to Google Drive
+	/// (its stand-in), a destination the app adds to the saved job (LoadDefaultDestinationSettings,
+	/// SaveDestinationSettings with the account's token): the run takes its token from the service's
+	/// OAuth2 source, which renews it, and the archive is read back through the Drive API.
 	/// </summary>
 	public class DesktopJobChainTests : IClassFixture<MariaDbServer>, IClassFixture<PostgreSqlServer>
 	{
@@ -71,7 +78,33 @@ namespace Tests.Job
 			}, "chain", "items");
 		}
 
-		private static void RunChain(CredentialsShortInfo credentials, string database, string dumpText)
+		[MariaDbFact]
+		public void AMySqlJob_ToGoogleDrive_RunsWithTheTokenOfTheServicesOAuth2Source()
+		{
+			_maria.Sql("CREATE DATABASE chaindrive; CREATE TABLE chaindrive.items (id INT PRIMARY KEY);");
+			using (var drive = new DriveStandIn())
+			{
+				Environment.SetEnvironmentVariable(DriveClient.ApiUrlVariable, drive.Url);
+				Environment.SetEnvironmentVariable(DriveClient.TokenUrlVariable, drive.TokenUrl);
+				try
+				{
+					RunChain(new LocalMySqlCredentialsInfo
+					{
+						Name = "MariaDB", ServerType = ServerType.MySqlServer, HostName = "127.0.0.1", MySqlPort = _maria.Port,
+						UserName = MariaDbServer.User, Password = MariaDbServer.Password, PathToBinFolder = _maria.Tools, Timeout = 60
+					}, "chaindrive", "CREATE TABLE `items`", drive);
+					Assert.Equal(1, drive.Renewals);
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable(DriveClient.ApiUrlVariable, null);
+					Environment.SetEnvironmentVariable(DriveClient.TokenUrlVariable, null);
+				}
+			}
+		}
+
+		/// <param name="drive">The job's destination is this Google Drive, else a folder.</param>
+		private static void RunChain(CredentialsShortInfo credentials, string database, string dumpText, DriveStandIn drive = null)
 		{
 			var root = Path.Combine(Path.GetTempPath(), "dornedex-chain-" + Guid.NewGuid().ToString("N").Substring(0, 8));
 			var docs = Directory.CreateDirectory(Path.Combine(root, "docs")).FullName;
@@ -106,14 +139,27 @@ namespace Tests.Job
 							var destination = (JobDestinationFolderInfo)channel.RunF(s => s.LoadDefaultDestinationSettings(0, DestinationType.Folder, null)).GetValueOrThrow();
 							destination.FolderDestinationSettingsInfo.Path = store;
 							var jobId = channel.RunF(s => s.SaveFullJob(new JobMetaInfo { Name = "Chain", JobType = JobType.Backup }, saved, job,
-								new ScheduleInfo { StartAt = DateTime.UtcNow }, new BaseJobDestintionInfo[] { destination }, null,
+								new ScheduleInfo { StartAt = DateTime.UtcNow }, drive == null ? new BaseJobDestintionInfo[] { destination } : new BaseJobDestintionInfo[0], null,
 								new JobCommonSettingsInfo { TempFolder = Path.Combine(root, "temp") })).GetValueOrThrow();
 							var loaded = (JobSettingInfo)channel.RunF(s => s.LoadJobSettings(jobId)).GetValueOrThrow();
 							channel.RunF(s => s.SaveBackupJobInfo(jobId, loaded.JobInfo)).GetValueOrThrow();
+							if (drive != null)
+							{
+								var cloud = (JobDestinationGoogleDriveInfo)channel.RunF(s => s.LoadDefaultDestinationSettings(jobId, DestinationType.GoogleDrive, null)).GetValueOrThrow();
+								cloud.JobId = jobId;
+								cloud.ConfigurationName = "Drive";
+								cloud.JobDestinationSettings.Path = "backups";
+								// The token as the sign-in gave it; it has expired by the run.
+								cloud.GoogleDriveAccessInfo = new TokenInfo { AccessToken = drive.IssueToken(), RefreshToken = drive.IssueRefreshToken(), ExpiresAt = DateTime.UtcNow.AddHours(1), DislayName = "Drive user", Version = 3 };
+								channel.RunF(s => s.SaveDestinationSettings(DestinationType.GoogleDrive, cloud)).GetValueOrThrow();
+								drive.ExpireTokens();
+							}
 
 							var run = service.RunCommandLine("-runJob", "-jobId", jobId.ToString());
 
 							Assert.True(run.Item1 == 0, run.Item2);
+							if (drive != null)
+								Download(drive, store);
 							var archive = Directory.GetFiles(store, "*.zip", SearchOption.AllDirectories);
 							var texts = archive.SelectMany(ReadArchive).ToArray();
 							Assert.Contains(texts, x => x.Contains(dumpText));
@@ -130,6 +176,21 @@ namespace Tests.Job
 			finally
 			{
 				Directory.Delete(root, true);
+			}
+		}
+
+		/// <summary>The drive's archives, read through its API into the folder.</summary>
+		private static void Download(DriveStandIn drive, string folder)
+		{
+			using (var web = new System.Net.WebClient())
+			{
+				var token = "Bearer " + drive.IssueToken();
+				web.Headers["Authorization"] = token;
+				foreach (var item in JObject.Parse(web.DownloadString(drive.Url + "/drive/v2/files"))["items"].Where(x => ((string)x["title"]).EndsWith(".zip")))
+				{
+					web.Headers["Authorization"] = token;
+					web.DownloadFile(drive.Url + "/drive/v2/files/" + item["id"] + "?alt=media", Path.Combine(folder, (string)item["title"]));
+				}
 			}
 		}
 
