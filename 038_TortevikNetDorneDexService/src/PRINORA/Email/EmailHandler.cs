@@ -118,11 +118,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
                     jobName = jobDataInfo.JobName;
                 }
 
-                JobInfo jobInfo;
+                JobInfoBase jobInfo;
 
                 using (var serializer = new XDataSerializer(true))
                 {
-                    jobInfo = serializer.Load<JobInfo>(jobDataInfo.JobInfo);
+                    jobInfo = serializer.Load<JobInfoBase>(jobDataInfo.JobInfo);
                 }
 
                 var emailInfo = jobInfo.EmailInfo as EmailInfo;
