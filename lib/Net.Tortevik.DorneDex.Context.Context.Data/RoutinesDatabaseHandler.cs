@@ -896,9 +896,6 @@ select last_insert_rowid();";
 			using (var transaction = UseTransaction(connection))
 			using (var command = connection.CreateCommand())
 			{
-				command.CommandText = @"insert into [BackupObject] ([BackupId], [JobId], [DestinationId], [ObjectType], [ObjectName], [OriginalObjectName], [FullObjectName], [Folder], [IsSuccess], [BackupAt], [BackupObjectKey], [Size], [ArchiveSize])
-values (@BackupId, coalesce(@JobId, (select [JobId] from [Backup] where [Id] = @BackupId), 0), @DestinationId, @ObjectType, @ObjectName, @OriginalObjectName, @FullObjectName, @Folder, @IsSuccess, @BackupAt, @Key, @Size, @ArchiveSize);
-select last_insert_rowid();";
 				command.Parameters.Add(new SQLiteParameter("@BackupId", DbType.Int64) { Value = runId.Value });
 				command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = objectInfo.JobId != null ? (object)objectInfo.JobId.LocalId : DBNull.Value });
 				command.Parameters.Add(new SQLiteParameter("@DestinationId", DbType.Int32) { Value = objectInfo.DestinationId != null ? (object)objectInfo.DestinationId.LocalId : DBNull.Value });
@@ -912,6 +909,13 @@ select last_insert_rowid();";
 				command.Parameters.Add(new SQLiteParameter("@Key", DbType.String) { Value = (object)objectInfo.BackupObjectKey ?? DBNull.Value });
 				command.Parameters.Add(new SQLiteParameter("@Size", DbType.Int64) { Value = objectInfo.Size });
 				command.Parameters.Add(new SQLiteParameter("@ArchiveSize", DbType.Int64) { Value = objectInfo.ArchiveSize });
+				// A second save of the same object of the same run gives the row it already has.
+				command.CommandText = "select [BackupObjectId] from [BackupObject] where [BackupId] = @BackupId and [DestinationId] is @DestinationId and [ObjectType] = @ObjectType and [ObjectName] is @ObjectName and [BackupObjectKey] is @Key";
+				var existing = command.ExecuteScalar();
+				if (existing != null) return Convert.ToInt64(existing);
+				command.CommandText = @"insert into [BackupObject] ([BackupId], [JobId], [DestinationId], [ObjectType], [ObjectName], [OriginalObjectName], [FullObjectName], [Folder], [IsSuccess], [BackupAt], [BackupObjectKey], [Size], [ArchiveSize])
+values (@BackupId, coalesce(@JobId, (select [JobId] from [Backup] where [Id] = @BackupId), 0), @DestinationId, @ObjectType, @ObjectName, @OriginalObjectName, @FullObjectName, @Folder, @IsSuccess, @BackupAt, @Key, @Size, @ArchiveSize);
+select last_insert_rowid();";
 				var id = Convert.ToInt64(command.ExecuteScalar());
 				InsertObjectFiles(connection, id, objectInfo.ObjectFileInfos);
 				transaction?.Commit();
@@ -1801,7 +1805,7 @@ select [Id] from [RestoreRun] where [BackupId] = @BackupId;";
 
 		#region Helpers
 
-		private const string BackupItemColumns = "b.[Id], b.[BackupKey], b.[BackupId], b.[MessageId], b.[Status], b.[StartTime], b.[EndTime], b.[JobId], b.[BackupType], b.[IsSuccess], b.[ArchiveSize], b.[WebLogState], b.[MajorAppVersion], b.[MinorAppVersion], b.[PatchAppVersion]";
+		private const string BackupItemColumns = "b.[Id], b.[BackupKey], b.[BackupId], b.[MessageId], b.[Status], b.[StartTime], b.[EndTime], b.[JobId], b.[BackupType], b.[IsSuccess], b.[ArchiveSize], b.[WebLogState], b.[MajorAppVersion], b.[MinorAppVersion], b.[PatchAppVersion], (select count(*) from [BackupObject] o where o.[BackupId] = b.[Id] and o.[IsSuccess] = 1), (select count(*) from [BackupObject] o where o.[BackupId] = b.[Id] and o.[IsSuccess] = 0)";
 
 		private static BackupItemInfo ReadBackupItem(DbDataReader reader)
 		{
@@ -1822,6 +1826,8 @@ select [Id] from [RestoreRun] where [BackupId] = @BackupId;";
 				MajorAppVersion = reader.IsDBNull(12) ? (int?)null : reader.GetInt32(12),
 				MinorAppVersion = reader.IsDBNull(13) ? (int?)null : reader.GetInt32(13),
 				PatсhAppVersion = reader.IsDBNull(14) ? (int?)null : reader.GetInt32(14),
+				ObjectSuccess = reader.GetInt32(15),
+				ObjectNoSuccess = reader.GetInt32(16),
 			};
 		}
 
