@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using Net.Tortevik.DorneDex.Context.Context.Data;
+using Net.Tortevik.DorneDex.Context.Context.Data.Requests;
 using Net.Tortevik.DorneDex.Defs.Service;
 using Net.Tortevik.DorneDex.Defs.Communication;
 using Net.Tortevik.DorneDex.Job.Business.Common.Email;
@@ -2999,7 +3000,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 				using (RoutinesDatabaseHandler context = new RoutinesDatabaseHandler(ServiceContext.Handler))
 				{
 					// Only the backup record is cleaned through the routines database handler.
-					context.CleanBackupRecord(backupId);
+					context.DeleteBackup(new DeleteBackupRequest { LocalBackupId = backupId });
 				}
 
 				responseInfo = new ResponseInfo<bool>(true);
