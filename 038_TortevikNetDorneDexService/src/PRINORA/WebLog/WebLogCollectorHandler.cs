@@ -39,8 +39,6 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.WebLog
                     {
                         using (DbCommand command = dbConnection.CreateCommand())
                         {
-                            await dbConnection.OpenAsync(cancellationToken);
-
                             // Failed rows pass only under the retry cap, while the other send
                             // states pass regardless. Ordering by Id gives a stable upload order.
                             command.CommandText =
