@@ -1,7 +1,7 @@
 // Stand-in for RazorEngine (not served by NuGet): a small Razor reader and renderer written for the
 // templates the service compiles: the "@model" line, "@Name.Member" output (HTML-encoded, as Razor
-// does), "@if (...) { } else { }", "foreach (var x in ...) { }" and "<text>...</text>" inside code
-// blocks. Expressions are member chains (properties, fields, methods and LINQ's Enumerable methods),
+// does), "@if (...) { } else { }", "foreach (var x in ...) { }" and "<text>...</text>" in code
+// blocks and markup. Expressions are member chains (properties, fields, methods and LINQ's Enumerable methods),
 // literals, "!", comparisons, "&&" and "||", read through reflection.
 using System;
 using System.Collections;
@@ -74,6 +74,7 @@ namespace RazorEngine.Templating
 					flush();
 					return nodes;
 				}
+				if (At("<text>")) { flush(); _pos += 6; nodes.AddRange(ParseMarkup(true)); continue; }
 				char c = _s[_pos];
 				if (c != '@')
 				{
