@@ -1,8 +1,9 @@
 // Stand-in for RazorEngine (not served by NuGet): a small Razor reader and renderer written for the
 // templates the service compiles: the "@model" line, "@Name.Member" output (HTML-encoded, as Razor
-// does), "@if (...) { } else { }", "foreach (var x in ...) { }" and "<text>...</text>" in code
-// blocks and markup. Expressions are member chains (properties, fields, methods and LINQ's Enumerable methods),
-// literals, "!", comparisons, "&&" and "||", read through reflection.
+// does), "@if (...) { } else { }", "foreach (var x in ...) { }", "<text>...</text>" in code
+// blocks and markup and a line of markup in a code block. Expressions are member chains
+// (properties, fields, methods and LINQ's Enumerable methods), literals, "!", comparisons, "&&",
+// "||" and "?:", read through reflection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -61,12 +62,12 @@ namespace RazorEngine.Templating
 
 		private Exception Error(string what) => new TemplateParsingException(what + " at position " + _pos + ".");
 
-		private List<Node> ParseMarkup(bool inText)
+		private List<Node> ParseMarkup(bool inText, bool line = false)
 		{
 			var nodes = new List<Node>();
 			var text = new StringBuilder();
 			Action flush = () => { if (text.Length > 0) { nodes.Add(new TextNode { Text = text.ToString() }); text.Clear(); } };
-			while (_pos < _s.Length)
+			while (_pos < _s.Length && !(line && _s[_pos] == '\n'))
 			{
 				if (inText && At("</text>"))
 				{
@@ -202,7 +203,8 @@ namespace RazorEngine.Templating
 				else if (AtKeyword("if")) nodes.Add(ParseIf());
 				else if (AtKeyword("foreach")) nodes.Add(ParseForeach());
 				else if (At("@if") || At("@foreach")) _pos++;
-				else throw Error("Only <text>, if and foreach are read inside a code block");
+				else if (_s[_pos] == '<' || _s[_pos] == '@') nodes.AddRange(ParseMarkup(false, true)); // a line of markup
+				else throw Error("Only markup, if and foreach are read inside a code block");
 			}
 		}
 
@@ -267,6 +269,8 @@ namespace RazorEngine.Templating
 		internal static object Eval(string expr, IDictionary<string, object> scope)
 		{
 			expr = expr.Trim();
+			int q = FindOperator(expr, "?"), colon = q < 0 ? -1 : q + FindOperator(expr.Substring(q), ":");
+			if (q >= 0 && colon > q) return IsTrue(Eval(expr.Substring(0, q), scope)) ? Eval(expr.Substring(q + 1, colon - q - 1), scope) : Eval(expr.Substring(colon + 1), scope);
 			foreach (var op in new[] { "||", "&&" })
 			{
 				int i = FindOperator(expr, op);
