@@ -18,6 +18,7 @@ using PRINORA.Channel.Contract.DataContract.Enum;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
+using PRINORA.Channel.Contract.DataContract.JobInfo.Email;
 using PRINORA.Channel.Contract.DataContract.JobInfo.FolderBackup;
 using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
 using Tests.MySql;
@@ -34,7 +35,8 @@ namespace Tests.Job
 	/// settings loaded and saved back), a job of one database and a folder, encrypted; then the
 	/// command line's run (-runJob -jobId N) stores one
 	/// archive in the destination's folder that opens with the job's password and holds the dump and
-	/// the folder's file, and the run shows in the job's history with its log.
+	/// the folder's file, the run shows in the job's history with its log and its objects (each once),
+	/// and its end mail reaches an SMTP server on loopback.
 	/// </summary>
 	public class DesktopJobChainTests : IClassFixture<MariaDbServer>, IClassFixture<PostgreSqlServer>
 	{
@@ -79,6 +81,7 @@ namespace Tests.Job
 			File.WriteAllText(Path.Combine(docs, "notes.txt"), "beside the database");
 			try
 			{
+				using (var mail = new DorneDex.Tests.Service.Mail.SmtpReportMailTests())
 				using (var web = new WebServiceStandIn().Start())
 				using (var service = new ServiceConsole(web.BaseAddress.TrimEnd('/'), behind: true).Start())
 				{
@@ -103,6 +106,8 @@ namespace Tests.Job
 							job.FolderBackupInfo.FolderInfos = new[] { new FolderInfo { Name = "docs", Path = docs } };
 							job.CompressionInfo.IsEncryptionEnabled = true;
 							job.CompressionInfo.Password = JobPassword;
+							job.EmailInfo = new EmailInfo { Enabled = true, Success = "me@localhost", SuccessBackupTypes = new[] { PRINORA.Channel.Contract.DataContract.BackupType.Full }, EmailAdvancedSettingsInfo = new EmailAdvancedSettingsInfo
+								{ EmailType = EmailType.Custom, FromEmail = "agent@localhost", SmtpMailServer = "127.0.0.1", PortMailServer = mail.Port } };
 							var destination = (JobDestinationFolderInfo)channel.RunF(s => s.LoadDefaultDestinationSettings(0, DestinationType.Folder, null)).GetValueOrThrow();
 							destination.FolderDestinationSettingsInfo.Path = store;
 							var jobId = channel.RunF(s => s.SaveFullJob(new JobMetaInfo { Name = "Chain", JobType = JobType.Backup }, saved, job,
@@ -121,6 +126,8 @@ namespace Tests.Job
 							var history = Assert.Single(channel.RunF(s => s.LoadJobExecHistory(0, 10, jobId)).GetValueOrThrow());
 							Assert.Equal(JobStatus.Success, history.JobStatus);
 							Assert.NotEmpty(channel.RunF(s => s.LoadChunkJobLogDetail(history.Id, 0, 100, MessageType.All)).GetValueOrThrow());
+							Assert.Equal(new[] { database, "docs" }, channel.RunF(s => s.LoadJobObjects(history.Id)).GetValueOrThrow().JobObjects.Select(x => x.ObjectName).OrderBy(x => x != database));
+							Assert.Contains("Subject: Job exec log subject: Success result, Chain.", Assert.Single(mail.Messages));
 						}
 					}
 

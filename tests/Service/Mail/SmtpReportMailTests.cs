@@ -28,7 +28,10 @@ namespace DorneDex.Tests.Service.Mail
 			_thread.Start();
 		}
 
-		private ushort Port => (ushort)((IPEndPoint)_listener.LocalEndpoint).Port;
+		internal ushort Port => (ushort)((IPEndPoint)_listener.LocalEndpoint).Port;
+
+		/// <summary>The messages taken (the job chain's runs mail their end here too).</summary>
+		internal List<string> Messages => _messages;
 
 		/// <summary>Plain SMTP: refuses any recipient whose address starts with "refused".</summary>
 		private void Serve()
