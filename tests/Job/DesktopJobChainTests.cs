@@ -24,6 +24,7 @@ using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.Compression;
 using CompressionMethod = PRINORA.Channel.Contract.DataContract.JobInfo.Compression.CompressionMethod;
 using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
+using PRINORA.Channel.Contract.DataContract.JobInfo.Email;
 using PRINORA.Channel.Contract.DataContract.JobInfo.FolderBackup;
 using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
 using Tests.MySql;
@@ -43,7 +44,8 @@ namespace Tests.Job
 	/// the folder's file, and the run shows in the job's history with its log. Likewise to Google Drive
 	/// (its stand-in), a destination the app adds to the saved job (LoadDefaultDestinationSettings,
 	/// SaveDestinationSettings with the account's token): the run takes its token from the service's
-	/// OAuth2 source, which renews it, and the archive is read back through the Drive API.
+	/// OAuth2 source, which renews it, and the archive is read back through the Drive API. Each run's
+	/// objects are listed once, and its end mail reaches an SMTP server on loopback.
 	/// </summary>
 	public class DesktopJobChainTests : IClassFixture<MariaDbServer>, IClassFixture<PostgreSqlServer>
 	{
@@ -114,6 +116,7 @@ namespace Tests.Job
 			File.WriteAllText(Path.Combine(docs, "notes.txt"), "beside the database");
 			try
 			{
+				using (var mail = new DorneDex.Tests.Service.Mail.SmtpReportMailTests())
 				using (var web = new WebServiceStandIn().Start())
 				using (var service = new ServiceConsole(web.BaseAddress.TrimEnd('/'), behind: true).Start())
 				{
@@ -140,6 +143,8 @@ namespace Tests.Job
 							job.CompressionInfo.Password = JobPassword;
 							job.CompressionInfo.EncryptionMethod = EncryptionMethod.Aes256;
 							job.CompressionInfo.CompressionMethod = method;
+							job.EmailInfo = new EmailInfo { Enabled = true, Success = "me@localhost", SuccessBackupTypes = new[] { PRINORA.Channel.Contract.DataContract.BackupType.Full }, EmailAdvancedSettingsInfo = new EmailAdvancedSettingsInfo
+								{ EmailType = EmailType.Custom, FromEmail = "agent@localhost", SmtpMailServer = "127.0.0.1", PortMailServer = mail.Port } };
 							var destination = (JobDestinationFolderInfo)channel.RunF(s => s.LoadDefaultDestinationSettings(0, DestinationType.Folder, null)).GetValueOrThrow();
 							destination.FolderDestinationSettingsInfo.Path = store;
 							var jobId = channel.RunF(s => s.SaveFullJob(new JobMetaInfo { Name = "Chain", JobType = JobType.Backup }, saved, job,
@@ -172,6 +177,8 @@ namespace Tests.Job
 							var history = Assert.Single(channel.RunF(s => s.LoadJobExecHistory(0, 10, jobId)).GetValueOrThrow());
 							Assert.Equal(JobStatus.Success, history.JobStatus);
 							Assert.NotEmpty(channel.RunF(s => s.LoadChunkJobLogDetail(history.Id, 0, 100, MessageType.All)).GetValueOrThrow());
+							Assert.Equal(new[] { database, "docs" }, channel.RunF(s => s.LoadJobObjects(history.Id)).GetValueOrThrow().JobObjects.Select(x => x.ObjectName).OrderBy(x => x != database));
+							Assert.Contains("Subject: Job exec log subject: Success result, Chain.", Assert.Single(mail.Messages));
 						}
 					}
 
