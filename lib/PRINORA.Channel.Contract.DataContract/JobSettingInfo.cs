@@ -8,7 +8,7 @@ namespace PRINORA.Channel.Contract.DataContract
 	/// <summary>
 	/// The settings of a backup job as the desktop app's job page reads them (LoadJobSettings):
 	/// its name and kind, what it backs up, its schedule, its server connection, the account it
-	/// runs under and its destinations. HasValue is false for a job that has no data (the other
+	/// runs under, its destinations and its notification channels. HasValue is false for a job that has no data (the other
 	/// members are then null).
 	/// </summary>
 	[DataContract]
@@ -31,5 +31,9 @@ namespace PRINORA.Channel.Contract.DataContract
 
 		[DataMember]
 		public JobLinkDestinationShortInfo[] Destinations { get; set; }
+
+		/// <summary>The job's notification channels, with what each reports.</summary>
+		[DataMember]
+		public Notification.JobNotificationChannelInfo[] NotificationChannels { get; set; }
 	}
 }

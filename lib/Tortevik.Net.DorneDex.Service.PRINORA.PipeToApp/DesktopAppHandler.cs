@@ -118,7 +118,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
         /// <summary>
         /// A backup job as the job page shows it: name and type, settings, schedule, connection, the
-        /// system account it runs under and its destinations in their order.
+        /// system account it runs under, its destinations in their order and its notification channels.
         /// </summary>
         public static BaseJobSettingsInfo LoadBackupJobSettings(ServiceContext serviceContext, JobDataInfo jobDataInfo, ContextDatabaseHandler handler, JobId jobId)
         {
@@ -246,7 +246,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 ScheduleInfo = (jobInfo.ScheduleInfo as global::Net.Tortevik.DorneDex.Job.Business.Common.Scheduler.ScheduleInfo)
                     ?.ToDesktopData(jobId, serviceContext.Scheduler.Scheduler),
                 Credentials = credentials?.ToDesktopData(),
-                SystemCredentials = systemCredentials?.ToDesktopData()
+                SystemCredentials = systemCredentials?.ToDesktopData(),
+                NotificationChannels = handler.Jobs.LoadJobNotificationChannelDataInfos(jobId)
+                    .Select(x => new { Link = x, Channel = handler.Jobs.LoadNotificationChannelDataInfo(x.NotificationChannelId) })
+                    .Where(x => x.Channel != null)
+                    .Select(x => x.Link.ToDesktopData(x.Channel))
+                    .ToArray()
             };
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Common
@@ -34,12 +35,23 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 			Execute(null);
 		}
 
+		/// <summary>Runs the command on a pool thread (for work the window need not wait for).</summary>
+		public Task ExecuteAsync(object parameter)
+		{
+			return Task.Run(() => Execute(parameter));
+		}
+
 		public void Execute(object parameter)
 		{
 			// A listener may hand the work another parameter (e.g. the arguments a progress window follows).
 			var before = new CommandEventArgs(parameter);
 			BeforeExecute?.Invoke(this, before);
 			parameter = before.Parameter;
+			if (before.IsCancelled)
+			{
+				AfterExecute?.Invoke(this, new CommandEventArgs(parameter) { IsCancelled = true });
+				return;
+			}
 			Exception error = null;
 			try
 			{
@@ -57,7 +69,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 			}
 			finally
 			{
-				AfterExecute?.Invoke(this, new CommandEventArgs(parameter, error));
+				AfterExecute?.Invoke(this, new CommandEventArgs(parameter, error) { IsCancelled = error != null });
 			}
 		}
 	}

@@ -14,5 +14,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 		public object Parameter { get; set; }
 
 		public Exception Error { get; }
+
+		/// <summary>The work did not run to its end: a BeforeExecute listener cancelled it, or it failed.</summary>
+		public bool IsCancelled { get; set; }
 	}
 }

@@ -36,6 +36,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.CommonSettings
 				if (SetField(ref _info, value))
 				{
 					OnPropertyChanged(nameof(About));
+					OnPropertyChanged(nameof(EndPoints));
 				}
 			}
 		}
@@ -52,6 +53,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.CommonSettings
 			get { return _activationKey; }
 			set { SetField(ref _activationKey, value); }
 		}
+
+		/// <summary>The licence's web pages (buy, renew...), as the service gave them.</summary>
+		public LicenseEndpointInfo EndPoints => Info?.LicenseEndpoint ?? new LicenseEndpointInfo();
 
 		public AppAboutModel About => new AppAboutModel(Info?.LicenseType);
 

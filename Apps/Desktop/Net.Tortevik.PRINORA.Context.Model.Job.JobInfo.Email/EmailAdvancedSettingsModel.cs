@@ -120,6 +120,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Email
 			}
 		}
 
+		public bool IsModelValid => Error == null;
+
 		public string this[string columnName]
 		{
 			get

@@ -38,7 +38,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Email
 		/// <summary>The job the mail belongs to (null: not saved yet).</summary>
 		public int? JobId { get; set; }
 
-		public bool Enabled
+		public bool IsEnabled
 		{
 			get { return _enabled; }
 			set { SetField(ref _enabled, value); }
@@ -87,7 +87,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Email
 		{
 			return new EmailInfo
 			{
-				Enabled = Enabled,
+				Enabled = IsEnabled,
 				Success = string.Join(",", Addresses(Success)),
 				Failure = string.Join(",", Addresses(Failure)),
 				SuccessBackupTypes = SuccessBackupTypes.Where(x => x.IsSelected).Select(x => ToContract(x.Value)).ToArray(),

@@ -2,6 +2,7 @@ using System;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption;
+using Net.Tortevik.PRINORA.Context.Model.NotificationChannel;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 {
@@ -47,6 +48,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			get { return _backupOptions; }
 			set { SetField(ref _backupOptions, value); }
 		}
+
+		/// <summary>The job's notification channels (each saved by its settings window).</summary>
+		public JobNotificationChannelsModel NotificationChannels { get; } = new JobNotificationChannelsModel();
 
 		public DelegateCommand SaveJobInfoCommand { get; }
 

@@ -12,13 +12,13 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 		public BackupJobSettingsModel(int? jobId = null, DesktopChannelHandler channel = null, JobType jobType = Job.JobType.SqlBakup)
 			: base(jobType, jobId, channel)
 		{
-			JobInfo = new BackupJobInfoModel(channel) { JobId = jobId, JobSettings = this };
+			base.JobInfo = new BackupJobInfoModel(channel) { JobId = jobId, JobSettings = this };
 			_systemCredentials = new SystemCredentialsModel(channel);
 		}
 
 		private SystemCredentialsModel _systemCredentials;
 
-		public BackupJobInfoModel JobInfo { get; }
+		public new BackupJobInfoModel JobInfo => (BackupJobInfoModel)base.JobInfo;
 
 		/// <summary>The Windows account the job runs under.</summary>
 		public SystemCredentialsModel SystemCredentials

@@ -46,6 +46,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 				{
 					ScheduleInfo.JobId = value;
 					OnJobIdChanged(value);
+					OnPropertyChanged(nameof(ViewStatus));
 				}
 			}
 		}
@@ -57,6 +58,12 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 		}
 
 		public EnumModel<JobType> JobType { get; }
+
+		/// <summary>What the job does (null: a kind whose page edits none).</summary>
+		public JobInfo.JobInfoModel JobInfo { get; protected set; }
+
+		/// <summary>New until the job is saved, then edited.</summary>
+		public EnumModel<ViewStatus> ViewStatus => EnumModel<ViewStatus>.GetInstanse(JobId == null ? Model.ViewStatus.New : Model.ViewStatus.Edit);
 
 		/// <summary>The job list the job was opened from (null: none).</summary>
 		public JobItemsModel JobItems { get; set; }

@@ -135,6 +135,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 			{
 				var backup = new BackupJobSettingsModel(item.JobId, channel, item.JobType.Value);
 				backup.JobInfo.Load(settings.JobInfo);
+				backup.JobInfo.NotificationChannels.Load(backup.JobInfo, settings.NotificationChannels);
 				backup.SystemCredentials = SystemCredentialsModel.FromContract(settings.SystemCredentials, channel);
 				foreach (var link in (settings.Destinations ?? new JobLinkDestinationShortInfo[0]).Where(x => x.Destination != null).OrderBy(x => x.Ord))
 				{

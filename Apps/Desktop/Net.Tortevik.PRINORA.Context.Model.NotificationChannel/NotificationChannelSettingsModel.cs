@@ -21,14 +21,23 @@ namespace Net.Tortevik.PRINORA.Context.Model.NotificationChannel
 		private string _body = string.Empty;
 		private string _error;
 
-		public NotificationChannelSettingsModel(JobNotificationChannelItemModel owner, DesktopChannelHandler channel = null)
+		public NotificationChannelSettingsModel(JobNotificationChannelItemModel owner, NotificationChannelType notificationChannelType, DesktopChannelHandler channel = null)
 		{
 			_owner = owner ?? throw new ArgumentNullException(nameof(owner));
+			NotificationChannelType = notificationChannelType;
 			_channel = channel;
 			LoadNotificationChannelSettingsCommand = CommandFactory.Create(p => Load());
 			SaveNotificationChannelSettingsCommand = CommandFactory.Create(p => Save(), p => IsModelValid);
 			TestNotificationChannelSettingsCommand = CommandFactory.Create(p => Test(p as TestArgsModel));
 		}
+
+		/// <summary>The settings of a channel of the kind for the job's channel <paramref name="owner"/>.</summary>
+		public static NotificationChannelSettingsModel Create(JobNotificationChannelItemModel owner, NotificationChannelType notificationChannelType, DesktopChannelHandler channel = null)
+		{
+			return new NotificationChannelSettingsModel(owner, notificationChannelType, channel);
+		}
+
+		public NotificationChannelType NotificationChannelType { get; }
 
 		public int? NotificationChannelId { get; set; }
 
@@ -97,7 +106,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.NotificationChannel
 			{
 				return "Enter the webhook's web address (http or https).";
 			}
-			if (_owner.NotificationChannelType == NotificationChannelType.CustomWebhook && ContentType.Trim().Length == 0)
+			if (NotificationChannelType == NotificationChannelType.CustomWebhook && ContentType.Trim().Length == 0)
 			{
 				return "Enter the content type of the webhook's body.";
 			}
@@ -107,7 +116,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.NotificationChannel
 		public BaseNotificationChannelInfo ToContract()
 		{
 			BaseNotificationChannelInfo info;
-			switch (_owner.NotificationChannelType)
+			switch (NotificationChannelType)
 			{
 				case NotificationChannelType.Slack:
 					info = new SlackNotificationChannelInfo { WebhookUrl = WebhookUrl };
@@ -122,7 +131,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.NotificationChannel
 					info = new CustomWebhookNotificationChannelInfo { WebhookUrl = WebhookUrl, ContentType = ContentType, Body = Body };
 					break;
 				default:
-					throw new InvalidOperationException("No settings for the channel type " + _owner.NotificationChannelType + ".");
+					throw new InvalidOperationException("No settings for the channel type " + NotificationChannelType + ".");
 			}
 			info.NotificationChannelId = NotificationChannelId;
 			info.Name = Name.Trim();
@@ -153,7 +162,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.NotificationChannel
 		private void Load()
 		{
 			var id = NotificationChannelId;
-			var type = _owner.NotificationChannelType;
+			var type = NotificationChannelType;
 			FromContract(id != null
 				? Channel.RunF(s => s.LoadNotificationChannelSettings(id.Value)).GetValueOrThrow()
 				: Channel.RunF(s => s.LoadDefaultNotificationChannelSettings(type)).GetValueOrThrow());

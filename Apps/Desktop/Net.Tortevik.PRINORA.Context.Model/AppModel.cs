@@ -1,10 +1,13 @@
 using System;
 using System.Security;
+using Net.Tortevik.DorneDex.Provider.Business;
+using Net.Tortevik.DorneDex.Provider.Context;
 using Net.Tortevik.PRINORA.Context.Model.Ads;
 using Net.Tortevik.PRINORA.Context.Model.CommonSettings;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Job;
 using Net.Tortevik.PRINORA.Context.Model.Job.Common;
+using Net.Tortevik.PRINORA.Context.Model.NotificationChannel;
 using Net.Tortevik.PRINORA.Context.Model.Tools.Service;
 using System.Windows;
 
@@ -25,6 +28,8 @@ namespace Net.Tortevik.PRINORA.Context.Model
 			Ads = new AdsModel(appController);
 			JobItems = new JobItemsModel(appController.ChannelHandler);
 			LicenseState = new LicenseStateModel(appController.ChannelHandler);
+			NotificationChannelTypes = new NotificationChannelTypesModel(() => LicenseState.Info?.LicenseType);
+			LicenseState.PropertyChanged += (s, e) => NotificationChannelTypes.Refresh();
 			JobCommonSettings = new JobCommonSettingsModel(appController.ChannelHandler);
 			DownAlert = new DownAlertModel(appController.ChannelHandler);
 			ServiceMonitor = new ServiceMonitorModel();
@@ -48,6 +53,11 @@ namespace Net.Tortevik.PRINORA.Context.Model
 		public event EventHandler<UserMessageEventArgs> OnUserMessage;
 
 		public LicenseStateModel LicenseState { get; }
+
+		/// <summary>The kinds of notification channel a job can get, as the licence allows them.</summary>
+		public NotificationChannelTypesModel NotificationChannelTypes { get; }
+
+		public IProductProvider ProductProvider => ProductInfo.ProductProvider;
 
 		public JobCommonSettingsModel JobCommonSettings { get; }
 

@@ -56,7 +56,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Common
 				if (copyEmailSettings != null)
 				{
 					{
-						var window = new EmailAdvancedSettingWindow1
+						var window = new EmailAdvancedSetting
 						{
 							Owner = Window.GetWindow(this),
 							DataContext = copyEmailSettings,
