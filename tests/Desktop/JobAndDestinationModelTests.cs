@@ -7,7 +7,7 @@ using Net.Tortevik.PRINORA.Context.Model.Job;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Dbms;
 using PRINORA.Channel.Contract.DataContract.Destination.Ftp;
 using PRINORA.Channel.Contract.DataContract.Enum;
-using PRINORA.Channel.Contract.DataContract.Network;
+using Net.Tortevik.PRINORA.Context.Model.Security;
 using Xunit;
 
 namespace Tests.Desktop
@@ -56,15 +56,15 @@ namespace Tests.Desktop
 		[InlineData("", 21, FtpProtocol.Ftp, AuthenticationMethod.Password, "host")]
 		[InlineData("ftp://host/dir", 21, FtpProtocol.Ftp, AuthenticationMethod.Password, "host")]
 		[InlineData("host", 70000, FtpProtocol.Ftp, AuthenticationMethod.Password, "port")]
-		[InlineData("host", 21, FtpProtocol.Ftp, AuthenticationMethod.PublicKey, "SFTP")]
-		[InlineData("host", 22, FtpProtocol.FtpShh, AuthenticationMethod.PublicKey, null)]
+		[InlineData("host", 21, FtpProtocol.Ftp, AuthenticationMethod.Key, "SFTP")]
+		[InlineData("host", 22, FtpProtocol.FtpShh, AuthenticationMethod.Key, null)]
 		public void FtpDestinationSettingsAreChecked(string host, int port, FtpProtocol protocol, AuthenticationMethod method, string error)
 		{
 			var model = new JobDestinationFtpInfoModel(3);
 			model.Settings.HostName = host;
 			model.Settings.Port = port;
 			model.Settings.Protocol = protocol;
-			model.AccessInfo.Login = "backup";
+			model.AccessInfo.UserName = "backup";
 			model.AccessInfo.AuthenticationMethod = EnumModel<AuthenticationMethod>.GetInstanse(method);
 			model.AccessInfo.SshPrivateKey = "KEY";
 			var message = model.Validate();
@@ -87,7 +87,7 @@ namespace Tests.Desktop
 			model.Settings.Protocol = FtpProtocol.FtpImplicit;
 			model.Settings.Port = FtpSettingsModel.EnumerateDefaultProtocolValues().Single(x => x.Protocol == FtpProtocol.FtpImplicit).Port;
 			model.Settings.FtpAdvancedSettings.UseLargeBuffers = true;
-			model.AccessInfo.Login = "backup";
+			model.AccessInfo.UserName = "backup";
 			model.AccessInfo.Password = "pw";
 
 			var info = model.ToContract();

@@ -4,10 +4,12 @@ using System.Runtime.CompilerServices;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Common
 {
-	/// <summary>A model object the windows bind to: tells of its changed properties.</summary>
-	public abstract class ModelBase : INotifyPropertyChanged
+	/// <summary>A model object the windows bind to: tells of its properties before and after they change.</summary>
+	public abstract class ModelBase : INotifyPropertyChanged, INotifyPropertyChanging
 	{
 		public event PropertyChangedEventHandler PropertyChanged;
+
+		public event PropertyChangingEventHandler PropertyChanging;
 
 		protected void OnPropertyChanged([CallerMemberName] string name = null)
 		{
@@ -20,6 +22,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Common
 			{
 				return false;
 			}
+			PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(name));
 			field = value;
 			OnPropertyChanged(name);
 			return true;

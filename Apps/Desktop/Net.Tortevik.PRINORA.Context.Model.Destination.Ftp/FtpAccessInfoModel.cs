@@ -3,7 +3,8 @@ using System.ComponentModel;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using PRINORA.Channel.Contract.DataContract.Destination.Ftp;
 using PRINORA.Channel.Contract.DataContract.Network;
-using AuthMethod = PRINORA.Channel.Contract.DataContract.Network.AuthenticationMethod;
+using AuthMethod = Net.Tortevik.PRINORA.Context.Model.Security.AuthenticationMethod;
+using ContractAuthMethod = PRINORA.Channel.Contract.DataContract.Network.AuthenticationMethod;
 
 namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 {
@@ -11,23 +12,26 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 	/// How the destination logs in to the FTP server: a login with a password, or (SFTP only) a
 	/// login with a private key.
 	/// </summary>
-	public class FtpAccessInfoModel : ModelBase, IDataErrorInfo, ICloneable
+	public class FtpAccessInfoModel : DataModel, ICloneable
 	{
-		private EnumModel<AuthenticationMethod> _authenticationMethod = EnumModel<AuthenticationMethod>.GetInstanse(AuthMethod.Password);
-		private string _login = string.Empty;
+		private EnumModel<AuthMethod> _authenticationMethod = EnumModel<AuthMethod>.GetInstanse(AuthMethod.Password);
+		private string _userName = string.Empty;
 		private string _password = string.Empty;
 		private string _sshPrivateKey;
 
-		public EnumModel<AuthenticationMethod> AuthenticationMethod
+		public EnumModel<AuthMethod> AuthenticationMethod
 		{
 			get { return _authenticationMethod; }
-			set { SetField(ref _authenticationMethod, value ?? EnumModel<AuthenticationMethod>.GetInstanse(AuthMethod.Password)); }
+			set { SetField(ref _authenticationMethod, value ?? EnumModel<AuthMethod>.GetInstanse(AuthMethod.Password)); }
 		}
 
-		public string Login
+		/// <summary>The ways to log in the user can choose.</summary>
+		public System.Collections.Generic.IList<EnumModel<AuthMethod>> AuthenticationMethods { get; } = EnumModel<AuthMethod>.GetAll();
+
+		public string UserName
 		{
-			get { return _login; }
-			set { SetField(ref _login, value ?? string.Empty); }
+			get { return _userName; }
+			set { SetField(ref _userName, value ?? string.Empty); }
 		}
 
 		public string Password
@@ -42,20 +46,20 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 			set { SetField(ref _sshPrivateKey, value); }
 		}
 
-		public string Error => this[nameof(Login)] ?? this[nameof(SshPrivateKey)];
+		public override string Error => this[nameof(UserName)] ?? this[nameof(SshPrivateKey)];
 
-		public string this[string columnName]
+		public override string this[string columnName]
 		{
 			get
 			{
 				switch (columnName)
 				{
-					case nameof(Login):
-						return AuthenticationMethod.Value != AuthMethod.Manual && Login.Trim().Length == 0
+					case nameof(UserName):
+						return AuthenticationMethod.Value != AuthMethod.Manual && UserName.Trim().Length == 0
 							? "Enter the login."
 							: null;
 					case nameof(SshPrivateKey):
-						return AuthenticationMethod.Value == AuthMethod.PublicKey && string.IsNullOrEmpty(SshPrivateKey)
+						return AuthenticationMethod.Value == AuthMethod.Key && string.IsNullOrEmpty(SshPrivateKey)
 							? "Load the private key."
 							: null;
 					default:
@@ -67,7 +71,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 		/// <summary>What this login can't do with the protocol, or null: a key logs in over SFTP only.</summary>
 		public string ValidateFor(FtpProtocol protocol)
 		{
-			if (AuthenticationMethod.Value == AuthMethod.PublicKey && protocol != FtpProtocol.FtpShh)
+			if (AuthenticationMethod.Value == AuthMethod.Key && protocol != FtpProtocol.FtpShh)
 			{
 				return "A private key logs in over SFTP only.";
 			}
@@ -78,8 +82,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 		{
 			return new FtpAccessInfo
 			{
-				AuthenticationMethod = AuthenticationMethod.Value,
-				Login = Login,
+				AuthenticationMethod = (ContractAuthMethod)AuthenticationMethod.Value,
+				Login = UserName,
 				Password = Password,
 				SshPrivateKey = SshPrivateKey
 			};
@@ -90,8 +94,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 			var model = new FtpAccessInfoModel();
 			if (info != null)
 			{
-				model.AuthenticationMethod = EnumModel<AuthenticationMethod>.GetInstanse(info.AuthenticationMethod);
-				model.Login = info.Login;
+				model.AuthenticationMethod = EnumModel<AuthMethod>.GetInstanse((AuthMethod)info.AuthenticationMethod);
+				model.UserName = info.Login;
 				model.Password = info.Password;
 				model.SshPrivateKey = info.SshPrivateKey;
 			}

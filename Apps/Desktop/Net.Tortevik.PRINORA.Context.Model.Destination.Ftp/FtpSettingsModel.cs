@@ -12,7 +12,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 	/// fingerprint to check, and the advanced settings. Each protocol has its usual port
 	/// (<see cref="EnumerateDefaultProtocolValues"/>).
 	/// </summary>
-	public class FtpSettingsModel : ModelBase, IDataErrorInfo, ICloneable
+	public class FtpSettingsModel : DataModel, ICloneable
 	{
 		public class DefaultProtocolValues
 		{
@@ -36,7 +36,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 		private int _maxSpeed;
 		private bool _verifyServerFingerprint;
 		private string _serverFingerprint;
-		private FtpAdvancedSettingsInfo _ftpAdvancedSettings = new FtpAdvancedSettingsInfo();
+		private FtpAdvancedSettingsModel _ftpAdvancedSettings = new FtpAdvancedSettingsModel();
 
 		public static IEnumerable<DefaultProtocolValues> EnumerateDefaultProtocolValues()
 		{
@@ -102,17 +102,17 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 			set { SetField(ref _serverFingerprint, value); }
 		}
 
-		public FtpAdvancedSettingsInfo FtpAdvancedSettings
+		public FtpAdvancedSettingsModel FtpAdvancedSettings
 		{
 			get { return _ftpAdvancedSettings; }
-			set { SetField(ref _ftpAdvancedSettings, value ?? new FtpAdvancedSettingsInfo()); }
+			set { SetField(ref _ftpAdvancedSettings, value ?? new FtpAdvancedSettingsModel()); }
 		}
 
 		public bool IsSftp => Protocol == FtpProtocol.FtpShh;
 
-		public string Error => this[nameof(HostName)] ?? this[nameof(Port)] ?? this[nameof(Interval)] ?? this[nameof(MaxSpeed)] ?? this[nameof(ServerFingerprint)];
+		public override string Error => this[nameof(HostName)] ?? this[nameof(Port)] ?? this[nameof(Interval)] ?? this[nameof(MaxSpeed)] ?? this[nameof(ServerFingerprint)];
 
-		public string this[string columnName]
+		public override string this[string columnName]
 		{
 			get
 			{
@@ -150,7 +150,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 				MaxSpeed = MaxSpeed,
 				VerifyServerFingerprint = VerifyServerFingerprint,
 				ServerFingerprint = ServerFingerprint,
-				FtpAdvancedSettings = (FtpAdvancedSettingsInfo)FtpAdvancedSettings.Clone()
+				FtpAdvancedSettings = FtpAdvancedSettings.ToContract()
 			};
 		}
 
@@ -168,7 +168,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 				model.MaxSpeed = info.MaxSpeed;
 				model.VerifyServerFingerprint = info.VerifyServerFingerprint;
 				model.ServerFingerprint = info.ServerFingerprint;
-				model.FtpAdvancedSettings = (FtpAdvancedSettingsInfo)info.FtpAdvancedSettings?.Clone();
+				model.FtpAdvancedSettings = FtpAdvancedSettingsModel.FromContract(info.FtpAdvancedSettings);
 			}
 			return model;
 		}

@@ -15,7 +15,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 	/// keep). <see cref="TestCommand"/> has the service connect with it, <see cref="SaveCommand"/>
 	/// gives it to the service; both refuse settings that are not valid, before asking.
 	/// </summary>
-	public class JobDestinationFtpInfoModel : BaseJobDestinationSettingsModel
+	public class JobDestinationFtpInfoModel : BaseJobDestinationSettingsModel, IWithAdvancedSettings
 	{
 		private FtpSettingsModel _settings = new FtpSettingsModel();
 		private FtpAccessInfoModel _accessInfo = new FtpAccessInfoModel();
@@ -45,6 +45,20 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 			get { return _testResult; }
 			private set { SetField(ref _testResult, value); }
 		}
+
+		/// <summary>The advanced settings are filled in (shown) rather than left at the defaults.</summary>
+		public bool IsFilledAdvancedSettings
+		{
+			get { return !IsDefaultAdvancedSetting; }
+			set
+			{
+				IsDefaultAdvancedSetting = !value;
+				OnPropertyChanged();
+			}
+		}
+
+		/// <summary>The destination as the service saved it (after <see cref="SaveCommand"/>).</summary>
+		public JobLinkDestinationShortInfo Saved { get; private set; }
 
 		public DelegateCommand TestCommand { get; }
 
@@ -111,7 +125,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination.Ftp
 		private void Save()
 		{
 			var info = CheckedContract();
-			var saved = Channel.RunF(s => s.SaveDestinationSettings(DestinationType.Ftp, info)).GetValueOrThrow();
+			var saved = Saved = Channel.RunF(s => s.SaveDestinationSettings(DestinationType.Ftp, info)).GetValueOrThrow();
 			DestinationId = saved?.Destination?.Id ?? DestinationId;
 		}
 	}

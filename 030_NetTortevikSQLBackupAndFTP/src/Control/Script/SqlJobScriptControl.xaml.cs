@@ -15,13 +15,13 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Script
         }
 
         /// <summary>
-        /// Keeps the NotSupported value out of the backup type choices; items are expected to be
-        /// EnumModel&lt;BackupType&gt;.
+        /// Keeps the Unknown value (029's enum has no NotSupported) out of the backup type choices;
+        /// items are expected to be EnumModel&lt;BackupType&gt;.
         /// </summary>
         private void BackupTypeCollection_OnFilter(object sender, FilterEventArgs e)
         {
             EnumModel<BackupType> model = e.Item as EnumModel<BackupType>;
-            e.Accepted = model.Value != BackupType.NotSupported;
+            e.Accepted = model.Value != BackupType.Unknown;
         }
 
         /// <summary>

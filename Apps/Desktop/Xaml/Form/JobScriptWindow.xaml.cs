@@ -8,11 +8,12 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form
 		public JobScriptWindow()
 		{
 			InitializeComponent();
+			Loaded += (s, e) => ScriptEditControl.SetScriptEditFocus();
 		}
 
 		private void OkButton_OnClick(object sender, RoutedEventArgs e)
 		{
-			ScriptTextBox.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+			ScriptEditControl.ScriptTextBox.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
 			DialogResult = true;
 		}
 	}

@@ -23,7 +23,7 @@ using Net.Tortevik.SQLBackupAndFTP.Security;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Control.Destinations.Control;
 
-public class FtpSettingsControl : global::System.Windows.Controls.UserControl, IWithJobDestinationSettingControl, global::System.Windows.Markup.IComponentConnector
+public partial class FtpSettingsControl : global::System.Windows.Controls.UserControl, IWithJobDestinationSettingControl
 {
 	private string _selectedPrivateKeyFile;
 
@@ -31,21 +31,7 @@ public class FtpSettingsControl : global::System.Windows.Controls.UserControl, I
 
 	private bool _isDefaultPortEditing;
 
-	internal global::System.Windows.Controls.TextBox HostTextBox;
-
-	internal global::System.Windows.Controls.TextBlock ProtocolTextBlock;
-
-	internal global::System.Windows.Controls.PasswordBox PasswordBox;
-
-	internal JobDestinationSettingsControl DestinationBackupSettings;
-
-	internal global::System.Windows.Controls.CheckBox VerifyServerFingerprintCheckBox;
-
-	internal global::System.Windows.Controls.CheckBox KeepAliveCheckBox;
-
-	private bool _contentLoaded;
-
-	public JobDestinationSettingsControl JobDestinationSettings => DestinationBackupSettings;
+	public JobDestinationSettingControl JobDestinationSettings => DestinationBackupSettings;
 
 	public FtpSettingsControl()
 	{
@@ -343,88 +329,6 @@ public class FtpSettingsControl : global::System.Windows.Controls.UserControl, I
 		catch (System.Exception exception)
 		{
 			App.ShowErrorMessage(exception);
-		}
-	}
-
-	[DebuggerNonUserCode]
-	[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-	public void InitializeComponent()
-	{
-		if (!_contentLoaded)
-		{
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/PRINORA.Application;component/control/destinations/control/ftpsettingscontrol.xaml", UriKind.Relative);
-			global::System.Windows.Application.LoadComponent(this, resourceLocator);
-		}
-	}
-
-	[DebuggerNonUserCode]
-	[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-	internal Delegate _CreateDelegate(global::System.Type delegateType, string handler)
-	{
-		return global::System.Delegate.CreateDelegate(delegateType, this, handler);
-	}
-
-	[DebuggerNonUserCode]
-	[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-	[EditorBrowsable(EditorBrowsableState.Never)]
-	void IComponentConnector.Connect(int connectionId, object target)
-	{
-		switch (connectionId)
-		{
-		case 1:
-			((FtpSettingsControl)target).Loaded += FtpSettingsControl_OnLoaded;
-			((FtpSettingsControl)target).DataContextChanged += UserControl_DataContextChanged;
-			break;
-		case 2:
-			((global::System.Windows.Input.CommandBinding)target).CanExecute += LoadPrivateKeyFileCommand_CanExecute;
-			((global::System.Windows.Input.CommandBinding)target).Executed += LoadPrivateKeyFileCommand_Executed;
-			break;
-		case 3:
-			((global::System.Windows.Input.CommandBinding)target).CanExecute += ClearPrivateKeyCommand_CanExecute;
-			((global::System.Windows.Input.CommandBinding)target).Executed += ClearPrivateKeyCommand_Executed;
-			break;
-		case 4:
-			((global::System.Windows.Input.CommandBinding)target).CanExecute += LoadFingerPrintKeyFileCommand_CanExecute;
-			((global::System.Windows.Input.CommandBinding)target).Executed += LoadFingerPrintKeyFileCommand_Executed;
-			break;
-		case 5:
-			((global::System.Windows.Input.CommandBinding)target).CanExecute += RequestFingerprintFromServerCommand_CanExecute;
-			((global::System.Windows.Input.CommandBinding)target).Executed += RequestFingerprintFromServerCommand_Executed;
-			break;
-		case 6:
-			HostTextBox = (global::System.Windows.Controls.TextBox)target;
-			break;
-		case 7:
-			ProtocolTextBlock = (global::System.Windows.Controls.TextBlock)target;
-			break;
-		case 8:
-			PasswordBox = (global::System.Windows.Controls.PasswordBox)target;
-			PasswordBox.PasswordChanged += PasswordBox_OnPasswordChanged;
-			PasswordBox.DataContextChanged += PasswordBox_OnDataContextChanged;
-			break;
-		case 9:
-			DestinationBackupSettings = (JobDestinationSettingsControl)target;
-			break;
-		case 10:
-			((global::System.Windows.Controls.ContentControl)target).MouseLeftButtonUp += AdvancedSettingsIcon_OnMouseLeftButtonUp;
-			((global::System.Windows.Controls.ContentControl)target).KeyUp += AdvancedSettingsIcon_OnKeyUp;
-			break;
-		case 11:
-			((global::System.Windows.Documents.Hyperlink)target).RequestNavigate += AdvancedSettingsHyperlink_OnRequestNavigate;
-			break;
-		case 12:
-			VerifyServerFingerprintCheckBox = (global::System.Windows.Controls.CheckBox)target;
-			break;
-		case 13:
-			KeepAliveCheckBox = (global::System.Windows.Controls.CheckBox)target;
-			break;
-		case 14:
-			((global::System.Windows.Documents.Hyperlink)target).RequestNavigate += FtpAdvancedSettings_OnRequestNavigate;
-			break;
-		default:
-			_contentLoaded = true;
-			break;
 		}
 	}
 }
