@@ -9,7 +9,6 @@ using NLog;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.JobCredentials;
 using Net.Tortevik.PRINORA.Context.Resources;
-using Net.Tortevik.SQLBackupAndFTP.Helper;
 using Net.Tortevik.SQLBackupAndFTP.Control.Common;
 using Net.Tortevik.SQLBackupAndFTP.Form.Tools;
 using System.Windows.Forms;
