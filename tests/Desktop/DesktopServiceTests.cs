@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using DorneDex.Stubs.WebService;
 using DorneDex.Tests.Service;
 using Net.Tortevik.DorneDex.Tools.Wcf;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
@@ -21,10 +22,12 @@ namespace Tests.Desktop
 		private readonly string _portBase = Environment.GetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE");
 		private readonly string _portRange = Environment.GetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE");
 		private readonly IDisposable _behind;
+		private readonly WebServiceStandIn _web = new WebServiceStandIn().Start();
 
 		public DesktopServiceFixture()
 		{
-			Service = new ServiceConsole(behind: true).Start();
+			// With the web service's stand-in, as the service runs here (it saves connections and jobs there too).
+			Service = new ServiceConsole(_web.BaseAddress.TrimEnd('/'), behind: true).Start();
 			_behind = DorneDex.Tests.Behind.PassSignatureCheck(typeof(WcfExtensions).Assembly);
 			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", Service.PortBase.ToString());
 			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE", "5000");
@@ -53,6 +56,7 @@ namespace Tests.Desktop
 			_behind.Dispose();
 			Service.Stop();
 			Service.Dispose();
+			_web.Dispose();
 			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", _portBase);
 			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE", _portRange);
 		}

@@ -78,7 +78,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.NotificationChannel
 				JobId = JobId,
 				IsSuccessEnabled = IsSuccessEnabled,
 				IsFailureEnabled = IsFailureEnabled,
-				BackupTypes = _backupTypes,
+				BackupTypes = _backupTypes ?? new byte[0],
 				NotificationChannelShortInfo = new NotificationChannelShortInfo
 				{
 					Id = Settings.NotificationChannelId ?? 0,
