@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Net.Tortevik.PRINORA.Context.Model.Job;
 using Net.Tortevik.PRINORA.Context.Model.Job.Restore;
 using Net.Tortevik.SQLBackupAndFTP.Form.SimpleForm;
 
@@ -17,7 +18,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Restore
     /// </summary>
     private void ShowFileSourceErrorButton_Click(object sender, RoutedEventArgs e)
     {
-      if (!(this.DataContext is RestoreJobSettingModel jobModel)) return;
+      if (!(this.DataContext is RestoreJobSettingsModel jobModel)) return;
       if (string.IsNullOrEmpty(jobModel?.JobInfo.RestoreSource.ErrorMessage)) return;
 
       TextMessageWindow dialog = new TextMessageWindow

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Net.Tortevik.PRINORA.Context.Events;
+using Net.Tortevik.PRINORA.Context.Model.Job;
 using Net.Tortevik.PRINORA.Context.Model.Job.Restore;
 using Net.Tortevik.PRINORA.Context.Model.Job.Restore.RestoreSingle;
 using Net.Tortevik.SQLBackupAndFTP.Form.SimpleForm;
@@ -30,7 +31,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Restore
     private void ItemAdvancedSettingsButton_OnClick(object sender, RoutedEventArgs e)
     {
       if (!(sender is Button button)) return;
-      if (!(button.DataContext is RestoreJobSettingModel jobModel)) return;
+      if (!(button.DataContext is RestoreJobSettingsModel jobModel)) return;
 
       RestoreSingleDataModel model = jobModel.JobInfo.RestoreSingleInfo;
       RestoreSingleDataModel restoreItem = model.Clone() as RestoreSingleDataModel;

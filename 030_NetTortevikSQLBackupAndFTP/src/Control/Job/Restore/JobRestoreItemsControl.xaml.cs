@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Net.Tortevik.PRINORA.Context.Model.Job;
 using Net.Tortevik.PRINORA.Context.Model.Job.Restore;
 using Net.Tortevik.PRINORA.Context.Model.Job.Restore.RestoreItems;
 using Net.Tortevik.SQLBackupAndFTP.Form.SimpleForm;
@@ -99,7 +100,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Restore
       {
         if (ownerElement.DataContext is RestoreObjectItemBaseModel itemModel)
         {
-          if (this.DataContext is RestoreJobSettingModel jobModel)
+          if (this.DataContext is RestoreJobSettingsModel jobModel)
           {
             Log.Debug("{0}. Remove item: \"{1}\".", nameof(RemoveRestoreItemOnClick), itemModel);
             jobModel.JobInfo.RestoreItems.Remove(itemModel);
@@ -124,7 +125,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Restore
     {
       Log.Debug("{0}. Begin.", nameof(AddRestoreItemOnClick));
 
-      if (this.DataContext is RestoreJobSettingModel jobModel)
+      if (this.DataContext is RestoreJobSettingsModel jobModel)
       {
         RestoreObjectItemDbModel model = new RestoreObjectItemDbModel(jobModel.JobInfo, default(RestoreObjectStatus));
         Log.Debug("{0}. Add item: \"{1}\".", nameof(AddRestoreItemOnClick), model);
