@@ -1,6 +1,7 @@
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
+using Net.Tortevik.BackupCore.XSerialization;
 using Net.Tortevik.DorneDex.Log.Trace;
 using ImportJobRequestDto = Net.Tortevik.DorneDex.Web.Client.JobTrace.ImportJobRequestDto;
 using ImportJobResultDto = Net.Tortevik.DorneDex.Web.Client.JobTrace.ImportJobResultDto;
@@ -14,13 +15,14 @@ namespace Tortevik.Net.DorneDex.Service.Trace.Ext
 	internal static class JobTraceDataExt
 	{
 		/// <summary>
-		/// A run's upload package as an XML element (the XML serialization of the record).
+		/// A run's upload package as an XML element (the record as the product's XML serializer writes it).
 		/// </summary>
 		public static XmlElement ToXmlElement(this JobBackupRecord record)
 		{
 			var document = new XmlDocument();
 			using (var writer = document.CreateNavigator().AppendChild())
-				new XmlSerializer(typeof(JobBackupRecord)).Serialize(writer, record);
+			using (var serializer = new XdSerializer(true))
+				serializer.WriteXml(writer, record);
 			return document.DocumentElement;
 		}
 

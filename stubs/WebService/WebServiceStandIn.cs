@@ -4,7 +4,8 @@
 // what it is given in memory: it registers agents (anonymously under the key the agent made, or
 // with a secret key) and keeps their settings, gives saved connections ids, validates e-mail
 // addresses, keeps the mail agents send through it, answers update checks with "no update" and a
-// message check with "no messages", takes logs and traces, and refuses every licence request.
+// message check with "no messages", takes logs and traces (a run's web log posted to
+// /weblog/{agent}/{job} is kept as the call's body), and refuses every licence request.
 // Each call is recorded.
 using System;
 using System.Collections.Generic;
@@ -188,7 +189,8 @@ namespace DorneDex.Stubs.WebService
 				using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
 				{
 					var envelope = XDocument.Parse(reader.ReadToEnd());
-					body = envelope.Root?.Element(XName.Get("Body", SoapNs))?.Elements().FirstOrDefault();
+					// A SOAP call's operation element; a plain post (a run's web log) is kept whole.
+					body = envelope.Root?.Name == XName.Get("Envelope", SoapNs) ? envelope.Root.Element(XName.Get("Body", SoapNs))?.Elements().FirstOrDefault() : envelope.Root;
 				}
 
 				var request = new WebServiceRequest(service, contract, operation, body);

@@ -389,10 +389,7 @@ namespace Tortevik.Net.DorneDex.Service.State.States
             }
         }
 
-        /// <summary>
-        /// This carries no XML attribute, so the serializer still handles it as an element named
-        /// after the property.
-        /// </summary>
+        [XmlElement("WebLogFeature")]
         public PrinoraSubscriptionFeature WebLogFeature
         {
             // double check lock... :-(
