@@ -12,7 +12,7 @@ using Net.Tortevik.PRINORA.Context.Resources;
 using Net.Tortevik.SQLBackupAndFTP.Control.Common;
 using Net.Tortevik.SQLBackupAndFTP.Form.Tools;
 using System.Windows.Forms;
-using Net.Tortevik.SQLBackupAndFTP.Control.Connection.Ext;
+using DorneDex.App.Context.Model.Connection.Ext;
 using Tortevik.SqlServerMeta;
 
 namespace Net.Tortevik.SQLBackupAndFTP.Control.Connection
