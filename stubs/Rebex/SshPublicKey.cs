@@ -1,6 +1,6 @@
 // Stand-in for Rebex.Net.SshPublicKey, SshPrivateKeyFormat and Rebex.Security.Certificates'
 // fingerprint (Rebex is a paid package NuGet does not serve): a public key read from its SSH2 text
-// ("---- BEGIN SSH2 PUBLIC KEY ----", base64 of the key blob) and the blob's fingerprint (MD5, SHA-1, SHA-256).
+// ("---- BEGIN SSH2 PUBLIC KEY ----", base64 of the key blob) and the blob's fingerprint (MD5, the one the desktop app asks for).
 using System;
 using System.IO;
 using System.Linq;
@@ -12,10 +12,7 @@ namespace Rebex.Net
 {
 	public enum SshPrivateKeyFormat
 	{
-		Putty,
-		OpenSsh,
-		Pkcs8,
-		NewOpenSsh
+		Pkcs8
 	}
 
 	public class SshPublicKey
@@ -47,9 +44,7 @@ namespace Rebex.Security.Certificates
 {
 	public enum SignatureHashAlgorithm
 	{
-		MD5,
-		SHA1,
-		SHA256
+		MD5
 	}
 
 	public class SshFingerprint
@@ -63,7 +58,7 @@ namespace Rebex.Security.Certificates
 
 		public byte[] ToArray(SignatureHashAlgorithm algorithm)
 		{
-			using (HashAlgorithm hash = algorithm == SignatureHashAlgorithm.MD5 ? (HashAlgorithm)MD5.Create() : algorithm == SignatureHashAlgorithm.SHA1 ? (HashAlgorithm)SHA1.Create() : SHA256.Create())
+			using (var hash = MD5.Create())
 			{
 				return hash.ComputeHash(_blob);
 			}
