@@ -25,7 +25,9 @@ namespace Tests
 
 		public static void UseFreshPorts()
 		{
-			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", (21000 + 53 * Interlocked.Increment(ref _next)).ToString());
+			// DORNEDEX_TEST_PORT_BASE moves the whole series, for test runs side by side on one machine.
+			var start = int.TryParse(Environment.GetEnvironmentVariable("DORNEDEX_TEST_PORT_BASE"), out var b) ? b : 21000;
+			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", (start + 53 * Interlocked.Increment(ref _next)).ToString());
 		}
 	}
 }
