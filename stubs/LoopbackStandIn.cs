@@ -1,7 +1,8 @@
 // Stand-in plumbing shared by the cloud services' stand-ins (Backblaze, Box, Dropbox, Google Drive,
 // OneDrive, Yandex Disk), which can't be had here: an HttpListener on a free 127.0.0.1 port that
 // answers each request on the thread pool, one at a time under Sync, through the stand-in's Handle,
-// and the small reply and request helpers they all use.
+// the small reply and request helpers they all use, and the authorization page of an OAuth 2 code
+// sign-in (Dropbox, Google Drive): it lets the client in and shows the user a code, used once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,7 @@ namespace DorneDex.Stubs
 	public abstract class LoopbackStandIn : IDisposable
 	{
 		private readonly HttpListener _listener = new HttpListener();
+		private readonly HashSet<string> _codes = new HashSet<string>();
 
 		/// <summary>Held while a request is handled; the stand-ins' own public members take it too.</summary>
 		protected readonly object Sync = new object();
@@ -90,6 +92,36 @@ namespace DorneDex.Stubs
 			response.ContentType = contentType;
 			response.ContentLength64 = bytes.Length;
 			response.OutputStream.Write(bytes, 0, bytes.Length);
+		}
+
+		/// <summary>
+		/// The authorization page of a code sign-in (client_id, response_type=code): the account lets the
+		/// client in and the page shows the user a new code (in its code element) to give the application.
+		/// </summary>
+		protected void AuthorizationPage(HttpListenerRequest request, HttpListenerResponse response)
+		{
+			string page;
+			if (string.IsNullOrEmpty(request.QueryString["client_id"]) || request.QueryString["response_type"] != "code")
+			{
+				response.StatusCode = 400;
+				page = "<html><body><p>invalid_request: client_id and response_type=code are needed.</p></body></html>";
+			}
+			else
+			{
+				var code = "code" + Guid.NewGuid().ToString("N");
+				_codes.Add(code);
+				page = "<html><body><p>Copy this code into the application:</p><code>" + code + "</code></body></html>";
+			}
+			var bytes = Encoding.UTF8.GetBytes(page);
+			response.ContentType = "text/html; charset=utf-8";
+			response.ContentLength64 = bytes.Length;
+			response.OutputStream.Write(bytes, 0, bytes.Length);
+		}
+
+		/// <summary>Whether the code was given by the authorization page and not used yet (it is used now).</summary>
+		protected bool TakeCode(string code)
+		{
+			return code != null && _codes.Remove(code);
 		}
 
 		protected static byte[] ReadAll(Stream stream)

@@ -32,6 +32,7 @@ namespace DorneDex.Stubs
 						var service = new DropboxStandIn();
 						settings.Add("DORNEDEX_DROPBOX_API_URL=" + service.Url);
 						settings.Add("DORNEDEX_DROPBOX_CONTENT_URL=" + service.Url);
+						settings.Add("DORNEDEX_DROPBOX_AUTHORIZE_URL=" + service.Url + "/oauth2/authorize");
 						notes.Add("Dropbox access token: " + service.IssueToken() + ", refresh token (of an expiring token): " + service.IssueRefreshToken());
 						break;
 					}
@@ -40,6 +41,7 @@ namespace DorneDex.Stubs
 						var service = new DriveStandIn();
 						settings.Add("DORNEDEX_GOOGLEDRIVE_API_URL=" + service.Url);
 						settings.Add("DORNEDEX_GOOGLE_TOKEN_URL=" + service.TokenUrl);
+						settings.Add("DORNEDEX_GOOGLE_AUTHORIZE_URL=" + service.Url + "/o/oauth2/v2/auth");
 						notes.Add("Google Drive access token: " + service.IssueToken() + ", refresh token: " + service.IssueRefreshToken());
 						break;
 					}

@@ -10,12 +10,13 @@ namespace DorneDex.Destination.Dropbox.Business
 	/// <summary>
 	/// Dropbox's OAuth 2 for the registered app (<see cref="AppData"/>): the page where the user lets
 	/// the app in, the exchange of the code it gives for a token, and the renewal of a token from
-	/// its refresh token. The token endpoint is {DORNEDEX_DROPBOX_API_URL}/oauth2/token (by default
-	/// the public service's).
+	/// its refresh token. The token endpoint is {DORNEDEX_DROPBOX_API_URL}/oauth2/token, the page the
+	/// setting DORNEDEX_DROPBOX_AUTHORIZE_URL (by default the public service's).
 	/// </summary>
 	public static class DropboxAuthorization
 	{
 		public const string AuthorizeUrl = "https://www.dropbox.com/oauth2/authorize";
+		public const string AuthorizeUrlVariable = "DORNEDEX_DROPBOX_AUTHORIZE_URL";
 
 		/// <summary>
 		/// The authorization page. The desktop app's code flow has no address to come back to: the
@@ -38,7 +39,7 @@ namespace DorneDex.Destination.Dropbox.Business
 			{
 				query.Add("state=" + Uri.EscapeDataString(state));
 			}
-			return new Uri(AuthorizeUrl + "?" + string.Join("&", query));
+			return new Uri(Setting(AuthorizeUrlVariable, AuthorizeUrl) + "?" + string.Join("&", query));
 		}
 
 		/// <summary>The token for the code the authorization page gave.</summary>

@@ -11,8 +11,8 @@ namespace Net.Tortevik.Client.GoogleDrive.Business.Auth
 	/// <summary>
 	/// Google's OAuth 2 for an application (its id, secret, return address and scope in the auth
 	/// data): the page where the user lets the application in, the exchange of the code it gives
-	/// for a token, and the renewal of an access token from the refresh token. The token endpoint
-	/// is <see cref="DriveClient.TokenUrl"/>.
+	/// for a token, and the renewal of an access token from the refresh token. The page is
+	/// <see cref="DriveClient.AuthorizeUrl"/>, the token endpoint <see cref="DriveClient.TokenUrl"/>.
 	/// </summary>
 	public class DriveAuthorization
 	{
@@ -39,7 +39,7 @@ namespace Net.Tortevik.Client.GoogleDrive.Business.Auth
 				"access_type=offline",
 				"prompt=consent");
 			if (!string.IsNullOrEmpty(state)) query += "&state=" + Uri.EscapeDataString(state);
-			return new Uri(AuthorizeUrl + "?" + query);
+			return new Uri(DriveClient.AuthorizeUrl + "?" + query);
 		}
 
 		/// <summary>The token for the code the sign-in page gave.</summary>

@@ -19,12 +19,14 @@ namespace Net.Tortevik.Client.GoogleDrive.Business
 	/// token asked anew (resetToken); every failed call raises <see cref="RequestError"/> and throws
 	/// <see cref="InteractionException"/> with the status and the service's message.
 	/// The service's address is <see cref="ApiUrl"/> (setting DORNEDEX_GOOGLEDRIVE_API_URL, by default
-	/// the public one), the token endpoint's <see cref="TokenUrl"/> (DORNEDEX_GOOGLE_TOKEN_URL).
+	/// the public one), the token endpoint's <see cref="TokenUrl"/> (DORNEDEX_GOOGLE_TOKEN_URL), the
+	/// sign-in page's <see cref="AuthorizeUrl"/> (DORNEDEX_GOOGLE_AUTHORIZE_URL).
 	/// </summary>
 	public class DriveClient
 	{
 		public const string ApiUrlVariable = "DORNEDEX_GOOGLEDRIVE_API_URL";
 		public const string TokenUrlVariable = "DORNEDEX_GOOGLE_TOKEN_URL";
+		public const string AuthorizeUrlVariable = "DORNEDEX_GOOGLE_AUTHORIZE_URL";
 		public const string DefaultApiUrl = "https://www.googleapis.com";
 		public const string DefaultTokenUrl = "https://oauth2.googleapis.com/token";
 
@@ -54,6 +56,8 @@ namespace Net.Tortevik.Client.GoogleDrive.Business
 			get => _tokenUrl ?? Setting(TokenUrlVariable, DefaultTokenUrl);
 			set => _tokenUrl = value;
 		}
+
+		public static string AuthorizeUrl => Setting(AuthorizeUrlVariable, DriveAuthorization.AuthorizeUrl);
 
 		public ServiceAuthenticator Authenticator { get; }
 

@@ -3,8 +3,9 @@
 // (metadata, folders, simple and session uploads, listing, search, space usage, download with
 // ranges, delete), and the calls of its older request classes to the core API v1 (account info,
 // metadata with folder listing, create folder, delete, chunked upload and commit, download, search)
-// on the same files, and the OAuth 2 token endpoint's renewal of an access token from a refresh token
-// it issued (/oauth2/token). It knows the tokens it issued (IssueToken, IssueRefreshToken);
+// on the same files, and the OAuth 2 sign-in: the authorization page (/oauth2/authorize), which shows
+// a code, and the token endpoint (/oauth2/token), which exchanges that code for an expiring access
+// token and its refresh token, or renews an access token from a refresh token it issued. It knows the tokens it issued (IssueToken, IssueRefreshToken);
 // ExpireTokens() makes the access tokens expire.
 using System;
 using System.Collections.Generic;
@@ -67,12 +68,21 @@ namespace DorneDex.Stubs.Dropbox
 
 		protected override void Handle(HttpListenerRequest request, HttpListenerResponse response)
 		{
+			if (request.Url.AbsolutePath == "/oauth2/authorize")
+			{
+				AuthorizationPage(request, response);
+				return;
+			}
 			if (request.Url.AbsolutePath == "/oauth2/token")
 			{
 				var form = Form(Encoding.UTF8.GetString(ReadAll(request.InputStream)));
 				form.TryGetValue("refresh_token", out var refresh);
-				if (!form.TryGetValue("grant_type", out var grant) || grant != "refresh_token" || !_refreshTokens.Contains(refresh ?? string.Empty))
-					Json(response, 400, new JObject { ["error"] = "invalid_grant", ["error_description"] = "refresh token is invalid or revoked" });
+				form.TryGetValue("grant_type", out var grant);
+				form.TryGetValue("code", out var code);
+				if (grant == "authorization_code" && TakeCode(code))
+					Json(response, 200, new JObject { ["access_token"] = IssueToken(), ["token_type"] = "bearer", ["expires_in"] = 14400, ["refresh_token"] = IssueRefreshToken(), ["account_id"] = "dbid:standin" });
+				else if (grant != "refresh_token" || !_refreshTokens.Contains(refresh ?? string.Empty))
+					Json(response, 400, new JObject { ["error"] = "invalid_grant", ["error_description"] = "code or refresh token is invalid or revoked" });
 				else
 					Json(response, 200, new JObject { ["access_token"] = IssueToken(), ["token_type"] = "bearer", ["expires_in"] = 14400 });
 				return;

@@ -2,7 +2,9 @@
 // had here: an HttpListener on 127.0.0.1 that keeps one account's files and folders in memory and
 // answers the calls the Google Drive destination makes: about, files get/list (the v2 query
 // language's title/mimeType/parents/trashed clauses, paged), folder insert, resumable upload,
-// download with ranges, delete, and token renewal from a refresh token. It takes only the access
+// download with ranges, delete; and the OAuth 2 sign-in: the authorization page (/o/oauth2/v2/auth),
+// which shows a code, the exchange of that code for tokens and the renewal of an access token from a
+// refresh token (/token). It takes only the access
 // tokens it issued; ExpireTokens() makes every token issued so far expire.
 using System;
 using System.Collections.Generic;
@@ -107,6 +109,11 @@ namespace DorneDex.Stubs.GoogleDrive
 		protected override void Handle(HttpListenerRequest request, HttpListenerResponse response)
 		{
 			string path = request.Url.AbsolutePath;
+			if (path == "/o/oauth2/v2/auth")
+			{
+				AuthorizationPage(request, response);
+				return;
+			}
 			if (path == "/token" && request.HttpMethod == "POST")
 			{
 				Renew(request, response);
@@ -189,8 +196,14 @@ namespace DorneDex.Stubs.GoogleDrive
 			using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
 			var form = body.Split('&').Select(p => p.Split(new[] { '=' }, 2))
 				.ToDictionary(p => Uri.UnescapeDataString(p[0]), p => p.Length > 1 ? Uri.UnescapeDataString(p[1].Replace('+', ' ')) : string.Empty);
-			if (!form.TryGetValue("grant_type", out string grant) || grant != "refresh_token"
-				|| !form.TryGetValue("refresh_token", out string refresh) || !_refreshTokens.Contains(refresh))
+			form.TryGetValue("grant_type", out string grant);
+			form.TryGetValue("code", out string code);
+			if (grant == "authorization_code" && form.ContainsKey("redirect_uri") && TakeCode(code))
+			{
+				Json(response, 200, new JObject { ["access_token"] = NewToken(), ["expires_in"] = 3599, ["token_type"] = "Bearer", ["refresh_token"] = IssueRefreshToken() });
+				return;
+			}
+			if (grant != "refresh_token" || !form.TryGetValue("refresh_token", out string refresh) || !_refreshTokens.Contains(refresh))
 			{
 				Json(response, 400, new JObject { ["error"] = "invalid_grant", ["error_description"] = "Token has been expired or revoked." });
 				return;

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Windows;
 using Net.Tortevik.PRINORA.Context.Model;
 using Net.Tortevik.PRINORA.Context.Model.Common;
@@ -16,8 +17,10 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form.Destination
 	/// default settings of that kind (<c>LoadDefaultDestinationSettings</c>), with its name and the
 	/// job's folder in it; OK saves it with the job (<c>SaveDestinationSettings</c>) and keeps the
 	/// service's answer (<see cref="Saved"/>). An FTP/SFTP destination's server, login and test come
-	/// from its control (FtpSettingsControl on JobDestinationFtpInfoModel); what only the other kinds
-	/// have (a server, an account) keeps the defaults here: their controls are not built (see README).
+	/// from its control (FtpSettingsControl on JobDestinationFtpInfoModel); the keys and bucket of S3,
+	/// S3-compatible, Azure and Backblaze are bound on the destination itself; the other kinds sign in
+	/// (<see cref="SignIn"/>): Sign in opens the service's sign-in page, Confirm changes the code the
+	/// page showed for the token the destination keeps.
 	/// </summary>
 	public partial class DestinationSettingsWindow : Window
 	{
@@ -31,12 +34,28 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form.Destination
 			info.JobId = jobId;
 			// An FTP/SFTP destination is edited through its model (FtpSettingsControl: server, login, test).
 			DataContext = info is JobDestinationFtpInfo ftp ? JobDestinationFtpInfoModel.FromContract(ftp) : (object)info;
+			SignIn = new DestinationSignInModel(DestinationType, info);
 		}
 
 		public DestinationType DestinationType { get; }
 
+		/// <summary>The sign-in of a kind signed in to (Dropbox, Google Drive, OneDrive, Box, Yandex Disk).</summary>
+		public DestinationSignInModel SignIn { get; }
+
 		/// <summary>The destination as the service saved it, once OK went through.</summary>
 		public JobLinkDestinationShortInfo Saved { get; private set; }
+
+		private void SignInButton_OnClick(object sender, RoutedEventArgs e)
+		{
+			// A failure is shown by the app's error box and leaves no address to open.
+			SignIn.GetAuthUrlCommand.Execute(null);
+			if (SignIn.AuthUrl != null)
+			{
+				using (Process.Start(new ProcessStartInfo(SignIn.AuthUrl) { UseShellExecute = true }))
+				{
+				}
+			}
+		}
 
 		private void OkButton_OnClick(object sender, RoutedEventArgs e)
 		{
