@@ -2,10 +2,12 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Net.Tortevik.PRINORA.Context.Model;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Email;
 using Net.Tortevik.PRINORA.Context.Resources;
 using Net.Tortevik.SQLBackupAndFTP.Control.Common;
+using Net.Tortevik.SQLBackupAndFTP.Form.Email;
 using Net.Tortevik.SQLBackupAndFTP.Form.Tools;
 using Tortevik.SqlServerMeta;
 
@@ -72,6 +74,29 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form
             // Does nothing when DataContext is not an EmailAdvancedSettingsModel. Success and
             // failure are reported through the callbacks set up in the Loaded handler.
             model?.TestEmailCommand.Execute(new TestArgsModel());
+        }
+
+        /// <summary>
+        /// The provider's sign-in: the service gives the address where the user signs in, which is
+        /// opened, and the code the user brings back is changed for the account in EmailWaitCodeWindow.
+        /// </summary>
+        void SignInButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            var model = DataContext as EmailAdvancedSettingsModel;
+            if (model != null)
+            {
+                model.EmailOauth.GetAuthUrlCommand.Execute(null);
+                if (Uri.TryCreate(model.EmailOauth.AuthUrl, UriKind.Absolute, out var uri))
+                {
+                    AppModel.Instance.Ads.RequestNavigateCommand.Execute(uri);
+                    var window = new EmailWaitCodeWindow
+                    {
+                        Owner = this,
+                        DataContext = model.EmailOauth
+                    };
+                    window.ShowDialog();
+                }
+            }
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Security;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.AppOptions.Language;
@@ -59,6 +60,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.AppOptions
 			get { return _defaultTempFolder; }
 			set { SetField(ref _defaultTempFolder, value); }
 		}
+
+		/// <summary>The languages the window offers.</summary>
+		public IList<EnumModel<AppLanguage>> Languages => EnumModel<AppLanguage>.GetAll();
 
 		public EnumModel<AppLanguage> SelectedLanguage
 		{

@@ -45,14 +45,30 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Email
 				if (SetField(ref _emailType, value))
 				{
 					OnPropertyChanged(nameof(IsAutomatic));
+					OnPropertyChanged(nameof(IsProvider));
 					OnPropertyChanged(nameof(IsCustom));
 				}
 			}
 		}
 
-		public bool IsAutomatic => EmailType == EmailType.Automatic;
+		/// <summary>The window's radio buttons: checking one chooses its kind (unchecking changes nothing).</summary>
+		public bool IsAutomatic
+		{
+			get { return EmailType == EmailType.Automatic; }
+			set { if (value) EmailType = EmailType.Automatic; }
+		}
 
-		public bool IsCustom => EmailType == EmailType.Custom;
+		public bool IsProvider
+		{
+			get { return EmailType == EmailType.Provider; }
+			set { if (value) EmailType = EmailType.Provider; }
+		}
+
+		public bool IsCustom
+		{
+			get { return EmailType == EmailType.Custom; }
+			set { if (value) EmailType = EmailType.Custom; }
+		}
 
 		public string FromEmail
 		{

@@ -17,12 +17,14 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 	/// </summary>
 	public class BackupJobInfoModel : JobInfoModel, IWithDatabaseItems
 	{
+		private readonly DesktopChannelHandler _channel;
 		private DatabaseItemsModel _databaseItems = new DatabaseItemsModel();
 		private BackupJobInfo _loaded = new BackupJobInfo();
 
 		public BackupJobInfoModel(DesktopChannelHandler channel = null)
 			: base(channel)
 		{
+			_channel = channel;
 			_scriptsInfo = new ScriptsInfoModel(this);
 			_emailInfo = new EmailInfoModel(channel);
 		}
@@ -77,7 +79,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			DatabaseItems = databases;
 			BackupOptions = BaseBackupOptionsModel.FromContract(_loaded.BackupOptionsInfo);
 			ScriptsInfo = ScriptsInfoModel.FromContract(_loaded.ScriptsInfo, this);
-			EmailInfo = EmailInfoModel.FromContract(_loaded.EmailInfo, JobId);
+			EmailInfo = EmailInfoModel.FromContract(_loaded.EmailInfo, JobId, _channel);
 			CompressionInfo = Compression.CompressionInfoModel.FromContract(_loaded.CompressionInfo);
 		}
 

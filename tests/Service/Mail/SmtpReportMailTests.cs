@@ -33,7 +33,10 @@ namespace DorneDex.Tests.Service.Mail
 		/// <summary>The messages taken (the job chain's runs mail their end here too).</summary>
 		internal List<string> Messages => _messages;
 
-		/// <summary>Plain SMTP: refuses any recipient whose address starts with "refused".</summary>
+		/// <summary>The user and password of each login (AUTH PLAIN), as "user:password".</summary>
+		internal List<string> Logins { get; } = new List<string>();
+
+		/// <summary>Plain SMTP (and AUTH PLAIN): refuses any recipient whose address starts with "refused".</summary>
 		private void Serve()
 		{
 			try
@@ -50,7 +53,16 @@ namespace DorneDex.Tests.Service.Mail
 						while ((line = reader.ReadLine()) != null)
 						{
 							var verb = line.Split(' ')[0].ToUpperInvariant();
-							if (verb == "EHLO" || verb == "HELO") writer.WriteLine("250 localhost");
+							if (verb == "EHLO") { writer.WriteLine("250-localhost"); writer.WriteLine("250 AUTH PLAIN"); }
+							else if (verb == "HELO") writer.WriteLine("250 localhost");
+							else if (verb == "AUTH")
+							{
+								var plain = line.Split(' ');
+								if (plain.Length < 3) writer.WriteLine("334 ");
+								var login = Encoding.UTF8.GetString(Convert.FromBase64String(plain.Length < 3 ? reader.ReadLine() : plain[2])).Split('\0');
+								lock (_messages) Logins.Add(login[1] + ":" + login[2]);
+								writer.WriteLine("235 Authenticated");
+							}
 							else if (verb == "RCPT" && line.IndexOf("<refused", StringComparison.OrdinalIgnoreCase) >= 0) writer.WriteLine("550 No such user");
 							else if (verb == "DATA")
 							{
