@@ -81,7 +81,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			CompressionInfo = Compression.CompressionInfoModel.FromContract(_loaded.CompressionInfo);
 		}
 
-		/// <summary>The job's compression as loaded (saved back as it was loaded).</summary>
+		/// <summary>The job's compression and encryption as the page edits them.</summary>
 		public Compression.CompressionInfoModel CompressionInfo
 		{
 			get { return _compressionInfo; }
@@ -98,7 +98,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			return new BackupJobInfo
 			{
 				EmailInfo = EmailInfo.ToContract(),
-				CompressionInfo = _loaded.CompressionInfo,
+				CompressionInfo = CompressionInfo.ToContract(),
 				FolderBackupInfo = _loaded.FolderBackupInfo,
 				CommonBackupOptionsInfo = _loaded.CommonBackupOptionsInfo,
 				ScriptsInfo = ScriptsInfo.ToContract(),

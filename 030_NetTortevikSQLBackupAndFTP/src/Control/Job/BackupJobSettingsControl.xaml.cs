@@ -265,6 +265,21 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job
             }
         }
 
+        private void EncryptionPasswordButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            // The password is edited apart and taken on OK, so a cancel keeps the job's password.
+            var compression = (DataContext as BackupJobSettingsModel)?.JobInfo.CompressionInfo;
+            if (compression != null)
+            {
+                var password = new Context.Model.Security.PasswordSetupModel { Password = compression.Password };
+                var window = new EncryptionPasswordWindow { Owner = Window.GetWindow(this), DataContext = password };
+                if (window.ShowDialog() == true)
+                {
+                    compression.Password = password.Password;
+                }
+            }
+        }
+
         /// <summary>
         /// The outgoing job is saved before its handlers are removed. Pending edits therefore go to
         /// the old job and are not attributed to the new one.

@@ -29,7 +29,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.Sql
         {
             ScheduleHintCanvas.Visibility = Visibility.Collapsed;
 
-            BackupJobSettingsModel model = DataContext as BackupJobSettingsModel;
+            BaseJobSettingsModel model = DataContext as BaseJobSettingsModel;
 
             // The schedule is cloned so that edits made in the dialog touch the job only when the
             // dialog returns true; a cancel leaves the original schedule unchanged.
