@@ -66,14 +66,20 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Compression
 			set { SetField(ref _password, value); }
 		}
 
-		/// <summary>No compression when it is off, Max with 7-Zip, else Normal.</summary>
+		/// <summary>No compression when it is off, Max with 7-Zip's archive (the service answers it as Program), else Normal.</summary>
 		public static CompressionMethod ToMethod(ContractCompressionInfo info)
 		{
 			if (info == null || !info.Enabled)
 			{
 				return info == null ? Compression.CompressionMethod.Normal : Compression.CompressionMethod.None;
 			}
-			return info.CompressionMethod == ContractCompressionMethod.SevenZip ? Compression.CompressionMethod.Max : Compression.CompressionMethod.Normal;
+			return Is7Zip(info.CompressionMethod) ? Compression.CompressionMethod.Max : Compression.CompressionMethod.Normal;
+		}
+
+		private static bool Is7Zip(ContractCompressionMethod method)
+		{
+			return method == ContractCompressionMethod.SevenZip || method == ContractCompressionMethod.Program
+				|| method == ContractCompressionMethod.Lzma || method == ContractCompressionMethod.Lzma2;
 		}
 
 		public static CompressionInfoModel FromContract(ContractCompressionInfo info)
@@ -96,7 +102,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Compression
 			{
 				Enabled = method != Compression.CompressionMethod.None,
 				CompressionMethod = method == Compression.CompressionMethod.Max ? ContractCompressionMethod.SevenZip
-					: _info.CompressionMethod == ContractCompressionMethod.SevenZip ? ContractCompressionMethod.Tortevik : _info.CompressionMethod,
+					: Is7Zip(_info.CompressionMethod) ? ContractCompressionMethod.Tortevik : _info.CompressionMethod,
 				CompressionLevel = _info.CompressionLevel,
 				CompressionPriority = _info.CompressionPriority,
 				CommandLine = _info.CommandLine,
