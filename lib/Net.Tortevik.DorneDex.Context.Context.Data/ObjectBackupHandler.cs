@@ -74,9 +74,9 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			if (string.IsNullOrEmpty(name))
 				return;
 
-			Execute(jobId, @"insert into [ObjectBackup] ([JobId], [ObjectType], [ObjectName], [LastBackupAt], [LastBackupType], [IsSuccess], [DetailInfo], [LastBinLog], [DatabaseHash])
-values (@JobId, @ObjectType, @ObjectName, @BackupAt, @BackupType, @IsSuccess, @DetailInfo, @LastBinLog, @DatabaseHash)
-on conflict ([JobId], [ObjectType], [ObjectName], [LastBackupType]) do update set [LastBackupAt] = excluded.[LastBackupAt], [IsSuccess] = excluded.[IsSuccess], [DetailInfo] = excluded.[DetailInfo],
+			Execute(jobId, @"insert into [ObjectBackup] ([JobId], [ObjectType], [ObjectName], [LastBackupAt], [LastBackupType], [IsSuccess], [DetailInfo], [LastBinLog], [DatabaseHash], [LocalBackupId])
+values (@JobId, @ObjectType, @ObjectName, @BackupAt, @BackupType, @IsSuccess, @DetailInfo, @LastBinLog, @DatabaseHash, @LocalBackupId)
+on conflict ([JobId], [ObjectType], [ObjectName], [LastBackupType]) do update set [LastBackupAt] = excluded.[LastBackupAt], [IsSuccess] = excluded.[IsSuccess], [DetailInfo] = excluded.[DetailInfo], [LocalBackupId] = excluded.[LocalBackupId],
 [LastBinLog] = coalesce(excluded.[LastBinLog], [LastBinLog]), [DatabaseHash] = coalesce(excluded.[DatabaseHash], [DatabaseHash])",
 				new SQLiteParameter("@ObjectType", DbType.Byte) { Value = resultInfo.ObjectType },
 				new SQLiteParameter("@ObjectName", DbType.String) { Value = name },
@@ -85,7 +85,8 @@ on conflict ([JobId], [ObjectType], [ObjectName], [LastBackupType]) do update se
 				new SQLiteParameter("@IsSuccess", DbType.Boolean) { Value = resultInfo.IsSuccess },
 				new SQLiteParameter("@DetailInfo", DbType.String) { Value = (object)resultInfo.DetailInfo ?? DBNull.Value },
 				new SQLiteParameter("@LastBinLog", DbType.String) { Value = (object)resultInfo.LastBinLog ?? DBNull.Value },
-				new SQLiteParameter("@DatabaseHash", DbType.String) { Value = (object)resultInfo.DatabaseHash ?? DBNull.Value });
+				new SQLiteParameter("@DatabaseHash", DbType.String) { Value = (object)resultInfo.DatabaseHash ?? DBNull.Value },
+				new SQLiteParameter("@LocalBackupId", DbType.Int64) { Value = (object)resultInfo.LocalBackupId ?? DBNull.Value });
 		}
 
 		/// <summary>
@@ -272,7 +273,7 @@ on conflict ([JobId], [DestinationId], [ObjectType], [ObjectName], [BackupType])
 				jobId.SyncToLocalDb(DatabaseHandler, connection, null);
 				using (var command = connection.CreateCommand())
 				{
-					command.CommandText = "select [ObjectName], [LastBackupAt], [IsSuccess], [DetailInfo], [LastBinLog], [DatabaseHash], [LastBackupType] from [ObjectBackup] where [JobId] = @JobId and [ObjectType] = @ObjectType"
+					command.CommandText = "select [ObjectName], [LastBackupAt], [IsSuccess], [DetailInfo], [LastBinLog], [DatabaseHash], [LastBackupType], [LocalBackupId] from [ObjectBackup] where [JobId] = @JobId and [ObjectType] = @ObjectType"
 						+ (objectName != null ? " and [ObjectName] = @ObjectName" : string.Empty)
 						+ (backupType != null ? " and [LastBackupType] = @BackupType" : string.Empty)
 						+ " order by [ObjectName], [LastBackupType]";
@@ -294,6 +295,7 @@ on conflict ([JobId], [DestinationId], [ObjectType], [ObjectName], [BackupType])
 								DetailInfo = reader.IsDBNull(3) ? null : reader.GetString(3),
 								LastBinLog = reader.IsDBNull(4) ? null : reader.GetString(4),
 								DatabaseHash = reader.IsDBNull(5) ? null : reader.GetString(5),
+								LocalBackupId = reader.IsDBNull(7) ? (long?)null : reader.GetInt64(7),
 							});
 						}
 					}

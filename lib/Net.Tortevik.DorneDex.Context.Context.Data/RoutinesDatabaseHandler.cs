@@ -1805,7 +1805,7 @@ select [Id] from [RestoreRun] where [BackupId] = @BackupId;";
 
 		#region Helpers
 
-		private const string BackupItemColumns = "b.[Id], b.[BackupKey], b.[BackupId], b.[MessageId], b.[Status], b.[StartTime], b.[EndTime], b.[JobId], b.[BackupType], b.[IsSuccess], b.[ArchiveSize], b.[WebLogState], b.[MajorAppVersion], b.[MinorAppVersion], b.[PatchAppVersion], (select count(*) from [BackupObject] o where o.[BackupId] = b.[Id] and o.[IsSuccess] = 1), (select count(*) from [BackupObject] o where o.[BackupId] = b.[Id] and o.[IsSuccess] = 0)";
+		private const string BackupItemColumns = "b.[Id], b.[BackupKey], b.[BackupId], b.[MessageId], b.[Status], b.[StartTime], b.[EndTime], b.[JobId], b.[BackupType], b.[IsSuccess], b.[ArchiveSize], b.[WebLogState], b.[MajorAppVersion], b.[MinorAppVersion], b.[PatchAppVersion], (select count(*) from [BackupObjectResult] o where o.[BackupId] = b.[Id] and o.[IsSuccess] = 1), (select count(*) from [BackupObjectResult] o where o.[BackupId] = b.[Id] and o.[IsSuccess] = 0)";
 
 		private static BackupItemInfo ReadBackupItem(DbDataReader reader)
 		{

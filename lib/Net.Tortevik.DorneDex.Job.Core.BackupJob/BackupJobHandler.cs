@@ -161,6 +161,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.BackupJob
                         LogError(runInfo, database, backupType, reason ?? new InvalidOperationException(database));
                     else
                         runInfo.Logger.LogWarning(JobRecords.ActionTypeBackupDatabaseError3, "Database", database, "BackupType", backupType.ToString(), "Error", reason?.GetFullMessage() ?? string.Empty);
+                    Finished(runInfo, backupType, backupType.ObjectType, database, database, BackupObjectStatus.Skipped, reason?.GetFullMessage(), null, null);
                     return null;
             }
 
@@ -187,6 +188,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.BackupJob
             {
                 Log.Error(ex, "{0}. Database: \"{1}\".", nameof(BackupDatabase), database);
                 LogError(runInfo, database, backupType, ex);
+                Finished(runInfo, backupType, backupType.ObjectType, database, database, BackupObjectStatus.Failed, ex.GetFullMessage(), null, null);
                 return null;
             }
         }
@@ -209,6 +211,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.BackupJob
             {
                 Log.Error(ex, "{0}. Folder: \"{1}\".", nameof(BackupFolder), folder.Path);
                 runInfo.Logger.LogError(ex, JobRecords.ActionTypeBackupFolderError3, "Folder", folder.Path, "Error", ex.GetFullMessage());
+                Finished(runInfo, runInfo.BackupType, FolderObjectType, folder.Name, folder.Name, BackupObjectStatus.Failed, ex.GetFullMessage(), null, null);
                 return null;
             }
         }
@@ -251,6 +254,9 @@ namespace Net.Tortevik.DorneDex.Job.Core.BackupJob
                 media.Size, media.ArchiveSize, item.DatabaseHash, item.LastBinLog, destinations, media.Files, runInfo, runValues, result,
                 file => file.Name, name => databaseHandler.GetValidFileName(name), null);
             result.Progress(media.BackupType, media.Size, media.ArchiveSize);
+            // The object's backup ends here: done when every destination took it.
+            Finished(runInfo, media.BackupType, media.ObjectType, media.ObjectName, item.OriginalObjectName,
+                files?.Length == destinations.Length ? BackupObjectStatus.Success : BackupObjectStatus.Failed, null, item.DatabaseHash, item.LastBinLog);
             Log.Debug("{0}. Object: \"{1}\"; Destinations: \"{2}\".", nameof(Send), media.ObjectName, files?.Length);
         }
 
@@ -267,6 +273,14 @@ namespace Net.Tortevik.DorneDex.Job.Core.BackupJob
         private static void LogError(IJobRunInfo runInfo, string database, IDbBackupType backupType, Exception exception)
         {
             runInfo.Logger.LogError(exception, JobRecords.ActionTypeBackupDatabaseError3, "Database", database, "BackupType", backupType.ToString(), "Error", exception.GetFullMessage());
+        }
+
+        /// <summary>Tells the run an object's backup ended (BackupObjectFinished: the run's report and the object's results keep it).</summary>
+        private static void Finished(IJobRunInfo runInfo, IDbBackupType backupType, byte objectType, string objectName, string originalObjectName,
+            BackupObjectStatus status, string detailInfo, string databaseHash, string lastBinLog)
+        {
+            runInfo.Logger.BackupObjectFinished(backupType.ToChar(), new BackupObjectResultRecord(null, objectType, objectName, originalObjectName, null,
+                DateTime.UtcNow, status == BackupObjectStatus.Success, status, StringTools.GenerateRandomString(), detailInfo, databaseHash, lastBinLog));
         }
 
         private static void ThrowIfCancelled(IJobRunInfo runInfo)

@@ -32,7 +32,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
         /// <summary>
         /// Highest schema version; also the upper bound of the upgrade script loop below.
         /// </summary>
-        private const int DatabaseVersion = 37; // 37: the JobDestinationConfiguration table (made by the create script, which runs again after an update).
+        private const int DatabaseVersion = 38; // 37: the JobDestinationConfiguration table (made by the create script, which runs again after an update); 38: ObjectBackup's LocalBackupId (the run of the result).
 
         private readonly object _syncRoot = new object();
 
