@@ -24,6 +24,9 @@ namespace Net.Tortevik.DorneDex.Destination.Ftp.Impl
 
 		internal IFtp Client { get; private set; }
 
+		/// <summary>The fingerprint of the key the SFTP server showed at the last login (null for FTP).</summary>
+		public string ServerFingerprint { get; private set; }
+
 		/// <summary>An FTP session may drop between jobs' steps, so it is not kept for a whole job.</summary>
 		public override bool IsLongConnectionSupported => false;
 
@@ -74,23 +77,23 @@ namespace Net.Tortevik.DorneDex.Destination.Ftp.Impl
 		{
 			var sftp = new Sftp { Timeout = CommandTimeout };
 			var settings = config.FtpSettings;
-			if (settings.VerifyServerFingerprint)
+			// The server must show the stored key (its MD5 as hex pairs, as the settings control
+			// gives it) when the check is on; any other key stops the login.
+			sftp.FingerprintCheck += (s, e) =>
 			{
-				// The server must show the stored key; any other key stops the login.
-				sftp.FingerprintCheck += (s, e) =>
-				{
-					e.Accept = string.Equals(e.Fingerprint, settings.ServerFingerprint?.TrimEnd('='), StringComparison.Ordinal);
-					if (!e.Accept)
-						Log.Error("{0}. The server's key is not the one trusted. Fingerprint: \"{1}\".", nameof(OpenSftp), e.Fingerprint);
-				};
-			}
+				ServerFingerprint = e.Fingerprint;
+				e.Accept = !settings.VerifyServerFingerprint || string.Equals(e.Fingerprint, settings.GetServerFingerprintHex(), StringComparison.OrdinalIgnoreCase);
+				if (!e.Accept)
+					Log.Error("{0}. The server's key is not the one trusted. Fingerprint: \"{1}\".", nameof(OpenSftp), e.Fingerprint);
+			};
 			sftp.Connect(config.HostName, config.Port);
 			var method = access.SFtpAuthenticationMethod;
 			if ((method & SFtpAuthenticationMethod.PublicKey) != 0 && !string.IsNullOrEmpty(access.SshPrivateKey))
 			{
 				sftp.Login(access.UserName, new SshPrivateKey(access.SshPrivateKey, access.Password));
 			}
-			else if ((method & SFtpAuthenticationMethod.Password) != 0)
+			// Manual (0, a new destination's default): the user and password typed by hand.
+			else if (method == 0 || (method & SFtpAuthenticationMethod.Password) != 0)
 			{
 				sftp.Login(access.UserName, access.Password);
 			}

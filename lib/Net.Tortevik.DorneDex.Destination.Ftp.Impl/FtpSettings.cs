@@ -56,7 +56,7 @@ namespace Net.Tortevik.DorneDex.Destination.Ftp.Impl
 		[XmlAttribute("VerifyServerFingerprint")]
 		public bool VerifyServerFingerprint { get; set; }
 
-		/// <summary>The trusted SSH server key fingerprint, as base64 (SHA-256, as SSH clients show it).</summary>
+		/// <summary>The trusted SSH server key fingerprint (the key's MD5), as base64; the apps and the SFTP client give it as hex pairs.</summary>
 		[XmlAttribute("ServerFingerprint")]
 		public string ServerFingerprint { get; set; }
 

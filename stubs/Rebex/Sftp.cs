@@ -52,7 +52,7 @@ namespace Rebex.Net
 				var handler = FingerprintCheck;
 				if (handler == null)
 					return;
-				var args = new SshFingerprintEventArgs(Convert.ToBase64String(new System.Security.Cryptography.SHA256Managed().ComputeHash(e.HostKey)).TrimEnd('='));
+				var args = new SshFingerprintEventArgs(e.FingerPrintMD5);
 				handler(this, args);
 				e.CanTrust = args.Accept;
 			};

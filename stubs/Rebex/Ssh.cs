@@ -39,7 +39,7 @@ namespace Rebex.Net
 			_client = new SshClient(_host, _port, userName, password ?? string.Empty);
 			_client.HostKeyReceived += (sender, e) =>
 			{
-				var args = new SshFingerprintEventArgs(e.FingerPrintSHA256);
+				var args = new SshFingerprintEventArgs(e.FingerPrintMD5);
 				FingerprintCheck?.Invoke(this, args);
 				e.CanTrust = args.Accept;
 			};

@@ -11,7 +11,7 @@ namespace Rebex.Net
 			Fingerprint = fingerprint;
 		}
 
-		/// <summary>The server key's fingerprint (SHA-256, base64), as SSH.NET gives it.</summary>
+		/// <summary>The server key's fingerprint: MD5, colon-separated hex (as `ssh-keygen -E md5` shows it, without "MD5:").</summary>
 		public string Fingerprint { get; }
 
 		/// <summary>Set by a handler to trust the server's key; the connection is refused otherwise.</summary>

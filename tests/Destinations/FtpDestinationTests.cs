@@ -56,6 +56,8 @@ namespace Tests.Destinations
 		public string SshPrivateKey { get; }
 		/// <summary>An absolute folder the SFTP tests store under.</summary>
 		public string SftpFolder { get; }
+		/// <summary>The SSH server's public key file (OpenSSH's one line).</summary>
+		public string HostPublicKeyFile => $"{_root}/host_key.pub";
 
 		private static void Run(string program, string arguments, string input = null)
 		{
