@@ -235,7 +235,11 @@ namespace Tortevik.NET.DorneDex.Job.MySql.impl.Operations
 
 			if (request.WithLastBinLog)
 			{
-				lastBinLog = DumpHelper.ExtractStartBinlogFileName(request.Path);
+				// As the binary log index names it ("./binlog.000042", or with its folder): the
+				// incremental backup starts at that line of the index.
+				var name = DumpHelper.ExtractStartBinlogFileName(request.Path);
+				lastBinLog = name == null ? null : BinLogData.GetBinLogData(MySqlConnection, CancellationToken.None).EnumerateBinLogs(null, null)
+					.Select(x => x.IndexName).FirstOrDefault(x => Path.GetFileName(x) == name) ?? name;
 			}
 		}
 

@@ -60,7 +60,7 @@ namespace Tests.MySql
 				Assert.Contains("shop", databases);
 				Assert.DoesNotContain("scratch", databases);
 				Assert.Equal(file, media.BackupPath);
-				Assert.StartsWith("binlog.", media.LastBinLog);
+				Assert.StartsWith("binlog.", Path.GetFileName(media.LastBinLog));
 				Assert.False(string.IsNullOrEmpty(media.DatabaseHash));
 				var dump = File.ReadAllText(file);
 				Assert.Contains("CREATE TABLE `items`", dump);
