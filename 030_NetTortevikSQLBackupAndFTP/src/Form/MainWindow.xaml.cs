@@ -533,6 +533,10 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form
 
         }
 
+        private void NewJobButton_OnClick(object sender, RoutedEventArgs e) {
+            BackupJobSettingsControl.BackupJobSettingsControl.CustomizeNewJob(AppModel.Instance.JobItems);
+        }
+
         private void AdvancedLogManager_OnClick(object sender, RoutedEventArgs e) {
             using (var wnd = new LogManagerWindow {
                 Owner = GetWindow(this)

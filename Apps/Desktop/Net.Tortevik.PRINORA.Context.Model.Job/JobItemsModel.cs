@@ -154,9 +154,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 			var job = new BackupJobSettingsModel(null, _channel) { JobName = string.IsNullOrWhiteSpace(name) ? "New job" : name, JobItems = this };
 			job.SaveJobMetaInfoCommand.Execute();
 			Load();
-			SelectedItem = Jobs.FirstOrDefault(x => x.JobId == job.JobId);
-			SelectedJob = job;
-			OpenedJob = job;
+			// Its page starts from what the service answers for it (its defaults, compression among them).
+			LoadJobSettings(Jobs.First(x => x.JobId == job.JobId));
 		}
 	}
 }
