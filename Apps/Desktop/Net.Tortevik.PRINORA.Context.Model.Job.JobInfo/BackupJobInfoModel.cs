@@ -64,6 +64,15 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			set { SetField(ref _databaseItems, value ?? new DatabaseItemsModel()); }
 		}
 
+		private Folder.FolderItemsModel _folderItems = new Folder.FolderItemsModel();
+
+		/// <summary>The folders the job backs up (written into the folder backup loaded with the job).</summary>
+		public Folder.FolderItemsModel FolderItems
+		{
+			get { return _folderItems; }
+			private set { SetField(ref _folderItems, value); }
+		}
+
 		/// <summary>Takes the job's info as the service gave it.</summary>
 		public void Load(BackupJobInfo info)
 		{
@@ -75,6 +84,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 				databases.Databases.Add(new DatabaseModel(db.Name, db.IsSystem) { IsSelected = true });
 			}
 			DatabaseItems = databases;
+			FolderItems = Folder.FolderItemsModel.FromContract(_loaded);
 			BackupOptions = BaseBackupOptionsModel.FromContract(_loaded.BackupOptionsInfo);
 			ScriptsInfo = ScriptsInfoModel.FromContract(_loaded.ScriptsInfo, this);
 			EmailInfo = EmailInfoModel.FromContract(_loaded.EmailInfo, JobId);

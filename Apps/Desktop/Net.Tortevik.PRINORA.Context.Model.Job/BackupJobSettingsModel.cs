@@ -14,6 +14,14 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 		{
 			base.JobInfo = new BackupJobInfoModel(channel) { JobId = jobId, JobSettings = this };
 			_systemCredentials = new SystemCredentialsModel(channel);
+			// The databases are read through the job's connection.
+			JobCredentials.PropertyChanged += (s, e) =>
+			{
+				if (e.PropertyName == nameof(JobCredentialsModel.Id))
+				{
+					JobInfo.DatabaseItems.CredentialsId = JobCredentials.Id;
+				}
+			};
 		}
 
 		private SystemCredentialsModel _systemCredentials;

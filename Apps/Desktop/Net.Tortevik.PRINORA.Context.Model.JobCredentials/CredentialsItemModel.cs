@@ -82,6 +82,20 @@ namespace Net.Tortevik.PRINORA.Context.Model.JobCredentials
 			}
 		}
 
+		/// <summary>The server's port, for a MySQL server (null: the kind has none here).</summary>
+		public uint? Port
+		{
+			get { return (_info as LocalMySqlCredentialsInfo)?.MySqlPort; }
+			set
+			{
+				if (_info is LocalMySqlCredentialsInfo mySql && value != null)
+				{
+					mySql.MySqlPort = value.Value;
+					OnPropertyChanged();
+				}
+			}
+		}
+
 		public string UserName
 		{
 			get { return Account(x => x.UserName, x => x.UserName, x => x.UserName, x => x.UserName, x => x.UserName, x => x.UserName, x => x.UserName); }

@@ -7,6 +7,8 @@ using System.Runtime.CompilerServices;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.JobCredentials.Commands;
+using PRINORA.Channel.Contract.DataContract;
+using PRINORA.Channel.Contract.DataContract.Credentials;
 using PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials;
 using Tortevik.SqlServerMeta;
 
@@ -30,6 +32,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.JobCredentials
 			LoadCredentialsCommand = new LoadCredentialsCommand(this);
 			SaveCredentialsCommand = CommandFactory.Create(p => Save(p as CredentialsItemModel ?? SelectedCredentialsItem));
 			TestCredentialsCommand = CommandFactory.Create(Test);
+			NewCredentialsCommand = CommandFactory.Create(p => New((p as EnumModel<ServerType>)?.Value ?? (ServerType)p));
 		}
 
 		public event PropertyChangingEventHandler PropertyChanging;
@@ -65,11 +68,38 @@ namespace Net.Tortevik.PRINORA.Context.Model.JobCredentials
 		/// <summary>Tests a connection: the parameter is a <see cref="CredentialsTestArgsModel"/> (which gets the result) or the connection.</summary>
 		public DelegateCommand TestCredentialsCommand { get; }
 
+		/// <summary>The kinds a new connection is made of here (a server and an account; of those listed).</summary>
+		public EnumModel<ServerType>[] NewServerTypes => new[] { ServerType.MySqlServer, ServerType.RemoteSqlServer, ServerType.AzureSqlServer, ServerType.PhpMyAdminServer }
+			.Where(x => ServerTypes == null || ServerTypes.Contains(x))
+			.Select(EnumModel<ServerType>.GetInstanse)
+			.ToArray();
+
+		/// <summary>Adds a new connection of the kind given (not saved yet) to the list and chooses it.</summary>
+		public DelegateCommand NewCredentialsCommand { get; }
+
 		internal DesktopChannelHandler Channel => _channel ?? AppModel.Instance.AppController.ChannelHandler;
 
 		private void OnPropertyChanging([CallerMemberName] string name = null)
 		{
 			PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(name));
+		}
+
+		private void New(ServerType serverType)
+		{
+			CredentialsShortInfo info;
+			switch (serverType)
+			{
+				case ServerType.MySqlServer: info = new LocalMySqlCredentialsInfo { MySqlPort = 3306 }; break;
+				case ServerType.RemoteSqlServer: info = new RemoteSqlCredentialsInfo(); break;
+				case ServerType.AzureSqlServer: info = new AzureSqlCredentialsInfo(); break;
+				case ServerType.PhpMyAdminServer: info = new PhpMyAdminCredentialsInfo(); break;
+				default: throw new ArgumentOutOfRangeException(nameof(serverType), serverType, "No new connection of this kind is made here.");
+			}
+			info.ServerType = serverType;
+			info.Name = "New " + EnumModel<ServerType>.GetInstanse(serverType).Name;
+			var item = CredentialsItemModel.FromContract(info);
+			CredentialsCollection.Add(item);
+			SelectedCredentialsItem = item;
 		}
 
 		private void Save(CredentialsItemModel item)
