@@ -10,6 +10,7 @@ using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.Destination;
 using PRINORA.Channel.Contract.DataContract.Destination.Folder;
 using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.MySql;
+using PRINORA.Channel.Contract.DataContract.JobInfo.DatabaseBackup;
 using PRINORA.Channel.Contract.DataContract.ScheduleInfo;
 using Tests.MySql;
 using Tortevik.SqlServerMeta;
@@ -73,7 +74,7 @@ namespace Tests.Desktop
 				job.JobInfo.SaveJobInfoCommand.Execute();
 
 				var loaded = Reopen(jobs, job.JobId.Value);
-				Assert.Equal(item.Id, loaded.JobCredentials.Id);
+				Assert.Equal(new object[] { item.Id, "MariaDB on loopback" }, new object[] { loaded.JobCredentials.Id, loaded.JobCredentials.Name });
 				Assert.Equal(new[] { "pagea", "pageb" }, loaded.JobInfo.DatabaseItems.Databases.Select(x => x.Name).OrderBy(x => x));
 				var texts = Run(loaded.JobId.Value, store);
 				Assert.Contains(texts, x => x.Contains("CREATE TABLE `a`"));
@@ -99,7 +100,7 @@ namespace Tests.Desktop
 				var loaded = Reopen(jobs, job.JobId.Value);
 				Assert.True(loaded.JobInfo.FolderItems.Enabled);
 				Assert.Equal(docs, Assert.Single(loaded.JobInfo.FolderItems.Folders).Path);
-				Assert.Contains("a folder of the job", Run(loaded.JobId.Value, store));
+				Assert.Equal(new[] { "a folder of the job" }, Run(loaded.JobId.Value, store));
 			});
 		}
 
@@ -112,10 +113,13 @@ namespace Tests.Desktop
 			var options = (MySqlBackupOptionsInfo)channel.RunF(x => x.GetDefaultBackupOptions(ServerType.MySqlServer)).GetValueOrThrow();
 			options.SqlColumnStatistics = null; // MariaDB's mysqldump has no --column-statistics
 			info.BackupOptionsInfo = options;
+			info.DataBackupInfo = new DataBackupInfo { DataBases = new DbInfo[0] }; // not the last job's
+			var first = channel.RunF(x => x.SaveCredentials(new LocalMySqlCredentialsInfo { Name = "first " + name, ServerType = ServerType.MySqlServer,
+				HostName = "127.0.0.1", MySqlPort = _maria.Port, UserName = MariaDbServer.User, Password = MariaDbServer.Password })).GetValueOrThrow();
 			var destination = (JobDestinationFolderInfo)channel.RunF(s => s.LoadDefaultDestinationSettings(0, DestinationType.Folder, null)).GetValueOrThrow();
 			destination.FolderDestinationSettingsInfo.Path = store;
 			return channel.RunF(x => x.SaveFullJob(new JobMetaInfo { Name = name, JobType = JobType.Backup },
-				new LocalMySqlCredentialsInfo { Name = "first " + name, ServerType = ServerType.MySqlServer, HostName = "127.0.0.1", MySqlPort = _maria.Port, UserName = MariaDbServer.User, Password = MariaDbServer.Password }, info,
+				first, info,
 				new ScheduleInfo { StartAt = DateTime.UtcNow }, new BaseJobDestintionInfo[] { destination }, null,
 				new JobCommonSettingsInfo { TempFolder = Path.Combine(store, "..", "temp") })).GetValueOrThrow();
 		}
