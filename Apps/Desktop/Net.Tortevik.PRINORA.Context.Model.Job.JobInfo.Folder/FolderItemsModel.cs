@@ -20,9 +20,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.Folder
 		/// <param name="info">The job's folder backup (null: a new one, sent by no one).</param>
 		public FolderItemsModel(FolderBackupInfo info = null)
 		{
-			info = info ?? new FolderBackupInfo();
-			_info = info;
-			Folders = new ObservableCollection<FolderModel>((info.FolderInfos ?? new FolderInfo[0]).Select(x => new FolderModel { Name = x.Name, Path = x.Path }));
+			_info = info ?? new FolderBackupInfo();
+			Folders = new ObservableCollection<FolderModel>((_info.FolderInfos ?? new FolderInfo[0]).Select(x => new FolderModel { Name = x.Name, Path = x.Path }));
 			foreach (var folder in Folders)
 			{
 				folder.PropertyChanged += FolderChanged;

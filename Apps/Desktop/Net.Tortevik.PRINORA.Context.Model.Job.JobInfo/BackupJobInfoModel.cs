@@ -17,12 +17,16 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 	/// </summary>
 	public class BackupJobInfoModel : JobInfoModel, IWithDatabaseItems
 	{
-		private DatabaseItemsModel _databaseItems = new DatabaseItemsModel();
+		private readonly DesktopChannelHandler _channel;
+		private DatabaseItemsModel _databaseItems;
 		private BackupJobInfo _loaded = new BackupJobInfo();
 
 		public BackupJobInfoModel(DesktopChannelHandler channel = null)
 			: base(channel)
 		{
+			// The databases are read over the job's channel.
+			_channel = channel;
+			_databaseItems = new DatabaseItemsModel(channel);
 			_scriptsInfo = new ScriptsInfoModel(this);
 			_emailInfo = new EmailInfoModel(channel);
 		}
@@ -78,7 +82,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 		{
 			_loaded = info ?? new BackupJobInfo();
 			var data = _loaded.DataBackupInfo;
-			var databases = new DatabaseItemsModel { CredentialsId = DatabaseItems.CredentialsId, AllNonSystemDatabases = data?.AllNonSystemDatabases ?? false };
+			var databases = new DatabaseItemsModel(_channel) { CredentialsId = DatabaseItems.CredentialsId, AllNonSystemDatabases = data?.AllNonSystemDatabases ?? false };
 			foreach (var db in data?.DataBases ?? new DbInfo[0])
 			{
 				databases.Databases.Add(new DatabaseModel(db.Name, db.IsSystem) { IsSelected = true });
