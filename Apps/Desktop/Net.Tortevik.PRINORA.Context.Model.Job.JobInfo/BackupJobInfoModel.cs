@@ -18,15 +18,13 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 	public class BackupJobInfoModel : JobInfoModel, IWithDatabaseItems
 	{
 		private readonly DesktopChannelHandler _channel;
-		private DatabaseItemsModel _databaseItems;
+		private DatabaseItemsModel _databaseItems = new DatabaseItemsModel();
 		private BackupJobInfo _loaded = new BackupJobInfo();
 
 		public BackupJobInfoModel(DesktopChannelHandler channel = null)
 			: base(channel)
 		{
-			// The databases are read over the job's channel.
 			_channel = channel;
-			_databaseItems = new DatabaseItemsModel(channel);
 			_scriptsInfo = new ScriptsInfoModel(this);
 			_emailInfo = new EmailInfoModel(channel);
 		}
