@@ -66,17 +66,27 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo
 			set { SetField(ref _databaseItems, value ?? new DatabaseItemsModel()); }
 		}
 
+		private Folder.FolderItemsModel _folderItems = new Folder.FolderItemsModel();
+
+		/// <summary>The folders the job backs up (written into the folder backup loaded with the job).</summary>
+		public Folder.FolderItemsModel FolderItems
+		{
+			get { return _folderItems; }
+			private set { SetField(ref _folderItems, value); }
+		}
+
 		/// <summary>Takes the job's info as the service gave it.</summary>
 		public void Load(BackupJobInfo info)
 		{
 			_loaded = info ?? new BackupJobInfo();
 			var data = _loaded.DataBackupInfo;
-			var databases = new DatabaseItemsModel { CredentialsId = DatabaseItems.CredentialsId, AllNonSystemDatabases = data?.AllNonSystemDatabases ?? false };
+			var databases = new DatabaseItemsModel(_channel) { CredentialsId = DatabaseItems.CredentialsId, AllNonSystemDatabases = data?.AllNonSystemDatabases ?? false };
 			foreach (var db in data?.DataBases ?? new DbInfo[0])
 			{
 				databases.Databases.Add(new DatabaseModel(db.Name, db.IsSystem) { IsSelected = true });
 			}
 			DatabaseItems = databases;
+			FolderItems = Folder.FolderItemsModel.FromContract(_loaded);
 			BackupOptions = BaseBackupOptionsModel.FromContract(_loaded.BackupOptionsInfo);
 			ScriptsInfo = ScriptsInfoModel.FromContract(_loaded.ScriptsInfo, this);
 			EmailInfo = EmailInfoModel.FromContract(_loaded.EmailInfo, JobId, _channel);
