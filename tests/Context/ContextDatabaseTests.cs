@@ -89,7 +89,7 @@ namespace Tests.Context
 			}
 
 			Assert.True(File.Exists(DatabaseFile));
-			Assert.Equal(37L, Scalar("select [Version] from [DbVersion] where [Id] = 1"));
+			Assert.Equal(38L, Scalar("select [Version] from [DbVersion] where [Id] = 1"));
 		}
 
 		[Theory]
@@ -106,7 +106,7 @@ namespace Tests.Context
 				if (opens)
 				{
 					Assert.Equal(5, db.LoadProcessVersion());
-					Assert.Equal(37L, Scalar("select [Version] from [DbVersion] where [Id] = 1"));
+					Assert.Equal(38L, Scalar("select [Version] from [DbVersion] where [Id] = 1"));
 				}
 				else
 				{

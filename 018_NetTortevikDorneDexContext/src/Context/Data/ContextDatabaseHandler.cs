@@ -207,8 +207,9 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
                 return new Tuple<int, DatabaseUpdateInstruction[]>(0, instructions.ToArray());
             }
 
-            // Any other version is left as it is, with no extra instructions.
-            return new Tuple<int, DatabaseUpdateInstruction[]>(currentVersion, new DatabaseUpdateInstruction[0]);
+            // Any other version is left as it is; version 38's column goes on without an ObjectBackup
+            // table to add it to (a database older than that table), which the create script then makes whole.
+            return new Tuple<int, DatabaseUpdateInstruction[]>(currentVersion, new[] { new DatabaseUpdateInstruction { Version = 38, StopOnError = false } });
         }
 
         public int LoadProcessVersion()
