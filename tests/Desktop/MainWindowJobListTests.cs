@@ -1,5 +1,10 @@
 using System.Linq;
+using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.Job;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption;
+using Net.Tortevik.PRINORA.Context.Model.JobCredentials;
+using PRINORA.Channel.Contract.DataContract;
+using Tortevik.SqlServerMeta;
 using Xunit;
 
 namespace Tests.Desktop
@@ -22,6 +27,12 @@ namespace Tests.Desktop
 			// As BackupJobSettingsControl.CustomizeNewJob runs it.
 			jobs.CreateBackupJobCommand.Execute();
 			var job = (BackupJobSettingsModel)jobs.OpenedJob;
+			// Its schedule switches on as it is; a MySQL connection linked gives it MySQL's options (the options row's).
+			job.ScheduleInfo.IsEnabled = true;
+			job.ScheduleInfo.SaveScheduleCommand.Execute();
+			var mySql = _fixture.Channel.RunF(s => s.SaveCredentials(new LocalMySqlCredentialsInfo { Name = "new job's", ServerType = ServerType.MySqlServer, HostName = "127.0.0.1", UserName = "u" })).GetValueOrThrow();
+			job.JobCredentials.SaveJobCredentialsCommand.Execute(CredentialsItemModel.FromContract(mySql));
+			Assert.IsType<MySqlBackupOptionsModel>(job.JobInfo.BackupOptions);
 			job.JobInfo.EmailInfo.IsEnabled = true;
 			job.JobInfo.EmailInfo.Failure = "ops@example.org";
 			job.JobInfo.SaveJobInfoCommand.Execute();
@@ -32,6 +43,7 @@ namespace Tests.Desktop
 			Assert.NotSame(job, back);
 			Assert.Equal("New job", back.JobName);
 			Assert.Equal("ops@example.org", back.JobInfo.EmailInfo.Failure);
+			Assert.True(back.ScheduleInfo.IsEnabled);
 		}
 	}
 }

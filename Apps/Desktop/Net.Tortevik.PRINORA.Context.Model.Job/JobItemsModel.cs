@@ -153,6 +153,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 		{
 			var job = new BackupJobSettingsModel(null, _channel) { JobName = string.IsNullOrWhiteSpace(name) ? "New job" : name, JobItems = this };
 			job.SaveJobMetaInfoCommand.Execute();
+			// Its schedule, off, with the typical plan (a full backup each day), so switching it on saves.
+			job.ScheduleInfo.SaveScheduleCommand.Execute();
 			Load();
 			// Its page starts from what the service answers for it (its defaults, compression among them).
 			LoadJobSettings(Jobs.First(x => x.JobId == job.JobId));

@@ -74,6 +74,12 @@ namespace Net.Tortevik.PRINORA.Context.Model.JobCredentials
 			var id = credentials?.Id ?? throw new InvalidOperationException("The connection is not saved yet.");
 			var channel = _channel ?? AppModel.Instance.AppController.ChannelHandler;
 			channel.RunF(s => s.SaveJobCredentials(jobId, id)).GetValueOrThrow();
+			if (_job is BackupJobSettingsModel backup && credentials.ServerType != null && credentials.ServerType.Value != ServerType?.Value)
+			{
+				// Another kind of server: the job takes that kind's backup options (the page's options row edits them).
+				var serverType = credentials.ServerType.Value;
+				backup.JobInfo.BackupOptions = Job.JobInfo.BackupOption.BaseBackupOptionsModel.FromContract(channel.RunF(s => s.GetDefaultBackupOptions(serverType)).GetValueOrThrow());
+			}
 			Id = id;
 			Name = credentials.Name;
 			ServerType = credentials.ServerType;
