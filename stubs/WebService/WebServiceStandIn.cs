@@ -3,10 +3,12 @@
 // answers the SOAP calls of the web client on loopback as their callers read the answers, keeping
 // what it is given in memory: it registers agents (anonymously under the key the agent made, or
 // with a secret key) and keeps their settings, gives saved connections ids, validates e-mail
-// addresses, keeps the mail agents send through it, answers update checks with "no update" and a
-// message check with "no messages", takes logs and traces (a run's web log posted to
-// /weblog/{agent}/{job} is kept as the call's body), and refuses every licence request.
-// Each call is recorded.
+// addresses (answering the bad ones), keeps the mail agents send through it (and a run's end
+// mail), answers update checks with "no update", hands an agent the messages a user, acting as the
+// web application, posts to /messages/{agentKey}?type=N (the body is the message's data) until
+// the agent confirms them, keeps the agents' answers to them and the runs' records they upload,
+// takes logs and traces (a run's web log posted to /weblog/{agent}/{job} is kept as the call's
+// body), and refuses every licence request. Each call is recorded.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -70,6 +72,7 @@ namespace DorneDex.Stubs.WebService
 		private static readonly XNamespace CommonNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Sql.Common";
 		private static readonly XNamespace CoreNs = ContractNs + "Net.Tortevik.DorneDex.Messages.Client.Core";
 		private static readonly XNamespace RestNs = ContractNs + "Net.Tortevik.DorneDex.Web.Messages.Client.Contract";
+		private static readonly XNamespace MessageNs = "http://dornedex.com/datacontract/Message";
 		private static readonly XNamespace ArraysNs = "http://schemas.microsoft.com/2003/10/Serialization/Arrays";
 		private static readonly XNamespace Xsi = "http://www.w3.org/2001/XMLSchema-instance";
 
@@ -81,6 +84,9 @@ namespace DorneDex.Stubs.WebService
 		private readonly Dictionary<long, Connection> _connections = new Dictionary<long, Connection>();
 		private readonly HashSet<string> _errorHashes = new HashSet<string>();
 		private readonly List<XElement> _mails = new List<XElement>();
+		private readonly List<Message> _messages = new List<Message>();
+		private readonly List<XElement> _replies = new List<XElement>();
+		private readonly Dictionary<string, Tuple<long, List<XElement>>> _backups = new Dictionary<string, Tuple<long, List<XElement>>>();
 		private int _lastAgentId;
 		private long _lastId;
 
@@ -105,6 +111,35 @@ namespace DorneDex.Stubs.WebService
 		public IReadOnlyList<XElement> Mails
 		{
 			get { lock (_syncRoot) return _mails.ToArray(); }
+		}
+
+		/// <summary>The messages the agents sent back (the request's message element: an answer to a message handed to them).</summary>
+		public IReadOnlyList<XElement> Replies
+		{
+			get { lock (_syncRoot) return _replies.ToArray(); }
+		}
+
+		/// <summary>The runs' records the agents uploaded (UploadJobBackupX), each run's packages by its backup key.</summary>
+		public IReadOnlyDictionary<string, XElement[]> Backups
+		{
+			get { lock (_syncRoot) return _backups.ToDictionary(x => x.Key, x => x.Value.Item2.ToArray()); }
+		}
+
+		/// <summary>
+		/// Hands the agent of <paramref name="agentKey"/> a message of <paramref name="type"/> whose data
+		/// is <paramref name="data"/> (as the web application does): its next message check finds it.
+		/// Returns the message's id.
+		/// </summary>
+		private long Hand(string agentKey, short type, string data)
+		{
+			lock (_syncRoot)
+			{
+				if (!_agents.ContainsKey(agentKey ?? string.Empty))
+					throw new InvalidOperationException("The agent key is not known.");
+				var message = new Message { Id = NextId(), AgentKey = agentKey, Type = type, Data = data, CreatedDateUtc = DateTime.UtcNow };
+				_messages.Add(message);
+				return message.Id;
+			}
 		}
 
 		public WebServiceStandIn Start()
@@ -185,10 +220,25 @@ namespace DorneDex.Stubs.WebService
 					service = service.Substring(0, service.Length - 4);
 				}
 
-				XElement body;
+				string text;
 				using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
 				{
-					var envelope = XDocument.Parse(reader.ReadToEnd());
+					text = reader.ReadToEnd();
+				}
+
+				if (service.StartsWith("messages/", StringComparison.Ordinal))
+				{
+					// A message a user, acting as the web application, hands an agent: the answer is its id.
+					call = service;
+					responseBody = Hand(service.Substring("messages/".Length), short.Parse(context.Request.QueryString["type"] ?? string.Empty, CultureInfo.InvariantCulture), text).ToString(CultureInfo.InvariantCulture);
+					Log?.WriteLine(call + ": message " + responseBody);
+					Write(context, status, responseBody);
+					return;
+				}
+
+				XElement body;
+				{
+					var envelope = XDocument.Parse(text);
 					// A SOAP call's operation element; a plain post (a run's web log) is kept whole.
 					body = envelope.Root?.Name == XName.Get("Envelope", SoapNs) ? envelope.Root.Element(XName.Get("Body", SoapNs))?.Elements().FirstOrDefault() : envelope.Root;
 				}
@@ -218,6 +268,11 @@ namespace DorneDex.Stubs.WebService
 			}
 
 			Log?.WriteLine(status == 200 ? call : call + ": refused");
+			Write(context, status, responseBody);
+		}
+
+		private static void Write(HttpListenerContext context, int status, string responseBody)
+		{
 			try
 			{
 				var bytes = Encoding.UTF8.GetBytes(responseBody);
@@ -334,11 +389,12 @@ namespace DorneDex.Stubs.WebService
 					}
 					case "ValidateEmails":
 					{
+						// The bad addresses only: the callers report each address answered as a bad one.
 						var addresses = request.Body.Elements().FirstOrDefault(x => x.Name.LocalName == "emailAddress" || x.Name.LocalName == "emailList")?.Elements().Select(x => x.Value) ?? Enumerable.Empty<string>();
-						return Text(Member(result, addresses.Select(x => Member(BackupNs + "ValidationEmailResultInfo", Members(BackupNs,
+						return Text(Member(result, addresses.Where(x => !IsWellFormed(x)).Select(x => Member(BackupNs + "ValidationEmailResultInfo", Members(BackupNs,
 							("EmailAddress", x),
-							("Reason", IsWellFormed(x) ? null : "The address is not well-formed."),
-							("State", IsWellFormed(x) ? "None" : "BadEmail")))).ToArray()));
+							("Reason", "The address is not well-formed."),
+							("State", "BadEmail")))).ToArray()));
 					}
 					case "SendEmailList":
 					{
@@ -416,9 +472,35 @@ namespace DorneDex.Stubs.WebService
 							("BackupId", NextId()),
 							("BackupKey", request.Value("BackupKey")))));
 					case "EndJob":
+					{
+						// The run's end mail, which the web service sends, is kept (no mail leaves this machine).
+						var mail = request.Body.Descendants().FirstOrDefault(x => x.Name.LocalName == "MailLogInfo");
+						if (mail != null && mail.Elements().FirstOrDefault(x => x.Name.LocalName == "Enabled")?.Value == "true")
+							_mails.Add(mail);
 						return Text(Member(result, Members(BackupNs,
 							("ExceptionMessage", null),
 							("StatusResult", "Success"))));
+					}
+					case "UploadJobBackupX":
+					{
+						// A run's record, in packages: the run keeps one web backup id, each object result,
+						// object and log record gets an id of its own, so the agent's next package leaves it out.
+						var record = request.Body.Elements().FirstOrDefault(x => x.Name.LocalName == "backupRecord")?.Elements().FirstOrDefault();
+						var backupKey = KeyOf(record, "BackupKey") ?? string.Empty;
+						if (!_backups.TryGetValue(backupKey, out var backup))
+							_backups.Add(backupKey, backup = Tuple.Create(NextId(), new List<XElement>()));
+						backup.Item2.Add(record);
+						XElement Records(string list, string key, string id) => new XElement(list, (record?.Descendants() ?? Enumerable.Empty<XElement>())
+							.Select(x => KeyOf(x, key, false)).Where(x => x != null).Distinct()
+							.Select(x => new XElement("Record", new XAttribute(key, x), new XAttribute(id, NextId()))));
+						return Text(new XElement(result, new XElement("JobBackupResponse",
+							new XAttribute("ResponseNumber", 0),
+							new XAttribute("BackupKey", backupKey),
+							new XAttribute("BackupId", backup.Item1),
+							Records("BackupObjectResultResponses", "BackupObjectResultKey", "BackupObjectResultId"),
+							Records("BackupObjectResponses", "BackupObjectKey", "BackupObjectId"),
+							Records("BackupLogResponses", "BackupLogKey", "BackupLogId"))));
+					}
 					case "TraceBackupObject":
 					case "TraceBackupLog":
 					case "TraceBackupObjectResult":
@@ -431,22 +513,45 @@ namespace DorneDex.Stubs.WebService
 					case "Check":
 					case "Check2":
 					case "Check3":
+					{
+						var agent = Find(request);
 						return Text(Member(result, Members(CoreNs,
-							("AgentId", 0),
+							("AgentId", agent?.Id ?? 0),
 							("CreatedDateUtc", DateTime.UtcNow),
-							("HasMessages", false),
+							("HasMessages", _messages.Any(x => x.AgentKey == agent?.Key)),
 							("RequestParameters", null),
 							("RequestTag", request.Value("requestTag")))));
+					}
 					case "Get" when request.Contract == "IReceiver":
 					case "GetSimple":
 					case "GetSingle":
 					case "GetMulti":
-						// No messages, as the message check says.
+					{
+						// The agent's messages not confirmed yet, as the message check says.
+						var agent = Find(request);
 						return Text(Member(result, Members(CoreNs,
-							("Messages", new object[0]),
+							("Messages", _messages.Where(x => x.AgentKey == agent?.Key).Select(x => (object)x.ToElement()).ToArray()),
 							("RequestTag", request.Value("requestTag")))));
+					}
+					case "Confirm" when request.Contract == "IReceiver":
+					{
+						var ids = request.Body.Descendants().Where(x => x.Name.LocalName == "long").Select(x => long.Parse(x.Value, CultureInfo.InvariantCulture)).ToArray();
+						_messages.RemoveAll(x => x.AgentKey == request.Value("agentKey") && ids.Contains(x.Id));
+						return string.Empty;
+					}
 					case "GetMessage":
-						throw new InvalidOperationException("The message is not found.");
+					{
+						var message = _messages.FirstOrDefault(x => x.AgentKey == request.Value("agentKey") && x.Id.ToString(CultureInfo.InvariantCulture) == request.Value("MessageId"));
+						return Text(Member(result, message?.ToElement().Elements().ToArray() ?? throw new InvalidOperationException("The message is not found.")));
+					}
+					case "SendMessage":
+					{
+						// An agent's answer to a message it was handed, kept.
+						var message = request.Body.Elements().FirstOrDefault(x => x.Name.LocalName == "message");
+						_replies.Add(message);
+						Log?.WriteLine("Sender/SendMessage: " + message?.Elements().FirstOrDefault(x => x.Name.LocalName == "Data")?.Value);
+						return Text(Member(result, Members(MessageNs, ("MessageId", NextId()))));
+					}
 					case "GetSignOfNotifyAboutBadConnectionWithDbms":
 						return Text(Member(result, false));
 					default:
@@ -458,6 +563,13 @@ namespace DorneDex.Stubs.WebService
 						return string.Empty;
 				}
 			}
+		}
+
+		/// <summary>The value of the element's attribute or child element of that name (of a descendant's when <paramref name="deep"/>), or null.</summary>
+		private static string KeyOf(XElement element, string name, bool deep = true)
+		{
+			var value = element?.Attribute(name)?.Value ?? element?.Elements().FirstOrDefault(x => x.Name.LocalName == name)?.Value;
+			return value ?? (deep ? element?.Descendants().Select(x => x.Attribute(name)?.Value).FirstOrDefault(x => x != null) : null);
 		}
 
 		private Agent NewAgent(string name, string secretKey, string key = null)
@@ -599,6 +711,30 @@ namespace DorneDex.Stubs.WebService
 			public int[] Version;
 			public bool IsActive = true;
 			public bool IsDeleted;
+		}
+
+		/// <summary>A message handed to an agent, as the agent's receiver reads it (DataMessage).</summary>
+		private sealed class Message
+		{
+			public long Id;
+			public string AgentKey;
+			public short Type;
+			public string Data;
+			public DateTime CreatedDateUtc;
+
+			public XElement ToElement()
+			{
+				return Member(MessageNs + "DataMessage", Members(MessageNs,
+					("AgentKey", AgentKey),
+					("CreatedDateUtc", CreatedDateUtc),
+					("Data", Data),
+					("IsResponseExpected", true),
+					("IsToServer", false),
+					("MessageId", Id),
+					("MessageType", Type),
+					("ReceiverId", null),
+					("RequestValidUntil", null)));
+			}
 		}
 
 		/// <summary>A saved connection (job credentials) of an agent: no secrets, only its name and kind.</summary>
