@@ -322,6 +322,7 @@ namespace DorneDex.Stubs.WebService
 							throw new InvalidOperationException("The secret key is empty.");
 						var agent = NewAgent(request.Value("AgentName"), secretKey);
 						agent.Version = VersionOf(request.Body, "AgentVersion");
+						Log?.WriteLine("AccountContent/RegisterAgent2: agent " + agent.Name + ", key " + agent.Key);
 						return Text(Member(result, AgentInfo(agent)));
 					}
 					case "Get" when request.Contract == "IAccountContent":
@@ -476,7 +477,10 @@ namespace DorneDex.Stubs.WebService
 						// The run's end mail, which the web service sends, is kept (no mail leaves this machine).
 						var mail = request.Body.Descendants().FirstOrDefault(x => x.Name.LocalName == "MailLogInfo");
 						if (mail != null && mail.Elements().FirstOrDefault(x => x.Name.LocalName == "Enabled")?.Value == "true")
+						{
 							_mails.Add(mail);
+							Log?.WriteLine("JobTrace/EndJob: the run's mail to " + mail.Descendants().FirstOrDefault(x => x.Name.LocalName == "MailTo")?.Value + " kept");
+						}
 						return Text(Member(result, Members(BackupNs,
 							("ExceptionMessage", null),
 							("StatusResult", "Success"))));

@@ -160,7 +160,10 @@ namespace Tortevik.Net.DorneDex.Service.Handling
             {
                 jobInfo = dataInfo.ToJobInfo(dataInfo.ServerType, serializer, true);
 
-                return jobInfo.ToDataInfo(dataInfo.JobCredentialsId, serializer);
+                // The job info carries no server type: the stored job keeps the one it came with.
+                var result = jobInfo.ToDataInfo(dataInfo.JobCredentialsId, serializer);
+                result.ServerType = dataInfo.ServerType;
+                return result;
             }
         }
     }
