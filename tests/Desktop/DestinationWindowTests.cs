@@ -126,7 +126,6 @@ namespace Tests.Desktop
 				using (var browser = new System.Net.WebClient())
 					signIn.Code = Regex.Match(browser.DownloadString(signIn.AuthUrl), "<code>(.+)</code>").Groups[1].Value;
 				signIn.ConfirmCommand.Execute();
-				Assert.Equal(Oauth2AuthState.Successful, signIn.State);
 				Assert.Equal("Backup Account", signIn.DisplayName);
 				Assert.Same(signIn.Token, x.Token);
 			});

@@ -22,7 +22,6 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination
 	public class DestinationSignInModel : ModelBase
 	{
 		private readonly DesktopChannelHandler _channel;
-		private Oauth2AuthState _state;
 		private string _code;
 		private string _authUrl;
 
@@ -38,12 +37,6 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination
 		public DestinationType DestinationType { get; }
 
 		public BaseJobDestintionInfo Destination { get; }
-
-		public Oauth2AuthState State
-		{
-			get { return _state; }
-			set { SetField(ref _state, value); }
-		}
 
 		/// <summary>The code the service's sign-in page showed.</summary>
 		public string Code
@@ -122,7 +115,6 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination
 			AuthUrl = null;
 			AuthUrl = Channel.RunF(s => s.GetAuthUrl(type, endPoint)).GetValueOrThrow();
 			Code = null;
-			State = Oauth2AuthState.Waiting;
 		}
 
 		private void Confirm()
@@ -134,16 +126,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Destination
 			}
 			var type = DestinationType;
 			var endPoint = EndPoint;
-			try
-			{
-				Token = Channel.RunF(s => s.ConfirmAuthorization(type, code, endPoint)).GetValueOrThrow();
-				State = Oauth2AuthState.Successful;
-			}
-			catch (Exception)
-			{
-				State = Oauth2AuthState.Error;
-				throw;
-			}
+			Token = Channel.RunF(s => s.ConfirmAuthorization(type, code, endPoint)).GetValueOrThrow();
 		}
 	}
 }
