@@ -288,7 +288,8 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form
                 if (appModel.ServiceMonitor.ServiceStatus.Value == ServiceStatus.Started) {
                     appModel.ServiceMonitor.PropertyChanged -= OffServiceStateOnPropertyChanged;
                     var t = new Task(() => {
-                        Thread.Sleep(1000);
+                        // Started comes as the service begins; its channel opens some seconds later.
+                        for (var i = 0; i < 60 && !ServiceHandler.PingService(); i++) Thread.Sleep(1000);
                         lock (appModel.JobItems.LoadJobItemsCommand) {
                             if (appModel.JobItems.Jobs.Count == 0) {
                                 appModel.JobItems.LoadJobItemsCommand.Execute(appModel.JobItems);

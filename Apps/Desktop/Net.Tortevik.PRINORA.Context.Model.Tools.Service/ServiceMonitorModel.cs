@@ -9,7 +9,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Tools.Service
 	/// <summary>
 	/// Watches the product's Windows service (its name from the product's info): <see cref="RefreshStatus"/>
 	/// reads it once, <see cref="StartWatch"/> every 5 s (not when the app was told to ignore the
-	/// service's state); <see cref="StartServiceCommand"/> starts it.
+	/// service's state); <see cref="StartServiceCommand"/> starts it and watches it until it runs.
 	/// </summary>
 	public class ServiceMonitorModel : ModelBase, IDisposable
 	{
@@ -94,6 +94,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.Tools.Service
 				controller.Start();
 			}
 			RefreshStatus();
+			StartWatch();
 		}
 	}
 }
