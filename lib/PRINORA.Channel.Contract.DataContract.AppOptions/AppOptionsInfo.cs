@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 
 namespace PRINORA.Channel.Contract.DataContract.AppOptions
 {
-	/// <summary>The application's options: automatic updates, error reports, statistics upload, the folder for temporary files, and the language.</summary>
+	/// <summary>The application's options: automatic updates, error reports, statistics upload, the folder for temporary files, the language, and the app's password (the service asks it of each session's job list).</summary>
 	[DataContract]
 	public class AppOptionsInfo
 	{
@@ -20,5 +20,11 @@ namespace PRINORA.Channel.Contract.DataContract.AppOptions
 
 		[DataMember]
 		public string Language { get; set; }
+
+		[DataMember]
+		public bool IsAppPasswordEnabled { get; set; }
+
+		[DataMember]
+		public string AppPassword { get; set; }
 	}
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Security;
+using Net.Tortevik.DorneDex.Tools;
 using Net.Tortevik.PRINORA.Context.ChannelToService;
 using Net.Tortevik.PRINORA.Context.Model.AppOptions.Language;
 using Net.Tortevik.PRINORA.Context.Model.Common;
@@ -9,9 +10,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.AppOptions
 {
 	/// <summary>
 	/// The options of the app as its window edits them: automatic updates, error reports,
-	/// statistics, the temporary folder and the language are the service's
+	/// statistics, the temporary folder, the language and the app's password are the service's
 	/// (<see cref="GetAppOptionsCommand"/>, <see cref="SetAppOptionsCommand"/>); the language is
-	/// also kept for the next start of the app. The app's password is this session's.
+	/// also kept for the next start of the app, the password saved is this session's too.
 	/// </summary>
 	public class AppOptionsModel : ModelBase
 	{
@@ -99,6 +100,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.AppOptions
 			IsUploadStatistic = info.IsUploadStatistic;
 			DefaultTempFolder = info.DefaultTempFolder;
 			SelectedLanguage = EnumModel<AppLanguage>.GetInstanse(LanguageCultureHelper.FromCode(info.Language));
+			IsAppPasswordEnabled = info.IsAppPasswordEnabled;
+			AppPassword = info.AppPassword?.ToSecureString();
 		}
 
 		public AppOptionsInfo ToContract()
@@ -109,7 +112,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.AppOptions
 				IsSendErrorReportEnabled = IsSendErrorReportEnabled,
 				IsUploadStatistic = IsUploadStatistic,
 				DefaultTempFolder = DefaultTempFolder,
-				Language = LanguageCultureHelper.ToCode(SelectedLanguage.Value)
+				Language = LanguageCultureHelper.ToCode(SelectedLanguage.Value),
+				IsAppPasswordEnabled = IsAppPasswordEnabled,
+				AppPassword = AppPassword?.ToPlainString()
 			};
 		}
 

@@ -3036,9 +3036,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     handler.Profile.SaveAgentProfile(agentProfile);
                 }
 
-                // A new settings state is built from the previous one with the default temp folder
-                // and the statistics upload replaced.
-                ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.EditState(s => new PrinoraAgentSettingsState(s, value.DefaultTempFolder) { IsActiveUploadStatistic = value.IsUploadStatistic });
+                // A new settings state is built from the previous one with the default temp folder,
+                // the statistics upload and the app's password replaced.
+                ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.EditState(s => new PrinoraAgentSettingsState(s, value.DefaultTempFolder) { IsActiveUploadStatistic = value.IsUploadStatistic, IsAppPasswordEnabled = value.IsAppPasswordEnabled, AppPassword = value.AppPassword });
                 ApplicationLanguageSettings.SaveAndApplyLanguage(Log, nameof(SetAppOptions), value.Language);
 
                 result = new ResponseInfo<AppOptionsInfo>(value);
@@ -4330,7 +4330,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
           IsSendErrorReportEnabled = agentProfile.IsSendErrorReportEnabled ?? true,
           IsUploadStatistic = ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject?.IsActiveUploadStatistic ?? true,
           DefaultTempFolder = ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject?.DefaultTempFolder,
-          Language = ApplicationLanguageSettings.GetLanguageOrDefault()
+          Language = ApplicationLanguageSettings.GetLanguageOrDefault(),
+          IsAppPasswordEnabled = ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject?.IsAppPasswordEnabled ?? false,
+          AppPassword = ServiceContext.ServiceStates.PrinoraAgentSettingsStateManager.StateObject?.AppPassword
         };
 
         result = new ResponseInfo<AppOptionsInfo>(value);
