@@ -2,7 +2,8 @@
 // OneDrive, Yandex Disk), which can't be had here: an HttpListener on a free 127.0.0.1 port that
 // answers each request on the thread pool, one at a time under Sync, through the stand-in's Handle,
 // the small reply and request helpers they all use, and the authorization page of an OAuth 2 code
-// sign-in (Dropbox, Google Drive): it lets the client in and shows the user a code, used once.
+// sign-in (Dropbox, Google Drive, OneDrive, Box, Yandex Disk): it lets the client in and shows the
+// user a code, used once.
 using System;
 using System.Collections.Generic;
 using System.IO;

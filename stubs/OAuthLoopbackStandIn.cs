@@ -1,6 +1,7 @@
 // Stand-in plumbing shared by the stand-ins of cloud services signed in to by OAuth2 with refresh
 // tokens (Box, Yandex Disk), which can't be had here: the access and refresh tokens they issued, and
-// their token endpoints' grants (the code "good-code", or a refresh token they issued, used once).
+// their token endpoints' grants (a code their authorization page showed, or a refresh token they
+// issued, each used once).
 using System.Collections.Generic;
 
 namespace DorneDex.Stubs
@@ -43,14 +44,15 @@ namespace DorneDex.Stubs
 
 		/// <summary>
 		/// The token endpoint's grant of a form from a client (client_id): a new access token and its
-		/// refresh token for the code or for a refresh token issued and not used yet; else null.
+		/// refresh token for a code the authorization page showed or a refresh token issued, not used
+		/// yet; else null.
 		/// </summary>
 		protected string Grant(Dictionary<string, string> form, out string refreshToken)
 		{
 			form.TryGetValue("grant_type", out var grant);
 			form.TryGetValue("code", out var code);
 			form.TryGetValue("refresh_token", out var used);
-			bool valid = grant == "authorization_code" ? code == "good-code" : grant == "refresh_token" && _refreshTokens.Remove(used ?? string.Empty);
+			bool valid = grant == "authorization_code" ? TakeCode(code) : grant == "refresh_token" && _refreshTokens.Remove(used ?? string.Empty);
 			if (!valid || !form.ContainsKey("client_id"))
 			{
 				refreshToken = null;

@@ -69,6 +69,7 @@ namespace DorneDex.Stubs
 						var service = new BoxStandIn();
 						settings.Add("DORNEDEX_BOX_API_URL=" + service.Url);
 						settings.Add("DORNEDEX_BOX_UPLOAD_URL=" + service.Url + "/api");
+						settings.Add("DORNEDEX_BOX_AUTHORIZE_URL=" + service.Url + "/api/oauth2/authorize");
 						notes.Add("Box access token: " + service.IssueToken(out var refresh) + ", refresh token: " + refresh);
 						break;
 					}

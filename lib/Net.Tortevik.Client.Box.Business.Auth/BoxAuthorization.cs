@@ -10,11 +10,13 @@ namespace Net.Tortevik.Client.Box.Business.Auth
 	/// <summary>
 	/// The OAuth2 sign-in of the application with Box: the address the user signs in at, the
 	/// exchange of the code it gives back, and the renewal of a token by its refresh token. The
-	/// token endpoint is under <see cref="BoxClient.DefaultApiUrl"/> (setting DORNEDEX_BOX_API_URL).
+	/// sign-in address is the setting DORNEDEX_BOX_AUTHORIZE_URL (by default Box's own), the token
+	/// endpoint is under <see cref="BoxClient.DefaultApiUrl"/> (setting DORNEDEX_BOX_API_URL).
 	/// </summary>
 	public class BoxAuthorization
 	{
 		public const string AuthorizeUrl = "https://account.box.com/api/oauth2/authorize";
+		public const string AuthorizeUrlVariable = "DORNEDEX_BOX_AUTHORIZE_URL";
 
 		private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromMinutes(2) };
 
@@ -32,7 +34,7 @@ namespace Net.Tortevik.Client.Box.Business.Auth
 				query += "&redirect_uri=" + Uri.EscapeDataString(_authData.RedirectUri);
 			if (!string.IsNullOrEmpty(state))
 				query += "&state=" + Uri.EscapeDataString(state);
-			return new Uri(AuthorizeUrl + "?" + query);
+			return new Uri(BoxClient.Setting(AuthorizeUrlVariable, AuthorizeUrl) + "?" + query);
 		}
 
 		/// <summary>Exchanges the code; a refused code comes back in Error/ErrorDescription, not as an exception.</summary>

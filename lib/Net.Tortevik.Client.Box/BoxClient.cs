@@ -310,7 +310,7 @@ namespace Net.Tortevik.Client.Box
 			return new BoxServiceException(code ?? ((int)status).ToString(), message, status, text);
 		}
 
-		private static string Setting(string name, string defaultValue)
+		internal static string Setting(string name, string defaultValue)
 		{
 			var value = Environment.GetEnvironmentVariable(name);
 			return string.IsNullOrWhiteSpace(value) ? defaultValue : value;

@@ -1,6 +1,7 @@
 // Stand-in for the Box cloud service (content API 2.0 and OAuth2 token endpoint), which can't be had
 // here: an HttpListener on 127.0.0.1 that keeps folders and files in memory and answers the calls the
-// Box destination and its client make: token (code or refresh token), users/me, folder items, folder
+// Box destination and its client make: the sign-in page (/api/oauth2/authorize, showing a code),
+// token (that code or refresh token), users/me, folder items, folder
 // creation, upload (multipart, a new version on a taken name; upload sessions in parts with their
 // digests), file info, content, deletion. Only the
 // tokens it issued pass; ExpireTokens() makes every token given so far expire.
@@ -69,6 +70,11 @@ namespace DorneDex.Stubs.Box
 			if (path == "/oauth2/token")
 			{
 				Token(Form(Encoding.UTF8.GetString(body)), response);
+				return;
+			}
+			if (path == "/api/oauth2/authorize")
+			{
+				AuthorizationPage(request, response);
 				return;
 			}
 			var auth = request.Headers["Authorization"] ?? string.Empty;

@@ -4,10 +4,12 @@
 //  - Microsoft Graph (under /v1.0: me, me/drive, drive items, children, simple and session uploads,
 //    content, delete) and a OneDrive for Business site's drive API (under /_api/v2.0, the same
 //    drive items),
-//  - the sign-in services' token endpoints (/oauth20_token.srf, /common/oauth2/token,
-//    /common/oauth2/v2.0/token) for the code and refresh-token grants.
+//  - the sign-in services' pages (/oauth20_authorize.srf, /common/oauth2/authorize,
+//    /common/oauth2/v2.0/authorize), each showing a code, and their token endpoints
+//    (/oauth20_token.srf, /common/oauth2/token, /common/oauth2/v2.0/token) for the code and
+//    refresh-token grants.
 // It takes only the access tokens it issued (ExpireTokens() makes them all expire) and the refresh
-// tokens and codes it issued.
+// tokens and codes it issued (IssueCode or a sign-in page).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -122,6 +124,11 @@ namespace DorneDex.Stubs.OneDrive
 				Token(HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body)), response);
 				return;
 			}
+			if (path == "/oauth20_authorize.srf" || path == "/common/oauth2/authorize" || path == "/common/oauth2/v2.0/authorize")
+			{
+				AuthorizationPage(request, response);
+				return;
+			}
 			if (path.StartsWith("/upload/"))
 			{
 				UploadSlice(path.Substring("/upload/".Length), request, body, response);
@@ -168,7 +175,7 @@ namespace DorneDex.Stubs.OneDrive
 		{
 			var grant = form["grant_type"];
 			var accepted = grant == "refresh_token" ? _refreshTokens.Remove(form["refresh_token"] ?? string.Empty)
-				: grant == "authorization_code" && _codes.Remove(form["code"] ?? string.Empty);
+				: grant == "authorization_code" && (_codes.Remove(form["code"] ?? string.Empty) || TakeCode(form["code"]));
 			if (!accepted || string.IsNullOrEmpty(form["client_id"]))
 			{
 				Json(response, 400, new JObject { ["error"] = "invalid_grant", ["error_description"] = "The grant is invalid or has expired." });

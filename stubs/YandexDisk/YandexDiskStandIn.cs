@@ -1,6 +1,7 @@
 // Stand-in for the Yandex Disk cloud service (REST API v1 and the OAuth token endpoint), which can't
 // be had here: an HttpListener on 127.0.0.1 that keeps the disk's folders and files in memory and
-// answers the calls the Yandex Disk destination and its client make: token (code or refresh token),
+// answers the calls the Yandex Disk destination and its client make: the sign-in page (/authorize,
+// showing a code), token (that code or refresh token),
 // disk info, resources (read with folder content, create folder, delete), upload and download links
 // and the transfers through them. Only the tokens it issued pass ("OAuth <token>"); ExpireTokens()
 // makes every token given so far expire.
@@ -62,6 +63,11 @@ namespace DorneDex.Stubs.YandexDisk
 			if (path == "/token")
 			{
 				Token(Form(Encoding.UTF8.GetString(body)), response);
+				return;
+			}
+			if (path == "/authorize")
+			{
+				AuthorizationPage(request, response);
 				return;
 			}
 			// The links the API hands out carry their own authority, as the real ones do.

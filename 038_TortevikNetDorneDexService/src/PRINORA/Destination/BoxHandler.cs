@@ -310,7 +310,7 @@ int destinationId,
                 });
                 // The authenticator ignores its argument and always hands out the tokens just
                 // refreshed.
-                var response = (new BoxUserInfoRequest()).Execute(new BoxClient(new global::Net.Tortevik.Client.Box.Business.Auth.BoxAuthenticator((_) => authInfo), "https://api.box.com"));
+                var response = (new BoxUserInfoRequest()).Execute(new BoxClient(new global::Net.Tortevik.Client.Box.Business.Auth.BoxAuthenticator((_) => authInfo), BoxClient.DefaultApiUrl));
                 result = new ResponseInfo<TokenInfo>(new TokenInfo {
                     AccessToken = authInfo.AccessToken,
                     RefreshToken = authInfo.RefreshToken,
@@ -328,7 +328,7 @@ int destinationId,
             return result;
         }
         /// <summary>
-        /// The endpoint is ignored for this provider, and the call goes to the fixed API address.
+        /// The endpoint is ignored for this provider, and the call goes to the Box client's API address.
         /// </summary>
         public override ResponseInfo<TokenInfo> UpdateTokenInfo(TokenInfo tokenInfo,
  string endPoint) {
@@ -370,7 +370,7 @@ int destinationId,
                 // An empty error field means success. Otherwise the error and its description are
                 // thrown, and the catch below turns them into an error response.
                 if(string.IsNullOrEmpty(confirm.Data.Error)){
-                    var response = (new BoxUserInfoRequest()).Execute(new BoxClient(new global::Net.Tortevik.Client.Box.Business.Auth.BoxAuthenticator((_) => confirm.Data), "https://api.box.com"));
+                    var response = (new BoxUserInfoRequest()).Execute(new BoxClient(new global::Net.Tortevik.Client.Box.Business.Auth.BoxAuthenticator((_) => confirm.Data), BoxClient.DefaultApiUrl));
                     result = new ResponseInfo<TokenInfo>(new TokenInfo {
                         AccessToken = confirm.Data.AccessToken,
                         RefreshToken = confirm.Data.RefreshToken,
