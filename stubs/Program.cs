@@ -42,6 +42,8 @@ namespace DorneDex.Stubs
 						settings.Add("DORNEDEX_GOOGLEDRIVE_API_URL=" + service.Url);
 						settings.Add("DORNEDEX_GOOGLE_TOKEN_URL=" + service.TokenUrl);
 						settings.Add("DORNEDEX_GOOGLE_AUTHORIZE_URL=" + service.Url + "/o/oauth2/v2/auth");
+						settings.Add("DORNEDEX_GMAIL_API_URL=" + service.Url);
+						service.Log = Console.Error;
 						notes.Add("Google Drive access token: " + service.IssueToken() + ", refresh token: " + service.IssueRefreshToken());
 						break;
 					}

@@ -59,9 +59,9 @@ namespace Net.Tortevik.DorneDex.Client.Resources.Properties
 @if (Model.BackupObjectInfos != null && Model.BackupObjectInfos.Count > 0)
 {
 <text><table border=""1"" cellpadding=""3"" style=""border-collapse: collapse;"">
-@foreach (var item in Model.BackupObjectInfos)
+@foreach (PRINORA.Channel.Contract.DataContract.BackupObjectInfo item in Model.BackupObjectInfos)
 {
-<tr><td>@item</td></tr>
+<tr><td>@item.ObjectName</td><td>@item.StringSize</td><td>@(item.IsSuccess ? ""Success"" : ""Failed"")</td></tr>
 }
 </table>
 </text>

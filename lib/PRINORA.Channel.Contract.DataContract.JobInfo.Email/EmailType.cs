@@ -3,8 +3,9 @@ using System.Runtime.Serialization;
 namespace PRINORA.Channel.Contract.DataContract.JobInfo.Email
 {
 	/// <summary>
-	/// How a job's mail is sent: by the product's own mail service, through a Gmail account
-	/// (OAuth), or by an SMTP server given in the settings. The numbers are the service's.
+	/// How a job's mail is sent: by the product's own mail service, through a Gmail account (its
+	/// SMTP login, or OAuth: Provider), or by an SMTP server given in the settings. The numbers are
+	/// the service's.
 	/// </summary>
 	[DataContract]
 	public enum EmailType : byte
@@ -18,7 +19,8 @@ namespace PRINORA.Channel.Contract.DataContract.JobInfo.Email
 		[EnumMember]
 		Custom = 2,
 
-		/// <summary>The mail provider signed in to by OAuth, which is Gmail.</summary>
-		Provider = Gmail
+		/// <summary>The mail provider signed in to by OAuth, which is Gmail (the service's GmailOAuth).</summary>
+		[EnumMember]
+		Provider = 3
 	}
 }

@@ -4,7 +4,9 @@
 // language's title/mimeType/parents/trashed clauses, paged), folder insert, resumable upload,
 // download with ranges, delete; and the OAuth 2 sign-in: the authorization page (/o/oauth2/v2/auth),
 // which shows a code, the exchange of that code for tokens and the renewal of an access token from a
-// refresh token (/token). It takes only the access
+// refresh token (/token); the account's address (/oauth2/v2/userinfo) and Gmail's send
+// (/gmail/v1/users/me/messages/send), which keeps each message it is given (Mail) and tells its
+// recipient and subject on Log. It takes only the access
 // tokens it issued; ExpireTokens() makes every token issued so far expire.
 using System;
 using System.Collections.Generic;
@@ -60,6 +62,15 @@ namespace DorneDex.Stubs.GoogleDrive
 		public string RootFolderId => "root0";
 
 		public long QuotaBytesTotal { get; set; } = 15L * 1024 * 1024 * 1024;
+
+		/// <summary>The account's address, as userinfo answers it.</summary>
+		public string AccountEmail { get; set; } = "standin.user@gmail.example";
+
+		/// <summary>The messages Gmail's send was given (whole, as RFC 2822 text).</summary>
+		public List<string> Mail { get; } = new List<string>();
+
+		/// <summary>Where each message sent through Gmail is told (its recipient and subject); none if null.</summary>
+		public TextWriter Log { get; set; }
 
 		/// <summary>How many access tokens were renewed from a refresh token.</summary>
 		public int Renewals { get; private set; }
@@ -136,6 +147,21 @@ namespace DorneDex.Stubs.GoogleDrive
 					["quotaBytesUsedAggregate"] = used.ToString(), ["quotaBytesUsedInTrash"] = "0",
 					["maxUploadSizes"] = new JArray(new JObject { ["type"] = "*", ["size"] = "5242880000000" })
 				});
+				return;
+			}
+			if (path == "/oauth2/v2/userinfo")
+			{
+				Json(response, 200, new JObject { ["id"] = "1", ["email"] = AccountEmail, ["verified_email"] = true, ["name"] = "Stand-in User" });
+				return;
+			}
+			if (path == "/gmail/v1/users/me/messages/send" && request.HttpMethod == "POST")
+			{
+				string raw = ((string)ReadJson(request)["raw"] ?? string.Empty).Replace('-', '+').Replace('_', '/');
+				string message = Encoding.UTF8.GetString(Convert.FromBase64String(raw.PadRight(raw.Length + (4 - raw.Length % 4) % 4, '=')));
+				Mail.Add(message);
+				Log?.WriteLine("Gmail send: to " + Regex.Match(message, @"^To: (.*)$", RegexOptions.Multiline).Groups[1].Value.Trim()
+					+ ", subject " + Regex.Match(message, @"^Subject: (.*)$", RegexOptions.Multiline).Groups[1].Value.Trim() + " kept");
+				Json(response, 200, new JObject { ["id"] = "msg" + (++_next), ["threadId"] = "thread" + _next, ["labelIds"] = new JArray("SENT") });
 				return;
 			}
 			if (path == "/drive/v2/files")

@@ -224,10 +224,10 @@ namespace DorneDex.Destination.GoogleDrive.Impl
 			IDestinationFolderInfo result;
 
 			// Only an absolute https drive.google.com URI in the form
-			// /drive/.../folders/{id}[/sub/path] is taken as a share link; anything else that
-			// parses as absolute is rejected, and text that is not an absolute URI is resolved as
-			// a path under the root folder.
-			if (Uri.TryCreate(path, UriKind.Absolute, out Uri uri))
+			// /drive/.../folders/{id}[/sub/path] is taken as a share link; any other http or https
+			// address is rejected, and text that is not a web address (Mono reads "/a/b" as a
+			// file URI) is resolved as a path under the root folder.
+			if (Uri.TryCreate(path, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
 			{
 				if (log.IsDebugEnabled) log.Debug("{0}. Get folder from URI: \"{1}\".", nameof(GetFolderInfo), uri);
 

@@ -8,9 +8,10 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Email
         Automatic = 0,
         GMail = 1,
         Custom = 2,
-        // The names the service's mail code uses for the same kinds, and Gmail over OAuth.
+        // The names the service's mail code uses for the same kinds, and Gmail over OAuth (the
+        // OAuth handler's Gmail, which the desktop's provider sign-in saves).
         DorneDex = Automatic,
-        Gmail = GMail,
+        Gmail = GmailOAuth,
         SmtpCustom = Custom,
         GmailOAuth = 3
     }

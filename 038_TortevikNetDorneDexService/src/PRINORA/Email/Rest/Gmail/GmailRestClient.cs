@@ -16,7 +16,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Rest.Gmail
     public class GmailRestClient : IEmailClient, IDisposable
     {
         private readonly string _accessToken;
-        private const string GmailApiUrl = "https://gmail.googleapis.com/gmail/v1/users/me/messages/send";
+        /// <summary>Gmail's API address: the setting DORNEDEX_GMAIL_API_URL (environment), by default Google's.</summary>
+        public const string ApiUrlVariable = "DORNEDEX_GMAIL_API_URL";
+        private static string GmailApiUrl => (Environment.GetEnvironmentVariable(ApiUrlVariable) ?? "https://gmail.googleapis.com").TrimEnd('/') + "/gmail/v1/users/me/messages/send";
         private static readonly NLog.Logger Log = LogManager.GetCurrentClassLogger();
 
         public GmailRestClient(string accessToken)

@@ -1,12 +1,13 @@
 using System.Text;
 using Net.Tortevik.Client.Common.Auth;
+using Net.Tortevik.Client.GoogleDrive.Business;
 using Net.Tortevik.DorneDex.Tools;
 
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Rest.Gmail.oauth
 {
     /// <summary>
     /// OAuth settings for the Gmail send and user-email scopes, exchanged at Google's token
-    /// endpoint.
+    /// endpoint (the Google Drive client's setting DORNEDEX_GOOGLE_TOKEN_URL).
     /// </summary>
     public class GmailOauthAuthData : IAuthData
     {
@@ -25,6 +26,6 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Rest.Gmail.oauth
 		public string Scope => "https://www.googleapis.com/auth/gmail.send https://www.googleapis.com/auth/userinfo.email";
 
 
-		public string EndPointResource => "https://oauth2.googleapis.com/token";
+		public string EndPointResource => DriveClient.TokenUrl;
 	}
 }

@@ -6,6 +6,7 @@ using System.Net;
 using System.Text;
 using NLog;
 using Net.Tortevik.Client.Common.Auth;
+using Net.Tortevik.Client.GoogleDrive.Business;
 using Net.Tortevik.DorneDex.Messages.Data.Job.Email;
 using Tortevik.Net.DorneDex.Service.PRINORA.Email.Rest.oauth;
 using Newtonsoft.Json.Linq;
@@ -18,7 +19,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Rest.Gmail.oauth
 	public class GmailOauthHandler : IEmailOauthHandler
 	{
 		private static readonly Logger Log = LogManager.GetCurrentClassLogger();
-		private const string UserInfoEndpoint = "https://www.googleapis.com/oauth2/v2/userinfo";
+		// Google's API address and sign-in page as the Google Drive client reads them (settings
+		// DORNEDEX_GOOGLEDRIVE_API_URL, DORNEDEX_GOOGLE_AUTHORIZE_URL).
+		private static string UserInfoEndpoint => DriveClient.ApiUrl.TrimEnd('/') + "/oauth2/v2/userinfo";
 
 		/// <summary>
 		/// Generate authorization URL for Google OAuth.
@@ -38,7 +41,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Rest.Gmail.oauth
 			// access_type=offline with prompt=consent asks Google to issue a refresh token on
 			// every consent, not just the first one. The state value is not escaped, so it must
 			// already be URL-safe.
-			var authUrl = $"https://accounts.google.com/o/oauth2/v2/auth?client_id={Uri.EscapeDataString(authData.ClientId)}&redirect_uri={Uri.EscapeDataString(authData.RedirectUri)}&response_type=code&scope={Uri.EscapeDataString(authData.Scope)}&access_type=offline&prompt=consent&state={state}";
+			var authUrl = $"{DriveClient.AuthorizeUrl}?client_id={Uri.EscapeDataString(authData.ClientId)}&redirect_uri={Uri.EscapeDataString(authData.RedirectUri)}&response_type=code&scope={Uri.EscapeDataString(authData.Scope)}&access_type=offline&prompt=consent&state={state}";
 
 			Log.Debug($"{nameof(GetAuthorizationUrl)}. Return: \"{authUrl}\"");
 			return authUrl;
