@@ -8,11 +8,12 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Email
         Automatic = 0,
         GMail = 1,
         Custom = 2,
-        // The names the service's mail code uses for the same kinds, and Gmail over OAuth (the
-        // OAuth handler's Gmail, which the desktop's provider sign-in saves).
+        // Gmail over OAuth, which the desktop's provider sign-in saves (first, so that XML names
+        // it so: Mono reads "Gmail" as GMail).
+        GmailOAuth = 3,
+        // The names the service's mail code uses for the same kinds (its OAuth handler's Gmail).
         DorneDex = Automatic,
         Gmail = GmailOAuth,
-        SmtpCustom = Custom,
-        GmailOAuth = 3
+        SmtpCustom = Custom
     }
 }
