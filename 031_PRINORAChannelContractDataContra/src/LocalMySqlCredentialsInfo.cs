@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using PRINORA.Channel.Contract.DataContract.Credentials;
+using Tortevik.SqlServerMeta;
 
 namespace PRINORA.Channel.Contract.DataContract
 {
@@ -11,6 +12,10 @@ namespace PRINORA.Channel.Contract.DataContract
     [DataContract]
     public class LocalMySqlCredentialsInfo : CredentialsShortInfo
     {
+        public LocalMySqlCredentialsInfo()
+        {
+            ServerType = ServerType.MySqlServer;
+        }
 
         [DataMember]
         public string HostName { get; set; }

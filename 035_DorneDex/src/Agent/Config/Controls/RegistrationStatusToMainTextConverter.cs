@@ -27,9 +27,9 @@ namespace DorneDex.Agent.Config.Controls
         {
             var retVal = string.Empty;
             var registrationStatus = (RegistrationStatus)value;
-            // A missing parameter means include the version. A non-null parameter must be a boxed
-            // bool, or the cast throws.
-            var needProductName = parameter == null || (bool) parameter;
+            // A missing parameter means include the version. The markup passes the parameter as
+            // the string "False"; a boxed bool is read the same way.
+            var needProductName = parameter == null || System.Convert.ToBoolean(parameter);
             string productVersion;
             if (needProductName)
             {
