@@ -129,7 +129,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 			BaseJobSettingsModel job;
 			if (item.JobType.Value == JobType.Maintenance)
 			{
-				job = new MaintenanceJobSettingsModel(item.JobId, channel);
+				var maintenance = new MaintenanceJobSettingsModel(item.JobId, channel);
+				maintenance.JobInfo.Load(settings.JobInfo);
+				job = maintenance;
 			}
 			else
 			{

@@ -280,6 +280,19 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job
             }
         }
 
+        private void PhpMyAdminBackupOptionsOnClick(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
+        {
+            // As MySQL's options link: the window edits a copy of the job's options, which the job takes on OK.
+            var jobInfo = (DataContext as BackupJobSettingsModel)?.JobInfo;
+            var backupOption = (jobInfo?.BackupOptions as Context.Model.Job.JobInfo.BackupOption.PhpMyAdminBackupOptionsModel
+                                ?? throw new InvalidOperationException("Backup option is null")).Clone() as Context.Model.Job.JobInfo.BackupOption.PhpMyAdminBackupOptionsModel;
+            var window = new Form.BackupAdvancedOption.PhpMyAdvancedOptionWindow { Owner = Window.GetWindow(this), DataContext = backupOption };
+            if (window.ShowDialog() == true)
+            {
+                jobInfo.BackupOptions = backupOption;
+            }
+        }
+
         /// <summary>
         /// The outgoing job is saved before its handlers are removed. Pending edits therefore go to
         /// the old job and are not attributed to the new one.

@@ -1,7 +1,9 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using Net.Tortevik.PRINORA.Context.Model.Job;
+using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo;
 using Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption;
 using Net.Tortevik.PRINORA.Context.Model.JobCredentials;
 using Net.Tortevik.SQLBackupAndFTP.Form;
@@ -45,11 +47,25 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.JobSettings.PostgreSql
             }
         }
 
-        /// <summary>
-        /// The advanced PostgreSQL options link has no action.
-        /// </summary>
         private void MorePostgreSqlBackupOptionClick(object sender, RequestNavigateEventArgs e)
         {
+            PostgreSqlAdvancedOptionWindow1 window = new PostgreSqlAdvancedOptionWindow1();
+
+            JobInfoModel jobInfo = (DataContext as BackupJobSettingsModel)?.JobInfo;
+
+            // As MySQL's options link: the options are cloned so that a cancel leaves the job untouched.
+            PostgreSqlBackupOptionsModel backupOption = (jobInfo?.BackupOptions as PostgreSqlBackupOptionsModel ??
+                                                        throw new InvalidOperationException("Backup option is null")).Clone() as PostgreSqlBackupOptionsModel;
+
+            window.DataContext = backupOption;
+            window.Owner = Window.GetWindow(this);
+
+            bool? mr = window.ShowDialog();
+
+            if (mr == true)
+            {
+                jobInfo.BackupOptions = backupOption;
+            }
         }
     }
 }
