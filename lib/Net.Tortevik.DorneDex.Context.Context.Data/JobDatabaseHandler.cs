@@ -473,12 +473,14 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		}
 
 		/// <summary>
-		/// Stores a stored job's schedule as serialized and whether it runs on it.
+		/// Stores a stored job's schedule as serialized and whether it runs on it, then tells the
+		/// scheduler the job's schedule changed so it is planned again at once.
 		/// </summary>
 		public void SaveScheduleInfo(JobId jobId, string scheduleInfo, bool isScheduled)
 		{
 			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
 			SaveJobColumns(jobId, new[] { "ScheduleInfo", "IsScheduled" }, new object[] { scheduleInfo, isScheduled }, mustExist: true);
+			DatabaseHandler.Handler?.RaiseJobScheduleChanged(LoadJobShortInfo(jobId), EntityAction.Updated);
 		}
 
 		/// <summary>
