@@ -64,13 +64,14 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 		/// <summary>
 		/// Keeps the newest result of backing up an object of a job with one backup type: when, whether
 		/// it succeeded and why not. The last binary log and the database hash change only when the
-		/// result brings them (a failed run does not lose the ones of the last good run).
+		/// result brings them (a failed run does not lose the ones of the last good run). It is kept
+		/// under the object's name (a MySQL incremental's under "BinLog", where the next one looks).
 		/// </summary>
 		public void SaveLastBackupResult(JobId jobId, char backupType, BackupObjectResultInfo resultInfo)
 		{
 			if (jobId == null) throw new ArgumentNullException(nameof(jobId));
 			if (resultInfo == null) throw new ArgumentNullException(nameof(resultInfo));
-			var name = resultInfo.OriginalObjectName ?? resultInfo.ObjectName;
+			var name = resultInfo.ObjectName ?? resultInfo.OriginalObjectName;
 			if (string.IsNullOrEmpty(name))
 				return;
 

@@ -169,14 +169,16 @@ namespace Net.Tortevik.DorneDex.Job.Core.BackupJob
             {
                 var info = databaseHandler.BackupDatabase(backupFolder, database, runInfo, backupType, backupTime);
                 var files = (info.BackupFiles ?? new[] { info.BackupPath }).Where(f => !string.IsNullOrEmpty(f)).Select(f => new FileInfo(f)).ToArray();
-                var archivePath = Path.Combine(backupFolder, Path.GetFileNameWithoutExtension(files[0].Name));
-                var packed = Pack(job, runInfo, jobInfo, files.Select(f => f.FullName).ToArray(), archivePath, database,
+                // The server's own files (a MySQL incremental's binary logs, kept under the media's name "BinLog")
+                // get an archive of this run's name, as a dump does, and stay where they are once packed.
+                var archivePath = Path.Combine(backupFolder, Path.GetFileNameWithoutExtension(info.IsBackupFilesCopy ? files[0].Name : databaseHandler.GetBackupName(info.DatabaseName, backupTime, backupType)));
+                var packed = Pack(job, runInfo, jobInfo, files.Select(f => f.FullName).ToArray(), archivePath, info.DatabaseName ?? database,
                     backupType, backupType.ObjectType, JobRecords.ActionTypeCompressDatabaseBackup2, null, null);
                 packed.OriginalObjectName = info.OriginalDatabaseName ?? database;
                 packed.DatabaseHash = info.DatabaseHash;
                 packed.LastBinLog = info.LastBinLog;
-                // The raw backup goes once it is packed into other files.
-                foreach (var file in files.Where(f => packed.Media.Files.All(a => a.FullName != f.FullName)))
+                // The raw backup, a copy made for it, goes once it is packed into other files.
+                foreach (var file in files.Where(f => info.IsBackupFilesCopy && packed.Media.Files.All(a => a.FullName != f.FullName)))
                     CleanupTemporaryLocalFilesHelper.DeleteFile(file.FullName);
                 return packed;
             }

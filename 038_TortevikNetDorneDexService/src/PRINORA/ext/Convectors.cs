@@ -839,6 +839,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
                     SqlBackupType.Diff => BackupType.Diff,
                     SqlBackupType.LogTran or(SqlBackupType.LogTranCopy) => BackupType.LogTran,
                     SqlBackupType.Folder => BackupType.File,
+                    SqlBackupType.Incremental => BackupType.Inc,
                     _ => default(BackupType)
                 };
             }
