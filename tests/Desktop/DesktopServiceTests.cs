@@ -54,11 +54,18 @@ namespace Tests.Desktop
 		{
 			Channel.Dispose();
 			_behind.Dispose();
-			Service.Stop();
-			Service.Dispose();
-			_web.Dispose();
-			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", _portBase);
-			Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE", _portRange);
+			try
+			{
+				Service.Stop();
+			}
+			finally
+			{
+				// A service that did not stop is ended, so that it outlives no test of another class.
+				Service.Dispose();
+				_web.Dispose();
+				Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_BASE", _portBase);
+				Environment.SetEnvironmentVariable("DORNEDEX_NETPIPE_PORT_RANGE", _portRange);
+			}
 		}
 	}
 
