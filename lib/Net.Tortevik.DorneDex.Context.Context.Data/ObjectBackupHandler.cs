@@ -8,6 +8,7 @@ using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Context.Context.Ext;
 using Net.Tortevik.DorneDex.Log.Backup;
 using Net.Tortevik.DorneDex.Log.Trace;
+using Tortevik.NET.DorneDex.Job.MySql.impl.Operations;
 
 namespace Net.Tortevik.DorneDex.Context.Context.Data
 {
@@ -238,8 +239,9 @@ on conflict ([JobId], [DestinationId], [ObjectType], [ObjectName], [BackupType])
 		}
 
 		/// <summary>
-		/// Forgets the last results of a job's databases (of the names given; null: all of them), to
-		/// the destinations too.
+		/// Forgets the last results of a job's databases no longer selected (all but the names given;
+		/// null: all of them), to the destinations too. A MySQL incremental's result, kept under
+		/// "BinLog" (the server's logs, not a database), stays while databases are given.
 		/// </summary>
 		public void CleanupJobDatabases(JobId jobId, IEnumerable<string> databases)
 		{
@@ -256,7 +258,7 @@ on conflict ([JobId], [DestinationId], [ObjectType], [ObjectName], [BackupType])
 				{
 					using (var command = connection.CreateCommand())
 					{
-						command.CommandText = $"delete from [{table}] where [JobId] = @JobId" + In(command, "[ObjectName]", "@N", names);
+						command.CommandText = $"delete from [{table}] where [JobId] = @JobId" + In(command, "not [ObjectName]", "@N", names?.Append(MySqlDatabaseOperations.BinLogName));
 						command.Parameters.Add(new SQLiteParameter("@JobId", DbType.Int32) { Value = jobId.LocalId });
 						command.ExecuteNonQuery();
 					}

@@ -28,8 +28,9 @@ namespace Tests.Job
 	/// <summary>
 	/// A MySQL job's chain of runs, saved over the desktop channel (its mail told for incremental
 	/// runs) and run from the command line behind the signature check: a full run, then two
-	/// incremental ones (-backupType Incremental). Each incremental archive holds only the binary
-	/// logs written since the run before it, under a name of its own, and the server keeps its logs.
+	/// incremental ones (-backupType Incremental), the job saved unchanged before each. Each
+	/// incremental archive holds only the binary logs written since the run before it, under a name
+	/// of its own, and the server keeps its logs.
 	/// </summary>
 	public class MySqlIncrementalChainTests : IClassFixture<MariaDbServer>, IClassFixture<DesktopServiceFixture>
 	{
@@ -71,6 +72,8 @@ namespace Tests.Job
 
 			var full = service.RunCommandLine("-runJob", "-jobId", jobId.ToString());
 			Assert.True(full.Item1 == 0, full.Item2);
+			// Saved unchanged, as the job page saves it, before each incremental run: the chain goes on.
+			channel.RunF(s => s.SaveBackupJobInfo(jobId, loaded.JobInfo)).GetValueOrThrow();
 			_maria.Sql("INSERT INTO incchain.items VALUES (101);");
 			var first = service.RunCommandLine("-runJob", "-jobId", jobId.ToString(), "-backupType", "Incremental");
 			Assert.True(first.Item1 == 0, first.Item2);
@@ -78,6 +81,7 @@ namespace Tests.Job
 			for (var minute = DateTime.Now.Minute; DateTime.Now.Minute == minute;)
 				Thread.Sleep(1000);
 			_maria.Sql("INSERT INTO incchain.items VALUES (202);");
+			channel.RunF(s => s.SaveBackupJobInfo(jobId, loaded.JobInfo)).GetValueOrThrow();
 			var second = service.RunCommandLine("-runJob", "-jobId", jobId.ToString(), "-backupType", "Incremental");
 			Assert.True(second.Item1 == 0, second.Item2);
 

@@ -92,8 +92,10 @@ namespace DorneDex.Tests.Service
 			Assert.Null(db1.LastBinLog);
 			Assert.Equal("h1", db1.DatabaseHash);
 
+			// A save keeps the results of the databases it selects (and the incremental's, under "BinLog").
+			Result("BinLog", 'I', true, 2, "bin.3");
 			_db.ObjectBackup.CleanupJobDatabases(Job, new[] { "db2" });
-			Assert.Equal(new[] { "db1" }, _db.ObjectBackup.GetBackupObjectResults(Job, ObjectType.DatabaseFullBackup).Select(x => x.ObjectName));
+			Assert.Equal(new[] { "BinLog", "db2" }, _db.ObjectBackup.GetBackupObjectResults(Job, ObjectType.DatabaseFullBackup).Select(x => x.ObjectName));
 			_db.ObjectBackup.CleanupJobDatabases(Job, null);
 			Assert.Empty(_db.ObjectBackup.GetBackupObjectResults(Job, ObjectType.DatabaseFullBackup));
 		}
