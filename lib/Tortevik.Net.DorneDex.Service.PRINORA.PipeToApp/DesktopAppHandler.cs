@@ -125,6 +125,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             var jobInfo = (JobInfoBase)ToJobInfo(handler, jobDataInfo);
             var result = LoadCommonSettings(serviceContext, jobDataInfo, handler, jobId, jobInfo);
             result.JobInfo = jobInfo.ToDesktopData(serviceContext);
+            var mail = result.JobInfo.EmailInfo?.EmailAdvancedSettingsInfo;
+            // The provider's sign-in as the mail window shows it: the account and expiry, not the tokens.
+            if (mail?.EmailType == global::PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailType.Provider)
+                mail.EmailOauth = handler.Jobs.LoadEmailOauthToken(jobId, global::Net.Tortevik.DorneDex.Job.Business.Common.Email.EmailType.GmailOAuth).ToEmailOauthInfo().ToMaskedEmailOauthInfo();
             result.Destinations = ToDestinations(handler, jobInfo);
             return result;
         }
