@@ -170,7 +170,10 @@ namespace Net.Tortevik.PRINORA.Context.Model.JobCredentials
 		/// <summary>The credentials as the service takes them.</summary>
 		public CredentialsShortInfo ToContract()
 		{
-			return Copy(_info);
+			var info = Copy(_info);
+			// A SQL Server's connection (remote, Azure) is named by its server, where the service reads it (as App Config's models name it).
+			if (info is RemoteSqlCredentialsInfo || info is AzureSqlCredentialsInfo) info.Name = ServerName;
+			return info;
 		}
 
 		public static CredentialsItemModel FromContract(CredentialsShortInfo info)
