@@ -80,6 +80,11 @@ namespace Net.Tortevik.PRINORA.Context.Model.JobCredentials
 				var serverType = credentials.ServerType.Value;
 				backup.JobInfo.BackupOptions = Job.JobInfo.BackupOption.BaseBackupOptionsModel.FromContract(channel.RunF(s => s.GetDefaultBackupOptions(serverType)).GetValueOrThrow());
 			}
+			else if (_job is MaintenanceJobSettingsModel maintenance)
+			{
+				// The service reads a job's info as its server kind's, which the link has just set: its scripts are saved again as that kind's.
+				maintenance.JobInfo.SaveJobInfoCommand.Execute();
+			}
 			Id = id;
 			Name = credentials.Name;
 			ServerType = credentials.ServerType;
