@@ -15,6 +15,7 @@ namespace PRINORA.Channel.Contract.DataContract.Credentials
     [KnownType(typeof(LocalMySqlCredentialsInfo))]
     [KnownType(typeof(PhpMyAdminCredentialsInfo))]
     [KnownType(typeof(PostgreSqlCredentialsInfo))]
+    [KnownType(typeof(LocalPostgreSqlCredentialsInfo))]
     [DataContract]
     public class CredentialsShortInfo
     {

@@ -59,7 +59,7 @@ namespace Tests.Contracts
 		[Fact]
 		public void CredentialsNotListedAsKnown_DoNotTravelAsTheBase()
 		{
-			CredentialsShortInfo sent = new LocalPostgreSqlCredentialsInfo { ServerName = "localhost" };
+			CredentialsShortInfo sent = new AmazonRdsSqlCredentialsInfo { ServerName = "localhost" };
 
 			Assert.Throws<SerializationException>(() => RoundTrip(sent));
 		}

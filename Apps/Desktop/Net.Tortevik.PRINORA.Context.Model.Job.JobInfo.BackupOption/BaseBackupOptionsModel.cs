@@ -44,6 +44,8 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption
 					return new MySqlBackupOptionsModel(mySql);
 				case PostgreSqlBackupOptionsInfo postgreSql:
 					return new PostgreSqlBackupOptionsModel(postgreSql);
+				case LocalPostgreSqlBackupOptionsInfo localPostgreSql:
+					return new LocalPostgreSqlBackupOptionsModel(localPostgreSql);
 				case PhpMyAdminBackupOptionsInfo phpMyAdmin:
 					return new PhpMyAdminBackupOptionsModel(phpMyAdmin);
 				case LocalSqlBackupOptionsInfo localSql:

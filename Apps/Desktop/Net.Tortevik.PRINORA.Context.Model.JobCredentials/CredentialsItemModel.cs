@@ -82,15 +82,20 @@ namespace Net.Tortevik.PRINORA.Context.Model.JobCredentials
 			}
 		}
 
-		/// <summary>The server's port, for a MySQL server (null: the kind has none here).</summary>
+		/// <summary>The server's port, for a MySQL or a PostgreSQL server (null: the kind has none here).</summary>
 		public uint? Port
 		{
-			get { return (_info as LocalMySqlCredentialsInfo)?.MySqlPort; }
+			get { return (_info as LocalMySqlCredentialsInfo)?.MySqlPort ?? (_info as LocalPostgreSqlCredentialsInfo)?.Port; }
 			set
 			{
 				if (_info is LocalMySqlCredentialsInfo mySql && value != null)
 				{
 					mySql.MySqlPort = value.Value;
+					OnPropertyChanged();
+				}
+				else if (_info is LocalPostgreSqlCredentialsInfo postgre && value != null)
+				{
+					postgre.Port = (ushort)value.Value;
 					OnPropertyChanged();
 				}
 			}

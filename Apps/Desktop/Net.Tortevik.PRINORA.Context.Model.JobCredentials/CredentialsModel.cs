@@ -9,6 +9,7 @@ using Net.Tortevik.PRINORA.Context.Model.Common;
 using Net.Tortevik.PRINORA.Context.Model.JobCredentials.Commands;
 using PRINORA.Channel.Contract.DataContract;
 using PRINORA.Channel.Contract.DataContract.Credentials;
+using PRINORA.Channel.Contract.DataContract.JobInfo.BackupOption.PostgreSql;
 using PRINORA.Channel.Contract.DataContract.JobInfo.JobCredentials;
 using Tortevik.SqlServerMeta;
 
@@ -69,7 +70,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.JobCredentials
 		public DelegateCommand TestCredentialsCommand { get; }
 
 		/// <summary>The kinds a new connection is made of here (a server and an account; of those listed).</summary>
-		public EnumModel<ServerType>[] NewServerTypes => new[] { ServerType.MySqlServer, ServerType.RemoteSqlServer, ServerType.AzureSqlServer, ServerType.PhpMyAdminServer }
+		public EnumModel<ServerType>[] NewServerTypes => new[] { ServerType.MySqlServer, ServerType.RemoteSqlServer, ServerType.AzureSqlServer, ServerType.PhpMyAdminServer, ServerType.LocalPostgreSql }
 			.Where(x => ServerTypes == null || ServerTypes.Contains(x))
 			.Select(EnumModel<ServerType>.GetInstanse)
 			.ToArray();
@@ -93,6 +94,7 @@ namespace Net.Tortevik.PRINORA.Context.Model.JobCredentials
 				case ServerType.RemoteSqlServer: info = new RemoteSqlCredentialsInfo(); break;
 				case ServerType.AzureSqlServer: info = new AzureSqlCredentialsInfo(); break;
 				case ServerType.PhpMyAdminServer: info = new PhpMyAdminCredentialsInfo(); break;
+				case ServerType.LocalPostgreSql: info = new LocalPostgreSqlCredentialsInfo { Port = 5432, DefaultDatabaseName = "postgres", SslMode = SslMode.Prefer }; break;
 				default: throw new ArgumentOutOfRangeException(nameof(serverType), serverType, "No new connection of this kind is made here.");
 			}
 			info.ServerType = serverType;

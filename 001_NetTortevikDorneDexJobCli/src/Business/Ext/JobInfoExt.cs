@@ -9,6 +9,7 @@ using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Tortevik.NET.DorneDex.Job.MySql.impl;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using DorneDex.Job.PostgreSql.Impl;
+using DorneDex.Job.PostgreSql.Impl.Local;
 using DorneDex.Destination.Provider.Data;
 using BusinessJobType = Net.Tortevik.DorneDex.Job.Business.Common.Job.JobType;
 
@@ -59,6 +60,9 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Ext
 
                                 case ServerType.PostgreSql:
                                     return new PostgreSqlJobInfo();
+
+                                case ServerType.LocalPostgreSql:
+                                    return new LocalPostgreSqlJobInfo();
 
                                 default:
                                     throw new InvalidOperationException(

@@ -6,6 +6,7 @@ using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Tortevik.SqlServerMeta;
 using DorneDex.Job.PostgreSql.Impl;
+using DorneDex.Job.PostgreSql.Impl.Local;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 
 namespace Net.Tortevik.DorneDex.Job.Cli.Business.Factories
@@ -35,6 +36,9 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Factories
                     break;
                 case ServerType.PostgreSql:
                     job = new PostgreSqlJob(jobInfo);
+                    break;
+                case ServerType.LocalPostgreSql:
+                    job = new LocalPostgreSqlJob(jobInfo);
                     break;
                 // Unknown is accepted here and falls back to a SQL job with a warning. The two
                 // other factories treat Unknown differently.

@@ -4,6 +4,7 @@ using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.Sql.Impl;
 using Tortevik.SqlServerMeta;
 using DorneDex.Job.PostgreSql.Impl;
+using DorneDex.Job.PostgreSql.Impl.Local;
 using Net.Tortevik.DorneDex.Job.Business.Interface;
 
 namespace Net.Tortevik.DorneDex.Job.Cli.Business.Factories
@@ -34,6 +35,9 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business.Factories
                     break;
                 case ServerType.PostgreSql:
                     jobInfo = new PostgreSqlJobInfo();
+                    break;
+                case ServerType.LocalPostgreSql:
+                    jobInfo = new LocalPostgreSqlJobInfo();
                     break;
                 // This covers Unknown as well.
                 default:

@@ -235,7 +235,9 @@ namespace DorneDex.Job.PostgreSql.Impl.Operations
 
                 // The shared options object is modified, so its File keeps pointing at the last
                 // output file.
-                var options = (PostgreSqlBackupOptions)jobInfo.DatabaseBackupInfo.BackupOptions;
+                // A local server's job (LocalPostgreSqlBackupOptions) dumps with the defaults and its custom arguments.
+                var options = jobInfo.DatabaseBackupInfo.BackupOptions as PostgreSqlBackupOptions
+                              ?? new PostgreSqlBackupOptions { CustomArguments = (jobInfo.DatabaseBackupInfo.BackupOptions as Local.LocalPostgreSqlBackupOptions)?.CustomArguments };
                 options.File = outFileName;
                 using (new PostgreSqlCliConnection(PostgreConnection))
                 {

@@ -3946,6 +3946,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                         options = new PostgreSqlBackupOptions();
                         break;
 
+                    case ServerType.LocalPostgreSql:
+                        options = new global::DorneDex.Job.PostgreSql.Impl.Local.LocalPostgreSqlBackupOptions();
+                        break;
+
                     case ServerType.RemoteSqlServer:
                         options = new ScriptingBackupOptions();
                         break;
