@@ -739,7 +739,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
         /// Удаляет из рабочей базы информацию о последних резервных копированиях баз данных.
         /// </summary>
         /// <param name="jobId">Код задания.</param>
-        /// <param name="databases">Имена удаляемых баз данных. Null - все базы данных задания.</param>
+        /// <param name="databases">Имена баз данных, выбранных в задании (информация об остальных удаляется). Null - удаляется информация о всех базах данных задания.</param>
         public void CleanupLastObjectBackupResults(JobId jobId, IEnumerable<string> databases)
         {
             using (var dbHandler = new ContextDatabaseHandler(Context.Handler))
