@@ -13,12 +13,6 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job.JobInfo.BackupOption
 			_info = info == null ? new LocalPostgreSqlBackupOptionsInfo() : CopyInfo(info);
 		}
 
-		public string CustomArguments
-		{
-			get { return _info.CustomArguments; }
-			set { _info.CustomArguments = value; OnPropertyChanged(); }
-		}
-
 		public override BaseBackupOptionsInfo ToContract()
 		{
 			return CopyInfo(_info);
