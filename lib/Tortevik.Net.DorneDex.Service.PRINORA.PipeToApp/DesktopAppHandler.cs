@@ -159,7 +159,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             return links.Select(x => x.ToShortInfo(destinations)).ToArray();
         }
 
-        /// <summary>A restore job: what it restores, from which backups, with which options, scripts and e-mail.</summary>
+        /// <summary>A restore job: what it restores, from which backups, with which options, scripts and e-mail, and its connection.</summary>
         public static BaseJobSettingsInfo LoadRestoreJobSettingsInfo(ServiceContext serviceContext, JobDataInfo jobDataInfo, ContextDatabaseHandler handler, JobId jobId)
         {
             ServiceRestoreJobInfo restore;
@@ -174,6 +174,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             return new RestoreJobSettingsInfo
             {
                 HasValue = true,
+                Credentials = handler.ClientContent.LoadJobCredentialsInfo(new JobCredentialsRequest { JobId = jobId })?.ToDesktopData(),
                 RestoreJobInfo = new RestoreJobInfo
                 {
                     RestoreOpperationType = restore.RestoreOperationType,

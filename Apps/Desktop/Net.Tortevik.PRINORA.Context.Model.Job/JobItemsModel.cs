@@ -123,7 +123,9 @@ namespace Net.Tortevik.PRINORA.Context.Model.Job
 		{
 			if (info is RestoreJobSettingsInfo restore)
 			{
-				return new RestoreJobSettingsModel(item.JobId, channel) { JobName = item.JobName, RestoreJobInfo = restore.RestoreJobInfo };
+				var restoreJob = new RestoreJobSettingsModel(item.JobId, channel) { JobName = item.JobName, RestoreJobInfo = restore.RestoreJobInfo };
+				restoreJob.JobCredentials.Load(restore.Credentials);
+				return restoreJob;
 			}
 			var settings = info as JobSettingInfo ?? new JobSettingInfo();
 			BaseJobSettingsModel job;
