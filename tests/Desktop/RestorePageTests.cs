@@ -23,7 +23,7 @@ namespace Tests.Desktop
 		}
 
 		[Fact]
-		public void ARestoreJobsChosenConnection_IsLinked_AndItsRunGoesToThatServer()
+		public void ARestoreJobsChosenConnectionAndNewName_AreSavedAndShownInANewSession_AndItsRunGoesToThatServer()
 		{
 			Assert.True(_fixture.WaitOnline(), _fixture.Service.Output);
 			var jobId = _fixture.Channel.RunF(s => s.SaveRestoreJobInfo(null, new RestoreJobInfo { RestoreOpperationType = RestoreOperationType.ByDestination,
@@ -33,14 +33,22 @@ namespace Tests.Desktop
 			jobs.LoadJobSettingsCommand.Execute(jobs.Jobs.Single(x => x.JobId == jobId));
 			var job = Assert.IsType<RestoreJobSettingsModel>(jobs.OpenedJob);
 
-			// "Connect to server...": the connection window saves a connection, the page's ServerConnectionSelected links it.
+			// "Connect to server...": the connection window saves a connection, the page's ServerConnectionSelected links it;
+			// the header's new name is saved on its change as the page's watcher does; then Save.
 			var connection = _fixture.Channel.RunF(s => s.SaveCredentials(new LocalMySqlCredentialsInfo { Name = "restore server", ServerType = ServerType.MySqlServer,
 				HostName = "127.0.0.1", MySqlPort = (ushort)LocalPorts.FreePort(), UserName = "u" })).GetValueOrThrow();
 			((IWithJobCredentials)job).JobCredentials.SaveJobCredentialsCommand.Execute(CredentialsItemModel.FromContract(connection));
+			job.JobName = "restore renamed";
+			job.SaveJobMetaInfoCommand.Execute();
+			job.SaveRestoreJobInfoCommand.Execute();
 
-			Assert.Equal("restore server", _fixture.Channel.RunF(s => s.GetJobCredentials(jobId)).GetValueOrThrow()?.Name);
-			var info = (RestoreJobSettingsInfo)_fixture.Channel.RunF(s => s.LoadJobSettings(jobId)).GetValueOrThrow();
-			Assert.Equal("shop", Assert.Single(info.RestoreJobInfo.RestoreItemInfos).RestoreObjectName);
+			var session = new JobItemsModel(_fixture.Channel);
+			session.LoadJobItemsCommand.Execute();
+			session.LoadJobSettingsCommand.Execute(session.Jobs.Single(x => x.JobId == jobId));
+			var page = Assert.IsType<RestoreJobSettingsModel>(session.OpenedJob);
+			Assert.Equal(new object[] { "restore renamed", connection.Id.LocalId, "restore server", ServerType.MySqlServer },
+				new object[] { page.JobName, page.JobCredentials.Id, page.JobCredentials.Name, page.JobCredentials.ServerType?.Value });
+			Assert.Equal("shop", Assert.Single(page.RestoreJobInfo.RestoreItemInfos).RestoreObjectName);
 			var run = _fixture.Service.RunCommandLine("-runJob", "-jobId", jobId.ToString());
 			Assert.DoesNotContain("Job credentials not found", run.Item2);
 			Assert.Contains("Connecting to DBMS", run.Item2);
