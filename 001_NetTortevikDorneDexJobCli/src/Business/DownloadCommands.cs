@@ -85,8 +85,8 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
             var localFiles = new List<FileInfo>();
             // A linked source is created only when a real token was passed in, so that a pending
             // close can cancel the download. Afterwards the local token replaces the caller's
-            // token, and the caller's own cancellation no longer reaches the chunk handler.
-            using (var localCts = cancellationToken != CancellationToken.None ? new System.Threading.CancellationTokenSource() : null)
+            // token, and the caller's own cancellation still reaches the chunk handler through the link.
+            using (var localCts = cancellationToken != CancellationToken.None ? System.Threading.CancellationTokenSource.CreateLinkedTokenSource(cancellationToken) : null)
             {
                 if (localCts != null) cancellationToken = localCts.Token;
                 try
