@@ -471,9 +471,9 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
 
                                         var defaultBackupFolder = databaseConnectionInfo.GetDefaultBackupFolder();
 
-                                        // A failure of this retry is only logged, so
-                                        // dataIsRestored stays false and no error is set here; the
-                                        // outer status then depends on other failures.
+                                        // A failure of this retry is logged and rethrown, so
+                                        // dataIsRestored stays false and the outer handler
+                                        // reports the error.
                                         try
                                         {
                                             var restorePointMoved = MoveToFolder(restorePoints, defaultBackupFolder);
@@ -498,6 +498,8 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                         catch (Exception ex)
                                         {
                                             log.Error(ex, "{0}. Failed to restore database from the default backup folder. Database: \"{1}\".", nameof(RestoreDatabase), databaseName);
+
+                                            throw;
                                         }
                                         finally
                                         {
