@@ -173,7 +173,10 @@ namespace Net.Tortevik.DorneDex.Messages.Threading
                         // Monitor.Wait releases the lock and returns on timeout or pulse. 0 means
                         // no pause and Timeout.Infinite waits for a pulse. Other negative values
                         // throw.
-                        Monitor.Wait(_padlock, interval);
+                        if (!currentWorker.CancellationPending)
+                        {
+                            Monitor.Wait(_padlock, interval);
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -255,7 +258,10 @@ namespace Net.Tortevik.DorneDex.Messages.Threading
             (sender as BackgroundWorker).RunWorkerCompleted -= WorkerRunCompleted;
             (sender as BackgroundWorker).Disposed -= WorkerDisposed;
 
-            Worker = null;
+            if (Worker == sender as BackgroundWorker)
+            {
+                Worker = null;
+            }
         }
 
         protected BackgroundWorker Worker { get; private set; }
