@@ -118,9 +118,8 @@ namespace DorneDex.Destination.Provider.Meta
 
             try
             {
-                // This looks only in RootPath and never in "bin", unlike the Create methods, so a
-                // file found only under "bin" cannot have its type resolved here.
-                var assembly = Assembly.LoadFile(Path.Combine(RootPath, AssemblyFileName));
+                // This looks in RootPath and then in "bin", like the Create methods.
+                var assembly = Assembly.LoadFile(TryFind(AssemblyFileName, RootPath, Path.Combine(RootPath, "bin")));
 
                 return assembly.GetType(typeName);
             }
