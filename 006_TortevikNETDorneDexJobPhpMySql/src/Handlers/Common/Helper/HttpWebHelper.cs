@@ -129,9 +129,9 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
 				}
 			}
 
-			if (url.Contains("/phpMyAdmin/") && !url.EndsWith("/phpMyAdmin/", true, localCulture))
+			if (url.IndexOf("/phpMyAdmin/", StringComparison.OrdinalIgnoreCase) >= 0 && !url.EndsWith("/phpMyAdmin/", true, localCulture))
 			{
-				var a = url.IndexOf("/phpMyAdmin/", StringComparison.Ordinal) + "/phpMyAdmin/".Length;
+				var a = url.IndexOf("/phpMyAdmin/", StringComparison.OrdinalIgnoreCase) + "/phpMyAdmin/".Length;
 				if (a < url.Length)
 					url = url.Remove(a);
 			}
