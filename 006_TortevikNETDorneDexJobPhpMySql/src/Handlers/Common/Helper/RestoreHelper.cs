@@ -65,6 +65,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
 
                 FileInfo tempFileInfo = new FileInfo(Path.Combine(restoreFileInfo.DirectoryName, fileNameDbGuidId));
                 DeleteIfExists(tempFileInfo);
+                bool restoreFileDeleted = false;
 
                 try
                 {
@@ -81,8 +82,10 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
                         if (tempFileInfo.Exists)
                         {
                             // From here tempFileInfo points to the .sql.zip archive; the unzipped
-                            // temporary .sql file is not removed.
+                            // temporary .sql file is removed.
+                            FileInfo unzippedFileInfo = tempFileInfo;
                             tempFileInfo = CompressForPhpMyAdmin(tempFileInfo, cancellationToken);
+                            DeleteIfExists(unzippedFileInfo);
                         }
                         else
                         {
@@ -99,6 +102,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
                     // The original is deleted before the move because File.Move fails when the
                     // destination exists.
                     DeleteIfExists(restoreFileInfo);
+                    restoreFileDeleted = true;
 
                     Log.Debug("{0}. Move temp file. SourceFile: \"{1}\"; DestinationFile: \"{2}\".", nameof(PrepareRestore), tempFileInfo.FullName, restoreFileName);
                     // The final file keeps the original name even when zipped, so a ".sql" name
@@ -117,8 +121,11 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
                     try
                     {
                         // Cleanup errors are only logged so the original exception is the one
-                        // rethrown.
-                        DeleteIfExists(tempFileInfo);
+                        // rethrown. The temporary file is kept once the original is gone.
+                        if (!restoreFileDeleted)
+                        {
+                            DeleteIfExists(tempFileInfo);
+                        }
                     }
                     catch (Exception ex2)
                     {
@@ -243,8 +250,8 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
 
                     Regex[] skippedLines = EnumerateSkippedLines(mySqlCloud).ToArray();
 
-                    // On cancellation the loop stops quietly and leaves a truncated output file;
-                    // no exception is thrown here.
+                    // On cancellation the loop stops and an OperationCanceledException is thrown
+                    // after it.
                     while (!sourceReader.EndOfStream && !cancellationToken.IsCancellationRequested)
                     {
                         string line = sourceReader.ReadLine();
@@ -267,6 +274,8 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
                             destinationWritter.WriteLine(line);
                         }
                     }
+
+                    cancellationToken.ThrowIfCancellationRequested();
                 }
             }
 
@@ -388,9 +397,8 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
         {
             Log.Debug("{0}. Begin. ReadLine: \"{1}\"; DbName: \"{2}\".", nameof(ModifyUseCommand), readLine, dbName);
 
-            // Removes only "use" and "USE", so mixed case such as "Use" stays and becomes part of
-            // the name read below.
-            var useDatabase = readLine.Replace("use", string.Empty).Replace("USE", string.Empty);
+            // Removes the leading USE keyword, whatever its case, before the name is read below.
+            var useDatabase = readLine.Substring(3);
 
             useDatabase = useDatabase.Trim();
 
@@ -410,7 +418,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
                     databaseFromFile = new string(useDatabase.TakeWhile(c => c != ';' && c != ' ').ToArray());
                 }
 
-                readLine = readLine.Replace(databaseFromFile, dbName);
+                readLine = readLine.Substring(0, 3) + " " + useDatabase.Replace(databaseFromFile, dbName);
             }
 
             Log.Debug("{0}. Return. ReadLine: \"{1}\".", nameof(ModifyUseCommand), readLine);
