@@ -142,13 +142,13 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Impl
         }
 
         /// <summary>
-        /// The copy takes login, endpoint and password only; MySqlInstanceName, JobCredentialsId
-        /// and the cached operations object are not copied, so the clone builds its own operations
+        /// The copy takes login, endpoint, password, MySqlInstanceName and JobCredentialsId; the
+        /// cached operations object is not copied, so the clone builds its own operations
         /// on first use.
         /// </summary>
         public object Clone()
         {
-            return new PhpMyAdminConnectionInfo() { Login = Login, Server = Server, MyAdminEndPoint = MyAdminEndPoint, Password = Password };
+            return new PhpMyAdminConnectionInfo() { Login = Login, Server = Server, MyAdminEndPoint = MyAdminEndPoint, Password = Password, MySqlInstanceName = MySqlInstanceName, JobCredentialsId = JobCredentialsId };
         }
 
         public string[] GetBackupExt()
