@@ -128,12 +128,12 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Export
 
         /// <summary>
         /// Builds the form body. The database name is inserted without escaping, and
-        /// charset_of_file is sent twice, the second time as utf-8.
+        /// charset_of_file is sent once, with the chosen charset.
         /// </summary>
         private static string GetUrl(string token, FileCharSet charSet, What what, Compression compression, PhpMyAdminBackupOptions exportOptions, string databaseName)
         {
             var query = new System.Text.StringBuilder(string.Format("token={0}&export_type=server&charset_of_file={1}"
-                                                                      + "&db_select%5B%5D={2}&codegen_data=&codegen_format=0&what={3}&compression={4}&asfile=sendit&codegen_structure_or_data=data&export_method=quick&quick_or_custom=custom&output_format=sendit&charset_of_file=utf-8",
+                                                                      + "&db_select%5B%5D={2}&codegen_data=&codegen_format=0&what={3}&compression={4}&asfile=sendit&codegen_structure_or_data=data&export_method=quick&quick_or_custom=custom&output_format=sendit",
                                                                       token, 
                                                                       charSet.GetName(),
                                                                       databaseName,
