@@ -39,8 +39,8 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping
             {
                 return Content;
             }
-            // Reached when Content is empty, so Data is decoded as UTF-8.
-            return new UTF8Encoding().GetString(Data);
+            // Reached when Content is empty, so Data, when set, is decoded as UTF-8.
+            return Data == null ? Content : new UTF8Encoding().GetString(Data);
         }
 
         public string GetUrlByAnchorText(string text)
