@@ -5,9 +5,9 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Script
     public class ExecuteScriptResponse
     {
         /// <summary>
-        /// Bound to the JSON "username" field.
+        /// Bound to the JSON "success" field.
         /// </summary>
-        [JsonProperty("username")] public bool Success { get; set; }
+        [JsonProperty("success")] public bool Success { get; set; }
 
         [JsonProperty("error")] public string Error { get; set; }
     }
