@@ -117,8 +117,10 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Script
                 }
             }, TaskContinuationOptions.OnlyOnFaulted);
 
-            cancellationToken.Register(() =>
+            var registration = cancellationToken.Register(() =>
             {
+                if (task.IsCompleted)
+                    return;
                 taskThread?.Abort();
 
                 result = false;
@@ -126,7 +128,8 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Script
             });
 
             // Throws OperationCanceledException on cancellation instead of returning a result.
-            task.Wait(cancellationToken);
+            using (registration)
+                task.Wait(cancellationToken);
 
             Log.Debug("{0}. Result: {1}. Output: {2}.", nameof(ExecuteScript), result, output);
             outMessage = output;
