@@ -61,9 +61,12 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Token
                 // the page has one.
                 var t = content.GetValueOfInputByName("token");
 
+                var encUser = Uri.EscapeDataString(user ?? string.Empty);
+                var encPassword = Uri.EscapeDataString(password ?? string.Empty);
+
                 var txt = string.IsNullOrEmpty(t)
-                    ? "pma_username=" + user + "&pma_password=" + password
-                    : "pma_username=" + user + "&pma_password=" + password + "&token=" + t;
+                    ? "pma_username=" + encUser + "&pma_password=" + encPassword
+                    : "pma_username=" + encUser + "&pma_password=" + encPassword + "&token=" + t;
 
                 bool ok = false;
                 // Tries each index page until one post succeeds.
