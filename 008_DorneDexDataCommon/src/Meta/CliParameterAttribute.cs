@@ -149,8 +149,8 @@ public class CliParameterAttribute : Attribute
                             if (type.IsEnum)
                             {
                                 // An enum field without a StringValueAttribute yields null here,
-                                // and the ToString below would then throw.
-                                propValue = StringValueAttribute.GetStringValue(propValue as Enum);
+                                // so the enum member name is used instead.
+                                propValue = StringValueAttribute.GetStringValue(propValue as Enum) ?? propValue.ToString();
                             }
 
                             if (builder.Length > 0)
