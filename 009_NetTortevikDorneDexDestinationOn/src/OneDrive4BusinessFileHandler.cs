@@ -403,8 +403,7 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive4Business.Impl.Live
                 var currentFolder = folder as OneDrive4BusinessFolderInfo;
 
                 string itemTypeString;
-                // A null item type maps to an empty string, and no item's Type equals that, so a
-                // search without a type collects nothing but still walks every matching subfolder.
+                // A null item type maps to an empty string and is treated as any file or folder.
                 switch (itemType) {
                     case DestinationItemType.File:
                         itemTypeString = "file";
@@ -426,8 +425,8 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive4Business.Impl.Live
 
                 foreach (var item in folderItems)
                 {
-                    // Every folder item is recursed into and never added to the result itself, so
-                    // a search with itemType Folder returns no folders at any depth. Results from
+                    // Every folder item is recursed into, and added to the result itself when the
+                    // item type allows it. Results from
                     // deeper levels are merged with Union, which drops items the item type's
                     // equality treats as duplicates.
                     if (item.Type.Equals("folder"))
@@ -435,9 +434,10 @@ namespace Net.Tortevik.DorneDex.Destination.OneDrive4Business.Impl.Live
                         // Recursion into sub folder
                         items = items.Union(DoSearch(new OneDrive4BusinessFolderInfo(item, currentFolder), mask, itemType)).ToList();
                     }
-                    else if (item.Type.Equals(itemTypeString))
+                    if (itemType == null ? (item.Type.Equals("file") || item.Type.Equals("folder")) : item.Type.Equals(itemTypeString))
                     {
-                        // Only items whose type string equals the requested one are added here,
+                        // Only items whose type string equals the requested one, or any file or
+                        // folder when none is requested, are added here,
                         // built from the folder being searched as their parent.
                         items.Add(CreateDestinationItemInfo(item, currentFolder));
                     }
