@@ -96,8 +96,8 @@ namespace Net.Tortevik.Client.OneDrive4Business.Business.Auth
 
 			String grantTypeStr = DriveGrantType.AuthorizationCode.GetStringValue();
 
-			// The form body is built by hand and values are not URL-encoded, so a redirect address
-			// or code holding '&' or '=' would split into extra fields.
+			// The form body is built by hand; the redirect address and code are URL-encoded, so
+			// '&' or '=' in them cannot split into extra fields.
 			IRestRequest request =
 				new RestRequest(ServiceDefs.Auth.TokenResource, Method.POST)
 					.AddParameter(new Parameter(null, null, ParameterType.RequestBody)
@@ -107,9 +107,9 @@ namespace Net.Tortevik.Client.OneDrive4Business.Business.Auth
 										Value = new StringBuilder()
 														.AppendFormat("{0}={1}", ServiceDefs.Auth.ClientIdParameterName, authData.ClientId)
 														.Append("&")
-														.AppendFormat("{0}={1}", ServiceDefs.Auth.RedirectUriParameterName, authData.RedirectUri)
+														.AppendFormat("{0}={1}", ServiceDefs.Auth.RedirectUriParameterName, WebUtility.UrlEncode(authData.RedirectUri))
 														.Append("&")
-														.AppendFormat("{0}={1}", ServiceDefs.Auth.CodeParameterName, code)
+														.AppendFormat("{0}={1}", ServiceDefs.Auth.CodeParameterName, WebUtility.UrlEncode(code))
 														.Append("&")
 														.AppendFormat("{0}={1}", ServiceDefs.Auth.GrantTypeParameterName, grantTypeStr)
 														.Append("&")
@@ -160,8 +160,8 @@ namespace Net.Tortevik.Client.OneDrive4Business.Business.Auth
 					.AddParameter("application/x-www-form-urlencoded",
 									String.Format("{0}={1}&{2}={3}&{4}={5}&{6}={7}&{8}={9}",
 														ServiceDefs.Auth.ClientIdParameterName, authData.ClientId,
-														ServiceDefs.Auth.RedirectUriParameterName, authData.RedirectUri,
-														ServiceDefs.Auth.RefreshTokenParameterName, refreshToken,
+														ServiceDefs.Auth.RedirectUriParameterName, WebUtility.UrlEncode(authData.RedirectUri),
+														ServiceDefs.Auth.RefreshTokenParameterName, WebUtility.UrlEncode(refreshToken),
 														ServiceDefs.Auth.GrantTypeParameterName, grantTypeStr,
 														"resource", authData.EndPointResource),
 									ParameterType.RequestBody);
