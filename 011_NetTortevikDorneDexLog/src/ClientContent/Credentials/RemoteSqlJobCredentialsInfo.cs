@@ -60,7 +60,7 @@ namespace Net.Tortevik.DorneDex.Log.ClientContent.Credentials
             else
             {
                 domainName = string.Empty;
-                userName = document.SelectSingleNode("/DatabaseConnectionInfo/@UserName")?.Value
+                userName = document.SelectSingleNode("/RemoteDatabaseConnectionInfo/@UserName")?.Value
                       ?? string.Empty;
             }
         }
