@@ -8,10 +8,10 @@ namespace Net.Tortevik.DorneDex.Log.ClientContent
     public class JobCredentialsInfo : JobCredentialsShortInfo
     {
         [DataMember]
-        public string JobCredentials { get; set; }
+        public new string JobCredentials { get => base.JobCredentials; set => base.JobCredentials = value; }
 
         [DataMember]
-        public string SqlConnection { get; set; }
+        public new string SqlConnection { get => base.SqlConnection; set => base.SqlConnection = value; }
 
 
 
@@ -21,7 +21,7 @@ namespace Net.Tortevik.DorneDex.Log.ClientContent
         /// <summary>
         /// Generates job credentials name
         /// </summary>
-        public string GenerateName()
+        public override string GenerateName()
         {
             string jobCredentials = JobCredentials;
             string sqlConnection = SqlConnection;
