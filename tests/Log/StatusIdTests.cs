@@ -46,9 +46,9 @@ namespace Tests.Log
 		}
 
 		[Fact]
-		public void DownloadStatusId_CancelledIsNotMapped()
+		public void DownloadStatusId_CancelledMapsToCanceled()
 		{
-			Assert.Throws<InvalidOperationException>(() => DownloadStatusExt.GetDownloadStatus(DownloadStatusExt.CanecelDownloadStatusId));
+			Assert.Equal(DownloadStatus.Canceled, DownloadStatusExt.GetDownloadStatus(DownloadStatusExt.CanecelDownloadStatusId));
 		}
 	}
 }

@@ -12,12 +12,12 @@ namespace Net.Tortevik.DorneDex.Log.Download.Ext
         public const byte CompleteDownloadStatusId = 2;
         public const byte ErrorDownloadStatusId = 3;
         /// <summary>
-        /// No case in GetDownloadStatus handles this id, so passing 4 throws.
+        /// GetDownloadStatus maps this id to DownloadStatus.Canceled.
         /// </summary>
         public const byte CanecelDownloadStatusId = 4;
 
         /// <summary>
-        /// Ids 0 to 3 map to statuses; any other byte throws InvalidOperationException.
+        /// Ids 0 to 4 map to statuses; any other byte throws InvalidOperationException.
         /// </summary>
         public static DownloadStatus GetDownloadStatus(byte id)
         {
@@ -34,6 +34,9 @@ namespace Net.Tortevik.DorneDex.Log.Download.Ext
 
                 case ErrorDownloadStatusId:
                     return DownloadStatus.Error;
+
+                case CanecelDownloadStatusId:
+                    return DownloadStatus.Canceled;
 
                 default:
                     throw new InvalidOperationException("Unknown download status id");
