@@ -2,6 +2,7 @@ namespace Net.Tortevik.DorneDex.Log.MonitoringDataBase
 {
     using System.Collections.Generic;
     using System.Runtime.Serialization;
+    using System.Xml;
     using System.Xml.Serialization;
 
     /// <summary>
@@ -32,7 +33,14 @@ namespace Net.Tortevik.DorneDex.Log.MonitoringDataBase
         /// Null when no job credentials are attached to this server.
         /// </summary>
         [DataMember]
-        [XmlAttribute("JobCredentialsId")]
+        [XmlIgnore]
         public long? JobCredentialsId { get; set; }
+
+        [XmlAttribute("JobCredentialsId")]
+        public string JobCredentialsIdXml
+        {
+            get { return JobCredentialsId.HasValue ? XmlConvert.ToString(JobCredentialsId.Value) : null; }
+            set { JobCredentialsId = string.IsNullOrEmpty(value) ? (long?)null : XmlConvert.ToInt64(value); }
+        }
     }
 }
