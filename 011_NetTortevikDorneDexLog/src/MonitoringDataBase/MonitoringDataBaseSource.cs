@@ -1,3 +1,4 @@
+using System.Xml;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
@@ -31,8 +32,18 @@ namespace Net.Tortevik.DorneDex.Log.MonitoringDataBase
         /// <summary>
         /// JobCredentialsId(nullable<long>)프로퍼티
         /// </summary>
-        [DataMember, XmlAttribute("JobCredentialsId")]
+        [DataMember, XmlIgnore]
         public long? JobCredentialsId { get; set; }
+
+        /// <summary>
+        /// JobCredentialsId XML attribute form (omitted when null)
+        /// </summary>
+        [XmlAttribute("JobCredentialsId")]
+        public string JobCredentialsIdXml
+        {
+            get { return JobCredentialsId.HasValue ? XmlConvert.ToString(JobCredentialsId.Value) : null; }
+            set { JobCredentialsId = string.IsNullOrEmpty(value) ? (long?)null : XmlConvert.ToInt64(value); }
+        }
     }
 
     /// <summary>
