@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using System.Xml;
 using System.Xml.Serialization;
 
 #pragma warning disable 1591
@@ -23,8 +24,15 @@ namespace Net.Tortevik.DorneDex.Log.Trace
         /// Null means the size is unknown, which is not the same as zero bytes.
         /// </summary>
         [DataMember]
-        [XmlAttribute("FileSize")]
+        [XmlIgnore]
         public long? FileSize { get; set; }
+
+        [XmlAttribute("FileSize")]
+        public string FileSizeXml
+        {
+            get { return FileSize.HasValue ? XmlConvert.ToString(FileSize.Value) : null; }
+            set { FileSize = string.IsNullOrEmpty(value) ? (long?)null : XmlConvert.ToInt64(value); }
+        }
 
         [DataMember]
         [XmlAttribute("OutId")]
