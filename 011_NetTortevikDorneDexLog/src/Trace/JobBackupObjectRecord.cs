@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using System.Xml;
 using System.Xml.Serialization;
 
 #pragma warning disable 1591
@@ -61,8 +62,19 @@ namespace Net.Tortevik.DorneDex.Log.Trace
         /// Null means no value was sent, which is not the same as false.
         /// </summary>
         [DataMember]
-        [XmlAttribute("IsCleanupAllowed")]
+        [XmlIgnore]
         public bool? IsCleanupAllowed { get; set; }
+
+        /// <summary>
+        /// XML form of IsCleanupAllowed. The attribute is left out when the value is null.
+        /// </summary>
+        [IgnoreDataMember]
+        [XmlAttribute("IsCleanupAllowed")]
+        public string IsCleanupAllowedXml
+        {
+            get { return IsCleanupAllowed.HasValue ? XmlConvert.ToString(IsCleanupAllowed.Value) : null; }
+            set { IsCleanupAllowed = string.IsNullOrEmpty(value) ? (bool?)null : XmlConvert.ToBoolean(value); }
+        }
 
         [DataMember]
         [XmlArray("BackupObjectFileRecords")]
