@@ -54,11 +54,11 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
             Exception error = null;
             using (var cancelationTokenSource = runInfo.CreateCancelationTokenSource())
             {
-                // Runs on the thread that raises OnCancelled, not on the scripting task. The throw
-                // reaches whoever raised the event.
+                // Runs on the thread that raises OnCancelled, not on the scripting task. It only
+                // cancels the token, which ends the wait below.
                 void cancelCancelationTokenSource(object sender, EventArgs args)
                 {
-                    throw new JobCancelledException(runInfo.ProcessCloseCode.Value);
+                    cancelationTokenSource.Cancel();
                 }
 
                 // The token only stops the task if it is cancelled before Start. After that,
