@@ -286,15 +286,15 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
         }
 
         /// <summary>
-        /// With null options or a default engine type, the version comes straight from the options.
-        /// With Azure as the target, or no version set, the result is Version160. Otherwise the
+        /// With a default engine type, the version comes straight from the options. With null
+        /// options, Azure as the target, or no version set, the result is Version160. Otherwise the
         /// configured version is used.
         /// </summary>
         public static SqlServerVersion EvaluteTargetServerVersion(Server server, ScriptingBackupOptions scriptOptions)
         {
-            return scriptOptions == null || scriptOptions.TargetEngineType == default
+            return scriptOptions != null && scriptOptions.TargetEngineType == default
                    ? scriptOptions.TargetVersion
-                   : scriptOptions.TargetEngineType == TSqlEngineType.SqlAzureDatabase || scriptOptions == null || scriptOptions.TargetVersion == default
+                   : scriptOptions == null || scriptOptions.TargetEngineType == TSqlEngineType.SqlAzureDatabase || scriptOptions.TargetVersion == default
                        ? SqlServerVersion.Version160
                        : scriptOptions.TargetVersion;
         }
@@ -722,15 +722,15 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                                    .Where(x => !x.IsSystemObject && (x.FunctionType != UserDefinedFunctionType.Inline))
                                    .ToArray();
                 // Each returned string is followed by the placeholder body when any line in it
-                // starts with CREATE FUNCTION. Otherwise it is followed by a bare newline, so
-                // header SET statements get no body.
+                // starts with CREATE FUNCTION. Otherwise it is followed by GO, so header SET
+                // statements get no body and end their own batch.
                 var udfScalar = (Func<string, string>)(line =>
                                                        {
                                                            var substrings = line.Split(nl, StringSplitOptions.RemoveEmptyEntries);
                                                            var cond = substrings.Any(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase));
 
                                                            return cond ? udfScalarBody
-                                                               : Environment.NewLine;
+                                                               : "GO";
                                                        });
                 var udfTableBody = "BEGIN" + Environment.NewLine
                                            + "RETURN;" + Environment.NewLine
@@ -742,7 +742,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                                                           var cond = substrings.Any(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase));
 
                                                           return cond ? udfTableBody
-                                                              : Environment.NewLine;
+                                                              : "GO";
                                                       });
 
                 if (udfs.Any())
@@ -925,7 +925,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
 
         /// <summary>
         /// Bodies are applied by rewriting CREATE to ALTER over the stubs from ScriptExecHeaders.
-        /// The comparison is case-sensitive, at the start of the string only.
+        /// The first CREATE FUNCTION or CREATE PROCEDURE is matched, in any case.
         /// </summary>
         private static void ScriptExecBodies(Server server, Database database, FileInfo file, Scripter scripter, JobRunInfo runInfo, ScriptingBackupOptions scriptOptions)
         {
@@ -961,12 +961,11 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                     {
                         logger.Debug("{0}. Scripting user defined function... Function: \"{1}\".", nameof(ScriptExecBodies), udf);
 
-                        // No GO is added after function bodies. SMO's own batch terminator ends
-                        // each batch.
+                        // A GO is added after every statement, so each ALTER starts its own
+                        // batch.
                         var lines = scripter.EnumScript(new SqlSmoObject[] { udf })
-                                            .Select((s, i) => s.StartsWith("CREATE FUNCTION")
-                                                            ? s.Replace("CREATE FUNCTION", "ALTER FUNCTION")
-                                                            : s);
+                                            .Select((s, i) => new Regex(@"\bCREATE\s+FUNCTION\b", RegexOptions.IgnoreCase).Replace(s, "ALTER FUNCTION", 1))
+                                            .AddEvery("GO");
                         file.Append(lines);
                     }
                 }
@@ -987,8 +986,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                         logger.Debug("{0}. Scripting stored procedure... Procedure: \"{1}\".", nameof(ScriptExecBodies), storedProcedure);
 
                         var lines = scripter.EnumScript(new SqlSmoObject[] { storedProcedure });
-                        lines = lines.Select((s, i) => s.StartsWith("CREATE PROCEDURE") ? s.Replace("CREATE PROCEDURE", "ALTER PROCEDURE") : s);
-                        file.Append(lines);
+                        lines = lines.Select((s, i) => new Regex(@"\bCREATE\s+PROCEDURE\b", RegexOptions.IgnoreCase).Replace(s, "ALTER PROCEDURE", 1));
+                        file.Append(lines.AddEvery("GO"));
                     }
                 }
             }
@@ -1150,8 +1149,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
         }
 
         /// <summary>
-        /// Primary keys are skipped because table scripting already created them. PrimaryObject is
-        /// false, so only the indexes are emitted, not their tables.
+        /// Primary and unique keys are skipped because table scripting already created them.
+        /// PrimaryObject is false, so only the indexes are emitted, not their tables.
         /// </summary>
         private static void ScriptIndexes(Server server, Database database, FileInfo file, Scripter scripter, JobRunInfo runInfo)
         {
@@ -1182,7 +1181,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                 {
                     logger.Debug("{0}. Fetching indexes... Table: \"{1}\".", nameof(ScriptIndexes), table);
                     var indexes = table.Indexes.OfType<Index>()
-                                       .Where(x => x.IndexKeyType != IndexKeyType.DriPrimaryKey)
+                                       .Where(x => x.IndexKeyType != IndexKeyType.DriPrimaryKey && x.IndexKeyType != IndexKeyType.DriUniqueKey)
                                        .ToArray();
                     if (indexes.Any())
                     {
