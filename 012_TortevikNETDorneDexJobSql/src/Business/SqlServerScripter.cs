@@ -587,13 +587,13 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				// stubs in ScriptExecBodies.
 				string udfScalarBody = "BEGIN" + Environment.NewLine + "RETURN NULL;" + Environment.NewLine + "END" + Environment.NewLine + "GO";
 				// The stub body is added only after a script fragment that contains a CREATE
-				// FUNCTION line. Any other fragment, such as a SET statement, gets just a newline.
-				// That newline also stands in for the GO that other sections insert.
-				Func<string, string> func1 = (Func<string, string>) (line => !((IEnumerable<string>) line.Split(nl, StringSplitOptions.RemoveEmptyEntries)).Any<string>((Func<string, bool>) (x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase))) ? Environment.NewLine : udfScalarBody);
+				// FUNCTION line. Any other fragment, such as a SET statement, gets a GO, so it
+				// runs in its own batch as in other sections.
+				Func<string, string> func1 = (Func<string, string>) (line => !((IEnumerable<string>) line.Split(nl, StringSplitOptions.RemoveEmptyEntries)).Any<string>((Func<string, bool>) (x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase))) ? "GO" : udfScalarBody);
 				// Table-valued functions need a bare RETURN instead of RETURN NULL, so they get
 				// their own placeholder body.
 				string udfTableBody = "BEGIN" + Environment.NewLine + "RETURN;" + Environment.NewLine + "END" + Environment.NewLine + "GO";
-				Func<string, string> func2 = (Func<string, string>) (line => !((IEnumerable<string>) line.Split(nl, StringSplitOptions.RemoveEmptyEntries)).Any<string>((Func<string, bool>) (x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase))) ? Environment.NewLine : udfTableBody);
+				Func<string, string> func2 = (Func<string, string>) (line => !((IEnumerable<string>) line.Split(nl, StringSplitOptions.RemoveEmptyEntries)).Any<string>((Func<string, bool>) (x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase))) ? "GO" : udfTableBody);
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined functions...", (object) nameof (ScriptExecHeaders));
 				// Inline functions are left out here, because their body is a single SELECT and
 				// cannot be stubbed. They are scripted with the views in dependency order.
@@ -908,9 +908,10 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				foreach (Microsoft.SqlServer.Management.Smo.Table table in (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>((Func<Microsoft.SqlServer.Management.Smo.Table, bool>) (x => !x.IsSystemObject)))
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching indexes... Table: \"{1}\"", (object) nameof (ScriptIndexes), (object) table);
-					// Primary keys were already scripted with their tables through DriPrimaryKey,
-					// so they are skipped to avoid a duplicate constraint.
-					Index[] array = (table.Indexes).OfType<Index>().Where<Index>((Func<Index, bool>) (x => x.IndexKeyType != IndexKeyType.DriPrimaryKey)).ToArray<Index>();
+					// Primary and unique keys were already scripted with their tables through
+					// DriPrimaryKey and DriAllConstraints, so they are skipped to avoid a
+					// duplicate constraint.
+					Index[] array = (table.Indexes).OfType<Index>().Where<Index>((Func<Index, bool>) (x => x.IndexKeyType != IndexKeyType.DriPrimaryKey && x.IndexKeyType != IndexKeyType.DriUniqueKey)).ToArray<Index>();
 					if (((IEnumerable<Index>) array).Any<Index>())
 					{
 						if (!flag)
@@ -1243,7 +1244,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 					StringBuilder sb = new StringBuilder();
 					// A separate connection is used for each file. Since the script begins with
 					// USE statements, the database context comes from the file itself.
-					using (SqlConnection connection = server.ConnectionContext.SqlConnectionObject)
+					using (SqlConnection connection = new SqlConnection(server.ConnectionContext.ConnectionString))
 					{
 						SqlServerScripter.Log.Debug("{0}. Connection timeout: {1}", (object) nameof (RestoreDatabaseSql), (object) connection.ConnectionTimeout);
 						connection.Open();
