@@ -174,10 +174,10 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
 
         public override void RestoreDatabase(string dbName, Dictionary<FileInfo, ObjectType> restorePoint, bool disconnectAllApp, CancellationToken cancellationToken)
         {
-            // The disconnectAllApp flag is not passed on; true is always given to the helper. Each
+            // The disconnectAllApp flag is passed on to the helper. Each
             // backup file's ObjectType is narrowed to a byte to build the backup type, so its
             // value must fit in 0 to 255.
-            SqlServerHelper.RestoreDatabase(DatabaseConnectionInfo, dbName, true, restorePoint.Select(types => new BackupPoint(){BackupFile = types.Key, BackupType = new DbSqlBackupType((byte)types.Value)}).ToArray(), cancellationToken);
+            SqlServerHelper.RestoreDatabase(DatabaseConnectionInfo, dbName, disconnectAllApp, restorePoint.Select(types => new BackupPoint(){BackupFile = types.Key, BackupType = new DbSqlBackupType((byte)types.Value)}).ToArray(), cancellationToken);
         }
 
         public override (string, string) GetBackupToolsInfo()
@@ -190,9 +190,9 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
         {
             if (type == typeof(string))
             {
-                // Strings go as VarChar rather than NVarChar, so characters outside the server
-                // code page may not survive.
-                return SqlDbType.VarChar;
+                // Strings go as NVarChar, so characters outside the server
+                // code page survive.
+                return SqlDbType.NVarChar;
             }
 
             if (type == typeof(int))
