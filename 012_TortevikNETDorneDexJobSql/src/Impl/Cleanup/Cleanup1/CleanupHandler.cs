@@ -74,12 +74,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Cleanup.Cleanup1
 						BackupAt = info.BackupAt
 					});
 				}
-				else if (diffLogExpire != null && info.BackupType != SqlBackupType.Full && info.BackupType != SqlBackupType.Copy)
+				else if (diffLogExpire != null && info.BackupType != SqlBackupType.Full && info.BackupType != SqlBackupType.Copy && info.BackupType != SqlBackupType.FullCopy)
 				{
-					// A diff or log goes only when a later full, full copy or diff exists in the
-					// whole list, so the chain for the newest restore point is kept even when
-					// expired. This check does not filter by database name.
-					if (files1.Any(x => x.BackupAt > info.BackupAt && (x.BackupType == SqlBackupType.Full || x.BackupType == SqlBackupType.FullCopy || x.BackupType == SqlBackupType.Diff)))
+					// A diff or log goes only when a later full, full copy or diff exists for the
+					// same database, so the chain for the newest restore point is kept even when
+					// expired.
+					if (files1.Any(x => databaseName.Equals(x.ObjectName, StringComparison.CurrentCultureIgnoreCase) && x.BackupAt > info.BackupAt && (x.BackupType == SqlBackupType.Full || x.BackupType == SqlBackupType.FullCopy || x.BackupType == SqlBackupType.Diff)))
 					{
 						if (info.BackupAt < diffLogExpire.Value)
 						{
