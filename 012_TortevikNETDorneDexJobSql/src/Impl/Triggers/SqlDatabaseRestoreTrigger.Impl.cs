@@ -368,6 +368,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl.Triggers
                             {
                                 jobRunInfo.Logger.LogError(err, "Job_RestoreCancelError3", "Database",
                                     database.DestinationDatabase, "Computer", agent.AgentName, "Error", err.GetFullMessage());
+                                throw;
                             }
                         }
                     }
