@@ -96,7 +96,7 @@ namespace DorneDex.Destination.Dropbox.Business {
                 byte[] buffer = new byte[ChunkSize];
 
                 RaiseFileTransferProgress(offset, fileInfo.Length);
-                while (offset < fileInfo.Length) {
+                while (offset < fileInfo.Length || string.IsNullOrEmpty(uploadId)) {
                     Log.Trace("{0}. Reading file chunk... Offset: \"{1}\"; FileLength: \"{2}\"", "Request", offset, fileInfo.Length);
                     int chunkSize;
                     try {
@@ -120,7 +120,7 @@ namespace DorneDex.Destination.Dropbox.Business {
                         stream.Seek(offset, SeekOrigin.Begin);
                         continue;
                     }
-                    if( chunkSize > 0 ) {
+                    if( chunkSize > 0 || string.IsNullOrEmpty(uploadId) ) {
                         // The last chunk is usually shorter, so it is copied to an exact-size
                         // array. A full read sends the shared buffer itself, which is reused by
                         // the next Read.
@@ -188,8 +188,8 @@ namespace DorneDex.Destination.Dropbox.Business {
                 }
             }
 
-            // An empty id means no chunk was ever accepted, for example with a zero-length file,
-            // and the method ends with the exception at the bottom.
+            // An empty id means no chunk was ever accepted, and the method ends with the
+            // exception at the bottom.
             if (!string.IsNullOrEmpty(uploadId)) {
                 int commitCheckN = 0;
                 while (true) {
