@@ -83,10 +83,10 @@ namespace DorneDex.Destination.Dropbox.Business {
         }
 
         protected override DropboxResponse<DropboxFolderInfo> CreateResponse(IRestResponse<DropboxFolderInfo> response) {
-            // A 404, or an entry marked deleted when IncludeDeleted is false, yields a null result
-            // rather than an error. Because of the short-circuit, Data is read only when the
-            // status is not 404.
-            if (response.StatusCode != HttpStatusCode.NotFound && (!response.Data.IsDeleted || IncludeDeleted)) {
+            // A 404, an empty body (such as a 304), or an entry marked deleted when IncludeDeleted
+            // is false, yields a null result rather than an error. Because of the short-circuit,
+            // Data is read only when the status is not 404 and a body is present.
+            if (response.StatusCode != HttpStatusCode.NotFound && response.Data != null && (!response.Data.IsDeleted || IncludeDeleted)) {
                 return new DropboxResponse<DropboxFolderInfo>(ResponseData.ProcessResponse(response));
             }
             return new DropboxResponse<DropboxFolderInfo>(null);
