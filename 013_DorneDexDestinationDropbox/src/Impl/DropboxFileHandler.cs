@@ -638,7 +638,7 @@ namespace DorneDex.Destination.Dropbox.Impl
 
                 // rangeFrom moves forward by the bytes copied, so a retry resumes from the first
                 // missing byte and does not restart the fragment.
-                while (rangeFrom < rangeTo)
+                while (rangeFrom <= rangeTo)
                 {
                   try
                   {
