@@ -631,7 +631,7 @@ namespace DorneDex.Destination.GoogleDrive.Impl
 						// written, and a partial copy followed by an error resumes from the new
 						// offset instead of the range start. Ranges are inclusive, so a range of
 						// 0-9 has ten bytes.
-						while (range_from < range_to)
+						while (range_from <= range_to)
 						{
 							try
 							{
