@@ -23,12 +23,13 @@ namespace Net.Tortevik.DorneDex.Messages.Data.Restore
 
 		/// <summary>
 		/// MessageType is stamped again after deserializing, so it is always Restore whatever the
-		/// payload said; null or empty data throws here because i is null.
+		/// payload said; null or empty data returns null.
 		/// </summary>
 		public static RestoreDataInfo CreateInstance(string data)
 		{
 			var i = DataSerialization.Deserialize<RestoreDataInfo>(data);
-			InitializeInstance(i);
+			if (i != null)
+				InitializeInstance(i);
 			return i;
 		}
 
