@@ -571,7 +571,7 @@ namespace DorneDex.Destination.BackBlaze.Impl
                             // The loop continues until the range is consumed. rangeFrom moves
                             // forward by the bytes actually written, so a retry resumes mid-range
                             // instead of starting over.
-                            while (rangeFrom < rangeTo)
+                            while (rangeFrom <= rangeTo)
                             {
                                 try
                                 {
@@ -826,7 +826,7 @@ namespace DorneDex.Destination.BackBlaze.Impl
 
                             // The loop runs until the range is fully written. Partial progress is
                             // kept between attempts.
-                            while (rangeFrom < rangeTo)
+                            while (rangeFrom <= rangeTo)
                             {
                                 try
                                 {
