@@ -285,7 +285,8 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                             try
                             {
                                 var jobDestinationInfo = jobDestination.JobDestinationInfo;
-                                CleanupDestination(cleanupContext, destination, jobDestinationInfo.KeepInfo, jobDestinationInfo.IncKeepInfo);
+                                if (jobDestinationInfo != null)
+                                    CleanupDestination(cleanupContext, destination, jobDestinationInfo.KeepInfo, jobDestinationInfo.IncKeepInfo);
                             }
                             catch (Exception error)
                             {
