@@ -330,9 +330,9 @@ namespace Net.Tortevik.DorneDex.Job.Core
 
                                             bool anyFileDeleted = false, noAccessFound = false;
 
-                                            // Throws if ObjectFileInfos is null; the trace above
-                                            // guards for null but this loop does not.
-                                            foreach (var fileInfoName in objectInfo.ObjectFileInfos)
+                                            // A null ObjectFileInfos is treated as an empty list,
+                                            // as in the trace above.
+                                            foreach (var fileInfoName in objectInfo.ObjectFileInfos ?? new ObjectFileInfo[0])
                                             {
                                                 if (runInfo.ProcessCloseCode != null)
                                                     throw new JobCancelledException(runInfo.ProcessCloseCode.Value);
