@@ -1070,14 +1070,15 @@ namespace Net.Tortevik.DorneDex.Job.Core.RestoreJob
           case ObjectType.LogBackup:
           case ObjectType.Increment:
 
-            // Keeps entries from the same moment as the selection, plus older Diff and Log
-            // entries, newest first. The loop walks back through Log entries, and the first older
+            // Keeps entries from the same moment as the selection, plus older Diff, Log and
+            // Database entries, newest first. The loop walks back through Log entries, and the first older
             // Diff ends the walk together with the newest Database entry before it.
             backupObjectShortInfos = backupObjectShortInfos
                 .OrderByDescending(info => info.BackupAt)
                 .Where(info => selectedObject.BackupAt == info.BackupAt || selectedObject.BackupAt >= info.BackupAt &&
                                (info.ObjectType == (byte) ObjectType.Diff ||
-                                info.ObjectType == (byte) ObjectType.Log)).ToArray();
+                                info.ObjectType == (byte) ObjectType.Log ||
+                                info.ObjectType == (byte) ObjectType.Database)).ToArray();
 
             foreach (var backupObjectShortInfo in backupObjectShortInfos)
             {
