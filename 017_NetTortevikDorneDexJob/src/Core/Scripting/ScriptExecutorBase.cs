@@ -366,15 +366,15 @@ namespace Net.Tortevik.DorneDex.Job.Core.Scripting
 		}
 
 		/// <summary>
-		/// Path.GetTempFileName creates a .tmp file in the system temp folder; only its name is
-		/// reused here. For example, "tmp1A2B.tmp" becomes "tmp1A2B.bat" under
+		/// Path.GetRandomFileName supplies a random name without creating any file; only its name is
+		/// used here. For example, "a1b2c3d4.e5f" becomes "a1b2c3d4.bat" under
 		/// TempFolder\ProducerName\ProductName.
 		/// </summary>
 		private static FileInfo CreateBatchFile(ScriptRunInfo scriptRunInfo)
 		{
 			const string windowsCommandFileExtension = ".bat";
 			IProductInfo productInfo = ProductInfo.ProductProvider.ProductInfo;
-			var tempFileName = Path.GetFileName(Path.ChangeExtension(Path.GetTempFileName(), windowsCommandFileExtension));
+			var tempFileName = Path.GetFileName(Path.ChangeExtension(Path.GetRandomFileName(), windowsCommandFileExtension));
 			// get temp file path
 			var batFileInfo = new FileInfo(Path.Combine(scriptRunInfo.JobRunInfo.TempFolder ?? Path.GetTempPath(), productInfo.ProducerName, productInfo.ProductName, tempFileName));
 			Log.Debug("{0}. Creating command file... File: \"{1}\".", nameof(CreateBatchFile), batFileInfo.FullName);
