@@ -62,7 +62,7 @@ namespace Net.Tortevik.DorneDex.Job.Core.Triggers
 
         /// <summary>
         /// Databases are handled one at a time. A failure on one database is logged and the loop
-        /// moves on. Only a cancelled per-database timeout, or an error before the loop, ends the
+        /// moves on. Only job cancellation, a cancelled per-database timeout, or an error before the loop, ends the
         /// whole run.
         /// </summary>
         protected override void DoRun(IJob job, IJobRunInfo jobRunInfo, IJobRunReport jobRunReport)
@@ -351,9 +351,11 @@ namespace Net.Tortevik.DorneDex.Job.Core.Triggers
                             }
                             catch (Exception ex)
                             {
-                                // A cancelled per-database timeout is rethrown and ends the whole
-                                // run. Any other error, including the 12-minute reply timeout, is
-                                // only logged, and the loop continues.
+                                // Job cancellation, or a cancelled per-database timeout, is rethrown
+                                // and ends the whole run. Any other error, including the 12-minute
+                                // reply timeout, is only logged, and the loop continues.
+                                if (ex is JobCancelledException)
+                                    throw;
                                 if (cancellationToken.IsCancellationRequested)
                                     throw new TimeoutException(Strings.Job_RestoreCancelledError);
                                 jobRunInfo.Logger.LogErrorEx("Job_RestoreDatabaseByTriggerFailed8", "Computer", agentConnectionInfo.AgentName,
