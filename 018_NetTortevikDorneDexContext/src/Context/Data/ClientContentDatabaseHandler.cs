@@ -939,7 +939,7 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
         {
             var logger = Log;
             logger.Debug($"{nameof(this.ResetJobCredentials)}. Begin.");
-            using (var _ = this.DatabaseHandler.UseTransaction(connection, transaction))
+            using (var transactionHandler = this.DatabaseHandler.UseTransaction(connection, transaction))
             {
                 using (var cmd1 = connection.CreateCommand())
                 {
@@ -966,6 +966,8 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
                         }
                     }
                 }
+
+                transactionHandler?.Commit();
             }
 
             logger.Debug("{0}. Return: \"{1}\".", nameof(this.ResetJobCredentials), (object)null);
