@@ -242,12 +242,13 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
                     // The profile pair is passed as task state and unpacked as a tuple; the cast
                     // must match the (profile, oldProfile) tuple exactly.
                     Task.Factory.StartNew(x => {
+                      try {
 
                         var (value, oldValue) = ((AgentProfile Value, AgentProfile OldValue)) x;
 
                         // Finds the job by server type and distributive id; if none matches, job
                         // is null and the folder lookup below throws inside the task, where
-                        // nothing observes the exception.
+                        // the exception is caught and logged.
                         IJobShortInfo job = JobHelper.UseContext(this, c =>
                             c.Handler.ClientContent.JobShortInfo.FirstOrDefault(
                                 s => s.ServerType == value.ServerType &&
@@ -273,6 +274,10 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 
                         CleanupTemporaryLocalFilesHelper.MoveKeepedFiles(job, oldPath, path);
 
+                      }
+                      catch (Exception e) {
+                          Log.Error(e, nameof(OnAgentProfileChange));
+                      }
                     }, (profile, oldProfile));
 
                 }
