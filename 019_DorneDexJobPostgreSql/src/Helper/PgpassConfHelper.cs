@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using NLog;
 using DorneDex.Job.PostgreSql.Business.Def;
 using DorneDex.Job.PostgreSql.Helper.Ext;
@@ -52,9 +53,8 @@ namespace DorneDex.Job.PostgreSql.Helper
 
             public PgPassConfLine(string source)
             {
-                // Split does not treat backslash escapes, so a field containing an escaped ':'
-                // shifts the later values or fails the parse.
-                string[] values = source.Split(':');
+                // Split only at a ':' that no backslash escapes, then drop the escapes.
+                string[] values = Regex.Split(source, @"(?<=(?<!\\)(?:\\\\)*):").Select(x => Regex.Replace(x, @"\\(.)", "$1")).ToArray();
 
                 Source = source;
 
@@ -94,12 +94,17 @@ namespace DorneDex.Job.PostgreSql.Helper
                 {
                     if (Updated)
                     {
-                        return string.Format("{0}:{1}:{2}:{3}:{4}", Host, Port, DbName, UserName, Password);
+                        return string.Format("{0}:{1}:{2}:{3}:{4}", Escape(Host), Port, Escape(DbName), Escape(UserName), Escape(Password));
                     }
 
                     return _source;
                 }
                 set => _source = value;
+            }
+
+            private static string Escape(string value)
+            {
+                return value?.Replace("\\", "\\\\").Replace(":", "\\:");
             }
 
             #endregion
@@ -125,11 +130,10 @@ namespace DorneDex.Job.PostgreSql.Helper
                 {
                     var pgPassConfLines = ParsedPgPassConfFile(pgPassConfFile).ToList();
 
-                    // Only the stored host is lowercased, so a Server value with capital letters
-                    // never matches and a new line is appended instead.
+                    // Hosts are compared exactly, letter case included, as the client compares them.
                     PgPassConfLine line = pgPassConfLines.FirstOrDefault(
                         x =>
-                            x.Host.ToLower() == postgreSqlConnectionInfo.Server
+                            x.Host == postgreSqlConnectionInfo.Server
                             &&
                             x.Port == postgreSqlConnectionInfo.Port
                             &&
@@ -278,6 +282,8 @@ namespace DorneDex.Job.PostgreSql.Helper
                 {
                     // An empty file is created so that the later read and rewrite always find one.
                     fileInfo.Create().Dispose();
+
+                    fileInfo.Refresh();
                 }
             }
             catch (Exception e)
