@@ -149,7 +149,7 @@ namespace DorneDex.Job.PostgreSql.Helper
         /// </returns>
         internal static string GetPsqlExecFileTemplate(PostgreSqlConnectionInfo connectionInfo, string dbName)
         {
-            return GetCommandConnectionArgs(connectionInfo.Server, connectionInfo.Port, connectionInfo.Login, connectionInfo.DefaultDatabaseName)
+            return GetCommandConnectionArgs(connectionInfo.Server, connectionInfo.Port, connectionInfo.Login, dbName)
                 .Append(" -f \"{0}\"")
                 .ToString();
         }
