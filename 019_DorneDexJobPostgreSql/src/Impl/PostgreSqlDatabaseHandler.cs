@@ -167,9 +167,15 @@ namespace DorneDex.Job.PostgreSql.Impl
                         break;
                     }
 
+                    // A flag followed by another switch has no value and does not consume it.
+                    if (argsArray[i + 1].StartsWith(@"-"))
+                    {
+                        yield return new ValueTuple<string, string>(argsArray[i], null);
+                        continue;
+                    }
+
                     // The pre-increment consumes the next token as the value, so "-F c" yields
-                    // ("-F", "c"); a flag without a value will take the following switch as its
-                    // value.
+                    // ("-F", "c").
                     yield return new ValueTuple<string, string>(argsArray[i], argsArray[++i]);
                 }
             }
