@@ -102,6 +102,10 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
                             cancellationToken.ThrowIfCancellationRequested();
                         }
                         while (!process.WaitForExit(1000));
+
+                        // The untimed wait also waits until the redirected streams reach their end,
+                        // so every output line has been written before reading is stopped.
+                        process.WaitForExit();
                     }
                     finally
                     {
