@@ -753,7 +753,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
 
             if (!ParamEqExists(options.ExtraCommandLineParameters, DefaultCharacterSetParamName))
             {
-                commandLineStringBuilder.AppendFormat(" {0}=utf8", DefaultCharacterSetParamName);
+                commandLineStringBuilder.AppendFormat(" {0}=utf8mb4", DefaultCharacterSetParamName);
             }
 
             //
@@ -809,7 +809,11 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             //
             // AdditionalServerParameters
             //
-            AddParameters(commandLineStringBuilder, extraCommandLineParams, SkipAddLocksParamName, SkipLockTables, CreateOptionsParamName, SetCharsetParamName);
+            AddParameters(commandLineStringBuilder, extraCommandLineParams, SkipAddLocksParamName, CreateOptionsParamName, SetCharsetParamName);
+            if (!options.LockTables)
+            {
+                AddParameters(commandLineStringBuilder, extraCommandLineParams, SkipLockTables);
+            }
 
             //
             // CustomOptions
@@ -1062,7 +1066,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
                                 {
                                     // The optional group keeps an existing IF NOT EXISTS from
                                     // being doubled; comment lines are left untouched.
-                                    line = Regex.Replace(line, @"CREATE\s+TABLE(\s+IF\s+NOT\s+EXISTS)?", "CREATE TABLE IF NOT EXISTS", RegexOptions.IgnoreCase);
+                                    line = Regex.Replace(line, @"^CREATE\s+TABLE(\s+IF\s+NOT\s+EXISTS)?", "CREATE TABLE IF NOT EXISTS", RegexOptions.IgnoreCase);
                                 }
                             }
 
@@ -1086,9 +1090,10 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
             string result = null;
             string line;
             int lineNumber = 0;
-            // Matches the commented-out CHANGE MASTER TO line that mysqldump writes for
-            // --source-data=2 or --master-data=2; only the MASTER_LOG_FILE value is captured.
-            var regex = new Regex("^--\\s+CHANGE\\s+MASTER\\s+TO\\s+MASTER_LOG_FILE='(?'log_file_name'[^']+)',", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            // Matches the commented-out CHANGE MASTER TO or CHANGE REPLICATION SOURCE TO line that
+            // mysqldump writes for --source-data=2 or --master-data=2; only the log file value is
+            // captured.
+            var regex = new Regex("^--\\s+CHANGE\\s+(?:MASTER|REPLICATION\\s+SOURCE)\\s+TO\\s+(?:MASTER|SOURCE)_LOG_FILE='(?'log_file_name'[^']+)',", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             using (StreamReader streamReader = new StreamReader(pathToDumpFile))
             {
                 while ((line = streamReader.ReadLine()) != null)
