@@ -29,7 +29,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers.Ssh
             {
                 StartInfo = new System.Diagnostics.ProcessStartInfo(
                     string.IsNullOrEmpty(plinkPath) ? "plink" : plinkPath,
-                    $"-ssh {QuoteArgument(userName + "@" + remouteHost)} -pw {QuoteArgument(userPassword)} -L {QuoteArgument($"{localMappedPort}:{localMappedHost}:{remoteMappedPort}")}")
+                    $"-ssh -P {sshPort} {QuoteArgument(userName + "@" + remouteHost)} -pw {QuoteArgument(userPassword)} -L {QuoteArgument($"{localMappedPort}:{localMappedHost}:{remoteMappedPort}")}")
                 {
                     CreateNoWindow = false,
                     ErrorDialog = false,
