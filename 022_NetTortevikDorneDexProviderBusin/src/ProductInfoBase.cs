@@ -90,10 +90,16 @@ namespace Net.Tortevik.DorneDex.Provider.Business
 		public string GetSitePageLocation(string homePage, SitePage sitePage, params KeyValuePair<string, string>[] queryPairs)
 		{
 			// Replaces any path already in homePage with the page's sub-location.
+			string subLocation = ProductInfoBase.GetSubLocation(sitePage);
+			int queryStart = subLocation.IndexOf('?');
 			UriBuilder uriBuilder = new UriBuilder(homePage)
 			{
-				Path = ProductInfoBase.GetSubLocation(sitePage)
+				Path = queryStart < 0 ? subLocation : subLocation.Substring(0, queryStart)
 			};
+			if (queryStart >= 0)
+			{
+				uriBuilder.Query = subLocation.Substring(queryStart + 1);
+			}
 			if (queryPairs != null && queryPairs.Length > 0)
 			{
 				// Keys and values are joined without escaping, so they must already be URL-safe.
