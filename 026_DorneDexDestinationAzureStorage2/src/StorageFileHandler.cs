@@ -284,8 +284,8 @@ namespace DorneDex.Destination.AzureStorage2.Impl
 					TimeSpan? delay = null;
 
 					// Range ends are inclusive, so the loop exits once rangeFrom passes rangeTo
-					// after a full copy. A range whose start equals its end is never fetched.
-					while (rangeFrom < rangeTo)
+					// after a full copy. A range whose start equals its end holds one byte.
+					while (rangeFrom <= rangeTo)
 					{
 						try
 						{
