@@ -17,7 +17,13 @@ namespace Net.Tortevik.DorneDex.Destination.Core
         {
             DirectoryInfo = directoryInfo;
             base.ChunkUpload += new EventHandler<FileDownloadChunkEventArgs>(WriteToStream);
-            LocalFileInfo = new FileInfo(Path.Combine(directoryInfo.FullName, fileInfo.Name));
+            var localPath = Path.GetFullPath(Path.Combine(directoryInfo.FullName, fileInfo.Name));
+            var rootPath = Path.GetFullPath(directoryInfo.FullName).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!localPath.StartsWith(rootPath, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ArgumentException("File name resolves outside the target folder.", nameof(fileInfo));
+            }
+            LocalFileInfo = new FileInfo(localPath);
             // Any existing local file is replaced. CreateNew would fail if the file were still
             // there.
             if (LocalFileInfo.Exists)
@@ -40,11 +46,11 @@ namespace Net.Tortevik.DorneDex.Destination.Core
         {
             if (e.Bytes.Length > 0)
             {
-                // The stream itself is locked so that a write cannot interleave with Dispose
-                // flushing and closing it.
-                lock (_fileStream)
+                // The shared lock is taken so that a write cannot interleave with Dispose
+                // flushing and closing the stream.
+                lock (_lock)
                 {
-                    _fileStream.Write(e.Bytes, 0, e.Bytes.Length);
+                    _fileStream?.Write(e.Bytes, 0, e.Bytes.Length);
                 }
             }
         }
