@@ -192,11 +192,10 @@ namespace Net.Tortevik.DorneDex.Destination.Ext
           {
             destination.Logger.LogWarning("Dst_AttemptFailed1", "Error", ((Exception)ex).GetFullMessage());
             var processCloseCode = destination.JobContext?.ProcessCloseCode;
-            // Once the job has a close code, retrying stops. The break comes before lastException
-            // is set, so only an earlier failure, if any, is rethrown.
+            // Once the job has a close code, retrying stops and the current failure is rethrown.
             if (processCloseCode != null)
             {
-              break;
+              throw;
             }
           }
           else
@@ -214,7 +213,7 @@ namespace Net.Tortevik.DorneDex.Destination.Ext
             var processCloseCode = destination.JobContext?.ProcessCloseCode;
             if (processCloseCode != null)
             {
-              break;
+              throw;
             }
           }
           else
@@ -397,7 +396,7 @@ namespace Net.Tortevik.DorneDex.Destination.Ext
             var processCloseCode = destination.JobContext?.ProcessCloseCode;
             if (processCloseCode != null)
             {
-              break;
+              throw;
             }
           }
           else
@@ -414,7 +413,7 @@ namespace Net.Tortevik.DorneDex.Destination.Ext
             var processCloseCode = destination.JobContext?.ProcessCloseCode;
             if (processCloseCode != null)
             {
-              break;
+              throw;
             }
           }
           else
@@ -428,8 +427,6 @@ namespace Net.Tortevik.DorneDex.Destination.Ext
       {
         throw lastException;
       }
-      // The default value is returned only when a close code stopped the loop before any failure
-      // was stored.
       return result;
     }
 
