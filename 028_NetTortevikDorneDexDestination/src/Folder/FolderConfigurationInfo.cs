@@ -15,6 +15,7 @@ namespace Net.Tortevik.DorneDex.Destination.Folder {
             // Unsubscribed in DoDropConfiguration, so a dropped configuration stops updating this
             // info.
             configuration.PropertyChanged += ConfigurationPropertyChanged;
+            IsSet = EvaluateIsSet(configuration);
         }
 
         protected override void DoDropConfiguration() {
