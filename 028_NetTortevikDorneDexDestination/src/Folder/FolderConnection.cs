@@ -114,6 +114,7 @@ namespace Net.Tortevik.DorneDex.Destination.Folder
 
 				Stopwatch sw = Stopwatch.StartNew();
 				TimeSpan timeout = TimeSpan.FromSeconds(30);
+				bool forceRetry = false;
 
 				try
 				{
@@ -131,6 +132,8 @@ namespace Net.Tortevik.DorneDex.Destination.Folder
 								// same share sees it as still in use; if mapping fails the count
 								// is lowered again and the exception goes on to the retry
 								// handling.
+								if(!forceRetry)
+									_networkDrive.Force = GetConnectionCount(shareName) == 0;
 								IncConnection(shareName, userName, userPassword);
 								try
 								{
@@ -171,6 +174,7 @@ namespace Net.Tortevik.DorneDex.Destination.Folder
 									case 86 when !_networkDrive.Force: //InvalidPasswordException
 										{
 											_networkDrive.Force = true;
+											forceRetry = true;
 
 											TimeSpan pause = TimeSpan.FromSeconds(1);
 											
@@ -282,19 +286,20 @@ namespace Net.Tortevik.DorneDex.Destination.Folder
 						{
 							Log.Debug("{0}. UnMapDrive. ShareName: \"{1}\".", "DoCloseConnection", _networkDrive.ShareName);
 							_networkDrive.UnMapDrive();
-							// The drive is dropped only after a successful unmap; while other
-							// connections remain it is kept, so closing again lowers the count
-							// once more.
+							// The drive is dropped once its count is given back, so closing
+							// again does not lower the count once more.
 							_networkDrive = null;
 						}
 						catch(Exception ex)
 						{
 							Log.Error(ex, "{0}. Failed to disconnect from the network shared folder.", "DoCloseConnection");
+							_networkDrive = null;
 							throw;
 						}
 					}
 					else
 						Log.Debug("{0}. Skip UnMapDrive procedure. ShareName: \"{1}\".", "DoCloseConnection", _networkDrive.ShareName);
+					_networkDrive = null;
 				}
 			}
 			else
@@ -343,7 +348,14 @@ namespace Net.Tortevik.DorneDex.Destination.Folder
 		{
 			// The finalizer closes the connection, so a connection never closed explicitly still
 			// gives back its share count.
-			DoCloseConnection(true);
+			try
+			{
+				DoCloseConnection(true);
+			}
+			catch(Exception ex)
+			{
+				Log.Error(ex, "{0}. Failed to close the connection.", "~FolderConnection");
+			}
 		}
 
 		internal class FolderConnectionInfo
