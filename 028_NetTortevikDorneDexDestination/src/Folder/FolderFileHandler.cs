@@ -318,7 +318,7 @@ namespace Net.Tortevik.DorneDex.Destination.Folder
                     {
                         Log.Debug("{0}. Opening destination file to write data... DestinationFile: \"{1}\".", nameof(UploadFileImpl), resultFile.FullName);
                         // The old copy was deleted above because OpenOrCreate does not truncate; a
-                        // surviving larger file would keep its stale tail.
+                        // surviving larger file is cut to the written length after the copy.
                         using (var destinationStream = OpenDestinationFile(resultFile.FullName))
                         {
                             try
@@ -334,6 +334,7 @@ namespace Net.Tortevik.DorneDex.Destination.Folder
                                     RaiseFileUploadProgress(folder, sourceFile, sourceStream.Position, Core.Upload.UploadStage.InProgress);
                                 }
 
+                                destinationStream.SetLength(destinationStream.Position);
                                 destinationStream.Flush();
                             }
                             catch (Exception exception)
