@@ -253,12 +253,14 @@ public partial class FtpSettingsControl : global::System.Windows.Controls.UserCo
 		{
 			global::System.Windows.WeakEventManager<JobDestinationFtpInfoModel, global::System.ComponentModel.PropertyChangingEventArgs>.RemoveHandler(jobDestinationFtpInfoModel, "PropertyChanging", OnJobDestinationFtpInfoModelPropertyChanging);
 			global::System.Windows.WeakEventManager<JobDestinationFtpInfoModel, global::System.ComponentModel.PropertyChangedEventArgs>.RemoveHandler(jobDestinationFtpInfoModel, "PropertyChanged", OnJobDestinationFtpInfoModelPropertyChanged);
+			OnJobDestinationFtpInfoModelPropertyChanging(jobDestinationFtpInfoModel, new global::System.ComponentModel.PropertyChangingEventArgs("Settings"));
 		}
 		JobDestinationFtpInfoModel jobDestinationFtpInfoModel2 = e.NewValue as JobDestinationFtpInfoModel;
 		if (jobDestinationFtpInfoModel2 != null)
 		{
 			global::System.Windows.WeakEventManager<JobDestinationFtpInfoModel, global::System.ComponentModel.PropertyChangingEventArgs>.AddHandler(jobDestinationFtpInfoModel2, "PropertyChanging", OnJobDestinationFtpInfoModelPropertyChanging);
 			global::System.Windows.WeakEventManager<JobDestinationFtpInfoModel, global::System.ComponentModel.PropertyChangedEventArgs>.AddHandler(jobDestinationFtpInfoModel2, "PropertyChanged", OnJobDestinationFtpInfoModelPropertyChanged);
+			OnJobDestinationFtpInfoModelPropertyChanged(jobDestinationFtpInfoModel2, new global::System.ComponentModel.PropertyChangedEventArgs("Settings"));
 		}
 	}
 
