@@ -326,6 +326,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job
                     // change and binding have completed.
                     if (_isJobCustomizing == true)
                     {
+                        _isJobCustomizing = false;
                         this.Dispatcher.BeginInvoke(
                             new Action(() => { CustomizeJob(dataContext); }));
                     }
