@@ -26,7 +26,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.JobSettings.PostgreSql
             BackupJobSettingsModel model = DataContext as BackupJobSettingsModel;
             // A missing model or credentials object skips the dialog entirely; the clone keeps
             // edits away from the job until they are confirmed.
-            SystemCredentialsModel systemCredentials = model?.SystemCredentials.Clone() as SystemCredentialsModel;
+            SystemCredentialsModel systemCredentials = model?.SystemCredentials?.Clone() as SystemCredentialsModel;
 
             if (systemCredentials != null)
             {
