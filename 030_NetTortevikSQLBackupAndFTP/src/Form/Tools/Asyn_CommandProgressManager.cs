@@ -76,15 +76,15 @@ namespace Net.Tortevik.SQLBackupAndFTP.Form.Tools
     private void Command_AfterExecute(object sender, CommandEventArgs e)
     {
       var args = e.Parameter as TestArgsModel;
-      args.IsSucces = false;
+      args.IsSucces = !e.IsCancelled;
       // Cancelled runs neither close the dialog here nor run the callback.
-      if (!args.IsCancelled && _afterExecuteSuccessAction != null)
+      if (!args.IsCancelled)
       {
         Owner.Dispatcher.Invoke(() =>
         {
           if (_dialog != null && _dialog.IsVisible)
             _dialog.Close();
-          _afterExecuteSuccessAction();
+          _afterExecuteSuccessAction?.Invoke();
         });
       }
     }
