@@ -160,9 +160,13 @@ namespace Net.Tortevik.SQLBackupAndFTP.Legacy.Business
                     // destinations, 40/3 is 13, giving 40, 53 and 66.
                     TryExecution(false, ImportStatus.BaseJobDestintionInfo, 40 + 40/countDestinations*i, destinationType, () => pairsDestination.Add(new System.Collections.Generic.KeyValuePair<BaseJobDestintionInfo, DestinationType>(destination.ToPrinoraDestination(DesktopChannel, oldJobInfo.JobID.ToString(), oldJobInfo.Run.OldDiffLogKeepMonths, oldJobInfo.Run.OldDiffLogKeepDays), destinationType)));
                 }
-                // Saving is critical, but an ignored failure is not rethrown, so jobId stays null
-                // while the import still reports success.
-                TryExecution(true, ImportStatus.SaveJob, 80, null, () => jobId = ImportHelper.SaveJob(DesktopChannel, System.IO.Path.GetFileName(PathOfFile), credentialsInfo, jobInfo, scheduleInfo, pairsDestination.ToArray(), oldJobInfo.TempFolder));
+                // Saving is critical: an ignored failure is rethrown here, so the schedule is not
+                // deleted without a saved job.
+                warningException = TryExecution(true, ImportStatus.SaveJob, 80, null, () => jobId = ImportHelper.SaveJob(DesktopChannel, System.IO.Path.GetFileName(PathOfFile), credentialsInfo, jobInfo, scheduleInfo, pairsDestination.ToArray(), oldJobInfo.TempFolder));
+                if (warningException != null)
+                {
+                    throw warningException;
+                }
                 if (unscheduleAndDeleteJob)
                 {
                     TryExecution(false, ImportStatus.DeleteTask, 90, null, () =>
@@ -181,8 +185,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Legacy.Business
                         }
                     });
                 }
-                // Reached only when no step was stopped; jobId may still be null if SaveJob was
-                // ignored.
+                // Reached only when no step was stopped and SaveJob did not fail.
                 OnProgressImport(100, ImportStatus.SaveJob);
                 log.Debug("{0}. End import", nameof(Import));
                 OnEndImport(true, string.Empty, jobId);
