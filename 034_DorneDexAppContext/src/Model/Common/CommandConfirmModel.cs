@@ -142,13 +142,13 @@ namespace DorneDex.App.Context.Model.Common
             get => _text;
             set
             {
-                // Unlike the other texts, this setter does not refresh DisplayText, so a new Text
-                // shows only after the next status or text change.
+                // Like the other texts, this setter refreshes DisplayText.
                 if (_text != value)
                 {
                     RaisePropertyChanging(nameof(Text));
                     _text = value;
                     RaisePropertyChanged(nameof(Text));
+                    DisplayText = GetDisplayText();
                 }
             }
         }
