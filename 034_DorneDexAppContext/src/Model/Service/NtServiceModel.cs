@@ -234,8 +234,8 @@ namespace DorneDex.App.Context.Model.Service
 
                                         // A refresh failure for a service that is no longer
                                         // installed is reported as a null status. Any other
-                                        // failure is rethrown to the outer handler, which logs it
-                                        // and keeps looping.
+                                        // failure is rethrown to the outer handler, which logs it,
+                                        // waits CheckInterval and keeps looping.
                                         if (ServiceController.GetServices(".").FirstOrDefault(service => service.ServiceName == serviceName) == null)
                                         {
                                             worker.ReportProgress(0, null);
@@ -255,6 +255,14 @@ namespace DorneDex.App.Context.Model.Service
                         catch (Exception x)
                         {
                             log.Error(x, "{0}. Failed to check the service status. ServiceName: \"{1}\".", nameof(WorkerDoWork), serviceName);
+
+                            lock (_padLock)
+                            {
+                                if (!worker.CancellationPending)
+                                {
+                                    Monitor.Wait(_padLock, CheckInterval);
+                                }
+                            }
                         }
                     }
                 }
