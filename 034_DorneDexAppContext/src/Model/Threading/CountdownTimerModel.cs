@@ -50,6 +50,8 @@ namespace DorneDex.App.Context.Model.Threading
                 if (model.Value <= 0)
                 {
                     model.Stop();
+
+                    return;
                 }
 
                 model.Value--;
