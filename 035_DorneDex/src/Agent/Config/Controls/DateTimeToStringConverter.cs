@@ -20,9 +20,9 @@ namespace DorneDex.Agent.Config.Controls
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var str = value as string;
-            // An empty or null string maps back to DateTime.MinValue. Parsing uses the current
-            // thread culture, not the binding culture.
-            var dt = string.IsNullOrEmpty(str) ? DateTime.MinValue : DateTime.Parse(str);
+            // An empty or null string maps back to DateTime.MinValue. Parsing uses the binding
+            // culture, the same one used for formatting.
+            var dt = string.IsNullOrEmpty(str) ? DateTime.MinValue : DateTime.Parse(str, culture.DateTimeFormat);
             return dt;
         }
     }
