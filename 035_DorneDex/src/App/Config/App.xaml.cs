@@ -111,7 +111,7 @@ namespace DorneDex.App.Config
                         Header = string.Format(Resource.Ui_AppUpdateHeader1, productProvider.ProductInfo.ProductName),
                         Text = string.Format(Resource.Ui_AppUpdateText1, productProvider.ProductInfo.ProductName),
                         CountdownSeconds = 30
-                    }) == CommandStatus.Canceled)
+                    }) == CommandStatus.Succeeded)
                     {
                         app.CloseStatus = AppCloseStatus.Closed;
                         Current.MainWindow.Close();
