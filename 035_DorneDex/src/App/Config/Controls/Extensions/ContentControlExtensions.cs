@@ -169,14 +169,17 @@ namespace DorneDex.App.Config.Controls.Extensions
             // storyboard does not make each content change start it twice.
             dependencyPropertyDescriptor.RemoveValueChanged(contentControl, ContentChangedHandler);
 
-            dependencyPropertyDescriptor.AddValueChanged(contentControl, ContentChangedHandler);
+            if (dependencyPropertyChangedEventArgs.NewValue != null)
+            {
+                dependencyPropertyDescriptor.AddValueChanged(contentControl, ContentChangedHandler);
+            }
         }
 
         private static void ContentChangedHandler(object sender, EventArgs eventArgs)
         {
             FrameworkElement frameworkElement = (FrameworkElement) sender;
-            // This handler is attached only after a storyboard is assigned. If the storyboard is
-            // later cleared to null while the subscription remains, Begin is called on null.
+            // This handler is attached only while a storyboard is assigned; clearing it to null
+            // removes the handler, so Begin is never called on null.
             GetContentChangedAnimation(frameworkElement).Begin(frameworkElement);
         }
     }
