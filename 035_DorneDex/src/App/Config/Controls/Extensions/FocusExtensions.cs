@@ -20,12 +20,12 @@ namespace DorneDex.App.Config.Controls.Extensions {
 			);
 
 		public static void ElementToFocusPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) {
-			// The handler is attached to the assigned value, not to the element carrying the
-			// property. Unhooking the old value first keeps a reassignment from firing twice.
-			if(e.OldValue is ButtonBase oldButtonBase) oldButtonBase.Click -= OnSetAttachedElementFocus;
-			else if(e.OldValue is TextBoxBase oldTextBoxBase) oldTextBoxBase.LostFocus -= OnSetAttachedElementFocus;
-			if(e.NewValue is ButtonBase buttonBase) buttonBase.Click += OnSetAttachedElementFocus;
-			else if(e.NewValue is TextBoxBase textBoxBase) textBoxBase.LostFocus += OnSetAttachedElementFocus;
+			// The handler is attached to the element carrying the property, not to the assigned
+			// value. Unhooking first keeps a reassignment from firing twice.
+			if(sender is ButtonBase oldButtonBase) oldButtonBase.Click -= OnSetAttachedElementFocus;
+			else if(sender is TextBoxBase oldTextBoxBase) oldTextBoxBase.LostFocus -= OnSetAttachedElementFocus;
+			if(sender is ButtonBase buttonBase) buttonBase.Click += OnSetAttachedElementFocus;
+			else if(sender is TextBoxBase textBoxBase) textBoxBase.LostFocus += OnSetAttachedElementFocus;
 		}
 
 		static void OnSetAttachedElementFocus(object sender, RoutedEventArgs e) => SetAttachedElementFocus(sender as Control);
