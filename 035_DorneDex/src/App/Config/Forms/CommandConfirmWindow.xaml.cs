@@ -102,7 +102,7 @@ namespace DorneDex.App.Config.Forms
                     // otherwise a countdown may auto-confirm it.
                     if (commandConfirm.RunCommandImmediately && commandConfirm.Status == CommandStatus.None)
                     {
-                        commandConfirm.Command.Execute(commandConfirm.Command);
+                        commandConfirm.Command.Execute(commandConfirm.Parameter);
                     }
                     else
                     {
