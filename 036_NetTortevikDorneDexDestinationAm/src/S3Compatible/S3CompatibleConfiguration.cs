@@ -93,8 +93,22 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl.S3Compatible
 
 		protected override void DoCopyTo(IConfiguration value)
 		{
-			// Only BucketName is copied, and only when the target is an S3Configuration; other
-			// targets get nothing.
+			// An S3Configuration target gets only BucketName; an S3CompatibleConfiguration target
+			// gets the stored S3-compatible settings; other targets get nothing.
+			var s3c = value as S3CompatibleConfiguration;
+
+			if (s3c != null)
+			{
+				s3c.PresetType = _presetType;
+				s3c.BucketName = _bucketName;
+				s3c.EndPoint = _endPoint;
+				s3c.SignatureVersion = _signatureVersion;
+				s3c.AddressingMode = _addressingMode;
+				s3c.AuthenticationRegion = _authenticationRegion;
+				s3c.SupportConcurrentUpload = _supportConcurrentUpload;
+				s3c.DisableUploadPayloadSigning = _disableUploadPayloadSigning;
+			}
+
 			var s3d = value as S3Configuration;
 
 			if (s3d != null)
