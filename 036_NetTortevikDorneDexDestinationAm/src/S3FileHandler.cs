@@ -380,7 +380,7 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl
                     TimeSpan? delay = null;
                     // Each pass requests rangeFrom..rangeTo. After a partial copy, rangeFrom has
                     // moved forward, so a retry resumes where the previous response stopped.
-                    while (rangeFrom < rangeTo)
+                    while (rangeFrom <= rangeTo)
                     {
                         try
                         {
@@ -519,7 +519,7 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl
                 {
                     var attemptNo = 0;
                     TimeSpan? delay = null;
-                    while (rangeFrom < rangeTo)
+                    while (rangeFrom <= rangeTo)
                     {
                         try
                         {
