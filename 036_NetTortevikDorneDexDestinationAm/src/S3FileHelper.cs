@@ -351,8 +351,7 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl
       {
         do
         {
-          // GetFileInfo throws when folder is null, even though the key built above accepts a null
-          // folder.
+          // GetFileInfo accepts a null folder, as the key built above does.
           newFileInfo = GetFileInfo(fileHandler, folder, remoteFileName);
 
           if (newFileInfo == null)
@@ -685,7 +684,9 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl
               catch (Exception exc)
               {
                 log.Error(exc, "{0}. Exception on chunk uploading. ChunkNumber: \"{1}\".", "UploadFileWithChunks", i);
-                throw;
+                if (!task.IsFaulted)
+                  throw;
+                exception = task.Exception;
               }
 
               // Task.Wait may return normally after the token is set, so cancellation is checked
@@ -971,6 +972,8 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl
       catch (Exception exception)
       {
         log.Error(exception, "DownloadFile");
+
+        throw;
       }
 
       log.Debug("{0}. Return.", "DownloadFile");
@@ -990,16 +993,13 @@ namespace Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl
       if (fileHandler == null)
         throw new ArgumentNullException("fileHandler");
 
-      if (folder == null)
-        throw new ArgumentNullException("folder");
-
       if (String.IsNullOrEmpty(fileName))
         throw new ArgumentNullException("fileName");
 
       var connection = fileHandler.Destination.Connection as S3Connection;
       var config = fileHandler.Destination.Configuration as IS3Configuration;
 
-      var path = fileHandler.ToRemotePath(fileHandler.Combine(folder.Path, fileName));
+      var path = fileHandler.ToRemotePath(folder != null ? fileHandler.Combine(folder.Path, fileName) : fileName);
 
       var request = new GetObjectMetadataRequest
       {
