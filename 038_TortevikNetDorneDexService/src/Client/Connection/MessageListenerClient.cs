@@ -106,6 +106,22 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                     {
                         // Setting new identificator
                         SetAgentIdentificator(_identificator);
+
+                        // When listening is already active, the new worker is started at once.
+                        lock (_statusRoot)
+                        {
+                            var worker = Worker;
+                            if (IsActive && worker != null && worker.IsBusy == false)
+                            {
+                                var requestInterval = RequestInterval;
+                                if (requestInterval != null && requestInterval.Value > 0)
+                                {
+                                    worker.Interval = requestInterval.Value;
+                                }
+
+                                worker.RunAsync();
+                            }
+                        }
                     }
                 }
             }
