@@ -278,7 +278,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
                 if (process.CloseMainWindow())
                   exitedGracefully = await WaitForExitAsync(process, gracefulWaitTimeout, cancellationToken);
               }
-              catch (Exception ex)
+              catch (Exception ex) when (!(ex is OperationCanceledException))
               {
                 Log.Error(ex, "{0}. Error while attempting graceful shutdown.",
                   nameof(TryTerminateProcessAsync));
@@ -320,7 +320,7 @@ namespace Tortevik.Net.DorneDex.Service.Context
             }
           }
         }
-        catch (Exception ex)
+        catch (Exception ex) when (!(ex is OperationCanceledException))
         {
           Log.Error(ex, "{0}. Error while attempting to kill process.",
             nameof(TryTerminateProcessAsync));
