@@ -35,7 +35,7 @@ namespace Tortevik.Net.DorneDex.Service.Logging
             System.Security.AccessControl.DirectorySecurity dSecurity = dInfo.GetAccessControl();
             dSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
             new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null)
-            , System.Security.AccessControl.FileSystemRights.FullControl
+            , System.Security.AccessControl.FileSystemRights.ReadAndExecute
             , System.Security.AccessControl.InheritanceFlags.ObjectInherit | System.Security.AccessControl.InheritanceFlags.ContainerInherit
             , System.Security.AccessControl.PropagationFlags.NoPropagateInherit
             , System.Security.AccessControl.AccessControlType.Allow));
