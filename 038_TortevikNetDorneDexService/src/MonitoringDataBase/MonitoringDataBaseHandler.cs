@@ -475,7 +475,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDataBase
                     return result;
                 };
 
-            return await GetDbServerInfosAsync(cancellationToken, null, isDatabaseMonitoringAllowed)
+            return await GetDbServerInfosAsync(cancellationToken, Enumerable.Empty<LocalSqlJobCredentialsInfo>(), isDatabaseMonitoringAllowed)
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 
