@@ -356,7 +356,7 @@ namespace Tortevik.Net.DorneDex.Service.MonitoringDbms
 							global::Net.Tortevik.DorneDex.Job.Core.Triggers.IJobTriggersFactory jobTriggerFactory = jobInfo.CreateJobTriggersFactory();
 							global::Net.Tortevik.DorneDex.Job.Core.Triggers.SqlDatabaseRestoreTrigger[] sqlDatabaseRestoreTriggers =
 								triggersData.Select(p => jobTriggerFactory.CreateJobTrigger(jobInfo, p.TriggerId, p.TriggerTypeId, p.TriggerSettings))
-									.Cast<global::Net.Tortevik.DorneDex.Job.Core.Triggers.SqlDatabaseRestoreTrigger>()
+									.OfType<global::Net.Tortevik.DorneDex.Job.Core.Triggers.SqlDatabaseRestoreTrigger>()
 									.Where(p => p != null)
 									.ToArray();
 							jobCredentialsGlobalIds = jobCredentialsGlobalIds.Union(sqlDatabaseRestoreTriggers.Select(p => p.JobCredentialsId))
