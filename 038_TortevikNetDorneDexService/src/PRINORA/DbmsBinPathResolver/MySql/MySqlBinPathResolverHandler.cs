@@ -93,12 +93,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql
                 Log.Warn(x, $"{nameof(StartDownload)}. Failed to deliver started callback.");
             }
 
-            // The token is passed to StartNew as well, so a cancel before the task is scheduled
-            // skips Run entirely; then the finally in Run never clears the fields and no ended
-            // callback is sent.
+            // The token is not passed to StartNew, so Run always executes; its finally clears the
+            // fields and sends the ended callback even after an early cancel.
             Task.Factory.StartNew(
                     () => Run(serviceContext, downloadUrl, cts),
-                    cts.Token,
+                    CancellationToken.None,
                     TaskCreationOptions.LongRunning,
                     TaskScheduler.Default);
 
