@@ -525,11 +525,6 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA
                                     // because the destination may still be in use elsewhere. The
                                     // job link removed on the line above stays removed either way.
                                     dbHandler.Destinations.DeleteDestination(destination.DestinationId.LocalId);
-
-                                    // Runs after each successful delete, so the handler below gets
-                                    // a null DestinatioId once any other destination was deleted.
-                                    // A failed delete leaves the id unchanged.
-                                    jobDestintionInfo.DestinatioId = null;
                                 }
                                 catch { }
                             }
