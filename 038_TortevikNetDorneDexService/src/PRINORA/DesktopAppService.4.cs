@@ -142,10 +142,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA {
         public ResponseInfo<int> SaveFullJob(JobMetaInfo jobMetaInfo, CredentialsShortInfo credentialsInfo, global::PRINORA.Channel.Contract.DataContract.JobInfo.JobInfo jobInfo, global::PRINORA.Channel.Contract.DataContract.ScheduleInfo.ScheduleInfo scheduleInfo, BaseJobDestintionInfo[] destintionInfos, JobCommonSettingsInfo jobCommonSettingsInfo) {
             Log.Debug(nameof(SaveFullJob));
             ResponseInfo<int> result;
+            int id = -1;
 
             try {
-                int id;
-
                 using (var contextDatabaseHandler = new ContextDatabaseHandler(ServiceContext.Handler)) {
                     // Passing null as the first argument stores a new job record. Its local id is
                     // taken now so it can be returned and used by every later step.
@@ -248,7 +247,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA {
             catch (Exception ex) {
                 Log.Error(ex, nameof(SaveFullJob));
                 result = new ResponseInfo<int>(ex);
-                if (result.Value >= 0) DeleteJob(result.Value);
+                if (id >= 0) DeleteJob(id);
             }
 
             // The desktop app gets its new-job notice only after the save has fully succeeded.
