@@ -597,6 +597,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA
         else
         {
           loadConnectionSettings.FtpConnection.FtpProxySettings = null;
+          loadConnectionSettings.FtpConnection.FtpConnectionType = ConnectionType.Direct;
         }
 
         loadConnectionSettings.SocketConnection = loadConnectionSettings.SocketConnection ?? new SocketConnectionSettings() { SocketConnectionType = ConnectionType.Direct };
@@ -664,6 +665,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA
       catch (Exception exception)
       {
         logger.Error(exception, "SaveProxySettings");
+        result.SetError(exception);
       }
 
       logger.Debug("{0}. Return", "SaveProxySettings");
