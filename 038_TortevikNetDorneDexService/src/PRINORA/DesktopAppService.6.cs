@@ -369,9 +369,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA
             logger.Debug("{0}. DbName: \"{1}\"", nameof(CorrectBackupName), dbName);
             try
             {
-                // Dots are removed before GetExtension, so suffix comes out empty or null. For
-                // example, "db.bak" becomes "dbbak", which has no extension.
-                var suffix = Path.GetExtension(dbName.Replace(".", string.Empty));
+                // The extension is taken first and its dot removed afterwards. For example,
+                // "db.bak" gives "bak".
+                var suffix = Path.GetExtension(dbName)?.Replace(".", string.Empty);
                 var dbInfoLoader = new DbBackupInfoLoader(suffix);
 
                 var dbBackupInfo = dbInfoLoader.GetDbBackupInfo(null, dbName);
