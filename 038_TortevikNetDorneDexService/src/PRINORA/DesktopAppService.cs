@@ -130,7 +130,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA {
             invokeTask.Start();
             // Waits at most 3 seconds (3000 ms); after that the logger moves on while the push may
             // still be running.
-            invokeTask.Wait(3000);
+            try {
+                invokeTask.Wait(3000);
+            }
+            catch (AggregateException) {
+                // Already logged by the continuation above.
+            }
 
             Log.Debug("{0}. Return", nameof(OnAfterTraceBackupLog));
         }
