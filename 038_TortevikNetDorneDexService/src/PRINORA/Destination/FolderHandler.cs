@@ -48,6 +48,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
         /// </summary>
         public override ResponseInfo<BaseJobDestintionInfo> LoadDestinationSettings(int? jobId, int destinationId, string tag, bool asNew = false)
         {
+            return LoadDestinationSettings(jobId, destinationId, tag, asNew, jobId);
+        }
+
+        private ResponseInfo<BaseJobDestintionInfo> LoadDestinationSettings(int? jobId, int destinationId, string tag, bool asNew, int? resultJobId)
+        {
             Log.Debug("{0}. Begin. JobId: \"{1}\"; DestinationId: \"{2}\".", "LoadDestinationSettings", jobId, destinationId);
 
             ResponseInfo<BaseJobDestintionInfo> result;
@@ -70,7 +75,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                     {
                         // With asNew the id is dropped so that a later save treats the settings as
                         // a new destination.
-                        var folderJobDestinationInfo = new JobDestinationFolderInfo { JobId = jobId, DestinationId = asNew ? null : (int?)destinationId };
+                        var folderJobDestinationInfo = new JobDestinationFolderInfo { JobId = resultJobId, DestinationId = asNew ? null : (int?)destinationId };
                         using (var dataSerializer = new XDataSerializer(true))
                         {
                             var fileDestinationConfiguration = dataSerializer.ReadDestination(destinationDataInfo) as FolderConfiguration;
@@ -170,7 +175,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                     // Passes asNew = true so the returned settings carry no DestinationId; saving
                     // them then allocates a fresh id instead of overwriting the template
                     // destination.
-                    result = LoadDestinationSettings(jobShortDestinationData.JobId?.LocalId, jobShortDestinationData.DestinationData.DestinationId.LocalId, tag, true);
+                    result = LoadDestinationSettings(jobShortDestinationData.JobId?.LocalId, jobShortDestinationData.DestinationData.DestinationId.LocalId, tag, true, jobId);
                 }
             }
             catch (Exception exception)
