@@ -221,9 +221,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                         destinationData.DestinationId);
                     // The most recently modified FTP destination is reused as a template. It
                     // passes asNew = true so its id is dropped. That call cannot loop back here,
-                    // because the destination was just found.
+                    // because the destination was just found. The copy is returned for the
+                    // caller's job.
                     responseInfo = LoadDestinationSettings(jobDestinationInfo.JobId?.LocalId,
                         destinationData.DestinationId.LocalId, tag, true);
+                    if (responseInfo.Value != null)
+                        responseInfo.Value.JobId = jobId;
                 }
             }
             catch (Exception e)
