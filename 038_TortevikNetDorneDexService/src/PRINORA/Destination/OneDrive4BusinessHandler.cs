@@ -555,7 +555,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 
                 var res = GetAuthorization(endPoint, CurrentApiType).ConfirmAuthorization(code);
 
-                if (res != null)
+                if (res?.Data != null && string.IsNullOrEmpty(res.Data.Error))
                 {
 
                     var t = new DestinationTokenInfo
@@ -592,7 +592,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                     }
                 }
 
-                throw new InvalidOperationException(res.Data.Error + ": " + res.Data.ErrorDescription);
+                throw new InvalidOperationException(res?.Data?.Error + ": " + res?.Data?.ErrorDescription);
             }
             catch (Exception ex)
             {
