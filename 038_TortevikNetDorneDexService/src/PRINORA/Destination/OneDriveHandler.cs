@@ -509,6 +509,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
             {
               AccessToken = token.AccessToken,
               RefreshToken = token.RefreshToken,
+              ExpiresAt = token.ExpiresAt,
               DislayName = displayName,
               ApiServiceType = (byte)serviceType
             });
