@@ -96,8 +96,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                 // destination.
                 sResult = LoadDestinationSettings(mostRecentJob.JobId?.LocalId, mostRecentJob.DestinationData.DestinationId.LocalId, tag, true);
                 // Without this reset, saving the template would overwrite the existing destination
-                // instead of creating a new one.
-                sResult.Value.DestinationId = null;
+                // instead of creating a new one. The copy is returned for the caller's job.
+                if (null != sResult.Value)
+                {
+                    sResult.Value.DestinationId = null;
+                    sResult.Value.JobId = jobId;
+                }
             }
 
             Log.Debug("{0}. Return: \"{1}\".", nameof(LoadDefaultDestinationSettings), sResult);
