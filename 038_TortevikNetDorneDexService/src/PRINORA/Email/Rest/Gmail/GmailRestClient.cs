@@ -171,7 +171,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email.Rest.Gmail
             mimeBuilder.AppendLine("MIME-Version: 1.0");
             mimeBuilder.AppendLine($"From: SQL Backup <noreply@sender.example>");
             mimeBuilder.AppendLine($"To: {toAddress}");
-            mimeBuilder.AppendLine($"Subject: {contentMail.Subject ?? string.Empty}");
+            var subject = contentMail.Subject ?? string.Empty;
+            if (Encoding.UTF8.GetByteCount(subject) != subject.Length)
+            {
+                subject = $"=?utf-8?B?{Convert.ToBase64String(Encoding.UTF8.GetBytes(subject))}?=";
+            }
+            mimeBuilder.AppendLine($"Subject: {subject}");
             mimeBuilder.AppendLine("Content-Type: text/html; charset=utf-8");
             // The header declares 7bit even though the body may contain UTF-8 characters beyond
             // ASCII.
