@@ -120,6 +120,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Email
             {
                 if (!IsConnected)
                 {
+                    _isAuthenticated = false;
                     IsConnected = true;
                 }
 
