@@ -137,6 +137,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService.Handler
 			catch (Exception exception)
 			{
 				log.Error(exception, nameof(GetBackupObjectForCleanUp));
+				backupObjectInfos = null;
 
 				EventLog.WriteEntry(
 					ProductInfo.ProductProvider.EnvironmentInfo.EventLogSource,
