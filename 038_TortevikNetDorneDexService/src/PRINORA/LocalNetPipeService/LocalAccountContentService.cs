@@ -243,7 +243,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
                 // Use a key for the API request.
                 agentRegistrationInfo.AgentKey = ServiceContext.AgentIdentificator.AgentKey;
             }
-            else
+            else if (!string.IsNullOrEmpty(ServiceContext.AgentIdentificator.AgentKey))
             {
                 // Use a key for the API request.
                 agentRegistrationInfo.AgentKey = ServiceContext.AgentIdentificator.AgentKey;
