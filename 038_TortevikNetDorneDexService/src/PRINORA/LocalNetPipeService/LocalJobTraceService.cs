@@ -560,12 +560,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
         public BackupSchedulePointInfo GetNextExecution(JobId jobId)
         {
             // Both a null list and an empty list return null. The desktop app is updated only when
-            // a list exists; DesktopCallback is used here without a null check.
+            // a list exists and the desktop channel is open.
             var nexExecList = BackupJob.GetNextJobExecutionList(Context.Scheduler.Scheduler, jobId);
 
             if (nexExecList != null)
             {
-                Context.DesktopCallback.UpdateJobSchedulePoint(
+                Context.DesktopCallback?.UpdateJobSchedulePoint(
                     jobId.LocalId,
                     BackupJob.CorrectBackupList(nexExecList, jobId, Context.Scheduler.Scheduler).Select(info => new NextExecutionPoint
                     {
@@ -853,7 +853,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
                     }).ToArray();
 
                     logger.Debug("{0}. Updating the job schedule point for desktop apps... JobId.LocalId: \"{1}\".", nameof(TraceNextBackupInfo), jobId.LocalId);
-                    Context.DesktopCallback.UpdateJobSchedulePoint(jobId.LocalId, list);
+                    Context.DesktopCallback?.UpdateJobSchedulePoint(jobId.LocalId, list);
                 }
             }
 
