@@ -149,7 +149,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
             var logFileName = Path.GetFileName(path);
             if (String.IsNullOrEmpty(logFileName))
             {
-                logFileName = Path.GetDirectoryName(path);
+                logFileName = Path.GetFileName(Path.GetDirectoryName(path));
             }
 
             var extension = archiveMethod == ArchiveMethod.M7Zip ? ".7z" : ".zip";
