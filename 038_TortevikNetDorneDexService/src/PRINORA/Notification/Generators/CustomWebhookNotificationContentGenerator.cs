@@ -56,7 +56,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Notification.Generators
 		{
 			CustomWebhookSettings settings = LoadSettings(channelData);
 			NotificationJobReportModel model = NotificationJobReportModelHelper.Create(serviceContext, endInfo);
-			string message = RenderBody(settings.Body, model);
+			string message = RenderBody(settings.Body, model, settings.ContentType);
 
 			return new NotificationContent
 			{
@@ -68,7 +68,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Notification.Generators
 		{
 			CustomWebhookSettings settings = LoadSettings(channelData);
 			NotificationJobReportModel model = CreateTestModel(channelData);
-			string message = RenderBody(settings.Body, model);
+			string message = RenderBody(settings.Body, model, settings.ContentType);
 
 			return new NotificationContent
 			{
@@ -111,9 +111,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Notification.Generators
 		}
 
 		/// <summary>
-		/// Throws on an empty or blank template rather than sending an empty webhook body.
+		/// Throws on an empty or blank template rather than sending an empty webhook body. Values are
+		/// escaped as JSON string content only when the content type names JSON.
 		/// </summary>
-		private static string RenderBody(string bodyTemplate, NotificationJobReportModel model)
+		private static string RenderBody(string bodyTemplate, NotificationJobReportModel model, string contentType)
 		{
 			if (string.IsNullOrWhiteSpace(bodyTemplate))
 				throw new InvalidOperationException("Custom webhook body template is empty.");
@@ -128,7 +129,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Notification.Generators
 				if (!tokenMap.TryGetValue(name, out string value))
 					return string.Empty;
 
-				return value ?? string.Empty;
+				if (contentType == null || contentType.IndexOf("json", StringComparison.OrdinalIgnoreCase) < 0)
+					return value ?? string.Empty;
+
+				string escaped = JsonConvert.ToString(value ?? string.Empty);
+				return escaped.Substring(1, escaped.Length - 2);
 			});
 		}
 
