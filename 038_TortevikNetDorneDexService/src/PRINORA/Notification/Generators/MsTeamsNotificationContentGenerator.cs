@@ -4,8 +4,8 @@ using Tortevik.Net.DorneDex.Service.PRINORA.Notification.Template;
 namespace Tortevik.Net.DorneDex.Service.PRINORA.Notification.Generators
 {
 	/// <summary>
-	/// Teams variant uses plain SUCCESS/FAILED words instead of emoji, and wraps the code block in
-	/// text tags so its line breaks are kept.
+	/// Teams variant uses plain SUCCESS/FAILED words instead of emoji; the code block is plain
+	/// markup, as text tags are output literally outside a code block.
 	/// </summary>
 	internal sealed class MsTeamsNotificationContentGenerator : NotificationContentGeneratorRazorBase
 	{
@@ -21,7 +21,7 @@ else
 {
 <text>FAILED: @Model.JobTypeLabel failed</text>
 }
-<text>
+
 ```
 Job name:      @Model.JobName
 Server:        @Model.Server
@@ -33,7 +33,7 @@ Next start:    @Model.NextStartAt - @Model.NextBackupType
 Objects:       @Model.ObjectsSummary
 Time zone:     @Model.TimeZoneLabel
 ```
-</text>
+
 @if (Model.ErrorLines.Count > 0)
 {
 <text>
