@@ -39,8 +39,8 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
         /// <summary>
         /// Created on first access with double-checked locking. The volatile field makes the
-        /// constructed dictionary visible to other threads, but later reads and writes of the
-        /// dictionary are not locked.
+        /// constructed dictionary visible to other threads. Reads and writes of the dictionary in
+        /// this class are locked on the same object.
         /// </summary>
         internal Dictionary<long, double> StateRestore
         {
@@ -146,10 +146,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
         {
             // Starting a download again for the same id overwrites its percentage, so a duplicate
             // start is not an error.
-            if (StateDownload.ContainsKey(backupObjectId))
-                StateDownload[backupObjectId] = percentOfDownload;
-            else
-                StateDownload.Add(backupObjectId, percentOfDownload);
+            lock (_syncRoot)
+            {
+                if (StateDownload.ContainsKey(backupObjectId))
+                    StateDownload[backupObjectId] = percentOfDownload;
+                else
+                    StateDownload.Add(backupObjectId, percentOfDownload);
+            }
             NotifyClient(service =>
             {
                 service.StartFileDownload(backupObjectId, fileName, percentOfDownload);
@@ -174,8 +177,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
         {
             // The entry is removed before apps are notified. It is removed whatever
             // downloadEndInfo reports.
-            if (StateDownload.ContainsKey(backupObjectId))
-                StateDownload.Remove(backupObjectId);
+            lock (_syncRoot)
+            {
+                if (StateDownload.ContainsKey(backupObjectId))
+                    StateDownload.Remove(backupObjectId);
+            }
             NotifyClient(service =>
             {
                 service.CloseDownloadSession(backupObjectId, downloadEndInfo);
@@ -187,10 +193,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             // Restore and download entries are updated only if they already exist. A restore entry
             // is created only by StartRestore and a download entry only by StartFileDownload, so
             // progress for an unknown id is forwarded but not recorded.
-            if (isRestoreProcess && StateRestore.ContainsKey(backupObjectId))
-                StateRestore[backupObjectId]         = percentOfDownload / 3;
-            if (!isRestoreProcess && StateDownload.ContainsKey(backupObjectId))
-                StateDownload[backupObjectId] = percentOfDownload;
+            lock (_syncRoot)
+            {
+                if (isRestoreProcess && StateRestore.ContainsKey(backupObjectId))
+                    StateRestore[backupObjectId]         = percentOfDownload / 3;
+                if (!isRestoreProcess && StateDownload.ContainsKey(backupObjectId))
+                    StateDownload[backupObjectId] = percentOfDownload;
+            }
 
             NotifyClient(service =>
             {
@@ -200,8 +209,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
         public void DecompressStart(long backupObjectId)
         {
-            if (StateRestore.ContainsKey(backupObjectId))
-                StateRestore[backupObjectId] = 33;
+            lock (_syncRoot)
+            {
+                if (StateRestore.ContainsKey(backupObjectId))
+                    StateRestore[backupObjectId] = 33;
+            }
             NotifyClient(service =>
             {
                 service.DecompressStart(backupObjectId);
@@ -210,8 +222,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
         public void DecompressEnd(long backupObjectId)
         {
-            if (StateRestore.ContainsKey(backupObjectId))
-                StateRestore[backupObjectId] = 66;
+            lock (_syncRoot)
+            {
+                if (StateRestore.ContainsKey(backupObjectId))
+                    StateRestore[backupObjectId] = 66;
+            }
             NotifyClient(service =>
             {
                 service.DecompressEnd(backupObjectId);
@@ -220,8 +235,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 
         public void ProgressRestore(long backupObjectId, double percentOfBackup)
         {
-            if (StateRestore.ContainsKey(backupObjectId))
-                StateRestore[backupObjectId] = percentOfBackup + 67;
+            lock (_syncRoot)
+            {
+                if (StateRestore.ContainsKey(backupObjectId))
+                    StateRestore[backupObjectId] = percentOfBackup + 67;
+            }
             NotifyClient(service =>
             {
                 service.ProgressRestore(backupObjectId, percentOfBackup);
@@ -232,8 +250,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
         {
             // The restore entry is set to 0 only if absent. A repeated start keeps the existing
             // percentage.
-            if (!StateRestore.ContainsKey(backupObjectId))
-                StateRestore.Add(backupObjectId, 0);
+            lock (_syncRoot)
+            {
+                if (!StateRestore.ContainsKey(backupObjectId))
+                    StateRestore.Add(backupObjectId, 0);
+            }
 
             NotifyClient(service =>
             {
@@ -244,8 +265,11 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
         public void EndRestore(string processId, long backupObjectId, global::PRINORA.Channel.Contract.DataContract.Enum.ActionResult actionResult, string errorMessage)
         {
             // The entry is removed whatever the actionResult is.
-            if (StateRestore.ContainsKey(backupObjectId))
-                StateRestore.Remove(backupObjectId);
+            lock (_syncRoot)
+            {
+                if (StateRestore.ContainsKey(backupObjectId))
+                    StateRestore.Remove(backupObjectId);
+            }
             NotifyClient(service =>
             {
                 service.EndRestore(processId, backupObjectId, actionResult, errorMessage);
