@@ -734,7 +734,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                     if (property.PropertyType == typeof(string))
                     {
                         // Turns a string into its length. For example, "--opt" is written as 5.
-                        propertyValue = propertyValue.ToString().Length;
+                        propertyValue = propertyValue?.ToString().Length;
                     }
                     backupOptionNode.AddBackupOption(property.Name, propertyValue);
                 }
@@ -750,7 +750,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Statistic
                     var propertyValue = property.GetValue(mySqlBackupOptions);
                     if (property.PropertyType == typeof(string))
                     {
-                        propertyValue = propertyValue.ToString().Length;
+                        propertyValue = propertyValue?.ToString().Length;
                     }
                     backupOptionNode.AddBackupOption(property.Name, propertyValue);
                 }
