@@ -25,8 +25,8 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
             // to rebuild the parsed list.
             var calendar = new BusinessCalendar
             {
-                BusinessDays = BusinessDays.ToList(),
-                DailyBulinessTime = DailyBulinessTime.ToList(),
+                BusinessDays = BusinessDays?.ToList(),
+                DailyBulinessTime = DailyBulinessTime?.ToList(),
                 MonthDaysEnabled = MonthDaysEnabled,
                 MonthDays = MonthDays
             };
