@@ -26,10 +26,18 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
         private DateTimeOffset? _previousFireTimeUtc = null!;
         private DateTimeOffset? _nextFireTimeUtc = null!;
         /// <summary>
-        /// Cut-off year, fixed once at construction as the local year plus three. Any computed fire
-        /// time past it ends scheduling with null instead of searching forward without bound.
+        /// Cut-off year, fixed once at construction as the local year plus three. It is the lower
+        /// bound of <see cref="YearToGiveupSchedulingAt" />.
         /// </summary>
         private readonly int _yearToGiveupSchedulingAt;
+
+        /// <summary>
+        /// Effective cut-off year: the current local year plus three, never earlier than the year
+        /// fixed at construction. Any computed fire time past it ends scheduling with null instead
+        /// of searching forward without bound.
+        /// </summary>
+        private int YearToGiveupSchedulingAt =>
+            Math.Max(_yearToGiveupSchedulingAt, System.DateTime.Now.Year + 3);
 
         /// <inheritdoc cref="TimeZoneIntervalTriggerImpl" />
         public TimeZoneIntervalTriggerImpl(TimeSpan repeatInterval, TimeZoneInfo timeZone)
@@ -140,7 +148,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                     
                     // Stops the loop once the result passes the cut-off year; null here means the
                     // trigger will not fire again.
-                    if (result!.Value.Year > _yearToGiveupSchedulingAt)
+                    if (result!.Value.Year > YearToGiveupSchedulingAt)
                     {
                         result = null;
                         break;
@@ -217,14 +225,14 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                         
                         if (
                             _nextFireTimeUtc.HasValue &&
-                            _nextFireTimeUtc.Value.Year > _yearToGiveupSchedulingAt
+                            _nextFireTimeUtc.Value.Year > YearToGiveupSchedulingAt
                         )
                         {
                             logger.Warn(
                                 "{0}. Next year is too big. NextFireTimeUtc: \"{1}\"; YearToGiveupSchedulingAt: \"{2}\".",
                                 nameof(UpdateAfterMisfire),
                                 _nextFireTimeUtc,
-                                _yearToGiveupSchedulingAt
+                                YearToGiveupSchedulingAt
                             );
                             
                             _nextFireTimeUtc = null;
@@ -275,7 +283,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
 
                     if (_nextFireTimeUtc is null) break;
 
-                    if (_nextFireTimeUtc.Value.Year > _yearToGiveupSchedulingAt)
+                    if (_nextFireTimeUtc.Value.Year > YearToGiveupSchedulingAt)
                         _nextFireTimeUtc = null;
 
                     // A slot included by the calendar but older than the misfire threshold is
@@ -372,7 +380,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                         // IsTimeIncluded is never called on an empty value.
                         if (!_nextFireTimeUtc.HasValue) break;
                         
-                        if (_nextFireTimeUtc.Value.Year > _yearToGiveupSchedulingAt)
+                        if (_nextFireTimeUtc.Value.Year > YearToGiveupSchedulingAt)
                             _nextFireTimeUtc = null;
                     }
                 }
@@ -457,7 +465,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
 
                         if (!_nextFireTimeUtc.HasValue) break;
 
-                        if (_nextFireTimeUtc.Value.Year > _yearToGiveupSchedulingAt)
+                        if (_nextFireTimeUtc.Value.Year > YearToGiveupSchedulingAt)
                         {
                             _nextFireTimeUtc = null;
                             break;
