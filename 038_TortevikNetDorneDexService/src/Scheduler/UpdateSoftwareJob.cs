@@ -115,7 +115,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                 }
 
                 trigger.Key = new TriggerKey(TriggerName, JobGroupName);
-                scheduler.ScheduleJob(job, trigger, default);
+                scheduler.ScheduleJob(job, trigger, default).GetAwaiter().GetResult();
 
                 logger.Debug("{0}. The software update job has scheduled. UtcNow: \"{1}\"; Trigger: \"{2}\".",
                     nameof(UpdateSoftwareJob),
