@@ -45,13 +45,15 @@ namespace Tortevik.Net.DorneDex.Service.Trace {
 						// IsWorking is reset only by the two continuations, so a pass that is
 						// cancelled instead of completing or faulting leaves it set and blocks
 						// later passes.
-						Task
-							.Factory.StartNew( x => CollectorWorkerOnDoWork( x as ContextHandler, endJobs ), handler )
+						var task = Task
+							.Factory.StartNew( x => CollectorWorkerOnDoWork( x as ContextHandler, endJobs ), handler );
+						task
 							.ContinueWith( x => {
 								// success
 								Log.Debug( "{0}. Finished successfully.", "Collect" );
 								IsWorking = false;
-							}, TaskContinuationOptions.OnlyOnRanToCompletion )
+							}, TaskContinuationOptions.OnlyOnRanToCompletion );
+						task
 							.ContinueWith( t => {
 								// failed
 								Log.Warn( "{0}. Finished with an error.", "Collect" );
