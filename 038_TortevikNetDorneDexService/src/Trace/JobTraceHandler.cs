@@ -1295,7 +1295,7 @@ namespace Tortevik.Net.DorneDex.Service.Trace
                         // notice for this backup type and the header's success flag. The recipient
                         // list, however, is taken from endInfo.IsSuccess, which can differ from
                         // the header; that mismatch is reported to the event log above.
-                        if (jobInfo.EmailInfo.NotificationEnabled(new DbSqlBackupType(jobBackupHeaderRecord.BackupType), jobBackupHeaderRecord.IsSuccess))
+                        if (jobInfo.EmailInfo?.NotificationEnabled(new DbSqlBackupType(jobBackupHeaderRecord.BackupType), jobBackupHeaderRecord.IsSuccess) == true)
                         {
                             Log.Debug("{0}. Preparing email with report...", "UploadJobBackupX");
 
