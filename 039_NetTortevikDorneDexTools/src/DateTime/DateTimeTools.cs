@@ -53,12 +53,14 @@ namespace Net.Tortevik.DorneDex.Tools.DateTime
                     // value not before afterTimeUtc.
                     while (result > afterTimeUtc)
                     {
-                        result -= delta;
+                        minDiff -= delta;
+                        result = GetNextUniversalTimeWithDst(firstTimeUtc, minDiff, timeZone);
                     }
 
                     while (result < afterTimeUtc)
                     {
-                        result += delta;
+                        minDiff += delta;
+                        result = GetNextUniversalTimeWithDst(firstTimeUtc, minDiff, timeZone);
                     }
                 }
             }
