@@ -17,7 +17,10 @@ namespace Net.Tortevik.DorneDex.Tools.Task
 
 		public void Enqueue(Action action, Action<Task> callBackTaskCreated, TimeSpan timeoout)
 		{
-			_tasks.Enqueue((action, callBackTaskCreated, timeoout));
+			lock (_syncRoot)
+			{
+				_tasks.Enqueue((action, callBackTaskCreated, timeoout));
+			}
 			TryRun();
 		}
 
