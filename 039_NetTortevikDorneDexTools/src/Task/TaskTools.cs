@@ -293,10 +293,14 @@ namespace Net.Tortevik.DorneDex.Tools.Task
 
 					Log.Debug("{0}. Invoke the action with system account.", nameof(TryWithSystemImpersonalization));
 
-					if (DoWithSystemImpersonalization(func, out rez))
+					T impRez = default;
+					var impTask = Task.Run(() => DoWithSystemImpersonalization(func, out impRez));
+					if (Task.WaitAny(new[] { impTask }, timeout ?? GetDefaultTimeout()) == 0 && impTask.GetAwaiter().GetResult())
 					{
+						rez = impRez;
 						Log.Debug("{0}. The action successfully invoked with root identity.",
 							nameof(TryWithSystemImpersonalization));
+						doneImp?.Invoke(currentUser, rez);
 					}
 					else
 					{
