@@ -42,13 +42,15 @@ namespace Net.Tortevik.DorneDex.Tools
             }, TaskContinuationOptions.OnlyOnFaulted);
 
             task.Start();
-            // The default limit is 2 minutes 30 seconds. Wait returns false on timeout, and that
-            // result is ignored, so the caller returns as if the action had finished.
-            task.Wait(timeout ?? GetDefaultTimeout());
+            // The default limit is 2 minutes 30 seconds. Wait returns false on timeout, and a
+            // TimeoutException is then thrown while the task keeps running.
+            if (!task.Wait(timeout ?? GetDefaultTimeout()))
+            {
+                throw new TimeoutException(nameof(RunTaskAndWait));
+            }
 
             // Task.Wait rethrows a fault as an AggregateException, so this check only runs after a
-            // successful or timed-out wait. On timeout nothing is thrown here and the task keeps
-            // running; the captured exception may still be null because the continuation is
+            // successful wait. The captured exception may still be null because the continuation is
             // scheduled separately.
             if (task.Exception != null || exception != null)
             {
@@ -77,7 +79,10 @@ namespace Net.Tortevik.DorneDex.Tools
             }, TaskContinuationOptions.OnlyOnFaulted);
 
             task.Start();
-            task.Wait(timeout ?? GetDefaultTimeout());
+            if (!task.Wait(timeout ?? GetDefaultTimeout()))
+            {
+                throw new TimeoutException(nameof(RunTaskAndWait));
+            }
 
             if (task.Exception != null || exception != null)
             {
@@ -101,15 +106,17 @@ namespace Net.Tortevik.DorneDex.Tools
             }, TaskContinuationOptions.OnlyOnFaulted);
 
             task.Start();
-            task.Wait(timeout ?? GetDefaultTimeout());
+            if (!task.Wait(timeout ?? GetDefaultTimeout()))
+            {
+                throw new TimeoutException(nameof(RunTaskAndWait));
+            }
 
             if (task.Exception != null || exception != null)
             {
                 throw (task.Exception ?? exception);
             }
 
-            // Result blocks until the task completes, so after a timed-out wait this line waits
-            // without any limit.
+            // Result is read only after the wait has completed within the limit.
             return task.Result;
         }
 
@@ -381,8 +388,7 @@ namespace Net.Tortevik.DorneDex.Tools
                         }
                         else
                         {
-                            // The task fallback blocks on Result after a timeout, so here timeout
-                            // does not bound how long the call takes.
+                            // The task fallback throws a TimeoutException when timeout elapses.
                             res = RunTaskAndWait(func, timeout);
                         }
                     }
