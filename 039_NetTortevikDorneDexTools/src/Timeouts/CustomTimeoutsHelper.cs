@@ -28,7 +28,7 @@ namespace Net.Tortevik.DorneDex.Tools.Timeouts
 			_timeoutsFileInfo = new FileInfo(Path.Combine(settingsPath, SettingsFolderName, SettingsFileName));
 		}
 
-		public bool Exist => null != RootElement;
+		public bool Exist => null != RootElement?.Root;
 
 		/// <summary>
 		/// Корневой элемент файла с настройками
