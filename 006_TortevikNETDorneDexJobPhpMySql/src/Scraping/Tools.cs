@@ -202,10 +202,10 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping
             }
 
             //Удалим все что после phpmyadmin.
-            if (url.Contains("/phpMyAdmin/") && !url.EndsWith("/phpMyAdmin/", true, invariant))
+            if (url.IndexOf("/phpMyAdmin/", StringComparison.OrdinalIgnoreCase) >= 0 && !url.EndsWith("/phpMyAdmin/", true, invariant))
             {
-                // This match is case-sensitive, while the EndsWith checks around it ignore case.
-                var indexOf = url.IndexOf("/phpMyAdmin/") + "/phpMyAdmin/".Length;
+                // This match ignores case, like the EndsWith checks around it.
+                var indexOf = url.IndexOf("/phpMyAdmin/", StringComparison.OrdinalIgnoreCase) + "/phpMyAdmin/".Length;
                 if (indexOf < url.Length) 
                     url = url.Remove(indexOf);
             }
