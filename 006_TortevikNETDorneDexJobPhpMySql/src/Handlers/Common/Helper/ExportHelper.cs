@@ -41,7 +41,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
 				compression,
 				backupOptions);
 
-			// charset_of_file is sent twice, the chosen charset first and then a fixed utf-8; phpMyAdmin 5.2
+			// charset_of_file is sent once, with the chosen charset; phpMyAdmin 5.2
 			// requires filename_template (older panels ignore it).
 			var arg = new StringBuilder(
 				$"export_type=server&"
@@ -56,8 +56,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
 					+ $"codegen_structure_or_data=data&"
 					+ $"export_method=quick&"
 					+ $"quick_or_custom=custom&"
-					+ $"output_format=sendit&"
-					+ $"charset_of_file=utf-8");
+					+ $"output_format=sendit");
 
 			foreach (var p in backupOptions.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
 			{
