@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using System.Web;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping;
 using Xunit;
 
@@ -61,6 +62,41 @@ namespace Tests.PhpMyAdmin
 				Assert.Equal(new[] { "shop", "blog" }, databases.Select(d => d.Name));
 				Assert.Equal("utf8_general_ci", databases[0].Statistics.DefaultCollocationName);
 				Assert.Equal(12, databases[0].Statistics.TablesCount);
+			}
+		}
+
+		[Fact]
+		public void ScraperLogsInWithAPasswordThatHoldsFormCharacters()
+		{
+			var prefix = $"http://127.0.0.1:{LocalPorts.FreePort()}/pma/";
+			using (var listener = new HttpListener())
+			{
+				listener.Prefixes.Add(prefix);
+				listener.Start();
+				var loggedIn = false;
+				Task.Run(() =>
+				{
+					while (listener.IsListening)
+					{
+						var context = listener.GetContext();
+						var form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+						if (form["pma_password"] != null)
+						{
+							loggedIn = form["pma_username"] == "root" && form["pma_password"] == "p&s=s+%";
+						}
+
+						var body = !loggedIn ? "<div class=\"error\">Access denied</div>"
+							: form["token"] == "f00d" ? "<table id=\"tabledatabases\"><tr><td>shop</td></tr></table>"
+							: "<script>var token = 'f00d';</script>";
+						var bytes = Encoding.UTF8.GetBytes(body);
+						context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+						context.Response.Close();
+					}
+				});
+
+				var databases = new MySQLScraper().GetDatabases("root", "p&s=s+%", prefix, false, 10000).ToArray();
+
+				Assert.Equal(new[] { "shop" }, databases.Select(d => d.Name));
 			}
 		}
 	}
