@@ -42,6 +42,15 @@ namespace Tests.Cloud
 		}
 
 		[Fact]
+		public void OneByteFile_ReadsBackWhole()
+		{
+			using (var destination = Create("key1"))
+			{
+				Assert.Equal(new byte[] { 7 }, DestinationRoundTrip.StoreAndReadBack(destination, new byte[] { 7 }));
+			}
+		}
+
+		[Fact]
 		public void Token_ExpiredIsRenewedOnce_RefusedKeyStops()
 		{
 			using (var destination = Create("key1"))

@@ -55,6 +55,15 @@ namespace Tests.Cloud
 		}
 
 		[Fact]
+		public void OneByteFile_ReadsBackWhole()
+		{
+			using (var destination = Create(_service.IssueToken))
+			{
+				Assert.Equal(new byte[] { 7 }, DestinationRoundTrip.StoreAndReadBack(destination, new byte[] { 7 }));
+			}
+		}
+
+		[Fact]
 		public void Token_ExpiredIsRenewed_RefusedStops()
 		{
 			// The first token handed out has expired: the call is made again with the next one.

@@ -59,6 +59,30 @@ namespace Tests.Destinations
 			}
 		}
 
+		/// <summary>Stores a file of <paramref name="content"/> and reads it back, as a restore does.</summary>
+		public static byte[] StoreAndReadBack(IDestination destination, byte[] content)
+		{
+			var work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "DorneDexRt_" + Guid.NewGuid().ToString("N")));
+			try
+			{
+				var local = new FileInfo(Path.Combine(work.FullName, "db.bak"));
+				File.WriteAllBytes(local.FullName, content);
+				destination.Connection.Open(true, true);
+				IFileHandler handler = destination.FileHandler;
+				handler.UploadFile(new LocalFileInfo(local), "db.bak");
+				var back = work.CreateSubdirectory("back");
+				using (var download = new FileDownloadToFolderHandler(handler.GetFile(handler.CurrentFolder, "db.bak"), back))
+				{
+					handler.DownloadFile(download);
+				}
+				return File.ReadAllBytes(Path.Combine(back.FullName, "db.bak"));
+			}
+			finally
+			{
+				work.Delete(true);
+			}
+		}
+
 		/// <summary>The destination's connection test, as the apps run it.</summary>
 		public static TestResult Test(IDestination destination)
 		{

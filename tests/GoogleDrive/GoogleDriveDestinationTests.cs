@@ -62,6 +62,15 @@ namespace Tests.GoogleDrive
 		}
 
 		[Fact]
+		public void OneByteFile_ReadsBackWhole()
+		{
+			using (var destination = Create(_service.IssueToken()))
+			{
+				Assert.Equal(new byte[] { 7 }, DestinationRoundTrip.StoreAndReadBack(destination, new byte[] { 7 }));
+			}
+		}
+
+		[Fact]
 		public void Token_ExpiredIsRenewed_RefusedStops()
 		{
 			// The service's token has expired: Drive refuses it, the destination has it reset and
