@@ -3385,9 +3385,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                 }
                 else
                 {
-                    // Disabling the FTP proxy clears its settings but leaves FtpConnectionType as
-                    // it was. A connection previously set to Custom stays Custom.
+                    // Disabling the FTP proxy clears its settings and sets FtpConnectionType back
+                    // to Default.
                     settings.FtpConnection.FtpProxySettings = null;
+                    settings.FtpConnection.FtpConnectionType = ConnectionType.Default;
                 }
 
                 if (proxySettingsInfo.SftpProxySettingsInfo?.Enabled == true)
