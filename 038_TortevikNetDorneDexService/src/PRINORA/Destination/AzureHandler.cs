@@ -170,6 +170,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                     // DestinationId, and saving them creates a new destination rather than
                     // overwriting the last modified one.
                     result = LoadDestinationSettings(jobShortDestinationInfo.JobId?.LocalId, jobShortDestinationInfo.DestinationData.DestinationId.LocalId, tag, true);
+                    // The copy is returned for the caller's job.
+                    if (result.Value != null)
+                        result.Value.JobId = jobId;
                 }
             }
             catch (Exception ex)
