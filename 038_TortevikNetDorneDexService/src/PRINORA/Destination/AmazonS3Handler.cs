@@ -203,8 +203,13 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
                     // LoadDestinationSettings always writes the source id back into DestinationId,
                     // even with asNew set, so it is cleared here. Without this, saving the
                     // returned defaults would overwrite the copied destination instead of
-                    // allocating a new id.
-                    returnData.Value.DestinationId = null;
+                    // allocating a new id. The copy is returned for the caller's job; an error
+                    // response has no value and is returned as it is.
+                    if (returnData.Value != null)
+                    {
+                        returnData.Value.DestinationId = null;
+                        returnData.Value.JobId = jobId;
+                    }
                 }
             }
             catch (Exception exception)
