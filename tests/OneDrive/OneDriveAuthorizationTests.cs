@@ -9,6 +9,9 @@ using Net.Tortevik.Client.OneDrive.Business.Auth.Graph;
 using Net.Tortevik.Client.OneDrive4Business.Business.Auth;
 using Net.Tortevik.Client.OneDrive4Business.Business.Auth.Graph;
 using Net.Tortevik.Client.OneDrive4Business.Business.Model;
+using Tortevik.Net.DorneDex.Service;
+using Tortevik.Net.DorneDex.Service.Context;
+using Tortevik.Net.DorneDex.Service.PRINORA.Destination;
 using Xunit;
 
 namespace Tests.OneDrive
@@ -95,6 +98,24 @@ namespace Tests.OneDrive
 
 			Assert.Throws<InteractionException>(() => authorization.RefreshToken("unknown"));
 			Assert.StartsWith(_service.Url, authorization.GetAuthorizationUri("state").AbsoluteUri);
+		}
+
+		[Fact]
+		public void Personal_SignInConfirmedByTheService_KeepsTheTokensExpiry()
+		{
+			Environment.SetEnvironmentVariable(OneDriveClient.GraphApiUrlVariable, _service.Url + "/v1.0");
+			try
+			{
+				var handler = new OneDriveHandler(new ServiceContext(new DorneDexService(), null));
+
+				var response = handler.ConfirmAuth(_service.IssueCode());
+				Assert.True(response.IsSuccess, response.Message);
+				Assert.Equal(DateTime.UtcNow.AddHours(1), response.Value.ExpiresAt.Value, TimeSpan.FromMinutes(1));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable(OneDriveClient.GraphApiUrlVariable, null);
+			}
 		}
 	}
 }
