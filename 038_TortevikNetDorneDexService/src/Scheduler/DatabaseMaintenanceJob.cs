@@ -82,7 +82,7 @@ namespace Tortevik.Net.DorneDex.Service.Scheduler
                 trigger.StartTimeUtc = DateTime.UtcNow.AddMinutes(1);
                 trigger.Key = new TriggerKey(TriggerName, JobGroupName);
 
-                scheduler.ScheduleJob(databaseMaintenanceJob, trigger);
+                scheduler.ScheduleJob(databaseMaintenanceJob, trigger).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
