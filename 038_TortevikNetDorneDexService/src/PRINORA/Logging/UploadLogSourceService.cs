@@ -106,7 +106,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
                 var lasSentDate = prinoraLogState?.LastUploadLogDate ?? DateTime.UtcNow;
                 var refreshInterval = prinoraLogState?.IntervalSendLog ?? DefaultInterval;
                 _activeTrigger = CreateTrigger(refreshInterval, GetDelay(prinoraLogState, refreshInterval, lasSentDate));
-                scheduleObject.ScheduleJob(jobDetail, _activeTrigger);
+                scheduleObject.ScheduleJob(jobDetail, _activeTrigger).GetAwaiter().GetResult();
                 log.Debug("{0}. Schedule success.", "StartScheduler");
             }
             catch (Exception ex)
