@@ -189,7 +189,7 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
                 {
                     // A null IsSuccess counts as a failure when deciding whether notification is
                     // enabled.
-                    if (jobInfo.EmailInfo.NotificationEnabled(new DbSqlBackupType(runningBackup.BackupType), runningBackup.IsSuccess ?? false))
+                    if (jobInfo.EmailInfo?.NotificationEnabled(new DbSqlBackupType(runningBackup.BackupType), runningBackup.IsSuccess ?? false) == true)
                     {
                         var mailAddresses = ParserHelper.ParseEmailAddresses(jobInfo.EmailInfo.FailureMail.AddressTo);
                         
