@@ -80,5 +80,24 @@ namespace Tests.PostgreSql
 
 			Assert.Equal(expected, string.Join(",", connection.GetEnvironmentVariables().Select(x => x.Key + "=" + x.Value)));
 		}
+
+		[Fact]
+		public void PasswordFile_MadeOnFirstUse_HoldsTheEntry()
+		{
+			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dornedex-pgpass-" + Guid.NewGuid().ToString("N"), "pgpass.conf");
+			var old = Environment.GetEnvironmentVariable("PGPASSFILE");
+			Environment.SetEnvironmentVariable("PGPASSFILE", file);
+			try
+			{
+				PgpassConfHelper.SetPgpassConfPassword(Connection());
+
+				Assert.Equal("db1:5433:*:admin:pw", System.IO.File.ReadAllText(file));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("PGPASSFILE", old);
+				System.IO.Directory.Delete(System.IO.Path.GetDirectoryName(file), true);
+			}
+		}
 	}
 }
