@@ -191,6 +191,26 @@ namespace Tests.Destination
 			}
 		}
 
+		private sealed class ClosingJob : IJobContext
+		{
+			public string TempFolder => null;
+			public ProductInfo ProductInfo => null;
+			public Net.Tortevik.DorneDex.Defs.Communication.UserCredentials UserCredentials => null;
+			public Net.Tortevik.DorneDex.Log.Core.ProcessCloseCode? ProcessCloseCode => Net.Tortevik.DorneDex.Log.Core.ProcessCloseCode.ServiceStop;
+			public void Cancel(Net.Tortevik.DorneDex.Log.Core.ProcessCloseCode code) { }
+		}
+
+		[Fact]
+		public void InvokeAction_FailingWhileTheJobCloses_Throws()
+		{
+			using (IDestination destination = CreateDestination(_root.FullName))
+			{
+				destination.JobContext = new ClosingJob();
+
+				Assert.Throws<DestinationException>(() => destination.InvokeAction(() => throw new DestinationException(ExceptionInfo.GetEmpty(), "busy", true), e => (DestinationException)e));
+			}
+		}
+
 		[Theory]
 		[InlineData(@"\a//b", @"c\", @"\a\b\c")]
 		[InlineData("a", "", "a")]
