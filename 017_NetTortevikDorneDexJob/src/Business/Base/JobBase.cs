@@ -1595,7 +1595,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
             ISchedulePointInfo nextBackup, ILogger runInfoLogger)
         {
             var intervals = JobInfo.Destinations
-                .Select(x => x.JobDestinationInfo.KeepInfo.GetTimeSpan())
+                .Select(x => x.JobDestinationInfo?.KeepInfo.GetTimeSpan())
                 .Where(x => x != null)
                 .ToArray();
 
