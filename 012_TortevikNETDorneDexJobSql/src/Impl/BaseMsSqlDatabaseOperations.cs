@@ -322,14 +322,13 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
         }
 
         /// <summary>
-        /// Only string, int and bool can be used as parameters. Strings are sent as VarChar, not
-        /// NVarChar.
+        /// Only string, int and bool can be used as parameters. Strings are sent as NVarChar.
         /// </summary>
         private SqlDbType GetDbTypeByDotnetType(Type type)
         {
             if (type == typeof(string))
             {
-                return SqlDbType.VarChar;
+                return SqlDbType.NVarChar;
             }
             else if (type == typeof(int))
             {
