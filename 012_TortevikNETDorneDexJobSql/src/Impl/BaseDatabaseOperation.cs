@@ -114,7 +114,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Impl
             // Each file becomes one backup point. The ObjectType is cast to byte for
             // DbSqlBackupType, so its values must fit in a byte. Points keep the dictionary's
             // enumeration order.
-            SqlServerHelper.RestoreDatabase(_databaseConnectionInfo, dbName, true,
+            SqlServerHelper.RestoreDatabase(_databaseConnectionInfo, dbName, disconnectAllApp,
                 restorePoint.Select(types => new BackupPoint
                 {
                     BackupFile = types.Key,
