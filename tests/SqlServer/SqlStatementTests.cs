@@ -241,6 +241,13 @@ namespace Tests.SqlServer
 			Assert.Equal(expected, SqlServerScripter.EvaluteTargetServerVersion(null, options).ToSmo());
 		}
 
+		// A job whose backup options are not scripting options scripts with none: the newest version.
+		[Fact]
+		public void ScriptTargetVersionWithoutOptions()
+		{
+			Assert.Equal(SmoVersion.Version160, SqlServerScripter.EvaluteTargetServerVersion(null, null).ToSmo());
+		}
+
 		[Fact]
 		public void GeneratedScriptIsRenamedForTheTargetDatabase()
 		{
