@@ -21,7 +21,7 @@ namespace Net.Tortevik.SQLBackupAndFTP.Control.Job.JobSettings.Remoute
             // As MySQL's and PostgreSQL's "Run the job as...": the window edits a copy, which
             // replaces the job's account and is saved on OK.
             BackupJobSettingsModel model = DataContext as BackupJobSettingsModel;
-            SystemCredentialsModel systemCredentials = model?.SystemCredentials.Clone() as SystemCredentialsModel;
+            SystemCredentialsModel systemCredentials = model?.SystemCredentials?.Clone() as SystemCredentialsModel;
 
             if (systemCredentials != null)
             {
