@@ -902,7 +902,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.LocalNetPipeService
                         // Mail settings are attached only when notification is on for this backup
                         // type and outcome. The header's success flag decides whether mail is
                         // sent, and endInfo.IsSuccess decides which list is used.
-                        if (job.EmailInfo.NotificationEnabled(new DbSqlBackupType(headerRecord.BackupType), headerRecord.IsSuccess))
+                        if (job.EmailInfo?.NotificationEnabled(new DbSqlBackupType(headerRecord.BackupType), headerRecord.IsSuccess) == true)
                         {
                             logger.Debug("{0}. Preparing email with report...", nameof(UploadJobBackup));
                             endInfo.MailLogInfo = new BackupMailLogInfo
