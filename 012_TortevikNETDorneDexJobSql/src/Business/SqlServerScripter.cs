@@ -86,7 +86,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 						throw new JobCancelledException(processCloseCode.Value);
 					});
 					Log.Debug("{0}. Prefetching database objects... Database: \"{1}\"", nameof (ScriptDatabase), (object) database);
-					runInfo.Logger.LogInfo("Job_PrefetchDatabaseItems", "Database", (string) database.Name);
+					runInfo.Logger.LogInfo("Job_PrefetchDatabaseItems", "Database", database.Name);
 					database.PrefetchObjects();
 					Log.Debug("{0}. Scripting database objects... Database: \"{1}\"", nameof (ScriptDatabase), (object) database);
 					// Sections run in dependency order: database, principals, schemas, types,
@@ -211,7 +211,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabase", "Database", (string) database.Name);
+				runInfo.Logger.LogDebug("Job_ScriptDatabase", "Database", database.Name);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ExtendedProperties = true;
 				scriptingOptions.IncludeHeaders = true;
@@ -254,7 +254,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", string.Format(Strings.Ws_And2, (object) Strings.Db_DatabaseUsers, (object) Strings.Db_DatabaseRoles));
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", string.Format(Strings.Ws_And2, (object) Strings.Db_DatabaseUsers, (object) Strings.Db_DatabaseRoles));
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ExtendedProperties = true;
 				// System roles and users are not scripted, since they already exist in a new
@@ -277,7 +277,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				int num3 = 0;
 				SqlServerScripter.Log.Debug("{0}. Fetching roles...", (object) nameof (ScriptRolesAndUsers));
 				DatabaseRole[] array1 = (database.Roles).OfType<DatabaseRole>().ToArray<DatabaseRole>();
-				if (((IEnumerable<DatabaseRole>) array1).Any<DatabaseRole>())
+				if (array1.Any<DatabaseRole>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -291,8 +291,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				SqlServerScripter.Log.Debug("{0}. Fetching users...", (object) nameof (ScriptRolesAndUsers));
 				// System users such as dbo and guest are excluded, because they are created with
 				// every database.
-				Microsoft.SqlServer.Management.Smo.User[] array2 = (database.Users).OfType<Microsoft.SqlServer.Management.Smo.User>().Where<Microsoft.SqlServer.Management.Smo.User>((Func<Microsoft.SqlServer.Management.Smo.User, bool>) (x => !x.IsSystemObject)).ToArray<Microsoft.SqlServer.Management.Smo.User>();
-				if (((IEnumerable<Microsoft.SqlServer.Management.Smo.User>) array2).Any<Microsoft.SqlServer.Management.Smo.User>())
+				Microsoft.SqlServer.Management.Smo.User[] array2 = (database.Users).OfType<Microsoft.SqlServer.Management.Smo.User>().Where<Microsoft.SqlServer.Management.Smo.User>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.User>();
+				if (array2.Any<Microsoft.SqlServer.Management.Smo.User>())
 				{
 					if (num3 == 0)
 					{
@@ -308,7 +308,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching application roles...", (object) nameof (ScriptRolesAndUsers));
 				ApplicationRole[] array3 = (database.ApplicationRoles).OfType<ApplicationRole>().ToArray<ApplicationRole>();
-				if (((IEnumerable<ApplicationRole>) array3).Any<ApplicationRole>())
+				if (array3.Any<ApplicationRole>())
 				{
 					if (num3 == 0)
 					{
@@ -346,7 +346,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", Strings.Db_DatbaseSchemas);
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", Strings.Db_DatbaseSchemas);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptSchema = true;
 				scriptingOptions.SchemaQualify = true;
@@ -360,8 +360,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				SqlServerScripter.Log.Debug("{0}. Fetching schemas...", (object) nameof (ScriptSchemas));
 				// Built-in schemas are skipped, since CREATE SCHEMA for dbo or sys would fail on
 				// restore.
-				Microsoft.SqlServer.Management.Smo.Schema[] array = (database.Schemas).OfType<Microsoft.SqlServer.Management.Smo.Schema>().Where<Microsoft.SqlServer.Management.Smo.Schema>((Func<Microsoft.SqlServer.Management.Smo.Schema, bool>) (x => !x.IsSystemObject)).ToArray<Microsoft.SqlServer.Management.Smo.Schema>();
-				if (((IEnumerable<Microsoft.SqlServer.Management.Smo.Schema>) array).Any<Microsoft.SqlServer.Management.Smo.Schema>())
+				Microsoft.SqlServer.Management.Smo.Schema[] array = (database.Schemas).OfType<Microsoft.SqlServer.Management.Smo.Schema>().Where<Microsoft.SqlServer.Management.Smo.Schema>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Schema>();
+				if (array.Any<Microsoft.SqlServer.Management.Smo.Schema>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptSchemas), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -396,7 +396,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", Strings.Db_DatabaseUserTypes);
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", Strings.Db_DatabaseUserTypes);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ExtendedProperties = true;
 				scriptingOptions.IncludeHeaders = true;
@@ -413,7 +413,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				int num2 = 0;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined types...", (object) nameof (ScriptUserDefinedTypes));
 				UserDefinedType[] array = (database.UserDefinedTypes).OfType<UserDefinedType>().ToArray<UserDefinedType>();
-				if (((IEnumerable<UserDefinedType>) array).Any<UserDefinedType>())
+				if (array.Any<UserDefinedType>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -426,7 +426,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined data types...", (object) nameof (ScriptUserDefinedTypes));
 				UserDefinedDataType[] array1 = (database.UserDefinedDataTypes).OfType<UserDefinedDataType>().ToArray<UserDefinedDataType>();
-				if (((IEnumerable<UserDefinedDataType>) array1).Any<UserDefinedDataType>())
+				if (array1.Any<UserDefinedDataType>())
 				{
 					if (num2 == 0)
 					{
@@ -442,7 +442,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined table types...", (object) nameof (ScriptUserDefinedTypes));
 				UserDefinedTableType[] array2 = (database.UserDefinedTableTypes).OfType<UserDefinedTableType>().ToArray<UserDefinedTableType>();
-				if (((IEnumerable<UserDefinedTableType>) array2).Any<UserDefinedTableType>())
+				if (array2.Any<UserDefinedTableType>())
 				{
 					if (num2 == 0)
 					{
@@ -480,7 +480,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", Strings.Db_DatabaseAssemblies);
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", Strings.Db_DatabaseAssemblies);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
@@ -490,8 +490,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				SqlServerScripter.Log.Debug("{0}. Fetching assemblies...", (object) nameof (ScriptAssemblies));
 				// Only user assemblies are scripted. The system CLR assembly is present in every
 				// database.
-				SqlAssembly[] array = (database.Assemblies).OfType<SqlAssembly>().Where<SqlAssembly>((Func<SqlAssembly, bool>) (x => !x.IsSystemObject)).ToArray<SqlAssembly>();
-				if (((IEnumerable<SqlAssembly>) array).Any<SqlAssembly>())
+				SqlAssembly[] array = (database.Assemblies).OfType<SqlAssembly>().Where<SqlAssembly>(x => !x.IsSystemObject).ToArray<SqlAssembly>();
+				if (array.Any<SqlAssembly>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptAssemblies), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -526,7 +526,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", Strings.Db_DatabaseAggregates);
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", Strings.Db_DatabaseAggregates);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
@@ -535,7 +535,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined aggregates...", (object) nameof (ScriptUserDefinedAggregates));
 				UserDefinedAggregate[] array = (database.UserDefinedAggregates).OfType<UserDefinedAggregate>().ToArray<UserDefinedAggregate>();
-				if (((IEnumerable<UserDefinedAggregate>) array).Any<UserDefinedAggregate>())
+				if (array.Any<UserDefinedAggregate>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptUserDefinedAggregates), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -569,7 +569,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", string.Format(Strings.Db_DatabaseItemDefinitions1, (object) string.Format(Strings.Ws_And2, (object) Strings.Db_DatabaseFunctions, (object) Strings.Db_DatabaseProcedures)));
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", string.Format(Strings.Db_DatabaseItemDefinitions1, (object) string.Format(Strings.Ws_And2, (object) Strings.Db_DatabaseFunctions, (object) Strings.Db_DatabaseProcedures)));
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
@@ -589,16 +589,16 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				// The stub body is added only after a script fragment that contains a CREATE
 				// FUNCTION line. Any other fragment, such as a SET statement, gets a GO, so it
 				// runs in its own batch as in other sections.
-				Func<string, string> func1 = (Func<string, string>) (line => !((IEnumerable<string>) line.Split(nl, StringSplitOptions.RemoveEmptyEntries)).Any<string>((Func<string, bool>) (x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase))) ? "GO" : udfScalarBody);
+				Func<string, string> func1 = line => !line.Split(nl, StringSplitOptions.RemoveEmptyEntries).Any<string>(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase)) ? "GO" : udfScalarBody;
 				// Table-valued functions need a bare RETURN instead of RETURN NULL, so they get
 				// their own placeholder body.
 				string udfTableBody = "BEGIN" + Environment.NewLine + "RETURN;" + Environment.NewLine + "END" + Environment.NewLine + "GO";
-				Func<string, string> func2 = (Func<string, string>) (line => !((IEnumerable<string>) line.Split(nl, StringSplitOptions.RemoveEmptyEntries)).Any<string>((Func<string, bool>) (x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase))) ? "GO" : udfTableBody);
+				Func<string, string> func2 = line => !line.Split(nl, StringSplitOptions.RemoveEmptyEntries).Any<string>(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase)) ? "GO" : udfTableBody;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined functions...", (object) nameof (ScriptExecHeaders));
 				// Inline functions are left out here, because their body is a single SELECT and
 				// cannot be stubbed. They are scripted with the views in dependency order.
-				UserDefinedFunction[] array1 = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>((Func<UserDefinedFunction, bool>) (x => !x.IsSystemObject && x.FunctionType != UserDefinedFunctionType.Inline)).ToArray<UserDefinedFunction>();
-				if (((IEnumerable<UserDefinedFunction>) array1).Any<UserDefinedFunction>())
+				UserDefinedFunction[] array1 = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>(x => !x.IsSystemObject && x.FunctionType != UserDefinedFunctionType.Inline).ToArray<UserDefinedFunction>();
+				if (array1.Any<UserDefinedFunction>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptExecHeaders), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -625,8 +625,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 					}
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching stored procedures...", (object) nameof (ScriptExecHeaders));
-				StoredProcedure[] array2 = (database.StoredProcedures).OfType<StoredProcedure>().Where<StoredProcedure>((Func<StoredProcedure, bool>) (x => !x.IsSystemObject)).ToArray<StoredProcedure>();
-				if (((IEnumerable<StoredProcedure>) array2).Any<StoredProcedure>())
+				StoredProcedure[] array2 = (database.StoredProcedures).OfType<StoredProcedure>().Where<StoredProcedure>(x => !x.IsSystemObject).ToArray<StoredProcedure>();
+				if (array2.Any<StoredProcedure>())
 				{
 					// USE is written only once per section, whichever group of objects comes
 					// first.
@@ -668,7 +668,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", string.Format(Strings.Ws_And2, (object) Strings.Db_DatabaseViews, (object) Strings.Db_DatabaseInlineFunctions));
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", string.Format(Strings.Ws_And2, (object) Strings.Db_DatabaseViews, (object) Strings.Db_DatabaseInlineFunctions));
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				int num = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
 				scriptingOptions.Permissions = num != 0;
@@ -681,29 +681,29 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				if (scriptOptions?.ScriptViews ?? true)
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching viewes...", (object) nameof (ScriptViewesAndInlineFunctions));
-					source1 = (database.Views).OfType<View>().Where<View>((Func<View, bool>) (x => !x.IsSystemObject));
+					source1 = (database.Views).OfType<View>().Where<View>(x => !x.IsSystemObject);
 				}
 				else
-					source1 = (IEnumerable<View>) new View[0];
+					source1 = new View[0];
 				IEnumerable<UserDefinedFunction> source2;
 				if (scriptOptions?.ScriptUserDefinedFunctionsAndProcedures ?? true)
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching inline functions...", (object) nameof (ScriptViewesAndInlineFunctions));
-					source2 = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>((Func<UserDefinedFunction, bool>) (x => x.FunctionType == UserDefinedFunctionType.Inline && !x.IsSystemObject));
+					source2 = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>(x => x.FunctionType == UserDefinedFunctionType.Inline && !x.IsSystemObject);
 				}
 				else
-					source2 = (IEnumerable<UserDefinedFunction>) new UserDefinedFunction[0];
+					source2 = new UserDefinedFunction[0];
 				// Views and inline functions are merged, so dependencies between the two kinds are
 				// ordered in a single walk.
-				SqlSmoObject[] items = source1.Cast<SqlSmoObject>().Concat<SqlSmoObject>((IEnumerable<SqlSmoObject>) source2).ToArray<SqlSmoObject>();
-				if (((IEnumerable<SqlSmoObject>) items).Any<SqlSmoObject>())
+				SqlSmoObject[] items = source1.Cast<SqlSmoObject>().Concat<SqlSmoObject>(source2).ToArray<SqlSmoObject>();
+				if (items.Any<SqlSmoObject>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptViewesAndInlineFunctions), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
 					// Dependency discovery also returns objects outside this set, such as tables.
 					// The filter keeps only the views and inline functions chosen above, compared
 					// by URN string. Those other objects are scripted in their own sections.
-					SqlServerScripter.ScriptWithDependencies(scripter, items, file, (Func<Urn, bool>) (x => ((IEnumerable<SqlSmoObject>) items).Any<SqlSmoObject>((Func<SqlSmoObject, bool>) (x1 => x1.Urn.Value == x.Value))));
+					SqlServerScripter.ScriptWithDependencies(scripter, items, file, x => items.Any<SqlSmoObject>(x1 => x1.Urn.Value == x.Value));
 				}
 			}
 			catch (Exception ex)
@@ -736,7 +736,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 					// view be created after it.
 					DependencyTree treeRoot = scripter.DiscoverDependencies(smoObjects, DependencyType.Children);
 					SqlServerScripter.Log.Debug("{0}. Walk dependencies... ", (object) nameof (ScriptWithDependencies));
-					foreach (Urn urn in ((IEnumerable<DependencyCollectionNode>) scripter.WalkDependencies(treeRoot)).Select<DependencyCollectionNode, Urn>((Func<DependencyCollectionNode, Urn>) (x => x.Urn)).Where<Urn>(allowScript))
+					foreach (Urn urn in scripter.WalkDependencies(treeRoot).Select<DependencyCollectionNode, Urn>(x => x.Urn).Where<Urn>(allowScript))
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting object... Urn: \"{1}\"", (object) nameof (ScriptWithDependencies), (object) urn);
 						SqlServerScripter.Append(file, scripter.EnumScript(new Urn[] { urn }).AddEvery<string>("GO"));
@@ -763,7 +763,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", string.Format(Strings.Ws_And2, (object) Strings.Db_DatabaseFunctions, (object) Strings.Db_DatabaseProcedures));
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", string.Format(Strings.Ws_And2, (object) Strings.Db_DatabaseFunctions, (object) Strings.Db_DatabaseProcedures));
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
@@ -772,8 +772,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scripter.Options = scriptingOptions;
 				bool flag = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined functions...", (object) nameof (ScriptExecBodies));
-				UserDefinedFunction[] array1 = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>((Func<UserDefinedFunction, bool>) (x => !x.IsSystemObject && x.FunctionType != UserDefinedFunctionType.Inline)).ToArray<UserDefinedFunction>();
-				if (((IEnumerable<UserDefinedFunction>) array1).Any<UserDefinedFunction>())
+				UserDefinedFunction[] array1 = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>(x => !x.IsSystemObject && x.FunctionType != UserDefinedFunctionType.Inline).ToArray<UserDefinedFunction>();
+				if (array1.Any<UserDefinedFunction>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptExecBodies), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -784,15 +784,15 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 						// The DROP removes the placeholder that ScriptExecHeaders created, so the
 						// real CREATE can succeed in the same script. Without the header section,
 						// this DROP fails on restore because the function does not exist.
-						SqlServerScripter.Append(file, ((IEnumerable<string>) new string[1]
+						SqlServerScripter.Append(file, new string[1]
 						{
 							"DROP FUNCTION " + userDefinedFunction.GetFullName() + Environment.NewLine
-						}).Concat<string>(scripter.EnumScript(new SqlSmoObject[] { userDefinedFunction })).AddEvery<string>("GO"));
+						}.Concat<string>(scripter.EnumScript(new SqlSmoObject[] { userDefinedFunction })).AddEvery<string>("GO"));
 					}
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching stored procedures...", (object) nameof (ScriptExecBodies));
-				StoredProcedure[] array2 = (database.StoredProcedures).OfType<StoredProcedure>().Where<StoredProcedure>((Func<StoredProcedure, bool>) (x => !x.IsSystemObject)).ToArray<StoredProcedure>();
-				if (((IEnumerable<StoredProcedure>) array2).Any<StoredProcedure>())
+				StoredProcedure[] array2 = (database.StoredProcedures).OfType<StoredProcedure>().Where<StoredProcedure>(x => !x.IsSystemObject).ToArray<StoredProcedure>();
+				if (array2.Any<StoredProcedure>())
 				{
 					if (!flag)
 					{
@@ -804,10 +804,10 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 						SqlServerScripter.Log.Debug("{0}. Scripting stored procedure... Procedure: \"{1}\"", (object) nameof (ScriptExecBodies), (object) storedProcedure);
 						// As with functions, the DROP clears the header-only procedure created
 						// earlier, before the full definition is recreated.
-						SqlServerScripter.Append(file, ((IEnumerable<string>) new string[1]
+						SqlServerScripter.Append(file, new string[1]
 						{
 							"DROP PROCEDURE " + storedProcedure.GetFullName() + Environment.NewLine
-						}).Concat<string>(scripter.EnumScript(new SqlSmoObject[] { storedProcedure })).AddEvery<string>("GO"));
+						}.Concat<string>(scripter.EnumScript(new SqlSmoObject[] { storedProcedure })).AddEvery<string>("GO"));
 					}
 				}
 			}
@@ -835,7 +835,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", Strings.Db_DatabaseTables);
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", Strings.Db_DatabaseTables);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.DriPrimaryKey = true;
 				scriptingOptions.DriAllConstraints = true;
@@ -856,8 +856,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.Default = true;
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching tables...", (object) nameof (ScriptTables));
-				Microsoft.SqlServer.Management.Smo.Table[] array = (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>((Func<Microsoft.SqlServer.Management.Smo.Table, bool>) (x => !x.IsSystemObject)).ToArray<Microsoft.SqlServer.Management.Smo.Table>();
-				if (((IEnumerable<Microsoft.SqlServer.Management.Smo.Table>) array).Any<Microsoft.SqlServer.Management.Smo.Table>())
+				Microsoft.SqlServer.Management.Smo.Table[] array = (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Table>();
+				if (array.Any<Microsoft.SqlServer.Management.Smo.Table>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptTables), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -891,7 +891,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", Strings.Db_DatabaseIndexes);
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", Strings.Db_DatabaseIndexes);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
@@ -905,14 +905,14 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scripter.Options = scriptingOptions;
 				bool flag = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching tables...", (object) nameof (ScriptIndexes));
-				foreach (Microsoft.SqlServer.Management.Smo.Table table in (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>((Func<Microsoft.SqlServer.Management.Smo.Table, bool>) (x => !x.IsSystemObject)))
+				foreach (Microsoft.SqlServer.Management.Smo.Table table in (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>(x => !x.IsSystemObject))
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching indexes... Table: \"{1}\"", (object) nameof (ScriptIndexes), (object) table);
 					// Primary and unique keys were already scripted with their tables through
 					// DriPrimaryKey and DriAllConstraints, so they are skipped to avoid a
 					// duplicate constraint.
-					Index[] array = (table.Indexes).OfType<Index>().Where<Index>((Func<Index, bool>) (x => x.IndexKeyType != IndexKeyType.DriPrimaryKey && x.IndexKeyType != IndexKeyType.DriUniqueKey)).ToArray<Index>();
-					if (((IEnumerable<Index>) array).Any<Index>())
+					Index[] array = (table.Indexes).OfType<Index>().Where<Index>(x => x.IndexKeyType != IndexKeyType.DriPrimaryKey && x.IndexKeyType != IndexKeyType.DriUniqueKey).ToArray<Index>();
+					if (array.Any<Index>())
 					{
 						if (!flag)
 						{
@@ -951,18 +951,18 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", Strings.Db_DatabaseTriggers);
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", Strings.Db_DatabaseTriggers);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
 				scripter.Options = scriptingOptions;
 				bool flag = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching tables...", (object) nameof (ScriptTriggers));
-				foreach (Microsoft.SqlServer.Management.Smo.Table table in (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>((Func<Microsoft.SqlServer.Management.Smo.Table, bool>) (x => !x.IsSystemObject)))
+				foreach (Microsoft.SqlServer.Management.Smo.Table table in (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>(x => !x.IsSystemObject))
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching triggers... Table: \"{1}\"", (object) nameof (ScriptTriggers), (object) table);
-					Microsoft.SqlServer.Management.Smo.Trigger[] array = (table.Triggers).OfType<Microsoft.SqlServer.Management.Smo.Trigger>().Where<Microsoft.SqlServer.Management.Smo.Trigger>((Func<Microsoft.SqlServer.Management.Smo.Trigger, bool>) (x => !x.IsSystemObject)).ToArray<Microsoft.SqlServer.Management.Smo.Trigger>();
-					if (((IEnumerable<Microsoft.SqlServer.Management.Smo.Trigger>) array).Any<Microsoft.SqlServer.Management.Smo.Trigger>())
+					Microsoft.SqlServer.Management.Smo.Trigger[] array = (table.Triggers).OfType<Microsoft.SqlServer.Management.Smo.Trigger>().Where<Microsoft.SqlServer.Management.Smo.Trigger>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Trigger>();
+					if (array.Any<Microsoft.SqlServer.Management.Smo.Trigger>())
 					{
 						if (!flag)
 						{
@@ -978,11 +978,11 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 					}
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching viewes...", (object) nameof (ScriptTriggers));
-				foreach (View view in (database.Views).OfType<View>().Where<View>((Func<View, bool>) (x => !x.IsSystemObject)))
+				foreach (View view in (database.Views).OfType<View>().Where<View>(x => !x.IsSystemObject))
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching triggers... View: \"{1}\"", (object) nameof (ScriptTriggers), (object) view);
-					Microsoft.SqlServer.Management.Smo.Trigger[] array = (view.Triggers).OfType<Microsoft.SqlServer.Management.Smo.Trigger>().Where<Microsoft.SqlServer.Management.Smo.Trigger>((Func<Microsoft.SqlServer.Management.Smo.Trigger, bool>) (x => !x.IsSystemObject)).ToArray<Microsoft.SqlServer.Management.Smo.Trigger>();
-					if (((IEnumerable<Microsoft.SqlServer.Management.Smo.Trigger>) array).Any<Microsoft.SqlServer.Management.Smo.Trigger>())
+					Microsoft.SqlServer.Management.Smo.Trigger[] array = (view.Triggers).OfType<Microsoft.SqlServer.Management.Smo.Trigger>().Where<Microsoft.SqlServer.Management.Smo.Trigger>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Trigger>();
+					if (array.Any<Microsoft.SqlServer.Management.Smo.Trigger>())
 					{
 						if (!flag)
 						{
@@ -999,9 +999,9 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				}
 				// Database-level DDL triggers are scripted after table and view triggers. They
 				// share the same once-only USE flag.
-				if ((database.Triggers).OfType<DatabaseDdlTrigger>().Where<DatabaseDdlTrigger>((Func<DatabaseDdlTrigger, bool>) (x => !x.IsSystemObject)).Any<DatabaseDdlTrigger>())
+				if ((database.Triggers).OfType<DatabaseDdlTrigger>().Where<DatabaseDdlTrigger>(x => !x.IsSystemObject).Any<DatabaseDdlTrigger>())
 				{
-					foreach (DatabaseDdlTrigger databaseDdlTrigger in (database.Triggers).OfType<DatabaseDdlTrigger>().Where<DatabaseDdlTrigger>((Func<DatabaseDdlTrigger, bool>) (x => !x.IsSystemObject)))
+					foreach (DatabaseDdlTrigger databaseDdlTrigger in (database.Triggers).OfType<DatabaseDdlTrigger>().Where<DatabaseDdlTrigger>(x => !x.IsSystemObject))
 					{
 						if (!flag)
 						{
@@ -1038,7 +1038,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", Strings.Db_DatabaseFullTextCatalogs);
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", Strings.Db_DatabaseFullTextCatalogs);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
@@ -1048,7 +1048,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching full text catalogs...", (object) nameof (ScriptFullTextCatalogs));
 				FullTextCatalog[] array = (database.FullTextCatalogs).OfType<FullTextCatalog>().ToArray<FullTextCatalog>();
-				if (((IEnumerable<FullTextCatalog>) array).Any<FullTextCatalog>())
+				if (array.Any<FullTextCatalog>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptFullTextCatalogs), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -1083,7 +1083,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			ScriptingOptions options = scripter.Options;
 			try
 			{
-				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", (string) database.Name, "DatabaseItemTypes", Strings.Db_DatabaseCertificates);
+				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", Strings.Db_DatabaseCertificates);
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
@@ -1095,7 +1095,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching certificates...", (object) nameof (ScriptCertificates));
 				Certificate[] array = (database.Certificates).OfType<Certificate>().ToArray<Certificate>();
-				if (((IEnumerable<Certificate>) array).Any<Certificate>())
+				if (array.Any<Certificate>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptCertificates), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -1258,7 +1258,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 								// A line counts as a batch separator only if, after trailing
 								// whitespace is trimmed, it is exactly "GO" in any case. A line
 								// such as "GOTO x" or "GO 5" is kept as part of the batch text.
-								string str2 = str1.StartsWith("GO", StringComparison.InvariantCultureIgnoreCase) ? str1.TrimEnd() : (string) null;
+								string str2 = str1.StartsWith("GO", StringComparison.InvariantCultureIgnoreCase) ? str1.TrimEnd() : null;
 								// Equals with a null argument returns false, so every line that
 								// does not start with "GO" is added to the current batch.
 								if ("GO".Equals(str2, StringComparison.InvariantCultureIgnoreCase))
