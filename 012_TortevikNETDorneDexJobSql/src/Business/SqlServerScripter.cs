@@ -221,8 +221,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.DriAll = true;
 				// A missing options object means everything is scripted, permissions included. The
 				// same default-true rule applies to every flag in this class.
-				int num1 = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num1 != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scriptingOptions.IncludeScriptingParametersHeader = true;
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Scripting database...", (object) nameof (ScriptDatabaseHeader));
@@ -259,11 +258,9 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.ExtendedProperties = true;
 				// System roles and users are not scripted, since they already exist in a new
 				// database.
-				int num1 = 0;
-				scriptingOptions.AllowSystemObjects = num1 != 0;
+				scriptingOptions.AllowSystemObjects = false;
 				scriptingOptions.IncludeHeaders = true;
-				int num2 = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num2 != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scriptingOptions.IncludeDatabaseRoleMemberships = true;
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
@@ -274,14 +271,14 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scripter.Options = scriptingOptions;
 				// Flags whether USE has been written in this section. The context statement is
 				// emitted once, and only if there is something to script.
-				int num3 = 0;
+				bool scriptDatabaseContext = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching roles...", (object) nameof (ScriptRolesAndUsers));
 				DatabaseRole[] array1 = (database.Roles).OfType<DatabaseRole>().ToArray<DatabaseRole>();
 				if (array1.Any<DatabaseRole>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					num3 = 1;
+					scriptDatabaseContext = true;
 					foreach (DatabaseRole databaseRole in array1)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting role... Role: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) databaseRole);
@@ -294,11 +291,11 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				Microsoft.SqlServer.Management.Smo.User[] array2 = (database.Users).OfType<Microsoft.SqlServer.Management.Smo.User>().Where<Microsoft.SqlServer.Management.Smo.User>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.User>();
 				if (array2.Any<Microsoft.SqlServer.Management.Smo.User>())
 				{
-					if (num3 == 0)
+					if (!scriptDatabaseContext)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) database);
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-						num3 = 1;
+						scriptDatabaseContext = true;
 					}
 					foreach (Microsoft.SqlServer.Management.Smo.User user in array2)
 					{
@@ -310,7 +307,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				ApplicationRole[] array3 = (database.ApplicationRoles).OfType<ApplicationRole>().ToArray<ApplicationRole>();
 				if (array3.Any<ApplicationRole>())
 				{
-					if (num3 == 0)
+					if (!scriptDatabaseContext)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) database);
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -350,8 +347,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptSchema = true;
 				scriptingOptions.SchemaQualify = true;
-				int num1 = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num1 != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scriptingOptions.ExtendedProperties = true;
 				scriptingOptions.IncludeHeaders = true;
 				scriptingOptions.ScriptBatchTerminator = true;
@@ -401,8 +397,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.ExtendedProperties = true;
 				scriptingOptions.IncludeHeaders = true;
 				scriptingOptions.FullTextCatalogs = true;
-				int num1 = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num1 != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scriptingOptions.IncludeFullTextCatalogRootPath = true;
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
@@ -410,14 +405,14 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				// Guards against failure when a type already exists in the target database.
 				scriptingOptions.IncludeIfNotExists = true;
 				scripter.Options = scriptingOptions;
-				int num2 = 0;
+				bool scriptDatabaseContext = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined types...", (object) nameof (ScriptUserDefinedTypes));
 				UserDefinedType[] array = (database.UserDefinedTypes).OfType<UserDefinedType>().ToArray<UserDefinedType>();
 				if (array.Any<UserDefinedType>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					num2 = 1;
+					scriptDatabaseContext = true;
 					foreach (UserDefinedType userDefinedType in array)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting user defined type... Type: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) userDefinedType);
@@ -428,11 +423,11 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				UserDefinedDataType[] array1 = (database.UserDefinedDataTypes).OfType<UserDefinedDataType>().ToArray<UserDefinedDataType>();
 				if (array1.Any<UserDefinedDataType>())
 				{
-					if (num2 == 0)
+					if (!scriptDatabaseContext)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) database);
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-						num2 = 1;
+						scriptDatabaseContext = true;
 					}
 					foreach (UserDefinedDataType userDefinedDataType in array1)
 					{
@@ -444,7 +439,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				UserDefinedTableType[] array2 = (database.UserDefinedTableTypes).OfType<UserDefinedTableType>().ToArray<UserDefinedTableType>();
 				if (array2.Any<UserDefinedTableType>())
 				{
-					if (num2 == 0)
+					if (!scriptDatabaseContext)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) database);
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
@@ -484,8 +479,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
-				int num = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching assemblies...", (object) nameof (ScriptAssemblies));
 				// Only user assemblies are scripted. The system CLR assembly is present in every
@@ -530,8 +524,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
-				int num = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined aggregates...", (object) nameof (ScriptUserDefinedAggregates));
 				UserDefinedAggregate[] array = (database.UserDefinedAggregates).OfType<UserDefinedAggregate>().ToArray<UserDefinedAggregate>();
@@ -670,8 +663,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 			{
 				runInfo.Logger.LogDebug("Job_ScriptDatabaseItems", "Database", database.Name, "DatabaseItemTypes", string.Format(Strings.Ws_And2, (object) Strings.Db_DatabaseViews, (object) Strings.Db_DatabaseInlineFunctions));
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
-				int num = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
 				scripter.Options = scriptingOptions;
@@ -767,8 +759,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
-				int num = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scripter.Options = scriptingOptions;
 				bool flag = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined functions...", (object) nameof (ScriptExecBodies));
@@ -841,14 +832,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.DriAllConstraints = true;
 				// When data is included, each table's script carries INSERT statements, and the
 				// output size grows with the row count.
-				int num1 = scriptOptions?.ScriptData ?? true ? 1 : 0;
-				scriptingOptions.ScriptData = num1 != 0;
+				scriptingOptions.ScriptData = scriptOptions?.ScriptData ?? true;
 				// Headers are off here to keep per-table data output free of extra comment text.
 				scriptingOptions.IncludeHeaders = false;
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
-				int num2 = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num2 != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scriptingOptions.ScriptSchema = true;
 				scriptingOptions.SchemaQualify = true;
 				scriptingOptions.ExtendedProperties = true;
@@ -1042,8 +1031,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
-				int num1 = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num1 != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scriptingOptions.FullTextCatalogs = true;
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching full text catalogs...", (object) nameof (ScriptFullTextCatalogs));
@@ -1087,8 +1075,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				ScriptingOptions scriptingOptions = new ScriptingOptions();
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
-				int num = scriptOptions?.ScriptPermissions ?? true ? 1 : 0;
-				scriptingOptions.Permissions = num != 0;
+				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				// PrimaryObject off limits the output to related statements, such as permissions,
 				// rather than a CREATE for each certificate.
 				scriptingOptions.PrimaryObject = false;
