@@ -273,13 +273,13 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				// emitted once, and only if there is something to script.
 				bool scriptDatabaseContext = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching roles...", (object) nameof (ScriptRolesAndUsers));
-				DatabaseRole[] array1 = (database.Roles).OfType<DatabaseRole>().ToArray<DatabaseRole>();
-				if (array1.Any<DatabaseRole>())
+				DatabaseRole[] roles = (database.Roles).OfType<DatabaseRole>().ToArray<DatabaseRole>();
+				if (roles.Any<DatabaseRole>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
 					scriptDatabaseContext = true;
-					foreach (DatabaseRole databaseRole in array1)
+					foreach (DatabaseRole databaseRole in roles)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting role... Role: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) databaseRole);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { databaseRole }).AddEvery<string>("GO"));
@@ -288,8 +288,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				SqlServerScripter.Log.Debug("{0}. Fetching users...", (object) nameof (ScriptRolesAndUsers));
 				// System users such as dbo and guest are excluded, because they are created with
 				// every database.
-				Microsoft.SqlServer.Management.Smo.User[] array2 = (database.Users).OfType<Microsoft.SqlServer.Management.Smo.User>().Where<Microsoft.SqlServer.Management.Smo.User>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.User>();
-				if (array2.Any<Microsoft.SqlServer.Management.Smo.User>())
+				Microsoft.SqlServer.Management.Smo.User[] users = (database.Users).OfType<Microsoft.SqlServer.Management.Smo.User>().Where<Microsoft.SqlServer.Management.Smo.User>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.User>();
+				if (users.Any<Microsoft.SqlServer.Management.Smo.User>())
 				{
 					if (!scriptDatabaseContext)
 					{
@@ -297,22 +297,22 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
 						scriptDatabaseContext = true;
 					}
-					foreach (Microsoft.SqlServer.Management.Smo.User user in array2)
+					foreach (Microsoft.SqlServer.Management.Smo.User user in users)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting user... User: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) user);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { user }).AddEvery<string>("GO"));
 					}
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching application roles...", (object) nameof (ScriptRolesAndUsers));
-				ApplicationRole[] array3 = (database.ApplicationRoles).OfType<ApplicationRole>().ToArray<ApplicationRole>();
-				if (array3.Any<ApplicationRole>())
+				ApplicationRole[] applicationRoles = (database.ApplicationRoles).OfType<ApplicationRole>().ToArray<ApplicationRole>();
+				if (applicationRoles.Any<ApplicationRole>())
 				{
 					if (!scriptDatabaseContext)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) database);
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
 					}
-					foreach (ApplicationRole applicationRole in array3)
+					foreach (ApplicationRole applicationRole in applicationRoles)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting application role... ApplicationRole: \"{1}\"", (object) nameof (ScriptRolesAndUsers), (object) applicationRole);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { applicationRole }).AddEvery<string>("GO"));
@@ -356,12 +356,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				SqlServerScripter.Log.Debug("{0}. Fetching schemas...", (object) nameof (ScriptSchemas));
 				// Built-in schemas are skipped, since CREATE SCHEMA for dbo or sys would fail on
 				// restore.
-				Microsoft.SqlServer.Management.Smo.Schema[] array = (database.Schemas).OfType<Microsoft.SqlServer.Management.Smo.Schema>().Where<Microsoft.SqlServer.Management.Smo.Schema>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Schema>();
-				if (array.Any<Microsoft.SqlServer.Management.Smo.Schema>())
+				Microsoft.SqlServer.Management.Smo.Schema[] schemas = (database.Schemas).OfType<Microsoft.SqlServer.Management.Smo.Schema>().Where<Microsoft.SqlServer.Management.Smo.Schema>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Schema>();
+				if (schemas.Any<Microsoft.SqlServer.Management.Smo.Schema>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptSchemas), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					foreach (Microsoft.SqlServer.Management.Smo.Schema schema in array)
+					foreach (Microsoft.SqlServer.Management.Smo.Schema schema in schemas)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting schema... Schema: \"{1}\"", (object) nameof (ScriptSchemas), (object) schema);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { schema }).AddEvery<string>("GO"));
@@ -407,21 +407,21 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scripter.Options = scriptingOptions;
 				bool scriptDatabaseContext = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined types...", (object) nameof (ScriptUserDefinedTypes));
-				UserDefinedType[] array = (database.UserDefinedTypes).OfType<UserDefinedType>().ToArray<UserDefinedType>();
-				if (array.Any<UserDefinedType>())
+				UserDefinedType[] types = (database.UserDefinedTypes).OfType<UserDefinedType>().ToArray<UserDefinedType>();
+				if (types.Any<UserDefinedType>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
 					scriptDatabaseContext = true;
-					foreach (UserDefinedType userDefinedType in array)
+					foreach (UserDefinedType userDefinedType in types)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting user defined type... Type: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) userDefinedType);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { userDefinedType }).AddEvery<string>("GO"));
 					}
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined data types...", (object) nameof (ScriptUserDefinedTypes));
-				UserDefinedDataType[] array1 = (database.UserDefinedDataTypes).OfType<UserDefinedDataType>().ToArray<UserDefinedDataType>();
-				if (array1.Any<UserDefinedDataType>())
+				UserDefinedDataType[] dataTypes = (database.UserDefinedDataTypes).OfType<UserDefinedDataType>().ToArray<UserDefinedDataType>();
+				if (dataTypes.Any<UserDefinedDataType>())
 				{
 					if (!scriptDatabaseContext)
 					{
@@ -429,22 +429,22 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
 						scriptDatabaseContext = true;
 					}
-					foreach (UserDefinedDataType userDefinedDataType in array1)
+					foreach (UserDefinedDataType userDefinedDataType in dataTypes)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting user defined data type... Type: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) userDefinedDataType);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { userDefinedDataType }).AddEvery<string>("GO"));
 					}
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined table types...", (object) nameof (ScriptUserDefinedTypes));
-				UserDefinedTableType[] array2 = (database.UserDefinedTableTypes).OfType<UserDefinedTableType>().ToArray<UserDefinedTableType>();
-				if (array2.Any<UserDefinedTableType>())
+				UserDefinedTableType[] tableTypes = (database.UserDefinedTableTypes).OfType<UserDefinedTableType>().ToArray<UserDefinedTableType>();
+				if (tableTypes.Any<UserDefinedTableType>())
 				{
 					if (!scriptDatabaseContext)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) database);
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
 					}
-					foreach (UserDefinedTableType userDefinedTableType in array2)
+					foreach (UserDefinedTableType userDefinedTableType in tableTypes)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting user defined table type... Type: \"{1}\"", (object) nameof (ScriptUserDefinedTypes), (object) userDefinedTableType);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { userDefinedTableType }).AddEvery<string>("GO"));
@@ -484,12 +484,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				SqlServerScripter.Log.Debug("{0}. Fetching assemblies...", (object) nameof (ScriptAssemblies));
 				// Only user assemblies are scripted. The system CLR assembly is present in every
 				// database.
-				SqlAssembly[] array = (database.Assemblies).OfType<SqlAssembly>().Where<SqlAssembly>(x => !x.IsSystemObject).ToArray<SqlAssembly>();
-				if (array.Any<SqlAssembly>())
+				SqlAssembly[] assemblies = (database.Assemblies).OfType<SqlAssembly>().Where<SqlAssembly>(x => !x.IsSystemObject).ToArray<SqlAssembly>();
+				if (assemblies.Any<SqlAssembly>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptAssemblies), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					foreach (SqlAssembly sqlAssembly in array)
+					foreach (SqlAssembly sqlAssembly in assemblies)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting assembly... Assembly: \"{1}\"", (object) nameof (ScriptAssemblies), (object) sqlAssembly);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { sqlAssembly }).AddEvery<string>("GO"));
@@ -527,12 +527,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined aggregates...", (object) nameof (ScriptUserDefinedAggregates));
-				UserDefinedAggregate[] array = (database.UserDefinedAggregates).OfType<UserDefinedAggregate>().ToArray<UserDefinedAggregate>();
-				if (array.Any<UserDefinedAggregate>())
+				UserDefinedAggregate[] aggregates = (database.UserDefinedAggregates).OfType<UserDefinedAggregate>().ToArray<UserDefinedAggregate>();
+				if (aggregates.Any<UserDefinedAggregate>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptUserDefinedAggregates), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					foreach (UserDefinedAggregate userDefinedAggregate in array)
+					foreach (UserDefinedAggregate userDefinedAggregate in aggregates)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting user defined aggregate... Aggregate: \"{1}\"", (object) nameof (ScriptUserDefinedAggregates), (object) userDefinedAggregate);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { userDefinedAggregate }).AddEvery<string>("GO"));
@@ -570,7 +570,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				// with a stub body, so the script still compiles.
 				scriptingOptions.DdlHeaderOnly = true;
 				scripter.Options = scriptingOptions;
-				bool flag = false;
+				bool scriptDatabaseContext = false;
 				string[] nl = new[]
 				{
 					Environment.NewLine
@@ -582,33 +582,33 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				// The stub body is added only after a script fragment that contains a CREATE
 				// FUNCTION line. Any other fragment, such as a SET statement, gets a GO, so it
 				// runs in its own batch as in other sections.
-				Func<string, string> func1 = line => !line.Split(nl, StringSplitOptions.RemoveEmptyEntries).Any<string>(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase)) ? "GO" : udfScalarBody;
+				Func<string, string> udfScalar = line => !line.Split(nl, StringSplitOptions.RemoveEmptyEntries).Any<string>(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase)) ? "GO" : udfScalarBody;
 				// Table-valued functions need a bare RETURN instead of RETURN NULL, so they get
 				// their own placeholder body.
 				string udfTableBody = "BEGIN" + Environment.NewLine + "RETURN;" + Environment.NewLine + "END" + Environment.NewLine + "GO";
-				Func<string, string> func2 = line => !line.Split(nl, StringSplitOptions.RemoveEmptyEntries).Any<string>(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase)) ? "GO" : udfTableBody;
+				Func<string, string> udfTable = line => !line.Split(nl, StringSplitOptions.RemoveEmptyEntries).Any<string>(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase)) ? "GO" : udfTableBody;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined functions...", (object) nameof (ScriptExecHeaders));
 				// Inline functions are left out here, because their body is a single SELECT and
 				// cannot be stubbed. They are scripted with the views in dependency order.
-				UserDefinedFunction[] array1 = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>(x => !x.IsSystemObject && x.FunctionType != UserDefinedFunctionType.Inline).ToArray<UserDefinedFunction>();
-				if (array1.Any<UserDefinedFunction>())
+				UserDefinedFunction[] udfs = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>(x => !x.IsSystemObject && x.FunctionType != UserDefinedFunctionType.Inline).ToArray<UserDefinedFunction>();
+				if (udfs.Any<UserDefinedFunction>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptExecHeaders), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					flag = true;
-					foreach (UserDefinedFunction userDefinedFunction in array1)
+					scriptDatabaseContext = true;
+					foreach (UserDefinedFunction userDefinedFunction in udfs)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting user defined function... Function: \"{1}\"; FunctionType: \"{2}\"", (object) nameof (ScriptExecHeaders), (object) userDefinedFunction, (object) userDefinedFunction.FunctionType);
-						// Each fragment is paired with the result of func1 or func2 in the switch
+						// Each fragment is paired with the result of udfScalar or udfTable in the switch
 						// below, which inserts a stub body where a function was created.
-						IEnumerable<string> source = scripter.EnumScript(new SqlSmoObject[] { userDefinedFunction });
+						IEnumerable<string> lines = scripter.EnumScript(new SqlSmoObject[] { userDefinedFunction });
 						switch (userDefinedFunction.FunctionType)
 						{
 							case UserDefinedFunctionType.Scalar:
-								SqlServerScripter.Append(file, source.AddEvery<string>(func1));
+								SqlServerScripter.Append(file, lines.AddEvery<string>(udfScalar));
 								continue;
 							case UserDefinedFunctionType.Table:
-								SqlServerScripter.Append(file, source.AddEvery<string>(func2));
+								SqlServerScripter.Append(file, lines.AddEvery<string>(udfTable));
 								continue;
 							// Inline functions were filtered out above, so no other function type
 							// is expected here.
@@ -618,17 +618,17 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 					}
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching stored procedures...", (object) nameof (ScriptExecHeaders));
-				StoredProcedure[] array2 = (database.StoredProcedures).OfType<StoredProcedure>().Where<StoredProcedure>(x => !x.IsSystemObject).ToArray<StoredProcedure>();
-				if (array2.Any<StoredProcedure>())
+				StoredProcedure[] storedProcedures = (database.StoredProcedures).OfType<StoredProcedure>().Where<StoredProcedure>(x => !x.IsSystemObject).ToArray<StoredProcedure>();
+				if (storedProcedures.Any<StoredProcedure>())
 				{
 					// USE is written only once per section, whichever group of objects comes
 					// first.
-					if (!flag)
+					if (!scriptDatabaseContext)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptExecHeaders), (object) database);
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
 					}
-					foreach (StoredProcedure storedProcedure in array2)
+					foreach (StoredProcedure storedProcedure in storedProcedures)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting stored procedure... Procedure: \"{1}\"", (object) nameof (ScriptExecHeaders), (object) storedProcedure);
 						// For procedures the header output is scripted as-is with GO. The full
@@ -667,27 +667,27 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
 				scripter.Options = scriptingOptions;
-				IEnumerable<View> source1;
+				IEnumerable<View> views;
 				// When views are excluded, an empty list keeps the combined array handling
 				// uniform.
 				if (scriptOptions?.ScriptViews ?? true)
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching viewes...", (object) nameof (ScriptViewesAndInlineFunctions));
-					source1 = (database.Views).OfType<View>().Where<View>(x => !x.IsSystemObject);
+					views = (database.Views).OfType<View>().Where<View>(x => !x.IsSystemObject);
 				}
 				else
-					source1 = new View[0];
-				IEnumerable<UserDefinedFunction> source2;
+					views = new View[0];
+				IEnumerable<UserDefinedFunction> iufs;
 				if (scriptOptions?.ScriptUserDefinedFunctionsAndProcedures ?? true)
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching inline functions...", (object) nameof (ScriptViewesAndInlineFunctions));
-					source2 = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>(x => x.FunctionType == UserDefinedFunctionType.Inline && !x.IsSystemObject);
+					iufs = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>(x => x.FunctionType == UserDefinedFunctionType.Inline && !x.IsSystemObject);
 				}
 				else
-					source2 = new UserDefinedFunction[0];
+					iufs = new UserDefinedFunction[0];
 				// Views and inline functions are merged, so dependencies between the two kinds are
 				// ordered in a single walk.
-				SqlSmoObject[] items = source1.Cast<SqlSmoObject>().Concat<SqlSmoObject>(source2).ToArray<SqlSmoObject>();
+				SqlSmoObject[] items = views.Cast<SqlSmoObject>().Concat<SqlSmoObject>(iufs).ToArray<SqlSmoObject>();
 				if (items.Any<SqlSmoObject>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptViewesAndInlineFunctions), (object) database);
@@ -761,15 +761,15 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.NoCommandTerminator = false;
 				scriptingOptions.Permissions = scriptOptions?.ScriptPermissions ?? true;
 				scripter.Options = scriptingOptions;
-				bool flag = false;
+				bool scriptDatabaseContext = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching user defined functions...", (object) nameof (ScriptExecBodies));
-				UserDefinedFunction[] array1 = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>(x => !x.IsSystemObject && x.FunctionType != UserDefinedFunctionType.Inline).ToArray<UserDefinedFunction>();
-				if (array1.Any<UserDefinedFunction>())
+				UserDefinedFunction[] udfs = (database.UserDefinedFunctions).OfType<UserDefinedFunction>().Where<UserDefinedFunction>(x => !x.IsSystemObject && x.FunctionType != UserDefinedFunctionType.Inline).ToArray<UserDefinedFunction>();
+				if (udfs.Any<UserDefinedFunction>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptExecBodies), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					flag = true;
-					foreach (UserDefinedFunction userDefinedFunction in array1)
+					scriptDatabaseContext = true;
+					foreach (UserDefinedFunction userDefinedFunction in udfs)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting user defined function... Function: \"{1}\"", (object) nameof (ScriptExecBodies), (object) userDefinedFunction);
 						// The DROP removes the placeholder that ScriptExecHeaders created, so the
@@ -782,15 +782,15 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 					}
 				}
 				SqlServerScripter.Log.Debug("{0}. Fetching stored procedures...", (object) nameof (ScriptExecBodies));
-				StoredProcedure[] array2 = (database.StoredProcedures).OfType<StoredProcedure>().Where<StoredProcedure>(x => !x.IsSystemObject).ToArray<StoredProcedure>();
-				if (array2.Any<StoredProcedure>())
+				StoredProcedure[] storedProcedures = (database.StoredProcedures).OfType<StoredProcedure>().Where<StoredProcedure>(x => !x.IsSystemObject).ToArray<StoredProcedure>();
+				if (storedProcedures.Any<StoredProcedure>())
 				{
-					if (!flag)
+					if (!scriptDatabaseContext)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptExecBodies), (object) database);
 						SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
 					}
-					foreach (StoredProcedure storedProcedure in array2)
+					foreach (StoredProcedure storedProcedure in storedProcedures)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting stored procedure... Procedure: \"{1}\"", (object) nameof (ScriptExecBodies), (object) storedProcedure);
 						// As with functions, the DROP clears the header-only procedure created
@@ -845,12 +845,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.Default = true;
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching tables...", (object) nameof (ScriptTables));
-				Microsoft.SqlServer.Management.Smo.Table[] array = (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Table>();
-				if (array.Any<Microsoft.SqlServer.Management.Smo.Table>())
+				Microsoft.SqlServer.Management.Smo.Table[] tables = (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Table>();
+				if (tables.Any<Microsoft.SqlServer.Management.Smo.Table>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptTables), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					foreach (Microsoft.SqlServer.Management.Smo.Table table in array)
+					foreach (Microsoft.SqlServer.Management.Smo.Table table in tables)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting table... Table: \"{1}\"", (object) nameof (ScriptTables), (object) table);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { table }).AddEvery<string>("GO"));
@@ -892,7 +892,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				// for the parent table.
 				scriptingOptions.PrimaryObject = false;
 				scripter.Options = scriptingOptions;
-				bool flag = false;
+				bool scriptDatabaseContext = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching tables...", (object) nameof (ScriptIndexes));
 				foreach (Microsoft.SqlServer.Management.Smo.Table table in (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>(x => !x.IsSystemObject))
 				{
@@ -900,16 +900,16 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 					// Primary and unique keys were already scripted with their tables through
 					// DriPrimaryKey and DriAllConstraints, so they are skipped to avoid a
 					// duplicate constraint.
-					Index[] array = (table.Indexes).OfType<Index>().Where<Index>(x => x.IndexKeyType != IndexKeyType.DriPrimaryKey && x.IndexKeyType != IndexKeyType.DriUniqueKey).ToArray<Index>();
-					if (array.Any<Index>())
+					Index[] indexes = (table.Indexes).OfType<Index>().Where<Index>(x => x.IndexKeyType != IndexKeyType.DriPrimaryKey && x.IndexKeyType != IndexKeyType.DriUniqueKey).ToArray<Index>();
+					if (indexes.Any<Index>())
 					{
-						if (!flag)
+						if (!scriptDatabaseContext)
 						{
 							SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptIndexes), (object) database);
 							SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-							flag = true;
+							scriptDatabaseContext = true;
 						}
-						foreach (Index index in array)
+						foreach (Index index in indexes)
 						{
 							SqlServerScripter.Log.Debug("{0}. Scripting index... Index: \"{1}\"", (object) nameof (ScriptIndexes), (object) index);
 							SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { index }).AddEvery<string>("GO"));
@@ -945,21 +945,21 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.ScriptBatchTerminator = true;
 				scriptingOptions.NoCommandTerminator = false;
 				scripter.Options = scriptingOptions;
-				bool flag = false;
+				bool scriptDatabaseContext = false;
 				SqlServerScripter.Log.Debug("{0}. Fetching tables...", (object) nameof (ScriptTriggers));
 				foreach (Microsoft.SqlServer.Management.Smo.Table table in (database.Tables).OfType<Microsoft.SqlServer.Management.Smo.Table>().Where<Microsoft.SqlServer.Management.Smo.Table>(x => !x.IsSystemObject))
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching triggers... Table: \"{1}\"", (object) nameof (ScriptTriggers), (object) table);
-					Microsoft.SqlServer.Management.Smo.Trigger[] array = (table.Triggers).OfType<Microsoft.SqlServer.Management.Smo.Trigger>().Where<Microsoft.SqlServer.Management.Smo.Trigger>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Trigger>();
-					if (array.Any<Microsoft.SqlServer.Management.Smo.Trigger>())
+					Microsoft.SqlServer.Management.Smo.Trigger[] triggers = (table.Triggers).OfType<Microsoft.SqlServer.Management.Smo.Trigger>().Where<Microsoft.SqlServer.Management.Smo.Trigger>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Trigger>();
+					if (triggers.Any<Microsoft.SqlServer.Management.Smo.Trigger>())
 					{
-						if (!flag)
+						if (!scriptDatabaseContext)
 						{
 							SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptTriggers), (object) database);
 							SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-							flag = true;
+							scriptDatabaseContext = true;
 						}
-						foreach (Microsoft.SqlServer.Management.Smo.Trigger trigger in array)
+						foreach (Microsoft.SqlServer.Management.Smo.Trigger trigger in triggers)
 						{
 							SqlServerScripter.Log.Debug("{0}. Scripting trigger... Trigger: \"{1}\"", (object) nameof (ScriptTriggers), (object) trigger);
 							SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { trigger }).AddEvery<string>("GO"));
@@ -970,16 +970,16 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				foreach (View view in (database.Views).OfType<View>().Where<View>(x => !x.IsSystemObject))
 				{
 					SqlServerScripter.Log.Debug("{0}. Fetching triggers... View: \"{1}\"", (object) nameof (ScriptTriggers), (object) view);
-					Microsoft.SqlServer.Management.Smo.Trigger[] array = (view.Triggers).OfType<Microsoft.SqlServer.Management.Smo.Trigger>().Where<Microsoft.SqlServer.Management.Smo.Trigger>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Trigger>();
-					if (array.Any<Microsoft.SqlServer.Management.Smo.Trigger>())
+					Microsoft.SqlServer.Management.Smo.Trigger[] triggers = (view.Triggers).OfType<Microsoft.SqlServer.Management.Smo.Trigger>().Where<Microsoft.SqlServer.Management.Smo.Trigger>(x => !x.IsSystemObject).ToArray<Microsoft.SqlServer.Management.Smo.Trigger>();
+					if (triggers.Any<Microsoft.SqlServer.Management.Smo.Trigger>())
 					{
-						if (!flag)
+						if (!scriptDatabaseContext)
 						{
 							SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptTriggers), (object) database);
 							SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-							flag = true;
+							scriptDatabaseContext = true;
 						}
-						foreach (Microsoft.SqlServer.Management.Smo.Trigger trigger in array)
+						foreach (Microsoft.SqlServer.Management.Smo.Trigger trigger in triggers)
 						{
 							SqlServerScripter.Log.Debug("{0}. Scripting trigger... Trigger: \"{1}\"", (object) nameof (ScriptTriggers), (object) trigger);
 							SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { trigger }).AddEvery<string>("GO"));
@@ -992,11 +992,11 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				{
 					foreach (DatabaseDdlTrigger databaseDdlTrigger in (database.Triggers).OfType<DatabaseDdlTrigger>().Where<DatabaseDdlTrigger>(x => !x.IsSystemObject))
 					{
-						if (!flag)
+						if (!scriptDatabaseContext)
 						{
 							SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptTriggers), (object) database);
 							SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-							flag = true;
+							scriptDatabaseContext = true;
 						}
 						SqlServerScripter.Log.Debug("{0}. Scripting database trigger... Trigger: \"{1}\"", (object) nameof (ScriptTriggers), (object) databaseDdlTrigger);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { databaseDdlTrigger }).AddEvery<string>("GO"));
@@ -1035,12 +1035,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.FullTextCatalogs = true;
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching full text catalogs...", (object) nameof (ScriptFullTextCatalogs));
-				FullTextCatalog[] array = (database.FullTextCatalogs).OfType<FullTextCatalog>().ToArray<FullTextCatalog>();
-				if (array.Any<FullTextCatalog>())
+				FullTextCatalog[] fullTextCatalogs = (database.FullTextCatalogs).OfType<FullTextCatalog>().ToArray<FullTextCatalog>();
+				if (fullTextCatalogs.Any<FullTextCatalog>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptFullTextCatalogs), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					foreach (FullTextCatalog fullTextCatalog in array)
+					foreach (FullTextCatalog fullTextCatalog in fullTextCatalogs)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting full text catalog... Catalog: \"{1}\"", (object) nameof (ScriptFullTextCatalogs), (object) fullTextCatalog);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { fullTextCatalog }).AddEvery<string>("GO"));
@@ -1081,12 +1081,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 				scriptingOptions.PrimaryObject = false;
 				scripter.Options = scriptingOptions;
 				SqlServerScripter.Log.Debug("{0}. Fetching certificates...", (object) nameof (ScriptCertificates));
-				Certificate[] array = (database.Certificates).OfType<Certificate>().ToArray<Certificate>();
-				if (array.Any<Certificate>())
+				Certificate[] certificates = (database.Certificates).OfType<Certificate>().ToArray<Certificate>();
+				if (certificates.Any<Certificate>())
 				{
 					SqlServerScripter.Log.Debug("{0}. Scripting database context... Database: \"{1}\"", (object) nameof (ScriptCertificates), (object) database);
 					SqlServerScripter.Append(file, SqlServerScripter.GetDatabaseContextStatement(database));
-					foreach (Certificate certificate in array)
+					foreach (Certificate certificate in certificates)
 					{
 						SqlServerScripter.Log.Debug("{0}. Scripting certificate... Certificate: \"{1}\"", (object) nameof (ScriptCertificates), (object) certificate);
 						SqlServerScripter.Append(file, scripter.EnumScript(new SqlSmoObject[] { certificate }).AddEvery<string>("GO"));
@@ -1237,7 +1237,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 						connection.Open();
 						using (StreamReader streamReader = backupPoint.BackupFile.OpenText())
 						{
-							while (streamReader.ReadLine() is string str1)
+							while (streamReader.ReadLine() is string line)
 							{
 								// Cancellation is checked for every line read, so a long data
 								// script can be stopped between batches.
@@ -1245,10 +1245,10 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 								// A line counts as a batch separator only if, after trailing
 								// whitespace is trimmed, it is exactly "GO" in any case. A line
 								// such as "GOTO x" or "GO 5" is kept as part of the batch text.
-								string str2 = str1.StartsWith("GO", StringComparison.InvariantCultureIgnoreCase) ? str1.TrimEnd() : null;
+								string trimmedLine = line.StartsWith("GO", StringComparison.InvariantCultureIgnoreCase) ? line.TrimEnd() : null;
 								// Equals with a null argument returns false, so every line that
 								// does not start with "GO" is added to the current batch.
-								if ("GO".Equals(str2, StringComparison.InvariantCultureIgnoreCase))
+								if ("GO".Equals(trimmedLine, StringComparison.InvariantCultureIgnoreCase))
 								{
 									try
 									{
@@ -1269,7 +1269,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business
 									sb.Clear();
 								}
 								else
-									sb.AppendLine(str1);
+									sb.AppendLine(line);
 							}
 						}
 					}
