@@ -1553,10 +1553,10 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                 var lineNumber = 0ul;
                 // The using block disposes the server's underlying SqlConnection at the end of the
                 // restore, independently of the Disconnect in the finally block.
-                using (var connection1 = server.ConnectionContext.SqlConnectionObject)
+                using (var sqlConnection = server.ConnectionContext.SqlConnectionObject)
                 {
                     logger.Debug("{0}. Connection timeout: \"{1}\"; Statement timeout: \"{2}\".",
-                                 nameof(RestoreDatabaseSql), connection1.ConnectionTimeout, connection.StatementTimeout);
+                                 nameof(RestoreDatabaseSql), sqlConnection.ConnectionTimeout, connection.StatementTimeout);
 
                     // Backup points are replayed in array order as one continuous stream. A batch
                     // left open at the end of one file continues into the next file.
@@ -1580,25 +1580,25 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                                 // apart from trailing whitespace, in any case. Leading whitespace,
                                 // or text after it such as "GO 5" or "GOTO", keeps the line in the
                                 // current batch.
-                                var line1 = line.StartsWith("GO", StringComparison.InvariantCultureIgnoreCase)
+                                var trimmedLine = line.StartsWith("GO", StringComparison.InvariantCultureIgnoreCase)
                                             ? line.TrimEnd()
                                             : null;
 
-                                if ("GO".Equals(line1, StringComparison.InvariantCultureIgnoreCase))
+                                if ("GO".Equals(trimmedLine, StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     logger.Trace("{0}. Execute the SQL statement:\r\n{1}", nameof(RestoreDatabaseSql), body);
 
                                     // Batches run one at a time on the same connection, so a USE
                                     // statement in one batch changes the database for every later
                                     // batch.
-                                    ExecuteQuery(replacementDbNameHandler,body, connection1);
+                                    ExecuteQuery(replacementDbNameHandler,body, sqlConnection);
 
                                     // Only the first batch of the whole run is checked, so the
                                     // header's CREATE DATABASE must come first in the first backup
                                     // point for the Windows-user cleanup to run.
                                     if (statementNumber == 0 && IsCreateDatabaseStatement(body))
                                     {
-                                        AfterCreateDatabase(connection1, databaseName);
+                                        AfterCreateDatabase(sqlConnection, databaseName);
                                     }
 
                                     logger.Trace("{0}. Clear the text buffer. Statement number: \"{1}\".", nameof(RestoreDatabaseSql), statementNumber);
@@ -1628,7 +1628,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                     {
                         // Execute the last statement
                         logger.Trace("{0}. Execute the last SQL statement:\r\n{1}", nameof(RestoreDatabaseSql), body);
-                        ExecuteQuery(replacementDbNameHandler, body, connection1);
+                        ExecuteQuery(replacementDbNameHandler, body, sqlConnection);
                     }
                 }
 
@@ -1693,18 +1693,18 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                             // fails and is logged too.
                             AlterPrincipialOwners(connection, user.Name, "dbo");
                         }
-                        catch (Exception ex1)
+                        catch (Exception alterEx)
                         {
-                            logger.Error(ex1, "{0}. Failed to move schema owner.", nameof(AfterCreateDatabase));
+                            logger.Error(alterEx, "{0}. Failed to move schema owner.", nameof(AfterCreateDatabase));
                         }
 
                         try
                         {
                             DropUser(connection, user);
                         }
-                        catch (Exception ex1)
+                        catch (Exception dropEx)
                         {
-                            logger.Error(ex1, "{0}. Failed to drop the database user.", nameof(AfterCreateDatabase));
+                            logger.Error(dropEx, "{0}. Failed to drop the database user.", nameof(AfterCreateDatabase));
                         }
                     }
                     catch (Exception ex)
@@ -1721,12 +1721,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
 
         private static void DropUser(SqlConnection connection, DbUserInfo user)
         {
-            using (var command1 = connection.CreateCommand())
+            using (var command = connection.CreateCommand())
             {
                 // Drops by bracketed name with closing brackets doubled. For example, a]b becomes
                 // [a]]b].
-                command1.CommandText = $"drop user [{EscapeIdentifier(user.Name)}]";
-                command1.ExecuteNonQuery();
+                command.CommandText = $"drop user [{EscapeIdentifier(user.Name)}]";
+                command.ExecuteNonQuery();
             }
         }
 
@@ -1753,12 +1753,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                 // and toOwner is written into the FromOwner position.
                 logger.Debug("{0}. Alter authorization. Schema: \"{1}\"; FromOwner: \"{1}\"; ToOwner: \"{2}\".", nameof(AlterPrincipialOwners), schemaOwner.SchemaName, fromOwner, toOwner);
 
-                using (var command1 = connection.CreateCommand())
+                using (var alterCommand = connection.CreateCommand())
                 {
                     // Schema and owner names are bracket-quoted, with closing brackets doubled by
                     // EscapeIdentifier.
-                    command1.CommandText = $"alter authorization on schema::[{EscapeIdentifier(schemaOwner.SchemaName)}] to [{EscapeIdentifier(toOwner)}]";
-                    command1.ExecuteNonQuery();
+                    alterCommand.CommandText = $"alter authorization on schema::[{EscapeIdentifier(schemaOwner.SchemaName)}] to [{EscapeIdentifier(toOwner)}]";
+                    alterCommand.ExecuteNonQuery();
                 }
             }
 
