@@ -892,9 +892,9 @@ namespace Tortevik.Net.DorneDex.Service
                 var errorMessage = ex != null ? ex.GetFullMessage() : Strings.Ws_UnknownError;
                 localLog.WriteError(1, errorMessage, ex != null ? ex.StackTrace : null);
             }
-            catch (Exception ex2)
+            catch (Exception postEx)
             {
-                log.Error(ex2, $@"{nameof(AppDomain.CurrentDomain)}.{nameof(AppDomain.UnhandledException)}. Failed to post the service error");
+                log.Error(postEx, $@"{nameof(AppDomain.CurrentDomain)}.{nameof(AppDomain.UnhandledException)}. Failed to post the service error");
             }
         }
 

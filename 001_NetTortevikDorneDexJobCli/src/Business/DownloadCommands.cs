@@ -394,9 +394,9 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                         {
                             localFile.Delete();
                         }
-                        catch (Exception e0)
+                        catch (Exception deleteEx)
                         {
-                            log.Error(e0, "{0}. Failed to delete the file. FileName: \"{1}\"", nameof(DownloadBackupObject), localFile.Name);
+                            log.Error(deleteEx, "{0}. Failed to delete the file. FileName: \"{1}\"", nameof(DownloadBackupObject), localFile.Name);
                         }
                     }
 

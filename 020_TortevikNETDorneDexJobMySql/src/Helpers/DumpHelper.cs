@@ -522,9 +522,9 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers
                         Log.Debug("{0}. Deleting the file... Path: \"{1}\".", nameof(DoBackup), outputFileName);
                         File.Delete(outputFileName);
                     }
-                    catch (Exception ex2)
+                    catch (Exception deleteEx)
                     {
-                        Log.Error(ex2, "{0}. Failed to delete the backup file.", nameof(DoBackup));
+                        Log.Error(deleteEx, "{0}. Failed to delete the backup file.", nameof(DoBackup));
                     }
                 }
 

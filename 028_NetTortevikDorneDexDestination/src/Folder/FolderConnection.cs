@@ -246,9 +246,9 @@ namespace Net.Tortevik.DorneDex.Destination.Folder
 						else
 							Log.Debug("{0}. ConnectionCount: \"{1}\".", "DoOpenConnection", count);
 					}
-					catch(Exception e2)
+					catch(Exception unmapEx)
 					{
-						Log.Error(e2, "{0}. Failed to unmap the network shared folder", "DoOpenConnection");
+						Log.Error(unmapEx, "{0}. Failed to unmap the network shared folder", "DoOpenConnection");
 					}
 					_networkDrive = null;
 				}

@@ -340,9 +340,9 @@ namespace Net.Tortevik.DorneDex.Job.Core.Scripting
 								process.Kill();
 							}
 						}
-						catch (Exception ex1)
+						catch (Exception killEx)
 						{
-							Log.Error(ex1, "{0}. Failed to kill the process.", nameof(DoRunCommandLinesScript));
+							Log.Error(killEx, "{0}. Failed to kill the process.", nameof(DoRunCommandLinesScript));
 						}
 						throw;
 					}
@@ -514,9 +514,9 @@ namespace Net.Tortevik.DorneDex.Job.Core.Scripting
 							process.Kill();
 						}
 					}
-					catch (Exception ex1)
+					catch (Exception killEx)
 					{
-						Log.Error(ex1, "{0}. Failed to kill the process.", nameof(DoRunCommandLineScript));
+						Log.Error(killEx, "{0}. Failed to kill the process.", nameof(DoRunCommandLineScript));
 					}
 					throw;
 				}

@@ -355,18 +355,18 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                         new SystemEventLog(true).WriteInformation(5, Strings.Ws_MessageListenerFixedMessage);
                     }
                 }
-                catch (Exception e1)
+                catch (Exception ex)
                 {
-                    var errorMessage = e1.GetFullMessage(128, " > ");
+                    var errorMessage = ex.GetFullMessage(128, " > ");
                     // The event log only gets an entry when the message differs from the last one
                     // recorded. A repeating failure is logged there once, but always goes to the
                     // NLog log.
                     if (_currentErrorMessage != errorMessage)
                     {
                         _currentErrorMessage = errorMessage;
-                        e1.WriteErrorToEventLog(1, Strings.Ws_MessageListenerError, new ExceptionInfo("MSG", 10001, 11));
+                        ex.WriteErrorToEventLog(1, Strings.Ws_MessageListenerError, new ExceptionInfo("MSG", 10001, 11));
                     }
-                    Log.Error(e1, "WorkerOnProgressResult");
+                    Log.Error(ex, "WorkerOnProgressResult");
                 }
             }
         }
@@ -499,16 +499,16 @@ namespace Tortevik.Net.DorneDex.Service.Client.Connection
                     {
                         channel.NotifyClientListenerModeChanged((global::Net.Tortevik.DorneDex.Context.Context.Process.ListenerMode)newMode);
                     }
-                    catch (Exception e1)
+                    catch (Exception notifyEx)
                     {
                         // One unreachable process must not stop the others from being notified.
-                        log.Debug(e1, "{0}. Failed to notify a process.", nameof(RaiseListenerModeChanged));
+                        log.Debug(notifyEx, "{0}. Failed to notify a process.", nameof(RaiseListenerModeChanged));
                     }
                 }
             }
-            catch (Exception e0)
+            catch (Exception ex)
             {
-                log.Error(e0, nameof(RaiseListenerModeChanged));
+                log.Error(ex, nameof(RaiseListenerModeChanged));
             }
             log.Debug("{0}. Return.", nameof(RaiseListenerModeChanged));
         }

@@ -2138,10 +2138,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 				// handler does its own persistence.
 				responseInfo = BaseDestinationHandler.CreateInstanse(destinationType, ServiceContext).SaveDestinationSettings(jobDestintionInfo);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				log.Error(ex2, "SaveDestinationSettings");
-				responseInfo = new ResponseInfo<JobLinkDestinationShortInfo>(ex2);
+				log.Error(ex, "SaveDestinationSettings");
+				responseInfo = new ResponseInfo<JobLinkDestinationShortInfo>(ex);
 			}
 			log.Debug("{0}. Return: \"{1}\".", "SaveDestinationSettings", responseInfo);
 			return responseInfo;

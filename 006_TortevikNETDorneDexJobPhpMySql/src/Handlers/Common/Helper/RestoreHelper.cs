@@ -127,9 +127,9 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Handlers.Common.Helper
                             DeleteIfExists(tempFileInfo);
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception deleteEx)
                     {
-                        Log.Error(ex2, "{0}. Failed to delete temporary file. File: \"{1}\".", nameof(PrepareRestore), tempFileInfo.FullName);
+                        Log.Error(deleteEx, "{0}. Failed to delete temporary file. File: \"{1}\".", nameof(PrepareRestore), tempFileInfo.FullName);
                     }
 
                     throw;
