@@ -50,17 +50,17 @@ namespace Net.Tortevik.DorneDex.Provider.Business
 					XElement root = XDocument.Load(fileName).Root;
 					// Only the first "label" child of the root is read; missing attributes become
 					// null.
-					XElement xelement = (root != null) ? root.Elements("label").FirstOrDefault<XElement>() : null;
-					if (xelement == null)
+					XElement labelElement = (root != null) ? root.Elements("label").FirstOrDefault<XElement>() : null;
+					if (labelElement == null)
 					{
 						ProviderEntry.Log.Debug("{0}. \"label\" element not found.", "Load");
 						result = new ProviderEntry(null, null);
 					}
 					else
 					{
-						string text = (xelement.Attribute("ProductProviderAssemblyName") != null) ? xelement.Attribute("ProductProviderAssemblyName").Value : null;
-						string text2 = (xelement.Attribute("ProductProviderClassName") != null) ? xelement.Attribute("ProductProviderClassName").Value : null;
-						result = new ProviderEntry(text, text2);
+						string assemblyName = (labelElement.Attribute("ProductProviderAssemblyName") != null) ? labelElement.Attribute("ProductProviderAssemblyName").Value : null;
+						string productProviderClassName = (labelElement.Attribute("ProductProviderClassName") != null) ? labelElement.Attribute("ProductProviderClassName").Value : null;
+						result = new ProviderEntry(assemblyName, productProviderClassName);
 					}
 				}
 				else

@@ -28,19 +28,19 @@ namespace Net.Tortevik.DorneDex.Tools.Wcf
 
 		private static int GetAttemptPause(int attemptNo, Exception exception)
 		{
-			int delay1;
+			int baseDelay;
 			if (exception is CommunicationException communicationException)
 				if (communicationException.InnerException is System.Net.WebException { Response: System.Net.HttpWebResponse { StatusCode: System.Net.HttpStatusCode.InternalServerError or System.Net.HttpStatusCode.ServiceUnavailable } })
-					delay1 = 4000;
+					baseDelay = 4000;
 				else
-					delay1 = 1000;
+					baseDelay = 1000;
 			else
-				delay1 = 1000;
+				baseDelay = 1000;
 
-			var num1 = delay1 * (int)Math.Pow(2, (uint)(attemptNo - 1));
-			var num2 = new Random().Next(0, num1 / 2);
+			var delay = baseDelay * (int)Math.Pow(2, (uint)(attemptNo - 1));
+			var jitter = new Random().Next(0, delay / 2);
 
-			return num1 + num2;
+			return delay + jitter;
 		}
 
 		private static Logger Logger => LogManager.GetCurrentClassLogger();

@@ -560,7 +560,7 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
                                 break;
                         }
 
-                        bool result1;
+                        bool connected;
                         string error;
 
                         // The DBMS connection is tested only when a server is configured and the
@@ -574,9 +574,9 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
 #pragma warning disable 612
                             runInfo.Logger.LogInfo("Job_ConnectingToDbms2", "DbmsTypeName", connectionInfo.ServerType.GetName(), "DbmsConnectionName", connectionInfo.GetServerName());
 #pragma warning restore 612
-                            result1 = connectionInfo.CheckConnection(out error);
+                            connected = connectionInfo.CheckConnection(out error);
 
-                            if (result1)
+                            if (connected)
                             {
 #pragma warning disable 612
                                 runInfo.Logger.LogInfo("Job_ConnectedToDbms1", "DbmsVersion", connectionInfo.DatabaseOperations.GetShortVersionInfo());
@@ -587,11 +587,11 @@ namespace Net.Tortevik.DorneDex.Job.Business.Base
                         {
                             // A skipped connection test counts as success, so the run goes on to
                             // select working folders.
-                            result1 = true;
+                            connected = true;
                             error = null;
                         }
 
-                        if (result1)
+                        if (connected)
                         {
                             if (hasObjects || JobInfo.JobType != Common.Job.JobType.Backup)
                             {
