@@ -163,11 +163,11 @@ namespace Net.Tortevik.DorneDex.Log.Utils
             // The code parameter, when present, always comes before the full-info parameter.
             return exceptionInfo == null
                 ? new[] { exceptionParam }
-                : ((IEnumerable<LogParameter>)new[]
+                : new[]
                 {
                     new LogParameter(ErrorCodeKey, exceptionInfo.ToString()),
                     exceptionParam
-                });
+                };
         }
     }
 }
