@@ -28,12 +28,12 @@ namespace Net.Tortevik.DorneDex.Provider.Business
 			{
 				string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				// A relative assembly name is resolved against this assembly's folder.
-				string text = string.IsNullOrEmpty(directoryName) ? this.Entry.ProductProviderAssemblyName : Path.Combine(directoryName, this.Entry.ProductProviderAssemblyName);
-				if (File.Exists(text))
+				string assemblyPath = string.IsNullOrEmpty(directoryName) ? this.Entry.ProductProviderAssemblyName : Path.Combine(directoryName, this.Entry.ProductProviderAssemblyName);
+				if (File.Exists(assemblyPath))
 				{
 					// The class name must be fully qualified, and the type must derive from
 					// ProductProviderBase or the cast throws.
-					productProviderBase = (ProductProviderBase)Activator.CreateInstanceFrom(text, this.Entry.ProductProviderClassName).Unwrap();
+					productProviderBase = (ProductProviderBase)Activator.CreateInstanceFrom(assemblyPath, this.Entry.ProductProviderClassName).Unwrap();
 				}
 				else
 				{

@@ -39,10 +39,10 @@ namespace Net.Tortevik.DorneDex.Provider.Business.Navigation
 			case SitePage.ClientSettings:
 				if (parameters != null)
 				{
-					string text = (from x in parameters
+					string clientParameter = (from x in parameters
 					where x.Key == "client"
 					select x).FirstOrDefault<KeyValuePair<string, string>>().Value;
-					result = new Uri(string.Format("{0}?{1}={2}", this.HomePage, "client", text ?? string.Empty));
+					result = new Uri(string.Format("{0}?{1}={2}", this.HomePage, "client", clientParameter ?? string.Empty));
 				}
 				else
 				{

@@ -2386,19 +2386,19 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
 			try
 			{
 				global::Net.Tortevik.DorneDex.Log.Notification.NotificationChannelDataInfo data = baseNotificationChannelInfo.ToServiceData();
-				int num;
+				int channelId;
 				using (ContextDatabaseHandler contextDatabaseHandler = new ContextDatabaseHandler(ServiceContext.Handler))
 				{
-					num = contextDatabaseHandler.Jobs.SaveNotificationChannel(data);
+					channelId = contextDatabaseHandler.Jobs.SaveNotificationChannel(data);
 					// A missing JobId, or one of zero or less, saves the channel alone without
 					// linking it to any job.
 					if (jobNotificationChannelInfo.JobId.HasValue && jobNotificationChannelInfo.JobId.Value > 0)
 					{
 						string settingsString = jobNotificationChannelInfo.ToJobNotificationSettingsString();
-						contextDatabaseHandler.Jobs.SaveJobNotificationChannel(num, new JobId(jobNotificationChannelInfo.JobId.Value), settingsString);
+						contextDatabaseHandler.Jobs.SaveJobNotificationChannel(channelId, new JobId(jobNotificationChannelInfo.JobId.Value), settingsString);
 					}
 				}
-				responseInfo = new ResponseInfo<int>(num);
+				responseInfo = new ResponseInfo<int>(channelId);
 			}
 			catch (Exception ex)
 			{
