@@ -190,8 +190,8 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
                                 };
 
                     driveAccessInfo.TokenInfo = serverTknInfo;
-                    var accessInfo2 = xSerializer.Serialize(driveAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, accessInfo2);
+                    var updatedAccessInfo = xSerializer.Serialize(driveAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
@@ -225,8 +225,8 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
                                 };
 
                     boxAccessInfo.TokenInfo = tknInfo;
-                    var accessInfo2 = xSerializer.Serialize(boxAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, accessInfo2);
+                    var updatedAccessInfo = xSerializer.Serialize(boxAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
@@ -277,8 +277,8 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
                                 };
 
                     ydAccessInfo.TokenInfo = tknInfo;
-                    var accessInfo2 = xSerializer.Serialize(ydAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, accessInfo2);
+                    var updatedAccessInfo = xSerializer.Serialize(ydAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
@@ -311,8 +311,8 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
                                 };
 
                     driveAccessInfo.TokenInfo = tknInfo;
-                    var accessInfo2 = xSerializer.Serialize(driveAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, accessInfo2);
+                    var updatedAccessInfo = xSerializer.Serialize(driveAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
@@ -353,8 +353,8 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
                                 };
 
                     dbAccessInfo.TokenInfo = tknInfo;
-                    var accessInfo2 = xSerializer.Serialize(dbAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, accessInfo2);
+                    var updatedAccessInfo = xSerializer.Serialize(dbAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
