@@ -166,7 +166,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
         /// OneDrive variant. It works from the raw access-info string and id, and updates only the
         /// database, not a caller-held object.
         /// </summary>
-        private static LocalTokenInfo RefreshOneDriveToken(int destinaitonId, string accessInfo, ContextDatabaseHandler dbHandler)
+        private static LocalTokenInfo RefreshOneDriveToken(int destinationId, string accessInfo, ContextDatabaseHandler dbHandler)
         {
             LocalTokenInfo tokenInfo;
             using (var xSerializer = new XDataSerializer(true))
@@ -191,7 +191,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
 
                     driveAccessInfo.TokenInfo = serverTknInfo;
                     var updatedAccessInfo = xSerializer.Serialize(driveAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinationId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
@@ -201,7 +201,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
         /// Box variant. It returns null when no access token is stored; otherwise it refreshes,
         /// persists the new token info and returns the access data.
         /// </summary>
-        private static LocalTokenInfo RefreshBoxToken(int destinaitonId, string accessInfo, ContextDatabaseHandler dbHandler)
+        private static LocalTokenInfo RefreshBoxToken(int destinationId, string accessInfo, ContextDatabaseHandler dbHandler)
         {
             LocalTokenInfo tokenInfo;
             using (var xSerializer = new XDataSerializer(true))
@@ -226,7 +226,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
 
                     boxAccessInfo.TokenInfo = tknInfo;
                     var updatedAccessInfo = xSerializer.Serialize(boxAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinationId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
@@ -253,7 +253,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
             return new YDTokenInfo(response.AccessToken, response.TokenType, response.CreatedAt, response.ExpiresAt, response.RefreshToken);
         }
 
-        private static LocalTokenInfo RefreshYandexDiskToken(int destinaitonId, string accessInfo, ContextDatabaseHandler dbHandler)
+        private static LocalTokenInfo RefreshYandexDiskToken(int destinationId, string accessInfo, ContextDatabaseHandler dbHandler)
         {
             LocalTokenInfo tokenInfo;
             using (var xSerializer = new XDataSerializer(true))
@@ -278,7 +278,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
 
                     ydAccessInfo.TokenInfo = tknInfo;
                     var updatedAccessInfo = xSerializer.Serialize(ydAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinationId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
@@ -288,7 +288,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
         /// Google Drive variant. It uses the RefreshGoogleDriveToken overload declared elsewhere in
         /// this partial class and forces the token type to "Bearer".
         /// </summary>
-        private static LocalTokenInfo RefreshGoogleDriveToken(int destinaitonId, string accessInfo, ContextDatabaseHandler dbHandler)
+        private static LocalTokenInfo RefreshGoogleDriveToken(int destinationId, string accessInfo, ContextDatabaseHandler dbHandler)
         {
             LocalTokenInfo tokenInfo;
             using (var xSerializer = new XDataSerializer(true))
@@ -312,7 +312,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
 
                     driveAccessInfo.TokenInfo = tknInfo;
                     var updatedAccessInfo = xSerializer.Serialize(driveAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinationId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
@@ -328,7 +328,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
             return new DropboxTokenInfo(info.AccessToken, info.TokenType, info.Uid, null, info.RefreshToken, info.ExpiresAt);
         }
 
-        private static LocalTokenInfo RefreshDropboxToken(int destinaitonId, string accessInfo, ContextDatabaseHandler dbHandler)
+        private static LocalTokenInfo RefreshDropboxToken(int destinationId, string accessInfo, ContextDatabaseHandler dbHandler)
         {
             LocalTokenInfo tokenInfo;
             using (var xSerializer = new XDataSerializer(true))
@@ -354,7 +354,7 @@ namespace Tortevik.Net.DorneDex.Service.OAuth2
 
                     dbAccessInfo.TokenInfo = tknInfo;
                     var updatedAccessInfo = xSerializer.Serialize(dbAccessInfo);
-                    dbHandler.Destinations.SaveDestinationAccessInfo(destinaitonId, updatedAccessInfo);
+                    dbHandler.Destinations.SaveDestinationAccessInfo(destinationId, updatedAccessInfo);
                 }
             }
             return tokenInfo;
