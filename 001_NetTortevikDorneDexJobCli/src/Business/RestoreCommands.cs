@@ -504,21 +504,21 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                         finally
                                         {
                                             // Remove restore points from SQL backup folder.
-                                            foreach (var restorePoint1 in restorePoints)
+                                            foreach (var movedPoint in restorePoints)
                                             {
-                                                var backupFilePath = Path.Combine(defaultBackupFolder, restorePoint1.BackupFile.Name);
+                                                var backupFilePath = Path.Combine(defaultBackupFolder, movedPoint.BackupFile.Name);
 
                                                 try
                                                 {
-                                                    var backupFile = new RequestBackupMediaInfo
+                                                    var mediaRequest = new RequestBackupMediaInfo
                                                     {
                                                         Path = backupFilePath,
                                                         DatabaseName = databaseName
                                                     };
                                                     DatabaseBackupMediaInfo backupMedia;
-                                                    if (databaseConnectionInfo.DatabaseOperations.GetBackupMedia(backupFile, null, out backupMedia))
+                                                    if (databaseConnectionInfo.DatabaseOperations.GetBackupMedia(mediaRequest, null, out backupMedia))
                                                     {
-                                                        log.Debug("{0}. Deleting a backup file from DBMS backup folder. File: \"{1}\".", nameof(RestoreDatabase), restorePoint1.BackupFile.FullName);
+                                                        log.Debug("{0}. Deleting a backup file from DBMS backup folder. File: \"{1}\".", nameof(RestoreDatabase), movedPoint.BackupFile.FullName);
 
                                                         databaseConnectionInfo.DatabaseOperations.DeleteBackupFile(backupMedia);
                                                     }
@@ -563,7 +563,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
 
                                         try
                                         {
-                                            var backupFile1 = new RequestBackupMediaInfo
+                                            var mediaRequest = new RequestBackupMediaInfo
                                             {
                                                 Path = restorePoint.BackupFile.FullName,
                                                 DatabaseName = databaseName
@@ -573,7 +573,7 @@ namespace Net.Tortevik.DorneDex.Job.Cli.Business
                                             // Waits at most one second for the media lookup so
                                             // cleanup does not stall on a file still held by the
                                             // server.
-                                            if (databaseConnectionInfo.DatabaseOperations.GetBackupMedia(backupFile1, null, out backupMedia, TimeSpan.FromSeconds(1)))
+                                            if (databaseConnectionInfo.DatabaseOperations.GetBackupMedia(mediaRequest, null, out backupMedia, TimeSpan.FromSeconds(1)))
                                             {
                                                 log.Debug("{0}. Deleting a backup file. File: \"{1}\".", nameof(RestoreDatabase), restorePoint.BackupFile.FullName);
 
