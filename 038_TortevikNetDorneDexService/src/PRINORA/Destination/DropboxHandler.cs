@@ -110,20 +110,20 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 								}
 								else
 								{
-									var dropboxJobDestinationInfo3 = xDataSerializer.Load<DropboxJobDestinationInfo>(jobDestinationDataInfo.Configuration);
+									var jobDestinationConfiguration = xDataSerializer.Load<DropboxJobDestinationInfo>(jobDestinationDataInfo.Configuration);
 									dropboxJobDestinationInfo2.JobDestinationSettings = new JobDestinationSettings
 									{
-										BackupTypes = dropboxJobDestinationInfo3.BackupTypes.ToDesktopData(),
-										IncKeepInfo = dropboxJobDestinationInfo3.IncKeepInfo.ToDesktopData(),
-										KeepInfo = dropboxJobDestinationInfo3.KeepInfo.ToDesktopData(),
-										GfsKeepInfo = dropboxJobDestinationInfo3.GfsKeepInfo.ToDesktopData(),
-										JobDestinationType = dropboxJobDestinationInfo3.JobDestinationType,
-										Path = dropboxJobDestinationInfo3.Path,
-										ErrorOnFileValidation = dropboxJobDestinationInfo3.VerificationAfterUploading.ErrorOnFileValidation,
-										UseCleanupScanMode = dropboxJobDestinationInfo3.UseCleanupScanMode,
-										SearchInSubfolders = dropboxJobDestinationInfo3.SearchInSubfolders,
-										IsUploadSpeedLimitEnabled = dropboxJobDestinationInfo3.IsUploadSpeedLimitEnabled,
-										MaxUploadSpeedKilobytesPerSecond = dropboxJobDestinationInfo3.MaxUploadSpeedKilobytesPerSecond
+										BackupTypes = jobDestinationConfiguration.BackupTypes.ToDesktopData(),
+										IncKeepInfo = jobDestinationConfiguration.IncKeepInfo.ToDesktopData(),
+										KeepInfo = jobDestinationConfiguration.KeepInfo.ToDesktopData(),
+										GfsKeepInfo = jobDestinationConfiguration.GfsKeepInfo.ToDesktopData(),
+										JobDestinationType = jobDestinationConfiguration.JobDestinationType,
+										Path = jobDestinationConfiguration.Path,
+										ErrorOnFileValidation = jobDestinationConfiguration.VerificationAfterUploading.ErrorOnFileValidation,
+										UseCleanupScanMode = jobDestinationConfiguration.UseCleanupScanMode,
+										SearchInSubfolders = jobDestinationConfiguration.SearchInSubfolders,
+										IsUploadSpeedLimitEnabled = jobDestinationConfiguration.IsUploadSpeedLimitEnabled,
+										MaxUploadSpeedKilobytesPerSecond = jobDestinationConfiguration.MaxUploadSpeedKilobytesPerSecond
 									};
 								}
 							}
