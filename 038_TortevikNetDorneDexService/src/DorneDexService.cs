@@ -528,7 +528,7 @@ namespace Tortevik.Net.DorneDex.Service
             // The token source is initialized before any service is opened.
             CommonTokenSource.InitializeSource();
 
-            var log2 = new SystemEventLog(true);
+            var eventLog = new SystemEventLog(true);
             try
             {
                 // A failure to delete the external command is written to the event log and does
@@ -537,7 +537,7 @@ namespace Tortevik.Net.DorneDex.Service
             }
             catch (Exception ex)
             {
-                ex.WriteErrorToEventLog(log2, 1, Strings.Ws_ServiceStartError, new ExceptionInfo(@"APP", 8002, 12));
+                ex.WriteErrorToEventLog(eventLog, 1, Strings.Ws_ServiceStartError, new ExceptionInfo(@"APP", 8002, 12));
             }
             try
             {
@@ -604,7 +604,7 @@ namespace Tortevik.Net.DorneDex.Service
                                                                                           var proxyString = string.Format(Strings.Ws_ProxyConnectionMessage, url, domain, login, password);
                                                                                           log.Debug($@"{nameof(StartService)}. Initializing Proxy: " + proxyString);
 
-                                                                                          log2.WriteInformation(11, proxyString);
+                                                                                          eventLog.WriteInformation(11, proxyString);
                                                                                       }
                                                                                   }
                                                                               }
@@ -630,12 +630,12 @@ namespace Tortevik.Net.DorneDex.Service
             catch (DorneDexException ex)
             {
                 log.Debug(ex, $@"{nameof(StartService)}. Failed to start the service.");
-                ex.WriteErrorToEventLog(log2, 1, Strings.Ws_ServiceStartError);
+                ex.WriteErrorToEventLog(eventLog, 1, Strings.Ws_ServiceStartError);
             }
             catch (Exception ex)
             {
                 log.Debug(ex, $@"{nameof(StartService)}. Failed to start the service.");
-                ex.WriteErrorToEventLog(log2, 1, Strings.Ws_ServiceStartError, new ExceptionInfo(@"APP", 8002, 2));
+                ex.WriteErrorToEventLog(eventLog, 1, Strings.Ws_ServiceStartError, new ExceptionInfo(@"APP", 8002, 2));
             }
 
             log.Debug($@"{nameof(StartService)}. Return.");
