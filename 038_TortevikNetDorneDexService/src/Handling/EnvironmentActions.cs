@@ -509,19 +509,19 @@ namespace Tortevik.Net.DorneDex.Service.Handling
                 }
                 else
                 {
-                    var account2 = WcfExtensions.UsingF(
+                    var fullAccount = WcfExtensions.UsingF(
                         ServiceProvider.CreateAccountContentClient,
                         client => client.Get(context.AgentIdentificator.AgentKey));
-                    if (account2 != null)
+                    if (fullAccount != null)
                     {
                         using (var contextHandler = new ContextDatabaseHandler(context.Handler))
                         {
                             var localProfile = contextHandler.Profile.LoadAgentProfile();
-                            var profileInfo = account2.Profile;
+                            var profileInfo = fullAccount.Profile;
 
                             var isActiveMonitoringConnection = profileInfo.Plan.CheckTimeout != default;
 
-                            localProfile.IsActive = account2.IsActive;
+                            localProfile.IsActive = fullAccount.IsActive;
                             localProfile.IsActiveMonitoring = profileInfo.Plan.AllowMonitoring;
                             localProfile.IsActiveMonitoringConnection = isActiveMonitoringConnection;
                             localProfile.WorkingDir = profileInfo.WorkingDir;
