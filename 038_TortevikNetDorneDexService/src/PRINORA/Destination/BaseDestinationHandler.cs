@@ -236,15 +236,15 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 
 			// A copy is made so that adding "path" never changes the caller's dictionary; null
 			// parameters become an empty one.
-			var parameters2 = parameters == null ?
+			var testParameters = parameters == null ?
 				new System.Collections.Generic.Dictionary<string, string> () : 
 				new System.Collections.Generic.Dictionary<string, string> (parameters);
 
 			// A caller's "path" wins; only a missing one falls back to the saved destination path,
 			// which then requires dstInfo.JobDestinationSettings to be non-null.
-			if (!parameters2.ContainsKey ("path"))
+			if (!testParameters.ContainsKey ("path"))
 			{
-				parameters2["path"] = dstInfo.JobDestinationSettings.Path;
+				testParameters["path"] = dstInfo.JobDestinationSettings.Path;
 			}			
 
 			global::Net.Tortevik.DorneDex.Destination.Core.TestResult testResult;
@@ -253,7 +253,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Destination
 			// converted.
 			using (var destination = destinationConfig.CreateDestination ())
 			{
-				testResult = destination.Test.Run (parameters2, job.JobContext);
+				testResult = destination.Test.Run (testParameters, job.JobContext);
 			}
 
 			return new ResponseInfo<TestResultInfo> (testResult.ToTestResultInfo ());
