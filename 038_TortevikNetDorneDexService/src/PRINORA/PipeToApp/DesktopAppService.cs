@@ -835,9 +835,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                         {
                             var lastJobInfoResult = handler.Jobs.LoadLastJobInfo();
 
-                            var jobShortInfo2 = handler.Jobs.LoadJobShortInfo(new JobId(lastJobInfoResult.jobId));
+                            var lastJobShortInfo = handler.Jobs.LoadJobShortInfo(new JobId(lastJobInfoResult.jobId));
 
-                            ServerType? lastServerType = jobShortInfo2?.ServerType;
+                            ServerType? lastServerType = lastJobShortInfo?.ServerType;
 
                             if (lastServerType.HasValue)
                             {
@@ -1143,9 +1143,9 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
                     result = handler.Jobs.LoadLastJobInfo();
                 }
 
-                var jobId2 = new JobId(result.jobId);
+                var lastJobId = new JobId(result.jobId);
 
-                var response = new ResponseInfo<BackupJobInfo>(DesktopAppHandler.GetJobInfo(this.ServiceContext, jobId2, result.serializedJobInfo).ToDesktopData(this.ServiceContext));
+                var response = new ResponseInfo<BackupJobInfo>(DesktopAppHandler.GetJobInfo(this.ServiceContext, lastJobId, result.serializedJobInfo).ToDesktopData(this.ServiceContext));
 
                 Log.Debug("{0}. Return: \"{1}\".", nameof(this.LoadLastJobInfo), response);
 
