@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl;
 using Net.Tortevik.DorneDex.Destination.Amazon.S3.Impl.S3Compatible;
 using Net.Tortevik.DorneDex.Destination.Core;
@@ -120,25 +119,9 @@ namespace Tests.Destinations
 		[ServerFact("moto_server", Install)]
 		public void S3Compatible_ReadsBackAOneByteBackup()
 		{
-			var work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "DorneDexS3_" + Guid.NewGuid().ToString("N")));
-			try
+			using (var destination = Create(_moto.OpenEndPoint, "key", "secret", "server1/one"))
 			{
-				var local = new FileInfo(Path.Combine(work.FullName, "db.bak"));
-				File.WriteAllText(local.FullName, "1");
-				using (var destination = Create(_moto.OpenEndPoint, "key", "secret", "server1/one"))
-				{
-					destination.Connection.Open(true, true);
-					var stored = destination.FileHandler.UploadFile(new LocalFileInfo(local), "one.bak");
-					using (var download = new FileDownloadToFolderHandler(stored, work.CreateSubdirectory("back")))
-					{
-						destination.FileHandler.DownloadFile(download);
-					}
-				}
-				Assert.Equal("1", File.ReadAllText(Path.Combine(work.FullName, "back", "one.bak")));
-			}
-			finally
-			{
-				work.Delete(true);
+				Assert.Equal(new byte[] { 1 }, DestinationRoundTrip.StoreAndReadBack(destination, new byte[] { 1 }));
 			}
 		}
 
