@@ -488,6 +488,14 @@ namespace DorneDex.Tests.Service
 		}
 
 		[Fact]
+		public void ACopyOfADatabaseServersStateKeepsItsErrorDetail()
+		{
+			var state = new Net.Tortevik.DorneDex.Log.StateDbms.StateDbmsInfo { StateActivityDbms = Net.Tortevik.DorneDex.Log.StateDbms.StateActivityDbms.NotAvailable, ErrorDetail = "Connection refused" };
+
+			Assert.Equal("Connection refused", ((Net.Tortevik.DorneDex.Log.StateDbms.StateDbmsInfo)state.Clone()).ErrorDetail);
+		}
+
+		[Fact]
 		public void ARunIsUploadedInPackagesOfWhatTheWebServiceHasNoIdFor()
 		{
 			var id = Begin(4, "up", T0);

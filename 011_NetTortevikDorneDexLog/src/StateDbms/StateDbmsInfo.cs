@@ -32,8 +32,7 @@ namespace Net.Tortevik.DorneDex.Log.StateDbms
 
 
         /// <summary>
-        /// Copies every member except ErrorDetail, so a clone always comes back with a null
-        /// ErrorDetail.
+        /// Copies every member.
         /// </summary>
         public object Clone()
         {
@@ -43,7 +42,8 @@ namespace Net.Tortevik.DorneDex.Log.StateDbms
                 TimePreviosStateChange = TimePreviosStateChange,
                 ServerName = ServerName,
                 StateDate = StateDate,
-                ServerType = ServerType
+                ServerType = ServerType,
+                ErrorDetail = ErrorDetail
             };
         }
 
