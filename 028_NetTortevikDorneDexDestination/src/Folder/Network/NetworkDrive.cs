@@ -49,11 +49,10 @@ namespace Net.Tortevik.DorneDex.Destination.Folder.Network
       // that code page keeps localized error text readable.
       int oemCpi = CultureInfo.GetCultureInfo(GetSystemDefaultLCID()).TextInfo.OEMCodePage;
 
-      // A value longer than one character with no trailing colon gets one, so "AB" becomes "AB:".
-      // A single character passes unchanged.
+      // A non-empty value with no trailing colon gets one, so "Z" becomes "Z:".
       string driveLetter = localDrive == null
         ? string.Empty
-        : (localDrive.Length > 1 && !localDrive.EndsWith(":")) ? (localDrive + ":") : localDrive;
+        : (localDrive.Length > 0 && !localDrive.EndsWith(":")) ? (localDrive + ":") : localDrive;
       string userSwitch = string.IsNullOrEmpty(userName) ? string.Empty : string.Format("/user:{0}", userName);
 
       string args = string.Format("use {0} \"{1}\" \"{2}\" \"{3}\" /persistent:no /yes",
