@@ -69,6 +69,17 @@ namespace DorneDex.Tests.AppContext
 			Assert.Equal(valid, connection.IsSSHValid);
 		}
 
+		[Fact]
+		public void PostgreSqlConnection_SshTunnelByPublicKeyNeedsTheKey()
+		{
+			var connection = new NetworkPostgreSqlServerConnectionModel
+			{
+				UseSSH = true, SSHHostName = "ssh.local", SSHUserName = "tunnel", SSHAuthenticationMethod = AuthenticationMethod.PublicKey
+			};
+
+			Assert.False(connection.IsSSHValid);
+		}
+
 		[Theory]
 		[InlineData(RegistrationStatus.Unregistered, typeof(AppRegistrationModel))]
 		[InlineData(RegistrationStatus.Registering, typeof(AppRegistrationModel))]
