@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using Net.Tortevik.DorneDex.Defs.Communication;
+using Tortevik.NET.DorneDex.Job.MySql.Helpers.Ssh;
 using Tortevik.NET.DorneDex.Job.MySql.impl.Connection;
 using Xunit;
 
@@ -87,6 +88,32 @@ namespace Tests.MySql
 
 			Assert.Contains("mysql", databases);
 			Assert.False(Listening(connection.SshMappedPort));
+		}
+
+		/// <summary>A plink that listens on the local port of its -L forward, as its tunnel does.</summary>
+		private string FakePlink()
+		{
+			Directory.CreateDirectory(_root);
+			var plink = Path.Combine(_root, "plink");
+			File.WriteAllText(plink, "#!/bin/sh\nfor a; do [ \"$p\" = -L ] && l=${a%%:*}; p=$a; done\necho up\n" +
+				"exec socat TCP-LISTEN:$l,bind=127.0.0.1,reuseaddr,fork SYSTEM:true\n");
+			Run("chmod", $"+x {plink}");
+			return plink;
+		}
+
+		[Fact]
+		public void SshTunelFactory_SharedTunnel_StaysOpenUntilItsLastHolderDisposesIt()
+		{
+			SshTunelFactory.GetSshTunel = () => SshTunelType.Plink;
+			SshTunelFactory.PlinkPath = FakePlink();
+			var port = (ushort)LocalPorts.FreePort();
+			var first = SshTunelFactory.GetInstanse("127.0.0.1", "127.0.0.1", "me", "pw", 22, port, 3306);
+			var second = SshTunelFactory.GetInstanse("127.0.0.1", "127.0.0.1", "me", "pw", 22, port, 3306);
+
+			first.Dispose();
+			Assert.True(Listening(port));
+			second.Dispose();
+			Assert.False(Listening(port));
 		}
 
 		private static void Run(string file, string arguments)

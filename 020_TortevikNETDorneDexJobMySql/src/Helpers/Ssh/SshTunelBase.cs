@@ -32,13 +32,12 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers.Ssh
 
         #region methods
         /// <summary>
-        /// Close runs on every Dispose, even while the factory count for this key is still above
-        /// zero.
+        /// Releases one use through the factory; Close runs only when the last holder releases it.
         /// </summary>
         public void Dispose()
         {
-            Close();
-            SshTunelFactory.GlobalDispose(Key);
+            if (SshTunelFactory.GlobalDispose(Key))
+                Close();
         }
 
         public void Initial(string remouteMapedHost, string remouteHost, string userName, string password, uint sshPort, uint remouteMapedPort, uint localMapedPort)
