@@ -116,6 +116,21 @@ namespace Tests.MySql
 			Assert.False(Listening(port));
 		}
 
+		[Fact]
+		public void SshTunnelFactory_SharedTunnel_StaysOpenUntilItsLastHolderDisposesIt()
+		{
+			SshTunnelFactory.GetSshTunel = () => SshTunnelType.Plink;
+			SshTunnelFactory.PlinkPath = FakePlink();
+			var port = (ushort)LocalPorts.FreePort();
+			var first = SshTunnelFactory.GetInstanse("127.0.0.1", "127.0.0.1", "me", "pw", 22, port, 3306);
+			var second = SshTunnelFactory.GetInstanse("127.0.0.1", "127.0.0.1", "me", "pw", 22, port, 3306);
+
+			first.Dispose();
+			Assert.True(Listening(port));
+			second.Dispose();
+			Assert.False(Listening(port));
+		}
+
 		private static void Run(string file, string arguments)
 		{
 			using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }))

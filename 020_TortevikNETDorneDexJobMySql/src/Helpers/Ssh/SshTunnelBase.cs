@@ -19,8 +19,8 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers.Ssh
 
         public void Dispose()
         {
-            Close();
-            SshTunnelFactory.GlobalDispose(Key);
+            if (SshTunnelFactory.GlobalDispose(Key))
+                Close();
         }
 
         public void Initial(
