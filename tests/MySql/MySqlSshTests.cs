@@ -117,6 +117,18 @@ namespace Tests.MySql
 		}
 
 		[Fact]
+		public void SshTunelFactory_TunnelWithoutPassword_IsHandedOut()
+		{
+			SshTunelFactory.GetSshTunel = () => SshTunelType.Plink;
+			SshTunelFactory.PlinkPath = FakePlink();
+			var port = (ushort)LocalPorts.FreePort();
+			using (SshTunelFactory.GetInstanse("127.0.0.1", "127.0.0.1", "me", null, 22, port, 3306))
+			{
+				Assert.True(Listening(port));
+			}
+		}
+
+		[Fact]
 		public void SshTunnelFactory_SharedTunnel_StaysOpenUntilItsLastHolderDisposesIt()
 		{
 			SshTunnelFactory.GetSshTunel = () => SshTunnelType.Plink;

@@ -72,7 +72,7 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers.Ssh
         {
             // Only the password length is written, keeping the password out of logs.
             return "RemoteMappedHost: \"" + _remoteMappedHost + "\", RemouteHost: \"" + _remoteHost + "\"," +
-                   $" UserName: \"{_userName}\", PasswordLen: \"{_password.Length}\"," +
+                   $" UserName: \"{_userName}\", PasswordLen: \"{_password?.Length}\"," +
                    $" SshPort: \"{_sshPort}\", RemouteMapedPort: \"{_remoteMappedPort}\", LocalMapedPort: \"{_localMappedPort}\"";
         }
         #endregion methods
