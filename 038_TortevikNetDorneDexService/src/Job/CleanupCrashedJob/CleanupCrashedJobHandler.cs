@@ -125,11 +125,11 @@ namespace Tortevik.Net.DorneDex.Service.Job.CleanupCrashedJob
 					{
 						using (var routinesDatabaseHandler = new RoutinesDatabaseHandler(serviceContext.Handler))
 						{
-							// Only a backup whose web log state was never set is moved on; any
-							// other state stays as it is.
-							if (runningBackup.WebLogState == WebLogState.Unknow)
+							// Only a web report still waiting to be sent is switched to failed;
+							// any other state stays as it is.
+							if (runningBackup.WebLogState == WebLogState.NeedToSend)
 							{
-								routinesDatabaseHandler.SetBackupWebLogState(runningBackup.LocalBackupId.Value, WebLogState.Forbidden);
+								routinesDatabaseHandler.SetBackupWebLogFailedState(runningBackup.LocalBackupId.Value);
 							}
 						}
 					}
