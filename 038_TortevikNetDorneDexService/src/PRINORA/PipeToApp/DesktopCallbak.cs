@@ -238,7 +238,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.PipeToApp
             lock (_syncRoot)
             {
                 if (StateRestore.ContainsKey(backupObjectId))
-                    StateRestore[backupObjectId] = percentOfBackup + 67;
+                    StateRestore[backupObjectId] = percentOfBackup / 3 + 66;
             }
             NotifyClient(service =>
             {
