@@ -7,8 +7,7 @@ using System.Security.Principal;
 namespace Net.Tortevik.DorneDex.Defs.Native
 {
 	/// <summary>
-	/// File system rights the service sets on folders it shares with the desktop apps and the
-	/// command line (its log folders), which run under other accounts.
+	/// File system rights the service sets on the folders it writes (its log folders).
 	/// </summary>
 	public static class Win32
 	{
@@ -51,6 +50,57 @@ namespace Net.Tortevik.DorneDex.Defs.Native
 				CreateNoWindow = true
 			};
 			startInfo.Arguments = "a+rwx \"" + directory.FullName.Replace("\"", "\\\"") + "\"";
+			using (var process = Process.Start(startInfo))
+			{
+				var error = process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				if (process.ExitCode != 0)
+				{
+					throw new UnauthorizedAccessException(string.Format("chmod failed for \"{0}\": {1}", directory.FullName, error.Trim()));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gives the account the process runs under (the service's own) full control of a folder,
+		/// inherited by the files and folders it will hold, and no other account. On Windows this adds
+		/// an allow rule for the process's user SID to the folder's ACL; elsewhere (Mono) the folder's
+		/// mode gives its owner read, write and enter. Throws when the folder does not exist or the
+		/// rights cannot be changed.
+		/// </summary>
+		public static void SetFullControlPermissionsToCurrentAccount(string path)
+		{
+			if (string.IsNullOrEmpty(path))
+			{
+				throw new ArgumentNullException(nameof(path));
+			}
+
+			var directory = new DirectoryInfo(path);
+			if (!directory.Exists)
+			{
+				throw new DirectoryNotFoundException(path);
+			}
+
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+			{
+				var security = directory.GetAccessControl();
+				security.AddAccessRule(new FileSystemAccessRule(
+					WindowsIdentity.GetCurrent().User,
+					FileSystemRights.FullControl,
+					InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
+					PropagationFlags.NoPropagateInherit,
+					AccessControlType.Allow));
+				directory.SetAccessControl(security);
+				return;
+			}
+
+			var startInfo = new ProcessStartInfo("chmod")
+			{
+				UseShellExecute = false,
+				RedirectStandardError = true,
+				CreateNoWindow = true
+			};
+			startInfo.Arguments = "u+rwx \"" + directory.FullName.Replace("\"", "\\\"") + "\"";
 			using (var process = Process.Start(startInfo))
 			{
 				var error = process.StandardError.ReadToEnd();

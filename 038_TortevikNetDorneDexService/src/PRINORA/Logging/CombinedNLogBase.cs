@@ -313,7 +313,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
                 {
                     try
                     {
-                        Win32.SetFullControlPermissionsToEveryone(logsPath);
+                        Win32.SetFullControlPermissionsToCurrentAccount(logsPath);
                     }
                     catch 
                     {                        
