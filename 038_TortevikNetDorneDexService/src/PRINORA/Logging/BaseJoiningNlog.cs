@@ -83,7 +83,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.Logging
                                 {
                                     var dirName = new FileInfo(PathLog).Directory;
                                     if (dirName != null)
-                                        global::Net.Tortevik.DorneDex.Defs.Native.Win32.SetFullControlPermissionsToEveryone(dirName.FullName);
+                                        global::Net.Tortevik.DorneDex.Defs.Native.Win32.SetFullControlPermissionsToCurrentAccount(dirName.FullName);
                                 }
                                 catch 
                                 {
