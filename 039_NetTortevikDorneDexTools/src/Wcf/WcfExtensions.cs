@@ -169,7 +169,7 @@ namespace Net.Tortevik.DorneDex.Tools.Wcf
 				{
 					cancellationToken.ThrowIfCancellationRequested();
 
-					using (cancellationToken.Register(cancellationToken.ThrowIfCancellationRequested))
+					using (cancellationToken.Register(client.Abort))
 						action(client);
 
 					successClose = closeClientOnSuccess;
