@@ -166,9 +166,9 @@ namespace Net.Tortevik.DorneDex.Messages.Client.Core
             }
             catch (NetException exception)
             {
-                // The error is recorded on the shared args before the rethrow.
+                // The error is recorded on the shared args, so SendCompleted gets them back.
+                eventArgs.ActionResult = NetActionResult.Failed;
                 eventArgs.Error = exception;
-                throw;
             }
 
             e.Result = eventArgs;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Net.Tortevik.Client.Common.SyncToGlobalDB;
 using Net.Tortevik.DorneDex.Messages.Client.Core;
 using Net.Tortevik.DorneDex.Messages.Core;
@@ -29,6 +30,8 @@ namespace Tests.Contracts
 
 			protected override void OnSend(string agentKey, IMessage[] messages)
 			{
+				if (Failure != null)
+					throw Failure;
 				Sent.AddRange(messages);
 			}
 		}
@@ -71,6 +74,22 @@ namespace Tests.Contracts
 
 			Assert.Throws<OperationCanceledException>(() => sender.Send("agent", new DataMessage()));
 			Assert.False(raised);
+		}
+
+		[Fact]
+		public void SendAsync_FailedTransport_IsReportedAsFailed()
+		{
+			var sender = new RecordingSender { Failure = new InvalidOperationException("down") };
+			var done = new ManualResetEventSlim();
+			NetKeyActionCompletedEventArgs<IEnumerable<IMessage>> completed = null;
+			sender.SendCompleted += (s, e) => { completed = e; done.Set(); };
+
+			sender.SendAsync("agent", new DataMessage());
+
+			// The send is tried again for about 20 s before it fails.
+			Assert.True(done.Wait(TimeSpan.FromSeconds(60)));
+			Assert.Equal(NetActionResult.Failed, completed.ActionResult);
+			Assert.IsType<InvalidOperationException>(completed.Error.InnerException);
 		}
 
 		[Fact]
