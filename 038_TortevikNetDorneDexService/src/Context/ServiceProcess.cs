@@ -90,7 +90,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
 			// NOTE: Pulsing cannot cause any error. There is an error suppressor for it.
 			try
 			{
-				Monitor.Pulse( _padlock );
+				lock(_padlock)
+					Monitor.Pulse( _padlock );
 			}
 			catch(Exception )
 			{

@@ -1,0 +1,72 @@
+using System;
+using System.Threading;
+using Net.Tortevik.Client.Common.SyncToGlobalDB;
+using Net.Tortevik.DorneDex.Context.Context.Process;
+using Net.Tortevik.DorneDex.Log.Core;
+using Tortevik.Net.DorneDex.Service.Context;
+using Xunit;
+
+namespace DorneDex.Tests.Service
+{
+	/// <summary>
+	/// The service's process channel (038 ServiceProcess) as ServiceContext opens it
+	/// (StartProcessListener) and closes it at a stop or pause (StopProcessListener): its collector
+	/// of the attached processes whose channel is gone.
+	/// </summary>
+	public class ServiceProcessTests
+	{
+		// A command line whose channel is gone: the collector's ping finds it disposed.
+		private class GoneProcess : ICommandProcess
+		{
+			public string ProcessId => "gone";
+			public ProcessType ProcessType { get; set; } = ProcessType.CliProcess;
+			public ProcessAction ProcessAction { get; set; }
+			public void Close(ProcessCloseCode code) { }
+			public event EventHandler<CloseRequestEventArgs> CloseRequest { add { } remove { } }
+			public bool IsClosePending => false;
+			public JobId JobId { get; set; }
+			public long? MessageId { get; set; }
+			public long? LocalBackupId { get; set; }
+			public long? BackupId { get; set; }
+			public long? BackupObjectId { get; set; }
+			public long? DownloadId { get; set; }
+			public long? RestoreId { get; set; }
+			public void Ping() { throw new ObjectDisposedException("channel"); }
+			public void NotifyClientListenerModeChanged(ListenerMode listenerMode) { }
+			public DateTime CreatedAt => DateTime.Now;
+		}
+
+		private static bool Within5s(Func<bool> done)
+		{
+			for (int i = 0; i < 50 && !done(); i++)
+				Thread.Sleep(100);
+			return done();
+		}
+
+		// Asked as UpdateHelper asks it when a process does not answer: the collector scans at once.
+		private static bool CollectsAGoneProcess(ServiceProcess service)
+		{
+			ServiceProcess.Processes["gone"] = new AttachedProcess(new GoneProcess(), ProcessType.CliProcess);
+			return Within5s(() =>
+			{
+				service.CollectDeadProcesses();
+				return !ServiceProcess.Processes.ContainsKey("gone");
+			});
+		}
+
+		[Fact]
+		public void ACollectionAsked_RemovesAProcessWhoseChannelIsGone()
+		{
+			var service = new ServiceProcess();
+			service.StartProcessListener();
+			try
+			{
+				Assert.True(CollectsAGoneProcess(service));
+			}
+			finally
+			{
+				service.StopProcessListener();
+			}
+		}
+	}
+}
