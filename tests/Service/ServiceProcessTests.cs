@@ -36,6 +36,10 @@ namespace DorneDex.Tests.Service
 			public DateTime CreatedAt => DateTime.Now;
 		}
 
+		// One instance for every case: the collector's worker is kept for all instances, and under
+		// Mono a worker's Dispose does not raise Disposed, so the next instance would run this one's loop.
+		private static readonly ServiceProcess Service = new ServiceProcess();
+
 		private static bool Within5s(Func<bool> done)
 		{
 			for (int i = 0; i < 50 && !done(); i++)
@@ -57,15 +61,34 @@ namespace DorneDex.Tests.Service
 		[Fact]
 		public void ACollectionAsked_RemovesAProcessWhoseChannelIsGone()
 		{
-			var service = new ServiceProcess();
-			service.StartProcessListener();
+			Service.StartProcessListener();
 			try
 			{
-				Assert.True(CollectsAGoneProcess(service));
+				Assert.True(CollectsAGoneProcess(Service));
 			}
 			finally
 			{
-				service.StopProcessListener();
+				Service.StopProcessListener();
+			}
+		}
+
+		// A stop (or pause) ends the collector at once, so a later start runs it again.
+		[Fact]
+		public void AStoppedListener_EndsAtOnce_AndStartsAgain()
+		{
+			Service.StartProcessListener();
+			Thread.Sleep(500);
+			Service.StopProcessListener();
+			Assert.True(Within5s(() => !Service.IsProcessListenerStarted));
+
+			Service.StartProcessListener();
+			try
+			{
+				Assert.True(CollectsAGoneProcess(Service));
+			}
+			finally
+			{
+				Service.StopProcessListener();
 			}
 		}
 	}

@@ -415,6 +415,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
 			{
 				log.Debug( "{0}. Stopping the process listener...", nameof(StopProcessListener) );
 				CollectorWorker.CancelAsync();
+				lock(_padlock)
+					Monitor.Pulse( _padlock );
 			}
 			else
 				log.Debug( "{0}. The process listener is already stopped.", nameof(StopProcessListener) );
