@@ -91,5 +91,14 @@ namespace DorneDex.Tests.Service
 				Service.StopProcessListener();
 			}
 		}
+
+		[Fact]
+		public void ADisposedService_EndsItsCollectorAtOnce()
+		{
+			Service.StartProcessListener();
+			Thread.Sleep(500);
+			Service.Dispose();
+			Assert.True(Within5s(() => !Service.IsProcessListenerStarted));
+		}
 	}
 }

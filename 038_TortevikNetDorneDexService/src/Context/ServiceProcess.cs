@@ -565,13 +565,14 @@ namespace Tortevik.Net.DorneDex.Service.Context
 		{
 			try
 			{
-				// Only requests cancellation; the loop exits at its next cancellation check, and
+				// Requests cancellation and wakes the loop, which exits at its cancellation check;
 				// the table is cleared once the worker completes.
 				var worker = _collectorWorker;
 				if(worker != null && worker.IsBusy)
 				{
 					worker.CancelAsync();
-					Monitor.Pulse( _padlock );
+					lock(_padlock)
+						Monitor.Pulse( _padlock );
 				}
 			}
 			catch(Exception e)
