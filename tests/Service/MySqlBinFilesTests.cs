@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Reflection;
 using System.Threading;
 using Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql;
 using Xunit;
@@ -70,6 +71,37 @@ namespace Tests.Service
 
 			Assert.Throws<InvalidDataException>(() => new MySqlBinFilesArchiveExtractor().Extract(archive, target, CancellationToken.None));
 			Assert.False(File.Exists(Path.Combine(_dir, "outside.txt")));
+		}
+
+		// A download that fails after unpacking (no tools in the archive) takes away what it unpacked,
+		// and leaves a folder of the archive's name that was there before.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void FailedDownload_RemovesWhatItUnpackedOnly(bool earlierFolder)
+		{
+			var archive = Zip("mysql-8.0.36-winx64/share/readme.txt");
+			var unpack = Path.Combine(_dir, "DBMS");
+			var earlier = Path.Combine(unpack, "mysql-8.0-winx64", "my.ini");
+			if (earlierFolder)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(earlier));
+				File.WriteAllText(earlier, "x");
+			}
+			var saved = Environment.GetEnvironmentVariable(MySqlBinPathDetector.DbmsFolderVariable);
+			Environment.SetEnvironmentVariable(MySqlBinPathDetector.DbmsFolderVariable, unpack);
+			try
+			{
+				typeof(MySqlBinPathResolverHandler).GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static)
+					.Invoke(null, new object[] { null, new Uri(archive).AbsoluteUri, new CancellationTokenSource() });
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable(MySqlBinPathDetector.DbmsFolderVariable, saved);
+			}
+
+			Assert.Equal(earlierFolder ? new[] { Path.GetDirectoryName(earlier) } : new string[0], Directory.GetFileSystemEntries(unpack));
+			Assert.Equal(earlierFolder, File.Exists(earlier));
 		}
 
 		[Fact]

@@ -152,6 +152,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql
             string? detectedPath = null;
             string? archiveFilePath = null;
             string? extractDirectoryPath = null;
+            bool extractDirectoryExisted = false;
 
             try
             {
@@ -165,6 +166,7 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql
                 // The extract folder name comes from the archive name without its extension, e.g.
                 // "mysql-8.0-winx64.zip" gives "<unpack dir>\mysql-8.0-winx64".
                 extractDirectoryPath = Path.Combine(defaultUnpackDirectory, Path.GetFileNameWithoutExtension(archiveFileName));
+                extractDirectoryExisted = Directory.Exists(extractDirectoryPath);
 
                 var downloader = new MySqlBinFilesArchiveDownloader();
                 downloader.ProgressChanged += percent =>
@@ -178,12 +180,12 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql
                 var extractor = new MySqlBinFilesArchiveExtractor();
                 extractor.ProgressChanged += percent =>
                     NotifyProgress(serviceContext, downloadUrl, percent, MySqlBinFilesDownloadStage.Extracting);
-                extractor.Extract(archiveFilePath, defaultUnpackDirectory, cts.Token);
+                extractor.Extract(archiveFilePath, extractDirectoryPath, cts.Token);
 
                 cts.Token.ThrowIfCancellationRequested();
 
-                // The folder named after the archive is searched first; the whole unpack directory
-                // is the fallback, for archives whose top folder has a different name.
+                // The folder named after the archive, which it is unpacked into, is searched first;
+                // the whole unpack directory is the fallback.
                 detectedPath = MySqlBinPathDetector.FindBinPath(extractDirectoryPath);
                 if (string.IsNullOrEmpty(detectedPath))
                 {
@@ -213,10 +215,10 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.DbmsBinPathResolver.MySql
             }
             finally
             {
-                // The archive is always removed. The extracted files are kept only on Success,
-                // since they are the result.
+                // The archive is always removed. The extract folder is kept only on Success, since
+                // it is the result, or when it was there before this run.
                 TryDeleteArchive(archiveFilePath);
-                if (actionResult != ActionResult.Success)
+                if (actionResult != ActionResult.Success && !extractDirectoryExisted)
                 {
                     TryDeleteExtractDirectory(extractDirectoryPath);
                 }
