@@ -65,7 +65,7 @@ internal class PgBaseBackupHelper
             var restorePoint = backups.FirstOrDefault();
 
             // A single point is copied straight into the data directory, so anything other than
-            // the Diff type is refused before the service is stopped.
+            // a full base backup is refused before the service is stopped.
             if (restorePoint.ObjectType != ObjectType.DatabaseFullBackup)
             {
                 throw new InvalidOperationException($"Invalid backup type: {restorePoint.ObjectType}. Expected: {ObjectType.DatabaseFullBackup}.");
