@@ -27,14 +27,21 @@ namespace Tests.SqlServer
 			Assert.Equal(expected, BackupTypeAttribute.CanBackup(model, new DbSqlBackupType(type)));
 		}
 
-		// Cleanup counts copy-only backups as members of the full/log chain.
+		// Cleanup counts copy-only log backups as members of the log chain.
 		[Theory]
-		[InlineData(SqlBackupType.Full, SqlBackupType.FullCopy)]
 		[InlineData(SqlBackupType.LogTran, SqlBackupType.LogTranCopy)]
 		public void CleanupCountsCopiesAsChainMembers(SqlBackupType type, SqlBackupType copy)
 		{
 			Assert.Equal(type.ToByte(), copy.ToByte());
 			Assert.NotEqual(SqlBackupType.Diff.ToByte(), type.ToByte());
+		}
+
+		// A copy-only full is no base of a later diff: cleanup does not take it for the chain's full.
+		[Fact]
+		public void CleanupDoesNotTakeACopyOnlyFullForTheChainsFull()
+		{
+			Assert.NotEqual(SqlBackupType.Full.ToByte(), SqlBackupType.FullCopy.ToByte());
+			Assert.NotEqual(SqlBackupType.Diff.ToByte(), SqlBackupType.FullCopy.ToByte());
 		}
 
 		[Theory]
