@@ -58,14 +58,16 @@ namespace Tests.Job
 		/// <summary>
 		/// Backups older than the keep period go, but never one that the first backup after the
 		/// barrier still needs to be restored: a full needs nothing older, a diff its full, a log
-		/// its full and the diff after it. Copy-only backups count as their base type; with
-		/// ignoreFull the fulls are kept.
+		/// its full and the diff after it. A copy-only log counts as a log; a copy-only full is no
+		/// base, so the diff after it still needs the full before it; with ignoreFull the fulls and
+		/// copy-only fulls are kept.
 		/// </summary>
 		[Theory]
-		[InlineData(2, 12, false, "F1 L1 D1 L2")]
-		[InlineData(2, 12, true, "L1 D1 L2")]
-		[InlineData(3, 12, false, "F1 L1 D1 L2 L3")]
-		[InlineData(4, 3, false, "F1 L1 D1 L2 L3")]
+		[InlineData(2, 12, false, "L1")]
+		[InlineData(2, 12, true, "L1")]
+		[InlineData(3, 12, false, "L1 D1 L2 F2 L3")]
+		[InlineData(4, 3, false, "L1 D1 L2 F2 L3")]
+		[InlineData(4, 3, true, "L1 D1 L2 L3")]
 		[InlineData(1, 3, false, "")]
 		[InlineData(5, 0, false, "")]
 		public void Selector_DeletesWhatNoLaterBackupNeeds(int day, int hour, bool ignoreFull, string deleted)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Net.Tortevik.DorneDex.Job.Business.Common.Job;
 
 namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.Selectors
 {
@@ -16,13 +17,13 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup.Selectors
 
 		/// <summary>
 		/// Both bounds are exclusive, so the anchor backup at leftDate or rightDate is never
-		/// returned. With no type given, ignoreFull keeps full backups out.
+		/// returned. With no type given, ignoreFull keeps full and copy-only full backups out.
 		/// </summary>
 		protected override IEnumerable<CleanupDestinationItem> FindBackups(byte? backupType, DateTime? leftDate, DateTime? rightDate, bool ignoreFull)
 		{
 			return _allItems.Where(item => ((backupType != null
 											 ? item.BackupType == backupType.Value
-											 : !(ignoreFull && item.BackupType == Full)) //кроме Full, если это не указано явным образом
+											 : !(ignoreFull && (item.BackupType == Full || item.SqlBackupType == SqlBackupType.FullCopy))) //кроме Full, если это не указано явным образом
 
 											&& item.BackupAt > (leftDate ?? DateTime.MinValue)
 											&& item.BackupAt < (rightDate ?? DateTime.MaxValue)));
