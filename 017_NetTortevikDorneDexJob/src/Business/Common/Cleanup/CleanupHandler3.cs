@@ -152,11 +152,13 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
                     switch (SqlBackupType)
                     {
                         // Codes follow the backuptype table of the global server database.
-                        // Copy-only variants share the code of their normal type, and the selector
-                        // treats code 1 as full. An unmapped type throws.
+                        // A copy-only log shares the code of a log. A copy-only full, which no
+                        // later diff or log is based on, takes the code the service records it
+                        // under, as the selector treats code 1 as full. An unmapped type throws.
                         case SqlBackupType.Full:
-                        case SqlBackupType.FullCopy:
                             return 1;
+                        case SqlBackupType.FullCopy:
+                            return BackupDataDefs.FullCopyOnlyObjectType;
                         case SqlBackupType.LogTran:
                         case SqlBackupType.LogTranCopy:
                             return 3;
@@ -209,9 +211,9 @@ namespace Net.Tortevik.DorneDex.Job.Business.Common.Cleanup
             {
                 var list = _backups;
                 
-                // Without a type filter, ignoreFull excludes code 1, that is full and full-copy
+                // Without a type filter, ignoreFull excludes full (code 1) and full-copy
                 // backups.
-                Func<ObjectBackupInfo, bool> exp = backupType == null ? (Func<ObjectBackupInfo, bool>)(p => !ignoreFull || p.BackupType != 1) : (p => p.BackupType == backupType.Value);
+                Func<ObjectBackupInfo, bool> exp = backupType == null ? (Func<ObjectBackupInfo, bool>)(p => !ignoreFull || (p.BackupType != 1 && p.BackupType != BackupDataDefs.FullCopyOnlyObjectType)) : (p => p.BackupType == backupType.Value);
 
                 leftDate = leftDate ?? DateTime.MinValue;
                 rightDate = rightDate ?? DateTime.MaxValue;
