@@ -19,46 +19,7 @@ namespace Net.Tortevik.DorneDex.Defs.Native
 		/// </summary>
 		public static void SetFullControlPermissionsToEveryone(string path)
 		{
-			if (string.IsNullOrEmpty(path))
-			{
-				throw new ArgumentNullException(nameof(path));
-			}
-
-			var directory = new DirectoryInfo(path);
-			if (!directory.Exists)
-			{
-				throw new DirectoryNotFoundException(path);
-			}
-
-			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-			{
-				var security = directory.GetAccessControl();
-				security.AddAccessRule(new FileSystemAccessRule(
-					new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-					FileSystemRights.FullControl,
-					InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
-					PropagationFlags.NoPropagateInherit,
-					AccessControlType.Allow));
-				directory.SetAccessControl(security);
-				return;
-			}
-
-			var startInfo = new ProcessStartInfo("chmod")
-			{
-				UseShellExecute = false,
-				RedirectStandardError = true,
-				CreateNoWindow = true
-			};
-			startInfo.Arguments = "a+rwx \"" + directory.FullName.Replace("\"", "\\\"") + "\"";
-			using (var process = Process.Start(startInfo))
-			{
-				var error = process.StandardError.ReadToEnd();
-				process.WaitForExit();
-				if (process.ExitCode != 0)
-				{
-					throw new UnauthorizedAccessException(string.Format("chmod failed for \"{0}\": {1}", directory.FullName, error.Trim()));
-				}
-			}
+			SetFullControlPermissions(path, () => new SecurityIdentifier(WellKnownSidType.WorldSid, null), "a+rwx");
 		}
 
 		/// <summary>
@@ -69,6 +30,11 @@ namespace Net.Tortevik.DorneDex.Defs.Native
 		/// rights cannot be changed.
 		/// </summary>
 		public static void SetFullControlPermissionsToCurrentAccount(string path)
+		{
+			SetFullControlPermissions(path, () => WindowsIdentity.GetCurrent().User, "u+rwx");
+		}
+
+		private static void SetFullControlPermissions(string path, Func<IdentityReference> account, string mode)
 		{
 			if (string.IsNullOrEmpty(path))
 			{
@@ -85,7 +51,7 @@ namespace Net.Tortevik.DorneDex.Defs.Native
 			{
 				var security = directory.GetAccessControl();
 				security.AddAccessRule(new FileSystemAccessRule(
-					WindowsIdentity.GetCurrent().User,
+					account(),
 					FileSystemRights.FullControl,
 					InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
 					PropagationFlags.NoPropagateInherit,
@@ -100,7 +66,7 @@ namespace Net.Tortevik.DorneDex.Defs.Native
 				RedirectStandardError = true,
 				CreateNoWindow = true
 			};
-			startInfo.Arguments = "u+rwx \"" + directory.FullName.Replace("\"", "\\\"") + "\"";
+			startInfo.Arguments = mode + " \"" + directory.FullName.Replace("\"", "\\\"") + "\"";
 			using (var process = Process.Start(startInfo))
 			{
 				var error = process.StandardError.ReadToEnd();
