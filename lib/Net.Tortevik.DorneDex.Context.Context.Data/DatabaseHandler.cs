@@ -249,7 +249,9 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			{
 				ExecuteScript(connection, transaction, DoGetCreateDatabaseCommandText());
 				EnsureVersionTable(connection, transaction);
-				WriteDatabaseVersion(version, connection, transaction);
+				// A new database holds nothing for the service's process updates to carry forward
+				// (ServiceContext.UpdateContextDatabaseProcessVersion): it starts at its own version.
+				WriteDatabaseVersion(version, connection, transaction, version);
 				transaction.Commit();
 			}
 		}
@@ -348,17 +350,18 @@ namespace Net.Tortevik.DorneDex.Context.Context.Data
 			WriteDatabaseVersion(version, connection, null);
 		}
 
-		private void WriteDatabaseVersion(int version, DbConnection connection, DbTransaction transaction)
+		private void WriteDatabaseVersion(int version, DbConnection connection, DbTransaction transaction, int processVersion = 0)
 		{
 			EnsureVersionTable(connection, transaction);
 			using (var command = connection.CreateCommand())
 			{
 				command.Transaction = transaction;
 				command.CommandText =
-					$"insert or ignore into [{DbVersionTableName}] ([Id], [Version], [ProcessVersion]) values (@Id, @Version, 0); " +
+					$"insert or ignore into [{DbVersionTableName}] ([Id], [Version], [ProcessVersion]) values (@Id, @Version, @ProcessVersion); " +
 					$"update [{DbVersionTableName}] set [Version] = @Version where [Id] = @Id";
 				command.Parameters.Add(new SQLiteParameter("@Id", DbType.Int32) { Value = DoGetDatabaseVersionFiledIdValue() });
 				command.Parameters.Add(new SQLiteParameter("@Version", DbType.Int32) { Value = version });
+				command.Parameters.Add(new SQLiteParameter("@ProcessVersion", DbType.Int32) { Value = processVersion });
 				command.ExecuteNonQuery();
 			}
 		}

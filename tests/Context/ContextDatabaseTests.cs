@@ -75,11 +75,11 @@ namespace Tests.Context
 		}
 
 		[Fact]
-		public void FirstOpen_CreatesTheDatabase_AndTheProcessVersionRoundTrips()
+		public void FirstOpen_CreatesTheDatabaseWithNoProcessUpdateToRun_AndTheProcessVersionRoundTrips()
 		{
 			using (var db = new ContextDatabaseHandler(_handler))
 			{
-				Assert.Equal(0, db.LoadProcessVersion());
+				Assert.Equal(38, db.LoadProcessVersion());
 				db.SaveProcessVersion(34);
 			}
 
