@@ -51,7 +51,7 @@ namespace Tests.Desktop
 			Assert.Equal("shop", Assert.Single(page.RestoreJobInfo.RestoreItemInfos).RestoreObjectName);
 			var run = _fixture.Service.RunCommandLine("-runJob", "-jobId", jobId.ToString());
 			Assert.DoesNotContain("Job credentials not found", run.Item2);
-			Assert.Contains("Connecting to DBMS", run.Item2);
+			Assert.True(run.Item2.Contains("Connecting to DBMS"), run.Item2);
 		}
 	}
 }
