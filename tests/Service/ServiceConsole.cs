@@ -20,8 +20,12 @@ namespace DorneDex.Tests.Service
 		private readonly StringBuilder _output = new StringBuilder();
 		private readonly ManualResetEventSlim _completed = new ManualResetEventSlim();
 
-		/// <summary>The net.pipe stand-in's first port; a client in the test process takes the same.</summary>
-		public int PortBase { get; } = 30000 + new Random().Next(0, 20000);
+		/// <summary>
+		/// The net.pipe stand-in's first port; a client in the test process takes the same. Its range
+		/// ends below the system's ports for outgoing connections (32768 up), which wait a minute
+		/// after they close: a listener of the service cannot take such a port under Mono.
+		/// </summary>
+		public int PortBase { get; } = 6000 + new Random().Next(0, 21000);
 
 		/// <summary>The folders where the service keeps its settings (the common and the user's).</summary>
 		public string[] Folders { get; }

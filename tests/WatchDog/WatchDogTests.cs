@@ -110,7 +110,7 @@ namespace Tests.WatchDog
 				Tuple.Create(ServiceControllerStandIn.EnvironmentVariable, exe), Tuple.Create("MONO_IOMAP", "all"),
 				Tuple.Create("DORNEDEX_COMPANYNAME", company), Tuple.Create("DORNEDEX_APPNAME", "Service"),
 				Tuple.Create("DORNEDEX_SERVICEHOMEPAGE", "http://127.0.0.1:9"),
-				Tuple.Create("DORNEDEX_NETPIPE_PORT_BASE", (30000 + new Random().Next(0, 20000)).ToString()),
+				Tuple.Create("DORNEDEX_NETPIPE_PORT_BASE", (6000 + new Random().Next(0, 21000)).ToString()),
 				Tuple.Create("DORNEDEX_NETPIPE_PORT_RANGE", "5000")
 			};
 			var before = settings.Select(x => Environment.GetEnvironmentVariable(x.Item1)).ToArray();
