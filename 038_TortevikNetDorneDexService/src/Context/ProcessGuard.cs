@@ -14,8 +14,8 @@ namespace Tortevik.Net.DorneDex.Service.Context
   internal static class ProcessGuard
   {
     /// <summary>
-    /// Returns ProcessNotRunningInitially, ProcessChangedOrExited, ProcessKilled or
-    /// KillNotRequiredOrFailed. Cancellation surfaces as an OperationCanceledException thrown from
+    /// Returns ProcessNotRunningInitially, ProcessChangedOrExited, Killed or
+    /// FailedToKill. Cancellation surfaces as an OperationCanceledException thrown from
     /// the polling delays.
     /// </summary>
     public static async Task<KillAfterStableResult> WaitAndKillIfUnchangedAsync(
