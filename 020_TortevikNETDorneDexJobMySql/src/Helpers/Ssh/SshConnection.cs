@@ -154,10 +154,10 @@ namespace Tortevik.NET.DorneDex.Job.MySql.Helpers.Ssh
           tunnelCounter.Count--;
           if (tunnelCounter.Count <= 0)
           {
-            // The tunnel is closed while the lock is still held, so a concurrent GetInstanse for
-            // the same key cannot pick up a tunnel that is being torn down.
-            CloseTunnel();
+            // The entry is removed before the tunnel is closed, both while the lock is held, so no
+            // GetInstanse for the same key picks up a tunnel that is being torn down or failed to close.
             tunnels.Remove(Key);
+            CloseTunnel();
           }
         }
         else
