@@ -722,12 +722,12 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                                    .Where(x => !x.IsSystemObject && (x.FunctionType != UserDefinedFunctionType.Inline))
                                    .ToArray();
                 // Each returned string is followed by the placeholder body when any line in it
-                // starts with CREATE FUNCTION. Otherwise it is followed by GO, so header SET
-                // statements get no body and end their own batch.
+                // starts with CREATE FUNCTION or CREATE OR ALTER FUNCTION. Otherwise it is
+                // followed by GO, so header SET statements get no body and end their own batch.
                 var udfScalar = (Func<string, string>)(line =>
                                                        {
                                                            var substrings = line.Split(nl, StringSplitOptions.RemoveEmptyEntries);
-                                                           var cond = substrings.Any(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase));
+                                                           var cond = substrings.Any(x => Regex.IsMatch(x, @"^CREATE\s+(OR\s+ALTER\s+)?FUNCTION\b", RegexOptions.IgnoreCase));
 
                                                            return cond ? udfScalarBody
                                                                : "GO";
@@ -739,7 +739,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                 var udfTable = (Func<string, string>)(line =>
                                                       {
                                                           var substrings = line.Split(nl, StringSplitOptions.RemoveEmptyEntries);
-                                                          var cond = substrings.Any(x => x.StartsWith("CREATE FUNCTION", StringComparison.CurrentCultureIgnoreCase));
+                                                          var cond = substrings.Any(x => Regex.IsMatch(x, @"^CREATE\s+(OR\s+ALTER\s+)?FUNCTION\b", RegexOptions.IgnoreCase));
 
                                                           return cond ? udfTableBody
                                                               : "GO";
@@ -925,7 +925,8 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
 
         /// <summary>
         /// Bodies are applied by rewriting CREATE to ALTER over the stubs from ScriptExecHeaders.
-        /// The first CREATE FUNCTION or CREATE PROCEDURE is matched, in any case.
+        /// The first CREATE FUNCTION or CREATE PROCEDURE (or its short form CREATE PROC) is
+        /// matched, in any case.
         /// </summary>
         private static void ScriptExecBodies(Server server, Database database, FileInfo file, Scripter scripter, JobRunInfo runInfo, ScriptingBackupOptions scriptOptions)
         {
@@ -986,7 +987,7 @@ namespace Tortevik.NET.DorneDex.Job.Sql.Business.Scripting
                         logger.Debug("{0}. Scripting stored procedure... Procedure: \"{1}\".", nameof(ScriptExecBodies), storedProcedure);
 
                         var lines = scripter.EnumScript(new SqlSmoObject[] { storedProcedure });
-                        lines = lines.Select((s, i) => new Regex(@"\bCREATE\s+PROCEDURE\b", RegexOptions.IgnoreCase).Replace(s, "ALTER PROCEDURE", 1));
+                        lines = lines.Select((s, i) => new Regex(@"\bCREATE\s+PROC(EDURE)?\b", RegexOptions.IgnoreCase).Replace(s, "ALTER PROCEDURE", 1));
                         file.Append(lines.AddEvery("GO"));
                     }
                 }
