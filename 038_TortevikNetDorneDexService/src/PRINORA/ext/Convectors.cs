@@ -743,13 +743,14 @@ namespace Tortevik.Net.DorneDex.Service.PRINORA.ext
         }
 
         /// <summary>
-        /// EmailType is not copied in this direction, so it keeps the default of
-        /// EmailAdvancedSettingsInfo.
+        /// Copies all fields, including EmailType, from the service model into the desktop
+        /// settings.
         /// </summary>
         public static EmailAdvancedSettingsInfo ToDesktopData(this EmailAdvancedSettings emailAdvancedSettings)
         {
             return new EmailAdvancedSettingsInfo
             {
+                EmailType = (global::PRINORA.Channel.Contract.DataContract.JobInfo.Email.EmailType)emailAdvancedSettings.EmailType,
                 Password = emailAdvancedSettings.Password,
                 FromEmail = emailAdvancedSettings.FromEmail,
                 UserName = emailAdvancedSettings.UserName,
