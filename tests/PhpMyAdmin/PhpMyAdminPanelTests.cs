@@ -5,7 +5,10 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Impl;
 using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Script;
+using Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Token;
 using Xunit;
 
 namespace Tests.PhpMyAdmin
@@ -98,6 +101,41 @@ namespace Tests.PhpMyAdmin
 
 				Assert.Equal(new[] { "shop" }, databases.Select(d => d.Name));
 			}
+		}
+
+		[Fact]
+		public void ImportIntoADatabaseReportsThePanelsAnswer()
+		{
+			var prefix = $"http://127.0.0.1:{LocalPorts.FreePort()}/pma/";
+			var file = Path.GetTempFileName();
+			File.WriteAllText(file, "INSERT INTO t VALUES ('a&b');");
+			using (var listener = new HttpListener())
+			{
+				listener.Prefixes.Add(prefix);
+				listener.Start();
+				Task.Run(() =>
+				{
+					while (listener.IsListening)
+					{
+						var context = listener.GetContext();
+						var form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+						var body = context.Request.Url.AbsolutePath.EndsWith("/index.php") ? "<script>var token = 'f00d';</script>"
+							: form["token"] == "f00d" && form["db"] == "shop" && form["sql_query"] == "INSERT INTO t VALUES ('a&b');"
+								? "<div class=\"success\">Import has been successfully finished, 1 queries executed.</div>"
+								: "<div class=\"error\">#1046 - No database selected</div>";
+						var bytes = Encoding.UTF8.GetBytes(body);
+						context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+						context.Response.Close();
+					}
+				});
+
+				var token = new PhpMyAdminToken(new PhpMyAdminConnectionInfo { MyAdminEndPoint = prefix, Login = "root", Password = "secret" });
+
+				Assert.True(ScriptExecutorHelper.Import(token, "shop", file));
+				Assert.False(ScriptExecutorHelper.Import(token, "blog", file));
+			}
+
+			File.Delete(file);
 		}
 	}
 }

@@ -36,9 +36,15 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Script
         public static bool Import(PhpMyAdminToken phpMyAdminToken, string dbName, string pathOfFile)
         {
             var url = Tools.ChangePage(phpMyAdminToken.EndPoint, "import.php");
-            phpMyAdminToken.Scraper.GetAsStream(url, File.ReadAllText(pathOfFile), 100);
+            var res = phpMyAdminToken.Scraper.GetAsStream(url, "token=" + phpMyAdminToken.Token + "&db=" + HttpUtility.UrlEncode(dbName)
+                                                               + "&sql_query=" + HttpUtility.UrlEncode(File.ReadAllText(pathOfFile)), 100);
 
-            return true;
+            // Success is detected by the same markers as ExecuteScript's HTML answer.
+            using (var reader = new StreamReader(res.Stream))
+            {
+                var text = reader.ReadToEnd();
+                return text.Contains("id=\"result_query\"") || text.Contains("<div id=\"sqlqueryresults\">") || text.Contains("<div class=\"success\">");
+            }
         }
 
         public static bool ExecuteScript(PhpMyAdminToken phpMyAdminToken, string script, int timeout, out string outMessage, CancellationToken cancellationToken)
