@@ -226,7 +226,7 @@ namespace Tortevik.NET.DorneDex.Job.PhpMySql.Scraping.Script
             };
             string page = Tools.ChangePage(connectionToken.EndPoint, "import.php");
 
-            var result = connectionToken.Scraper.HttpUploadFile(page, commpressedFile.FullName, "import_file", "application/octet-stream", dict);
+            var result = connectionToken.Scraper.HttpUploadFile(page, commpressedFile.FullName, "import_file", "application/octet-stream", dict, cancellationToke);
 
             Log.Trace("{0}. Response text length: {1}", nameof(RestoreDatabase), result.Length);
 
